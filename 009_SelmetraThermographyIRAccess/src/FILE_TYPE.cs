@@ -1,0 +1,16 @@
+namespace Selmetra.Thermography.IRAccess
+{
+	//-- Specific file type
+
+	public enum FILE_TYPE
+	{
+		/// <summary>
+		/// Each value is a single distinct bit, and NONE is zero.
+		/// </summary>
+		NONE			= 0x00000000,
+		INFRARED		= 0x00000001,
+		VISIBLELIGHT	= 0x00000002,
+		VIDEO			= 0x00000004,
+		IRVIDEO			= 0x00000008
+	}
+}

@@ -1,0 +1,149 @@
+namespace Selmetra.Thermography.IRAccess
+{
+    /// <summary>
+    /// Values are stored and compared as numbers, so existing members must keep their values; -1 is
+    /// the unrecognised case.
+    /// </summary>
+    public enum IR_CAMERA_FAMILY
+    {
+        TI_UNRECOGNIZED = -1,
+
+        FLEXCAM = 0,
+        TI_GLADIATOR = 1,
+        TI_NEMESIS = 2,
+        TI_ROMULUS = 3,
+        TI_PRITARA = 4,
+        TI_GEMINI = 5,
+        TI_PHANTOM = 6,
+        TI_AURORA = 7,
+        TI_COMBOTOOL = 8,
+        TI_STREAMING = 9,
+        TI_REX = 10,
+        TI_MCLAREN = 11,
+    }
+
+    public enum IR_ANNOTATION_TYPE
+    {
+        SINGLE_VALUE = 0,
+        MULTIPLE_VALUE = 1,
+        USER_ENTERED = 2,
+    }
+
+    /// <summary>
+    /// BLENDING_LEVEL_FULL_IR is 255 and FULL_VL is 0, so a higher level gives more IR in a fused
+    /// bitmap.
+    /// </summary>
+    public struct IR_CONSTANT
+    {
+        public const int MIN_BLENDING_LEVEL = 0;
+        public const int MAX_BLENDING_LEVEL = 255;
+        public const int MAX_BLENDING_LEVEL_LEGACY_CAMERAS = 31;
+        public const int BLENDING_LEVEL_FULL_IR = MAX_BLENDING_LEVEL;
+        public const int BLENDING_LEVEL_FULL_VL = MIN_BLENDING_LEVEL;
+    }
+
+    /// <summary>
+    /// Bit flags, each a distinct power of two; combine with bitwise OR, e.g. 1 | 4 = 5.
+    /// </summary>
+    public struct IR_IMAGE_OPEN_FLAGS
+    {
+        public const int NONE = 0;
+        public const int ALLOW_256_FUSION_LEVELS = 1;
+        public const int ALLOW_NON_IR_SENSOR_MARKER_COORDINATES = 2;
+        public const int ALLOW_ISOTHERMS_TOGETHER_WITH_COLOR_ALARMS = 4;
+        public const int ALLOW_INTERACTIVE_MODE = 8;
+        public const int DISABLE_CACHING_SEMANTICS = 16;
+    }
+
+    public enum IR_LENS_TYPE
+    {
+        UNKNOWN = -1,
+
+        FLEXCAM_10mm = 0,
+        FLEXCAM_20mm = 1,
+        FLEXCAM_54mm = 2,
+
+        GLADIATOR_20mm = 3,
+        STANDARD_IR_LENS = 4,
+        TELEPHOTO_IR_LENS = 5,
+        WIDE_ANGLE_IR_LENS = 6,
+        ROMULUS_STANDARD_IRLENS = 7,
+        PHANTOM_STANDARD_IR_LENS = 8,
+    }
+
+    public enum IR_MARKER_TYPE
+    {
+        INVALID = -1,
+        STD_CENTER_POINT = 0,
+        STD_CENTER_BOX = 1,
+        STD_HOTTEST_POINT = 2,
+        STD_COLDEST_POINT = 3,
+
+        STD_FULL_IR_SENSOR = 4,
+
+        POINT = 5,
+        RECTANGLE = 6,
+        LINE = 7,
+        ELLIPSE = 8,
+        POLYGON = 9,
+        TEXT = 10,
+    }
+
+    public enum IR_OBJECT_TYPE
+    {
+        UNKNOWN = -1,
+
+        IR_IMAGE = 0,
+        IR_IMAGE_MARKER = 1,
+    }
+
+    /// <summary>
+    /// IR_PALETTE defines standard palette types.
+    /// </summary>
+    public enum IR_PALETTE : int
+    {
+        GRAYSCALE = 0,
+        GRAYSCALE_INVERTED = 1,
+        BLUE_RED = 2,
+        HIGH_CONTRAST = 3,
+        HOT_METAL = 4,
+        IRONBOW = 5,
+        AMBER = 6,
+        AMBER_INVERTED = 7,
+        CUSTOM = 11,
+        HIGH_CONTRAST_VT = 12,
+        RAINBOW_VT = 13,
+        IRONBOW_VT = 14,
+        HOT_METAL_VT = 15,
+        PALSCHEME_PHANTOM_BLRED = 16,
+        PALSCHEME_PHANTOM_VBW = 17,
+        PALSCHEME_PHANTOM_VIRON = 18,
+        PALSCHEME_PHANTOM_VVARIO = 19,
+        PALSCHEME_PHANTOM_RAINBOW = 20,
+        PALSCHEME_PHANTOM_STUF10 = 21,
+        PALSCHEME_PHANTOM_BKRED = 22,
+        PALSCHEME_PHANTOM_FIRE = 23,
+        PALSCHEME_PHANTOM_MENTHOL = 24,
+        PALSCHEME_PHANTOM_SEPIA = 25,
+        PALSCHEME_PHANTOM_SWVARIO = 26,
+        PALSCHEME_MUSE_GRAYSCALE = 27,
+        PALSCHEME_MUSE_HOTMETAL = 28,
+        PALSCHEME_MUSE_IRONBOW = 29
+    }
+
+    public interface IRasterizedIRMarkerIterator
+    {
+        /// <summary>
+        /// Call MoveNext before reading raster lines; Reset starts again from the first line.
+        /// </summary>
+        bool MoveNext();
+        void Reset();
+        /// <summary>
+        /// Each call returns one raster line and writes its sensor row to irSensorRow.
+        /// </summary>
+        int[] GetFirstRasterLine(out int irSensorRow);
+        int[] GetNextRasterLine(out int irSensorRow);
+        System.Drawing.Rectangle IRSensorAreaOverlap { get; }
+        int RasterLineCount { get; }
+    }
+}

@@ -1,0 +1,152 @@
+namespace Selmetra.Thermography.IRAccess.Utilities
+{
+	/// <summary>
+	/// Populates a palettecollection with the most commonly used ('standard') palettes
+	/// </summary>
+	public class CommonPalettes : PaletteCollection
+	{
+		/// <summary>
+		/// InitPalettes registers these shared instances. Every CommonPalettes collection therefore
+		/// holds the same objects, and changing one palette's settings shows in all of them.
+		/// </summary>
+		public static readonly GrayScalePalette GrayScale = new GrayScalePalette();
+		public static readonly BlueRedPalette BlueRed = new BlueRedPalette();
+		public static readonly IronBowPalette IronBow = new IronBowPalette();
+		public static readonly RainbowPalette Rainbow = new RainbowPalette();
+		public static readonly HighContrastPalette HighContrast  = new HighContrastPalette();
+		public static readonly AmberPalette Amber = new AmberPalette();
+		public static readonly AmberPalette AmberInverted = new AmberPalette(true);
+		public static readonly GlowBowPalette GlowBow = new GlowBowPalette();
+		public static readonly HotMetalPalette HotMetal = new HotMetalPalette();
+
+		public static readonly GrayScalePalette GrayScaleInv = new GrayScalePalette(true);
+		public static readonly BlueYellowPalette BlueYellow = new BlueYellowPalette();
+		/// <summary>
+		/// Not inverted and with saturation colours off, so out-of-range intensities clamp instead
+		/// of turning blue or red.
+		/// </summary>
+		public static readonly GrayScalePalette GrayScaleNoSat = new GrayScalePalette(false, false);
+
+		public CommonPalettes()
+		{
+			InitPalettes(255);
+		}	
+
+		public CommonPalettes(int tableLength)
+		{
+			InitPalettes(tableLength);
+		}
+
+		/// <summary>
+		/// Only eight of the static palettes are registered here. Rainbow, GlowBow, BlueYellow and
+		/// GrayScaleNoSat are reachable only through their fields.
+		/// </summary>
+		public void InitPalettes(int tableLength) 
+		{
+			this.AddPalette(IR_PALETTE.IR_PAL_GRAYSCALE, GrayScale);
+			this.AddPalette(IR_PALETTE.IR_PAL_GRAYSCALE_INV, GrayScaleInv);
+			this.AddPalette(IR_PALETTE.IR_PAL_BLUE_RED_PAL, BlueRed);
+			this.AddPalette(IR_PALETTE.IR_PAL_IRON_BOW, IronBow);		
+			this.AddPalette(IR_PALETTE.IR_PAL_HI_CONTRAST, HighContrast);						this.AddPalette(IR_PALETTE.IR_PAL_AMBER_PAL, Amber);			this.AddPalette(IR_PALETTE.IR_PAL_AMBER_PAL_INV, AmberInverted);			this.AddPalette(IR_PALETTE.IR_PAL_HOT_METAL, HotMetal);
+		}
+
+		public override string ToString()
+		{
+			return "CommonPalettes: " + base.ToString();
+		}
+
+		/// <summary>
+		/// Unlike the static fields, this builds a new palette on every call. Several codes share
+		/// one class: GRAY_SCALE_16 gives gray scale, HOT_METAL_2 and COLD_METAL_8 give hot metal,
+		/// and COLD_METAL_4 gives iron bow. RESERVED and any code not listed return null, which
+		/// callers must handle.
+		/// </summary>
+		public static Palette GetPalette(IR_PALETTE palScheme)
+		{
+			Palette pal = null;
+			switch (palScheme)
+			{
+				case IR_PALETTE.IR_PAL_GRAYSCALE:
+				case IR_PALETTE.IR_PAL_GRAY_SCALE_16:
+					pal = new GrayScalePalette();
+					break;
+				case IR_PALETTE.IR_PAL_GRAYSCALE_INV:
+					pal = new GrayScalePalette(true);
+					break;
+					case (IR_PALETTE.IR_PAL_BLUE_RED_PAL):
+					pal = new BlueRedPalette();
+					break;
+				case IR_PALETTE.IR_PAL_HI_CONTRAST:
+					pal = new HighContrastPalette();
+					break;
+				case (IR_PALETTE.IR_PAL_HOT_METAL):
+				case (IR_PALETTE.IR_PAL_HOT_METAL_2):
+				case (IR_PALETTE.IR_PAL_COLD_METAL_8):
+					pal = new HotMetalPalette();
+					break;
+				case (IR_PALETTE.IR_PAL_IRON_BOW):
+				case (IR_PALETTE.IR_PAL_COLD_METAL_4):				
+					pal = new IronBowPalette();
+					break;
+				case (IR_PALETTE.IR_PAL_AMBER_PAL):
+					pal = new AmberPalette();
+					break;
+				case (IR_PALETTE.IR_PAL_AMBER_PAL_INV):
+					pal = new AmberPalette(true);
+					break;
+
+				case (IR_PALETTE.IR_PAL_HI_CONTRAST_VT):				
+					pal = new HighContrastPalette_VT();
+					break;
+				// IR_PAL_RAINBOW maps to Rainbow_VT, not to the RainbowPalette type held in the
+				// Rainbow field.
+				case (IR_PALETTE.IR_PAL_RAINBOW):
+					pal = new Rainbow_VT();
+					break;
+				case (IR_PALETTE.IR_PAL_VT_IRON_BOW):				
+					pal = new IronBowPalette_VT();
+					break;
+				case IR_PALETTE.IR_PAL_THV_BLRED:
+					pal = new PhantomPalette_thvblred();
+					break;
+				case IR_PALETTE.IR_PAL_THV_BW:
+					pal = new PhantomPalette_thvbw();
+					break;
+				case IR_PALETTE.IR_PAL_THV_IRON:
+					pal = new PhantomPalette_thviron();
+					break;
+				case IR_PALETTE.IR_PAL_THV_RAINB:
+					pal = new PhantomPalette_thvrainb();
+					break;
+				case IR_PALETTE.IR_PAL_THV_VARIO:
+					pal = new PhantomPalette_thvvario();
+					break;
+				case IR_PALETTE.IR_PAL_STUF10:
+					pal = new PhantomPalette_stuf10();
+					break;
+				case IR_PALETTE.IR_PAL_THV_BKRED:
+					pal = new PhantomPalette_thvbkred();
+					break;
+				case IR_PALETTE.IR_PAL_THV_FIRE:
+					pal = new PhantomPalette_thvfire();
+					break;
+				case IR_PALETTE.IR_PAL_THV_MENTHOL:
+					pal = new PhantomPalette_thvmenthol();
+					break;
+				case IR_PALETTE.IR_PAL_THV_SEPIA:
+					pal = new PhantomPalette_thvsepia();
+					break;
+				case IR_PALETTE.IR_PAL_THV_SWVAIRO:
+					pal = new PhantomPalette_thvswvario();
+					break;
+				case IR_PALETTE.IR_PAL_RESERVED:
+					break;
+			}
+
+			return pal;
+
+		}
+
+
+	}
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Runtime.CompilerServices;
+using Selmetra.Thermography.LibSupport;
+
+namespace ClrMarshal
+{
+	/// <summary>
+	/// Owns one data block and disposes it on Dispose or when replaced through reset; a null handle
+	/// means nothing is owned.
+	/// </summary>
+	internal class AutoHandle : System.IDisposable
+	{
+		private IDisposableDataBlock m_handle;
+
+		public AutoHandle(IDisposableDataBlock _ptr)
+		{
+			m_handle = _ptr;
+		}
+
+		[SpecialName]
+		public IDisposableDataBlock op_MemberSelection()
+		{
+			return m_handle;
+		}
+
+		private void Release()
+		{
+			IDisposableDataBlock handle = m_handle;
+			bool flag = handle != null;
+			if (flag)
+			{
+				// The block is disposed only if it also implements IDisposable; otherwise release
+				// does nothing.
+				IDisposable disposable = handle as IDisposable;
+				bool flag2 = disposable != null;
+				if (flag2)
+				{
+					disposable.Dispose();
+				}
+			}
+		}
+
+		private bool valid()
+		{
+			return m_handle != null;
+		}
+
+		protected virtual void Dispose(bool disposing)
+		{
+			bool flag = disposing;
+			// Release runs only on an explicit Dispose, since no finalizer calls this with false.
+			if (flag)
+			{
+				Release();
+			}
+		}
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		public AutoHandle()
+		{
+			m_handle = null;
+		}
+
+		public void reset()
+		{
+			reset(null);
+		}
+
+		public void reset(IDisposableDataBlock _new_ptr)
+		{
+			IDisposableDataBlock handle = m_handle;
+			// Resetting to the block already held is a no-op, so the current block is not disposed
+			// while still owned.
+			bool flag = handle != _new_ptr;
+			if (flag)
+			{
+				bool flag2 = handle != null;
+				if (flag2)
+				{
+					IDisposable disposable = handle as IDisposable;
+					bool flag3 = disposable != null;
+					if (flag3)
+					{
+						disposable.Dispose();
+					}
+				}
+				m_handle = _new_ptr;
+			}
+		}
+	}
+}

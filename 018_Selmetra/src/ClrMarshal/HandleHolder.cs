@@ -1,0 +1,109 @@
+using Selmetra.Thermography.IS2;
+using System;
+using System.Runtime.InteropServices;
+
+namespace ClrMarshal
+{
+    /// <summary>
+    /// Single-owner holder for an info block. Replacing or disposing the holder disposes the
+    /// previous block, so callers must not keep using a block after calling reset.
+    /// </summary>
+    internal class HandleHolder : IDisposable
+    {
+        private NemesisImageInfoRoot m_handle;
+
+        public HandleHolder(NemesisImageInfoRoot _ptr)
+        {
+            m_handle = _ptr;
+        }
+
+        public NemesisImageInfoRoot GetHandle()
+        {
+            return m_handle;
+        }
+
+        private void DisposeHandle()
+        {
+            NemesisImageInfoRoot NemesisImageInfoRoot = m_handle;
+            int num;
+            if (NemesisImageInfoRoot == null)
+            {
+                num = 0;
+            }
+            else
+            {
+                num = 1;
+            }
+            if ((byte)num != 0)
+            {
+                NemesisImageInfoRoot NemesisImageInfoRoot2 = NemesisImageInfoRoot;
+                if (NemesisImageInfoRoot2 != null)
+                {
+                    ((IDisposable)NemesisImageInfoRoot2).Dispose();
+                }
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        private bool valid()
+        {
+            int num;
+            if (m_handle == null)
+            {
+                num = 0;
+            }
+            else
+            {
+                num = 1;
+            }
+            return (byte)num != 0;
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if (A_0)
+            {
+                DisposeHandle();
+                return;
+            }
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+        [global::System.Runtime.CompilerServices.SpecialName]
+        public NemesisImageInfoRoot op_MemberSelection()
+        {
+            return m_handle;
+        }
+
+        public void reset(NemesisImageInfoRoot _new_ptr)
+        {
+            NemesisImageInfoRoot handle = m_handle;
+            if (handle != _new_ptr)
+            {
+                int num;
+                if (handle == null)
+                {
+                    num = 0;
+                }
+                else
+                {
+                    num = 1;
+                }
+                if ((byte)num != 0)
+                {
+                    NemesisImageInfoRoot NemesisImageInfoRoot = handle;
+                    if (NemesisImageInfoRoot != null)
+                    {
+                        ((IDisposable)NemesisImageInfoRoot).Dispose();
+                    }
+                }
+                m_handle = _new_ptr;
+            }
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System;
+using System.Diagnostics.CodeAnalysis;
+using System.IO.Packaging;
+using System.Runtime.InteropServices;
+using System.Windows;
+using System.Xml.Serialization;
+using System.Xml.XPath;
+using System.Security;
+using System.Management;
+using System.Configuration.Install;
+
+using Selmetra.Thermography.IRImage;
+using Selmetra.Thermography.LibSupport1;
+using Selmetra.Thermography.IRData;
+using Selmetra.Thermography.IRAccess;
+
+namespace ClrMarshal
+{
+    /// <summary>
+    /// Owner of one IRSensorPritara, used by IRSensorPritara.New so a failed build is disposed when
+    /// the using block ends. reset disposes the previous object and release gives it up.
+    /// </summary>
+    internal class SensorPritaraHandle : IDisposable
+    {
+        IRSensorPritara m_handle;
+
+        public SensorPritaraHandle()
+        {
+            m_handle = null;
+        }
+
+        public IRSensorPritara get()
+        {
+            return this.m_handle;
+        }
+
+        public void reset(IRSensorPritara _new_ptr)
+        {
+            // Passing the object already held changes nothing, so it is not disposed.
+            if (this.m_handle != _new_ptr)
+            {
+                if (null != m_handle)
+                {
+                    m_handle.Dispose();
+                }
+
+                this.m_handle = _new_ptr;
+            }
+        }
+
+        /// <summary>
+        /// Clears the field so the enclosing using block does not dispose a sensor the caller now
+        /// owns.
+        /// </summary>
+        public IRSensorPritara release()
+        {
+            IRSensorPritara me = this.m_handle;
+            this.m_handle = null;
+            return me;
+        }
+
+        void DisposeUnmanagedResources()
+        {
+            if (null != this.m_handle)
+            {
+                IRSensorPritara ptr = this.m_handle;
+                if (null != ptr)
+                {
+                    ptr.Dispose();
+                }
+            }
+        }
+
+        [return: MarshalAs(UnmanagedType.U1)]
+        bool valid()
+        {
+            return ((this.m_handle) != null);
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        {
+            if (A_0)
+                DisposeUnmanagedResources();
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,1805 @@
+using System;
+using System.Drawing;
+using System.Runtime.InteropServices;
+using System.Security;
+using System.Text;
+using ClrMarshal;
+using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRImage;
+using Selmetra.Thermography.IS2;
+using Selmetra.Thermography.LibSupport1;
+using Microsoft.Win32.SafeHandles;
+
+internal partial class Module1
+{
+	/// <summary>
+	/// Box side per known sensor width. Widths 120 and 160 use 48, width 320 uses 96, and any other
+	/// width falls back to a single pixel.
+	/// </summary>
+	internal static Size GetCenterBoxSize(int irSensorWidth)
+	{
+		Size result;
+		if (irSensorWidth != 120)
+		{
+			if (irSensorWidth != 160)
+			{
+				if (irSensorWidth != 320)
+				{
+					result = new Size(1, 1);
+				}
+				else
+				{
+					result = new Size(96, 96);
+				}
+			}
+			else
+			{
+				result = new Size(48, 48);
+			}
+		}
+		else
+		{
+			result = new Size(48, 48);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Centres the box from GetCenterBoxSize on the sensor. The origin is rounded down by halving
+	/// and then shifted one more pixel up and to the left. The stored width and height are one less
+	/// than the box size because they are computed as right minus left from inclusive edges.
+	/// Example: a 320x240 sensor with a 96 box gives (111, 71, 95, 95).
+	/// </summary>
+	internal static Rectangle GetCenterBoxRect(int irSensorWidth, int irSensorHeight)
+	{
+		Size size = Module1.GetCenterBoxSize(irSensorWidth);
+		Rectangle result;
+		// The box side is compared against the height, not the width, so any sensor whose height
+		// is no larger than the box yields Rectangle.Empty.
+		if (size.Width > 0 && irSensorHeight > 0 && size.Width < irSensorHeight)
+		{
+			int num = (irSensorWidth - size.Width >> 1) - 1;
+			int num2 = (irSensorHeight - size.Height >> 1) - 1;
+			int num3 = num + size.Width - 1;
+			int num4 = num2 + size.Height - 1;
+			result = new Rectangle(num, num2, num3 - num, num4 - num2);
+		}
+		else
+		{
+			result = Rectangle.Empty;
+		}
+		return result;
+	}
+
+	internal unsafe static void* GetHandlePointer(AudioFileHandle sfh)
+	{
+		void* result;
+		if (sfh.@get() == null)
+		{
+			result = null;
+		}
+		else if (((SafeHandleZeroOrMinusOneIsInvalid)sfh.op_MemberSelection()).IsInvalid)
+		{
+			result = null;
+		}
+		else
+		{
+			result = sfh.op_MemberSelection().DangerousGetHandle().ToPointer();
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Scans a rectangle of a row-major grid and returns the flat indices (row * dataWidth +
+	/// column) of the first minimum and the first maximum, since strict comparisons keep earlier
+	/// hits on ties. Returns 0, or 87 for a null buffer or a bad size. Only the rectangle's size
+	/// and its non-negative origin are checked, not Right and Bottom against the grid.
+	/// </summary>
+	internal unsafe static int FindMinMaxIndices(short* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref int minValueIdx, ref int maxValueIdx)
+	{
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				// The defaults are index 0 rather than the rectangle origin, so if every value
+				// equals the first one, both outputs stay 0 even when the rectangle does not start
+				// at 0.
+				int num = 0;
+				int num2 = 0;
+				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
+				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				int num5 = left + top * dataWidth;
+				short num6 = data[num5];
+				short num7 = num6;
+				short num8 = num6;
+				bool flag = 0 < num3;
+				if (flag)
+				{
+					while (true)
+					{
+						int num9 = num5;
+						int num10;
+						flag = (0 < num4);
+						if (flag)
+						{
+							int num11 = num4;
+							do
+							{
+								short num12 = data[num9];
+								flag = (num12 < num7);
+								if (flag)
+								{
+									num7 = num12;
+									num = num9;
+								}
+								flag = (num12 > num8);
+								if (flag)
+								{
+									num8 = num12;
+									num2 = num9;
+								}
+								num9++;
+								num11--;
+								num10 = num11;
+								flag = (0 < num10);
+							}
+							while (flag);
+						}
+						num5 += dataWidth;
+						num3--;
+						num10 = num3;
+						flag = (0 < num10);
+						if (!(flag))
+						{
+							break;
+						}
+					}
+				}
+				minValueIdx = num;
+				maxValueIdx = num2;
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	internal unsafe static int FindMinMaxIndices(ushort* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref int minValueIdx, ref int maxValueIdx)
+	{
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				int num = 0;
+				int num2 = 0;
+				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
+				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				int num5 = left + top * dataWidth;
+				ushort num6 = data[num5];
+				ushort num7 = num6;
+				ushort num8 = num6;
+				bool flag = 0 < num3;
+				if (flag)
+				{
+					while (true)
+					{
+						int num9 = num5;
+						int num10;
+						flag = (0 < num4);
+						if (flag)
+						{
+							int num11 = num4;
+							do
+							{
+								ushort num12 = data[num9];
+								flag = (num12 < num7);
+								if (flag)
+								{
+									num7 = num12;
+									num = num9;
+								}
+								flag = (num12 > num8);
+								if (flag)
+								{
+									num8 = num12;
+									num2 = num9;
+								}
+								num9++;
+								num11--;
+								num10 = num11;
+								flag = (0 < num10);
+							}
+							while (flag);
+						}
+						num5 += dataWidth;
+						num3--;
+						num10 = num3;
+						flag = (0 < num10);
+						if (!(flag))
+						{
+							break;
+						}
+					}
+				}
+				minValueIdx = num;
+				maxValueIdx = num2;
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Adjusts [containedMin, containedMax] so it spans at least minRangeInterval and lies within
+	/// [containingMin, containingMax]. The bounds may arrive swapped. It fails with 87 when the
+	/// interval is not positive, the container is empty or inverted, or the container is narrower
+	/// than the interval by more than rangeEpsilon. Example: container 0..100, interval 10, input
+	/// 95..97 gives 90..100.
+	/// </summary>
+	internal static int FitRangeWithin(float minRangeInterval, float rangeEpsilon, float containingMin, float containingMax, ref float containedMin, ref float containedMax)
+	{
+		int result;
+		if (minRangeInterval <= 0f)
+		{
+			result = 87;
+		}
+		else
+		{
+			bool flag = containingMin >= containingMax;
+			if (flag)
+			{
+				result = 87;
+			}
+			else if ((double)containingMax - (double)containingMin < (double)minRangeInterval - (double)rangeEpsilon)
+			{
+				result = 87;
+			}
+			else
+			{
+				float num = Math.Min(containedMin, containedMax);
+				float num2 = Math.Max(containedMin, containedMax);
+				// Widens upward first, then shifts the range down into the container, so a range
+				// pushed past the top keeps its width by moving its lower bound.
+				flag = ((double)num2 - (double)num < (double)minRangeInterval);
+				if (flag)
+				{
+					num2 = (float)((double)num + (double)minRangeInterval);
+				}
+				flag = (num < containingMin);
+				if (flag)
+				{
+					num = containingMin;
+				}
+				double num3 = (double)containingMax - (double)minRangeInterval;
+				flag = (num > num3);
+				if (flag)
+				{
+					num = Math.Max(containingMin, (float)num3);
+				}
+				double num4 = (double)minRangeInterval + (double)containingMin;
+				flag = (num2 < num4);
+				if (flag)
+				{
+					num2 = Math.Min(containingMax, (float)num4);
+				}
+				flag = (num2 > containingMax);
+				if (flag)
+				{
+					num2 = containingMax;
+				}
+				containedMin = num;
+				containedMax = num2;
+				result = 0;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Feeds every cell of the rectangle to an accumulator and returns its mean and standard
+	/// deviation. Both outputs are zeroed first, so they read 0 when 87 is returned.
+	/// </summary>
+	internal unsafe static int GetAreaAverageAndStdDev(float* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref double areaAvg, ref double areaStdDev)
+	{
+		areaStdDev = 0.0;
+		areaAvg = 0.0;
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				StdDev stdDev = StdDev.GetEmpty();
+				int num = Math.Min(dataHeight, areaOfInterest.Height);
+				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				bool flag = 0 < num;
+				if (flag)
+				{
+					float* ptr = data + (top * dataWidth + left);
+					int num4 = num;
+					do
+					{
+						flag = (0 < num2);
+						if (flag)
+						{
+							float* ptr2 = ptr;
+							int num5 = num2;
+							do
+							{
+								stdDev.AppendValue(*ptr2);
+								ptr2++;
+								num5--;
+							}
+							while (0 < num5);
+						}
+						ptr += dataWidth;
+						num4--;
+						flag = (0 < num4);
+					}
+					while (flag);
+				}
+				areaAvg = stdDev.GetAvg();
+				areaStdDev = stdDev.GetStdDeviation();
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	internal unsafe static int GetAreaAverageAndStdDev(double* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref double areaAvg, ref double areaStdDev)
+	{
+		areaStdDev = 0.0;
+		areaAvg = 0.0;
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				StdDev stdDev = StdDev.GetEmpty();
+				int num = Math.Min(dataHeight, areaOfInterest.Height);
+				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				bool flag = 0 < num;
+				if (flag)
+				{
+					double* ptr = data + (top * dataWidth + left);
+					int num4 = num;
+					do
+					{
+						flag = (0 < num2);
+						if (flag)
+						{
+							double* ptr2 = ptr;
+							int num5 = num2;
+							do
+							{
+								stdDev.AppendValue(*ptr2);
+								ptr2++;
+								num5--;
+							}
+							while (0 < num5);
+						}
+						ptr += dataWidth;
+						num4--;
+						flag = (0 < num4);
+					}
+					while (flag);
+				}
+				areaAvg = stdDev.GetAvg();
+				areaStdDev = stdDev.GetStdDeviation();
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	internal unsafe static int FindMinMaxIndices(int* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref int minValueIdx, ref int maxValueIdx)
+	{
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				int num = 0;
+				int num2 = 0;
+				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
+				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				int num5 = left + top * dataWidth;
+				int num6 = data[num5];
+				int num7 = num6;
+				int num8 = num6;
+				bool flag = 0 < num3;
+				if (flag)
+				{
+					while (true)
+					{
+						int num9 = num5;
+						int num10;
+						flag = (0 < num4);
+						if (flag)
+						{
+							int num11 = num4;
+							do
+							{
+								int num12 = data[num9];
+								flag = (num12 < num7);
+								if (flag)
+								{
+									num7 = num12;
+									num = num9;
+								}
+								flag = (num12 > num8);
+								if (flag)
+								{
+									num8 = num12;
+									num2 = num9;
+								}
+								num9++;
+								num11--;
+								num10 = num11;
+								flag = (0 < num10);
+							}
+							while (flag);
+						}
+						num5 += dataWidth;
+						num3--;
+						num10 = num3;
+						flag = (0 < num10);
+						if (!(flag))
+						{
+							break;
+						}
+					}
+				}
+				minValueIdx = num;
+				maxValueIdx = num2;
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Column-order variant for float data. Columns are walked left to right and each column bottom
+	/// to top, with &lt;= and &gt;= comparisons, so on ties the last visited cell wins: the
+	/// top-most cell of the right-most matching column. The seed is the bottom-left cell, taken
+	/// from Bottom - 1.
+	/// </summary>
+	internal unsafe static int FindMinMaxIndicesByColumn(float* data, int dataWidth, int dataHeight, Rectangle areaOfInterest, ref int minValueIdx, ref int maxValueIdx)
+	{
+		int result;
+		if (data != null && dataWidth > 0 && dataHeight > 0)
+		{
+			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
+			{
+				int num = Math.Min(dataHeight, areaOfInterest.Height);
+				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int left = areaOfInterest.Left;
+				int top = areaOfInterest.Top;
+				int num3 = (areaOfInterest.Bottom - 1) * dataWidth + left;
+				int num4 = num3;
+				float num5 = data[num3];
+				float num6 = num5;
+				float num7 = num5;
+				for (int i = 0; i < num2; i++)
+				{
+					int num8 = num - 1;
+					if (num8 >= 0)
+					{
+						int num9 = -dataWidth;
+						int num10 = left + ((num8 + top) * dataWidth + i);
+						int num11 = num10;
+						float* ptr = data + num10;
+						do
+						{
+							float num13 = *ptr;
+							bool flag = num13 <= num6;
+							if (flag)
+							{
+								num6 = num13;
+								num3 = num11;
+							}
+							flag = (num13 >= num7);
+							if (flag)
+							{
+								num7 = num13;
+								num4 = num11;
+							}
+							num8--;
+							num11 = num9 + num11;
+							ptr -= dataWidth;
+						}
+						while (num8 >= 0);
+					}
+				}
+				minValueIdx = num3;
+				maxValueIdx = num4;
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			result = 87;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Standard binary search over ascending data. If the value is absent, it returns the bitwise
+	/// complement of the insertion point, which is negative. With 0 or fewer elements it returns
+	/// -1.
+	/// </summary>
+	internal unsafe static int BinarySearch(short* data, int cntElements, short searchValue)
+	{
+		int low = 0;
+		int high = cntElements - 1;
+		while (low <= high)
+		{
+			// The midpoint is computed from the difference so that low + high cannot overflow.
+			int mid = (high - low >> 1) + low;
+			short value = data[mid];
+			if (value < searchValue)
+			{
+				low = mid + 1;
+			}
+			else if (value > searchValue)
+			{
+				high = mid - 1;
+			}
+			else
+			{
+				return mid;
+			}
+		}
+		return ~low;
+	}
+
+	/// <summary>
+	/// Resolves the path and its drive type. Drive types 0 and 1 are rejected with error 2. On
+	/// success, ownership of the string leaves the handle through release, so the Dispose call in
+	/// finally does not free it.
+	/// </summary>
+	internal static string GetCheckedFilePath(string fileName, ref int driveType, ref int err)
+	{
+		err = 0;
+		driveType = 0;
+		bool flag = string.IsNullOrEmpty(fileName);
+		string result;
+		if (flag)
+		{
+			err = 87;
+			result = null;
+		}
+		else
+		{
+			StringHandle pathHandle = new StringHandle(Module1.lt(fileName, ref err));
+			try
+			{
+				flag = pathHandle.@get() == null;
+				if (flag)
+				{
+					result = null;
+				}
+				else
+				{
+					bool flag2 = !Module1.lu(pathHandle.@get(), ref driveType, ref err);
+					if (flag2)
+					{
+						driveType = 0;
+						result = null;
+					}
+					else
+					{
+						int num = driveType;
+						if (num != 1 && num != 0)
+						{
+							result = pathHandle.release();
+						}
+						else
+						{
+							driveType = 0;
+							err = 2;
+							result = null;
+						}
+					}
+				}
+			}
+			finally
+			{
+				((IDisposable)pathHandle).Dispose();
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Bitwise integer square root that returns floor(sqrt(value)) and builds the result one bit at
+	/// a time from bit 31 down to bit 0. For example, value 10 gives 3. Inputs below 1 return 0.
+	/// </summary>
+	internal static long IntegerSquareRoot(long value)
+	{
+		uint num = 31U;
+		uint num2 = 2147483648U;
+		uint num3 = 0U;
+		long result;
+		if (value < 1L)
+		{
+			result = 0L;
+		}
+		else
+		{
+			ulong num4 = (ulong)value;
+			uint num5;
+			do
+			{
+				// Tests whether setting the current bit keeps the square within the remaining
+				// value: (2*root + bit) * bit equals (root + bit)^2 - root^2, expressed as a shift
+				// by the bit position.
+				ulong num6 = (ulong)(num3 * 2U + num2) << (int)num;
+				bool flag = num4 >= num6;
+				if (flag)
+				{
+					num3 = num2 + num3;
+					num4 -= num6;
+				}
+				num2 >>= 1;
+				num5 = num;
+				num -= 1U;
+			}
+			while (num5 != 0U);
+			result = (long)((ulong)num3);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Fixed-point approximation of radiance from temperature using two quadratic pieces joined at
+	/// T = 566426. The offset 279706 is subtracted first so both pieces are expressed around the
+	/// same base point; RadianceToTemperature adds it back.
+	/// </summary>
+	internal static long TemperatureToRadiance(long T)
+	{
+		long num = T - 279706L;
+		bool flag = T > 566426L;
+		long result;
+		if (flag)
+		{
+			result = num * num / 385573L + (num * 11973L >> 11) - 656379L;
+		}
+		else
+		{
+			result = num * num / 106363L + (num * 1538L >> 10) + 76005L;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Inverse of TemperatureToRadiance. Each branch inverts its matching quadratic with an integer
+	/// square root, and the threshold on H separates the two pieces. The result is in the same
+	/// fixed-point scale as the T argument of TemperatureToRadiance.
+	/// </summary>
+	internal static long RadianceToTemperature(long H)
+	{
+		bool flag = H > 1233052L;
+		long num;
+		if (flag)
+		{
+			// The value is scaled by 1024 before the root so the root keeps 5 extra fractional
+			// bits, which the later shifts remove.
+			num = ((Module1.IntegerSquareRoot((H + 3950909L) * 1024L) * 211L >> 11) - 5986L) * 192786L >> 10;
+		}
+		else
+		{
+			num = ((Module1.IntegerSquareRoot((H - 16031L) * 1024L) * 201L >> 10) - 1538L) * 53182L >> 10;
+		}
+		return num + 279706L;
+	}
+
+	/// <summary>
+	/// Removes the emissivity effect from a measured temperature. Inputs are converted to a 1/1024
+	/// fixed point: t and emissivity are in hundredths, bg_temp is in thousandths. The object
+	/// radiance is then (measured - (1 - e) * background) / e, and the result is returned in
+	/// hundredths again. For example, emissivity 95 becomes 95*1024/100 = 972.
+	/// </summary>
+	internal static int CompensateEmissivity(int t, int emissivity, int bg_temp)
+	{
+		// The shift happens in 32-bit int before the widening to long, so t above about 2^21
+		// overflows. The 127400 guard below runs only after this line.
+		long num = (long)(t << 10) / 100L;
+		long num2 = (long)(emissivity << 10) / 100L;
+		long num3 = (long)(bg_temp << 10) / 1000L;
+		// Inputs above 127400 skip the conversion and return the fixed value 227500.
+		bool flag = t > 127400;
+		int result;
+		if (flag)
+		{
+			result = 227500;
+		}
+		else
+		{
+			// Emissivity is clamped to at least 1/1024 so the divisions below never divide by
+			// zero.
+			flag = (num2 < 1L);
+			if (flag)
+			{
+				num2 = 1L;
+			}
+			result = (int)(Module1.RadianceToTemperature((Module1.TemperatureToRadiance(num) << 10) / num2 - Module1.TemperatureToRadiance(num3) * (1024L - num2) / num2) * 100L >> 10);
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Reverse of CompensateEmissivity: it mixes object and background radiance as e * object + (1
+	/// - e) * background, in 1/1024 fixed point, and converts the result back to a temperature in
+	/// hundredths.
+	/// </summary>
+	internal static int ApplyEmissivity(int t, int emissivity, int bg_temp)
+	{
+		long num = (long)(emissivity << 10) / 100L;
+		bool flag = t > 127400;
+		int result;
+		if (flag)
+		{
+			result = 227500;
+		}
+		else
+		{
+			long num2 = Module1.TemperatureToRadiance((long)(t << 10) / 100L);
+			result = (int)(Module1.RadianceToTemperature(Module1.TemperatureToRadiance((long)(bg_temp << 10) / 1000L) * (1024L - num) + num2 * num >> 10) * 100L >> 10);
+		}
+		return result;
+	}
+
+	internal static int FindSegmentIndex(SegmentDescriptorList descriptors, IS2DataHost segment)
+	{
+		int err = 0;
+		int length = descriptors.GetLength();
+		int result = -1;
+		for (int i = 0; i < length; i++)
+		{
+			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
+			bool flag = (object)descriptor.GetSegmentObj() == (object)segment;
+			if (flag)
+			{
+				result = i;
+				break;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Returns the first recognised segment whose identity priority equals the requested one. If
+	/// the loop runs out or a descriptor read fails first, the result is null.
+	/// </summary>
+	internal static DataSegment FindIdentitySegment(SegmentDescriptorList descriptors, int priority)
+	{
+		int err = 0;
+		int length = descriptors.GetLength();
+		DataSegment obj = null;
+		int i;
+		for (i = 0; i < length; i++)
+		{
+			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
+			bool flag = err != 0;
+			if (flag)
+			{
+				break;
+			}
+			bool flag2 = descriptor.HasFileInfo() && !descriptor.IsUnrecognized();
+			if (flag2)
+			{
+				obj = descriptor.GetSegmentObj();
+				int identityPriority = obj.GetIdentityPriority();
+				bool flag3 = identityPriority >= 0 && identityPriority == priority;
+				if (flag3)
+				{
+					break;
+				}
+			}
+		}
+		DataSegment result;
+		if (i < length)
+		{
+			result = obj;
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Feeds identity segments into one generator in priority order 0 to 3. It returns Guid.Empty
+	/// on error or when no segment matched.
+	/// </summary>
+	internal static Guid ComputeIdentityGuid(SegmentDescriptorList descriptors, ref int err)
+	{
+		err = 0;
+		int priority = 0;
+		descriptors.GetLength();
+		bool found = false;
+		Guid uuid = default(Guid);
+		UUIDGenerator generator = new UUIDGenerator();
+		try
+		{
+			do
+			{
+				DataSegment dataSegment = Module1.FindIdentitySegment(descriptors, priority);
+				if (dataSegment != null)
+				{
+					found = true;
+					err = dataSegment.FeedIdentityData(generator);
+					if (err != 0)
+					{
+						break;
+					}
+				}
+				priority++;
+			}
+			while (priority <= 3);
+			if (err != 0)
+			{
+				return Guid.Empty;
+			}
+			if (!found)
+			{
+				return Guid.Empty;
+			}
+			err = generator.StopGenerationGetUUID(ref uuid);
+			return uuid;
+		}
+		finally
+		{
+			((IDisposable)generator).Dispose();
+		}
+	}
+
+	internal static int RestoreSavedFilePositions(SegmentDescriptorList descriptors)
+	{
+		int err = 0;
+		int length = descriptors.GetLength();
+		for (int i = 0; i < length; i++)
+		{
+			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
+			bool flag = err != 0;
+			if (flag)
+			{
+				break;
+			}
+			descriptor.MakeSavedFilePosAsCurrent();
+		}
+		return err;
+	}
+
+	/// <summary>
+	/// Reads a NUL-terminated UTF-16 string from at most bufferLengthBytes / 2 code units. It
+	/// returns error 13 when no terminator lies inside the buffer, 87 for a null or too-small
+	/// buffer, and 8 when out of memory. The bytes of each unit are swapped when lsbFirst is false.
+	/// </summary>
+	internal unsafe static string ReadUnicodeString(void* buffer, int bufferLengthBytes, [MarshalAs(UnmanagedType.U1)] bool lsbFirst, ref int errorCode, ref int strLength)
+	{
+		StringBuilder stringBuilder = null;
+		strLength = -1;
+		bool flag = buffer != null && bufferLengthBytes >= 2;
+		string result;
+		if (flag)
+		{
+			int num = bufferLengthBytes >> 1;
+			int i = 0;
+			char* ptr = (char*)buffer;
+			while (i < num)
+			{
+				bool flag2 = ptr[i] == '\0';
+				if (flag2)
+				{
+					break;
+				}
+				i++;
+			}
+			bool flag3 = i < num;
+			if (flag3)
+			{
+				string text = null;
+				bool flag4 = i == 0;
+				if (flag4)
+				{
+					strLength = 0;
+					errorCode = 0;
+					result = string.Empty;
+				}
+				else
+				{
+					try
+					{
+						if (lsbFirst)
+						{
+							IntPtr s = new IntPtr(buffer);
+							text = Marshal.PtrToStringUni(s, i);
+						}
+						else
+						{
+							stringBuilder = new StringBuilder(i);
+							for (int j = 0; j < i; j++)
+							{
+								char c = ptr[j];
+								stringBuilder.Append((char)(((int)c & 255) << 8 | (int)(c >> 8)));
+							}
+							text = stringBuilder.ToString();
+						}
+					}
+					catch (OutOfMemoryException)
+					{
+						errorCode = 8;
+						result = null;
+						return result;
+					}
+					strLength = text.Length;
+					errorCode = 0;
+					result = text;
+				}
+			}
+			else
+			{
+				errorCode = 13;
+				result = null;
+			}
+		}
+		else
+		{
+			errorCode = 87;
+			result = null;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// The scan limit is half the byte count, as in the UTF-16 reader, so only the first half of
+	/// the buffer is searched for the terminating zero byte.
+	/// </summary>
+	internal unsafe static string ReadAnsiString(void* buffer, int bufferLengthBytes, ref int errorCode, ref int strLength)
+	{
+		strLength = -1;
+		bool flag = buffer != null && bufferLengthBytes >= 2;
+		string result;
+		if (flag)
+		{
+			int num = bufferLengthBytes >> 1;
+			int i = 0;
+			byte* bytes = (byte*)buffer;
+			while (i < num)
+			{
+				bool flag2 = bytes[i] == 0;
+				if (flag2)
+				{
+					break;
+				}
+				i++;
+			}
+			bool flag3 = i < num;
+			if (flag3)
+			{
+				string text = null;
+				bool flag4 = i == 0;
+				if (flag4)
+				{
+					strLength = 0;
+					errorCode = 0;
+					result = string.Empty;
+				}
+				else
+				{
+					try
+					{
+						IntPtr s = new IntPtr(buffer);
+						text = Marshal.PtrToStringAnsi(s, i);
+					}
+					catch (OutOfMemoryException)
+					{
+						errorCode = 8;
+						result = null;
+						return result;
+					}
+					strLength = text.Length;
+					errorCode = 0;
+					result = text;
+				}
+			}
+			else
+			{
+				errorCode = 13;
+				result = null;
+			}
+		}
+		else
+		{
+			errorCode = 87;
+			result = null;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Reads a UTF-16 string preceded by a 1-, 2- or 4-byte character count. The count must fit in
+	/// the bytes after the prefix. Counts with either of the top two bits set are rejected as well,
+	/// which also catches negative 4-byte counts and keeps i * 2 from overflowing.
+	/// </summary>
+	internal unsafe static string ReadLengthPrefixedString(void* buffer, int bufferLengthBytes, byte strLengthBytes, [MarshalAs(UnmanagedType.U1)] bool lsbFirst, ref int errorCode, ref int strLength)
+	{
+		int num = 0;
+		int i = 0;
+		strLength = -1;
+		string result = null;
+		if (buffer == null)
+		{
+			errorCode = 87;
+			return null;
+		}
+		if (strLengthBytes != 1 && strLengthBytes != 2 && strLengthBytes != 4)
+		{
+			errorCode = 87;
+			return null;
+		}
+		bool flag = bufferLengthBytes <= 0 || bufferLengthBytes < (int)strLengthBytes;
+		if (flag)
+		{
+			errorCode = 87;
+			return null;
+		}
+		switch (strLengthBytes)
+		{
+		case 1:
+			i = *(byte*)buffer;
+			num = 1;
+			break;
+		case 2:
+			if (lsbFirst)
+			{
+				i = DataSerializer.littleEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
+			}
+			else
+			{
+				i = DataSerializer.bigEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
+			}
+			num = 2;
+			break;
+		case 4:
+			if (lsbFirst)
+			{
+				i = DataSerializer.littleEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
+			}
+			else
+			{
+				i = DataSerializer.bigEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
+			}
+			num = 4;
+			break;
+		}
+		bool flag2 = (i & -1073741824) != 0 || i > bufferLengthBytes - (int)strLengthBytes >> 1;
+		if (flag2)
+		{
+			errorCode = 13;
+			return null;
+		}
+		bool flag3 = i * 2 + (int)strLengthBytes > bufferLengthBytes;
+		if (flag3)
+		{
+			errorCode = 13;
+			return null;
+		}
+		byte* ptr = (byte*)buffer + num;
+		if (i == 0)
+		{
+			strLength = 0;
+			errorCode = 0;
+			return string.Empty;
+		}
+		try
+		{
+			if (lsbFirst)
+			{
+				result = new string((char*)ptr, 0, i);
+			}
+			else
+			{
+				StringBuilder stringBuilder = new StringBuilder(i);
+				char* ptr2 = (char*)ptr;
+				for (int j = 0; j < i; j++)
+				{
+					char c = ptr2[j];
+					stringBuilder.Append((char)(((int)c & 255) << 8 | (int)(c >> 8)));
+				}
+				result = stringBuilder.ToString();
+			}
+		}
+		catch (OutOfMemoryException)
+		{
+			errorCode = 8;
+			return null;
+		}
+		strLength = i;
+		errorCode = 0;
+		return result;
+	}
+
+	/// <summary>
+	/// Unpacks a timestamp with the year in bits 48 and up, the month in bits 40 to 47, the day in
+	/// bits 32 to 39, and milliseconds of the day in the low 32 bits. Two-digit years gain 2000,
+	/// and years before 1990 fail. A bad month or day becomes 1, and milliseconds of a day or more
+	/// become 0, rather than failing.
+	/// </summary>
+	internal static bool DecodeTimeStamp(long timeStamp, ref ushort year, ref byte mon, ref byte day, ref uint ms)
+	{
+		bool result;
+		if (timeStamp < 0L)
+		{
+			result = false;
+		}
+		else
+		{
+			ushort num = (ushort)(timeStamp >> 48);
+			uint num2 = (uint)timeStamp;
+			byte b = (byte)(timeStamp >> 32);
+			byte b2 = (byte)(timeStamp >> 40);
+			bool flag = num < 100;
+			if (flag)
+			{
+				num += 2000;
+			}
+			flag = (num < 1990);
+			if (flag)
+			{
+				result = false;
+			}
+			else
+			{
+				flag = (b < 1 || b > 31);
+				if (flag)
+				{
+					b = 1;
+				}
+				flag = (b2 < 1 || b2 > 12);
+				if (flag)
+				{
+					b2 = 1;
+				}
+				uint num3;
+				if (num2 < 86400000U)
+				{
+					num3 = num2;
+				}
+				else
+				{
+					num3 = 0U;
+				}
+				num2 = num3;
+				year = num;
+				mon = b2;
+				day = b;
+				ms = num2;
+				result = true;
+			}
+		}
+		return result;
+	}
+
+	internal static long TimeStampToTicks(long timeStamp)
+	{
+		ushort num = 0;
+		byte b = 0;
+		byte b2 = 0;
+		uint num2 = 0U;
+		bool flag = !Module1.DecodeTimeStamp(timeStamp, ref num, ref b2, ref b, ref num2);
+		long result;
+		if (flag)
+		{
+			result = -1L;
+		}
+		else
+		{
+			result = Module1.DateToTicks(num, b2, b, num2);
+		}
+		return result;
+	}
+
+	internal static bool IsValidTimeStamp(long timeStamp)
+	{
+		bool result;
+		if (Module1.TimeStampToTicks(timeStamp) < 0L)
+		{
+			result = false;
+		}
+		else
+		{
+			result = true;
+		}
+		return result;
+	}
+
+	internal static long DateToTicks(ushort year, byte mon, byte day, uint ms)
+	{
+		// Byte wraparound range check: mon - 1 exceeds 11 when mon is 0 or above 12. The same
+		// trick is applied to the day below.
+		bool flag = (byte)(mon + byte.MaxValue) > 11;
+		long result;
+		if (flag)
+		{
+			result = -1L;
+		}
+		else
+		{
+			flag = ((byte)(day + byte.MaxValue) > 30);
+			if (flag)
+			{
+				result = -1L;
+			}
+			else
+			{
+				flag = (ms >= 86400000U);
+				if (flag)
+				{
+					result = -1L;
+				}
+				else
+				{
+					int num = (int)(ms / 3600000U);
+					uint num2 = (uint)(num * 3600000);
+					int num3 = (int)((ms - num2) / 60000U);
+					int num4 = (int)((uint)((int)ms - num3 * 60000 - (int)num2) / 1000U);
+					int num5 = (int)ms - ((num * 60 + num3) * 60 + num4) * 1000;
+					long ticks = -1L;
+					try
+					{
+						// Days that do not exist in the month, such as 31 April, make the
+						// constructor throw; that is reported as -1.
+						DateTime dateTime = new DateTime((int)year, (int)mon, (int)day, num, num3, num4, num5);
+						ticks = dateTime.Ticks;
+					}
+					catch (Exception)
+					{
+						ticks = -1L;
+					}
+					result = ticks;
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Rebuilds each row from horizontal deltas: every output value is the input delta plus the
+	/// previous output value in the same row, and the running value restarts at 0 for each row. The
+	/// inner loop always handles 8 values per pass and stops only when the counter reaches exactly
+	/// 0, so width must be a nonzero multiple of 8; any other width wraps the unsigned counter and
+	/// keeps running past the row.
+	/// </summary>
+	internal unsafe static void IntegrateRowDeltas(uint width, uint height, ushort* inputBuffer, ushort* frameBuffer)
+	{
+		bool flag = height != 0U;
+		if (flag)
+		{
+			do
+			{
+				height -= 1U;
+				ushort num = 0;
+				uint remaining = width;
+				bool flag2 = width != 0U;
+				if (flag2)
+				{
+					do
+					{
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num);
+						inputBuffer++;
+						ushort num2 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num2);
+						inputBuffer++;
+						ushort num3 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num3);
+						inputBuffer++;
+						ushort num4 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num4);
+						inputBuffer++;
+						ushort num5 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num5);
+						inputBuffer++;
+						ushort num6 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num6);
+						inputBuffer++;
+						ushort num7 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num7);
+						inputBuffer++;
+						ushort num8 = *frameBuffer;
+						frameBuffer++;
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num8);
+						inputBuffer++;
+						// Carries the last value of this group of 8 into the next group so the row
+						// keeps accumulating across groups.
+						num = *frameBuffer;
+						frameBuffer++;
+						remaining -= 8U;
+					}
+					while (remaining != 0U);
+				}
+			}
+			while (height != 0U);
+		}
+	}
+
+	/// <summary>
+	/// Rebuilds a frame from per-pixel deltas against the prior frame: each output equals the input
+	/// delta plus the prior pixel, truncated to 16 bits. The loop handles 8 pixels per pass and
+	/// ends only when the count reaches exactly 0, so width * height must be a nonzero multiple of
+	/// 8.
+	/// </summary>
+	internal unsafe static void AddFrameDeltas(uint width, uint height, ushort* inputBuffer, ushort* priorFrameBuffer, ushort* frameBuffer)
+	{
+		// The product is unsigned 32-bit, so a width * height beyond uint range wraps before the
+		// loop starts.
+		uint num = width * height;
+		bool flag = num != 0U;
+		if (flag)
+		{
+			do
+			{
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				*frameBuffer = (ushort)((int)(*inputBuffer) + (int)(*priorFrameBuffer));
+				frameBuffer++;
+				priorFrameBuffer++;
+				inputBuffer++;
+				num -= 8U;
+			}
+			while (num != 0U);
+		}
+	}
+
+	internal static float floorf(float value)
+	{
+		return (float)Math.Floor((double)value);
+	}
+
+	internal static string CheckStringLength(string str, ref int strLen, ref int err)
+	{
+		strLen = -1;
+		bool flag = str == null;
+		string result;
+		if (flag)
+		{
+			err = 87;
+			result = null;
+		}
+		else
+		{
+			int num = str.Length;
+			strLen = num;
+			bool flag2 = (num & -1073741824) != 0;
+			if (flag2)
+			{
+				err = 13;
+				result = null;
+			}
+			else
+			{
+				err = 0;
+				result = str;
+			}
+		}
+		return result;
+	}
+
+	internal unsafe static string StringFromChars(char* chars, int strLen, ref int err)
+	{
+		bool flag = chars == null;
+		string result;
+		if (flag)
+		{
+			err = 87;
+			result = null;
+		}
+		else
+		{
+			// Only positive lengths with a top bit set are rejected; a negative length means the
+			// string is read up to a NUL.
+			bool flag2 = strLen > 0 && (strLen & -1073741824) != 0;
+			if (flag2)
+			{
+				err = 87;
+				result = null;
+			}
+			else
+			{
+				err = 0;
+				string text = null;
+				try
+				{
+					bool flag3 = strLen < 0;
+					if (flag3)
+					{
+						text = new string(chars);
+					}
+					else
+					{
+						bool flag4 = strLen == 0;
+						if (flag4)
+						{
+							text = string.Empty;
+						}
+						else
+						{
+							text = new string(chars, 0, strLen);
+						}
+					}
+				}
+				catch (OutOfMemoryException)
+				{
+				}
+				bool flag5 = text == null;
+				if (flag5)
+				{
+					err = 8;
+				}
+				result = text;
+			}
+		}
+		return result;
+	}
+
+	internal static string ConcatStrings(string str1, string str2, ref int err)
+	{
+		err = 87;
+		bool flag = str1 != null && str2 != null;
+		string result;
+		if (flag)
+		{
+			string text = null;
+			int length = str1.Length;
+			// The combined length is checked against the same 2^30 limit before the concatenation.
+			bool flag2 = (str2.Length + length & -1073741824) != 0;
+			if (flag2)
+			{
+				err = 87;
+				result = null;
+			}
+			else
+			{
+				try
+				{
+					text = str1 + str2;
+				}
+				catch (OutOfMemoryException)
+				{
+				}
+				int num;
+				if (text != null)
+				{
+					num = 0;
+				}
+				else
+				{
+					num = 8;
+				}
+				err = num;
+				result = text;
+			}
+		}
+		else
+		{
+			result = null;
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Converts a buffer in place between Celsius, Kelvin and Fahrenheit. The same unit on both
+	/// sides only validates the arguments. Subtracting -273.15 adds the offset for C to K, while
+	/// incrementing by -273.15 subtracts it for K to C. Units that are not listed return 87.
+	/// </summary>
+	internal unsafe static int ConvertTemperatures(float* temps, int numTemps, TemperatureUnit fromTempUnits, TemperatureUnit toTempUnits, [MarshalAs(UnmanagedType.U1)] bool normalize)
+	{
+		int result;
+		if (fromTempUnits == toTempUnits)
+		{
+			bool flag = temps != null && numTemps > 0;
+			if (flag)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			bool flag2 = fromTempUnits == TemperatureUnit.TemperatureUnit_Celsius;
+			if (flag2)
+			{
+				switch (toTempUnits)
+				{
+				case TemperatureUnit.TemperatureUnit_Kelvin:
+				{
+					bool flag3 = temps != null && numTemps > 0;
+					if (flag3)
+					{
+						int num = 0;
+						SIMDHelpers.PackedFloats_SubtractValue(temps, numTemps, -273.15f);
+						bool flag4 = normalize;
+						if (flag4)
+						{
+							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Kelvin);
+						}
+						result = num;
+					}
+					else
+					{
+						result = 87;
+					}
+					break;
+				}
+				case TemperatureUnit.TemperatureUnit_Fahrenheit:
+					result = TempHelpers.ConvertTemperaturesFromCToF(temps, numTemps, normalize);
+					break;
+				default:
+					result = 87;
+					break;
+				}
+			}
+			else
+			{
+				flag2 = (fromTempUnits == TemperatureUnit.TemperatureUnit_Kelvin);
+				if (flag2)
+				{
+					switch (toTempUnits)
+					{
+					case TemperatureUnit.TemperatureUnit_Celsius:
+					{
+						bool flag5 = temps != null && numTemps > 0;
+						if (flag5)
+						{
+							int num2 = 0;
+							SIMDHelpers.PackedFloats_IncrementByValue(temps, numTemps, -273.15f);
+							bool flag6 = normalize;
+							if (flag6)
+							{
+								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Celsius);
+							}
+							result = num2;
+						}
+						else
+						{
+							result = 87;
+						}
+						break;
+					}
+					case TemperatureUnit.TemperatureUnit_Fahrenheit:
+						result = TempHelpers.ConvertTemperaturesFromKToF(temps, numTemps, normalize);
+						break;
+					default:
+						result = 87;
+						break;
+					}
+				}
+				else
+				{
+					switch (toTempUnits)
+					{
+					case TemperatureUnit.TemperatureUnit_Kelvin:
+						result = TempHelpers.ConvertTemperaturesFromFToK(temps, numTemps, normalize);
+						break;
+					case TemperatureUnit.TemperatureUnit_Celsius:
+						result = TempHelpers.ConvertTemperaturesFromFToC(temps, numTemps, normalize);
+						break;
+					default:
+						result = 87;
+						break;
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	internal unsafe static int ConvertTemperatures(double* temps, int numTemps, TemperatureUnit fromTempUnits, TemperatureUnit toTempUnits, [MarshalAs(UnmanagedType.U1)] bool normalize)
+	{
+		int result;
+		if (fromTempUnits == toTempUnits)
+		{
+			bool flag = temps != null && numTemps > 0;
+			if (flag)
+			{
+				result = 0;
+			}
+			else
+			{
+				result = 87;
+			}
+		}
+		else
+		{
+			bool flag2 = fromTempUnits == TemperatureUnit.TemperatureUnit_Celsius;
+			if (flag2)
+			{
+				switch (toTempUnits)
+				{
+				case TemperatureUnit.TemperatureUnit_Kelvin:
+				{
+					bool flag3 = temps != null && numTemps > 0;
+					if (flag3)
+					{
+						int num = 0;
+						SIMDHelpers.PackedDoubles_SubtractValue(temps, numTemps, -273.15);
+						bool flag4 = normalize;
+						if (flag4)
+						{
+							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Kelvin);
+						}
+						result = num;
+					}
+					else
+					{
+						result = 87;
+					}
+					break;
+				}
+				case TemperatureUnit.TemperatureUnit_Fahrenheit:
+					result = TempHelpers.ConvertTemperaturesFromCToF(temps, numTemps, normalize);
+					break;
+				default:
+					result = 87;
+					break;
+				}
+			}
+			else
+			{
+				flag2 = (fromTempUnits == TemperatureUnit.TemperatureUnit_Kelvin);
+				if (flag2)
+				{
+					switch (toTempUnits)
+					{
+					case TemperatureUnit.TemperatureUnit_Celsius:
+					{
+						bool flag5 = temps != null && numTemps > 0;
+						if (flag5)
+						{
+							int num2 = 0;
+							SIMDHelpers.PackedDoubles_IncrementByValue(temps, numTemps, -273.15);
+							bool flag6 = normalize;
+							if (flag6)
+							{
+								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Celsius);
+							}
+							result = num2;
+						}
+						else
+						{
+							result = 87;
+						}
+						break;
+					}
+					case TemperatureUnit.TemperatureUnit_Fahrenheit:
+						result = TempHelpers.ConvertTemperaturesFromKToF(temps, numTemps, normalize);
+						break;
+					default:
+						result = 87;
+						break;
+					}
+				}
+				else
+				{
+					switch (toTempUnits)
+					{
+					case TemperatureUnit.TemperatureUnit_Kelvin:
+						result = TempHelpers.ConvertTemperaturesFromFToK(temps, numTemps, normalize);
+						break;
+					case TemperatureUnit.TemperatureUnit_Celsius:
+						result = TempHelpers.ConvertTemperaturesFromFToC(temps, numTemps, normalize);
+						break;
+					default:
+						result = 87;
+						break;
+					}
+				}
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Rebuilds the GUID field by field from its native layout: a 32-bit value, two 16-bit values
+	/// and eight bytes, read in host byte order.
+	/// </summary>
+	[SecuritySafeCritical]
+	internal unsafe static Guid ToGuid(_GUID* guid)
+	{
+		byte* bytes = (byte*)guid;
+		Guid result = new Guid((uint)(*(int*)bytes), *(ushort*)(bytes + 4), *(ushort*)(bytes + 6), bytes[8], bytes[9], bytes[10], bytes[11], bytes[12], bytes[13], bytes[14], bytes[15]);
+		return result;
+	}
+}

@@ -1,0 +1,2801 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Drawing.Imaging;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess1;
+using Selmetra.Thermography.IRData;
+using Selmetra.Thermography.IS2;
+using ClrMarshal;
+
+namespace Selmetra.Thermography.IRImage
+{
+	internal abstract partial class IRMovieObjectBase : IRImageBase_WithProperties
+	{
+		private const int UltraContrastModeOffset = 8;
+
+		private const int IsothermModeOffset = 12;
+
+		private const int IsothermColorOffset = 16;
+
+		private const int TransmissionCorrectionOffset = 20;
+
+		private const int ErrorNoImageInfo = 5023;
+
+		public abstract CompassData CompassInfo { get; }
+
+		public abstract Rectangle GetCenterPointIRSensorLocation();
+
+		protected abstract Size GetStandardTargetImageSize();
+
+		protected abstract Size GetStandardPIPImageSize();
+
+		protected abstract void CheckRadiometryCoefficients_ImageTypeSpecific();
+
+		protected abstract string GetTIDeviceModelName_ImageTypeSpecific();
+
+		protected abstract long GetCaptureDateTimeInWindowsFormat_ImageTypeSpecific();
+
+		protected abstract float GetBackgroundTempC_ImageTypeSpecific();
+
+		protected abstract float SetBackgroundTempC_ImageTypeSpecific(float bgTempC);
+
+		protected abstract Size GetTIDeviceIRModelSensorSize_ImageTypeSpecific();
+
+		protected abstract Size GetTIDeviceVLSensorSize_ImageTypeSpecific();
+
+		protected abstract IRLENS_TYPE GetIRLensType_ImageTypeSpecific();
+
+		protected abstract IIRPaletteData GetPaletteData_ImageTypeSpecific();
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected abstract bool GetPIPMode_ImageTypeSpecific();
+
+		protected abstract void SetPIPMode_ImageTypeSpecific([MarshalAs(UnmanagedType.U1)] bool pipMode);
+
+		protected unsafe void LoadUpgradedFeaturesData_V1()
+		{
+			// The upgraded-features block is loaded only once. Later calls find the handle set and
+			// leave the header untouched.
+			bool flag = this._upgradedFeatures.GetHandle() == null;
+			if (flag)
+			{
+				bool flag2 = false;
+				// flag2 comes back true when the block was created rather than read from the file.
+				// A new block gets its defaults written below.
+				this._upgradedFeatures.reset(IIRDataServices.GetUpgradedFeaturesData(this._loader.GetLoader(), true, 1U, ref flag2));
+				bool flag3 = this._upgradedFeatures.GetHandle() != null;
+				if (flag3)
+				{
+					// The header is addressed by raw byte offsets. The ints at +8, +12 and +16 and
+					// the float at +20 must stay in step with the Get/Set helpers below.
+					byte* ptr = (byte*)this._upgradedFeatures.op_MemberSelection().GetDataHeader();
+					// A newly created block starts with ultra contrast off, isotherm alarm mode
+					// off, colour 0 and a neutral transmission coefficient of 1.
+					bool flag4 = flag2;
+					if (flag4)
+					{
+						*(int*)(ptr + UltraContrastModeOffset) = 0;
+						*(int*)(ptr + IsothermModeOffset) = 0;
+						*(int*)(ptr + IsothermColorOffset) = 0;
+						*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+					}
+					else
+					{
+						// An existing block keeps its values, except that an invalid transmission
+						// coefficient read from the file is replaced by 1 so later temperature
+						// math never sees it.
+						bool flag5 = !TempHelpers.IsValidTransmissionCorrectionCoefficient(*(float*)(ptr + TransmissionCorrectionOffset));
+						if (flag5)
+						{
+							*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+						}
+					}
+				}
+			}
+		}
+
+		protected unsafe static float UpgradedFeatures_GetTransmissionCorrectionCoefficient(IUpgradedFeaturesData upgradedFeaturesData)
+		{
+			return *(float*)((byte*)upgradedFeaturesData.GetDataHeader() + TransmissionCorrectionOffset);
+		}
+
+		protected unsafe static void UpgradedFeatures_SetTransmissionCorrectionCoefficient(IUpgradedFeaturesData upgradedFeaturesData, float transmissionCorrectionCoeff)
+		{
+			byte* ptr = (byte*)upgradedFeaturesData.GetDataHeader();
+			// Invalid coefficients are never stored. They are silently replaced by the neutral
+			// value 1 instead of raising an error.
+			bool flag = TempHelpers.IsValidTransmissionCorrectionCoefficient(transmissionCorrectionCoeff);
+			if (flag)
+			{
+				*(float*)(ptr + TransmissionCorrectionOffset) = transmissionCorrectionCoeff;
+			}
+			else
+			{
+				*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected unsafe static bool UpgradedFeatures_GetUltraContrastModeFlag(IUpgradedFeaturesData upgradedFeaturesData)
+		{
+			// Any nonzero int counts as set. The setter always writes exactly 0 or 1.
+			return *(int*)((byte*)upgradedFeaturesData.GetDataHeader() + UltraContrastModeOffset) != 0;
+		}
+
+		protected unsafe static void UpgradedFeatures_SetUltraContrastModeFlag(IUpgradedFeaturesData upgradedFeaturesData, [MarshalAs(UnmanagedType.U1)] bool ultraContrastPaletteModeFlag)
+		{
+			*(int*)((byte*)upgradedFeaturesData.GetDataHeader() + UltraContrastModeOffset) = (ultraContrastPaletteModeFlag ? 1 : 0);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected unsafe static bool UpgradedFeatures_GetIsothermModeFlagForTemperatureAlarms(IUpgradedFeaturesData upgradedFeaturesData)
+		{
+			return *(int*)((byte*)upgradedFeaturesData.GetDataHeader() + IsothermModeOffset) != 0;
+		}
+
+		protected unsafe static void UpgradedFeatures_SetIsothermModeFlagForTemperatureAlarms(IUpgradedFeaturesData upgradedFeaturesData, [MarshalAs(UnmanagedType.U1)] bool isothermModeFlag)
+		{
+			*(int*)((byte*)upgradedFeaturesData.GetDataHeader() + IsothermModeOffset) = (isothermModeFlag ? 1 : 0);
+		}
+
+		protected unsafe static uint UpgradedFeatures_GetIsothermModeColorForTemperatureAlarms(IUpgradedFeaturesData upgradedFeaturesData)
+		{
+			// Only the low 24 bits are returned, so whatever the file holds in the top byte never
+			// reaches callers. For example, 0xFF102030 reads back as 0x102030.
+			return (uint)(*(int*)((byte*)upgradedFeaturesData.GetDataHeader() + IsothermColorOffset) & 16777215);
+		}
+
+		protected unsafe static void UpgradedFeatures_SetIsothermModeColorForTemperatureAlarms(IUpgradedFeaturesData upgradedFeaturesData, uint colorValue)
+		{
+			*(int*)((byte*)upgradedFeaturesData.GetDataHeader() + IsothermColorOffset) = (int)(colorValue & 16777215U);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool GetShowRadiometricAnnotations()
+		{
+			// False when no image-info block exists, so annotations read as off rather than
+			// failing.
+			return this._iiFlexCam.GetHandle() != null && this._iiFlexCam.op_MemberSelection().GetShowRadiometricAnnotations();
+		}
+
+		public override void SetShowRadiometricAnnotations([MarshalAs(UnmanagedType.U1)] bool showFlag)
+		{
+			bool flag = this._iiFlexCam.GetHandle() != null;
+			if (flag)
+			{
+				this._iiFlexCam.op_MemberSelection().SetShowRadiometricAnnotations(showFlag);
+			}
+		}
+
+		public override IIRRectMarkerSetup GetCenterBox()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? null : this._iiFlexCam.op_MemberSelection().GetCenterBox();
+		}
+
+		public override IIRPointMarkerSetup GetCenterPoint()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? null : this._iiFlexCam.op_MemberSelection().GetCenterPoint();
+		}
+
+		public override IIRPointMarkerSetup GetHotPoint()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? null : this._iiFlexCam.op_MemberSelection().GetHotPoint();
+		}
+
+		public override IIRPointMarkerSetup GetColdPoint()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? null : this._iiFlexCam.op_MemberSelection().GetColdPoint();
+		}
+
+		public override int GetPointMarkersCount()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? 0 : this._iiFlexCam.op_MemberSelection().GetPointMarkersCount();
+		}
+
+		public override IIRMarkerSetup GetPointMarker(int markerIdx, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				// Every marker accessor reports ErrorNoImageInfo, or returns null or 0, when no
+				// image-info block is loaded. It never throws.
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().GetPointMarker(markerIdx, ref err);
+		}
+
+		public override IIRMarkerSetup CreatePointMarker(string markerName, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().CreatePointMarker(markerName, ref err);
+		}
+
+		public override int DeletePointMarker(int markerIdx)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeletePointMarker(markerIdx);
+		}
+
+		public override int GetRectMarkersCount()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? 0 : this._iiFlexCam.op_MemberSelection().GetRectMarkersCount();
+		}
+
+		public override IIRMarkerSetup GetRectMarker(int markerIdx, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().GetRectMarker(markerIdx, ref err);
+		}
+
+		public override IIRMarkerSetup CreateRectMarker(string markerName, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().CreateRectMarker(markerName, ref err);
+		}
+
+		public override int DeleteRectMarker(int markerIdx)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeleteRectMarker(markerIdx);
+		}
+
+		public override int GetLineMarkersCount()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? 0 : this._iiFlexCam.op_MemberSelection().GetLineMarkersCount();
+		}
+
+		public override IIRMarkerSetup GetLineMarker(int markerIdx, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().GetLineMarker(markerIdx, ref err);
+		}
+
+		public override IIRMarkerSetup CreateLineMarker(string markerName, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().CreateLineMarker(markerName, ref err);
+		}
+
+		public override int DeleteLineMarker(int markerIdx)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeleteLineMarker(markerIdx);
+		}
+
+		public override int GetEllipseMarkersCount()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? 0 : this._iiFlexCam.op_MemberSelection().GetEllipseMarkersCount();
+		}
+
+		public override IIRMarkerSetup GetEllipseMarker(int markerIdx, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().GetEllipseMarker(markerIdx, ref err);
+		}
+
+		public override IIRMarkerSetup CreateEllipseMarker(string markerName, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().CreateEllipseMarker(markerName, ref err);
+		}
+
+		public override int DeleteEllipseMarker(int markerIdx)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeleteEllipseMarker(markerIdx);
+		}
+
+		public override int GetPolygonMarkersCount()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? 0 : this._iiFlexCam.op_MemberSelection().GetPolygonMarkersCount();
+		}
+
+		public override IIRMarkerSetup GetPolygonMarker(int markerIdx, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().GetPolygonMarker(markerIdx, ref err);
+		}
+
+		public override IIRMarkerSetup CreatePolygonMarker(string markerName, ref int err)
+		{
+			bool flag = this._iiFlexCam.GetHandle() == null;
+			if (flag)
+			{
+				err = ErrorNoImageInfo;
+				return null;
+			}
+			return this._iiFlexCam.op_MemberSelection().CreatePolygonMarker(markerName, ref err);
+		}
+
+		public override int DeletePolygonMarker(int markerIdx)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeletePolygonMarker(markerIdx);
+		}
+
+		public override int DeleteMarker(IIRMarkerSetup marker)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeleteMarker(marker);
+		}
+
+		public override int DeleteAllMarkers(int markerTypeSelector)
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? ErrorNoImageInfo : this._iiFlexCam.op_MemberSelection().DeleteAllMarkers(markerTypeSelector);
+		}
+
+		protected virtual int GetTIDeviceCalibrationRun_ImageTypeSpecific()
+		{
+			return 0;
+		}
+
+		protected virtual string GetTIDeviceSerialNumber_ImageTypeSpecific()
+		{
+			return null;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool IsBlendingLevelAdjustmentSupported()
+		{
+			int imageTypeCompatibleBlendingLevelValueForFullIR = this.GetImageTypeCompatibleBlendingLevelValueForFullIR();
+			int imageTypeCompatibleBlendingLevelValueForFullVL = this.GetImageTypeCompatibleBlendingLevelValueForFullVL();
+			// Blending is adjustable only for files with embedded video whose full-IR and full-VL
+			// levels differ and are both valid. With the defaults below that means levels 0
+			// through 31.
+			return this.ContainsEmbeddedControlMovie() && imageTypeCompatibleBlendingLevelValueForFullIR != imageTypeCompatibleBlendingLevelValueForFullVL && IBlendingLevelControl.IsValidBlendingLevelValue(imageTypeCompatibleBlendingLevelValueForFullIR) && IBlendingLevelControl.IsValidBlendingLevelValue(imageTypeCompatibleBlendingLevelValueForFullVL);
+		}
+
+		public override int GetImageTypeCompatibleBlendingLevelValueForFullIR()
+		{
+			return 0;
+		}
+
+		public override int GetImageTypeCompatibleBlendingLevelValueForFullVL()
+		{
+			return 31;
+		}
+
+		public override int GetImageTypeCompatibleBlendingLevelValue()
+		{
+			bool flag = !this.IsBlendingLevelAdjustmentSupported();
+			int result;
+			if (flag)
+			{
+				int imageTypeCompatibleBlendingLevelValueForFullIR = this.GetImageTypeCompatibleBlendingLevelValueForFullIR();
+				// When adjustment is not supported, the stored level is forced back to the full-IR
+				// value on read. A plain getter can therefore write to the file.
+				bool flag2 = this.GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific() != imageTypeCompatibleBlendingLevelValueForFullIR;
+				if (flag2)
+				{
+					this.SetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific((byte)imageTypeCompatibleBlendingLevelValueForFullIR);
+				}
+				result = imageTypeCompatibleBlendingLevelValueForFullIR;
+			}
+			else
+			{
+				result = this.GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific();
+			}
+			return result;
+		}
+
+		public override void SetImageTypeCompatibleBlendingLevelValue(int blendingLevel)
+		{
+			bool flag = this.IsBlendingLevelAdjustmentSupported();
+			if (flag)
+			{
+				// Ignored when adjustment is not supported. The value is truncated to a byte
+				// without any range check here.
+				this.SetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific((byte)blendingLevel);
+			}
+		}
+
+		protected abstract int GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific();
+
+		protected abstract void SetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific(byte blendingLevelValue);
+
+		protected virtual Selmetra.Thermography.IRAccess.TemperatureUnit GetDefaultTempUnits_ImageTypeSpecific()
+		{
+			return this._iiFlexCam.op_MemberSelection().GetDisplayTemperatureUnits();
+		}
+
+		protected virtual void SetDefaultTempUnits_ImageTypeSpecific(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			this._iiFlexCam.op_MemberSelection().SetDisplayTemperatureUnits(desiredTempUnits);
+		}
+
+		protected virtual float GetEmissivity_ImageTypeSpecific()
+		{
+			float emissivity = this._iiFlexCam.op_MemberSelection().GetEmissivity();
+			return emissivity;
+		}
+
+		protected virtual float SetEmissivity_ImageTypeSpecific(float emissivity)
+		{
+			this._iiFlexCam.op_MemberSelection().SetEmissivity(emissivity);
+			return this._iiFlexCam.op_MemberSelection().GetEmissivity();
+		}
+
+		protected virtual float GetTransmissionCorrectionCoefficient_ImageTypeSpecific()
+		{
+			return 1f;
+		}
+
+		protected virtual float SetTransmissionCorrectionCoefficient_ImageTypeSpecific(float emissivity)
+		{
+			return this._iiFlexCam.op_MemberSelection().GetEmissivity();
+		}
+
+		protected virtual string GetIRLensDescription_ImageTypeSpecific()
+		{
+			// The trimmed description is cached after the first non-empty read. Empty results are
+			// not cached and are read again next time.
+			bool flag = this._irLensDescription.get() != null;
+			string result;
+			if (flag)
+			{
+				result = this._irLensDescription.get();
+			}
+			else
+			{
+				bool flag2 = this._cameraInfo.GetHandle() == null;
+				if (flag2)
+				{
+					result = string.Empty;
+				}
+				else
+				{
+					string irLensDescription = this._cameraInfo.op_MemberSelection().GetIRLensDescription();
+					bool flag3 = string.IsNullOrEmpty(irLensDescription);
+					if (flag3)
+					{
+						result = string.Empty;
+					}
+					else
+					{
+						// Strips CR, LF and NUL padding that can surround fixed-width strings from
+						// the camera block.
+						this._irLensDescription.reset(irLensDescription.Trim(new char[]
+						{
+							'\r',
+							'\n',
+							'\0'
+						}));
+						result = this._irLensDescription.get();
+					}
+				}
+			}
+			return result;
+		}
+
+		protected virtual string GetIRLensSerialNumber_ImageTypeSpecific()
+		{
+			bool flag = this._irLensSerialNumber.get() != null;
+			string result;
+			if (flag)
+			{
+				result = this._irLensSerialNumber.get();
+			}
+			else
+			{
+				bool flag2 = this._cameraInfo.GetHandle() == null;
+				if (flag2)
+				{
+					result = string.Empty;
+				}
+				else
+				{
+					string irLensModelSerialNumber = this._cameraInfo.op_MemberSelection().GetIRLensModelSerialNumber();
+					bool flag3 = string.IsNullOrEmpty(irLensModelSerialNumber);
+					if (flag3)
+					{
+						result = string.Empty;
+					}
+					else
+					{
+						// The same caching and trimming rules apply to the serial number.
+						this._irLensSerialNumber.reset(irLensModelSerialNumber.Trim(new char[]
+						{
+							'\r',
+							'\n',
+							'\0'
+						}));
+						result = this._irLensSerialNumber.get();
+					}
+				}
+			}
+			return result;
+		}
+
+		protected virtual IRLENS_TYPE GetAddOnIRLensType_ImageTypeSpecific()
+		{
+			return IRLENS_TYPE.IRLENS_TYPE_ADD_ON_CPTREL;
+		}
+
+		protected virtual string GetAddOnIRLensDescription_ImageTypeSpecific()
+		{
+			return string.Empty;
+		}
+
+		protected virtual string GetAddOnIRLensSerialNumber_ImageTypeSpecific()
+		{
+			return string.Empty;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool IsSupportedIRInterpolationMode(InterpolationMode mode)
+		{
+			return mode == InterpolationMode.Default || mode == InterpolationMode.Low || mode == InterpolationMode.High || mode == InterpolationMode.Bilinear || mode == InterpolationMode.Bicubic || mode == InterpolationMode.NearestNeighbor || mode == InterpolationMode.HighQualityBilinear || mode == InterpolationMode.HighQualityBicubic;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool IsSupportedVLInterpolationMode(InterpolationMode mode)
+		{
+			return mode == InterpolationMode.Default || mode == InterpolationMode.Low || mode == InterpolationMode.High || mode == InterpolationMode.Bilinear || mode == InterpolationMode.Bicubic || mode == InterpolationMode.NearestNeighbor || mode == InterpolationMode.HighQualityBilinear || mode == InterpolationMode.HighQualityBicubic;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool IsSupportedPixelFormat(PixelFormat pixelFormat)
+		{
+			return IR_ACCESS_CONSTANT.IsSupportedPixelFormat(pixelFormat);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool IsValidTU([MarshalAs(UnmanagedType.U1)] bool throwIfInvalid, Selmetra.Thermography.IRAccess.TemperatureUnit tu)
+		{
+			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureUnit = tu;
+			if (temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.FAHRENHEIT || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.KELVIN)
+			{
+				return true;
+			}
+			bool flag = throwIfInvalid;
+			if (flag)
+			{
+				throw new ArgumentException("tu");
+			}
+			return false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsValidBgTempC([MarshalAs(UnmanagedType.U1)] bool throwOnError, double bgTempC)
+		{
+			return this.IsValidBgTempC(throwOnError, (float)bgTempC);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsValidBgTempC([MarshalAs(UnmanagedType.U1)] bool throwOnError, float bgTempC)
+		{
+			// Index -1 asks the sensor for the overall display range across all calibration
+			// ranges.
+			float num = this._irSensor.GetHandle().GetMinDisplayTempC(-1);
+			float num2 = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
+			return base.IsValidBgTempC(throwOnError, bgTempC, num, num2);
+		}
+
+		public float GetMinCalibratedTemp(int selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			IRSensor irsensor = this._irSensor.GetHandle();
+			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
+			float num = irsensor.GetMinCalibratedTempC(selectedRange);
+			// The sensor stores Celsius, so conversion is skipped when the resolved data units are
+			// Celsius.
+			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			float result;
+			if (flag)
+			{
+				result = num;
+			}
+			else
+			{
+				float num2 = num;
+				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				result = num2;
+			}
+			return result;
+		}
+
+		public float GetMaxCalibratedTemp(int selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			IRSensor irsensor = this._irSensor.GetHandle();
+			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
+			float num = irsensor.GetMaxCalibratedTempC(selectedRange);
+			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			float result;
+			if (flag)
+			{
+				result = num;
+			}
+			else
+			{
+				float num2 = num;
+				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				result = num2;
+			}
+			return result;
+		}
+
+		public float GetMinCalibratedTempC(int selectedRange)
+		{
+			return this.GetMinCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+		}
+
+		public float GetMaxCalibratedTempC(int selectedRange)
+		{
+			return this.GetMaxCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+		}
+
+		public CAL_RANGE_CLASSIFIER GetCalRangeClassifier(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetCalRangeClassifier(selectedRange);
+		}
+
+		public override float GetCalRangeMinTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetCalRangeMinTempC(selectedRange);
+		}
+
+		public override float GetCalRangeMaxTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetCalRangeMaxTempC(selectedRange);
+		}
+
+		public float GetMinDisplayTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetMinDisplayTempC(selectedRange);
+		}
+
+		public float GetMaxDisplayTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetMaxDisplayTempC(selectedRange);
+		}
+
+		public virtual float GetBackgroundTemp_MinTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetMinDisplayTempC(selectedRange);
+		}
+
+		public virtual float GetBackgroundTemp_MaxTempC(int selectedRange)
+		{
+			return this._irSensor.GetHandle().GetMaxDisplayTempC(selectedRange);
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool ContainsEmbeddedControlImage()
+		{
+			return false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool ContainsEmbeddedControlMovie()
+		{
+			return this._videoSegment.GetHandle() != null;
+		}
+
+		public virtual Bitmap GetThumbnailSourceControlImage()
+		{
+			IThumbnailImageData tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
+			bool flag = null != tideviceSideThumbnailDataSourceControlImage;
+			Bitmap result;
+			if (flag)
+			{
+				result = tideviceSideThumbnailDataSourceControlImage.GetThumbnailImage();
+			}
+			else
+			{
+				result = null;
+			}
+			return result;
+		}
+
+		public virtual void SetThumbnailSourceControlImage(Bitmap value)
+		{
+			// Reuses an existing VL thumbnail if one exists. Otherwise it asks the loader to
+			// create one and writes only if that succeeds.
+			IThumbnailImageData tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
+			bool flag = null != tideviceSideThumbnailDataSourceControlImage;
+			if (flag)
+			{
+				tideviceSideThumbnailDataSourceControlImage.SetThumbnailImage(value);
+			}
+			else
+			{
+				tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), true);
+				bool flag2 = null != tideviceSideThumbnailDataSourceControlImage;
+				if (flag2)
+				{
+					tideviceSideThumbnailDataSourceControlImage.SetThumbnailImage(value);
+				}
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsFusionLevelConstrained()
+		{
+			// True when bit 0 of the open flags is clear, meaning the file was opened without that
+			// option.
+			return (~this._openFlags & 1U) != 0U;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsPIPModeSupported()
+		{
+			return this.ContainsEmbeddedControlMovie() && this.IsPIPModeSupported_CameraSpecific();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsPIPModeRequired()
+		{
+			return this.ContainsEmbeddedControlMovie() && this.IsPIPModeRequired_CameraSpecific();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsFSModeRequired()
+		{
+			return this.ContainsEmbeddedControlMovie() && this.IsFSModeRequired_CameraSpecific();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected virtual bool IsPIPModeSupported_CameraSpecific()
+		{
+			return this.ContainsEmbeddedControlMovie();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected virtual bool IsPIPModeRequired_CameraSpecific()
+		{
+			return false;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected virtual bool IsFSModeRequired_CameraSpecific()
+		{
+			return false;
+		}
+
+		public override Selmetra.Thermography.IRAccess.TemperatureUnit GetDefaultTempUnits()
+		{
+			return this.GetDefaultTempUnits_ImageTypeSpecific();
+		}
+
+		public override void SetDefaultTempUnits(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			// Invalid units throw. Setting the current units is a no-op.
+			bool flag = !IRMovieObjectBase.IsValidTU(true, desiredTempUnits) || desiredTempUnits == this.GetDefaultTempUnits();
+			if (!flag)
+			{
+				this.SetDefaultTempUnits_ImageTypeSpecific(desiredTempUnits);
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool GetPIPMode()
+		{
+			return this.IsPIPModeSupported() && this.GetPIPMode_ImageTypeSpecific();
+		}
+
+		public virtual void SetPIPMode([MarshalAs(UnmanagedType.U1)] bool pipModeOn, [MarshalAs(UnmanagedType.U1)] bool adjustPIPModeOnFile)
+		{
+			bool flag = this.IsPIPModeSupported();
+			if (flag)
+			{
+				// PIP can be turned on only when allowed, and turned off only when PIP is not
+				// required.
+				bool flag2 = this.IsPIPModeRequired() || pipModeOn;
+				if (flag2)
+				{
+					// The mapper is switched only when PIP is being turned off, or when
+					// full-screen mode is required.
+					bool flag3 = this.IsFSModeRequired() || !pipModeOn;
+					if (flag3)
+					{
+						bool flag4 = adjustPIPModeOnFile;
+						if (flag4)
+						{
+							// The file's stored PIP flag is written only when the caller asks.
+							// Otherwise only the in-memory mapper changes.
+							this.SetPIPMode_ImageTypeSpecific(pipModeOn);
+						}
+						this.GetCoordinatesMapper().SetPIPMode(pipModeOn);
+					}
+				}
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool IsTemperatureAlarmsSupported()
+		{
+			return this.ContainsEmbeddedControlMovie();
+		}
+
+		public virtual int GetBlendingLevel()
+		{
+			// 255 is returned when levels cannot be adjusted.
+			return this.IsBlendingLevelAdjustmentSupported() ? this.GetBlendingLevelControl().GetBlendingLevel() : 255;
+		}
+
+		public virtual void SetBlendingLevel(int blendingLevel)
+		{
+			bool flag = this.IsBlendingLevelAdjustmentSupported();
+			if (flag)
+			{
+				this.GetBlendingLevelControl().SetBlendingLevel(blendingLevel);
+			}
+		}
+
+		public float GetTransmissionCorrectionCoefficient()
+		{
+			return this._irSensor.GetHandle().GetTransmissionCorrectionCoeff();
+		}
+
+		public float SetTransmissionCorrectionCoefficient(float transmissionCorrectionCoeff)
+		{
+			IRSensor irsensor = this._irSensor.GetHandle();
+			irsensor.SetTransmissionCorrectionCoeff(transmissionCorrectionCoeff);
+			return irsensor.GetTransmissionCorrectionCoeff();
+		}
+
+		public virtual double GetTemperatureValueUnderDifferentAssumptions(double temperatureC, double origEmiss, double origBGTemp, double origTransmission, double newEmiss, double newBGTemp, double newTransmission)
+		{
+			// A value below absolute zero signals that this image type does not support the
+			// recomputation.
+			return -274.15;
+		}
+
+		public double ConvertSensorValue2TempC(int frameIndex, float sensorValue, float em, float bgTempC, float transmissionCoeff)
+		{
+			float num = 0f;
+			// The native conversion is always given frame 0 here.
+			this._irSensor.op_MemberSelection().ConvertSensorValue2TempC(0, sensorValue, em, bgTempC, transmissionCoeff, ref num);
+			return (double)num;
+		}
+
+		public double ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff)
+		{
+			float num = 0f;
+			this._irSensor.op_MemberSelection().ConvertTempC2SensorValue(0, tempC, em, bgTempC, transmissionCoeff, ref num);
+			return (double)num;
+		}
+
+		public override float GetEmissivity()
+		{
+			return this.GetEmissivity_ImageTypeSpecific();
+		}
+
+		public override float SetEmissivity(float newEmissivity)
+		{
+			float normalizedEmissivityValue = this.GetNormalizedEmissivityValue(true, newEmissivity);
+			// The value is normalised before comparing, so values that normalise to the current
+			// emissivity cause no write. The returned value is whatever the image type actually
+			// stored.
+			bool flag = this.GetEmissivity() != normalizedEmissivityValue;
+			if (flag)
+			{
+				normalizedEmissivityValue = this.SetEmissivity_ImageTypeSpecific(normalizedEmissivityValue);
+			}
+			return normalizedEmissivityValue;
+		}
+
+		public override float GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
+			bool flag = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			float result;
+			if (flag)
+			{
+				float backgroundTempC_ImageTypeSpecific = this.GetBackgroundTempC_ImageTypeSpecific();
+				TempHelpers.ConvertTemp(ref backgroundTempC_ImageTypeSpecific, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				result = backgroundTempC_ImageTypeSpecific;
+			}
+			else
+			{
+				result = this.GetBackgroundTempC_ImageTypeSpecific();
+			}
+			return result;
+		}
+
+		public override float SetBackgroundTemp(float newBgTemp, Selmetra.Thermography.IRAccess.TemperatureUnit newBgTempUnits)
+		{
+			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(newBgTempUnits);
+			// An invalid temperature for the unit returns 0 (or throws, if IsValidTemp throws)
+			// without changing anything.
+			bool flag = !TempHelpers.IsValidTemp(true, newBgTemp, temperatureDataUnits);
+			float result;
+			if (flag)
+			{
+				result = 0f;
+			}
+			else
+			{
+				float num = newBgTemp;
+				TempHelpers.ConvertTemp(ref num, temperatureDataUnits, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+				float num2 = this.GetBackgroundTempC();
+				// A value outside the sensor's display range is silently ignored. The current
+				// background temperature is then returned in the caller's units.
+				bool flag2 = this.IsValidBgTempC(false, num) && num2 != num;
+				if (flag2)
+				{
+					num2 = this.SetBackgroundTempC_ImageTypeSpecific(num);
+				}
+				bool flag3 = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+				if (flag3)
+				{
+					float num3 = num2;
+					TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+					num2 = num3;
+				}
+				result = num2;
+			}
+			return result;
+		}
+
+		public override float GetBackgroundTempC()
+		{
+			return this.GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+		}
+
+		public override long GetCaptureDateTimeInWindowsFormat()
+		{
+			long captureDateTimeInWindowsFormat_ImageTypeSpecific = this.GetCaptureDateTimeInWindowsFormat_ImageTypeSpecific();
+			// A zero or negative capture time is treated as corrupt and throws instead of being
+			// returned.
+			bool flag = captureDateTimeInWindowsFormat_ImageTypeSpecific <= 0L;
+			if (flag)
+			{
+				throw new ApplicationException("captureDateTime");
+			}
+			return captureDateTimeInWindowsFormat_ImageTypeSpecific;
+		}
+
+		public virtual int GetMovieTimeOffsetInMilliseconds(int frameIndex)
+		{
+			int movieTimeOffsetInMilliseconds = this._irSensor.op_MemberSelection().GetMovieTimeOffsetInMilliseconds(frameIndex);
+			// A negative frame offset is treated as corrupt and throws.
+			bool flag = movieTimeOffsetInMilliseconds < 0;
+			if (flag)
+			{
+				throw new ApplicationException("captureOffset");
+			}
+			return movieTimeOffsetInMilliseconds;
+		}
+
+		public override long GetCalibrationDate()
+		{
+			return this._cameraInfo.op_MemberSelection().GetCalibrationDateInWindowsFormat();
+		}
+
+		public override string GetTIDeviceModelName()
+		{
+			return this.GetTIDeviceModelName_ImageTypeSpecific();
+		}
+
+		public override string GetTIDeviceSerialNumber()
+		{
+			return this.GetTIDeviceSerialNumber_ImageTypeSpecific();
+		}
+
+		public uint GetEncodedTIDeviceSoftwareVersion()
+		{
+			return this._cameraInfo.op_MemberSelection().GetOCAVersion();
+		}
+
+		public uint GetEncodedTIDeviceFirmwareVersion()
+		{
+			return this._cameraInfo.op_MemberSelection().GetDSPVersion();
+		}
+
+		public override long GetTIDeviceCalibrationDateInWindowsFormat()
+		{
+			long num = (long)this._cameraInfo.op_MemberSelection().GetEncodedCalibrationDate64();
+			// A negative encoded date means there is no calibration date, so -1 is returned.
+			bool flag = num < 0L;
+			long result;
+			if (flag)
+			{
+				result = -1L;
+			}
+			else
+			{
+				ushort num2 = 0;
+				byte b = 0;
+				byte b2 = 0;
+				uint num3 = 0U;
+				bool flag2 = !IRAccessFunctions.DecodeCalibrationDateTime64(num, ref num2, ref b, ref b2, ref num3);
+				if (flag2)
+				{
+					// Keeps this object alive until the native camera-info call has finished.
+					GC.KeepAlive(this);
+					result = -1L;
+				}
+				else
+				{
+					// Only year, month and day are packed. The time-of-day part decoded above is
+					// dropped and 0 is passed instead.
+					long num4 = IRAccessFunctions.DateTimeLibPack(num2, b, b2, 0U);
+					GC.KeepAlive(this);
+					result = num4;
+				}
+			}
+			return result;
+		}
+
+		public int GetTIDeviceCalibrationRun()
+		{
+			return this.GetTIDeviceCalibrationRun_ImageTypeSpecific();
+		}
+
+		public override IRLENS_TYPE GetIRLensType()
+		{
+			return this.GetIRLensType_ImageTypeSpecific();
+		}
+
+		public override string GetIRLensDescription()
+		{
+			return this.GetIRLensDescription_ImageTypeSpecific();
+		}
+
+		public override string GetIRLensSerialNumber()
+		{
+			return this.GetIRLensSerialNumber_ImageTypeSpecific();
+		}
+
+		public IRLENS_TYPE GetAddOnIRLensType()
+		{
+			return this.GetAddOnIRLensType_ImageTypeSpecific();
+		}
+
+		public string GetAddOnIRLensDescription()
+		{
+			return this.GetAddOnIRLensDescription_ImageTypeSpecific();
+		}
+
+		public string GetAddOnIRLensSerialNumber()
+		{
+			return this.GetAddOnIRLensSerialNumber_ImageTypeSpecific();
+		}
+
+		public override Rectangle GetColdPointIRSensorLocation(int frameIndex)
+		{
+			Point minTempLocation = this._irSensor.GetHandle().GetMinTempLocation(frameIndex);
+			// A zero-sized rectangle marks a single pixel at the coldest location.
+			return new Rectangle(minTempLocation.X, minTempLocation.Y, 0, 0);
+		}
+
+		public override float GetColdPointTempC(int frameIndex)
+		{
+			float result = 0f;
+			this._irSensor.GetHandle().GetMinTempC(frameIndex, ref result);
+			return result;
+		}
+
+		public override Rectangle GetHotPointIRSensorLocation(int frameIndex)
+		{
+			Point maxTempLocation = this._irSensor.GetHandle().GetMaxTempLocation(frameIndex);
+			return new Rectangle(maxTempLocation.X, maxTempLocation.Y, 0, 0);
+		}
+
+		public override float GetHotPointTempC(int frameIndex)
+		{
+			float result = 0f;
+			this._irSensor.GetHandle().GetMaxTempC(frameIndex, ref result);
+			return result;
+		}
+
+		public override float GetCenterPointTempC(int frameIndex)
+		{
+			double num = 0.0;
+			int num2 = 0;
+			double num5 = 0.0;
+			int num4 = 0;
+			int num3 = 0;
+			Rectangle centerPointIRSensorLocation = this.GetCenterPointIRSensorLocation();
+			// The sensor rectangle is passed by reference, and the native call fills num with the
+			// mean over it. The memory block is freed by the using whatever the outcome.
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, ref centerPointIRSensorLocation, ref num2, ref num, ref num5, ref num4, ref num3)))
+			{
+				// A nonzero status yields 0 °C rather than an exception, so callers cannot tell a
+				// failure from a true 0.
+				bool flag = num2 != 0;
+				if (flag)
+				{
+					return 0f;
+				}
+				return (float)num;
+			}
+		}
+
+		public override float GetAvgTempC(int frameIndex)
+		{
+			double num = 0.0;
+			int num2 = 0;
+			double num5 = 0.0;
+			int num4 = 0;
+			int num3 = 0;
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, ref num2, ref num, ref num5, ref num4, ref num3)))
+			{
+				// The same rule applies here over the whole frame: failure gives 0 °C.
+				bool flag = num2 != 0;
+				if (flag)
+				{
+					return 0f;
+				}
+				return (float)num;
+			}
+		}
+
+		public virtual void GetAutoscaleTemperatureRange(int frameIndex, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits, [MarshalAs(UnmanagedType.U1)] bool setMinAndMax, float minSpanC, ref float rangeMin, ref float rangeMax)
+		{
+			float minDisplayTempC = this._irSensor.GetHandle().GetMinDisplayTempC(-1);
+			float minCalibratedTemp = this.GetMinCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			// The outer limits are the wider of the display and calibrated ranges, so a range that
+			// fits either one is not cut back by the other.
+			float num = Math.Min(minCalibratedTemp, minDisplayTempC);
+			float maxDisplayTempC = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
+			float maxCalibratedTemp = this.GetMaxCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			float num2 = Math.Max(maxCalibratedTemp, maxDisplayTempC);
+			float num3;
+			// A NaN or infinite minSpanC means "use the palette's own auto-scale minimum span".
+			// Any finite value overrides it, including values later refused below 0.1.
+			if (float.IsNaN(minSpanC) || float.IsInfinity(minSpanC))
+			{
+				num3 = this._paletteSettings.op_MemberSelection().GetIRPaletteData().ReadMinPaletteSpanCForAutoScaleMode();
+			}
+			else
+			{
+				num3 = minSpanC;
+			}
+			rangeMin = this.GetColdPointTempC(frameIndex);
+			float hotPointTempC = this.GetHotPointTempC(frameIndex);
+			rangeMax = hotPointTempC;
+			// Minimum spans below 0.1 °C are refused outright rather than clamped, because a
+			// near-zero span would map the palette onto a degenerate range.
+			bool flag = (double)num3 < 0.1;
+			if (flag)
+			{
+				throw new ApplicationException("");
+			}
+			// The span is taken in double so that a hot/cold difference near float precision is
+			// not lost before it is compared with the minimum span.
+			double num4 = (double)rangeMax - (double)rangeMin;
+			// A span narrower than the minimum is grown symmetrically about its midpoint. Example:
+			// cold 20.0, hot 20.4, minimum span 2.0 gives a midpoint of 20.2 and a range of
+			// 19.2..21.2.
+			bool flag2 = num4 < (double)num3;
+			if (flag2)
+			{
+				float num5 = num3 * 0.5f;
+				float num6 = (float)((double)rangeMin + num4 * 0.5);
+				rangeMin = (float)((double)num6 - (double)num5);
+				rangeMax = (float)((double)num6 + (double)num5);
+			}
+			// Widens and clamps [rangeMin, rangeMax] in place. It uses the span and the
+			// display/calibration limits found above. A nonzero return means the pair could not be
+			// made to fit, and that is treated as a hard failure.
+			bool flag3 = IRAccessFunctions.AccurateTemperatureBoundaries(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0;
+			if (flag3)
+			{
+				throw new ApplicationException("");
+			}
+			bool flag4 = setMinAndMax;
+			if (flag4)
+			{
+				// Both scale ends are written in Celsius before any unit conversion. SetScaleMax
+				// is skipped if SetScaleMin already failed, so a failure can leave only the
+				// minimum updated.
+				bool flag5 = this._paletteSettings.op_MemberSelection().SetScaleMin(rangeMin) != 0 || this._paletteSettings.op_MemberSelection().SetScaleMax(rangeMax) != 0;
+				if (flag5)
+				{
+					throw new ApplicationException("");
+				}
+			}
+			// Unit conversion happens last, so the palette always stores Celsius while the caller
+			// receives the requested units.
+			bool flag6 = desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			if (flag6)
+			{
+				float num7 = rangeMin;
+				TempHelpers.ConvertTemp(ref num7, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, desiredTempUnits);
+				rangeMin = num7;
+				float num8 = rangeMax;
+				TempHelpers.ConvertTemp(ref num8, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, desiredTempUnits);
+				rangeMax = num8;
+			}
+			// Keeps this object reachable until the native sensor and palette calls above have
+			// returned.
+			GC.KeepAlive(this);
+		}
+
+		public virtual void GetAutoscaleTemperatureRange(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits, [MarshalAs(UnmanagedType.U1)] bool setMinAndMax, float minSpanC, ref float rangeMin, ref float rangeMax)
+		{
+			this.GetAutoscaleTemperatureRange(0, desiredTempUnits, setMinAndMax, minSpanC, ref rangeMin, ref rangeMax);
+		}
+
+		public override Size GetIRBitmapSize()
+		{
+			return this.GetCoordinatesMapper().GetZoomAdjustedBitmapSize();
+		}
+
+		public override Rectangle GetIRBitmapRect()
+		{
+			Size irbitmapSize = this.GetIRBitmapSize();
+			Point location = new Point(0, 0);
+			return new Rectangle(location, irbitmapSize);
+		}
+
+		public override Rectangle GetIRAreaRect()
+		{
+			return this.GetCoordinatesMapper().GetIRAreaLocationOnBitmap();
+		}
+
+		public override Size GetTIDeviceIRSensorSize()
+		{
+			return this._irSensor.GetHandle().GetSize();
+		}
+
+		public Size GetTIDeviceVLSensorSize()
+		{
+			bool flag = !this.ContainsEmbeddedControlMovie();
+			Size result;
+			if (flag)
+			{
+				result = new Size(0, 0);
+			}
+			else
+			{
+				result = this.GetControlImageSize();
+			}
+			return result;
+		}
+
+		public Rectangle GetIRSensorRect()
+		{
+			return this._irSensor.GetHandle().GetSensorRect();
+		}
+
+		public Bitmap GetIRBitmap(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, int requiredWidth, int requiredHeight, PixelFormat requiredPixelFormat, InterpolationMode requiredInterpolation)
+		{
+			return this.BuildIRBitmapInternal(frameIndex, getPIPScaledData, requiredWidth, requiredHeight, false, -1, requiredPixelFormat, requiredInterpolation);
+		}
+
+		public Bitmap GetIRBitmapForFusion(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool includeVLImage, int requiredWidth, int requiredHeight, int requiredBlendingLevel, [MarshalAs(UnmanagedType.U1)] bool requiredPIP, PixelFormat requiredPixFormat, InterpolationMode requiredIRInterpolation, InterpolationMode requiredVLInterpolation, float rotationAngle)
+		{
+			// Clamps the blending level into 0..255. For example, -5 becomes 0 and 300 becomes
+			// 255.
+			int num = (requiredBlendingLevel >= 0) ? ((requiredBlendingLevel > (int)byte.MaxValue) ? ((int)byte.MaxValue) : requiredBlendingLevel) : 0;
+			Size irbitmapSize = this.GetIRBitmapSize();
+			bool pipmodeSupported = this.IsPIPModeSupported();
+			// PIP is used only when the caller asks for it and the file supports it. A request on
+			// an unsupported file quietly falls back to non-PIP.
+			bool flag = pipmodeSupported;
+			if (flag)
+			{
+				flag = requiredPIP;
+			}
+			bool flag2 = flag;
+			int num2 = requiredWidth;
+			int num3 = requiredHeight;
+			// A width or height of zero or less means "use the current zoom-adjusted bitmap size"
+			// for that dimension alone.
+			bool flag3 = requiredWidth <= 0;
+			if (flag3)
+			{
+				num2 = irbitmapSize.Width;
+			}
+			bool flag4 = requiredHeight <= 0;
+			if (flag4)
+			{
+				num3 = irbitmapSize.Height;
+			}
+			bool flag5 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num2, num3);
+			if (flag5)
+			{
+				throw new ArgumentException("requiredWidth/requiredHeight");
+			}
+			bool flag6 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixFormat);
+			if (flag6)
+			{
+				throw new ArgumentException("requiredPixFormat");
+			}
+			bool flag7 = !IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredIRInterpolation);
+			if (flag7)
+			{
+				throw new ArgumentException("requiredIRInterpolation");
+			}
+			bool flag8 = !IRMovieObjectBase.IsSupportedVLInterpolationMode(requiredVLInterpolation);
+			if (flag8)
+			{
+				throw new ArgumentException("requiredVLInterpolation");
+			}
+			// When no blending is needed, the plain IR path is taken and the VL image and
+			// interpolation setting are not used, although they have still been validated.
+			bool flag9 = !this.IsBlendingRequired(num, flag2);
+			Bitmap result;
+			if (flag9)
+			{
+				result = this.BuildIRBitmapInternal(frameIndex, false, num2, num3, false, -1, requiredPixFormat, requiredIRInterpolation);
+			}
+			else
+			{
+				int num4 = 0;
+				IRSensor irsensor = this._irSensor.GetHandle();
+				IRBitmapGenerator irbitmapGenerator = IRBitmapGenerator.Init(this._tcMapper.GetHandle(), irsensor);
+				IThumbnailImageData thumbnailImageData = null;
+				bool flag10 = includeVLImage;
+				if (flag10)
+				{
+					thumbnailImageData = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
+				}
+				FusedIRBitmapGenerator fusedIRBitmapGenerator = FusedIRBitmapGenerator.Init(irbitmapGenerator, this._videoSegment.GetHandle(), this._frameMapSegment.GetHandle(), thumbnailImageData);
+				// The current emissivity, background and transmission are read at call time, so
+				// the fused result reflects any settings changed since the file was opened.
+				result = fusedIRBitmapGenerator.GenerateIRBitmapForFusion(frameIndex, flag2, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, -1, num, num2, num3, 0, 0, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, ref num4);
+			}
+			// A NaN angle compares unequal to 0, so it still goes through RotateImage. That is the
+			// path the overload without an angle takes.
+			bool flag11 = 0.0 != (double)rotationAngle;
+			if (flag11)
+			{
+				result = IRMovieObjectBase.RotateImage(result, rotationAngle);
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected bool IsBlendingRequired(int blendingLevel, [MarshalAs(UnmanagedType.U1)] bool pipMode)
+		{
+			bool result = false;
+			// Blending is considered only when levels are adjustable or PIP is on. Within that,
+			// PIP alone, any positive level, or enabled colour alarms each force the fused path.
+			bool flag = this.IsBlendingLevelAdjustmentSupported() || pipMode;
+			if (flag)
+			{
+				bool flag2 = blendingLevel > 0 || pipMode;
+				if (flag2)
+				{
+					result = true;
+				}
+				else
+				{
+					bool flag3 = this._colorAlarmSettings.GetHandle() != null && this._colorAlarmSettings.op_MemberSelection().IsEnabled();
+					if (flag3)
+					{
+						result = true;
+					}
+				}
+			}
+			return result;
+		}
+
+		public Bitmap GetFusedBitmap(int frameIndex, int requiredWidth, int requiredHeight, int requiredBlendingLevel, [MarshalAs(UnmanagedType.U1)] bool requiredPIP, PixelFormat requiredPixFormat, InterpolationMode requiredIRInterpolation, InterpolationMode requiredVLInterpolation)
+		{
+			return this.GetIRBitmapForFusion(frameIndex, true, requiredWidth, requiredHeight, requiredBlendingLevel, requiredPIP, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, float.NaN);
+		}
+
+		public Bitmap GetFusedBitmap(int frameIndex, int requiredWidth, int requiredHeight, int requiredBlendingLevel, [MarshalAs(UnmanagedType.U1)] bool requiredPIP, PixelFormat requiredPixFormat, InterpolationMode requiredIRInterpolation, InterpolationMode requiredVLInterpolation, float rotationAngle)
+		{
+			return this.GetIRBitmapForFusion(frameIndex, true, requiredWidth, requiredHeight, requiredBlendingLevel, requiredPIP, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, rotationAngle);
+		}
+
+		public Bitmap GetThumbnail(float rotationAngle)
+		{
+			Bitmap result;
+			using (BitmapHandle bitmapHandle = new BitmapHandle())
+			{
+				IThumbnailImageData tideviceSideThumbnailData = IIRDataServices.GetTIDeviceSideThumbnailData(this._loader.GetLoader(), false);
+				bool flag = null != tideviceSideThumbnailData;
+				if (flag)
+				{
+					// An absent thumbnail leaves the handle empty, so null is passed to
+					// RotateImage.
+					bitmapHandle.reset(tideviceSideThumbnailData.GetThumbnailImage());
+				}
+				result = IRMovieObjectBase.RotateImage(bitmapHandle.release(), rotationAngle);
+			}
+			return result;
+		}
+
+		public Bitmap GetControlImageBitmap(int frameIndex, int requiredWidth, int requiredHeight, PixelFormat requiredPixelFormat, InterpolationMode requiredInterpolation)
+		{
+			return null;
+		}
+
+		public static IRMovieObjectBase LoadFromFile(string fileName, uint openFlags, ref ImageTypes fileType, ref int err)
+		{
+			fileType = ImageTypes.IMAGE_TYPE_UNKNOWN;
+			// A null or empty file name fails early with error 87, and no loader is created.
+			bool flag = fileName == null || fileName.Length == 0;
+			IRMovieObjectBase result;
+			if (flag)
+			{
+				err = 87;
+				result = null;
+			}
+			else
+			{
+				// The temporary handle is disposed after the call. The object under construction
+				// gets its own copied handle.
+				using (LoaderHandle loaderHandle = new LoaderHandle(IS2Loader.LoadIS2(fileName, openFlags, ref err)))
+				{
+					bool flag2 = loaderHandle.GetLoader() == null;
+					if (flag2)
+					{
+						result = null;
+					}
+					else
+					{
+						// A copy is passed so that the object's lifetime does not depend on this
+						// using block.
+						result = IRMovieObjectBase.LoadFromIS2Loader(new LoaderHandle(loaderHandle), openFlags, ref fileType, ref err);
+					}
+				}
+			}
+			return result;
+		}
+
+		public static IRMovieObjectBase LoadFromRAM(LoaderHandle loader, uint openFlags, ref ImageTypes fileType, ref int err)
+		{
+			IRMovieObjectBase result;
+			try
+			{
+				result = IRMovieObjectBase.LoadFromIS2Loader(new LoaderHandle(loader), openFlags, ref fileType, ref err);
+			}
+			finally
+			{
+				// This method always disposes the caller's loader handle, even on failure. Callers
+				// must not use it afterwards.
+				bool flag = loader != null;
+				if (flag)
+				{
+					loader.Dispose();
+				}
+			}
+			return result;
+		}
+
+		public virtual void PrepareForSave([MarshalAs(UnmanagedType.U1)] bool persistingToDisk)
+		{
+		}
+
+		public virtual byte[] GetMovieBlob(ref Size nativeMovieDimensions)
+		{
+			nativeMovieDimensions = new Size(-1, -1);
+			return null;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual bool GetOverlays(int frameIndex, OverlayFrameChoice frameChoice, Rectangle displayRect, ref IImageFrame[] frameArray, Selmetra.Thermography.IRAccess.TemperatureUnit units)
+		{
+			return false;
+		}
+
+		public virtual IImageFrame[] GetOverlays(int frameIndex, OverlayFrameChoice frameChoice, Rectangle displayRect, Selmetra.Thermography.IRAccess.TemperatureUnit units)
+		{
+			return null;
+		}
+
+		public virtual FrameMapEntry[] GetFrameMap()
+		{
+			return null;
+		}
+
+		public virtual int GetFramesPerSecond()
+		{
+			return 0;
+		}
+
+		public virtual FILE_TYPE GetFileType()
+		{
+			return FILE_TYPE.NOT_SUPPORTED;
+		}
+
+		public override Size GetControlImageSize()
+		{
+			bool flag = !this.ContainsEmbeddedControlMovie();
+			Size result;
+			if (flag)
+			{
+				result = new Size(0, 0);
+			}
+			else
+			{
+				// Video dimensions come from the segment header, and are 0×0 when there is no
+				// video.
+				result = new Size((int)this._videoSegment.op_MemberSelection().ReadDataWidthField(), (int)this._videoSegment.op_MemberSelection().ReadDataHeightField());
+			}
+			return result;
+		}
+
+		public virtual Rectangle GetSensorPixelsRect([MarshalAs(UnmanagedType.U1)] bool expandedData)
+		{
+			IRSensor irsensor = this._irSensor.GetHandle();
+			Rectangle rectangle = default(Rectangle);
+			// With expanded data and video present, the rectangle covers the PIP area size
+			// computed from the sensor size, starting at the origin.
+			bool flag = expandedData && null != this._videoSegment.GetHandle();
+			if (flag)
+			{
+				Size size = irsensor.GetSize();
+				Size size2 = this._videoSegment.op_MemberSelection().GetPIPAreaSize(size);
+				rectangle = new Rectangle(0, 0, size2.Width, size2.Height);
+			}
+			else
+			{
+				rectangle = irsensor.GetSensorRect();
+			}
+			return rectangle;
+		}
+
+		protected static void NormalizeBitmapWidthAndHeight(ref int width, ref int height)
+		{
+			// Positive sizes are clamped to 16..3200 wide and 12..2400 high. A dimension of zero
+			// or less makes both -1, meaning "use default".
+			bool flag = width > 0 && width < 16;
+			if (flag)
+			{
+				width = 16;
+			}
+			bool flag2 = height > 0 && height < 12;
+			if (flag2)
+			{
+				height = 12;
+			}
+			bool flag3 = width > 3200;
+			if (flag3)
+			{
+				width = 3200;
+			}
+			bool flag4 = height > 2400;
+			if (flag4)
+			{
+				height = 2400;
+			}
+			bool flag5 = width <= 0 || height <= 0;
+			if (flag5)
+			{
+				width = (height = -1);
+			}
+		}
+
+		public static string GetSettingsValue(string settingsString, string keyName)
+		{
+			string result = string.Empty;
+			bool flag = !string.IsNullOrEmpty(settingsString);
+			if (flag)
+			{
+				// The first and last characters are dropped as enclosing braces. A one-character
+				// string becomes empty and returns no match.
+				string text = settingsString.Substring(1, settingsString.Length - 2);
+				bool flag2 = text.Length > 0;
+				if (flag2)
+				{
+					string[] array = text.Split(new char[]
+					{
+						','
+					});
+					for (int i = 0; i < array.Length; i++)
+					{
+						// Each entry is split on ':'. Only the first two parts are used, so a
+						// value containing ':' is truncated, and entries without ':' are skipped.
+						string[] array2 = array[i].Split(new char[]
+						{
+							':'
+						});
+						bool flag3 = array2 != null && array2.Length >= 2;
+						if (flag3)
+						{
+							// Quotes are trimmed from both ends only. Spaces around keys are kept,
+							// so " key" does not match "key".
+							string key = array2[0].Trim(new char[]
+							{
+								'"'
+							});
+							string text2 = array2[1].Trim(new char[]
+							{
+								'"'
+							});
+							// Ordinal-style exact comparison. The first match wins, and a missing
+							// key returns an empty string.
+							bool flag4 = 0 == keyName.CompareTo(key);
+							if (flag4)
+							{
+								result = text2;
+								break;
+							}
+						}
+					}
+				}
+			}
+			return result;
+		}
+
+		public override string GetPresentationSettingsValue(string keyName)
+		{
+			return IRMovieObjectBase.GetSettingsValue(this.GetPresentationSettings(), keyName);
+		}
+
+		public static string GetPresentationSettingsValue(IS2Loader loader, string keyName)
+		{
+			string text = null;
+			// Returns null when there is no PresentationSettings segment, but an empty string when
+			// the segment exists without the key.
+			int num = loader.FindNamedTextSegment("PresentationSettings");
+			bool flag = num >= 0;
+			if (flag)
+			{
+				TextDataSegment textDataSegment = loader.GetTextDataSegmentAt(num);
+				bool flag2 = null != textDataSegment;
+				if (flag2)
+				{
+					text = IRMovieObjectBase.GetSettingsValue(textDataSegment.GetPropertyValue(), keyName);
+				}
+			}
+			return text;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public override bool ContainsAudioSegment()
+		{
+			return this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.AUDIO) >= 0;
+		}
+
+		public IRSensor2IRBitmapCoordinatesMapper GetCoordinatesMapper()
+		{
+			IRSensor2IRBitmapCoordinatesMapper irsensor2IRBitmapCoordinatesMapper = this._mapper.GetHandle();
+			bool flag = irsensor2IRBitmapCoordinatesMapper != null;
+			IRSensor2IRBitmapCoordinatesMapper result;
+			if (flag)
+			{
+				// The mapper is built lazily and cached. Its PIP mode and VL/IR ratio are fixed
+				// from the state at first use, and later changes go through ChangeMode or
+				// SetPIPMode.
+				result = irsensor2IRBitmapCoordinatesMapper;
+			}
+			else
+			{
+				Size standardTargetImageSize = this.GetStandardTargetImageSize();
+				Size standardPIPImageSize = this.GetStandardPIPImageSize();
+				float num;
+				bool flag2 = !this.ContainsEmbeddedControlMovie();
+				if (flag2)
+				{
+					// With no embedded video the VL/IR ratio is 1, so PIP geometry degenerates to
+					// the IR area alone.
+					num = 1f;
+				}
+				else
+				{
+					num = this._videoSegment.op_MemberSelection().GetVLAreaSizeToIRAreaSizeRatioInPIPMode();
+				}
+				Size size = this._irSensor.GetHandle().GetSize();
+				irsensor2IRBitmapCoordinatesMapper = new IRSensor2IRBitmapCoordinatesMapper(size, standardTargetImageSize, this.GetPIPMode(), standardPIPImageSize, num, false);
+				this._mapper.reset(irsensor2IRBitmapCoordinatesMapper);
+				result = irsensor2IRBitmapCoordinatesMapper;
+			}
+			return result;
+		}
+
+		public float GetCurrentFractionalZoom()
+		{
+			return this.GetCoordinatesMapper().GetFractionalZoom();
+		}
+
+		public int GetMinSupportedIntegralZoomFactor()
+		{
+			return this.GetCoordinatesMapper().GetMinPossibleIntegralZoomFactor();
+		}
+
+		public int GetMaxSupportedIntegralZoomFactor()
+		{
+			return this.GetCoordinatesMapper().GetMaxPossibleIntegralZoomFactor();
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool IsValidIntegralZoomFactor([MarshalAs(UnmanagedType.U1)] bool throwOnError, int zoomFactor)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			bool flag = zoomFactor >= coordinatesMapper.GetMinPossibleIntegralZoomFactor() && zoomFactor <= coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
+			bool result = (byte)(flag ? 1 : 0) != 0;
+			bool flag2 = !result && throwOnError;
+			if (flag2)
+			{
+				throw new ArgumentException("zoomFactor");
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool GetCurrentIntegralZoomFactor([MarshalAs(UnmanagedType.U1)] bool throwOnError, ref int zoomFactor)
+		{
+			bool flag;
+			bool result;
+			if (flag = !this.GetCoordinatesMapper().GetIntegralZoom(ref zoomFactor))
+			{
+				if (throwOnError)
+				{
+					throw new ApplicationException("Fractional zoom is in effect. Use 'FractionalZoom' property for zoom adjustments.");
+				}
+				result = false;
+			}
+			else
+			{
+				result = true;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool ChangeFractionalZoom([MarshalAs(UnmanagedType.U1)] bool throwOnError, float zoom, ref bool integralZoomChanged)
+		{
+			integralZoomChanged = false;
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			int num2;
+			int num = num2 = 0;
+			// Records whether the zoom was integral before the change. integralZoomChanged is set
+			// when the zoom becomes integral or moves to a different integral factor, but not when
+			// it leaves integral zoom.
+			bool flag = coordinatesMapper.GetIntegralZoom(ref num2);
+			bool result;
+			if (!coordinatesMapper.SetFractionalZoom(throwOnError, zoom))
+			{
+				result = false;
+			}
+			else
+			{
+				bool flag3 = coordinatesMapper.GetIntegralZoom(ref num);
+				bool flag4 = (!flag && flag3) || (flag && flag3 && num != num2);
+				if (flag4)
+				{
+					integralZoomChanged = true;
+				}
+				result = true;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool ChangeIntegralZoom([MarshalAs(UnmanagedType.U1)] bool throwOnError, int integralZoom, ref bool fractionalZoomChanged)
+		{
+			fractionalZoomChanged = false;
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+			bool flag = !coordinatesMapper.SetIntegralZoom(throwOnError, integralZoom);
+			bool result;
+			if (flag)
+			{
+				result = false;
+			}
+			else
+			{
+				// A bitwise float comparison. Any change in the stored fractional zoom, however
+				// small, is reported.
+				bool flag2 = coordinatesMapper.GetFractionalZoom() != fractionalZoom;
+				if (flag2)
+				{
+					fractionalZoomChanged = true;
+				}
+				result = true;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public static bool GetCurrentRotationAngle(IS2Loader loader, [MarshalAs(UnmanagedType.U1)] bool throwOnError, ref float rotationAngle)
+		{
+			rotationAngle = 0f;
+			bool result = false;
+			string presentationSettingsValue = IRMovieObjectBase.GetPresentationSettingsValue(loader, "RotationAngle");
+			// A null value means no settings segment and returns false. An empty value keeps the
+			// angle at 0 and returns true.
+			bool flag = null != presentationSettingsValue;
+			if (flag)
+			{
+				bool flag2 = !string.IsNullOrEmpty(presentationSettingsValue);
+				if (flag2)
+				{
+					// Parsed with the current culture, and a malformed value throws
+					// FormatException.
+					rotationAngle = float.Parse(presentationSettingsValue);
+				}
+				result = true;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool GetCurrentRotationAngle([MarshalAs(UnmanagedType.U1)] bool throwOnError, ref float rotationAngle)
+		{
+			rotationAngle = float.NaN;
+			return true;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool ChangeRotationAngle([MarshalAs(UnmanagedType.U1)] bool throwOnError, float rotationAngle, ref bool rotationAngleChanged)
+		{
+			rotationAngleChanged = true;
+			return true;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool ChangeBaseIRImageBitmapSize(Size newBaseSize, ref bool sizeChanged, ref bool fractionalZoomChanged, ref bool integralZoomChanged, ref bool minIntegralZoomChanged, ref bool maxIntegralZoomChanged)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			Size baseBitmapSize = coordinatesMapper.GetBaseBitmapSize();
+			// Nothing changes, and every out flag is false, when the size is the same or is
+			// invalid for the current fractional zoom.
+			bool flag = newBaseSize != baseBitmapSize && IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(newBaseSize, coordinatesMapper.GetFractionalZoom(), false);
+			bool result;
+			if (flag)
+			{
+				int num4 = 0;
+				int num5 = 0;
+				// Every mapper property is captured before SetBaseBitmapSize so that each out flag
+				// can report its own change afterwards.
+				bool flag3 = coordinatesMapper.GetIntegralZoom(ref num5);
+				Size zoomAdjustedBitmapSize = coordinatesMapper.GetZoomAdjustedBitmapSize();
+				int minPossibleIntegralZoomFactor = coordinatesMapper.GetMinPossibleIntegralZoomFactor();
+				int maxPossibleIntegralZoomFactor = coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
+				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+				coordinatesMapper.SetBaseBitmapSize(newBaseSize);
+				bool flag4 = coordinatesMapper.GetIntegralZoom(ref num4);
+				Size size = coordinatesMapper.GetZoomAdjustedBitmapSize();
+				integralZoomChanged = false;
+				sizeChanged = size != zoomAdjustedBitmapSize;
+				fractionalZoomChanged = (double)fractionalZoom != (double)coordinatesMapper.GetFractionalZoom();
+				minIntegralZoomChanged = minPossibleIntegralZoomFactor != coordinatesMapper.GetMinPossibleIntegralZoomFactor();
+				maxIntegralZoomChanged = maxPossibleIntegralZoomFactor != coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
+				bool flag9 = (!flag3 && flag4) || (flag3 && flag4 && num4 != num5);
+				if (flag9)
+				{
+					integralZoomChanged = true;
+				}
+				result = true;
+			}
+			else
+			{
+				maxIntegralZoomChanged = false;
+				minIntegralZoomChanged = false;
+				integralZoomChanged = false;
+				fractionalZoomChanged = false;
+				sizeChanged = false;
+				result = false;
+			}
+			return result;
+		}
+
+		public ulong MapIRImageBitmapPointsIntoIRSensorPoints(Point[] pointsOnIRBitmap, int numPoints, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			bool flag = pointsOnIRBitmap == null;
+			if (flag)
+			{
+				throw new ArgumentNullException("pointsOnIRBitmap");
+			}
+			bool flag2 = numPoints <= 0;
+			if (flag2)
+			{
+				throw new ArgumentException("numPoints");
+			}
+			// numPoints must equal the array length exactly. Passing a count smaller than the
+			// array is rejected, not treated as a prefix.
+			bool flag3 = numPoints != pointsOnIRBitmap.Length;
+			if (flag3)
+			{
+				throw new ArgumentException("numPoints");
+			}
+			// An invalid size/zoom pair returns 0, meaning no point was mapped, without touching
+			// the array.
+			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
+			ulong result;
+			if (flag4)
+			{
+				result = 0UL;
+			}
+			else
+			{
+				bool pipmodeSupported = this.IsPIPModeSupported();
+				bool flag5 = pipmodeSupported;
+				if (flag5)
+				{
+					flag5 = pipMode;
+				}
+				bool flag6 = flag5;
+				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+				bool pipmode = coordinatesMapper.GetPIPMode();
+				bool flag7 = false;
+				// The mapper is shared. When the requested PIP/zoom differs from its current
+				// state, it is switched for this call and restored afterwards, so callers see no
+				// lasting change.
+				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
+				if (flag8)
+				{
+					coordinatesMapper.ChangeMode(flag6, floatZoom);
+					flag7 = true;
+				}
+				// The result is a bit mask. MapIRImageBitmapPointIntoIRSensorPoint reads bit 0 as
+				// "point 0 was mapped".
+				ulong result2 = coordinatesMapper.MapIRImageBitmapPointsIntoIRSensorPoints(pointsOnIRBitmap, numPoints);
+				bool flag9 = flag7;
+				if (flag9)
+				{
+					// Restores the mode saved above. An exception from the mapping call would skip
+					// this step and leave the mapper in the temporary mode.
+					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
+				}
+				result = result2;
+			}
+			return result;
+		}
+
+		public ulong MapIRSensorPointsIntoIRImageBitmapPoints(Point[] pointsOnIRSensor, int numPoints, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			bool flag = pointsOnIRSensor == null;
+			if (flag)
+			{
+				throw new ArgumentNullException("pointsOnIRSensor");
+			}
+			bool flag2 = numPoints <= 0;
+			if (flag2)
+			{
+				throw new ArgumentException("numPoints");
+			}
+			bool flag3 = numPoints != pointsOnIRSensor.Length;
+			if (flag3)
+			{
+				throw new ArgumentException("numPoints");
+			}
+			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
+			ulong result;
+			if (flag4)
+			{
+				result = 0UL;
+			}
+			else
+			{
+				bool pipmodeSupported = this.IsPIPModeSupported();
+				bool flag5 = pipmodeSupported;
+				if (flag5)
+				{
+					flag5 = pipMode;
+				}
+				bool flag6 = flag5;
+				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+				bool pipmode = coordinatesMapper.GetPIPMode();
+				bool flag7 = false;
+				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
+				if (flag8)
+				{
+					coordinatesMapper.ChangeMode(flag6, floatZoom);
+					flag7 = true;
+				}
+				ulong result2 = coordinatesMapper.MapIRSensorPointsIntoIRImageBitmapPoints(pointsOnIRSensor, numPoints);
+				bool flag9 = flag7;
+				if (flag9)
+				{
+					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
+				}
+				result = result2;
+			}
+			return result;
+		}
+
+		public ulong MapIRImageBitmapRectsIntoIRSensorRects(Rectangle[] rectsOnBitmap, int numRects, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			bool flag = rectsOnBitmap == null;
+			if (flag)
+			{
+				throw new ArgumentNullException("rectsOnBitmap");
+			}
+			bool flag2 = numRects <= 0;
+			if (flag2)
+			{
+				throw new ArgumentException("numRects");
+			}
+			bool flag3 = numRects != rectsOnBitmap.Length;
+			if (flag3)
+			{
+				throw new ArgumentException("numRects");
+			}
+			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
+			ulong result;
+			if (flag4)
+			{
+				result = 0UL;
+			}
+			else
+			{
+				bool pipmodeSupported = this.IsPIPModeSupported();
+				bool flag5 = pipmodeSupported;
+				if (flag5)
+				{
+					flag5 = pipMode;
+				}
+				bool flag6 = flag5;
+				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+				bool pipmode = coordinatesMapper.GetPIPMode();
+				bool flag7 = false;
+				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
+				if (flag8)
+				{
+					coordinatesMapper.ChangeMode(flag6, floatZoom);
+					flag7 = true;
+				}
+				ulong result2 = coordinatesMapper.MapIRImageBitmapRectsIntoIRSensorRects(rectsOnBitmap, numRects);
+				bool flag9 = flag7;
+				if (flag9)
+				{
+					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
+				}
+				result = result2;
+			}
+			return result;
+		}
+
+		public ulong MapIRSensorRectsIntoIRImageBitmapRects(Rectangle[] rectsOnIRSensor, int numRects, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			bool flag = rectsOnIRSensor == null;
+			if (flag)
+			{
+				throw new ArgumentNullException("rectsOnIRSensor");
+			}
+			bool flag2 = numRects <= 0;
+			if (flag2)
+			{
+				throw new ArgumentException("numRects");
+			}
+			bool flag3 = numRects != rectsOnIRSensor.Length;
+			if (flag3)
+			{
+				throw new ArgumentException("numRects");
+			}
+			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
+			ulong result;
+			if (flag4)
+			{
+				result = 0UL;
+			}
+			else
+			{
+				bool pipmodeSupported = this.IsPIPModeSupported();
+				bool flag5 = pipmodeSupported;
+				if (flag5)
+				{
+					flag5 = pipMode;
+				}
+				bool flag6 = flag5;
+				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
+				bool pipmode = coordinatesMapper.GetPIPMode();
+				bool flag7 = false;
+				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
+				if (flag8)
+				{
+					coordinatesMapper.ChangeMode(flag6, floatZoom);
+					flag7 = true;
+				}
+				ulong result2 = coordinatesMapper.MapIRSensorRectsIntoIRImageBitmapRects(rectsOnIRSensor, numRects);
+				bool flag9 = flag7;
+				if (flag9)
+				{
+					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
+				}
+				result = result2;
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool MapIRImageBitmapPointIntoIRSensorPoint(ref Point ptOnBitmap, ref Point ptOnIRSensor)
+		{
+			Size zoomAdjustedBitmapSize = this.GetCoordinatesMapper().GetZoomAdjustedBitmapSize();
+			Rectangle rectangle = new Rectangle(0, 0, zoomAdjustedBitmapSize.Width, zoomAdjustedBitmapSize.Height);
+			// Points outside the zoom-adjusted bitmap return UNMAPPED_POINT without consulting the
+			// mapper.
+			bool flag = !rectangle.Contains(ptOnBitmap);
+			bool result;
+			if (flag)
+			{
+				ptOnIRSensor = IRSensor2IRBitmapCoordinatesMapper.UNMAPPED_POINT;
+				result = false;
+			}
+			else
+			{
+				using (PointArrayHandle pointArrayHandle = new PointArrayHandle())
+				{
+					pointArrayHandle.reset(new Point[1]);
+					Point[] points = pointArrayHandle.GetPoints();
+					ref Point ptr = ref points[0];
+					ptr = ptOnBitmap;
+					// The current zoom and PIP mode are passed, so the shared mapper is not
+					// switched for this single-point call.
+					ulong mappedFlags = this.MapIRImageBitmapPointsIntoIRSensorPoints(points, 1, this.GetCurrentFractionalZoom(), this.GetPIPMode());
+					ptOnIRSensor = points[0];
+					result = (mappedFlags & 1UL) != 0UL;
+				}
+			}
+			return result;
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		public bool MapIRSensorPointIntoIRImageBitmapPoint(ref Point ptOnIRSensor, ref Point ptOnBitmap)
+		{
+			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
+			using (PointArrayHandle pointArrayHandle = new PointArrayHandle())
+			{
+				pointArrayHandle.reset(new Point[1]);
+				Point[] points = pointArrayHandle.GetPoints();
+				ref Point ptr = ref points[0];
+				ptr = ptOnIRSensor;
+				// On failure the output is set to UNMAPPED_POINT after the using block. It never
+				// holds a partly mapped value.
+				bool flag = (this.MapIRSensorPointsIntoIRImageBitmapPoints(points, 1, coordinatesMapper.GetFractionalZoom(), this.GetPIPMode()) & 1UL) != 0UL;
+				if (flag)
+				{
+					ptOnBitmap = points[0];
+					return true;
+				}
+			}
+			ptOnBitmap = IRSensor2IRBitmapCoordinatesMapper.UNMAPPED_POINT;
+			return false;
+		}
+
+		public virtual float GetIRSensorTemp(int frameIndex, int sensorCol, int sensorRow, float emissivity, float bgTempC, float transmissionCorrectionCoeff, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			// Each invalid argument returns 0 or throws, depending on the throwing validators. A
+			// nonzero status from the sensor always throws.
+			bool flag = !this.IsValidEmissivity(true, emissivity);
+			float result;
+			if (flag)
+			{
+				result = 0f;
+			}
+			else
+			{
+				bool flag2 = !this.IsValidBgTempC(true, bgTempC);
+				if (flag2)
+				{
+					result = 0f;
+				}
+				else
+				{
+					bool flag3 = !this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff);
+					if (flag3)
+					{
+						result = 0f;
+					}
+					else
+					{
+						IRSensor irsensor = this._irSensor.GetHandle();
+						Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
+						Point point = new Point(sensorCol, sensorRow);
+						float num = 0f;
+						// The native call takes transmission before background, which is the
+						// reverse of this method's parameter order.
+						int tempC = irsensor.GetTempC(frameIndex, point, emissivity, transmissionCorrectionCoeff, bgTempC, ref num);
+						bool flag4 = tempC != 0;
+						if (flag4)
+						{
+							throw new ArgumentException();
+						}
+						float num2 = num;
+						TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+						result = num2;
+					}
+				}
+			}
+			return result;
+		}
+
+		public virtual float GetIRImageBitmapTemp(int frameIndex, int bitmapCol, int bitmapRow, float emissivity, float bgTempC, float transmissionCorrectionCoeff, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
+		{
+			bool flag = !this.IsValidEmissivity(true, emissivity);
+			float result;
+			if (flag)
+			{
+				result = 0f;
+			}
+			else
+			{
+				bool flag2 = !this.IsValidBgTempC(true, bgTempC);
+				if (flag2)
+				{
+					result = 0f;
+				}
+				else
+				{
+					bool flag3 = !this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff);
+					if (flag3)
+					{
+						result = 0f;
+					}
+					else
+					{
+						Point pointOnBitmap = new Point(bitmapCol, bitmapRow);
+						Point pointOnIRSensor = new Point(0, 0);
+						// Bitmap points are mapped to sensor coordinates first. A point outside
+						// the bitmap throws instead of returning a temperature.
+						bool flag4 = !this.MapIRImageBitmapPointIntoIRSensorPoint(ref pointOnBitmap, ref pointOnIRSensor);
+						if (flag4)
+						{
+							throw new ArgumentException("bitmapCol/bitmapRow");
+						}
+						// Emissivity is normalised here but not in GetIRSensorTemp, so the two can
+						// differ for the same input.
+						float num = this.GetNormalizedEmissivityValue(true, emissivity);
+						IRSensor irsensor = this._irSensor.GetHandle();
+						Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
+						float num2 = 0f;
+						int tempC = irsensor.GetTempC(frameIndex, pointOnIRSensor, num, transmissionCorrectionCoeff, bgTempC, ref num2);
+						bool flag5 = tempC != 0;
+						if (flag5)
+						{
+							throw new ArgumentException();
+						}
+						float num3 = num2;
+						TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+						result = num3;
+					}
+				}
+			}
+			return result;
+		}
+
+		public SensorFOV GetIRSensorFOVControl()
+		{
+			SensorFOV sensorFOV = this._irFOVControl.GetHandle();
+			bool flag = sensorFOV != null;
+			SensorFOV result;
+			if (flag)
+			{
+				result = sensorFOV;
+			}
+			else
+			{
+				// The FOV control is created on first use and cached. The VL one is null when
+				// there is no embedded video.
+				this._irFOVControl.reset(new IRSensorFOV(this));
+				result = this._irFOVControl.GetHandle();
+			}
+			return result;
+		}
+
+		public SensorFOV GetVLSensorFOVControl()
+		{
+			bool flag = !this.ContainsEmbeddedControlMovie();
+			SensorFOV result;
+			if (flag)
+			{
+				result = null;
+			}
+			else
+			{
+				SensorFOV sensorFOV = this._vlFOVControl.GetHandle();
+				bool flag2 = sensorFOV != null;
+				if (flag2)
+				{
+					result = sensorFOV;
+				}
+				else
+				{
+					this._vlFOVControl.reset(new VLSensorFOV(this));
+					result = this._vlFOVControl.GetHandle();
+				}
+			}
+			return result;
+		}
+
+		public IRSensor GetIRSensor()
+		{
+			return this._irSensor.GetHandle();
+		}
+
+		public IVideoData GetMovieStream()
+		{
+			return this._videoSegment.GetHandle();
+		}
+
+		public IIRPaletteScaleSetup GetPaletteSetup()
+		{
+			return this._paletteSettings.GetHandle();
+		}
+
+		public IIRIsothermScaleSetup GetIsothermSetup()
+		{
+			return this._isothermSettings.GetHandle();
+		}
+
+		public IIRColorAlarmScaleSetup GetTemperatureAlarmSetup()
+		{
+			return this._colorAlarmSettings.GetHandle();
+		}
+
+		protected BlendingLevel GetBlendingLevelControl()
+		{
+			BlendingLevel blendingLevel = this._blendingLevel.GetHandle();
+			// The control is created only when adjustment is supported. Otherwise null is
+			// returned, and callers above check support first.
+			bool flag = blendingLevel == null && this.IsBlendingLevelAdjustmentSupported();
+			BlendingLevel result;
+			if (flag)
+			{
+				blendingLevel = new BlendingLevel(this, false);
+				this._blendingLevel.reset(blendingLevel);
+				result = blendingLevel;
+			}
+			else
+			{
+				result = blendingLevel;
+			}
+			return result;
+		}
+
+		protected static Bitmap RotateImageDirect(Bitmap bmp, float rotationAngle)
+		{
+			bool flag = null == bmp;
+			if (flag)
+			{
+				return bmp;
+			}
+			Bitmap result;
+			using (BitmapHandle bitmapHandle = new BitmapHandle())
+			{
+				bitmapHandle.reset(bmp);
+				// A NaN angle is treated as no rotation.
+				bool flag2 = null != bitmapHandle.PeekBitmap() && float.IsNaN(rotationAngle);
+				if (flag2)
+				{
+					rotationAngle = 0f;
+				}
+				bool flag3 = null != bitmapHandle.PeekBitmap() && 0.0 != (double)rotationAngle;
+				if (flag3)
+				{
+					RotateFlipType rotateFlipType = RotateFlipType.RotateNoneFlipNone;
+					// Folds the angle into 0..360. Only exact 90, 180 and 270 pick a real
+					// rotation. Every other angle, including 360, maps to RotateNoneFlipNone.
+					while (rotationAngle < 0f)
+					{
+						rotationAngle += 360f;
+					}
+					while (rotationAngle > 360f)
+					{
+						rotationAngle -= 360f;
+					}
+					if (90.0 == (double)rotationAngle)
+					{
+						rotateFlipType = RotateFlipType.Rotate90FlipNone;
+					}
+					else if (180.0 == (double)rotationAngle)
+					{
+						rotateFlipType = RotateFlipType.Rotate180FlipNone;
+					}
+					else if (270.0 == (double)rotationAngle)
+					{
+						rotateFlipType = RotateFlipType.Rotate270FlipNone;
+					}
+					bitmapHandle.op_MemberSelection().RotateFlip(rotateFlipType);
+				}
+				// Ownership of the bitmap goes back to the caller. The handle's dispose then has
+				// nothing left to free.
+				result = bitmapHandle.release();
+			}
+			return result;
+		}
+
+		protected virtual ITempIsothermData GetIsothermData_ImageTypeSpecific()
+		{
+			return (this._iiFlexCam.GetHandle() == null) ? null : this._iiFlexCam.op_MemberSelection().GetIsothermData();
+		}
+
+		protected virtual ITempAlarmData GetTempAlarmData_ImageTypeSpecific()
+		{
+			ITempAlarmData tempAlarmData = IIRDataServices.GetTempAlarmData(this._loader.GetLoader(), true);
+			bool flag = tempAlarmData != null && this._upgradedFeatures.GetHandle() != null;
+			if (flag)
+			{
+				IUpgradedFeaturesData upgradedFeaturesData = this._upgradedFeatures.GetHandle();
+				// The isotherm flag and colour held in the upgraded-features block overwrite the
+				// values in the alarm data each time this is called. Those two fields therefore
+				// always follow that block.
+				tempAlarmData.WriteIsothermModeField(IRMovieObjectBase.UpgradedFeatures_GetIsothermModeFlagForTemperatureAlarms(upgradedFeaturesData));
+				tempAlarmData.WriteIsothermModeColorRGB32(IRMovieObjectBase.UpgradedFeatures_GetIsothermModeColorForTemperatureAlarms(upgradedFeaturesData));
+			}
+			return tempAlarmData;
+		}
+
+		protected void CreatePaletteSettings()
+		{
+			bool flag = this._paletteSettings.GetHandle() == null;
+			if (flag)
+			{
+				this._paletteSettings.reset(new IRPaletteScaleProxy(this.GetPaletteData_ImageTypeSpecific()));
+			}
+		}
+
+		protected void CreateIsothermSettings()
+		{
+			bool flag = this._isothermSettings.GetHandle() == null;
+			if (flag)
+			{
+				this._isothermSettings.reset(new TempIsothermScaleProxy(this.GetIsothermData_ImageTypeSpecific()));
+			}
+		}
+
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected bool CreateTemperatureAlarmSettings()
+		{
+			// Alarm settings exist only for files with embedded video. Otherwise false is returned
+			// and nothing is created.
+			bool flag = !this.IsTemperatureAlarmsSupported();
+			if (flag)
+			{
+				return false;
+			}
+			bool flag2 = this._colorAlarmSettings.GetHandle() == null;
+			if (flag2)
+			{
+				this._colorAlarmSettings.reset(new TempAlarmScaleProxy(this.GetTempAlarmData_ImageTypeSpecific()));
+			}
+			return true;
+		}
+
+		protected virtual int EnsureColorAlarmsSegmentPresence()
+		{
+			bool flag = this._colorAlarmSettings.GetHandle() != null;
+			int result;
+			if (flag)
+			{
+				result = 0;
+			}
+			else
+			{
+				// Reuses the first colour-alarm segment if one exists. Otherwise one is created,
+				// and its error code is returned on failure.
+				int index = this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.COLOR_ALARM);
+				ImageColorAlarm imageColorAlarm;
+				bool flag2 = index < 0;
+				if (flag2)
+				{
+					int result2 = 0;
+					imageColorAlarm = this._loader.op_MemberSelection().CreateImageColorAlarm(SegmentType.COLOR_ALARM, ref result2);
+					bool flag3 = imageColorAlarm == null;
+					if (flag3)
+					{
+						return result2;
+					}
+				}
+				else
+				{
+					imageColorAlarm = this._loader.op_MemberSelection().GetImageColorAlarmAt(index);
+				}
+				try
+				{
+					// If the proxy cannot be allocated, the handle is left null and error 8 is
+					// reported instead of the exception.
+					this._colorAlarmSettings.reset(new TempAlarmScaleProxy(imageColorAlarm));
+				}
+				catch (OutOfMemoryException)
+				{
+					this._colorAlarmSettings.reset(null);
+				}
+				bool flag4 = this._colorAlarmSettings.GetHandle() != null;
+				if (flag4)
+				{
+					result = 0;
+				}
+				else
+				{
+					result = 8;
+				}
+			}
+			return result;
+		}
+
+		protected string SetTextProperty(ref IStringProperty cachedTextPropertyObject, string propName, string propValue)
+		{
+			// An empty value clears an existing property but never creates a missing one. A
+			// non-empty value requires the property and returns what was actually stored.
+			bool flag = string.IsNullOrEmpty(propValue);
+			bool isOptional = !flag;
+			IStringProperty namedProperty = base.GetNamedProperty(ref cachedTextPropertyObject, propName, isOptional);
+			string result;
+			if (flag)
+			{
+				bool flag2 = namedProperty != null;
+				if (flag2)
+				{
+					int num = namedProperty.SetPropertyValue(string.Empty);
+					bool flag3 = num != 0;
+					if (flag3)
+					{
+						throw new ApplicationException("");
+					}
+				}
+				result = propValue;
+			}
+			else
+			{
+				int num2 = namedProperty.SetPropertyValue(propValue);
+				bool flag4 = num2 != 0;
+				if (flag4)
+				{
+					throw new ApplicationException("");
+				}
+				result = namedProperty.GetPropertyValue();
+			}
+			return result;
+		}
+
+		protected Bitmap BuildIRBitmapInternal(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, int requiredWidth, int requiredHeight, [MarshalAs(UnmanagedType.U1)] bool pipModeSize, int alphaValue, PixelFormat requiredPixelFormat, InterpolationMode requiredInterpolation)
+		{
+			IRSensor irsensor = this._irSensor.GetHandle();
+			int num = requiredWidth;
+			int num2 = requiredHeight;
+			Size irbitmapSize = this.GetIRBitmapSize();
+			bool flag = requiredWidth <= 0;
+			if (flag)
+			{
+				num = irbitmapSize.Width;
+			}
+			bool flag2 = requiredHeight <= 0;
+			if (flag2)
+			{
+				num2 = irbitmapSize.Height;
+			}
+			bool flag3 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num, num2);
+			if (flag3)
+			{
+				throw new ArgumentException("requiredWidth/requiredHeight");
+			}
+			bool flag4 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixelFormat);
+			if (flag4)
+			{
+				throw new ArgumentException("requiredPixelFormat");
+			}
+			bool flag5 = !IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredInterpolation);
+			if (flag5)
+			{
+				throw new ArgumentException("requiredInterpolation");
+			}
+			int num3 = 0;
+			Rectangle sensorRect = irsensor.GetSensorRect();
+			IRBitmapGenerator irbitmapGenerator = IRBitmapGenerator.Init(this._tcMapper.GetHandle(), irsensor);
+			// The current emissivity, background and transmission are applied. Width and height
+			// must already pass IsValidBitmapSize, since no clamping is done here.
+			Bitmap result = irbitmapGenerator.GenerateIRBitmap(frameIndex, getPIPScaledData, sensorRect, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, 0, alphaValue, num, num2, requiredPixelFormat, requiredInterpolation, ref num3);
+			bool flag6 = result == null;
+			if (flag6)
+			{
+				throw new ApplicationException("");
+			}
+			return result;
+		}
+
+		/// <summary>
+		/// This attribute lets a finally block still run if a native handle dispose raises a
+		/// corrupted-state exception.
+		/// </summary>
+		[HandleProcessCorruptedStateExceptions]
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		{
+			if (A_0)
+			{
+				try
+				{
+					// Native references are released first, then the base class, then each handle
+					// in turn. Every step sits in a finally block so that one failing dispose does
+					// not skip the rest.
+					this.ResetHandles();
+				}
+				finally
+				{
+					try
+					{
+						base.Dispose(true);
+					}
+					finally
+					{
+						try
+						{
+							this._irLensSerialNumber.Dispose();
+						}
+						finally
+						{
+							try
+							{
+								this._irLensDescription.Dispose();
+							}
+							finally
+							{
+								try
+								{
+									this._vlFOVControl.Dispose();
+								}
+								finally
+								{
+									try
+									{
+										this._irFOVControl.Dispose();
+									}
+									finally
+									{
+										try
+										{
+											this._colorAlarmSettings.Dispose();
+										}
+										finally
+										{
+											try
+											{
+												this._isothermSettings.Dispose();
+											}
+											finally
+											{
+												try
+												{
+													this._paletteSettings.Dispose();
+												}
+												finally
+												{
+													try
+													{
+														this._iiFlexCam.Dispose();
+													}
+													finally
+													{
+														try
+														{
+															this._cameraInfo.Dispose();
+														}
+														finally
+														{
+															try
+															{
+																this._upgradedFeatures.Dispose();
+															}
+															finally
+															{
+																try
+																{
+																	this._blendingLevel.Dispose();
+																}
+																finally
+																{
+																	try
+																	{
+																		this._mapper.Dispose();
+																	}
+																	finally
+																	{
+																		try
+																		{
+																			this._tcMapper.Dispose();
+																		}
+																		finally
+																		{
+																			try
+																			{
+																				this._frameMapSegment.Dispose();
+																			}
+																			finally
+																			{
+																				try
+																				{
+																					this._videoSegment.Dispose();
+																				}
+																				finally
+																				{
+																					this._irSensor.Dispose();
+																				}
+																			}
+																		}
+																	}
+																}
+															}
+														}
+													}
+												}
+											}
+										}
+									}
+								}
+							}
+						}
+					}
+				}
+				return;
+			}
+			base.Dispose(false);
+		}
+
+		private void ResetHandles()
+		{
+			// Handles are reset in dependency order, from sensor and mappers to settings and
+			// cached strings. The video and frame-map handles are left for their own dispose.
+			this._irSensor.reset(null);
+			this._tcMapper.reset(null);
+			this._mapper.reset(null);
+			this._blendingLevel.reset(null);
+			this._upgradedFeatures.reset(null);
+			this._cameraInfo.reset(null);
+			this._iiFlexCam.reset(null);
+			this._paletteSettings.reset(null);
+			this._isothermSettings.reset(null);
+			this._colorAlarmSettings.reset(null);
+			this._irFOVControl.reset(null);
+			this._vlFOVControl.reset(null);
+			this._irLensDescription.reset(null);
+			this._irLensSerialNumber.reset(null);
+		}
+
+		protected readonly ClrMarshal.SensorHandle _irSensor;
+
+		protected readonly ClrMarshal.VideoDataHandle _videoSegment;
+
+		protected readonly ClrMarshal.VideoFrameHandle _frameMapSegment;
+
+		protected readonly ClrMarshal.TCMapperHandle _tcMapper;
+
+		protected readonly ClrMarshal.SensorMapperHandle _mapper;
+
+		protected uint _openFlags;
+
+		protected readonly ClrMarshal.BlendingLevelHandle _blendingLevel;
+
+		protected readonly ClrMarshal.UpgradedFeaturesHandle _upgradedFeatures;
+
+		protected readonly ClrMarshal.CameraInfoHandle4 _cameraInfo;
+
+		protected readonly ClrMarshal.ImageInfoHandle2 _iiFlexCam;
+
+		protected readonly ClrMarshal.PaletteScaleHandle2 _paletteSettings;
+
+		protected readonly ClrMarshal.IsothermScaleHandle2 _isothermSettings;
+
+		protected readonly ClrMarshal.AlarmScaleHandle _colorAlarmSettings;
+
+		protected readonly ClrMarshal.SensorFovHandle _irFOVControl;
+
+		protected readonly ClrMarshal.SensorFovHandle _vlFOVControl;
+
+		protected readonly ClrMarshal.StringHandle _irLensDescription;
+
+		protected readonly ClrMarshal.StringHandle _irLensSerialNumber;
+	}
+}

@@ -1,0 +1,190 @@
+using System;
+
+namespace Selmetra.Thermography.IS2
+{
+    /// <summary>
+    /// Reads or writes bits most significant bit first over a caller-supplied buffer. It never
+    /// allocates, so the buffer must outlive the stream. One cursor, m_dwNextBitPos, is shared by
+    /// pushes and pops.
+    /// </summary>
+    class BitStream
+    {
+        uint m_dwStreamSize;
+        uint m_dwNextBitPos;
+        uint m_dwMaxBitPos;
+        unsafe byte* m_pStreamData;
+        
+        public unsafe BitStream(void* data, uint dataSizeBytes)
+        {
+            m_dwStreamSize = dataSizeBytes;
+            m_dwNextBitPos = 0;
+            // Capacity in bits. For example, 10 bytes give 80 bits. Shifting by 3 overflows for
+            // buffers of 512 MiB or more.
+            m_dwMaxBitPos = dataSizeBytes << 3;
+            m_pStreamData = (byte*)data;
+        }
+        
+        /// <summary>
+        /// zeroStorage matters for writing: PushZeroBit only advances the cursor, and the Push
+        /// methods OR bits in, so any bits already in the buffer would show through.
+        /// </summary>
+        public unsafe BitStream(Selmetra.Thermography.LibSupport1.MemoryBlock storage, System.Boolean zeroStorage)
+        {
+            uint num = storage.GetNumAllocatedBytes();
+            this.m_dwStreamSize = num;
+            this.m_dwNextBitPos = 0u;
+            this.m_dwMaxBitPos = num << 3;
+            this.m_pStreamData = (byte*)storage.GetMemoryPtrDirect();
+            if (zeroStorage)
+            {
+                storage.ZeroMem(0u, this.m_dwStreamSize);
+            }
+        }
+        
+        public uint GetMaxSizeBytes()
+        {
+            return this.m_dwStreamSize;
+        }
+        
+        /// <summary>
+        /// Rounds a partly filled last byte up. For example, 13 bits give 13 &gt;&gt; 3 = 1, plus 1
+        /// for the remainder, so 2 bytes.
+        /// </summary>
+        public uint GetLengthBytes()
+        {
+            uint num = this.m_dwNextBitPos;
+            int num2;
+            if ((num & 7u) != 0u)
+            {
+                num2 = 1;
+            }
+            else
+            {
+                num2 = 0;
+            }
+            int num3 = num2;
+            return (num >> 3) + (uint)num3;
+        }
+        
+        public unsafe byte* GetStreamDataPtr()
+        {
+            return this.m_pStreamData;
+        }
+        
+        /// <summary>
+        /// Returns 0 on success and -1 when the stream is full. Bit 0 of each byte is its 0x80 bit.
+        /// </summary>
+        public unsafe int PushOneBit()
+        {
+            uint num = this.m_dwNextBitPos;
+            if (num >= this.m_dwMaxBitPos)
+            {
+                return -1;
+            }
+            byte* ptr = this.m_pStreamData + (num >> 3);
+            *ptr = (byte)((128 >> (int)(num & 7)) | *ptr);
+            this.m_dwNextBitPos = this.m_dwNextBitPos + 1u;
+            return 0;
+        }
+        
+        /// <summary>
+        /// Relies on the target bit already being zero, because nothing is written.
+        /// </summary>
+        public int PushZeroBit()
+        {
+            uint num = this.m_dwNextBitPos;
+            if (num >= this.m_dwMaxBitPos)
+            {
+                return -1;
+            }
+            this.m_dwNextBitPos = num + 1u;
+            return 0;
+        }
+        
+        /// <summary>
+        /// Writes value across two bytes when the cursor is not byte-aligned. With b = 3, the top 5
+        /// bits of value go into the low 5 bits of the current byte and the low 3 bits go into the
+        /// top of the next byte. The cursor ends up 8 bits further on.
+        /// </summary>
+        public unsafe int PushByte(byte value)
+        {
+            uint num = this.m_dwNextBitPos;
+            if (num + 8u >= this.m_dwMaxBitPos)
+            {
+                return -1;
+            }
+            byte b = (byte)((byte)num & 7u);
+            byte b2 = (byte)(255u << (int)b);
+            byte* ptr = (byte*)(this.m_pStreamData + (int)(this.m_dwNextBitPos >> 3));
+            *ptr = (byte)((int)(*ptr) | ((int)(b2 & value) >> (int)b));
+            // The cursor first moves only to the next byte boundary, so num2 >> 3 addresses the
+            // second byte, and the remaining b bits are added afterwards.
+            uint num2 = 8u - b + this.m_dwNextBitPos;
+            this.m_dwNextBitPos = num2;
+            if (b == 0)
+            {
+                return 0;
+            }
+            byte* ptr2 = this.m_pStreamData + (num2 >> 3);
+            *ptr2 = (byte)(((int)(~(int)b2 & value) << (int)(8 - b)) | (int)(*ptr2));
+            this.m_dwNextBitPos = b + this.m_dwNextBitPos;
+            return 0;
+        }
+        
+        /// <summary>
+        /// Returns 1 or 0 for the bit read, or -1 at the end of the stream, so callers must check
+        /// for a negative result before treating it as a bit.
+        /// </summary>
+        public unsafe int PopBit()
+        {
+            uint num = this.m_dwNextBitPos;
+            if (num >= this.m_dwMaxBitPos)
+            {
+                return -1;
+            }
+            int result;
+            if ((*(this.m_pStreamData + (num >> 3)) & (128 >> (int)(num & 7))) != 0)
+            {
+                result = 1;
+            }
+            else
+            {
+                result = 0;
+            }
+            this.m_dwNextBitPos = num + 1u;
+            return result;
+        }
+        
+        /// <summary>
+        /// Mirror of PushByte. With b = 3, the low 5 bits of the current byte become the high bits
+        /// of the result and the top 3 bits of the next byte fill the low bits. Returns -1 and
+        /// leaves *pbValue untouched when out of range.
+        /// </summary>
+        public unsafe int PopByte(byte* pbValue)
+        {
+            uint num = this.m_dwNextBitPos;
+            uint num2 = num + 8u;
+            int result;
+            if (num2 >= this.m_dwMaxBitPos)
+            {
+                result = -1;
+            }
+            else
+            {
+                uint num3 = num;
+                byte b = (byte)((byte)num3 & 7u);
+                byte b2 = (byte)(255 >> (int)b);
+                this.m_dwNextBitPos = num2;
+                uint num4 = num3 >> 3;
+                byte b3 = (byte)((*(this.m_pStreamData + num4) & b2) << (int)b);
+                *pbValue = b3;
+                if (b != 0)
+                {
+                    *pbValue = (byte)(((*(this.m_pStreamData + num4 + 1) & ~(int)b2) >> (8 - b)) | b3);
+                }
+                result = 0;
+            }
+            return result;
+        }
+    }
+}
