@@ -1,0 +1,5 @@
+using Xunit;
+namespace Selmetra.Tests
+{
+    public class PlaceholderTests { [Fact] public void Builds() { Assert.True(true); } }
+}
