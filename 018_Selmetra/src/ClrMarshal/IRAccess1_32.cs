@@ -295,7 +295,6 @@ namespace Selmetra.Thermography.IS2
 {
     using Selmetra.Thermography.IRAccess;
     using Selmetra.Thermography.IRData;
-    using Selmetra.Thermography.LibPrimitive1;
     using Selmetra.Thermography.LibSupport1;
     using ClrMarshal;
     using System;
@@ -609,7 +608,6 @@ namespace Selmetra.Thermography.IS2
 {
     using Selmetra.Thermography.IRAccess;
     using Selmetra.Thermography.IRData;
-    using Selmetra.Thermography.LibPrimitive1;
     using Selmetra.Thermography.LibSupport1;
     using ClrMarshal;
     using System;
@@ -848,7 +846,6 @@ namespace Selmetra.Thermography.IS2
 {
     using Selmetra.Thermography.IRAccess;
     using Selmetra.Thermography.IRData;
-    using Selmetra.Thermography.LibPrimitive1;
     using Selmetra.Thermography.LibSupport1;
     using System;
     using System.Runtime.CompilerServices;

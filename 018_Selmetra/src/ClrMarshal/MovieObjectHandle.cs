@@ -1,13 +1,11 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.IO.Packaging;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Xml.Serialization;
 using System.Xml.XPath;
 using System.Security;
 using System.Management;
-using System.Configuration.Install;
 
 using Selmetra.Thermography.IRImage;
 using Selmetra.Thermography.LibSupport1;

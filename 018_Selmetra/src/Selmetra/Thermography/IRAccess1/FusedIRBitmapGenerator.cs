@@ -1,17 +1,8 @@
 namespace Selmetra.Thermography.IRAccess1
 {
     using Selmetra;
-    using Selmetra.Comm;
     using Selmetra.Thermography;
-    using Selmetra.Thermography.IRBitmapProcessing;
-    using Selmetra.Thermography.IRBitmaps;
     using Selmetra.Thermography.IRData;
-    using Selmetra.Thermography.IRProcessing;
-    using Selmetra.Thermography.IRProcessing.Palettes;
-    using Selmetra.Thermography.IRSensor;
-    using Selmetra.Thermography.IRSensor.Video;
-    using Selmetra.Thermography.IRSensorRenderers;
-    using Selmetra.Thermography.UI;
     using System.Drawing;
     using System.Drawing.Imaging;
     using System.Resources;

@@ -1,10 +1,8 @@
 using System;
 using System.Drawing;
-using Selmetra.Language;
 using Selmetra.Thermography.IRData;
 using System.Runtime.InteropServices;
 using ClrMarshal;
-using Selmetra.Thermography.IRUtility;
 
 
 #pragma warning disable 1591

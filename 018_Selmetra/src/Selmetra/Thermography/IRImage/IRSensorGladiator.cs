@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using System.Drawing;
-using Selmetra.Language;
 using Selmetra.Thermography.IRData;
 using System.Runtime.InteropServices;
 using ClrMarshal;
-using Selmetra.Thermography.IRUtility;
 
 
 #pragma warning disable 1591

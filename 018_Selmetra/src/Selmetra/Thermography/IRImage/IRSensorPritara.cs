@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.IO.Packaging;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using System.Windows;
@@ -11,7 +10,6 @@ using System.Security;
 
 using ClrMarshal;
 using Selmetra.Thermography.LibSupport1;
-using Selmetra.Thermography.IRDataV1;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.IRAccess;
 

@@ -2,10 +2,7 @@ using System;
 using System.Linq;
 
 using System.Runtime.InteropServices;
-using Selmetra.IR;
 using Selmetra.Thermography;
-using Selmetra.Thermography.BuiltinServices;
-using Selmetra.Thermography.IRFormat;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.IS2;

@@ -3,7 +3,6 @@ using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
-using Selmetra.Thermography.LibAccess;
 using Selmetra.Thermography.LibSupport;
 using Selmetra.Thermography.LibSupport1;
 using ClrMarshal;

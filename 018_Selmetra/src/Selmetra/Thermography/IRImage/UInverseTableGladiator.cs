@@ -1,6 +1,4 @@
-using Selmetra.Language;
 using Selmetra.Thermography.IRData;
-using Selmetra.Thermography.Logging;
 using ClrMarshal;
 
 #pragma warning disable 1591

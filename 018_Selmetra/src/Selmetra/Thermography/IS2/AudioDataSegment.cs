@@ -4,8 +4,6 @@ using Selmetra.Thermography;
 using Selmetra.Thermography.LibSupport1;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
-using Selmetra.Thermography.IRComposer;
-using Language;
 using ClrMarshal;
 
 namespace Selmetra.Thermography.IS2 {

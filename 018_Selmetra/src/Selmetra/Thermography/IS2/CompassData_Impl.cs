@@ -1,6 +1,5 @@
 using System;
 using System.Diagnostics.CodeAnalysis;
-using System.IO.Packaging;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Xml.Serialization;

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.Streams;
 using Selmetra.Thermography.LibSupport1;
 
 namespace Selmetra.Thermography.IS2

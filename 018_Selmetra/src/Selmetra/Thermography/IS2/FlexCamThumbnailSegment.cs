@@ -4,7 +4,6 @@ using Selmetra.Thermography;
 using Selmetra.Thermography.LibSupport1;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
-using Language;
 using ClrMarshal;
 
 namespace Selmetra.Thermography.IS2 {

@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 using System.Runtime.ExceptionServices;
 
 using Selmetra.Thermography.IRData;
-using Selmetra.Thermography.Streams;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.LibSupport1;
 

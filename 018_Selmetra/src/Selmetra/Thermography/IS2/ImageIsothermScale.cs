@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 using ClrMarshal;
 using Selmetra.Thermography.LibSupport1;
-using Selmetra.Thermography.ExtLibAccess;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.IRAccess;
 

@@ -8,7 +8,6 @@ using Selmetra.Thermography.LibSupport1;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRImage;
-using Selmetra.Thermography.ExtLibAccess;
 
 namespace Selmetra.Thermography.IS2
 {

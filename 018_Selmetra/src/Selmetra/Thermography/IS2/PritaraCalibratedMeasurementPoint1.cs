@@ -5,7 +5,6 @@ namespace Selmetra.Thermography.IS2
     using Selmetra.Thermography.IRData;
     using Selmetra.Thermography.IRImage;
     using Selmetra.Thermography.LibSupport1;
-    using Selmetra.Thermography.Utility;
     using ClrMarshal;
     using System;
     using System.Drawing;

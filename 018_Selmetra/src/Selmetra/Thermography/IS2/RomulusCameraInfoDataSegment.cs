@@ -5,8 +5,6 @@ using ClrMarshal;
 using Selmetra.Thermography;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
-using Selmetra.Thermography.IRUtil;
-using Selmetra.Thermography.MathUtil;
 using Selmetra.Thermography.LibSupport1;
 
 namespace Selmetra.Thermography.IS2

@@ -1,6 +1,5 @@
 using System;
 using ClrMarshal;
-using Selmetra.Thermography.IR;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRData;
 using Selmetra.Thermography.LibSupport1;
