@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Language;
 using System.Resources;
 using System.Windows.Forms;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Selmetra.Thermography.Utilities;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;

@@ -1,6 +1,5 @@
 using System;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using Selmetra.Thermography.IRAccess.Data;
 using Selmetra.Thermography.IRAccess.Utilities;
 using System.Runtime.InteropServices;
 

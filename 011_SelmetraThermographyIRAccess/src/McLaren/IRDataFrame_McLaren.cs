@@ -4,7 +4,6 @@ using System.Linq;
 using System.Drawing;
 using Selmetra.Thermography.IRAccess.Streaming;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 

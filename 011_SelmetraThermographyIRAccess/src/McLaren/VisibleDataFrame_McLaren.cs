@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Streaming;
-using Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 

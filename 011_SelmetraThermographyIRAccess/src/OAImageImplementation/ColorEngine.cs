@@ -1,5 +1,4 @@
 using System.Linq;
-using Selmetra.Thermography.Logger;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Selmetra.Thermography.IRAccess.NonPublicInterfaces;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.Imagery;
-using Selmetra.Thermography.IRAccess.Utilities.AccelerationStructures;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using LibInstructionSet = Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;

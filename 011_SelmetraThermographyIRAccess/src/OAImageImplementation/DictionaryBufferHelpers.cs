@@ -4,7 +4,6 @@ using System.IO;
 using System.Xml;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
-using Selmetra.Thermography.IRAccess.Colors;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;

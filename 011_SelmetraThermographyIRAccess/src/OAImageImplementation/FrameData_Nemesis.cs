@@ -1,7 +1,5 @@
-using Selmetra.Thermography.IRAccess.LegacyIS2.IRLens;
 
 using Selmetra.Thermography.IRAccess.LegacyIS2;
-using Selmetra.Thermography.IRAccess.FileWrapping;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation {

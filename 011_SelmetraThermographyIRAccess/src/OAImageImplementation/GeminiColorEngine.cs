@@ -4,12 +4,8 @@ using System.Windows;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
-using Selmetra.Thermography.BasicMath;
 
 using System.Runtime.CompilerServices;  
-using Selmetra.Thermography.IRAccess.OAImageImplementation.LUTS;
-using Selmetra.Thermography.IRAccess.LegacyIS2.views;
-using Selmetra.Thermography.IRAccess.OAImageImplementation.LUTS.PaletteVectors;
 using Selmetra.Thermography.IRAccess.Streaming;
 
 

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Selmetra.Thermography.IRAccess.Logging;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;

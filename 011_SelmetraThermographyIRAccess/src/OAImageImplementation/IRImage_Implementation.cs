@@ -9,14 +9,12 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using Selmetra.DigitalSystems.IRAccessNG;
 
 using System.Collections.Generic;
 
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.Utilities.Annotations;
 using Selmetra.Thermography.IRAccess.Utilities.Mathematics;
-using Selmetra.Thermography.IRAccess.Utilities.PixelUtilities;
 using Selmetra.Thermography.IRAccess.Utilities.ImageProcessing;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Streaming;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using Selmetra.Thermography.IRAccess.Utility;
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {
     /// <summary>

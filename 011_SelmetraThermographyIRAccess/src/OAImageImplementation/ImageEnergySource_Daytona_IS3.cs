@@ -6,7 +6,6 @@ using System.Runtime.InteropServices;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation.GuideCameraIS2SDK;
-using Selmetra.Thermography.IRAccess.NETCoreHelpers;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {

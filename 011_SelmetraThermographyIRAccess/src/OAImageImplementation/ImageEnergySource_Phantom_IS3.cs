@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Drawing;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
-using Selmetra.Thermography.IRAccess.OAImageImplementation.Phantom;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Utilities;

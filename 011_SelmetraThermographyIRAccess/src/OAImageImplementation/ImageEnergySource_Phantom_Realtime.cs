@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Drawing;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
-using Selmetra.Thermography.IRAccess.OAImageImplementation.Phantom;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Utilities;

@@ -5,8 +5,6 @@ using System.Text;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using Selmetra.Thermography.IRAccess.Utility;
-using Selmetra.Thermography.IRAccess.ImageResultImplementation;
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {
     /// <summary>

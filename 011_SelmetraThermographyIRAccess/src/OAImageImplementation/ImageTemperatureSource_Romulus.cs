@@ -3,11 +3,6 @@ using System.Drawing;
 
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
-using Selmetra.Thermography.IRAccess.Content;
-using Selmetra.Thermography.IRAccess.AVFSpecialMetadataRecord;
-using Selmetra.Thermography.IRAccess.AVFImage;
-using Selmetra.Thermography.IRAccess.AVFVideo;
-using Selmetra.Thermography.IRAccess.AVFAudio;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 

@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 
-using IR.IRAccess.IRData;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation 

@@ -9,8 +9,6 @@ using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Language;
 using System.IO;
 
-using OAImage_IR_AVI_IR16;
-using YUVLibrary;
 
 using System.Threading;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using Selmetra.Thermography.IRAccess.Logging;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities;

@@ -8,15 +8,10 @@ using System.Drawing.Drawing2D;
 using System.Drawing.Imaging;
 //
 using Selmetra.Thermography.AudioLib;
-using Selmetra.Thermography.IRAccess.GenericProtocols;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 //
 using Selmetra.Thermography.LibSupport;
-using Selmetra.Thermography.IRAccess.SelmetraColors;
-using Selmetra.Thermography.IRAccess.ToolSlider;
-using Selmetra.Thermography.IRAccess.ToolEmissivity;
-using Selmetra.Thermography.IRAccess.LocalizedStrings;
 
 
 

@@ -2,11 +2,6 @@ using System;
 
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
-using Selmetra.Thermography.IRAccess.Content;
-using Selmetra.Thermography.IRAccess.AVFSpecialMetadataRecord;
-using Selmetra.Thermography.IRAccess.AVFImage;
-using Selmetra.Thermography.IRAccess.AVFVideo;
-using Selmetra.Thermography.IRAccess.AVFAudio;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation

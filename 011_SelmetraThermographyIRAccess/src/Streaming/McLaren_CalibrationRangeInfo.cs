@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.Helper;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 namespace Selmetra.Thermography.IRAccess.Streaming

@@ -2,7 +2,6 @@ using System;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 
-using IRA_Interop = Selmetra.Thermography.IRAccess.Interop.IRAccess;
 
 using System.Collections.Concurrent;
 using System.Reflection.Emit;
@@ -10,7 +9,6 @@ using Selmetra.Thermography.GigE;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using System.CodeDom;
 using System.Security.Cryptography;
-using AnalyzeResult = Selmetra.Thermography.IRAccess.Streaming.GetDataRequest.AnalyzeResult;
 
 
 namespace Selmetra.Thermography.IRAccess.Streaming

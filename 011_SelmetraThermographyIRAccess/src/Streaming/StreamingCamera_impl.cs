@@ -10,7 +10,6 @@ using Selmetra.Thermography.IRAccess.Utilities;
 using System.Linq;
 using System.Drawing;
 using Selmetra.Thermography.GigE;
-using IRImageProcessing;
 using System.Resources;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

@@ -6,7 +6,6 @@ using System.Drawing;
 using System.Text;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
-using Selmetra.Thermography.GigE.GigEVision_Utils;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
 {

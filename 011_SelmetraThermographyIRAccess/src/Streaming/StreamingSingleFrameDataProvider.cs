@@ -3,7 +3,6 @@ using System;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
-using Selmetra.Thermography.GigE.GigEVision_Utils;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
 {

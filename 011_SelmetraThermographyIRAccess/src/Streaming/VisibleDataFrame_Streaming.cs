@@ -1,4 +1,3 @@
-using Selmetra.Thermography.IRAccess.ImplTypes;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities;

@@ -1,9 +1,5 @@
 using System;
-using IRAccess1_32;
-using IRApplication;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using Selmetra.Thermography.NativeFusion.PInvoke;
-using Selmetra.Thermography.IRAccess.ExceptionHandling;
 
 namespace Selmetra.Thermography.IRAccess.Utilities
 {

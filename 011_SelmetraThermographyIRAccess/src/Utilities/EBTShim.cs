@@ -1,7 +1,5 @@
 using System.Collections.Concurrent;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
-using IRAccess1_32;
-using IRApplication;
 using ProtoBuf;
 
 namespace Selmetra.Thermography.IRAccess.Utilities

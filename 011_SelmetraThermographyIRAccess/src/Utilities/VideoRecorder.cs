@@ -1,10 +1,5 @@
-using Selmetra.Thermography.IRAccess.Diagnostic;
 using Selmetra.Thermography.IRAccess.Phantom;
-using Selmetra.Thermography.IRAccess.Phantom.Configuration;
-using Selmetra.Thermography.IRAccess.Phantom.DataProcessing;
-using Selmetra.Thermography.IRAccess.Phantom.DataStructures;
 using Selmetra.Thermography.IRAccess.Utilities.Mathematics;
-using Selmetra.Thermography.Utility;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.IRAccess.Algorithms;
 
 
 namespace Selmetra.Thermography.IRAccess.Utilities.ImageProcessing

@@ -6,9 +6,7 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using System.Threading;
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.IRConvert;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.IRAccess.Utilities.ApplicationControls;
 using System.Collections.Concurrent;
 
 
