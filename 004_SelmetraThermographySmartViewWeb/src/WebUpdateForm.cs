@@ -443,7 +443,7 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
             try
             {
                 using (var client = new System.Net.WebClient())
-                using (client.OpenRead("http://www.google.com"))
+                using (client.OpenRead(WebUtils.ConnectionCheckURL))
                     return true;
             }
             catch

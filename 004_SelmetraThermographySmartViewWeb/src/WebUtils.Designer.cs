@@ -17,6 +17,7 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
         private const string FEED_BACK_KEY = "URL_Feedback";
         private const string EMAIL_ERROR = "URL_EmailError";
         private const string URL_RADIOENABLE_REQUEST = "URL_RadioEnable_Registration";
+        private const string CONNECTION_CHECK_KEY = "URL_ConnectionCheck";
         #endregion
 
         #region Variables
@@ -34,6 +35,7 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
         public static string FeedBackURL = string.Empty;
         public static string ErrorURL = string.Empty;
         public static string ErrorEmail = string.Empty;
+        public static string ConnectionCheckURL = "http://www.google.com";
         #endregion
 
         public static void ReadURLs()
@@ -46,6 +48,7 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
                 FeedBackURL = iniFile.ReadString(URL_SECTION_STR, FEED_BACK_KEY);
                 ErrorEmail = iniFile.ReadString(URL_SECTION_STR, EMAIL_ERROR);
                 _radioEnableRequestURL = iniFile.ReadString(URL_SECTION_STR, URL_RADIOENABLE_REQUEST);
+                ConnectionCheckURL = iniFile.ReadString(URL_SECTION_STR, CONNECTION_CHECK_KEY);
 
             }
         }
