@@ -1,4 +1,3 @@
-using java.lang;
 using String = System.String;
 
 namespace Selmetra.Thermography.Utils
@@ -11,9 +10,6 @@ namespace Selmetra.Thermography.Utils
 	using org.apache.pdfbox.pdfparser;
 	using org.apache.pdfbox.pdmodel;
 	using org.apache.pdfbox.pdmodel.interactive.documentnavigation.outline;
-	using org.apache.pdfbox.pdmodel.interactive.pagenavigation;
-	using org.apache.pdfbox.pdmodel.interactive.action;
-	using org.apache.pdfbox.pdmodel.interactive.action.type;
 	using org.apache.pdfbox.pdmodel.interactive.documentnavigation.destination;
 
 	using System.Collections.Generic;
@@ -102,8 +98,8 @@ namespace Selmetra.Thermography.Utils
 
 			// from http://stackoverflow.com/questions/139010/in-c-sharp-how-to-programmatically-determine-if-a-window-is-not-responding
 			currentHelpProcess.WaitForInputIdle(-1);
-			// Blocks the calling thread until the browser process responds, with no timeout.
-			while (!currentHelpProcess.Responding)			// hang waiting for launch to respond
+			// Blocks the calling thread until the browser process responds or exits, with no timeout.
+			while (!currentHelpProcess.HasExited && !currentHelpProcess.Responding)			// hang waiting for launch to respond
 				System.Threading.Thread.Sleep(100);
 
 			// don't try to get Main window handle if it has exited already.  Will crash if try.
@@ -203,9 +199,6 @@ namespace Selmetra.Thermography.Utils
 				PDDestination dest = outlineItem.getDestination();
 				PDPage page = outlineItem.findDestinationPage(doc);
 				int index = pageList.indexOf(page);
-				// Evaluated for every outline item even though the result is not read, so a
-				// document without a names tree throws here and ends the parse.
-				java.util.Map haash = doc.getDocumentCatalog().getNames().getDests();
 
 				if (page != null)
 				{
