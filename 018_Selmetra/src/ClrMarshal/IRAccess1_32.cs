@@ -105,7 +105,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.NemesisCalDataExtension;
+            return SegmentType.ST_CAL_DATA_EXTENSION;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.NemesisThumbnailData;
+            return SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

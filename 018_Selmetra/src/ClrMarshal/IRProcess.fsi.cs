@@ -905,7 +905,7 @@ namespace Selmetra.Thermography.IS2
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public bool IsValid()
         {
-            return m_type != SegmentType.None && m_type != SegmentType.Invalid;
+            return m_type != SegmentType.ST_NONE && m_type != SegmentType.ST_INVALID;
         }
 
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]

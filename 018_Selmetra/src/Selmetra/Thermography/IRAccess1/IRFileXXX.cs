@@ -34,7 +34,7 @@ namespace Selmetra.Thermography.IRAccess1
                     int hint_size = 0;
                     // hint_size starts at 0 and is passed by reference. Its value after the call
                     // is not used again in this constructor.
-                    this._loader.CreateDataSegment(IS2.SegmentType.RDTDataSegment, ref hint_size);
+                    this._loader.CreateDataSegment(IS2.SegmentType.ST_THERMA_DATA_2, ref hint_size);
 
                     // Re-read so we get the new settings
                     irmarker = IRData.IIRDataServices.GetTIDeviceSideCalibratedMarkerData(this._loader, true);
@@ -307,7 +307,7 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 // A visible-image segment must exist whenever a visible frame is given, even if
                 // fetching it later returns null.
-                int vlIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.RomulusVLImageDataSegment);
+                int vlIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_VL_DATA_VIDEO);
 
                 if (vlIdx < 0)
                     throw new IRAccessLibException();
@@ -315,7 +315,7 @@ namespace Selmetra.Thermography.IRAccess1
 
                 // Any previous display segment is deleted first. The size returned by the delete
                 // is passed as the hint for the new segment.
-                int prevDspDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.RomulusImageDataSegment);
+                int prevDspDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_VL_DATA);
                 if (prevDspDataSegmentIdx >= 0)
                 {
                     IS2.RomulusVLDataSegment prevDisplayData = loader.GetRomulusVLDataSegmentAt(prevDspDataSegmentIdx);
@@ -324,7 +324,7 @@ namespace Selmetra.Thermography.IRAccess1
 
                 if (null != vl)
                 {
-                    IS2.RomulusVLDataSegment dstDSP = loader.CreateRomulusVLDataSegment(IS2.SegmentType.RomulusImageDataSegment, ref hint_size);
+                    IS2.RomulusVLDataSegment dstDSP = loader.CreateRomulusVLDataSegment(IS2.SegmentType.ST_VL_DATA, ref hint_size);
 
                     vl.SetupFrame(dstDSP, visibleFrame);
                     // Not writing it back
@@ -333,7 +333,7 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             // The movie temperature segment is required even when no visible frame is given.
-            int romTImgDataIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.RomulusTImageDataSegment);
+            int romTImgDataIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_MOVIE);
             if (romTImgDataIdx < 0)
                 throw new IRAccessLibException();
             IS2.TDataSegment_Movie movieObject = loader.GetTDataSegmentMovieAt(romTImgDataIdx);
@@ -342,7 +342,7 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 // Same pattern as the display data: delete the old temperature segment, then
                 // create its replacement using the returned size as the hint.
-                int prevTempDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.RomulusTImageDataSegmentVersion1);
+                int prevTempDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_T_DATA);
                 if (prevTempDataSegmentIdx >= 0)
                 {
                     IS2.TDataSegment prevTempData = loader.GetTDataSegmentAt(prevTempDataSegmentIdx);
@@ -350,7 +350,7 @@ namespace Selmetra.Thermography.IRAccess1
                 }
 
                 {
-                    IS2.TDataSegment tempDataSegment = loader.CreateTDataSegment(IS2.SegmentType.RomulusTImageDataSegmentVersion1, ref hint_size);
+                    IS2.TDataSegment tempDataSegment = loader.CreateTDataSegment(IS2.SegmentType.ST_T_DATA, ref hint_size);
                     // The new temperature segment is filled from the movie data for this frame
                     // only.
                     movieObject.UpdateTemperatureDataSegment(tempDataSegment, frameIndex);
@@ -360,7 +360,7 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             {
-                int flxMgrIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.FlexCamManagerSegment);
+                int flxMgrIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_VIDEO_INDEXES_V3);
                 if (flxMgrIdx >= 0)
                     loader.MarkInMemoryOnly(flxMgrIdx, true);
             }
@@ -368,7 +368,7 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 // Readings are selected for this frame before the segment is marked in-memory
                 // only.
-                int selDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.SelectReadingSegment);
+                int selDataSegmentIdx = loader.FindFirstSegmentOfType(IS2.SegmentType.ST_FWCS);
                 if (selDataSegmentIdx >= 0)
                 {
                     loader.GetRomulusFWCSAt(selDataSegmentIdx).SelectReadings(frameIndex, false);

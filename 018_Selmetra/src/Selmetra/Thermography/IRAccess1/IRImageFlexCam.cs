@@ -49,7 +49,7 @@ namespace Selmetra.Thermography.IRAccess1
 			// Only the first thumbnail segment found is deleted; any further thumbnail segments
 			// are kept.
 			int firstIndex = 0;
-			DataSegment firstChunk = this._loader.LookupDataSegmentByType(SegmentType.SegmentType_ThumbnailData, 
+			DataSegment firstChunk = this._loader.LookupDataSegmentByType(SegmentType.ST_THUMBNAIL_IMAGE_FLEXCAM, 
 				ref firstIndex);
 			if (null != firstChunk)
 			{

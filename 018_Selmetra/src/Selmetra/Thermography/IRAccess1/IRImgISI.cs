@@ -1650,19 +1650,19 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		switch (typeOfMarkersToDelete)
 		{
 		case IR_MARKER_TYPE.POINT:
-			segmentType = SegmentType.IR_POINTMARKER_SEGMENT;
+			segmentType = SegmentType.POINT_MARK_DATA;
 			break;
 		case IR_MARKER_TYPE.RECTANGLE:
-			segmentType = SegmentType.IR_RECTMARKER_SEGMENT;
+			segmentType = SegmentType.RECT_MARK_DATA;
 			break;
 		case IR_MARKER_TYPE.LINE:
-			segmentType = SegmentType.IR_LINEMARKER_SEGMENT;
+			segmentType = SegmentType.LINE_MARK_DATA;
 			break;
 		case IR_MARKER_TYPE.ELLIPSE:
-			segmentType = SegmentType.IR_ELLIPSEMARKER_SEGMENT;
+			segmentType = SegmentType.ELLIPSE_MARK_DATA;
 			break;
 		case IR_MARKER_TYPE.POLYGON:
-			segmentType = SegmentType.IR_POLYGONMARKER_SEGMENT;
+			segmentType = SegmentType.POLYGON_MARK_DATA;
 			break;
 		default:
 			throw new ArgumentException("typeOfMarkersToDelete");
@@ -3883,7 +3883,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		IS2Loader loader = _imageObj.GetLoader();
 		// Any existing audio segment is deleted before the null check, so passing null removes the
 		// stored audio and then throws.
-		int num = loader.FindFirstSegmentOfType(SegmentType.AUDIO_DATA_SEGMENT);
+		int num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
 		if (num >= 0)
 		{
 			loader.DeleteSegment(_loader.GetAudioSegmentAt(num));
@@ -3892,10 +3892,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 			throw new IRAccessLibException();
 		}
-		AudioDataSegment audioDataSegment = loader.CreateAudioSegment(SegmentType.AUDIO_DATA_SEGMENT, ref currentElementCount);
+		AudioDataSegment audioDataSegment = loader.CreateAudioSegment(SegmentType.ST_AUDIO_DATA, ref currentElementCount);
 		// The segment is looked up again after creation and the loader's stored instance is used,
 		// if one is found.
-		num = loader.FindFirstSegmentOfType(SegmentType.AUDIO_DATA_SEGMENT);
+		num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
 		if (num >= 0)
 		{
 			audioDataSegment = loader.GetAudioSegmentAt(num);
@@ -3962,12 +3962,12 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		AudioDataSegment audioDataSegment;
 		int currentElementCount = 0;
 		IS2Loader loader = _imageObj.GetLoader();
-		int num = loader.FindFirstSegmentOfType(SegmentType.AUDIO_DATA_SEGMENT);
+		int num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
 		if (num < 0)
 		{
 			// Reading audio from an image without any creates an empty audio segment as a side
 			// effect.
-			audioDataSegment = loader.CreateAudioSegment(SegmentType.AUDIO_DATA_SEGMENT, ref currentElementCount);
+			audioDataSegment = loader.CreateAudioSegment(SegmentType.ST_AUDIO_DATA, ref currentElementCount);
 			if (audioDataSegment == null)
 			{
 				throw new IRAccessLibException();

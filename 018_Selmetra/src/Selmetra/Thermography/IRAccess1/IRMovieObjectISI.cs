@@ -1145,23 +1145,23 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 case IR_MARKER_TYPE.POINT_MARKER:
                     markers = _pointMarkers;
-                    segmentType = SegmentType.POINTMARKER;
+                    segmentType = SegmentType.POINT_MARK_DATA;
                     break;
                 case IR_MARKER_TYPE.RECT_MARKER:
                     markers = _rectMarkers;
-                    segmentType = SegmentType.RECTMARKER;
+                    segmentType = SegmentType.RECT_MARK_DATA;
                     break;
                 case IR_MARKER_TYPE.LINE_MARKER:
                     markers = _lineMarkers;
-                    segmentType = SegmentType.LINEMARKER;
+                    segmentType = SegmentType.LINE_MARK_DATA;
                     break;
                 case IR_MARKER_TYPE.ELLIPSE_MARKER:
                     markers = _ellipseMarkers;
-                    segmentType = SegmentType.ELLIPSEMARKER;
+                    segmentType = SegmentType.ELLIPSE_MARK_DATA;
                     break;
                 case IR_MARKER_TYPE.POLYGON_MARKER:
                     markers = _polygonMarkers;
-                    segmentType = SegmentType.POLYGONMARKER;
+                    segmentType = SegmentType.POLYGON_MARK_DATA;
                     break;
                 default:
                     throw new ArgumentException("typeOfMarkersToDelete");
@@ -3294,7 +3294,7 @@ namespace Selmetra.Thermography.IRAccess1
 
             IS2Loader irMovieObjLoader = irMovieObj.GetLoader();
 
-            int idx = irMovieObjLoader.FindFirstSegmentOfType(SegmentType.WAVEAUDIO);
+            int idx = irMovieObjLoader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
             if (0 <= idx)
             {
                 irMovieObjLoader.DeleteSegment(_loader.GetAudioSegmentAt(idx));
@@ -3306,8 +3306,8 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             int err = 0;
-            AudioDataSegment adSegment = irMovieObjLoader.CreateAudioSegment(SegmentType.WAVEAUDIO, ref err);
-            idx = irMovieObjLoader.FindFirstSegmentOfType(SegmentType.WAVEAUDIO);
+            AudioDataSegment adSegment = irMovieObjLoader.CreateAudioSegment(SegmentType.ST_AUDIO_DATA, ref err);
+            idx = irMovieObjLoader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
             if (0 <= idx /*=exists*/)
             {
                 adSegment = irMovieObjLoader.GetAudioSegmentAt(idx);
@@ -3345,12 +3345,12 @@ namespace Selmetra.Thermography.IRAccess1
             IS2Loader loader = irImageObj.GetLoader();
 
             int err = 0;
-            int idx = loader.FindFirstSegmentOfType(SegmentType.WAVEAUDIO);
+            int idx = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
 
             AudioDataSegment adSegment;
             if (idx < 0)
             {
-                if (null == (adSegment = loader.CreateAudioSegment(SegmentType.WAVEAUDIO, ref err)))
+                if (null == (adSegment = loader.CreateAudioSegment(SegmentType.ST_AUDIO_DATA, ref err)))
                 {
                     throw new IRAccessLibException();
                 }

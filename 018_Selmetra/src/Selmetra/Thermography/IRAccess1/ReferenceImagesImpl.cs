@@ -37,7 +37,7 @@ namespace Selmetra.Thermography.IRAccess1
                     {
                         // The lookup advances i to the found segment, and the loop steps past it
                         // to find the next; a null result ends the count.
-                        for (int i = 0; null != lc.LookupDataSegmentByType(SegmentType.DsVisLightImage, ref i); i += 1)
+                        for (int i = 0; null != lc.LookupDataSegmentByType(SegmentType.ST_VL_DATA_REFERENCE, ref i); i += 1)
                             ret += 1;
                     }
 
@@ -70,7 +70,7 @@ namespace Selmetra.Thermography.IRAccess1
                         {
                             // The control image is read from the first ThRes segment; if there is
                             // none, pVLData stays null and the segment search below runs instead.
-                            int id = lc.FindFirstSegmentOfType(SegmentType.ThRes);
+                            int id = lc.FindFirstSegmentOfType(SegmentType.ST_VL_DATA);
                             
                             if (id >= 0)
                                 pVLData = lc.GetVLDataAt(id, null);
@@ -88,7 +88,7 @@ namespace Selmetra.Thermography.IRAccess1
 
                         // The lookup sets id to the matching segment, or below zero when none
                         // remain, which ends the loop; id is then stepped past the current match.
-                        for (lc.LookupDataSegmentByType(SegmentType.DsVisLightImage, ref id); id >= 0; j += 1, id += 1, lc.LookupDataSegmentByType(SegmentType.DsVisLightImage, ref id))
+                        for (lc.LookupDataSegmentByType(SegmentType.ST_VL_DATA_REFERENCE, ref id); id >= 0; j += 1, id += 1, lc.LookupDataSegmentByType(SegmentType.ST_VL_DATA_REFERENCE, ref id))
                         {
                             if (index == curOffset + j)
                             {
@@ -144,11 +144,11 @@ namespace Selmetra.Thermography.IRAccess1
                         int id = 0;
                         int j = 0;
 
-                        DataSegment ds = lc.LookupDataSegmentByType(SegmentType.DsVisLightImage, ref id);
+                        DataSegment ds = lc.LookupDataSegmentByType(SegmentType.ST_VL_DATA_REFERENCE, ref id);
 
                         // ds is refetched with id on every step, so it always belongs to the
                         // segment counted by j.
-                        for (; id >= 0; j += 1, id = id + 1, ds = lc.LookupDataSegmentByType(SegmentType.DsVisLightImage, ref id))
+                        for (; id >= 0; j += 1, id = id + 1, ds = lc.LookupDataSegmentByType(SegmentType.ST_VL_DATA_REFERENCE, ref id))
                         {
                             if (index == curOffset + j)
                             {

@@ -2198,7 +2198,7 @@ namespace Selmetra.Thermography.IRImage
 		public override bool ContainsAudioSegment()
 		{
 			// A negative segment index means no audio segment was found.
-			return ( (_loader.GetLoader().FindFirstSegmentOfType(SegmentType.Audio) >= 0)
+			return ( (_loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA) >= 0)
 							? true : false
 					);
 		}
@@ -3500,12 +3500,12 @@ namespace Selmetra.Thermography.IRImage
 				return 0;
 			}
 
-			int segNum = _loader.GetLoader().FindFirstSegmentOfType(SegmentType.ImageColorAlarm);
+			int segNum = _loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_IMAGE_COLOR_ALARM);
 			ImageColorAlarm seg;
 			if (segNum < 0)
 			{
 				int err = 0;
-				seg = _loader.GetLoader().CreateImageColorAlarm(SegmentType.ImageColorAlarm, ref err);
+				seg = _loader.GetLoader().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref err);
 				if (seg == null)
 				{
 					return err;

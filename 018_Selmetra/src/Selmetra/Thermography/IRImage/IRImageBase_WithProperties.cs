@@ -28,7 +28,7 @@ namespace Selmetra.Thermography.IRImage
 				{
 					// The handle disposes the segment object together with the image, so callers
 					// must not dispose the returned value.
-					_meterData.reset(ReadFwcsSegment(SegmentType.IS2SEG_TYPE_METER, null));
+					_meterData.reset(ReadFwcsSegment(SegmentType.ST_FWCS, null));
 				}
 				return _meterData.GetHandle();
 			}

@@ -320,7 +320,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected IControlImageFlexCam GetControlImage()
 		{
-			var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.CONTROL_IMAGE_FLEXCAM);
+			var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_FLEXCAM);
 			// A negative segment number means the file has no FlexCam control image.
 			if (segmentNumber < 0)
 			{

@@ -216,7 +216,7 @@ namespace Selmetra.Thermography.IRImage
 
         protected IControlImageDataRGB565 GetControlImage()
         {
-            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.CONTROL_IMAGE_RGB565);
+            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_GLADIATOR);
             if (segmentNumber < 0)
             {
                 return null;
@@ -228,7 +228,7 @@ namespace Selmetra.Thermography.IRImage
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
         {
             // Palette data comes from the V2 segment, and a missing segment yields null.
-            var paletteDataContainer = ReadPaletteSegment(SegmentType.PALETTE_DATA_V2, null);
+            var paletteDataContainer = ReadPaletteSegment(SegmentType.ST_GLADIATOR_IMAGE_PALETTE_SCALE, null);
             IIRPaletteData iiIRPaletteData;
             if (paletteDataContainer == null)
             {
@@ -299,7 +299,7 @@ namespace Selmetra.Thermography.IRImage
 
         private IIRFusionParallaxParams GetFusionParameters()
         {
-            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.FUSION_PARALLAX_PARAMS);
+            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_IR_FUSION_PARALLAX_PARAMS);
             // A negative segment number means the file has no fusion parallax segment.
             if (segmentNumber < 0)
             {

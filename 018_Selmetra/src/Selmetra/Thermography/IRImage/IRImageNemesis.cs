@@ -430,12 +430,12 @@ namespace Selmetra.Thermography.IRImage
 
 		protected INemesisCalDataExtension GetCalDataExtension()
 		{
-			return ReadNemesisCalExtensionSegment( SegmentType.SEG_CAL_DATA_EXT, null );
+			return ReadNemesisCalExtensionSegment( SegmentType.ST_CAL_DATA_EXTENSION, null );
 		}
 
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
 		{
-			IPaletteDataContainer container = ReadPaletteSegment( SegmentType.SEG_PALETTE_DATA, null );
+			IPaletteDataContainer container = ReadPaletteSegment( SegmentType.ST_PALETTE_INFO, null );
 			return container != null ? container.GetPaletteData() : null;
 		}
 
@@ -447,7 +447,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				ITempAlarmData tempAlarmData;
 
-				IPaletteDataContainer container = ReadPaletteSegment( SegmentType.SEG_PALETTE_DATA, null );
+				IPaletteDataContainer container = ReadPaletteSegment( SegmentType.ST_PALETTE_INFO, null );
 				tempAlarmData = container != null ? container.GetTempAlarmData() : null;
 
 				if ( tempAlarmData == null )
@@ -466,7 +466,7 @@ namespace Selmetra.Thermography.IRImage
 			// proxy ran out of memory, and 13 when the palette segment has no alarm data.
 			if ( _colorAlarmSettings.get() == null )
 			{
-				IPaletteDataContainer container = ReadPaletteSegment( SegmentType.SEG_PALETTE_DATA, null );
+				IPaletteDataContainer container = ReadPaletteSegment( SegmentType.ST_PALETTE_INFO, null );
 				ITempAlarmData tempAlarmData = container != null ? container.GetTempAlarmData() : null;
 				if( tempAlarmData != null )
 				{
@@ -594,8 +594,8 @@ namespace Selmetra.Thermography.IRImage
 					CAL_RANGE_CLASSIFIER calRange = _ownerImage.GetIRSensor().GetCalRangeClassifier(-1);
 					switch (calRange)
 					{
-					case CAL_RANGE_CLASSIFIER.CAL_RANGE_SPECTRAL:
-					case CAL_RANGE_CLASSIFIER.CAL_RANGE_HIGH_BROADBAND:
+					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_0:
+					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_1:
 						switch (nPalette)
 						{
 						case IR_PALETTE.IR_PALETTE_GRAYSCALE:
@@ -617,7 +617,7 @@ namespace Selmetra.Thermography.IRImage
 						default:
 							return base.ReadMinPaletteSpanCForAutoScaleMode();
 						}
-					case CAL_RANGE_CLASSIFIER.CAL_RANGE_WIDE_BROADBAND:
+					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_2:
 						switch (nPalette)
 						{
 						case IR_PALETTE.IR_PALETTE_GRAYSCALE:
@@ -639,7 +639,7 @@ namespace Selmetra.Thermography.IRImage
 						default:
 							return base.ReadMinPaletteSpanCForAutoScaleMode();
 						}
-					case CAL_RANGE_CLASSIFIER.CAL_RANGE_TEMP_MEASUREMENT:
+					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_3:
 						switch (nPalette)
 						{
 						case IR_PALETTE.IR_PALETTE_GRAYSCALE:

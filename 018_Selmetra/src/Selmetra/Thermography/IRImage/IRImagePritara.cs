@@ -94,7 +94,7 @@ namespace Selmetra.Thermography.IRImage
 			double temperature = double.NaN;
 			// Returns NaN (cast to float) when the image has no centre point segment. The frame
 			// index is ignored.
-			IRData.ICalibratedMeasurementPoint calibratedMeasurementPoint = this.ReadCalibratedPointSegment(SegmentType.T_DATA_CENTER_POINT, null);
+			IRData.ICalibratedMeasurementPoint calibratedMeasurementPoint = this.ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 			if(null != calibratedMeasurementPoint)
 			{
 				temperature = calibratedMeasurementPoint.GetValue(TemperatureUnit.CELSIUS);
@@ -343,13 +343,13 @@ namespace Selmetra.Thermography.IRImage
 			bool recalcOk = false;
 			// Dereferenced without a null check whenever a backup exists. BackupTDataSegment
 			// creates that backup from the current sensor data.
-			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.T_DATA_CENTER_POINT, null);
+			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 			IRData.ICalibratedMeasurementPointBackup backupTDataCenter =
-				ReadCalibratedPointBackupSegment(SegmentType.T_DATA_REFERENCEBACKUP_CENTER_POINT, null);
+				ReadCalibratedPointBackupSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null);
 			if (null != backupTDataCenter)
 			{ 
 				// compute new values based on refreshed emissivity/bgtemp
-				IIRSensorData2 irSensorData2 = this.ReadIRSensorDataSegment(SegmentType.IR_SENSOR_DATA, null);
+				IIRSensorData2 irSensorData2 = this.ReadIRSensorDataSegment(SegmentType.ST_T_DATA, null);
 				recalcOk = tDataCenter.Recalculate(backupTDataCenter,
 					irSensorData2.GetEmissivity(), irSensorData2.GetBgTempC());
 			}
@@ -359,20 +359,20 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected bool BackupTDataSegment()
 		{
-			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.T_DATA_CENTER_POINT, null);
+			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 
 			// no reference-backup data present yet
-			if (null == ReadCalibratedPointSegment(SegmentType.T_DATA_REFERENCEBACKUP_CENTER_POINT, null))  
+			if (null == ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null))  
 			{
 				// Sensor data is read before the new segment is appended. This way the backup
 				// captures the values as they were before the pending change.
-				IIRSensorData2 irSensorData2 = this.ReadIRSensorDataSegment(SegmentType.IR_SENSOR_DATA, null);
+				IIRSensorData2 irSensorData2 = this.ReadIRSensorDataSegment(SegmentType.ST_T_DATA, null);
 
 				// instantiate new T (DATA) ReferenceBackup (segment)
 				int segmentIndex = 0;
-				this._loader.get().AppendSegment(SegmentType.T_DATA_REFERENCEBACKUP_CENTER_POINT, ref segmentIndex);
+				this._loader.get().AppendSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, ref segmentIndex);
 				IRData.ICalibratedMeasurementPointBackup tDataCenterBackup =
-					this.ReadCalibratedPointSegment(SegmentType.T_DATA_REFERENCEBACKUP_CENTER_POINT, null)
+					this.ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null)
 					as IRData.ICalibratedMeasurementPointBackup;
 
 				if (null != tDataCenterBackup)
@@ -499,7 +499,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override IRLENS_TYPE GetAddOnIRLensType_ImageTypeSpecific()
 		{
-			return IRLENS_TYPE.UNKNOWN;
+			return IRLENS_TYPE.IRLENS_TYPE_UNDEFINED;
 		}
 
 		protected override string GetAddOnIRLensDescription_ImageTypeSpecific()
@@ -557,7 +557,7 @@ namespace Selmetra.Thermography.IRImage
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
 		{
 			IPaletteDataContainer containerWeb =
-				this.ReadPaletteSegment(SegmentType.WEB_PALETTE_CACHE_1, null);
+				this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 			// Palette data comes from the first web palette cache segment. Null is returned when
 			// that segment is absent.
 			return (containerWeb == null) ? ((IIRPaletteData)null) : containerWeb.GetPaletteData();
@@ -568,7 +568,7 @@ namespace Selmetra.Thermography.IRImage
 			if(this.ContainsEmbeddedControlImage() && this.IsBlendingLevelAdjustmentSupported())
 			{
 				IPaletteDataContainer containerWeb =
-					this.ReadPaletteSegment(SegmentType.WEB_PALETTE_CACHE_1, null);
+					this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 				ITempAlarmData tempAlarmData = (containerWeb == null) ? ((ITempAlarmData)null) : containerWeb.GetTempAlarmData();
 				if(null == tempAlarmData)
 				{
@@ -591,7 +591,7 @@ namespace Selmetra.Thermography.IRImage
 			}
 			ITempAlarmData tempAlarmData;
 			IPaletteDataContainer containerWeb =
-				this.ReadPaletteSegment(SegmentType.WEB_PALETTE_CACHE_1, null);
+				this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 			if(null != containerWeb)
 			{
 				tempAlarmData = containerWeb.GetTempAlarmData();

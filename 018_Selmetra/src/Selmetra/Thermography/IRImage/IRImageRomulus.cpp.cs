@@ -384,7 +384,7 @@ namespace Selmetra.Thermography.IRImage
                     // The on-disk ETC segment is created on demand so that the recalculation has a
                     // target; if creation fails, the recalculation is skipped.
                     int LastSubSegmentType = 0;
-                    loaderPtr.CreateDataSegment(SegmentType.ST_IR_SENSOR_DATA_ETC, ref LastSubSegmentType);
+                    loaderPtr.CreateDataSegment(SegmentType.ST_T_DATA_2, ref LastSubSegmentType);
                     TDetc = IIRDataServices.GetIRTSensorData(false, loaderPtr);
                 }
                 if (null != TDetc)
@@ -422,7 +422,7 @@ namespace Selmetra.Thermography.IRImage
             {
                 // The backup segment is created once, so it keeps the values the file had before
                 // the first edit.
-                loaderPtr.CreateDataSegment(SegmentType.ST_IR_SENSOR_DATA_ETC_BACKUP, ref LastSubSegmentType);
+                loaderPtr.CreateDataSegment(SegmentType.ST_T_DATA_ORIG, ref LastSubSegmentType);
 
                 TDetc = IIRDataServices.GetIRTSensorData(true, loaderPtr);
                 if (null != TDetc && null != TD)
@@ -621,7 +621,7 @@ namespace Selmetra.Thermography.IRImage
 
         protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
         {
-            IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_COLOR_PALETTE_SCALE, null);
+            IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
             return paletteDataContainer == null ? null : paletteDataContainer.GetPaletteData();
         }
 
@@ -632,7 +632,7 @@ namespace Selmetra.Thermography.IRImage
             // out when the IRImageBase class generates a control image itself.
             if (ContainsEmbeddedControlImage() && IsBlendingLevelAdjustmentSupported())
             {
-                IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_COLOR_PALETTE_SCALE, null);
+                IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
                 ITempAlarmData tempAlarmData = paletteDataContainer == null ? null : paletteDataContainer.GetTempAlarmData();
                 if (tempAlarmData == null) throw new ApplicationException("tempAlarmData");
                 return tempAlarmData;
@@ -654,7 +654,7 @@ namespace Selmetra.Thermography.IRImage
             else
             {
                 ITempAlarmData tempAlarmData;
-                IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_COLOR_PALETTE_SCALE, null);
+                IPaletteDataContainer paletteDataContainer = ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
                 if (paletteDataContainer != null)
                 {
                     tempAlarmData = paletteDataContainer.GetTempAlarmData();

@@ -49,7 +49,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					// Keeps this object, and so the loader handle, from being finalized while the
@@ -185,7 +185,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -199,7 +199,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -213,7 +213,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -227,7 +227,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -241,7 +241,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -255,7 +255,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -269,7 +269,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 
@@ -283,7 +283,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (_loader.GetLoader() != null)
 			{
-				if (dataSegmentType != SegmentType.IS2SEG_TYPE_UNDEFINED && dataSegmentType != SegmentType.IS2SEG_TYPE_INVALID)
+				if (dataSegmentType != SegmentType.ST_NONE && dataSegmentType != SegmentType.ST_INVALID)
 				{
 					int segmentIndex = _loader.Target().FindFirstSegmentOfType(dataSegmentType);
 					GC.KeepAlive(this); 

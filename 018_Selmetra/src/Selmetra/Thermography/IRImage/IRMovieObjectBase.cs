@@ -1671,7 +1671,7 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool ContainsAudioSegment()
 		{
-			return this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.AUDIO) >= 0;
+			return this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA) >= 0;
 		}
 
 		public IRSensor2IRBitmapCoordinatesMapper GetCoordinatesMapper()
@@ -2487,13 +2487,13 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// Reuses the first colour-alarm segment if one exists. Otherwise one is created,
 				// and its error code is returned on failure.
-				int index = this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.COLOR_ALARM);
+				int index = this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_IMAGE_COLOR_ALARM);
 				ImageColorAlarm imageColorAlarm;
 				bool flag2 = index < 0;
 				if (flag2)
 				{
 					int result2 = 0;
-					imageColorAlarm = this._loader.op_MemberSelection().CreateImageColorAlarm(SegmentType.COLOR_ALARM, ref result2);
+					imageColorAlarm = this._loader.op_MemberSelection().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref result2);
 					bool flag3 = imageColorAlarm == null;
 					if (flag3)
 					{

@@ -355,7 +355,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override IRLENS_TYPE GetAddOnIRLensType_ImageTypeSpecific()
 		{
-			return IRLENS_TYPE.TYPE_UNKNOWN;
+			return IRLENS_TYPE.IRLENS_TYPE_UNDEFINED;
 		}
 
 		protected override string GetAddOnIRLensDescription_ImageTypeSpecific()
@@ -423,7 +423,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
 		{
-			IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.eSegmentTypePALETTE_SCALE, null);
+			IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 			IIRPaletteData result;
 			if (paletteDataContainer == null)
 			{
@@ -444,7 +444,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (this.ContainsEmbeddedControlMovie() && this.IsBlendingLevelAdjustmentSupported())
 			{
-				IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.eSegmentTypePALETTE_SCALE, null);
+				IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 				ITempAlarmData tempAlarmData;
 				if (paletteDataContainer == null)
 				{
@@ -474,7 +474,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				return 0;
 			}
-			IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.eSegmentTypePALETTE_SCALE, null);
+			IPaletteDataContainer paletteDataContainer = this.ReadPaletteSegment(SegmentType.ST_PALETTE_INFO, null);
 			if (paletteDataContainer != null)
 			{
 				ITempAlarmData tempAlarmData = paletteDataContainer.GetTempAlarmData();

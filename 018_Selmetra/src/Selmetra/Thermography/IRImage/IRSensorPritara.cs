@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IRImage
 
         public override CAL_RANGE_CLASSIFIER GetCalRangeClassifier(int selectedRange)
         {
-            return CAL_RANGE_CLASSIFIER.CAL_RANGE_DEFAULT;
+            return CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_0;
         }
 
         public override float GetCalRangeMinTempC(int selectedRange)

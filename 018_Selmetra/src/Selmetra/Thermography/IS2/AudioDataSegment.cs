@@ -99,7 +99,7 @@ namespace Selmetra.Thermography.IS2 {
         }
 
         public override SegmentType GetSegmentType() {
-            return SegmentType.segAudioData;
+            return SegmentType.ST_AUDIO_DATA;
         }
 
         public override IIRRelatedData GetDataInterface() {

@@ -73,7 +73,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.stAvailableRange5High;
+            return SegmentType.ST_CAMERA_AVAILABLE_P_DATA;
         }
 
         protected override int GetSegmentSize(int fileOffset)

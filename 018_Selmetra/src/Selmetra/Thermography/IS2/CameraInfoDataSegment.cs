@@ -40,7 +40,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.stCameraData;
+            return SegmentType.ST_CAMERA_INFO_PACKET;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -38,7 +38,7 @@ namespace Selmetra.Thermography.IS2
         public override Selmetra.Thermography.IRData.IIRRelatedData GetDataInterface() { return this; }
         [return: MarshalAs(UnmanagedType.U1)] public override bool IsInitialized() { return (GetSegmentVer() == 1 || GetSegmentVer() == 2) ? true : false; }
         [return: MarshalAs(UnmanagedType.U1)] public override bool SupportsDirectToFileSerialization() { return true; }
-        public override IS2File_1_0.SegmentType GetSegmentType() { return IS2File_1_0.SegmentType.VLIMG_SEG_v1; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_CONTROL_IMAGE_FLEXCAM; }
         public override ushort GetSegmentVer() { return (ushort) m_segmentVersion; }
 
         // IMPLEMENTATION

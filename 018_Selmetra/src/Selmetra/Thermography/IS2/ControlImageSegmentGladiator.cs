@@ -42,7 +42,7 @@ namespace Selmetra.Thermography.IS2
 		//DataSegment Pure Virtual Methods
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.CONTROL_IMAGE;
+			return SegmentType.ST_CONTROL_IMAGE_GLADIATOR;
 		}
 		public override IIRRelatedData GetDataInterface()
 		{

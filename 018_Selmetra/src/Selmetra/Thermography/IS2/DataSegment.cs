@@ -128,7 +128,7 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual SegmentType GetSegmentType()
 		{
-			return SegmentType.Unknown;
+			return SegmentType.ST_NONE;
 		}
 
 		public virtual ushort GetSegmentVer()

@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IS2 {
         #region IS2 I/O
 
         public override SegmentType GetSegmentType() {
-            return SegmentType.segFlexCamThumbnail;
+            return SegmentType.ST_THUMBNAIL_IMAGE_FLEXCAM;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace Selmetra.Thermography.IS2 {
         }
 
         public override SegmentType GetSegmentType() {
-            return SegmentType.segIRFusionParallaxParams;
+            return SegmentType.ST_IR_FUSION_PARALLAX_PARAMS;
         }
 
         public override int LoadFromTopLevelData(MemoryBlockHandle data, bool reload, ref int err) {
@@ -511,7 +511,7 @@ namespace Selmetra.Thermography.IS2 {
         #endregion IIRRelatedData interface
 
         public override SegmentType GetSegmentType() {
-            return SegmentType.segFeaturesUpgradesData;
+            return SegmentType.ST_UPGRADED_FEATURES_DATA;
         }
 
         public override bool IsInitialized() {

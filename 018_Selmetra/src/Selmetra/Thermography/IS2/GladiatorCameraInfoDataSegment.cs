@@ -37,7 +37,7 @@ namespace Selmetra.Thermography.IS2
 
         // IMPLEMENTATION
 
-        public override IS2File_1_0.SegmentType GetSegmentType() { return IS2File_1_0.SegmentType.CAM_INFO_SEG; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET; }
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool IsInitialized() { return (m_CalibrationDate64 >= 0) ? true : false; }
         public override unsafe MemoryBlock GetSerializedSegmentData(int fileOffset, ref int err)

@@ -42,7 +42,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// Gets the segment type for this DataSegment object.
         /// </summary>
-        public override IS2File_1_0.SegmentType GetSegmentType() { return IS2File_1_0.SegmentType.GLADIATOR_CENTERBOX_SEG; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_GLADIATOR_CENTER_BOX; }
 
         /// <summary>
         /// This method always returns true.

@@ -34,7 +34,7 @@ namespace Selmetra.Thermography.IS2
 
         // IMPLEMENTATION
 
-        public override IS2File_1_0.SegmentType GetSegmentType() { return IS2File_1_0.SegmentType.IRIMGCOEFF_SEG_V1; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_IR_IMAGE_COEFFICIENTS_FLEXCAM; }
         /// <summary>
         /// Needs both a positive count and an array.
         /// </summary>

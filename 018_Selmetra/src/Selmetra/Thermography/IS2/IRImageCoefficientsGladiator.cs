@@ -74,7 +74,7 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType
         GetSegmentType()
         {
-            return SegmentType.DLS_Gladiator_SegId_v1_UInverseCoefficients;
+            return SegmentType.ST_IR_IMAGE_COEFFICIENTS_GLADIATOR;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -208,7 +208,7 @@ namespace Selmetra.Thermography.IS2
 
 	        public override SegmentType GetSegmentType()
 			{
-				return SegmentType.IRIMAGE_INFO_DATA;
+				return SegmentType.ST_IR_IMAGE_INFO;
 			}
 
 	        public override IIRRelatedData GetDataInterface()

@@ -31,23 +31,23 @@ namespace Selmetra.Thermography.IS2
                 {
                     switch (st)
                     {
-                        case SegmentType.DLS_SegId_v1_RadiometricPointMarker:
+                        case SegmentType.POINT_MARK_DATA:
                             h.reset(new PointMarkerSegment(loader));
                             break;
 
-                        case SegmentType.DLS_SegId_v1_RadiometricRectMarker:
+                        case SegmentType.RECT_MARK_DATA:
                             h.reset(new RectMarkerSegment(loader));
                             break;
 
-                        case SegmentType.DLS_SegId_v1_RadiometricLineMarker:
+                        case SegmentType.LINE_MARK_DATA:
                             h.reset(new LineMarkerSegment(loader));
                             break;
 
-                        case SegmentType.DLS_SegId_v1_RadiometricEllipseMarker:
+                        case SegmentType.ELLIPSE_MARK_DATA:
                             h.reset(new EllipseMarkerSegment(loader));
                             break;
 
-                        case SegmentType.DLS_SegId_v1_RadiometricPolygonMarker:
+                        case SegmentType.POLYGON_MARK_DATA:
                             h.reset(new PolygonMarkerSegment(loader));
                             break;
 

@@ -66,7 +66,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.AccessInformationSegmentVersion02;
+			return SegmentType.ST_IR_SIMPLE_IMAGE_INFO;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -330,7 +330,7 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE GetAddOnIRLensType()
 		{
-			return Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE.ADDON_IRLENS_NONE;
+			return Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE;
 		}
 
 		public virtual string GetIRLensDescription()

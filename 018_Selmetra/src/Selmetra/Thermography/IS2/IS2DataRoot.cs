@@ -112,7 +112,7 @@ namespace Selmetra.Thermography.IS2
 				// err is set to 13 before validating. If the conversion or the check fails, err
 				// stays nonzero and -1 is returned.
 				err = 13;
-				if (ChangeEndianess(IO_STAGE.AfterLoad) && IsLoadedDataValid())
+				if (ChangeEndianess(IO_STAGE.IO_STAGE_INITIAL_LOAD) && IsLoadedDataValid())
 				{
 					err = 0;
 				}
@@ -134,12 +134,12 @@ namespace Selmetra.Thermography.IS2
 			{
 				// Data is converted to the file byte order in place before writing. It is
 				// converted back after the write, whatever the result.
-				if (!ChangeEndianess(IO_STAGE.BeforeSave))
+				if (!ChangeEndianess(IO_STAGE.IO_STAGE_BEFORE_SERIALIZE_OUT))
 				{
 					return -1;
 				}
 				err = outStream.Write(GetIS2DataPtr(), dataSize, outStreamOffset, true);
-				ChangeEndianess(IO_STAGE.AfterSave);
+				ChangeEndianess(IO_STAGE.IO_STAGE_AFTER_SERIALIZE_OUT);
 				int result;
 				if (err == 0)
 				{

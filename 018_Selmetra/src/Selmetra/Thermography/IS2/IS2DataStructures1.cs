@@ -572,12 +572,12 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual IRLENS_TYPE GetIRLensType()
 		{
-			return IRLENS_TYPE.IRLT_AUTO;
+			return IRLENS_TYPE.IRLENS_TYPE_UNDEFINED;
 		}
 
 		public virtual ADDON_IRLENS_TYPE GetAddOnIRLensType()
 		{
-			return ADDON_IRLENS_TYPE.AILT_NONE;
+			return ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE;
 		}
 
 		public virtual unsafe int GetLanguageCode()
@@ -916,7 +916,7 @@ namespace Selmetra.Thermography.IS2
 			bool flag2 = (vLDataWidth == 105 && vLDataHeight == 105)
 				|| (vLDataWidth == 120 && vLDataHeight == 120)
 				|| (vLDataWidth == 240 && vLDataHeight == 240);
-			if (flag && flag3 && flag2 && GetIRLensType() == IRLENS_TYPE.IRLT_AUTO && GetAddOnIRLensType() == ADDON_IRLENS_TYPE.AILT_NONE)
+			if (flag && flag3 && flag2 && GetIRLensType() == IRLENS_TYPE.IRLENS_TYPE_UNDEFINED && GetAddOnIRLensType() == ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE)
 			{
 				// The timestamp is read only when the block reaches byte 24, since the 8-byte
 				// value sits at offset 16. Otherwise -1 is passed on, the same value the timestamp
@@ -985,7 +985,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.ST_PRITARA_IMAGE_INFO;
+			return SegmentType.ST_IR_SIMPLE_IMAGE_INFO;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -56,7 +56,7 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.COLOR_ALARM;
+		return SegmentType.ST_IMAGE_COLOR_ALARM;
 	}
 
 	public override IIRRelatedData? GetDataInterface()

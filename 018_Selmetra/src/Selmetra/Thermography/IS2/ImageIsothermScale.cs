@@ -78,17 +78,17 @@ namespace Selmetra.Thermography.IS2
         UInt32 ccRGB = this.GetImageTypeSpecificSerializer().U32FromBuffer(
           (byte*)dataBuffer, sizeof(Byte) + 2 * sizeof(float));
         IsothermColorChoice iso;
-        // Fixed color values map to preset choices: 0 is the default, 0xff is red and 0xffffff is
-        // yellow. Any other value counts as user-defined. The raw value is still kept in
+        // Fixed color values map to preset choices: 0 is black, 0xff is red and 0xffffff is
+        // white. Any other value counts as custom. The raw value is still kept in
         // m_customColor.
         if (ccRGB == 0u)
-          iso = IsothermColorChoice.ISOTHERM_COLOR_CHOICE_DEFAULT;
+          iso = IsothermColorChoice.IRA_ISOTHERM_COLORCHOICE_BLACK;
         else if (ccRGB == 0xffu)
-          iso = IsothermColorChoice.ISOTHERM_COLOR_CHOICE_RED;
+          iso = IsothermColorChoice.IRA_ISOTHERM_COLORCHOICE_RED;
         else if (ccRGB == 0xffffffu)
-          iso = IsothermColorChoice.ISOTHERM_COLOR_CHOICE_YELLOW;
+          iso = IsothermColorChoice.IRA_ISOTHERM_COLORCHOICE_WHITE;
         else
-          iso = IsothermColorChoice.ISOTHERM_COLOR_CHOICE_USERDEFINED;
+          iso = IsothermColorChoice.IRA_ISOTHERM_COLORCHOICE_CUSTOM;
 
         // Fields are only assigned after every read has succeeded, so a short buffer never leaves
         // a partial update.

@@ -42,7 +42,7 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType
         GetSegmentType()
         {
-            return SegmentType.DLS_SegId_v1_RadiometricLineMarker;
+            return SegmentType.LINE_MARK_DATA;
         }
 
         /// <summary>
@@ -197,7 +197,7 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType
         GetRadiometricAnnotationType()
         {
-            return SegmentType.DLS_SegId_v1_RadiometricLineMarker;
+            return SegmentType.LINE_MARK_DATA;
         }
 
 

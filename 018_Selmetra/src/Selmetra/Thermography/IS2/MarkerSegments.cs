@@ -61,7 +61,7 @@ namespace Selmetra.Thermography.IS2
 
     public override SegmentType GetSegmentType()
     {
-      return SegmentType.RECT_SEGMENT;
+      return SegmentType.RECT_MARK_DATA;
     }
 
     /// <summary>
@@ -243,7 +243,7 @@ namespace Selmetra.Thermography.IS2
     public override SegmentType
       GetRadiometricAnnotationType()
     {
-      return SegmentType.RECT_SEGMENT;
+      return SegmentType.RECT_MARK_DATA;
     }
 
     /// <summary>
@@ -348,7 +348,7 @@ namespace Selmetra.Thermography.IS2
 
     public override SegmentType GetSegmentType()
     {
-      return SegmentType.ELLIPSE_SEGMENT;
+      return SegmentType.ELLIPSE_MARK_DATA;
     }
 
     /// <summary>
@@ -508,7 +508,7 @@ namespace Selmetra.Thermography.IS2
     public override SegmentType
       GetRadiometricAnnotationType()
     {
-      return SegmentType.ELLIPSE_SEGMENT;
+      return SegmentType.ELLIPSE_MARK_DATA;
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.NemesisNUCData_SensorCalibrationData_HW;
+			return SegmentType.ST_CAL_DATA;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

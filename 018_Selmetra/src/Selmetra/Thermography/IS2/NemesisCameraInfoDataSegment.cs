@@ -22,7 +22,7 @@ namespace Selmetra.Thermography.IS2
         /* ---- IS-II public interface -------- */
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.TI_CAMERA_INFO_DATA;
+            return SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

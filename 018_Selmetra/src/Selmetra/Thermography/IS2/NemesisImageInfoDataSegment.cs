@@ -31,7 +31,7 @@ namespace Selmetra.Thermography.IS2
 
         public override global::Selmetra.Thermography.IS2.SegmentType GetSegmentType()
         {
-            return global::Selmetra.Thermography.IS2.SegmentType.SEG_IMAGE_INFO;
+            return global::Selmetra.Thermography.IS2.SegmentType.ST_IR_SIMPLE_IMAGE_INFO;
         }
 
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]

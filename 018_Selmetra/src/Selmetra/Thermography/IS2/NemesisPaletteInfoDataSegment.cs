@@ -30,7 +30,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.StPaletteInfoPtr;
+            return SegmentType.ST_PALETTE_INFO;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

@@ -32,7 +32,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.NemesisData_Visible;
+			return SegmentType.ST_VL_DATA;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType  GetSegmentType()
 		{
-			return SegmentType.PDATA;
+			return SegmentType.ST_P_DATA;
 		}
 
 		public override IIRRelatedData GetDataInterface()

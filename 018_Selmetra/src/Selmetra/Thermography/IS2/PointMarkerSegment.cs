@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType
         GetSegmentType()
         {
-            return SegmentType.DLS_SegId_v1_RadiometricPointMarker;
+            return SegmentType.POINT_MARK_DATA;
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType
         GetRadiometricAnnotationType()
         {
-            return SegmentType.DLS_SegId_v1_RadiometricPointMarker;
+            return SegmentType.POINT_MARK_DATA;
         }
 
         public virtual Point

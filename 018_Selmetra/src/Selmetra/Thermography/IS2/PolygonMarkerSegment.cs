@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IS2
 
     public override SegmentType GetSegmentType()
     {
-      return SegmentType.POLYGON_SEGMENT;
+      return SegmentType.POLYGON_MARK_DATA;
     }
 
 
@@ -235,7 +235,7 @@ namespace Selmetra.Thermography.IS2
 
     public override SegmentType GetRadiometricAnnotationType()
     {
-      return SegmentType.POLYGON_SEGMENT;
+      return SegmentType.POLYGON_MARK_DATA;
     }
 
 

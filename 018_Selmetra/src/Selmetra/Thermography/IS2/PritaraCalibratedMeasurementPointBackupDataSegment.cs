@@ -19,7 +19,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.ST_IS2_CALIBRATEDMARKERBACKUP;
+            return SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

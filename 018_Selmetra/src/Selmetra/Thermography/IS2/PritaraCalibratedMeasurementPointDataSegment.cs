@@ -22,7 +22,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.ST_IS2_CALIBRATEDMARKER;
+            return SegmentType.ST_THERMA_DATA_2;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

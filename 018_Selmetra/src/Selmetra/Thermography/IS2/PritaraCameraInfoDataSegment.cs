@@ -33,7 +33,7 @@ internal class PritaraCameraInfoDataSegment : DataSegment
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.SegTypeCameraInfo;
+		return SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

@@ -59,12 +59,12 @@ namespace Selmetra.Thermography.IS2
 			IR_PALETTE_DATA_V4* pInfo = GetDataPtr_V4();
 			// Only the AUTOMATIC value counts as auto; any other stored value, including one
 			// outside the enum, reads as manual.
-			return (null == pInfo ? false : ((PaletteScaleMode)pInfo->scaleMode == PaletteScaleMode.AUTOMATIC));
+			return (null == pInfo ? false : ((PaletteScaleMode)pInfo->scaleMode == PaletteScaleMode.PALETTE_SCALE_MODE_AUTO));
 		}
 		public virtual unsafe void WriteAutoScaleModeField([MarshalAs(UnmanagedType.U1)] Boolean autoScaleMode) {
 			IR_PALETTE_DATA_V4* pInfo = GetDataPtr_V4();
 			if (null != pInfo) {
-				PaletteScaleMode scaleMode = (autoScaleMode ? PaletteScaleMode.AUTOMATIC : PaletteScaleMode.MANUAL);
+				PaletteScaleMode scaleMode = (autoScaleMode ? PaletteScaleMode.PALETTE_SCALE_MODE_AUTO : PaletteScaleMode.PALETTE_SCALE_MODE_MANUAL);
 				pInfo->scaleMode = (Int32)scaleMode;
 			}
 		}

@@ -26,7 +26,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.SEG_PritaraPaletteDataV4;
+			return SegmentType.ST_PALETTE_INFO;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

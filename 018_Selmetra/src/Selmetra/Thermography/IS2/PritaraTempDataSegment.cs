@@ -73,7 +73,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.PritaraTempData;
+            return SegmentType.ST_T_DATA;
         }
 
         public override IRData.IIRRelatedData GetDataInterface()

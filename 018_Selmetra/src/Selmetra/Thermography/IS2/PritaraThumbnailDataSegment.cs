@@ -30,7 +30,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.TMSPC_TAG_DESC_THUMBNAIL_IMAGE_DATA;
+            return SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED;
         }
 
         //-------------------------------------------------------------
@@ -149,7 +149,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return (SegmentType.TMSPC_TAG_DIGITAL_OPTICAL_IMAGE_THUMBNAIL);
+            return (SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED_2);
         }
     }
 }

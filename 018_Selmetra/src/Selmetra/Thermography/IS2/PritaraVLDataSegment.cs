@@ -62,7 +62,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.VisibleLight;
+			return SegmentType.ST_VL_DATA;
 		}
 
 		[return:MarshalAs(UnmanagedType.U1)]

@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.SOG_ST_IR_ROMULUS_CAL;
+			return SegmentType.ST_CAL_DATA;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

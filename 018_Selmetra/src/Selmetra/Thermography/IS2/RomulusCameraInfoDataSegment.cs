@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.Camera;
+            return SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]

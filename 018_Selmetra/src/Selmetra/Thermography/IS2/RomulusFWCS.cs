@@ -22,7 +22,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.SegTypeWireless_FWCS;
+		return SegmentType.ST_FWCS;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.SEG_ROMULUS_IMAGE_INFO;
+            return SegmentType.ST_IR_SIMPLE_IMAGE_INFO;
         }
 
         public override bool IsInitialized()

@@ -416,12 +416,12 @@ namespace Selmetra.Thermography.IS2
 
         public virtual IRLENS_TYPE GetIRLensType()
         {
-            return IRLENS_TYPE.IRLENS_UNSPECIFIED;
+            return IRLENS_TYPE.IRLENS_TYPE_UNDEFINED;
         }
 
         public virtual ADDON_IRLENS_TYPE GetAddOnIRLensType()
         {
-            return ADDON_IRLENS_TYPE.ADDON_NONE;
+            return ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE;
         }
 
         public virtual unsafe int GetLanguageCode()

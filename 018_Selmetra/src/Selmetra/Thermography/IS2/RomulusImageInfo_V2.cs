@@ -25,7 +25,7 @@ namespace Selmetra.Thermography.IS2
             GetFirstCenterPointPixelIndex();
             // Rejected if the embedded version or size does not match, or if a subclass reports a
             // lens, since V2 accepts only the unspecified lens with no add-on.
-            if ((GetIS2DataEmbeddedVersion() != InfoVersion || GetIS2DataEmbeddedSize() != InfoSize) || (GetIRLensType() != IRLENS_TYPE.IRLENS_UNSPECIFIED || GetAddOnIRLensType() != ADDON_IRLENS_TYPE.ADDON_NONE))
+            if ((GetIS2DataEmbeddedVersion() != InfoVersion || GetIS2DataEmbeddedSize() != InfoSize) || (GetIRLensType() != IRLENS_TYPE.IRLENS_TYPE_UNDEFINED || GetAddOnIRLensType() != ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE))
             {
                 return dataValid;
             }

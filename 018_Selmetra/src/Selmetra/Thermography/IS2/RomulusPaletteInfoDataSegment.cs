@@ -25,7 +25,7 @@ namespace Selmetra.Thermography.IS2
             return paletteData;
         }
 
-        public override SegmentType GetSegmentType() => SegmentType.RomulusPaletteInfo;
+        public override SegmentType GetSegmentType() => SegmentType.ST_PALETTE_INFO;
 
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool IsInitialized() => m_paletteInfo.GetHandle() != null;

@@ -105,7 +105,7 @@ namespace Selmetra.Thermography.IS2
                     p = (uint)m_thumbnailDataBlobOffset + p; 
                     // Only the default and Y-flip orientations produce copied pixels; any other
                     // orientation falls through and returns the bitmap left empty.
-                    if(DATA_ORIENT.DATA_ORIENT_DEFAULT != orient)
+                    if(DATA_ORIENT.DATA_ORIENT_ORIGINAL != orient)
                     {
                         if(DATA_ORIENT.DATA_ORIENT_YFLIP == orient)
                         {
@@ -350,9 +350,9 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public override int SerializeToFile(BufferedIO outStream, int outStreamOffset, ref int err)
         {
-            ChangeEndianess(IO_STAGE.IO_STAGE_SAVED_BEFORE_WRITING);
+            ChangeEndianess(IO_STAGE.IO_STAGE_BEFORE_SERIALIZE_OUT);
             err = outStream.Write((byte*)m_thumbnailDataHeader.op_MemberSelection().GetMemoryPtrDirect(), (int)m_thumbnailDataHeader.op_MemberSelection().GetNumAllocatedBytes(), outStreamOffset, true);
-            ChangeEndianess(IO_STAGE.IO_STAGE_SAVED_AFTER_WRITING);
+            ChangeEndianess(IO_STAGE.IO_STAGE_AFTER_SERIALIZE_OUT);
             if(err != errors.m_success)
             {
                 return errors.m_failure;

@@ -28,7 +28,7 @@ namespace Selmetra.Thermography.IS2
             return (null != m_thumbnailData.get()) ? (IIRRelatedData)m_thumbnailData.get() : null;
         }
 
-        public override SegmentType GetSegmentType() { return SegmentType.PACKED_SEGMENT_THUMBNAIL_IMAGE_PLUS_HEADER; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED; }
 
         [return: MarshalAs(UnmanagedType.U1)]
         public override bool IsInitialized()
@@ -134,7 +134,7 @@ namespace Selmetra.Thermography.IS2
             return (null != m_thumbnailData.get()) ? (IIRRelatedData)m_thumbnailData.get() : null;
         }
 
-        public override SegmentType GetSegmentType() { return SegmentType.PACKED_SEGMENT_PALETTED_THREE_CHANNEL_WITH_ALPHA_IMAGE; }
+        public override SegmentType GetSegmentType() { return SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED_2; }
 
         [HandleProcessCorruptedStateExceptions]     // since we're accessing unmanaged memory
         protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)

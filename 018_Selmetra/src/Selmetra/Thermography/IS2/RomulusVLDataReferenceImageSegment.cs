@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.SOG_ST_IR_ROMULUS_REFIMAGE;
+			return SegmentType.ST_VL_DATA_REFERENCE;
 		}
 
 		[HandleProcessCorruptedStateExceptions]

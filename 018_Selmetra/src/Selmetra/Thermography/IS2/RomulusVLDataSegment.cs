@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override SegmentType GetSegmentType()
 		{
-			return SegmentType.SOG_ST_IR_ROMULUS_VL;
+			return SegmentType.ST_VL_DATA;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -92,7 +92,7 @@ internal partial class TDataSegment : DataSegment, CompassData, IIRTemperatureDa
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.TData;
+		return SegmentType.ST_T_DATA;
 	}
 
 	public override IIRRelatedData GetDataInterface()

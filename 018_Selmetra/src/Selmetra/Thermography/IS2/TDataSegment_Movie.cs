@@ -75,7 +75,7 @@ namespace Selmetra.Thermography.IS2 {
 
 
 		override public SegmentType GetSegmentType() {
-			return (SegmentType.MOVIE);
+			return (SegmentType.ST_MOVIE);
 		}
 
 
@@ -168,7 +168,7 @@ namespace Selmetra.Thermography.IS2 {
 
 
 		virtual public T_DATA_FORMAT GetIRDataFormat() {
-			return ((IS2DataHost)this).GetIS2DataPtr() != null ? T_DATA_FORMAT.INT16 : T_DATA_FORMAT.UNKNOWN;
+			return ((IS2DataHost)this).GetIS2DataPtr() != null ? T_DATA_FORMAT.FMT_SINT16_CELSIUS : T_DATA_FORMAT.FMT_NONE;
 		}
 
 

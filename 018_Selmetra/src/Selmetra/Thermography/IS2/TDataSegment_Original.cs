@@ -15,7 +15,7 @@ internal class TDataSegment_Original : TDataSegment
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.TData_Original;
+		return SegmentType.ST_T_DATA_ORIG;
 	}
 
 	/// <summary>

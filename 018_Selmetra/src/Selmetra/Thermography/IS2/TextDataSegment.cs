@@ -96,7 +96,7 @@ internal class TextDataSegment : DataSegment, IStringProperty
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.USER_ANNOTATIONS;
+		return SegmentType.ST_TEXT_BLOB;
 	}
 
 	public override IIRRelatedData? GetDataInterface()

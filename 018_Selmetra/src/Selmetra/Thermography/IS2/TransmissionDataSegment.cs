@@ -21,7 +21,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.SEGMENT_TYPE_TRANSMISSION;
+            return SegmentType.ST_TRANSMISSION_DATA;
         }
 
         public override System.Boolean IsInitialized()

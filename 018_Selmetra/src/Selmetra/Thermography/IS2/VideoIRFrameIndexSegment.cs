@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.VIDEO_INDEX;
+            return SegmentType.ST_VIDEO_INDEXES_V3;
         }
 
         public override Selmetra.Thermography.IRData.IIRRelatedData GetDataInterface()

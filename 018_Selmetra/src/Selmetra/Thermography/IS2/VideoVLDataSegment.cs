@@ -19,7 +19,7 @@ namespace Selmetra.Thermography.IS2
 
         public override SegmentType GetSegmentType()
         {
-            return SegmentType.VLVIDEODATA;
+            return SegmentType.ST_VL_DATA_VIDEO;
         }
 
         [return: System.Runtime.InteropServices.MarshalAs(

@@ -70,7 +70,7 @@ internal class YDataSegment : DataSegment, IIRSensorData
 
 	public override SegmentType GetSegmentType()
 	{
-		return SegmentType.FROM_FLIR;
+		return SegmentType.ST_Y_DATA;
 	}
 
 	public override ushort GetSegmentVer()
