@@ -1598,12 +1598,12 @@ internal partial class Module1
 		}
 		else
 		{
-			bool flag2 = fromTempUnits == TemperatureUnit.TemperatureUnit_Celsius;
+			bool flag2 = fromTempUnits == TemperatureUnit.Celsius;
 			if (flag2)
 			{
 				switch (toTempUnits)
 				{
-				case TemperatureUnit.TemperatureUnit_Kelvin:
+				case TemperatureUnit.Kelvin:
 				{
 					bool flag3 = temps != null && numTemps > 0;
 					if (flag3)
@@ -1613,7 +1613,7 @@ internal partial class Module1
 						bool flag4 = normalize;
 						if (flag4)
 						{
-							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Kelvin);
+							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
 						result = num;
 					}
@@ -1623,7 +1623,7 @@ internal partial class Module1
 					}
 					break;
 				}
-				case TemperatureUnit.TemperatureUnit_Fahrenheit:
+				case TemperatureUnit.Fahrenheit:
 					result = TempHelpers.ConvertTemperaturesFromCToF(temps, numTemps, normalize);
 					break;
 				default:
@@ -1633,12 +1633,12 @@ internal partial class Module1
 			}
 			else
 			{
-				flag2 = (fromTempUnits == TemperatureUnit.TemperatureUnit_Kelvin);
+				flag2 = (fromTempUnits == TemperatureUnit.Kelvin);
 				if (flag2)
 				{
 					switch (toTempUnits)
 					{
-					case TemperatureUnit.TemperatureUnit_Celsius:
+					case TemperatureUnit.Celsius:
 					{
 						bool flag5 = temps != null && numTemps > 0;
 						if (flag5)
@@ -1648,7 +1648,7 @@ internal partial class Module1
 							bool flag6 = normalize;
 							if (flag6)
 							{
-								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Celsius);
+								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}
 							result = num2;
 						}
@@ -1658,7 +1658,7 @@ internal partial class Module1
 						}
 						break;
 					}
-					case TemperatureUnit.TemperatureUnit_Fahrenheit:
+					case TemperatureUnit.Fahrenheit:
 						result = TempHelpers.ConvertTemperaturesFromKToF(temps, numTemps, normalize);
 						break;
 					default:
@@ -1670,10 +1670,10 @@ internal partial class Module1
 				{
 					switch (toTempUnits)
 					{
-					case TemperatureUnit.TemperatureUnit_Kelvin:
+					case TemperatureUnit.Kelvin:
 						result = TempHelpers.ConvertTemperaturesFromFToK(temps, numTemps, normalize);
 						break;
-					case TemperatureUnit.TemperatureUnit_Celsius:
+					case TemperatureUnit.Celsius:
 						result = TempHelpers.ConvertTemperaturesFromFToC(temps, numTemps, normalize);
 						break;
 					default:
@@ -1703,12 +1703,12 @@ internal partial class Module1
 		}
 		else
 		{
-			bool flag2 = fromTempUnits == TemperatureUnit.TemperatureUnit_Celsius;
+			bool flag2 = fromTempUnits == TemperatureUnit.Celsius;
 			if (flag2)
 			{
 				switch (toTempUnits)
 				{
-				case TemperatureUnit.TemperatureUnit_Kelvin:
+				case TemperatureUnit.Kelvin:
 				{
 					bool flag3 = temps != null && numTemps > 0;
 					if (flag3)
@@ -1718,7 +1718,7 @@ internal partial class Module1
 						bool flag4 = normalize;
 						if (flag4)
 						{
-							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Kelvin);
+							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
 						result = num;
 					}
@@ -1728,7 +1728,7 @@ internal partial class Module1
 					}
 					break;
 				}
-				case TemperatureUnit.TemperatureUnit_Fahrenheit:
+				case TemperatureUnit.Fahrenheit:
 					result = TempHelpers.ConvertTemperaturesFromCToF(temps, numTemps, normalize);
 					break;
 				default:
@@ -1738,12 +1738,12 @@ internal partial class Module1
 			}
 			else
 			{
-				flag2 = (fromTempUnits == TemperatureUnit.TemperatureUnit_Kelvin);
+				flag2 = (fromTempUnits == TemperatureUnit.Kelvin);
 				if (flag2)
 				{
 					switch (toTempUnits)
 					{
-					case TemperatureUnit.TemperatureUnit_Celsius:
+					case TemperatureUnit.Celsius:
 					{
 						bool flag5 = temps != null && numTemps > 0;
 						if (flag5)
@@ -1753,7 +1753,7 @@ internal partial class Module1
 							bool flag6 = normalize;
 							if (flag6)
 							{
-								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.TemperatureUnit_Celsius);
+								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}
 							result = num2;
 						}
@@ -1763,7 +1763,7 @@ internal partial class Module1
 						}
 						break;
 					}
-					case TemperatureUnit.TemperatureUnit_Fahrenheit:
+					case TemperatureUnit.Fahrenheit:
 						result = TempHelpers.ConvertTemperaturesFromKToF(temps, numTemps, normalize);
 						break;
 					default:
@@ -1775,10 +1775,10 @@ internal partial class Module1
 				{
 					switch (toTempUnits)
 					{
-					case TemperatureUnit.TemperatureUnit_Kelvin:
+					case TemperatureUnit.Kelvin:
 						result = TempHelpers.ConvertTemperaturesFromFToK(temps, numTemps, normalize);
 						break;
-					case TemperatureUnit.TemperatureUnit_Celsius:
+					case TemperatureUnit.Celsius:
 						result = TempHelpers.ConvertTemperaturesFromFToC(temps, numTemps, normalize);
 						break;
 					default:

@@ -341,28 +341,28 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		// -1 is passed to GetMinDisplayTempC, and the value comes back in Celsius; it is converted
 		// to the requested unit afterwards.
 		double minDisplayTempC = _imageObj.GetIRSensor().GetMinDisplayTempC(-1);
-		TempHelpers.ConvertTemp(ref minDisplayTempC, TemperatureUnit.CELSIUS, desiredTempUnits);
+		TempHelpers.ConvertTemp(ref minDisplayTempC, TemperatureUnit.Celsius, desiredTempUnits);
 		return minDisplayTempC;
 	}
 
 	public virtual double GetDisplayRangeMaxTemp(TemperatureUnit desiredTempUnits)
 	{
 		double maxDisplayTempC = _imageObj.GetIRSensor().GetMaxDisplayTempC(-1);
-		TempHelpers.ConvertTemp(ref maxDisplayTempC, TemperatureUnit.CELSIUS, desiredTempUnits);
+		TempHelpers.ConvertTemp(ref maxDisplayTempC, TemperatureUnit.Celsius, desiredTempUnits);
 		return maxDisplayTempC;
 	}
 
 	public virtual double GetBackgroundTemp_Min(TemperatureUnit desiredTempUnits)
 	{
 		double backgroundTemp_MinTempC = _imageObj.GetBackgroundTemp_MinTempC(-1);
-		TempHelpers.ConvertTemp(ref backgroundTemp_MinTempC, TemperatureUnit.CELSIUS, desiredTempUnits);
+		TempHelpers.ConvertTemp(ref backgroundTemp_MinTempC, TemperatureUnit.Celsius, desiredTempUnits);
 		return backgroundTemp_MinTempC;
 	}
 
 	public virtual double GetBackgroundTemp_Max(TemperatureUnit desiredTempUnits)
 	{
 		double backgroundTemp_MaxTempC = _imageObj.GetBackgroundTemp_MaxTempC(-1);
-		TempHelpers.ConvertTemp(ref backgroundTemp_MaxTempC, TemperatureUnit.CELSIUS, desiredTempUnits);
+		TempHelpers.ConvertTemp(ref backgroundTemp_MaxTempC, TemperatureUnit.Celsius, desiredTempUnits);
 		return backgroundTemp_MaxTempC;
 	}
 
@@ -2839,9 +2839,9 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		default:
 			temperatureUnit = imageObj.GetDefaultTempUnits();
 			break;
-		case TemperatureUnit.CELSIUS:
-		case TemperatureUnit.FAHRENHEIT:
-		case TemperatureUnit.KELVIN:
+		case TemperatureUnit.Celsius:
+		case TemperatureUnit.Fahrenheit:
+		case TemperatureUnit.Kelvin:
 			break;
 		}
 		float autoscaleMin = 0f;
@@ -3799,11 +3799,11 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		switch (displayTemperatureUnits)
 		{
 		default:
-			_iiFlexCam.SetDisplayTemperatureUnits(TemperatureUnit.CELSIUS);
+			_iiFlexCam.SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
 			break;
-		case TemperatureUnit.CELSIUS:
-		case TemperatureUnit.FAHRENHEIT:
-		case TemperatureUnit.KELVIN:
+		case TemperatureUnit.Celsius:
+		case TemperatureUnit.Fahrenheit:
+		case TemperatureUnit.Kelvin:
 			break;
 		}
 		if (!TempHelpers.IsValidTempC(_iiFlexCam.GetBgTempC()))

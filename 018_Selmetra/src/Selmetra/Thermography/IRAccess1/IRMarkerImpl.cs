@@ -178,10 +178,10 @@ namespace Selmetra.Thermography.IRAccess1
                 if (UsesImageIRParameters) {
                     // Switching to own IR parameters; take over the background temperature of the source image object
                     IRImgISI irImg = _irImg;
-                    if (null != irImg) { _markerSetup.SetBgTempC((float) irImg.GetBackgroundTemp(TemperatureUnit.TU_C)); }
+                    if (null != irImg) { _markerSetup.SetBgTempC((float) irImg.GetBackgroundTemp(TemperatureUnit.Celsius)); }
 
                     IRMovieObjectISI irMovieObject = _IRMovieObject;
-                    if (null != irMovieObject) { _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.TU_C)); }
+                    if (null != irMovieObject) { _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius)); }
                 }
 
                 _markerSetup.SetEmissivity((float) newEmissivity);
@@ -200,9 +200,9 @@ namespace Selmetra.Thermography.IRAccess1
 
             TemperatureUnit units = desiredTempUnits;
             switch (desiredTempUnits) {
-                case TemperatureUnit.TU_C:
-                case TemperatureUnit.TU_F:
-                case TemperatureUnit.TU_K:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     break;
 
                 // Any unit other than C, F or K means the source object's original unit. The movie
@@ -219,16 +219,16 @@ namespace Selmetra.Thermography.IRAccess1
             double bgTempC = _markerSetup.GetBgTempC();
             if (UsesImageIRParameters) {
                 IRImgISI irImg = _irImg;
-                if (null != irImg) { bgTempC = irImg.GetBackgroundTemp(TemperatureUnit.TU_C); }
+                if (null != irImg) { bgTempC = irImg.GetBackgroundTemp(TemperatureUnit.Celsius); }
 
                 IRMovieObjectISI irMovieObject = _IRMovieObject;
-                if (null != irMovieObject) { bgTempC = irMovieObject.GetBackgroundTemp(TemperatureUnit.TU_C); }
+                if (null != irMovieObject) { bgTempC = irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius); }
             }
             // Keeps this marker reachable until the source object calls have returned.
             GC.KeepAlive(this);
 
             double bgTemp = bgTempC;
-            TempHelpers.ConvertTemp(ref bgTemp, TemperatureUnit.TU_C, units);
+            TempHelpers.ConvertTemp(ref bgTemp, TemperatureUnit.Celsius, units);
             return bgTemp;
         }
 
@@ -243,9 +243,9 @@ namespace Selmetra.Thermography.IRAccess1
 
             TemperatureUnit units = newBgTempUnits;
             switch (newBgTempUnits) {
-                case TemperatureUnit.TU_C:
-                case TemperatureUnit.TU_F:
-                case TemperatureUnit.TU_K:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     break;
 
                 default:  // 'Original-Unit' of the source image object
@@ -265,19 +265,19 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             double requestedBgTempC = newBgTemp;
-            TempHelpers.ConvertTemp(ref requestedBgTempC, units, TemperatureUnit.TU_C);
+            TempHelpers.ConvertTemp(ref requestedBgTempC, units, TemperatureUnit.Celsius);
             double bgTempC = requestedBgTempC;
 
             IRImgISI irImg = _irImg;
             if (null != irImg) {
-                rangeMinC = irImg.GetDisplayRangeMinTemp(TemperatureUnit.TU_C);
-                rangeMaxC = _irImg.GetDisplayRangeMaxTemp(TemperatureUnit.TU_C);
+                rangeMinC = irImg.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
+                rangeMaxC = _irImg.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             IRMovieObjectISI irMovieObject = _IRMovieObject;
             if (null != irMovieObject) {
-                rangeMinC = irMovieObject.GetDisplayRangeMinTemp(TemperatureUnit.TU_C);
-                rangeMaxC = _IRMovieObject.GetDisplayRangeMaxTemp(TemperatureUnit.TU_C);
+                rangeMinC = irMovieObject.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
+                rangeMaxC = _IRMovieObject.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             // Keep the background temperature within the display range
@@ -294,13 +294,13 @@ namespace Selmetra.Thermography.IRAccess1
             if (UsesImageIRParameters) {
                 irImg = _irImg;
                 if (null != irImg) {
-                    bgTempC = (float) irImg.GetBackgroundTemp(TemperatureUnit.TU_C);
+                    bgTempC = (float) irImg.GetBackgroundTemp(TemperatureUnit.Celsius);
                     _markerSetup.SetEmissivity((float) _irImg.GetEmissivity());
                 }
 
                 irMovieObject = _IRMovieObject;
                 if (null != irMovieObject) {
-                    bgTempC = (float) irMovieObject.GetBackgroundTemp(TemperatureUnit.TU_C);
+                    bgTempC = (float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius);
                     _markerSetup.SetEmissivity((float) _IRMovieObject.GetEmissivity());
                 }
             }
@@ -308,14 +308,14 @@ namespace Selmetra.Thermography.IRAccess1
             // The stored value is read back and converted to the caller's units only when
             // something changed. Otherwise the caller's own value is returned as passed, in the
             // caller's units.
-            if (GetBackgroundTemp(TemperatureUnit.TU_C) != bgTempC) {
+            if (GetBackgroundTemp(TemperatureUnit.Celsius) != bgTempC) {
                 _markerSetup.SetBgTempC((float) bgTempC);
                 bgTempC = _markerSetup.GetBgTempC();
                 InvalidateTempStatistics();
                 GC.KeepAlive(this);
 
                 double bgTemp = bgTempC;
-                TempHelpers.ConvertTemp(ref bgTemp, TemperatureUnit.TU_C, units);
+                TempHelpers.ConvertTemp(ref bgTemp, TemperatureUnit.Celsius, units);
                 return bgTemp;
             }
             // When nothing changed, newBgTemp is returned unconverted, in whatever units the
@@ -513,9 +513,9 @@ namespace Selmetra.Thermography.IRAccess1
 
             TemperatureUnit units = desiredTempUnits;
             switch (desiredTempUnits) {
-                case TemperatureUnit.TU_C:
-                case TemperatureUnit.TU_F:
-                case TemperatureUnit.TU_K:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     break;
 
                 default:  // 'Original-Unit' of the source image object
@@ -531,7 +531,7 @@ namespace Selmetra.Thermography.IRAccess1
             GC.KeepAlive(this);
 
             // A standard deviation only scales with the size of the degree
-            if (TemperatureUnit.TU_F == units) { return _cachedStdDevC * 1.8; }
+            if (TemperatureUnit.Fahrenheit == units) { return _cachedStdDevC * 1.8; }
             return _cachedStdDevC;
         }
 
@@ -886,10 +886,10 @@ namespace Selmetra.Thermography.IRAccess1
                     // Fix up background temperature to a valid value if it comes bad from the file
                     if (!TempHelpers.IsValidTempC(_markerSetup.GetBgTempC())) {
                         IRImgISI irImg = _irImg;
-                        if (null != irImg) { _markerSetup.SetBgTempC((float) irImg.GetBackgroundTemp(TemperatureUnit.TU_C)); }
+                        if (null != irImg) { _markerSetup.SetBgTempC((float) irImg.GetBackgroundTemp(TemperatureUnit.Celsius)); }
 
                         IRMovieObjectISI irMovieObject = _IRMovieObject;
-                        if (null != irMovieObject) { _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.TU_C)); }
+                        if (null != irMovieObject) { _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius)); }
                     }
                     break;
             }
@@ -1118,9 +1118,9 @@ namespace Selmetra.Thermography.IRAccess1
             ThrowIfOrphan();
 
             switch (desiredTempUnits) {
-                case TemperatureUnit.TU_C:
-                case TemperatureUnit.TU_F:
-                case TemperatureUnit.TU_K:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     // All is well; we'll honor the given unit preference (prescribed by the caller)
                     break;
 
@@ -1142,7 +1142,7 @@ namespace Selmetra.Thermography.IRAccess1
 
             // Cached values are always kept in Celsius and converted on every read.
             double tempInC = cachedTempValue;
-            TempHelpers.ConvertTemp(ref tempInC, TemperatureUnit.TU_C, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref tempInC, TemperatureUnit.Celsius, desiredTempUnits);
             return tempInC;
         }
 

@@ -412,7 +412,7 @@ namespace Selmetra.Thermography.IRAccess1
             // The argument -1 is passed through unchanged to the sensor call. The result is in
             // Celsius and converted to the caller's unit on the next line.
             double ret = _imageObj.GetIRSensor().GetMinDisplayTempC(-1);
-            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.C, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.Celsius, desiredTempUnits);
 
             return ret;
         } // GetDisplayRangeMinTemp(TemperatureUnit)
@@ -420,7 +420,7 @@ namespace Selmetra.Thermography.IRAccess1
         public virtual double GetDisplayRangeMaxTemp(TemperatureUnit desiredTempUnits)
         {
             double ret = _imageObj.GetIRSensor().GetMaxDisplayTempC(-1);
-            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.C, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.Celsius, desiredTempUnits);
 
             return ret;
         } // GetDisplayRangeMaxTemp(TemperatureUnit)
@@ -428,7 +428,7 @@ namespace Selmetra.Thermography.IRAccess1
         public virtual double GetBackgroundTemp_Min(TemperatureUnit desiredTempUnits)
         {
             double ret = _imageObj.GetBackgroundTemp_MinTempC(-1);
-            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.C, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.Celsius, desiredTempUnits);
 
             return ret;
         } // GetBackgroundTemp_Min(TemperatureUnit)
@@ -436,7 +436,7 @@ namespace Selmetra.Thermography.IRAccess1
         public virtual double GetBackgroundTemp_Max(TemperatureUnit desiredTempUnits)
         {
             double ret = _imageObj.GetBackgroundTemp_MaxTempC(-1);
-            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.C, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref ret, TemperatureUnit.Celsius, desiredTempUnits);
 
             return ret;
         } // GetBackgroundTemp_Max(TemperatureUnit)
@@ -2383,7 +2383,7 @@ namespace Selmetra.Thermography.IRAccess1
             IRMovieObjectBase irImageObj = _imageObj;
             // Units other than C, F or K fall back to the image's default unit.
             TemperatureUnit units =
-                ((TemperatureUnit.C == desiredTempUnits) || (TemperatureUnit.F == desiredTempUnits) || (TemperatureUnit.K == desiredTempUnits))
+                ((TemperatureUnit.Celsius == desiredTempUnits) || (TemperatureUnit.Fahrenheit == desiredTempUnits) || (TemperatureUnit.Kelvin == desiredTempUnits))
                     ? desiredTempUnits
                     : irImageObj.GetDefaultTempUnits();
 
@@ -3191,12 +3191,12 @@ namespace Selmetra.Thermography.IRAccess1
             TemperatureUnit defaultUnits = _iiFlexCam.GetHandle().GetDisplayTemperatureUnits();
             switch (defaultUnits)
             {
-                case TemperatureUnit.C:
-                case TemperatureUnit.F:
-                case TemperatureUnit.K:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     break;
                 default:
-                    _iiFlexCam.GetHandle().SetDisplayTemperatureUnits(TemperatureUnit.C);
+                    _iiFlexCam.GetHandle().SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
                     break;
             } // switch
 

@@ -373,9 +373,9 @@ namespace Selmetra.Thermography.IRAccess1
             // then to the client-supplied default.
             switch (tu)
             {
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
-                case TemperatureUnit.TU_CELSIUS:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
+                case TemperatureUnit.Celsius:
                     break;
                 default:
                     tu = GetDefaultTempUnits();
@@ -388,7 +388,7 @@ namespace Selmetra.Thermography.IRAccess1
             // The native lookup takes a Celsius float, so double precision is lost here. For
             // example, 98.6 °F becomes 37 °C.
             float tempC = (float)dblTemp;
-            TempHelpers.ConvertTemp(ref tempC, tu, TemperatureUnit.TU_CELSIUS);
+            TempHelpers.ConvertTemp(ref tempC, tu, TemperatureUnit.Celsius);
              
             uint theArgbColor = 0;
             // A nonzero status from the native mapper is turned into an exception, never into a
@@ -520,13 +520,13 @@ namespace Selmetra.Thermography.IRAccess1
             // An error will be thrown if this instane is not associated with an image or movie!
             if (null != _img)
             {
-                _img.GetAutoscaleTemperatureRange(TemperatureUnit.TU_CELSIUS, ref rMin, ref rMax);
+                _img.GetAutoscaleTemperatureRange(TemperatureUnit.Celsius, ref rMin, ref rMax);
             }
             // When both an image and a movie are present, the movie's frame-0 range overwrites the
             // image's.
             if (null != _movie)
             {
-                _movie.GetAutoscaleTemperatureRange(0, TemperatureUnit.TU_CELSIUS, ref rMin, ref rMax);
+                _movie.GetAutoscaleTemperatureRange(0, TemperatureUnit.Celsius, ref rMin, ref rMax);
             }
 
             float tmpRangeMin = rMin, tmpRangeMax = rMax;
@@ -537,14 +537,14 @@ namespace Selmetra.Thermography.IRAccess1
             TemperatureUnit dataTempUnits = _paletteTempRange.TempUnits;
             // The stored boundaries use the palette range's own units. The values returned to the
             // caller use desiredTempUnits.
-            if (dataTempUnits != TemperatureUnit.TU_CELSIUS)
+            if (dataTempUnits != TemperatureUnit.Celsius)
             {
                 float tmpMin = rMin;
-                TempHelpers.ConvertTemp(ref tmpMin, TemperatureUnit.TU_CELSIUS, dataTempUnits);
+                TempHelpers.ConvertTemp(ref tmpMin, TemperatureUnit.Celsius, dataTempUnits);
                 tmpRangeMin = tmpMin;
 
                 float tmpMax = rMax;
-                TempHelpers.ConvertTemp(ref tmpMax, TemperatureUnit.TU_CELSIUS, dataTempUnits);
+                TempHelpers.ConvertTemp(ref tmpMax, TemperatureUnit.Celsius, dataTempUnits);
                 tmpRangeMax = tmpMax;
             }
 
@@ -557,13 +557,13 @@ namespace Selmetra.Thermography.IRAccess1
 
             switch (desiredTempUnits)
             {
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
-                case TemperatureUnit.TU_CELSIUS:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
+                case TemperatureUnit.Celsius:
                     {
                         float rMinTRAN = rMin;
 
-                        TempHelpers.ConvertTemp(ref rMinTRAN, TemperatureUnit.TU_CELSIUS, desiredTempUnits);
+                        TempHelpers.ConvertTemp(ref rMinTRAN, TemperatureUnit.Celsius, desiredTempUnits);
                         rangeMin = rMinTRAN;
                     }
                     break;
@@ -575,13 +575,13 @@ namespace Selmetra.Thermography.IRAccess1
             }
             switch (desiredTempUnits)
             {
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
-                case TemperatureUnit.TU_CELSIUS:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
+                case TemperatureUnit.Celsius:
                     {
                         float rMaxTRAN = rMax;
 
-                        TempHelpers.ConvertTemp(ref rMaxTRAN, TemperatureUnit.TU_CELSIUS, desiredTempUnits);
+                        TempHelpers.ConvertTemp(ref rMaxTRAN, TemperatureUnit.Celsius, desiredTempUnits);
                         rangeMax = rMaxTRAN;
                     }
                     break;
@@ -703,9 +703,9 @@ namespace Selmetra.Thermography.IRAccess1
             };
             switch (temperatureUnits)
             {
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
-                case TemperatureUnit.TU_CELSIUS:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
+                case TemperatureUnit.Celsius:
                     break;
                 default:
                     temperatureUnits = GetDefaultTempUnits();
@@ -773,9 +773,9 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (desiredTempUnits)
             {
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
-                case TemperatureUnit.TU_CELSIUS:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
+                case TemperatureUnit.Celsius:
                     break;
                 default:
                     desiredTempUnits = GetDefaultTempUnits();
@@ -813,8 +813,8 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 _displayMinC = _img.DisplayMinTempC;
                 _displayMaxC = _img.DisplayMaxTempC;
-                calRangeMinCelsius = _img.GetCalibrationRangeMinTemp(TemperatureUnit.TU_CELSIUS);
-                calRangeMaxCelsius = _img.GetCalibrationRangeMaxTemp(TemperatureUnit.TU_CELSIUS);
+                calRangeMinCelsius = _img.GetCalibrationRangeMinTemp(TemperatureUnit.Celsius);
+                calRangeMaxCelsius = _img.GetCalibrationRangeMaxTemp(TemperatureUnit.Celsius);
             }
             else
             {
@@ -822,8 +822,8 @@ namespace Selmetra.Thermography.IRAccess1
                 {
                     _displayMinC = _movie.DisplayMinTempC;
                     _displayMaxC = _movie.DisplayMaxTempC;
-                    calRangeMinCelsius = _movie.GetCalibrationRangeMinTemp(TemperatureUnit.TU_CELSIUS);
-                    calRangeMaxCelsius = _movie.GetCalibrationRangeMaxTemp(TemperatureUnit.TU_CELSIUS);
+                    calRangeMinCelsius = _movie.GetCalibrationRangeMinTemp(TemperatureUnit.Celsius);
+                    calRangeMaxCelsius = _movie.GetCalibrationRangeMaxTemp(TemperatureUnit.Celsius);
                 }
             }
 

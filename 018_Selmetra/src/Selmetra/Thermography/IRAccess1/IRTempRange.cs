@@ -172,8 +172,6 @@ namespace Selmetra.Thermography.IRAccess1
 
 				_defaultUnits = false;
 				break;
-			case TemperatureUnit.None:			// fallthrough
-			case TemperatureUnit.InternalRepresentation:
 			default:
 				_defaultUnits = true;
 				if (_rangeUnits == _palette.GetDefaultTempUnits())

@@ -217,9 +217,9 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (tu)
             {
-                case TemperatureUnit.TU_Celsius:
-                case TemperatureUnit.TU_Fahrenheit:
-                case TemperatureUnit.TU_Kelvin:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     return true;
                 default:
                     if (throwIfInvalid)

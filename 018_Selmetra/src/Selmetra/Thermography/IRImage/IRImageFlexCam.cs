@@ -127,13 +127,13 @@ namespace Selmetra.Thermography.IRImage
 			// one of the three known units.
 			switch (temperatureUnit)
 			{
-				case TemperatureUnit.CELSIUS:
-				case TemperatureUnit.FAHRENHEIT:
-				case TemperatureUnit.KELVIN:
+				case TemperatureUnit.Celsius:
+				case TemperatureUnit.Fahrenheit:
+				case TemperatureUnit.Kelvin:
 					break;
 
 				default:
-					_iiFlexCam.op_MemberSelection().SetDisplayTemperatureUnits(TemperatureUnit.CELSIUS);
+					_iiFlexCam.op_MemberSelection().SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
 					break;
 			}
 

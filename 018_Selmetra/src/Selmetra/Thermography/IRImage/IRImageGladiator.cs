@@ -89,14 +89,14 @@ namespace Selmetra.Thermography.IRImage
 
 			switch (temperatureUnit)
 			{
-				case TemperatureUnit.CELSIUS:
-				case TemperatureUnit.FAHRENHEIT:
-				case TemperatureUnit.KELVIN:
+				case TemperatureUnit.Celsius:
+				case TemperatureUnit.Fahrenheit:
+				case TemperatureUnit.Kelvin:
 					break;
 
 				// Unknown display units are forced to Celsius before any other value is checked.
 				default:
-					_iiGladiator.SetDisplayTemperatureUnits(TemperatureUnit.CELSIUS);
+					_iiGladiator.SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
 					break;
 			}
 

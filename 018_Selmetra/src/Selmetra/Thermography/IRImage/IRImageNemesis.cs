@@ -173,13 +173,13 @@ namespace Selmetra.Thermography.IRImage
 			// Celsius, so saving the image persists the repair.
 			switch( tempUnit )
 			{
-			case TemperatureUnit.TU_DEGREES_F:
-			case TemperatureUnit.TU_DEGREES_C:
-			case TemperatureUnit.TU_KELVIN:
+			case TemperatureUnit.Fahrenheit:
+			case TemperatureUnit.Celsius:
+			case TemperatureUnit.Kelvin:
 				break;
 			default:
 				// Not a valid unit of temperature, set the default
-				pImageInfo.SetDisplayTemperatureUnits( TemperatureUnit.TU_DEGREES_C );
+				pImageInfo.SetDisplayTemperatureUnits( TemperatureUnit.Celsius );
 				break;
 			}
 

@@ -97,7 +97,7 @@ namespace Selmetra.Thermography.IRImage
 			IRData.ICalibratedMeasurementPoint calibratedMeasurementPoint = this.ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 			if(null != calibratedMeasurementPoint)
 			{
-				temperature = calibratedMeasurementPoint.GetValue(TemperatureUnit.CELSIUS);
+				temperature = calibratedMeasurementPoint.GetValue(TemperatureUnit.Celsius);
 			}
 			return (float)temperature;
 		}

@@ -257,9 +257,9 @@ namespace Selmetra.Thermography.IRImage
 
             switch (_imageInfoRomulus.GetDisplayTemperatureUnits())
             {
-                case TemperatureUnit.TU_CENTIGRADE:
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                 {
                     //No action
                     break;
@@ -267,7 +267,7 @@ namespace Selmetra.Thermography.IRImage
                 default:
                 {
                     // Any unit other than C, F or K is replaced with Fahrenheit.
-                    _imageInfoRomulus.SetDisplayTemperatureUnits(TemperatureUnit.TU_FAHRENHEIT);
+                    _imageInfoRomulus.SetDisplayTemperatureUnits(TemperatureUnit.Fahrenheit);
                     break;
                 }
             }

@@ -581,7 +581,7 @@ namespace Selmetra.Thermography.IRImage
 		public static bool IsValidTU([MarshalAs(UnmanagedType.U1)] bool throwIfInvalid, Selmetra.Thermography.IRAccess.TemperatureUnit tu)
 		{
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureUnit = tu;
-			if (temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.FAHRENHEIT || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.KELVIN)
+			if (temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.Fahrenheit || temperatureUnit == Selmetra.Thermography.IRAccess.TemperatureUnit.Kelvin)
 			{
 				return true;
 			}
@@ -616,7 +616,7 @@ namespace Selmetra.Thermography.IRImage
 			float num = irsensor.GetMinCalibratedTempC(selectedRange);
 			// The sensor stores Celsius, so conversion is skipped when the resolved data units are
 			// Celsius.
-			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
 			if (flag)
 			{
@@ -625,7 +625,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				float num2 = num;
-				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 				result = num2;
 			}
 			return result;
@@ -636,7 +636,7 @@ namespace Selmetra.Thermography.IRImage
 			IRSensor irsensor = this._irSensor.GetHandle();
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
 			float num = irsensor.GetMaxCalibratedTempC(selectedRange);
-			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
 			if (flag)
 			{
@@ -645,7 +645,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				float num2 = num;
-				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 				result = num2;
 			}
 			return result;
@@ -653,12 +653,12 @@ namespace Selmetra.Thermography.IRImage
 
 		public float GetMinCalibratedTempC(int selectedRange)
 		{
-			return this.GetMinCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			return this.GetMinCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 		}
 
 		public float GetMaxCalibratedTempC(int selectedRange)
 		{
-			return this.GetMaxCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			return this.GetMaxCalibratedTemp(selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 		}
 
 		public CAL_RANGE_CLASSIFIER GetCalRangeClassifier(int selectedRange)
@@ -915,12 +915,12 @@ namespace Selmetra.Thermography.IRImage
 		public override float GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
 		{
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
-			bool flag = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			bool flag = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
 			if (flag)
 			{
 				float backgroundTempC_ImageTypeSpecific = this.GetBackgroundTempC_ImageTypeSpecific();
-				TempHelpers.ConvertTemp(ref backgroundTempC_ImageTypeSpecific, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+				TempHelpers.ConvertTemp(ref backgroundTempC_ImageTypeSpecific, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 				result = backgroundTempC_ImageTypeSpecific;
 			}
 			else
@@ -944,7 +944,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				float num = newBgTemp;
-				TempHelpers.ConvertTemp(ref num, temperatureDataUnits, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+				TempHelpers.ConvertTemp(ref num, temperatureDataUnits, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 				float num2 = this.GetBackgroundTempC();
 				// A value outside the sensor's display range is silently ignored. The current
 				// background temperature is then returned in the caller's units.
@@ -953,11 +953,11 @@ namespace Selmetra.Thermography.IRImage
 				{
 					num2 = this.SetBackgroundTempC_ImageTypeSpecific(num);
 				}
-				bool flag3 = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+				bool flag3 = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 				if (flag3)
 				{
 					float num3 = num2;
-					TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+					TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 					num2 = num3;
 				}
 				result = num2;
@@ -967,7 +967,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override float GetBackgroundTempC()
 		{
-			return this.GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			return this.GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 		}
 
 		public override long GetCaptureDateTimeInWindowsFormat()
@@ -1127,7 +1127,7 @@ namespace Selmetra.Thermography.IRImage
 			Rectangle centerPointIRSensorLocation = this.GetCenterPointIRSensorLocation();
 			// The sensor rectangle is passed by reference, and the native call fills num with the
 			// mean over it. The memory block is freed by the using whatever the outcome.
-			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, ref centerPointIRSensorLocation, ref num2, ref num, ref num5, ref num4, ref num3)))
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref centerPointIRSensorLocation, ref num2, ref num, ref num5, ref num4, ref num3)))
 			{
 				// A nonzero status yields 0 °C rather than an exception, so callers cannot tell a
 				// failure from a true 0.
@@ -1147,7 +1147,7 @@ namespace Selmetra.Thermography.IRImage
 			double num5 = 0.0;
 			int num4 = 0;
 			int num3 = 0;
-			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, ref num2, ref num, ref num5, ref num4, ref num3)))
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref num2, ref num, ref num5, ref num4, ref num3)))
 			{
 				// The same rule applies here over the whole frame: failure gives 0 °C.
 				bool flag = num2 != 0;
@@ -1162,12 +1162,12 @@ namespace Selmetra.Thermography.IRImage
 		public virtual void GetAutoscaleTemperatureRange(int frameIndex, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits, [MarshalAs(UnmanagedType.U1)] bool setMinAndMax, float minSpanC, ref float rangeMin, ref float rangeMax)
 		{
 			float minDisplayTempC = this._irSensor.GetHandle().GetMinDisplayTempC(-1);
-			float minCalibratedTemp = this.GetMinCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			float minCalibratedTemp = this.GetMinCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 			// The outer limits are the wider of the display and calibrated ranges, so a range that
 			// fits either one is not cut back by the other.
 			float num = Math.Min(minCalibratedTemp, minDisplayTempC);
 			float maxDisplayTempC = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
-			float maxCalibratedTemp = this.GetMaxCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS);
+			float maxCalibratedTemp = this.GetMaxCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 			float num2 = Math.Max(maxCalibratedTemp, maxDisplayTempC);
 			float num3;
 			// A NaN or infinite minSpanC means "use the palette's own auto-scale minimum span".
@@ -1226,14 +1226,14 @@ namespace Selmetra.Thermography.IRImage
 			}
 			// Unit conversion happens last, so the palette always stores Celsius while the caller
 			// receives the requested units.
-			bool flag6 = desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS;
+			bool flag6 = desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			if (flag6)
 			{
 				float num7 = rangeMin;
-				TempHelpers.ConvertTemp(ref num7, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, desiredTempUnits);
+				TempHelpers.ConvertTemp(ref num7, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
 				rangeMin = num7;
 				float num8 = rangeMax;
-				TempHelpers.ConvertTemp(ref num8, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, desiredTempUnits);
+				TempHelpers.ConvertTemp(ref num8, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
 				rangeMax = num8;
 			}
 			// Keeps this object reachable until the native sensor and palette calls above have
@@ -2215,7 +2215,7 @@ namespace Selmetra.Thermography.IRImage
 							throw new ArgumentException();
 						}
 						float num2 = num;
-						TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+						TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 						result = num2;
 					}
 				}
@@ -2269,7 +2269,7 @@ namespace Selmetra.Thermography.IRImage
 							throw new ArgumentException();
 						}
 						float num3 = num2;
-						TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.CELCIUS, temperatureDataUnits);
+						TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
 						result = num3;
 					}
 				}

@@ -192,12 +192,12 @@ namespace Selmetra.Thermography.IRImage
 			TemperatureUnit temperatureUnit = imageInfoRomulus.GetDisplayTemperatureUnits();
 			switch (temperatureUnit)
 			{
-			case TemperatureUnit.TU_F:
-			case TemperatureUnit.TU_C:
-			case TemperatureUnit.TU_K:
+			case TemperatureUnit.Fahrenheit:
+			case TemperatureUnit.Celsius:
+			case TemperatureUnit.Kelvin:
 				break;
 			default:
-				_imageInfoRomulus.SetDisplayTemperatureUnits(TemperatureUnit.TU_C);
+				_imageInfoRomulus.SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
 				break;
 			}
 			GC.KeepAlive(this);

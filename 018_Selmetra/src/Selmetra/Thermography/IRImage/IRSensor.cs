@@ -119,7 +119,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual TemperatureUnit GetNativeTemperatureUnits()
 		{
-			return TemperatureUnit.TEMPERATURE_UNIT_C;
+			return TemperatureUnit.Celsius;
 		}
 
 		public virtual CAL_RANGE_CLASSIFIER GetCalRangeClassifier(int selectedRange)

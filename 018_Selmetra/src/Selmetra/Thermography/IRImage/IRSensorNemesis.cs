@@ -33,7 +33,7 @@ namespace Selmetra.Thermography.IRImage
 
         public override TemperatureUnit GetNativeTemperatureUnits()
         {
-            return TemperatureUnit.TEMPERATURE_UNIT_DEGREES_CELSIUS;
+            return TemperatureUnit.Celsius;
         }
 
         public override float GetMinCalibratedTempC(int selectedRange)

@@ -30,7 +30,7 @@ namespace Selmetra.Thermography.IRImage
     //=============================================================
     public override TemperatureUnit GetNativeTemperatureUnits()
     {
-      return TemperatureUnit.CELSIUS;
+      return TemperatureUnit.Celsius;
     }
     
     //=============================================================

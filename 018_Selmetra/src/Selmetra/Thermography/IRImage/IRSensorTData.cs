@@ -233,9 +233,9 @@ namespace Selmetra.Thermography.IRImage
         {
             switch (desiredTempUnits)
             {
-                case nia.TemperatureUnit.TUNIT_C:
-                case nia.TemperatureUnit.TUNIT_K:
-                case nia.TemperatureUnit.TUNIT_F:
+                case nia.TemperatureUnit.Celsius:
+                case nia.TemperatureUnit.Kelvin:
+                case nia.TemperatureUnit.Fahrenheit:
                 {
                     if (!TempHelpers.IsValidTempC(bgTempC))
                     {
@@ -295,7 +295,7 @@ namespace Selmetra.Thermography.IRImage
                                     // Maps are built in °C, so only K and F need the in-place
                                     // conversion; the count is bytes>>2 for floats and bytes>>3
                                     // for doubles.
-                                    if (desiredTempUnits != nia.TemperatureUnit.TUNIT_C)
+                                    if (desiredTempUnits != nia.TemperatureUnit.Celsius)
                                     {
                                         if (!tempInDoubles)
                                         {

@@ -98,7 +98,7 @@ namespace Selmetra.Thermography.IRImage
     protected static float GetMinAllowedTempSpan(TemperatureUnit tempUnits)
     {
       // This is the 0.1 degree Celsius span expressed in Fahrenheit (0.1 × 1.8).
-      return tempUnits != TemperatureUnit.FAHRENHEIT ? 0.1f : 0.17999999f;
+      return tempUnits != TemperatureUnit.Fahrenheit ? 0.1f : 0.17999999f;
     }
 
     /// <summary>
@@ -203,10 +203,10 @@ namespace Selmetra.Thermography.IRImage
       {
         if (this._irSensor.GetMinTempC(frameIndex, ref tempC1) == 0)
         {
-          if (desiredTempUnits != TemperatureUnit.CELSIUS)
+          if (desiredTempUnits != TemperatureUnit.Celsius)
           {
             float tempC2 = tempC1;
-            TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.CELSIUS, desiredTempUnits);
+            TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, desiredTempUnits);
             return tempC2;
           }
           return tempC1;
@@ -215,10 +215,10 @@ namespace Selmetra.Thermography.IRImage
       }
       if (this._irSensor.GetMaxTempC(frameIndex, ref tempC1) == 0)
       {
-        if (desiredTempUnits != TemperatureUnit.CELSIUS)
+        if (desiredTempUnits != TemperatureUnit.Celsius)
         {
           float tempC2 = tempC1;
-          TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.CELSIUS, desiredTempUnits);
+          TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, desiredTempUnits);
           return tempC2;
         }
         return tempC1;
@@ -249,13 +249,13 @@ namespace Selmetra.Thermography.IRImage
       int num = ConfigurationDependentParams.AdjustPalMinPalMax(0.1f, 0.001f, this._lowestDisplayTempC, this._highestDisplayTempC, ref palMin, ref palMax);
       // The adjustment works in Celsius, so conversion happens only afterwards and only when it
       // succeeded.
-      if (0 == num && tempUnits != TemperatureUnit.CELSIUS)
+      if (0 == num && tempUnits != TemperatureUnit.Celsius)
       {
         float tempC1 = palMin;
-        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.CELSIUS, tempUnits);
+        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.Celsius, tempUnits);
         palMin = tempC1;
         float tempC2 = palMax;
-        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.CELSIUS, tempUnits);
+        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, tempUnits);
         palMax = tempC2;
       }
       GC.KeepAlive((object) this);
@@ -268,13 +268,13 @@ namespace Selmetra.Thermography.IRImage
       float scaleMax = this._isoScaleSetup.GetScaleMax();
       if (!TempHelpers.IsValidTempC(scaleMin) || !TempHelpers.IsValidTempC(scaleMax))
         return;
-      if (tempUnits != TemperatureUnit.CELSIUS)
+      if (tempUnits != TemperatureUnit.Celsius)
       {
         float tempC1 = scaleMin;
-        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.CELSIUS, tempUnits);
+        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.Celsius, tempUnits);
         scaleMin = tempC1;
         float tempC2 = scaleMax;
-        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.CELSIUS, tempUnits);
+        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, tempUnits);
         scaleMax = tempC2;
       }
       // The isotherm band is clamped into the current palette range and must span at least the
@@ -416,7 +416,7 @@ namespace Selmetra.Thermography.IRImage
     protected unsafe void UpdateHistogramWithTransparency(UltraContrast_Histogram_Romulus histogram, uint* pixelCorrectionTable, uint pixelCorrectionTableLength, float em, float bgTempC)
     {
       // The ranges are rebuilt on every call, which resets the count first.
-      this.UpdateSpecialColorRanges(em, bgTempC, TemperatureUnit.CELSIUS);
+      this.UpdateSpecialColorRanges(em, bgTempC, TemperatureUnit.Celsius);
       if (this._specialRangeTemperatureCount <= 0U)
         return;
       for (int index1 = 0; (long) index1 < (long) histogram.bucketsLength; ++index1)
@@ -464,10 +464,10 @@ namespace Selmetra.Thermography.IRImage
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = color;
         float valCelsius1 = scaleMin1;
         float valCelsius2 = scaleMax1;
-        if (TemperatureUnit.CELSIUS != nativeTemperatureUnits)
+        if (TemperatureUnit.Celsius != nativeTemperatureUnits)
         {
-          TempHelpers.ConvertTemp(ref valCelsius1, TemperatureUnit.CELSIUS, nativeTemperatureUnits);
-          TempHelpers.ConvertTemp(ref valCelsius2, TemperatureUnit.CELSIUS, nativeTemperatureUnits);
+          TempHelpers.ConvertTemp(ref valCelsius1, TemperatureUnit.Celsius, nativeTemperatureUnits);
+          TempHelpers.ConvertTemp(ref valCelsius2, TemperatureUnit.Celsius, nativeTemperatureUnits);
         }
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = valCelsius1;
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxTemp = valCelsius2;
@@ -477,10 +477,10 @@ namespace Selmetra.Thermography.IRImage
       {
         float valCelsius1 = scaleMin;
         float valCelsius2 = scaleMax;
-        if (TemperatureUnit.CELSIUS != nativeTemperatureUnits)
+        if (TemperatureUnit.Celsius != nativeTemperatureUnits)
         {
-          TempHelpers.ConvertTemp(ref valCelsius1, TemperatureUnit.CELSIUS, nativeTemperatureUnits);
-          TempHelpers.ConvertTemp(ref valCelsius2, TemperatureUnit.CELSIUS, nativeTemperatureUnits);
+          TempHelpers.ConvertTemp(ref valCelsius1, TemperatureUnit.Celsius, nativeTemperatureUnits);
+          TempHelpers.ConvertTemp(ref valCelsius2, TemperatureUnit.Celsius, nativeTemperatureUnits);
         }
         if (flag)
         {

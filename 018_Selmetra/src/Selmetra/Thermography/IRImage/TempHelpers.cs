@@ -310,13 +310,13 @@ namespace Selmetra.Thermography.IRImage
 			bool flag = false;
 			switch (tempUnits)
 			{
-			case TemperatureUnit.TU_K:
+			case TemperatureUnit.Kelvin:
 				flag = IsValidTempK(temp);
 				break;
-			case TemperatureUnit.TU_C:
+			case TemperatureUnit.Celsius:
 				flag = IsValidTempC(temp);
 				break;
-			case TemperatureUnit.TU_F:
+			case TemperatureUnit.Fahrenheit:
 				flag = IsValidTempF(temp);
 				break;
 			// An unknown unit is reported separately from an out-of-range temperature when
@@ -347,13 +347,13 @@ namespace Selmetra.Thermography.IRImage
 			// reported, or thrown, as an invalid temp rather than as an invalid tempUnits.
 			switch (tempUnits)
 			{
-			case TemperatureUnit.TU_C:
+			case TemperatureUnit.Celsius:
 				flag = IsValidTempC(temp);
 				break;
-			case TemperatureUnit.TU_F:
+			case TemperatureUnit.Fahrenheit:
 				flag = IsValidTempF(temp);
 				break;
-			case TemperatureUnit.TU_K:
+			case TemperatureUnit.Kelvin:
 				flag = IsValidTempK(temp);
 				break;
 			}
@@ -482,10 +482,10 @@ namespace Selmetra.Thermography.IRImage
 						result = 13;
 						switch (srcTU)
 						{
-						case TemperatureUnit.TU_K:
-							if (desiredTU != TemperatureUnit.TU_C)
+						case TemperatureUnit.Kelvin:
+							if (desiredTU != TemperatureUnit.Celsius)
 							{
-								if (desiredTU == TemperatureUnit.TU_F)
+								if (desiredTU == TemperatureUnit.Fahrenheit)
 								{
 									// Each result is clamped at absolute zero in the target unit,
 									// so rounding cannot push it below the physical floor. For
@@ -500,10 +500,10 @@ namespace Selmetra.Thermography.IRImage
 								result = 0;
 							}
 							break;
-						case TemperatureUnit.TU_C:
-							if (desiredTU != TemperatureUnit.TU_K)
+						case TemperatureUnit.Celsius:
+							if (desiredTU != TemperatureUnit.Kelvin)
 							{
-								if (desiredTU == TemperatureUnit.TU_F)
+								if (desiredTU == TemperatureUnit.Fahrenheit)
 								{
 									temp = Math.Max(-459.67, temp * 1.8 + 32.0);
 									result = 0;
@@ -515,15 +515,15 @@ namespace Selmetra.Thermography.IRImage
 								result = 0;
 							}
 							break;
-						case TemperatureUnit.TU_F:
-							if (desiredTU == TemperatureUnit.TU_K)
+						case TemperatureUnit.Fahrenheit:
+							if (desiredTU == TemperatureUnit.Kelvin)
 							{
 								// (F + 459.67) * 5/9. For example, 32 F gives 491.67 * 5/9 =
 								// 273.15 K.
 								temp = Math.Max(0.0, (temp - -459.67) * 5.0 / 9.0);
 								result = 0;
 							}
-							else if (desiredTU == TemperatureUnit.TU_C)
+							else if (desiredTU == TemperatureUnit.Celsius)
 							{
 								temp = Math.Max(-273.15, (temp - 32.0) * 5.0 / 9.0);
 								result = 0;
@@ -553,14 +553,14 @@ namespace Selmetra.Thermography.IRImage
 				// temperature does.
 				switch (srcTU)
 				{
-				case TemperatureUnit.TU_K:
-				case TemperatureUnit.TU_C:
-				case TemperatureUnit.TU_F:
+				case TemperatureUnit.Kelvin:
+				case TemperatureUnit.Celsius:
+				case TemperatureUnit.Fahrenheit:
 					switch (desiredTU)
 					{
-					case TemperatureUnit.TU_K:
-					case TemperatureUnit.TU_C:
-					case TemperatureUnit.TU_F:
+					case TemperatureUnit.Kelvin:
+					case TemperatureUnit.Celsius:
+					case TemperatureUnit.Fahrenheit:
 					{
 						float num = temp;
 						if (!IsValidTemp(false, num, srcTU))
@@ -573,9 +573,9 @@ namespace Selmetra.Thermography.IRImage
 							result = 0;
 							break;
 						}
-						if (srcTU == TemperatureUnit.TU_C)
+						if (srcTU == TemperatureUnit.Celsius)
 						{
-							if (desiredTU == TemperatureUnit.TU_K)
+							if (desiredTU == TemperatureUnit.Kelvin)
 							{
 								temp = Math.Max(0f, temp - -273.15f);
 							}
@@ -588,9 +588,9 @@ namespace Selmetra.Thermography.IRImage
 							result = 0;
 							break;
 						}
-						if (srcTU == TemperatureUnit.TU_K)
+						if (srcTU == TemperatureUnit.Kelvin)
 						{
-							if (desiredTU == TemperatureUnit.TU_C)
+							if (desiredTU == TemperatureUnit.Celsius)
 							{
 								temp = Math.Max(-273.15f, temp - 273.15f);
 							}
@@ -601,7 +601,7 @@ namespace Selmetra.Thermography.IRImage
 							result = 0;
 							break;
 						}
-						if (desiredTU == TemperatureUnit.TU_C)
+						if (desiredTU == TemperatureUnit.Celsius)
 						{
 							temp = Math.Max(-273.15f, (float)(((double)temp - 32.0) * 5.0 / 9.0));
 						}
@@ -658,7 +658,7 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				switch (tempUnits)
 				{
-				case TemperatureUnit.TU_K:
+				case TemperatureUnit.Kelvin:
 					// A null pointer or a non-positive count is rejected before any memory is
 					// touched. The caller owns the buffer and must supply at least numTemps
 					// elements.
@@ -674,7 +674,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 					break;
-				case TemperatureUnit.TU_C:
+				case TemperatureUnit.Celsius:
 					if (temps != null && numTemps > 0)
 					{
 						SIMDHelpers.PackedDoubles_MakeAllValuesMoreOrEqualTo(temps, numTemps, -273.15);
@@ -685,7 +685,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 					break;
-				case TemperatureUnit.TU_F:
+				case TemperatureUnit.Fahrenheit:
 					if (temps != null && numTemps > 0)
 					{
 						SIMDHelpers.PackedDoubles_MakeAllValuesMoreOrEqualTo(temps, numTemps, -459.67);
@@ -711,7 +711,7 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				switch (tempUnits)
 				{
-				case TemperatureUnit.TU_K:
+				case TemperatureUnit.Kelvin:
 					if (temps != null && numTemps > 0)
 					{
 						SIMDHelpers.PackedFloats_MakeAllValuesMoreOrEqualTo(temps, numTemps, 0f);
@@ -722,7 +722,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 					break;
-				case TemperatureUnit.TU_C:
+				case TemperatureUnit.Celsius:
 					if (temps != null && numTemps > 0)
 					{
 						SIMDHelpers.PackedFloats_MakeAllValuesMoreOrEqualTo(temps, numTemps, -273.15f);
@@ -733,7 +733,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 					break;
-				case TemperatureUnit.TU_F:
+				case TemperatureUnit.Fahrenheit:
 					if (temps != null && numTemps > 0)
 					{
 						SIMDHelpers.PackedFloats_MakeAllValuesMoreOrEqualTo(temps, numTemps, -459.67f);
@@ -768,7 +768,7 @@ namespace Selmetra.Thermography.IRImage
 					// Without it, values can land slightly below -459.67 through rounding.
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_F);
+						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
 					}
 					result = num;
 				}
@@ -792,7 +792,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsC, numTemps, 32f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_F);
+						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
 					}
 					result = num;
 				}
@@ -818,7 +818,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_MultiplyByValue(tempsF, numTemps, 0.5555555555555555);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.TU_C);
+						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
 					}
 					result = num;
 				}
@@ -842,7 +842,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_MultiplyByValue(tempsF, numTemps, 0.5555556f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.TU_C);
+						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
 					}
 					result = num;
 				}
@@ -866,7 +866,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_SubtractValue(tempsC, numTemps, -273.15);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_K);
+						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 					}
 					result = num;
 				}
@@ -889,7 +889,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_SubtractValue(tempsC, numTemps, -273.15f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_K);
+						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 					}
 					result = num;
 				}
@@ -912,7 +912,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_IncrementByValue(tempsK, numTemps, -273.15);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.TU_C);
+						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
 					}
 					result = num;
 				}
@@ -935,7 +935,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsK, numTemps, -273.15f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.TU_C);
+						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
 					}
 					result = num;
 				}
@@ -963,7 +963,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_IncrementByValue(tempsF, numTemps, 255.37222222222223);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.TU_K);
+						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
 					}
 					result = num;
 				}
@@ -989,7 +989,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsF, numTemps, 255.37222f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.TU_K);
+						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
 					}
 					result = num;
 				}
@@ -1014,7 +1014,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_SubtractValue(tempsK, numTemps, 459.67);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.TU_F);
+						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
 					}
 					result = num;
 				}
@@ -1038,7 +1038,7 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedFloats_SubtractValue(tempsK, numTemps, 459.67f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.TU_F);
+						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
 					}
 					result = num;
 				}
@@ -1055,11 +1055,11 @@ namespace Selmetra.Thermography.IRImage
 			checked
 			{
 				int result;
-				if (desiredTU == TemperatureUnit.TU_F)
+				if (desiredTU == TemperatureUnit.Fahrenheit)
 				{
 					result = ConvertTemperaturesFromCToF(tempsC, numTemps, normalize);
 				}
-				else if (desiredTU == TemperatureUnit.TU_K)
+				else if (desiredTU == TemperatureUnit.Kelvin)
 				{
 					if (tempsC != null && numTemps > 0)
 					{
@@ -1067,7 +1067,7 @@ namespace Selmetra.Thermography.IRImage
 						SIMDHelpers.PackedDoubles_SubtractValue(tempsC, numTemps, -273.15);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_K);
+							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 						}
 						result = num;
 					}
@@ -1076,7 +1076,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 				}
-				else if (desiredTU == TemperatureUnit.TU_C)
+				else if (desiredTU == TemperatureUnit.Celsius)
 				{
 					// Celsius to Celsius needs no work, but the pointer and count are still
 					// checked, so an empty input is rejected consistently.
@@ -1102,11 +1102,11 @@ namespace Selmetra.Thermography.IRImage
 			checked
 			{
 				int result;
-				if (desiredTU == TemperatureUnit.TU_F)
+				if (desiredTU == TemperatureUnit.Fahrenheit)
 				{
 					result = ConvertTemperaturesFromCToF(tempsC, numTemps, normalize);
 				}
-				else if (desiredTU == TemperatureUnit.TU_K)
+				else if (desiredTU == TemperatureUnit.Kelvin)
 				{
 					if (tempsC != null && numTemps > 0)
 					{
@@ -1114,7 +1114,7 @@ namespace Selmetra.Thermography.IRImage
 						SIMDHelpers.PackedFloats_SubtractValue(tempsC, numTemps, -273.15f);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.TU_K);
+							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 						}
 						result = num;
 					}
@@ -1123,7 +1123,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 				}
-				else if (desiredTU == TemperatureUnit.TU_C)
+				else if (desiredTU == TemperatureUnit.Celsius)
 				{
 					if (tempsC != null && numTemps > 0)
 					{
@@ -1147,11 +1147,11 @@ namespace Selmetra.Thermography.IRImage
 			checked
 			{
 				int result;
-				if (tempUnits == TemperatureUnit.TU_F)
+				if (tempUnits == TemperatureUnit.Fahrenheit)
 				{
 					result = ConvertTemperaturesFromFToC(temps, numTemps, normalize);
 				}
-				else if (tempUnits == TemperatureUnit.TU_K)
+				else if (tempUnits == TemperatureUnit.Kelvin)
 				{
 					if (temps != null && numTemps > 0)
 					{
@@ -1159,7 +1159,7 @@ namespace Selmetra.Thermography.IRImage
 						SIMDHelpers.PackedDoubles_IncrementByValue(temps, numTemps, -273.15);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.TU_C);
+							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 						}
 						result = num;
 					}
@@ -1168,7 +1168,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 				}
-				else if (tempUnits == TemperatureUnit.TU_C)
+				else if (tempUnits == TemperatureUnit.Celsius)
 				{
 					// No conversion is needed from Celsius, but the same argument checks apply.
 					if (temps != null && numTemps > 0)
@@ -1193,11 +1193,11 @@ namespace Selmetra.Thermography.IRImage
 			checked
 			{
 				int result;
-				if (tempUnits == TemperatureUnit.TU_F)
+				if (tempUnits == TemperatureUnit.Fahrenheit)
 				{
 					result = ConvertTemperaturesFromFToC(temps, numTemps, normalize);
 				}
-				else if (tempUnits == TemperatureUnit.TU_K)
+				else if (tempUnits == TemperatureUnit.Kelvin)
 				{
 					if (temps != null && numTemps > 0)
 					{
@@ -1205,7 +1205,7 @@ namespace Selmetra.Thermography.IRImage
 						SIMDHelpers.PackedFloats_IncrementByValue(temps, numTemps, -273.15f);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.TU_C);
+							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 						}
 						result = num;
 					}
@@ -1214,7 +1214,7 @@ namespace Selmetra.Thermography.IRImage
 						result = 87;
 					}
 				}
-				else if (tempUnits == TemperatureUnit.TU_C)
+				else if (tempUnits == TemperatureUnit.Celsius)
 				{
 					if (temps != null && numTemps > 0)
 					{

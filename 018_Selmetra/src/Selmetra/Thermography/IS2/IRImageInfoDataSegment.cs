@@ -574,12 +574,12 @@ namespace Selmetra.Thermography.IS2
 	        /// </summary>
 	        public virtual TemperatureUnit GetTemperatureUnits()
 			{
-				return TemperatureUnit.celsius;
+				return TemperatureUnit.Celsius;
 			}
 
 	        public virtual TemperatureUnit GetDisplayTemperatureUnits()
 			{
-				return TemperatureUnit.celsius;
+				return TemperatureUnit.Celsius;
 			}
 
 	        public virtual int SetDisplayTemperatureUnits(TemperatureUnit tempUnits)
@@ -1289,7 +1289,7 @@ namespace Selmetra.Thermography.IS2
 				m_dateStamp = 0L;
 				m_displayFilename = false;
 				m_zoomFactor = 0;
-				m_displayTemperatureUnits = TemperatureUnit.celsius;
+				m_displayTemperatureUnits = TemperatureUnit.Celsius;
 				m_deltaTReferenceIndex = 2;
 				m_deltaTActive = false;
 				m_centerPoint.reset(null);

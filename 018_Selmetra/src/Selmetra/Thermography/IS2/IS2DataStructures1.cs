@@ -927,15 +927,15 @@ namespace Selmetra.Thermography.IS2
 					displayTemperatureUnits = GetDisplayTemperatureUnits();
 					switch (displayTemperatureUnits)
 					{
-					case TemperatureUnit.TU_USE_GLOBAL_SETTINGS:
-					case TemperatureUnit.TU_CELSIUS:
-					case TemperatureUnit.TU_FAHRENHEIT:
+					case TemperatureUnit.Kelvin:
+					case TemperatureUnit.Celsius:
+					case TemperatureUnit.Fahrenheit:
 						break;
 					default:
 						// A loaded block with a unit code other than 0, 1 or 2 in bits 20-22 is
 						// rewritten to Celsius, so later reads of the display unit only ever see a
 						// supported value.
-						SetDisplayTemperatureUnits(TemperatureUnit.TU_CELSIUS);
+						SetDisplayTemperatureUnits(TemperatureUnit.Celsius);
 						break;
 					}
 					result = true;

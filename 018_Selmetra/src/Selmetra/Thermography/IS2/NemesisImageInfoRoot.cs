@@ -114,7 +114,7 @@ namespace Selmetra.Thermography.IS2
                 return 5023;
             // Out-of-range Celsius values return 87 and leave the stored value unchanged.
             // Otherwise the field is written and 0 is returned.
-            return !TempHelpers.IsValidTemp(false, bgTempC, TemperatureUnit.TU_CELSIUS) ? 87 : (dataPtrV10->bgTempC = bgTempC, 0).Item2;
+            return !TempHelpers.IsValidTemp(false, bgTempC, TemperatureUnit.Celsius) ? 87 : (dataPtrV10->bgTempC = bgTempC, 0).Item2;
         }
 
         public virtual unsafe TemperatureUnit GetDisplayTemperatureUnits()
@@ -135,9 +135,9 @@ namespace Selmetra.Thermography.IS2
             // changing the flags.
             switch (dispTU)
             {
-                case TemperatureUnit.TU_CELSIUS:
-                case TemperatureUnit.TU_FAHRENHEIT:
-                case TemperatureUnit.TU_KELVIN:
+                case TemperatureUnit.Celsius:
+                case TemperatureUnit.Fahrenheit:
+                case TemperatureUnit.Kelvin:
                     int flags00 = dataPtrV10->flags00;
                     // Replaces only bits 20-22 (mask 7340032 = 0x700000) and keeps the other bits
                     // of flags00. (x ^ old) & mask ^ old takes the masked bits from x and the rest

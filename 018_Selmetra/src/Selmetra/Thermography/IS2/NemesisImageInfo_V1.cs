@@ -110,9 +110,9 @@ namespace Selmetra.Thermography.IS2
                                         displayTemperatureUnits = GetDisplayTemperatureUnits();
                                         // Any display unit other than C, F or K is replaced with
                                         // Celsius rather than causing a rejection.
-                                        if (displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.TEMPERATURE_UNIT_C && displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.TEMPERATURE_UNIT_F && displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.TEMPERATURE_UNIT_K)
+                                        if (displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius && displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Fahrenheit && displayTemperatureUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Kelvin)
                                         {
-                                            SetDisplayTemperatureUnits(Selmetra.Thermography.IRAccess.TemperatureUnit.TEMPERATURE_UNIT_C);
+                                            SetDisplayTemperatureUnits(Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
                                         }
                                         SetEmissivity(emissivity);
                                         SetTransmissionCorrectionCoefficient(transmissionCorrectionCoefficient);

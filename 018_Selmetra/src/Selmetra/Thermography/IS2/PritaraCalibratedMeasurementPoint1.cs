@@ -98,7 +98,7 @@ namespace Selmetra.Thermography.IS2
                 CALIBRATED_ELEMENT_INFO_V1* pointer = (CALIBRATED_ELEMENT_INFO_V1*) base.GetIS2DataPtr();
                 if (null != pointer)
                 {
-                    float temp = originalValue.GetValue(TemperatureUnit.TU_CELSIUS);
+                    float temp = originalValue.GetValue(TemperatureUnit.Celsius);
                     ICalibratedMeasurementPointBackup backup = originalValue as ICalibratedMeasurementPointBackup;
                     float originalEmissivity = backup.GetEmissivity();
                     float originalBgTemp = backup.GetBgTempC();
@@ -117,9 +117,9 @@ namespace Selmetra.Thermography.IS2
                         // Keep the record's own unit, so the result is written back in the same
                         // unit it was read in.
                         TemperatureUnit unit = (TemperatureUnit) *((int*) ((byte*) pointer + 8));
-                        TempHelpers.ConvertTemp(ref temp, TemperatureUnit.TU_CELSIUS, TemperatureUnit.TU_KELVIN);
-                        TempHelpers.ConvertTemp(ref originalBgTemp, TemperatureUnit.TU_CELSIUS, TemperatureUnit.TU_KELVIN);
-                        TempHelpers.ConvertTemp(ref newBGTempC, TemperatureUnit.TU_CELSIUS, TemperatureUnit.TU_KELVIN);
+                        TempHelpers.ConvertTemp(ref temp, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
+                        TempHelpers.ConvertTemp(ref originalBgTemp, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
+                        TempHelpers.ConvertTemp(ref newBGTempC, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
                         // The inputs are fixed-point: Kelvin times 100, emissivity times 100,
                         // background in Kelvin times 1000. The result of mc is passed to mb after
                         // being cut to a whole multiple of 100.
@@ -127,7 +127,7 @@ namespace Selmetra.Thermography.IS2
                         // The result of mb is divided by 100 and cut to an integer Kelvin before
                         // the unit conversion.
                         float newTemp = (int) (Module1.mb((int) (((int) (rawValue / 100.0)) * 100.0), (int) (newEmissivity * 100.0), (int) (newBGTempC * 1000.0)) / 100.0);
-                        TempHelpers.ConvertTemp(ref newTemp, TemperatureUnit.TU_KELVIN, unit);
+                        TempHelpers.ConvertTemp(ref newTemp, TemperatureUnit.Kelvin, unit);
                         int decimals = 0;
                         // Uses at most 2 decimals: multiply by 10 until the fraction is under
                         // 0.0001 or 2 digits are reached. For example, 23.45 becomes 2345 with 2

@@ -161,9 +161,9 @@ namespace Selmetra.Thermography.IS2
             }
             switch (dispTU)
             {
-            case TemperatureUnit.CELSIUS:
-            case TemperatureUnit.FAHRENHEIT:
-            case TemperatureUnit.KELVIN:
+            case TemperatureUnit.Celsius:
+            case TemperatureUnit.Fahrenheit:
+            case TemperatureUnit.Kelvin:
                 // Masked XOR merge: bits outside TEMP_UNIT_MASK cancel out, so only the three unit
                 // bits change. Only the three known units get here, so the shifted value cannot
                 // spill past bit 22.

@@ -40,14 +40,14 @@ namespace Selmetra.Thermography.IS2
             TemperatureUnit displayTempUnit = GetDisplayTemperatureUnits();
             switch (displayTempUnit)
             {
-            case TemperatureUnit.CELSIUS:
-            case TemperatureUnit.FAHRENHEIT:
-            case TemperatureUnit.KELVIN:
+            case TemperatureUnit.Celsius:
+            case TemperatureUnit.Fahrenheit:
+            case TemperatureUnit.Kelvin:
                 break;
             default:
                 // An unknown unit code does not reject the block. It is rewritten to Celsius so
                 // later readers get a valid unit.
-                SetDisplayTemperatureUnits( TemperatureUnit.CELSIUS );
+                SetDisplayTemperatureUnits( TemperatureUnit.Celsius );
                 break;
             }
             dataValid = true;
