@@ -17,7 +17,7 @@ namespace Selmetra.Thermography.IRAccess
 		/// Range starts at 0..0 °C. The constructor subscribes to it, so edits made through Min or
 		/// Max also raise TemperatureAlarmChanged.
 		/// </summary>
-		private TemperatureRange temperatureRange = new TemperatureRange(TemperatureUnit.C, 0.0, 0.0);
+		private TemperatureRange temperatureRange = new TemperatureRange(TemperatureUnit.Celsius, 0.0, 0.0);
 		private Color isothermColor;
 		private ColorAlarmMode alarmMode;
 

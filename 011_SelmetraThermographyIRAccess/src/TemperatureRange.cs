@@ -12,7 +12,7 @@ namespace Selmetra.Thermography.IRAccess
     public class TemperatureRange
     {
         #region Class constants
-        private const TemperatureUnit defaultTemperatureUnit = TemperatureUnit.C;
+        private const TemperatureUnit defaultTemperatureUnit = TemperatureUnit.Celsius;
         #endregion
 
         #region Class members

@@ -9,7 +9,7 @@ namespace Selmetra.Thermography.IRAccess
     public class TemperatureSpan
     {
         #region Class constants
-        private const TemperatureUnit defaultTemperatureUnit = TemperatureUnit.C;
+        private const TemperatureUnit defaultTemperatureUnit = TemperatureUnit.Celsius;
         private const string defaultToStringFormat = "F1";
         #endregion
 
@@ -96,13 +96,13 @@ namespace Selmetra.Thermography.IRAccess
         {
             double result = 0.0;
             switch (unit) {
-                case TemperatureUnit.C:
+                case TemperatureUnit.Celsius:
                     result = Celsius;
                     break;
-                case TemperatureUnit.F:
+                case TemperatureUnit.Fahrenheit:
                     result = Fahrenheit;
                     break;
-                case TemperatureUnit.K:
+                case TemperatureUnit.Kelvin:
                     result = Kelvin;
                     break;
                 default:
@@ -118,13 +118,13 @@ namespace Selmetra.Thermography.IRAccess
         public void SetAs(TemperatureUnit unit, double temperatureSpan)
         {
             switch (unit) {
-                case TemperatureUnit.C:
+                case TemperatureUnit.Celsius:
                     Celsius = temperatureSpan;
                     break;
-                case TemperatureUnit.F:
+                case TemperatureUnit.Fahrenheit:
                     Fahrenheit = temperatureSpan;
                     break;
-                case TemperatureUnit.K:
+                case TemperatureUnit.Kelvin:
                     Kelvin = temperatureSpan;
                     break;
                 default:
@@ -265,13 +265,13 @@ namespace Selmetra.Thermography.IRAccess
         {
             string tr = string.Empty;
             switch (unit) {
-                case TemperatureUnit.C:
+                case TemperatureUnit.Celsius:
                     tr = Celsius.ToString(format);
                     break;
-                case TemperatureUnit.F:
+                case TemperatureUnit.Fahrenheit:
                     tr = Fahrenheit.ToString(format);
                     break;
-                case TemperatureUnit.K:
+                case TemperatureUnit.Kelvin:
                     tr = Kelvin.ToString(format);
                     break;
                 default:

@@ -287,7 +287,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         /// <param name="versionDesired"></param>
         /// <param name="cameraFamily"></param>
         /// <returns></returns>
-        public bool Init(int versionDesired, Selmetra.Thermography.IRAccess.TI_FAMILY cameraFamily)
+        public bool Init(int versionDesired, TI_FAMILY cameraFamily)
         {
             // Any version other than 2 gets a V3 header. The V2 branch also writes version 3 into
             // its header.

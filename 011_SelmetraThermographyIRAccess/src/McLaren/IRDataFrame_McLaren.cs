@@ -4,6 +4,7 @@ using System.Linq;
 using System.Drawing;
 using Selmetra.Thermography.IRAccess.Streaming;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using static Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 

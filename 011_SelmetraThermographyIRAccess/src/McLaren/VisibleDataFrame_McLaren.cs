@@ -5,6 +5,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Streaming;
+using static Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 

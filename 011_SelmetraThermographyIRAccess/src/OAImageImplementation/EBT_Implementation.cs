@@ -137,12 +137,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         public double GetBackgroundTemp([In] TemperatureUnit desiredTempUnits)
         {
-            return TemperatureMath.ConvertTemperatureUnits(_ebtDataBuffer.capturedBackgroundTempC, TemperatureUnit.CELSIUS, desiredTempUnits);
+            return TemperatureMath.ConvertTemperatureUnits(_ebtDataBuffer.capturedBackgroundTempC, TemperatureUnit.Celsius, desiredTempUnits);
         }
 
         public double SetBackgroundTemp(double newBgTemp, TemperatureUnit newBgTempUnits)
         {
-            _ebtDataBuffer.capturedBackgroundTempC = (float)TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.CELSIUS);
+            _ebtDataBuffer.capturedBackgroundTempC = (float)TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.Celsius);
             // Returns the input value in its own units, not the stored Celsius value.
             return newBgTemp;
         }

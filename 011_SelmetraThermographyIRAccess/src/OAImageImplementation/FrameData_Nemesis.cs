@@ -185,6 +185,26 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
 			}
 		}
 
+		public int[][] PixelData_Jagged {
+			get {
+				throw new System.NotSupportedException();
+			}
+		}
+
+		public MarkerStatistics MarkerStats {
+			get {
+				throw new System.NotSupportedException();
+			}
+		}
+
+		public int GetPixelValue(System.Drawing.Point index) {
+			return PixelData[index.X, index.Y];
+		}
+
+		public MarkerStatistics ComputeStats(System.Drawing.Rectangle region) {
+			throw new System.NotSupportedException();
+		}
+
 		#endregion IRDataFrame interface
 	}
 }

@@ -140,6 +140,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 	
 	/// <summary>
+	/// Per-pixel values (temperatures or normalized power) that the colour engine maps to colours.
+	/// </summary>
+	public interface ImagePixelValueSource
+	{
+		float[,] GetPixelValues(int frameIndex, bool scaledToPIPDimensions, EmissivityBGTempTransmission ebtInfo);
+		float[,] GetPixelValues(int frameIndex, Rectangle region, EmissivityBGTempTransmission ebtInfo);
+		float GetPixelValue(int frameIndex, Point p, EmissivityBGTempTransmission ebtInfo);
+		bool GetMinMax(int frameIndex, out float minFrameValue, out float maxFrameValue);
+		float[] GetEnergyToPixelValueTable(int calRangeIndex, EmissivityBGTempTransmission ebtInfo, out int minEnergy, out int maxEnergy);
+	}
+
+	/// <summary>
 	/// Interface implemented by components that can provide normalized power
 	/// IR data.
 	/// </summary>
@@ -210,6 +222,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// Returns an IR_DATA_HEADER segment header information.
         /// </summary>
         Phantom.PhantomWrapper.VC_IRB_IRDATA_HEADER GetIrbIRHeader(int frameIndex);
+    }
+
+    /// <summary>
+    /// Takes live Phantom frames into the frame store.
+    /// </summary>
+    public interface ImageEnergySink_Phantom
+    {
+        bool AddFrame(IRDataFrame_Phantom frame);
     }
 
     /// <summary>

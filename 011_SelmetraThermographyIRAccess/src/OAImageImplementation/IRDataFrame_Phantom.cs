@@ -366,6 +366,21 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
         }
 
+        public int[][] PixelData_Jagged
+        {
+            get { throw new NotSupportedException(); }
+        }
+
+        public int GetPixelValue(Point index)
+        {
+            return PixelData[index.X, index.Y];
+        }
+
+        public MarkerStatistics ComputeStats(Rectangle region)
+        {
+            throw new NotSupportedException();
+        }
+
         /// <summary>
         /// Parse failures are swallowed and leave _pixelData16 null, so callers must check for
         /// null.

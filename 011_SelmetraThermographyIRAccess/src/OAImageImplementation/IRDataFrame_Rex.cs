@@ -45,6 +45,26 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         public int CalRangeIndex { get { return _calRangeIndex; } set { _calRangeIndex = value; } }
         public DISTANCE_READING DistanceReading { get { return _distanceReading; } }
 
+        public int[][] PixelData_Jagged {
+            get {
+                throw new System.NotSupportedException();
+            }
+        }
+
+        public MarkerStatistics MarkerStats {
+            get {
+                throw new System.NotSupportedException();
+            }
+        }
+
+        public int GetPixelValue(System.Drawing.Point index) {
+            return PixelData[index.X, index.Y];
+        }
+
+        public MarkerStatistics ComputeStats(System.Drawing.Rectangle region) {
+            throw new System.NotSupportedException();
+        }
+
         public FRAME_PALETTESCALE_RANGE CameraPaletteScaling { get { return _cameraPaletteScaling; } }
     }
 }

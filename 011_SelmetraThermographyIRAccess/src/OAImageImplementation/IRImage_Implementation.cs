@@ -9,13 +9,14 @@ using System.Globalization;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-
+using Selmetra.Thermography.IRAccess.OpenAccessImplementation;
 using System.Collections.Generic;
 
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.Utilities.Annotations;
 using Selmetra.Thermography.IRAccess.Utilities.Mathematics;
 using Selmetra.Thermography.IRAccess.Utilities.ImageProcessing;
+using static Selmetra.Thermography.IRAccess.Utilities.PixelUtilities;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Streaming;
 using Selmetra.Thermography.IRAccess.LegacyIS2;

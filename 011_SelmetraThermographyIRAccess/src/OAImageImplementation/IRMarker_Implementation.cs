@@ -258,7 +258,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     /// </summary>
     public double GetBackgroundTemp([In] TemperatureUnit desiredTempUnits)
     {
-      return this._commonCharacteristics.useImageEBT || 0.0 == (double) this._commonCharacteristics.markerEmissivity ? ((EmissivityBGTempTransmission) this._parent).GetBackgroundTemp(desiredTempUnits) : TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.celsius_degC, desiredTempUnits);
+      return this._commonCharacteristics.useImageEBT || 0.0 == (double) this._commonCharacteristics.markerEmissivity ? ((EmissivityBGTempTransmission) this._parent).GetBackgroundTemp(desiredTempUnits) : TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, desiredTempUnits);
     }
 
     /// <summary>
@@ -268,13 +268,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public double SetBackgroundTemp([In] double newBgTemp, [In] TemperatureUnit newBgTempUnits)
     {
       this._commonCharacteristics.useImageEBT = false;
-      float temperatureUnits = (float) TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.celsius_degC);
+      float temperatureUnits = (float) TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.Celsius);
       if ((double) this._commonCharacteristics.markerBackgroundTempC != (double) temperatureUnits)
       {
         this._commonCharacteristics.markerBackgroundTempC = temperatureUnits;
         this._markerStats.ClearCachedStats(-1);
       }
-      return TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.celsius_degC, newBgTempUnits);
+      return TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, newBgTempUnits);
     }
 
     public int GetHumidityPercent() => 0;
@@ -690,7 +690,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     {
       if (!this._markerStats.CachedStatsAreValid(frameIndex))
         this.RecomputeStatistics(frameIndex);
-      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_MinTempC(frameIndex), TemperatureUnit.celsius_degC, desiredTempUnits);
+      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_MinTempC(frameIndex), TemperatureUnit.Celsius, desiredTempUnits);
     }
 
     public bool ClearMarkerStatisticsCache(int frameIndex)
@@ -711,7 +711,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     {
       if (!this._markerStats.CachedStatsAreValid(frameIndex))
         this.RecomputeStatistics(frameIndex);
-      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_MaxTempC(frameIndex), TemperatureUnit.celsius_degC, desiredTempUnits);
+      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_MaxTempC(frameIndex), TemperatureUnit.Celsius, desiredTempUnits);
     }
 
     [DispId(16)]
@@ -724,7 +724,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     {
       if (!this._markerStats.CachedStatsAreValid(frameIndex))
         this.RecomputeStatistics(frameIndex);
-      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_AvgTempC(frameIndex), TemperatureUnit.celsius_degC, desiredTempUnits);
+      return TemperatureMath.ConvertTemperatureUnits(this._markerStats.Stat_AvgTempC(frameIndex), TemperatureUnit.Celsius, desiredTempUnits);
     }
 
     /// <summary>
@@ -990,7 +990,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       if (irCameraFamily == IR_CAMERA_FAMILY.STX || irCameraFamily == IR_CAMERA_FAMILY.DPA)
       {
         Rectangle coordinates = this.GetPointRectEllipseCoordinates(0, true);
-        double sensorTemp = (double) this._parent.GetIRSensorTemp(frameIndex, coordinates.X, coordinates.Y, TemperatureUnit.celsius_degC);
+        double sensorTemp = (double) this._parent.GetIRSensorTemp(frameIndex, coordinates.X, coordinates.Y, TemperatureUnit.Celsius);
         flag = this._markerStats.CacheStatistics(frameIndex, sensorTemp, sensorTemp, sensorTemp, 0.0, 1, minTempLocation, maxTempLocation, rasterizedIterator);
       }
       else
@@ -1053,11 +1053,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       {
         switch (desiredTempUnits)
         {
-          case TemperatureUnit.kelvin_degK:
-          case TemperatureUnit.celsius_degC:
+          case TemperatureUnit.Kelvin:
+          case TemperatureUnit.Celsius:
             return stdDeviationK;
-          case TemperatureUnit.fahrenheit_degF:
-            return TemperatureMath.ConvertStdDeviationTemperatureUnits(stdDeviationK, TemperatureUnit.celsius_degC, desiredTempUnits);
+          case TemperatureUnit.Fahrenheit:
+            return TemperatureMath.ConvertStdDeviationTemperatureUnits(stdDeviationK, TemperatureUnit.Celsius, desiredTempUnits);
         }
       }
       return 0.0;

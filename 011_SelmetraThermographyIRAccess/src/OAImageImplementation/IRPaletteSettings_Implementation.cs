@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         private IRColorAlarmSettings_Implementation _colorAlarmSettings;
         private IRIsothermSettings_Implementation _isothermSettings;
 
-        private TemperatureUnit _tempUnits = TemperatureUnit.Celcius;
+        private TemperatureUnit _tempUnits = TemperatureUnit.Celsius;
 
         // ************************* constructors ************************** //
         #region Constructors
@@ -472,14 +472,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             // Stored in Celsius as float and converted on each read, e.g. 37.0 °C reads as 98.6
             // °F.
-            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMinTempC, TemperatureUnit.Celcius, _tempUnits);
+            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMinTempC, TemperatureUnit.Celsius, _tempUnits);
         }
 
         public double SetLowBoundaryTemp(Double newTemp)
         {
             // Incoming value is in TempUnits. It is converted to Celsius and narrowed to float
             // before comparing, so changes below float precision count as no change.
-            double minC = TemperatureMath.ConvertTemperatureUnits(newTemp, _tempUnits, TemperatureUnit.Celcius);
+            double minC = TemperatureMath.ConvertTemperatureUnits(newTemp, _tempUnits, TemperatureUnit.Celsius);
 
             Boolean change = false;
             if (PaletteData.paletteRangeMinTempC != (float)minC)
@@ -493,19 +493,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
             // Returns the stored value converted back, so the caller sees float rounding, e.g.
             // 98.6 °F may come back as 98.60000x.
-            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMinTempC, TemperatureUnit.Celcius, _tempUnits);
+            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMinTempC, TemperatureUnit.Celsius, _tempUnits);
         }
 
         public double GetHighBoundaryTemp()
         {
-            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMaxTempC, TemperatureUnit.Celcius, _tempUnits);
+            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMaxTempC, TemperatureUnit.Celsius, _tempUnits);
         }
 
         public double SetHighBoundaryTemp(double newTemp)
         {
             // Same unit and float handling as SetLowBoundaryTemp. The value is written even when
             // unchanged.
-            double maxC = TemperatureMath.ConvertTemperatureUnits(newTemp, _tempUnits, TemperatureUnit.Celcius);
+            double maxC = TemperatureMath.ConvertTemperatureUnits(newTemp, _tempUnits, TemperatureUnit.Celsius);
 
             Boolean change = (PaletteData.paletteRangeMaxTempC != (float)maxC);
             PaletteData.paletteRangeMaxTempC = (float)maxC;
@@ -513,7 +513,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 this.PropertyChanged.Invoke(this, new PropertyChangedEventArgs("Palette.LowBoundaryTemp"));
             }
-            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMaxTempC, TemperatureUnit.Celcius, _tempUnits);
+            return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMaxTempC, TemperatureUnit.Celsius, _tempUnits);
         }
 
         // below this capabilities as applicable to subclasses of range settings. probably not applicable here

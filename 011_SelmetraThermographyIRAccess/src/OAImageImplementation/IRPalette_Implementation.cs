@@ -174,7 +174,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 {
                     // The mapper works in Celsius, so the input is converted from tu first, e.g.
                     // 212 °F maps as 100 °C.
-                    float tempC = (float)TemperatureMath.ConvertTemperatureUnits(dblTemp, tu, TemperatureUnit.Celcius);
+                    float tempC = (float)TemperatureMath.ConvertTemperatureUnits(dblTemp, tu, TemperatureUnit.Celsius);
                     rc = mapper.MapTemperature(tempC);
                 }
             }

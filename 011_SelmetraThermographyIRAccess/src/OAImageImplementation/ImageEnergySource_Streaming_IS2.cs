@@ -167,7 +167,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             return pdat;
         }
 
-        public int GetEnergyValue(int frameIndex, Point p, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo, out int irScaleFactor, out int calRangeIndex)
+        public int GetEnergyValue(int frameIndex, Point p, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo, out int irScaleFactor, out int calRangeIndex)
         {
             int pdat = int.MaxValue;
             int[,] energyFrame = GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);

@@ -38,12 +38,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             return this._dataSource.GetMinMax(frameIndex, out minFrameValue, out maxFrameValue);
         }
 
-        public bool GetMinMax(int frameIndex, out float minFrameValue, out float maxFrameValue, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo)
+        public bool GetMinMax(int frameIndex, out float minFrameValue, out float maxFrameValue, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo)
         {
             return this._dataSource.GetMinMax(frameIndex, out minFrameValue, out maxFrameValue, ebtInfo) ;
         }
 
-        public float[] GetEnergyToPixelValueTable(int calRangeIndex, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo, out int minEnergy, out int maxEnergy)
+        public float[] GetEnergyToPixelValueTable(int calRangeIndex, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo, out int minEnergy, out int maxEnergy)
         {
             return this._dataSource.GetEnergyToCelsiusTemperatureTable(calRangeIndex, ebtInfo, out minEnergy, out maxEnergy);
         }
@@ -67,12 +67,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             return this._dataSource.GetNormalizedPowerValues(frameIndex, scaledToPIPDimensions);
         }
 
-        public float[,] GetPixelValues(int frameIndex, Rectangle region, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo)
+        public float[,] GetPixelValues(int frameIndex, Rectangle region, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo)
         {
             return this._dataSource.GetNormalizedPowerValues(frameIndex, region);
         }
 
-        public float GetPixelValue(int frameIndex, System.Drawing.Point p, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo)
+        public float GetPixelValue(int frameIndex, System.Drawing.Point p, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo)
         {
             return this._dataSource.GetNormalizedPowerValue(frameIndex, p);
         }
@@ -82,7 +82,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             return this._dataSource.GetMinMax(frameIndex, out minFrameValue, out maxFrameValue);
         }
 
-        public float[] GetEnergyToPixelValueTable(int calRangeIndex, Selmetra.Thermography.IRAccess.OAImageImplementation.EmissivityBGTempTransmission ebtInfo, out int minEnergy, out int maxEnergy)
+        public float[] GetEnergyToPixelValueTable(int calRangeIndex, Selmetra.Thermography.IRAccess.EmissivityBGTempTransmission ebtInfo, out int minEnergy, out int maxEnergy)
         {
             return _dataSource.GetEnergyToPixelValueTable(calRangeIndex, ebtInfo, out minEnergy, out maxEnergy);
         }

@@ -148,7 +148,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             else
             {
                 double em = (float)ebtInfo.GetEmissivity();
-                double bt = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS);
+                double bt = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
                 double tr = (float)ebtInfo.GetTransmissionCorrectionCoefficient();
                 double trh = (float)ebtInfo.GetHumidityTransmission();
 
@@ -544,7 +544,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Without ebtInfo, em = 1 and tr = 1 select the no-correction path in
                 // ComputeTempC.
                 double em = ebtInfo != null ? ebtInfo.GetEmissivity() : 1d;
-                double bgTempC = ebtInfo != null ? ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS) : 0d;
+                double bgTempC = ebtInfo != null ? ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius) : 0d;
                 double tr = ebtInfo != null ? ebtInfo.GetTransmissionCorrectionCoefficient() : 1d;
 
                 minFrameValue = (float)ComputeTempC(fileCalRangeIndex, minEnergyValue, em, bgTempC, tr);
@@ -566,16 +566,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if (float.IsNaN(minFrameValue))
             {
                 // A NaN extent falls back to the calibration's display range.
-                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS);
+                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
             }
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS);
+                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             // Limit range to current display range settings
-            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS));
-            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS));
+            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius));
+            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius));
 
             return result;
         }
@@ -725,7 +725,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // table. For example, emissivity 0.951 and 0.949 both key as "0.95". The
                 // formatting follows the current culture's decimal separator.
                 sb.Append(ebtInfo.GetEmissivity().ToString("0.00") + ",");
-                sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS).ToString("0000.00") + ",");
+                sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius).ToString("0000.00") + ",");
                 // The transmission and humidity values are appended with no separator between
                 // them.
                 sb.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("0.00"));

@@ -111,7 +111,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
 
             float Eapp = (float)ebtInfo.GetEmissivity();
-            float Tapp = (float)ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.celsius);
+            float Tapp = (float)ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius);
             float Ttr = (float)ebtInfo.GetTransmissionCorrectionCoefficient();
             float PrefApp = ImageTemperatureSource_Nemesis.GraybodyEnergyForTemperature(Tapp, currentCalRange);
 
@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Without correction data, emissivity 1, background 0 °C and transmission 1 are
                 // used, which leaves the measured energy unchanged.
                 double em = (null != ebtInfo) ? ebtInfo.GetEmissivity() : 1.0;
-                double bgTempC = (null != ebtInfo) ? ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.celsius) : 0.0;
+                double bgTempC = (null != ebtInfo) ? ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius) : 0.0;
                 double tr = (null != ebtInfo) ? ebtInfo.GetTransmissionCorrectionCoefficient() : 1.0;
 
                 minFrameValue = (float)this.ComputeTempC(calRangeIndex, minEnergyValue, em, bgTempC, tr);
@@ -523,18 +523,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             if (float.IsNaN(minFrameValue))
             {
-                minFrameValue = (float)this._cal.GetDisplayRangeMinTemp(TemperatureUnit.celsius);
+                minFrameValue = (float)this._cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
             }
 
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.celsius);
+                maxFrameValue = (float)this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             // Results are bounded to the calibration's display range, so the reported min and max
             // never exceed what the display range allows.
-            minFrameValue = (float)System.Math.Max(minFrameValue, this._cal.GetDisplayRangeMinTemp(TemperatureUnit.celsius)); // clamp against Celsius abs zero
-            maxFrameValue = (float)System.Math.Min(maxFrameValue, this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.celsius)); // clamp against Celsius max temp either calRng or current configured emissivity max
+            minFrameValue = (float)System.Math.Max(minFrameValue, this._cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius)); // clamp against Celsius abs zero
+            maxFrameValue = (float)System.Math.Min(maxFrameValue, this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius)); // clamp against Celsius max temp either calRng or current configured emissivity max
 
             return retval;
         }
@@ -659,7 +659,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Rounding to two decimals (background to 0000.00) means settings differing only
                 // past that share one cached table.
                 sb.Append(ebtInfo.GetEmissivity().ToString("0.00") + ",");
-                sb.Append(ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.celsius).ToString("0000.00") + ",");
+                sb.Append(ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius).ToString("0000.00") + ",");
                 sb.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("0.00"));
             }
 

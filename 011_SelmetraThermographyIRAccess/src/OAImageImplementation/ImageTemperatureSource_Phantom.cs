@@ -85,7 +85,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             sb.Append(frameIndex.ToString("0000000") + "_");
             sb.Append(ebtInfo.GetEmissivity().ToString("F2") + "_");
-            sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.K).ToString("F2") + "_");
+            sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin).ToString("F2") + "_");
             sb.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("F2"));
             return sb.ToString();
         }
@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         irbin.ImgHeight = (UInt16)energyValues.GetLength(1);
                         irbin.ImgWidth = (UInt16)energyValues.GetLength(0);
                         irbin.Emissivity = (float)ebtInfo.GetEmissivity();
-                        irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.C);
+                        irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
                         irbin.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
 
                         // The native handle must be closed. An exception between init and close
@@ -182,7 +182,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         // The native algorithm is read here as returning Celsius. The result is
                         // converted to Kelvin despite the method name, so callers receive Kelvin
                         // values.
-                        temps = TemperatureMath.ConvertTemperatureUnits(temps, TemperatureUnit.C, TemperatureUnit.K);
+                        temps = TemperatureMath.ConvertTemperatureUnits(temps, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
                         r = PixelUtilities.Unflatten(temps, irbin.ImgWidth, irbin.ImgHeight);
                         PhantomWrapper.IRBW_vc_tempalg_close_handle(irb);
 
@@ -335,7 +335,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 StringBuilder sb = new StringBuilder();
                 sb.Append(ebtInfo.GetEmissivity().ToString("0.00") + ",");
-                sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.K).ToString("0000.00") + ",");
+                sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin).ToString("0000.00") + ",");
                 sb.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("0.00"));
                 return sb.ToString();
             }
@@ -456,9 +456,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     out calRangeIndex);
 
                 minFrameValue = (float)ComputeTempC(minEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.K), ebtInfo.GetTransmissionCorrectionCoefficient());
+                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin), ebtInfo.GetTransmissionCorrectionCoefficient());
                 maxFrameValue = (float)ComputeTempC(maxEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.K), ebtInfo.GetTransmissionCorrectionCoefficient());
+                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin), ebtInfo.GetTransmissionCorrectionCoefficient());
 
                 // convert measured power to temperature value
                 r = hasRange;
@@ -472,16 +472,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
             if (float.IsNaN(minFrameValue))
             {
-                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.K);
+                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.Kelvin);
             }
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.K);
+                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Kelvin);
             }
             // Display limits are requested in Kelvin, while ComputeTempC returns Celsius. Callers
             // should keep the units in mind when comparing these values.
-            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.K));
-            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.K));
+            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Kelvin));
+            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Kelvin));
 
             return r;
         }
@@ -618,7 +618,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 if (ebtInfo != null)
                 {
                     irbin.Emissivity = (float)ebtInfo.GetEmissivity();
-                    irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.C);
+                    irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
                     irbin.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
                 }
 

@@ -217,10 +217,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 EnergyToTempTableRecord para_EItempTableData = new EnergyToTempTableRecord();
 
                 double minOffsetCALUnit_temp = this._cal.GetDisplayRangeMinTemp(
-                                     TemperatureUnit.CELSIUS
+                                     TemperatureUnit.Celsius
                                      );
                 double maxOffsetCALUnit_temp = this._cal.GetDisplayRangeMaxTemp(
-                                    TemperatureUnit.CELSIUS
+                                    TemperatureUnit.Celsius
                                     );
 
                 //minCel=cal range.minDisplayableTempC
@@ -315,7 +315,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 if (ebtInfo != null)
                 {
                     emissivity = ebtInfo.GetEmissivity();
-                    backgroundTempC = ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS);
+                    backgroundTempC = ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
                     transmission = ebtInfo.GetTransmissionCorrectionCoefficient();
                 }
                 minFrameValue = (float)ComputeTempC(calRangeIndex, minValue, emissivity,
@@ -334,19 +334,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // either argument is NaN. Clamping alone would leave NaN in place.
             if (float.IsNaN(minFrameValue))
             {
-                minFrameValue = (float)this._cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS);
+                minFrameValue = (float)this._cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
             }
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS);
+                maxFrameValue = (float)this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             // Results are limited to the calibrated display range. A frame reading 200 °C on a
             // range ending at 150 °C reports 150.
             if (this._cal != null)
             {
-                minFrameValue = (float) Math.Max(minFrameValue, this._cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS));
-                maxFrameValue = (float) Math.Min(maxFrameValue, this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS));
+                minFrameValue = (float) Math.Max(minFrameValue, this._cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius));
+                maxFrameValue = (float) Math.Min(maxFrameValue, this._cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius));
             }
             return retVal;
         }
@@ -397,7 +397,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if (ebtInfo != null)
             {
                 key.Append((ebtInfo.GetEmissivity()).ToString("0.00") + ",");
-                key.Append((ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS)).ToString("0000.00") + ",");
+                key.Append((ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius)).ToString("0000.00") + ",");
                 key.Append((ebtInfo.GetTransmissionCorrectionCoefficient()).ToString("0.00"));
                 key.Append((ebtInfo.GetHumidityTransmission()).ToString("0.00"));
             }

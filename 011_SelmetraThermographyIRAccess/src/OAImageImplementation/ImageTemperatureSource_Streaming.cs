@@ -4,6 +4,7 @@ using System.Collections.Generic;
 
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using static Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation 
 {
@@ -55,7 +56,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // decimals, so ebt settings that agree to 0.01 share a cache entry.
             key.Append(frameIndex.ToString("0000000") + "_");
             key.Append(ebtInfo.GetEmissivity().ToString("F2") + "_");
-            key.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS).ToString("F2") + "_");
+            key.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius).ToString("F2") + "_");
             key.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("F2"));
             return key.ToString();
         }
@@ -162,7 +163,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Background temperature is padded to four integer digits, so keys for one ebt
                 // setting always have the same shape. A null ebtInfo maps to one shared
                 // "defaultKey".
-                key.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.CELSIUS).ToString("0000.00") + ",");
+                key.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius).ToString("0000.00") + ",");
                 key.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("0.00"));   
                 return key.ToString();
             }
@@ -242,14 +243,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     header.IrHeight = (ushort)energyValues.GetLength(1);
                     header.IrWidth = (ushort)energyValues.GetLength(0);
                     header.Emissivity = (float)ebtInfo.GetEmissivity();
-                    header.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.KELVIN);
+                    header.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin);
                     header.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
                     
                     // convert matrix to 1d array that streaming conversion requires
                     var oneDimPVal = PixelUtilities.Flatten(PixelUtilities.ConvertToUInt16(energyValues));
                     float[] fTemps = null;
                     this.ConvertEnergyToTemp(ref oneDimPVal, out fTemps, header);
-                    fTemps = TemperatureMath.ConvertTemperatureUnits(fTemps, TemperatureUnit.KELVIN, TemperatureUnit.CELSIUS);
+                    fTemps = TemperatureMath.ConvertTemperatureUnits(fTemps, TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
                     temperatures = PixelUtilities.Unflatten(fTemps, header.IrWidth, header.IrHeight);
 
                     // don't cache too much stuff
@@ -494,11 +495,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             if (float.IsNaN(minFrameValue))
             {
-                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS);
+                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
             }
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS);
+                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
 
             // NOTE: this was added for a reported issue; but I'm not sure it's 
@@ -513,8 +514,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // min/max values in Celsius five times larger than our valid range...
             //
 
-            minFrameValue = (float)Math.Max((double)minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.CELSIUS));
-            maxFrameValue = (float)Math.Min((double)maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.CELSIUS));
+            minFrameValue = (float)Math.Max((double)minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius));
+            maxFrameValue = (float)Math.Min((double)maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius));
 
             return res;
         }
@@ -542,7 +543,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 if (ebtInfo != null)
                 {
                     streamingHeader.Emissivity = (float)ebtInfo.GetEmissivity();
-                    streamingHeader.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.KELVIN);
+                    streamingHeader.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin);
                     streamingHeader.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
                 }
                 double tmin = streamingHeader.Tmin;

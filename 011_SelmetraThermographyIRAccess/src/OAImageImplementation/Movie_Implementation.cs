@@ -1406,7 +1406,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 bool displayMarkerTemp = GetMarkerConfigBool(configData, displayTempOnLabelMarkerConfigKey, true);
                                 // NoUnit suppresses all temperature lines. Only the name can
                                 // remain.
-                                if (TemperatureUnit.NoUnit == units)
+                                if (TemperatureUnit.UltraContrast == units)
                                 {
                                     displayMarkerTemp = false;
                                 }
@@ -1434,7 +1434,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 bool displayMarkerTempMax = GetMarkerConfigBool(configData, displayMaxOnLabelMarkerConfigKey, true);
                                 bool displayMarkerTempAvg = GetMarkerConfigBool(configData, displayAvgOnLabelMarkerConfigKey, true);
 
-                                if (TemperatureUnit.NoUnit == units)
+                                if (TemperatureUnit.UltraContrast == units)
                                 {
                                     displayMarkerTempMin = false;
                                     displayMarkerTempMax = false;

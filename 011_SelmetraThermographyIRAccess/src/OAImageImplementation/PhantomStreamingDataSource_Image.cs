@@ -70,7 +70,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 	/// Visual Capture Version 1.99.218 of 20 Jan 2013 does not call functions that use sub-bitmaps,
 	/// suggesting their functionality is not available with FFF through the IRImage Base Class.
 	/// </remarks>
-	public class PhantomStreamingDataSource_Image : Selmetra.Thermography.IRAccess.ClassInterfaces.IRImg, IRLoadable, IDisposable, IRImageCommonAttributes, IRImageRenderingInfo, EmissivityBGTempTransmission, MarkersCollection, ISimpleMarkerCollection, CalibrationInfo, IRImageInfo, SensorTemperatureAccess
+	public class PhantomStreamingDataSource_Image : Selmetra.Thermography.IRAccess.IRImg, IRLoadable, IDisposable, IRImageCommonAttributes, IRImageRenderingInfo, EmissivityBGTempTransmission, MarkersCollection, ISimpleMarkerCollection, CalibrationInfo, IRImageInfo, SensorTemperatureAccess
 	{
 		#region private data
 

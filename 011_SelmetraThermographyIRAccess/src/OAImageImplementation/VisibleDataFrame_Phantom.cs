@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
@@ -238,6 +239,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 }
                 return _pixelData;
             }
+        }
+
+        public Bitmap GetBitmap()
+        {
+            // Phantom visible frames are packed YUV 4:2:2.
+            Bitmap bmp = new Bitmap(VisibleDataWidth, VisibleDataHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            PixelUtilities.YUVY422_to_ARGB32(PixelDataInBytes, VisibleDataWidth, VisibleDataHeight, ref bmp);
+            return bmp;
         }
 
         public PhantomWrapper.VC_IRB_VIS_HEADER VisibleHeader

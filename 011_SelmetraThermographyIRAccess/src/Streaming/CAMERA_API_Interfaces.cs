@@ -103,16 +103,6 @@ namespace Selmetra.Thermography.IRAccess.Streaming
     }
 
     /// <summary>
-    /// Recording is a separate interface, so a camera may stream without supporting recording.
-    /// </summary>
-    public interface Camera_Recording_Interface
-    {
-        void StartRecording(RecordingSettings recordingSettings);
-
-        void StopRecording();
-    }
-
-    /// <summary>
     /// One calibration range. The limits come in Kelvin and in Celsius, so keep the units apart
     /// when comparing them.
     /// </summary>

@@ -8,7 +8,9 @@ using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Selmetra.Thermography.GigE;
 using Selmetra.Thermography.IRAccess.McLaren;
+using static Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using static Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 using Selmetra.Thermography.IRAccess.Utilities;
 using McLaren;
 using StreamType = Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.Helper.StreamType;
@@ -318,7 +320,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
     public double GetBackgroundTemp( [In] TemperatureUnit desiredTempUnits )
     {
       McLarenWrapper.Helper.GetAmbientTemp( _wrapper, out var ambTempKelvin );
-      return TemperatureMath.ConvertTemperatureUnits( ambTempKelvin, TemperatureUnit.KELVIN, desiredTempUnits );
+      return TemperatureMath.ConvertTemperatureUnits( ambTempKelvin, TemperatureUnit.Kelvin, desiredTempUnits );
     }
 
     public int GetDistanceMeters( )
@@ -402,7 +404,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
     public double SetBackgroundTemp( [In] double newBgTemp, [In] TemperatureUnit newBgTempUnits )
     {
-      var kelvin = TemperatureMath.ConvertTemperatureUnits( newBgTemp, newBgTempUnits, TemperatureUnit.KELVIN );
+      var kelvin = TemperatureMath.ConvertTemperatureUnits( newBgTemp, newBgTempUnits, TemperatureUnit.Kelvin );
       return McLarenWrapper.Helper.SetBackgroundTemp( _wrapper, kelvin ) ? newBgTemp : double.NaN;
     }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using static Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.Helper;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
@@ -25,6 +26,13 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 		public double SpanMax			{ get; private set; }
 		public double Sense				{ get; private set; }
 		public double Level				{ get; private set; }
+
+		public string GetDisplayLabel(TemperatureUnit units)
+		{
+			double temp1 = TemperatureMath.ConvertTemperatureUnits(TminKelvin, TemperatureUnit.Kelvin, units);
+			double temp2 = TemperatureMath.ConvertTemperatureUnits(TmaxKelvin, TemperatureUnit.Kelvin, units);
+			return ((1 + CalibRangeIndex).ToString("0") + " (" + temp1.ToString("F0") + ".." + temp2.ToString("F0") + ")") + " @ " + FramesPerSecond.ToString();
+		}
 
 		public McLaren_CalibrationRangeInfo(
 			int index
@@ -72,8 +80,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 			// one range (for example -20 °C becomes 253.15 K).
 			return new McLaren_CalibrationRangeInfo(
 				rangeLimit.Range
-				, TemperatureMath.ConvertTemperatureUnits(rangeLimit.LowerLimitCelsius, TemperatureUnit.DEGREES_C, TemperatureUnit.KELVIN)
-				, TemperatureMath.ConvertTemperatureUnits(rangeLimit.UpperLimitCelsius, TemperatureUnit.DEGREES_C, TemperatureUnit.KELVIN)
+				, TemperatureMath.ConvertTemperatureUnits(rangeLimit.LowerLimitCelsius, TemperatureUnit.Celsius, TemperatureUnit.Kelvin)
+				, TemperatureMath.ConvertTemperatureUnits(rangeLimit.UpperLimitCelsius, TemperatureUnit.Celsius, TemperatureUnit.Kelvin)
 				, fps
 				, powerInfo.Resolution
 				, rangeLimit.LowerLimitCelsius

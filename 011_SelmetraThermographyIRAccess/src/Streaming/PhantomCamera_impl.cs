@@ -788,7 +788,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             return retVal;
         }
 
-        public double GetBackgroundTemp(Utilities.TemperatureUnit desiredTempUnits)
+        public double GetBackgroundTemp(TemperatureUnit desiredTempUnits)
         {
            // The camera reports kelvin. This default is 293.15 K, which is 20 °C, before unit
            // conversion.
@@ -817,7 +817,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             return retVal;
         }
 
-        public double SetBackgroundTemp(double newBgTemp, Utilities.TemperatureUnit newBgTempUnits)
+        public double SetBackgroundTemp(double newBgTemp, TemperatureUnit newBgTempUnits)
         {
             double retVal = 1.0;
 

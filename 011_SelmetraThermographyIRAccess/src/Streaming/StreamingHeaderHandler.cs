@@ -6,6 +6,8 @@ using System.Drawing;
 using System.Text;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
+using static Selmetra.Thermography.GigE.GigEVision_Utils;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
 {

@@ -3,6 +3,7 @@ using System;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
+using static Selmetra.Thermography.GigE.GigEVision_Utils;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
 {
@@ -84,7 +85,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         }
 
         #region SingleFrameDataProvider Overrides
-        public override IRDataFrame GetIRDataFrameForSingleFrame(int frameIndex)
+        public IRDataFrame GetIRDataFrameForSingleFrame(int frameIndex)
         {
             // Built once on the first call. Later calls return the same frame and keep the
             // frameIndex from that first call. Timestamp1 from the header becomes the received

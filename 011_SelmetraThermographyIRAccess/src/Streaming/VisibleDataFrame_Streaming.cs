@@ -2,7 +2,6 @@ using Selmetra.Thermography.IRAccess.OAImageImplementation;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities;
 using OpenCvSharp;
-using OpenCvSharp.Extensions;
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -302,12 +301,12 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 if (isProvCreed)
                 {
                     Mat cvBitmap = PixelUtilities.CreateOpenCVBitmap_From_YVUY422(PixelDataInBytes, VisibleDataWidth, VisibleDataHeight);
-                    bmp = OpenCvSharp.Extensions.BitmapConverter.ToBitmap(cvBitmap);
+                    bmp = new System.Drawing.Bitmap(new System.IO.MemoryStream(cvBitmap.ToBytes(".bmp")));
                 }
                 else if (isGeminiOrion)
                 {
                     Mat cvBitmap = PixelUtilities.CreateOpenCVBitmap_From_YUVY422(PixelDataInBytes, VisibleDataWidth, VisibleDataHeight);
-                    bmp = OpenCvSharp.Extensions.BitmapConverter.ToBitmap(cvBitmap);
+                    bmp = new System.Drawing.Bitmap(new System.IO.MemoryStream(cvBitmap.ToBytes(".bmp")));
                 }
             }
             catch

@@ -34,14 +34,14 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         public double GetBackgroundTemp(TemperatureUnit desiredTempUnits)
         {
             return TemperatureMath.ConvertTemperatureUnits(_backgroundTempInCelsius,
-                TemperatureUnit.degreeC,
+                TemperatureUnit.Celsius,
                 desiredTempUnits);
         }
         public double SetBackgroundTemp(double newBgTemp, TemperatureUnit newBgTempUnits)
         {
             _backgroundTempInCelsius = TemperatureMath.ConvertTemperatureUnits(newBgTemp,
                 newBgTempUnits,
-                TemperatureUnit.degreeC);
+                TemperatureUnit.Celsius);
 
             return newBgTemp;
         }

@@ -3,8 +3,6 @@ namespace Selmetra.Thermography.IRAccess.Utilities
     using System.Collections.Generic;
     using System.Threading;
 
-    using IRAccessNG;
-
     public class LosslessHighCompressionEncoder
     {
         private const int HeaderSize = 1;

@@ -1416,7 +1416,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             return CreateBitmapWithScale(frame, palette, minVal, maxVal, false);
         }
 
-        public unsafe static System.Drawing.Bitmap CreateBitmap_slow(int[,] frame, Selmetra.Thermography.IRAccess.Utilities.IR_PALETTE palette)
+        public unsafe static System.Drawing.Bitmap CreateBitmap_slow(int[,] frame, IR_PALETTE palette)
         {
             int cols = frame.GetLength(0);
             int rows = frame.GetLength(1);

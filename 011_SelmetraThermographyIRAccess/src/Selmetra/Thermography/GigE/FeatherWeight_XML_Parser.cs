@@ -136,7 +136,7 @@ namespace Selmetra.Thermography.GigE
         public IntegerNode(string name) : base(name, NodeType.Integer) { }
     }
 
-    public class IntRegNode : INode, IIntRegNode
+    public partial class IntRegNode : INode, IIntRegNode
     {
         public int Address;
         public int Length;

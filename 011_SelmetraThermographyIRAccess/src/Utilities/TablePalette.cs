@@ -1,0 +1,43 @@
+namespace Selmetra.Thermography.IRAccess.Utilities
+{
+	using System;
+
+	/// <summary>
+	/// Base of the palettes given as a colour table. The first table entry is the colour of
+	/// intensity 1 and the last the colour of intensity 0; colours between entries are blended
+	/// linearly.
+	/// </summary>
+	public abstract class TablePalette : Palette
+	{
+		protected ColorF GetTableColor(ColorF[] table, double intensity)
+		{
+			if (UseSaturationColors)
+			{
+				if (intensity < 0)
+					return SaturateLowColor;
+				else if (intensity > 1.0)
+					return SaturateHighColor;
+			}
+			else
+			{
+				if (intensity < 0)
+					intensity = 0.0;
+				else if (intensity > 1.0)
+					intensity = 1.0;
+			}
+
+			if (Inverted)
+				intensity = 1.0 - intensity;
+
+			double position = (1.0 - intensity) * (table.Length - 1);
+			int index = (int)Math.Floor(position);
+			if (index >= table.Length - 1)
+				return table[table.Length - 1];
+
+			double fraction = position - index;
+			ColorF a = table[index];
+			ColorF b = table[index + 1];
+			return new ColorF(a.R + (b.R - a.R) * fraction, a.G + (b.G - a.G) * fraction, a.B + (b.B - a.B) * fraction);
+		}
+	}
+}
