@@ -24,12 +24,12 @@ namespace Selmetra.Thermography.AudioLib
 
         #region Interface
         /// <summary>
-        /// Returns a copy of the header struct; status changes made to the copy are not seen by
-        /// this object.
+        /// Returns the header struct itself, so that what the ACM writes into it (status, used
+        /// lengths) is seen by this object.
         /// </summary>
-        internal AudioAPI.ACMSTREAMHEADER op_Explicit()
+        internal ref AudioAPI.ACMSTREAMHEADER op_Explicit()
         {
-            return _hdr;
+            return ref _hdr;
         }
 
         /// <summary>

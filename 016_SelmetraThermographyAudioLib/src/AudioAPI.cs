@@ -267,6 +267,15 @@ namespace Selmetra.Thermography.AudioLib
         public const int WAVERR_BASE            = 32;
 		public const int MMSYSERR_INVALPARAM    = 11;
         public const int WAVERR_STILLPLAYING	= 33;
+        public const int MMSYSERR_NOERROR       = 0;
+
+        public enum ACM_STREAMOPEN_FLAGS : uint { ACM_STREAMOPENF_QUERY = 0x00000001 }
+        public enum ACM_STREAMCONVERT_FLAGS : uint
+        {
+            ACM_STREAMCONVERTF_BLOCKALIGN = 0x00000004,
+            ACM_STREAMCONVERTF_START      = 0x00000010,
+            ACM_STREAMCONVERTF_END        = 0x00000020,
+        }
 
         public const UInt32 ACM_STREAMOPENF_QUERY       = 0x00000001;
         public const UInt32 ACM_STREAMOPENF_ASYNC       = 0x00000002;

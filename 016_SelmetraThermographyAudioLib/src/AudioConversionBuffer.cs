@@ -234,7 +234,7 @@ namespace Selmetra.Thermography.AudioLib
                     using (ACMStreamHeader aSh = new ACMStreamHeader(_conversionStream, 
                             iActualSrcBufferSize, iActualDstBufferSize, _srcBufferHandle, _dstBufferHandle))
                     {
-                        AudioAPI.ACMSTREAMHEADER h = aSh.op_Explicit();
+                        ref AudioAPI.ACMSTREAMHEADER h = ref aSh.op_Explicit();
                         int mmr = AudioAPI.acmStreamConvert(_conversionStream, ref h, flags);
                         if (mmr != AudioAPI.MMSYSERR_NOERROR)
                         {

@@ -111,8 +111,8 @@ namespace Selmetra.Thermography.AudioLib
 			}
 			foreach (WaveFormatEx supportedFormat in player.SupportedFormats)
 			{
-				// This relies on WaveFormatEx equality; if == is reference equality, only the same
-				// instance matches.
+				// WaveFormatEx == compares the format fields, so an equal format of another instance
+				// matches.
 				if (supportedFormat == fmt)
 				{
 					return true;

@@ -190,7 +190,7 @@ namespace Selmetra.Thermography.AudioLib
                     throw new ArgumentException();
                 }
 
-                // Compares references, so only the identical format object is rejected.
+                // Formats compare by value, so a conversion to the stream's own format is rejected.
                 if (stream.AudioDataFormat == pcmFormat)
                 {
                     throw new ArgumentException();

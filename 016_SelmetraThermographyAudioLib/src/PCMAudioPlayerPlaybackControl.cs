@@ -12,6 +12,10 @@ namespace Selmetra.Thermography.AudioLib
 		private PCMAudioPlayer _player;
 		private AudioDataStream _audioStream;
 		private int _audioLengthBytes;
+		internal PCMAudioPlayerPlaybackControl(PCMAudioPlayer player)
+		{
+			_player = player;
+		}
         public override bool IsFunctional
         {
             get

@@ -67,27 +67,27 @@ namespace Selmetra.Thermography.AudioLib
 				Array.Clear(fa, nf, nd - nf);
 			}
 			_numFmts = nf;
-			_pos = 0;
+			_pos = -1;
 			_formats = fa;
 			return;
 		}
 
 		public virtual bool MoveNext()
 		{
-			int i = _pos;
+			int i = _pos + 1;
 			if (i >= _numFmts)
 			{
 				return false;
 			}
-			// The position is advanced after the bounds check, so Current reads the entry after
-			// the one just stepped past and the first entry is never returned.
-			_pos = i + 1;
+			// The position starts before the first entry, so the first MoveNext makes Current the
+			// first entry.
+			_pos = i;
 			return true;
 		}
 
 		public virtual void Reset()
 		{
-			_pos = 0;
+			_pos = -1;
 			return;
 		}
 
@@ -96,10 +96,10 @@ namespace Selmetra.Thermography.AudioLib
 			get
 			{
 				int i = _pos;
-				if (i >= _numFmts)
+				if (i < 0 || i >= _numFmts)
 				{
-					// Returns null once the position passes the accepted count instead of
-					// throwing.
+					// Returns null before the first MoveNext and once the position passes the
+					// accepted count instead of throwing.
 					return null;
 				}
 				return _formats[i];
