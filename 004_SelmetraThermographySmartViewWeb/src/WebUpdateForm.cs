@@ -77,7 +77,8 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
             statusFeedBack = StatusFeedBack;
             webClient = new WebClient();
             updateLog = new TextWriterTraceListener(appDataFolder + "\\Update.log");
-            Visible = StatusFeedBack;
+            // The caller's Show() shows the form: shown here, Mono raises Shown (the check) at once, before
+            // the version below is read and before the caller's handlers are attached.
             currentVersion = CurrentInstalledVersion();
 
             state = UpdateState.CheckForUpdates;
