@@ -319,10 +319,10 @@ namespace Selmetra.Thermography.IRAccess
                         // Radiometric and non-radiometric detection decides only between IS2 and
                         // split-vector reassembly. The default already equals the radiometric
                         // choice.
-                        ImageTypes imageType = ImageTypes.TelegenIS2;
+                        ImageTypes imageType = ImageTypes.IRImage;
                         if (IsRadiometricImage(dict))
                         {
-                            imageType = ImageTypes.TelegenIS2;
+                            imageType = ImageTypes.IRImage;
                         }
                         else
                         {
@@ -352,7 +352,7 @@ namespace Selmetra.Thermography.IRAccess
                     Dictionary<String, Object> dict = _loader.Deserialize(fileName, log, showProgressBar);
                     if (dict != null)
                     {
-                        IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.TelegenIS2, fileName, 0, dict, log, showProgressBar);
+                        IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRImage, fileName, 0, dict, log, showProgressBar);
                         img.SetFileObject(this);
                         _loadable = img;
                         retVal = _loadable;
@@ -403,31 +403,31 @@ namespace Selmetra.Thermography.IRAccess
         private bool IsRadiometricImage(Dictionary<String, Object> imageFileContents)
         {
             bool retVal = false;
-            if (ImageEnergySource_Gemini_IS2.CanHandleThis(ImageTypes.TelegenIS2, imageFileContents))
+            if (ImageEnergySource_Gemini_IS2.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Gemini_IS3.CanHandleThis(ImageTypes.TelegenIS3, imageFileContents))
+            else if (ImageEnergySource_Gemini_IS3.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Phantom_IS2.CanHandleThis(ImageTypes.TelegenIS2, imageFileContents))
+            else if (ImageEnergySource_Phantom_IS2.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Phantom_IS3.CanHandleThis(ImageTypes.TelegenIS3, imageFileContents))
+            else if (ImageEnergySource_Phantom_IS3.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Romulus_IS2.CanHandleThis(ImageTypes.TelegenIS2, imageFileContents))
+            else if (ImageEnergySource_Romulus_IS2.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Streaming_IS2.CanHandleThis(ImageTypes.TelegenIS2, imageFileContents))
+            else if (ImageEnergySource_Streaming_IS2.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Rex.CanHandleThis(ImageTypes.TelegenIS2, imageFileContents))
+            else if (ImageEnergySource_Rex.CanHandleThis(ImageTypes.IRImage, imageFileContents))
             {
                 retVal = true;
             }
@@ -664,7 +664,7 @@ namespace Selmetra.Thermography.IRAccess
                         _loader = new IS2V2FileLoader(imageFileContents);
                         if (imageFileContents != null)
                         {
-                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.TelegenIS2, fileName, 0, imageFileContents, log, showProgressBar);
+                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRImage, fileName, 0, imageFileContents, log, showProgressBar);
                             img.SetFileObject(this);
                             _loadable = img;
                             retVal = _loadable;
@@ -676,7 +676,7 @@ namespace Selmetra.Thermography.IRAccess
                         _loader = new IS2V2FileLoader(imageFileContents);
                         if (imageFileContents != null)
                         {
-                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.TelegenIS2, fileName, 0, imageFileContents, log, showProgressBar);
+                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRImage, fileName, 0, imageFileContents, log, showProgressBar);
                             img.SetFileObject(this);
                             _loadable = img;
                             retVal = _loadable;
@@ -688,7 +688,7 @@ namespace Selmetra.Thermography.IRAccess
                         _loader = new ZipFileLoader(imageFileContents);
                         if (imageFileContents != null)
                         {
-                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.TelegenIS2, fileName, 0, imageFileContents, log, showProgressBar);
+                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRImage, fileName, 0, imageFileContents, log, showProgressBar);
                             img.SetFileObject(this);
                             _loadable = img;
                             retVal = _loadable;

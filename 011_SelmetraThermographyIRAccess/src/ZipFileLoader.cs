@@ -19,7 +19,7 @@ using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.Streaming;
-using Selmetra.Thermography.IRAccess.LegacyIS2;
+using DataSegment = Selmetra.Thermography.IRAccess.LegacyIS2.DataSegment;
 
 
 namespace Selmetra.Thermography.IRAccess

@@ -5,6 +5,7 @@ using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using LibInstructionSet = Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {

@@ -7,6 +7,11 @@ using Newtonsoft.Json;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
+using CALIBRATION_DATE = Selmetra.Thermography.IRAccess.ProtocolBuffers.CALIBRATION_DATE;
+using AUDIO_DATA_FORMAT = Selmetra.Thermography.IRAccess.ProtocolBuffers.AUDIO_DATA_FORMAT;
+using IR_DATA_FORMAT = Selmetra.Thermography.IRAccess.ProtocolBuffers.IR_DATA_FORMAT;
+using DATA_ORIENT = Selmetra.Thermography.IRAccess.ProtocolBuffers.DATA_ORIENT;
 
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {
@@ -506,7 +511,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     else
                     {
                         TemporaryFileProxy tempFile = Selmetra.Thermography.IRAccess.Utilities.TemporaryFileProxy.New(null);
-                        Selmetra.Thermography.IRAccess.OAImageImplementation.ZipFileLoader.SaveToZip(tempFile.Filename, sourceData, null, false);
+                        Selmetra.Thermography.IRAccess.ZipFileLoader.SaveToZip(tempFile.Filename, sourceData, null, false);
                         target = tempFile;
                     }
                 }

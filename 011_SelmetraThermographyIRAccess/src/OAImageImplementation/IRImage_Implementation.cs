@@ -1351,7 +1351,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			switch (_imageType)
 			{
-			case ImageTypes.Still:
+			case ImageTypes.IRImage:
 				if (null != this.ImageEnergySource)
 				{
 					irFrameDataCallback = new GetIRDataFrame(this.ImageEnergySource.GetIRDataFrameForSingleFrame);
@@ -1359,7 +1359,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				vlFrameDataCallback = new GetControlImageMetaData(GetControlImageMetaDataForSingleFrame);
 				worked = true;
 				break;
-			case ImageTypes.Movie:
+			case ImageTypes.IRMovie:
 				if (null != this.ImageEnergySource)
 				{
 					irFrameDataCallback = new GetIRDataFrame(this.ImageEnergySource.GetIRDataFrameForSingleFrame);
@@ -1397,7 +1397,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			_sourceData = sourceData;
 			_ebtInfo = EBT_Implementation.New(ref _sourceData);
 
-			if (ImageTypes.Movie == imageType && null == _movie)
+			if (ImageTypes.IRMovie == imageType && null == _movie)
 			{
 				_movie = Movie_Implementation.New(sourceDescriptor.FullPath, ref _sourceData, this, showProgressBar);
 			}
@@ -2047,11 +2047,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					_knownValue_HasEmbeddedControlImage = false;
 					switch (ImageType)
 					{
-					case ImageTypes.Still:
+					case ImageTypes.IRImage:
 					case ImageTypes.PowerImage:
 						_knownValue_HasEmbeddedControlImage = DictionaryBufferHelpers.HasControlImageForSingleFrame(DEFAULT_SINGLE_FRAME_INDEX, IRCameraFamily, _sourceData);
 						break;
-					case ImageTypes.Movie:
+					case ImageTypes.IRMovie:
 					case ImageTypes.Sequence:
 					case ImageTypes.Streaming:
 						VL_IMAGE_METADATA_VGPB vlMetaData = GetControlImageMetaDataForSingleFrame(DEFAULT_SINGLE_FRAME_INDEX);
@@ -2070,7 +2070,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			get
 			{
-				if (ImageType == ImageTypes.Movie)
+				if (ImageType == ImageTypes.IRMovie)
 				{
 					return true;
 				}
@@ -2508,7 +2508,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			VL_IMAGE_METADATA_VGPB vlMetaData = GetControlImageMetaDataForSingleFrame(currentFrameIndex);
 			if (null != vlMetaData)
 			{
-				if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageType == ImageTypes.Movie)
+				if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageType == ImageTypes.IRMovie)
 				{
 					// In Kessel movies the stored PIP area is half size.
 					return new Size(vlMetaData.pipModeAreaWidth * 2, vlMetaData.pipModeAreaHeight * 2);
@@ -3542,7 +3542,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				VL_IMAGE_METADATA_VGPB vlMetaData = GetControlImageMetaDataForSingleFrame(DEFAULT_SINGLE_FRAME_INDEX);
 				if (null != vlMetaData)
 				{
-					if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageTypes.Movie == ImageType)
+					if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageTypes.IRMovie == ImageType)
 					{
 						pipSize = new Size(vlMetaData.pipModeAreaWidth * 2, vlMetaData.pipModeAreaHeight * 2);
 					}
@@ -3557,7 +3557,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 							pipSize = new Size(vlMetaData.pipModeAreaWidth, vlMetaData.pipModeAreaHeight);
 						}
 					}
-					else if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageTypes.Still == ImageType && 320 == vlMetaData.vlDataWidth)
+					else if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageTypes.IRImage == ImageType && 320 == vlMetaData.vlDataWidth)
 					{
 						pipSize = new Size(vlMetaData.pipModeAreaWidth * 2, vlMetaData.pipModeAreaHeight * 2);
 					}
@@ -3615,7 +3615,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			VL_IMAGE_METADATA_VGPB vlMetaData = GetControlImageMetaDataForSingleFrame(currentFrameIndex);
 			if (null != vlMetaData)
 			{
-				if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageType == ImageTypes.Movie)
+				if (IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL == CameraInfo.IRCameraFamily && ImageType == ImageTypes.IRMovie)
 				{
 					ratio = (float)CameraInfo.VLSensorSize.Width / (float)vlMetaData.pipModeAreaWidth;
 				}
@@ -3815,7 +3815,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			get
 			{
-				if (ImageTypes.Still == ImageType)
+				if (ImageTypes.IRImage == ImageType)
 				{
 					return this;
 				}
@@ -3835,7 +3835,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			get
 			{
-				if (ImageTypes.Movie == ImageType)
+				if (ImageTypes.IRMovie == ImageType)
 				{
 					return this;
 				}

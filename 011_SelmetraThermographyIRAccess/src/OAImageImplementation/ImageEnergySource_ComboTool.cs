@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, object> sourceData)
     {
       bool canHandleIt = false;
-      if (imageType == ImageTypes.IRImages || imageType == ImageTypes.RTVImages)
+      if (imageType == ImageTypes.IRImage || imageType == ImageTypes.RTVImages)
       {
         #region Check For ComboTool type
         object irObj = null;

@@ -26,7 +26,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         return false;
       switch (imageType)
       {
-        case ImageTypes.IRImages:
+        case ImageTypes.IRImage:
           #region Check for IS 2 IR-4.0 file (isx or ldr)
           object irObj = null;
           Dictionary<string, object> singleFrameData = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);

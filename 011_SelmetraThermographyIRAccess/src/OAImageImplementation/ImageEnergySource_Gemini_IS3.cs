@@ -7,6 +7,7 @@ using System.Threading;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 using Selmetra.Thermography.IRAccess.Utilities;
 
 
@@ -70,11 +71,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             bool canHandle = false;
             switch (imageType)
             {
-                case ImageTypes.MOVIE:
+                case ImageTypes.IRMovie:
                     canHandle = false;
                     break;
 
-                case ImageTypes.IS3FILE:
+                case ImageTypes.IRImage:
                     {
                         THERMAL_IMAGER_INFO_DATA_GPB info = DictionaryBufferHelpers.GetCameraInfo(sourceData);
                         if (info != null)

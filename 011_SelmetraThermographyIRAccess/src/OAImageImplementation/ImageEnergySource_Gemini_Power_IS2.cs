@@ -25,7 +25,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
             }
 
             switch (imageType) {
-                case ImageTypes.PROCESSED:
+                case ImageTypes.PowerImage:
                     object ir = null;
                     Dictionary<string, object> singleFrameDataSet = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);
                     if (singleFrameDataSet != null) {

@@ -26,7 +26,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, object> sourceData) {
             bool canHandle = false;
             switch (imageType) {
-                case ImageTypes.PROCESSED:
+                case ImageTypes.PowerImage:
                     canHandle = false;
                     break;
                 case ImageTypes.PIP:

@@ -47,7 +47,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             bool canHandle = false;
             switch (imageType)
             {
-                case ImageTypes.MOVIE:
+                case ImageTypes.IRMovie:
                     {
                         object data = null;
                         Dictionary<string, object> rawData  = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);

@@ -42,13 +42,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             switch (imageType)
             {
-                case ImageTypes.VISUAL:
+                case ImageTypes.VISIBLE_LIGHT_IMAGE:
                     {
                         // IS2 files can only contain current IR framegrabs - no video
                         canOpenIS2 = false;
                         break;
                     }
-                case ImageTypes.IR:
+                case ImageTypes.IRImage:
                     {
                         // check that we have received correct camera info
                         THERMAL_IMAGER_INFO_DATA_GPB camInfo = DictionaryBufferHelpers.GetCameraInfo(sourceData);

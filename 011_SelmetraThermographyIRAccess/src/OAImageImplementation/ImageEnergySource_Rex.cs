@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             switch (imageType)
             {
-                case ImageTypes.DigitalImage:
+                case ImageTypes.IRImage:
                     // The full-capability dataset is asked for in probe mode. A string answer is
                     // taken as a yes or no flag, and any other answer falls back to testing for
                     // the simple byte dataset.
@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         if (singleFrameData != null) result = true;
                     }
                     break;
-                case ImageTypes.VisualImage:
+                case ImageTypes.VISIBLE_LIGHT_IMAGE:
                     break;
 
             }

@@ -32,7 +32,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       bool res = false;
       switch (imageType)
       {
-        case ImageTypes.IS2:
+        case ImageTypes.IRImage:
           {
             object tmp = null;
             Dictionary<string, object> singleFrame = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 using Selmetra.Thermography.IRAccess.Streaming;
 using Selmetra.Thermography.IRAccess.Utilities;
 
@@ -15,7 +16,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             bool fCanHandle = false;
 
-            if (imageType == ImageTypes.IR_RAW)
+            if (imageType == ImageTypes.IRImage)
             {
                 THERMAL_IMAGER_INFO_DATA_GPB cameraInfo = DictionaryBufferHelpers.GetCameraInfo(sourceData);
 

@@ -34,11 +34,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             switch (imageType)
             {
-                case ImageTypes.VISIBLE_LIGHT:
+                case ImageTypes.VISIBLE_LIGHT_IMAGE:
                     rc = false;
                     break;
 
-                case ImageTypes.IR_ENERGY:
+                case ImageTypes.IRImage:
                     var ci = DictionaryBufferHelpers.GetCameraInfo(sourceData);
                     if (ci != null)
                     {

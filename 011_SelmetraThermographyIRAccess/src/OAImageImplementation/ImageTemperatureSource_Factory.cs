@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using CALIBRATION_DATE = Selmetra.Thermography.IRAccess.ProtocolBuffers.CALIBRATION_DATE;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 using System.Windows;
 using Selmetra.Thermography.IRAccess.LegacyIS2;
 

@@ -221,7 +221,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			_palette = palette;
 			// The object returned here is discarded. It is kept only for its effect on
 			// _sourceData, which is passed by ref, before the factory runs.
-			ImageEnergySource_Phantom_Realtime.New(ImageTypes.PhantomRealtime, null, ref _sourceData);
+			ImageEnergySource_Phantom_Realtime.New(ImageTypes.Streaming, null, ref _sourceData);
 			_imageEnergySource = ImageEnergySource_Factory.New(sourceDescriptor.FullPath, _imageType, ref _sourceData, null, this);
 			_imageTemperatureSource = ImageTemperatureSource_Factory.New(imageType, _imageEnergySource, ref _sourceData);
 			_colorEngine = ColorEngine_Implementation.New(_imageEnergySource, _imageTemperatureSource, Palette, ref _sourceData);

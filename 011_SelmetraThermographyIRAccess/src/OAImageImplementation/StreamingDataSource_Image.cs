@@ -439,7 +439,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
          _ebtInfo = EBT_Implementation.New(ref _sourceData);
          IRPalette_Implementation? inew_ = IRPalette_Implementation.New(ref _sourceData, CalInfo);
          _palette = inew_;
-         ImageEnergySource_Streaming_Realtime? i_ = ImageEnergySource_Streaming_Realtime.New(ImageTypes.realtime, null, ref _sourceData);
+         ImageEnergySource_Streaming_Realtime? i_ = ImageEnergySource_Streaming_Realtime.New(ImageTypes.Streaming, null, ref _sourceData);
          _imageEnergySource = ImageEnergySource_Factory.New(sourceDescriptor.FullPath, _imageType, ref _sourceData, null, this);
          _imageTemperatureSource = ImageTemperatureSource_Factory.New(imageType, _imageEnergySource, ref _sourceData);
          _colorEngine = ColorEngine_Implementation.New(_imageEnergySource, _imageTemperatureSource, Palette, ref _sourceData);
@@ -918,7 +918,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       /// </summary>
       public ImageTypes ImageType
       {
-        get { return ImageTypes.still;}
+        get { return ImageTypes.IRImage;}
       }
       #region File Reading Support
       #region MarkersCollection

@@ -393,7 +393,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             var calibData = getCalibrationData(frame.IrbIRHeader);
                             _sourceData["CalibrationData.gpbenc"] = calibData;
 
-                            _phantomImg = PhantomStreamingDataSource_Image.Load(ImageTypes.REGION_RENDER_PRIMARY, String.Empty, 0, _sourceData);
+                            _phantomImg = PhantomStreamingDataSource_Image.Load(ImageTypes.Streaming, String.Empty, 0, _sourceData);
 
                             _frameStorage = _phantomImg.ImageEnergySource as ImageEnergySource_Phantom_Realtime;
                             _temperatureSource = _phantomImg.ImageTemperatureSource;
@@ -521,7 +521,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 				var calibData = getCalibrationData(frame.IrbIRHeader);
 				_sourceData["CalibrationData.gpbenc"] = calibData;
 
-				_phantomImg = PhantomStreamingDataSource_Image.Load(ImageTypes.REGION_RENDER_PRIMARY, String.Empty, 0, _sourceData);
+				_phantomImg = PhantomStreamingDataSource_Image.Load(ImageTypes.Streaming, String.Empty, 0, _sourceData);
 
 				_frameStorage = _phantomImg.ImageEnergySource as ImageEnergySource_Phantom_Realtime;
 				_temperatureSource = _phantomImg.ImageTemperatureSource;

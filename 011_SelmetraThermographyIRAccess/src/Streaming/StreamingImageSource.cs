@@ -642,7 +642,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             CALIBRATION_DATA_VGPB m_calibrationData = this.getCalibrationData(currentFrame.IrHeader);
                             _sourceData["CalibrationData.gpbenc"] = m_calibrationData;
 
-                            _irImg = StreamingDataSource_Image.Load(ImageTypes.IRIntegrated, string.Empty, 0, _sourceData);
+                            _irImg = StreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, _sourceData);
                             _frameStorage = _irImg.ImageEnergySource as ImageEnergySource_Streaming_Realtime;
                             _temperatureSource = _irImg.ImageTemperatureSource;
                             _palette = _irImg.Palette;
@@ -776,7 +776,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 CALIBRATION_DATA_VGPB m_calibrationData = this.getCalibrationData(currentFrame.IrHeader);
                 _sourceData["CalibrationData.gpbenc"] = m_calibrationData;
 
-                _irImg = StreamingDataSource_Image.Load(ImageTypes.IRIntegrated, string.Empty, 0, _sourceData);
+                _irImg = StreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, _sourceData);
                 _frameStorage = _irImg.ImageEnergySource as ImageEnergySource_Streaming_Realtime;
                 _temperatureSource = _irImg.ImageTemperatureSource;
                 _palette = _irImg.Palette;
