@@ -74,7 +74,7 @@ internal partial class Module1
 	internal unsafe static void* GetHandlePointer(AudioFileHandle sfh)
 	{
 		void* result;
-		if (sfh.@get() == null)
+		if (sfh.GetHandle() == null)
 		{
 			result = null;
 		}

@@ -258,7 +258,7 @@ namespace Selmetra.Thermography.IS2
         {
             // With no separate header block, the header is read straight from the start of the
             // data block.
-            return ((this.m_thumbnailDataHeader.get() != null) ? this.m_thumbnailDataHeader.op_MemberSelection().GetMemoryPtrDirect() : ((void*) base.GetIS2DataPtr()));
+            return ((this.m_thumbnailDataHeader.GetBlock() != null) ? this.m_thumbnailDataHeader.op_MemberSelection().GetMemoryPtrDirect() : ((void*) base.GetIS2DataPtr()));
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -339,7 +339,7 @@ namespace Selmetra.Thermography.IS2
             DataSerializer serializer = ((DataSegment) base.m_dataHost).GetLoader().GetDataSerializer();
             // Only little-endian serialized data is handled; with no separate header block there
             // is nothing to swap, so false is returned.
-            if (!serializer.IsLittleEndianSerializer() || (this.m_thumbnailDataHeader.get() == null))
+            if (!serializer.IsLittleEndianSerializer() || (this.m_thumbnailDataHeader.GetBlock() == null))
             {
                 return false;
             }

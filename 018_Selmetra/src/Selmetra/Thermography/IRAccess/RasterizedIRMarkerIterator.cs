@@ -193,7 +193,7 @@ namespace Selmetra.Thermography.IRAccess
 		{
 			// Dispose releases the raster memory, so any access after that is refused here instead
 			// of reading through a dangling pointer.
-			if (this._raster.get() == null)
+			if (this._raster.GetBlock() == null)
 				throw new ObjectDisposedException("RasterizedIRMarkerIterator");
 		}
 		[System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]

@@ -116,7 +116,7 @@ namespace Selmetra.Thermography.IRAccess1
                                             ref err,
                                             ref dummyDouble, ref dummyDouble, ref dummyInt, ref dummyInt));
                     }
-                    if (null != convertedGrid.get())
+                    if (null != convertedGrid.GetBlock())
                     {
                         // The area actually used is written back to the caller only when a map was
                         // produced.
@@ -133,8 +133,8 @@ namespace Selmetra.Thermography.IRAccess1
                                             false,
                                             true,
                                             true,
-                                            (float*)convertedGrid.get().GetMemoryPtrDirect(),
-                                            (int)(convertedGrid.get().GetNumAllocatedBytes() >> 2),
+                                            (float*)convertedGrid.GetBlock().GetMemoryPtrDirect(),
+                                            (int)(convertedGrid.GetBlock().GetNumAllocatedBytes() >> 2),
                                             dbgNativeTUnits,
                                             dbgEmissivity,
                                             dbgBGTempC,
@@ -190,7 +190,7 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 convertedMemBlock.reset(MemoryBlock.New((uint)(zValueByteAlignment * width_out * height_out)));
 
-                if (null == convertedMemBlock.get())
+                if (null == convertedMemBlock.GetBlock())
                 {
                     return (null);
                 }
@@ -220,11 +220,11 @@ namespace Selmetra.Thermography.IRAccess1
 
                 if (tempInDoubles)
                 {
-                    doubleZOut = (double*)convertedMemBlock.get().GetMemoryPtrDirect();
+                    doubleZOut = (double*)convertedMemBlock.GetBlock().GetMemoryPtrDirect();
                 }
                 else
                 {
-                    floatZOut = (float*)convertedMemBlock.get().GetMemoryPtrDirect();
+                    floatZOut = (float*)convertedMemBlock.GetBlock().GetMemoryPtrDirect();
                 }
 
                 i = 0;

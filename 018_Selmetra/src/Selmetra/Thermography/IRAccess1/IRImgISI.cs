@@ -3944,7 +3944,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				}
 				// Other sample sizes allocate nothing, so the block stays empty and no audio is
 				// loaded into the segment.
-				if (null != memoryBlock.@get())
+				if (null != memoryBlock.GetBlock())
 				{
 					audioDataSegment.LoadAudioStream(memoryBlock, ref currentElementCount);
 				}

@@ -27,7 +27,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override Rectangle GetCenterPointIRSensorLocation()
 		{
-			var iiIRSensor = _irSensor.get();
+			var iiIRSensor = _irSensor.GetHandle();
 			// Marks a 2x2 box just up and left of the sensor centre, so a 160x120 sensor gives
 			// (79, 59, 2, 2).
 			var rectangle = new Rectangle((iiIRSensor.GetWidth() >> 1) - 1, (iiIRSensor.GetHeight() >> 1) - 1, 2, 2);
@@ -37,31 +37,31 @@ namespace Selmetra.Thermography.IRImage
 		public override void PrepareForSave([MarshalAs(UnmanagedType.U1)] bool persistingToDisk)
 		{
 			// Nothing is written back unless the image carries upgraded features.
-			if (_upgradedFeatures.get() != null)
+			if (_upgradedFeatures.GetHandle() != null)
 			{
-				var iiIRSensor = _irSensor.get();
+				var iiIRSensor = _irSensor.GetHandle();
 				UpgradedFeatures_SetTransmissionCorrectionCoefficient(
-					_upgradedFeatures.get(), iiIRSensor.GetTransmissionCorrectionCoeff());
+					_upgradedFeatures.GetHandle(), iiIRSensor.GetTransmissionCorrectionCoeff());
 
 				UpgradedFeatures_SetUltraContrastModeFlag(
-                    _upgradedFeatures.get(),
+                    _upgradedFeatures.GetHandle(),
                     _paletteSettings.op_MemberSelection().GetIRPaletteData().ReadUltraContrastModeField());
                 // Isotherm alarm flags are copied only when color alarm settings exist, and the
                 // other fields are still written when they don't.
-                if (_colorAlarmSettings.get() != null)
+                if (_colorAlarmSettings.GetHandle() != null)
                 {
                     UpgradedFeatures_SetIsothermModeFlagForTemperatureAlarms(
-                        _upgradedFeatures.get(), _colorAlarmSettings.op_MemberSelection().IsIsothermModeEnabled());
+                        _upgradedFeatures.GetHandle(), _colorAlarmSettings.op_MemberSelection().IsIsothermModeEnabled());
 
                     UpgradedFeatures_SetIsothermModeColorForTemperatureAlarms(
-                        _upgradedFeatures.get(), _colorAlarmSettings.op_MemberSelection().GetIsothermModeColor(false));
+                        _upgradedFeatures.GetHandle(), _colorAlarmSettings.op_MemberSelection().GetIsothermModeColor(false));
                 }
 			}
 		}
 
 		protected override Size GetStandardTargetImageSize()
 		{
-			var irSensorWidth = _irSensor.get().GetWidth();
+			var irSensorWidth = _irSensor.GetHandle().GetWidth();
 			// Both known sensor widths map to 640x480, and any other width yields an empty size.
 			switch (irSensorWidth)
 			{
@@ -80,7 +80,7 @@ namespace Selmetra.Thermography.IRImage
 			// PIP size is 0x0.
 			if (ContainsEmbeddedControlImage())
 			{
-				var irSensorWidth = _irSensor.get().GetWidth();
+				var irSensorWidth = _irSensor.GetHandle().GetWidth();
 				switch (irSensorWidth)
 				{
 					case 160:
@@ -102,17 +102,17 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override Size GetTIDeviceIRModelSensorSize_ImageTypeSpecific()
 		{
-			return _irSensor.op_MemberSelection().GetSize();
+			return _irSensor.GetHandle().GetSize();
 		}
 
 		protected override Size GetTIDeviceVLSensorSize_ImageTypeSpecific()
 		{
-			return new Size((int)_controlImage.op_MemberSelection().GetWidth(), (int)_controlImage.op_MemberSelection().GetHeight());
+			return new Size((int)_controlImage.GetHandle().GetWidth(), (int)_controlImage.GetHandle().GetHeight());
 		}
 
 		protected override void CheckRadiometryCoefficients_ImageTypeSpecific()
 		{
-			if (_iiFlexCam.get() == null)
+			if (_iiFlexCam.GetHandle() == null)
 			{
 				throw new ApplicationException("");
 			}
@@ -165,7 +165,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override int GetTIDeviceCalibrationRun_ImageTypeSpecific()
 		{
-			if (_cameraInfo.get() == null)
+			if (_cameraInfo.GetHandle() == null)
 			{
 				return 0;
 			}
@@ -176,7 +176,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override string GetTIDeviceModelName_ImageTypeSpecific()
 		{
-			if (_cameraInfo.get() == null)
+			if (_cameraInfo.GetHandle() == null)
 			{
 				return null;
 			}
@@ -186,7 +186,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override string GetTIDeviceSerialNumber_ImageTypeSpecific()
 		{
-			if (_cameraInfo.get() == null)
+			if (_cameraInfo.GetHandle() == null)
 			{
 				return null;
 			}
@@ -249,7 +249,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			if (ContainsEmbeddedControlImage())
 			{
-				var iiControlImageFlexCam = (ControlImageFlexCam)_controlImage.get();
+				var iiControlImageFlexCam = (ControlImageFlexCam)_controlImage.GetHandle();
 				var lensTypeValue = iiControlImageFlexCam.GetIRLensType();
 				// Lens codes other than 0, 1 and 2 fall through to the exception at the end.
 				switch (lensTypeValue)
@@ -298,7 +298,7 @@ namespace Selmetra.Thermography.IRImage
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
 		{
 			IIRPaletteData iiIRPaletteData;
-			if (_iiFlexCam.get() == null)
+			if (_iiFlexCam.GetHandle() == null)
 			{
 				iiIRPaletteData = null;
 			}
@@ -308,11 +308,11 @@ namespace Selmetra.Thermography.IRImage
 			}
 
 			if (iiIRPaletteData != null && 
-                _upgradedFeatures.get() != null)
+                _upgradedFeatures.GetHandle() != null)
             {
                 // The palette is overwritten with the stored ultra contrast flag, so this flag
                 // takes precedence over whatever the palette held.
-                iiIRPaletteData.WriteUltraContrastModeField(UpgradedFeatures_GetUltraContrastModeFlag(_upgradedFeatures.get()));
+                iiIRPaletteData.WriteUltraContrastModeField(UpgradedFeatures_GetUltraContrastModeFlag(_upgradedFeatures.GetHandle()));
             }
 			
 			return iiIRPaletteData;
@@ -320,25 +320,25 @@ namespace Selmetra.Thermography.IRImage
 
 		protected IControlImageFlexCam GetControlImage()
 		{
-			var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_FLEXCAM);
+			var segmentNumber = _loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_FLEXCAM);
 			// A negative segment number means the file has no FlexCam control image.
 			if (segmentNumber < 0)
 			{
 				return null;
 			}
 
-			return _loader.op_MemberSelection().LoadCtrlImgFlexCam(segmentNumber);
+			return _loader.GetLoader().LoadCtrlImgFlexCam(segmentNumber);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override bool GetPIPMode_ImageTypeSpecific()
 		{
-			return ((ControlImageFlexCam)_controlImage.get()).GetPIPMode();
+			return ((ControlImageFlexCam)_controlImage.GetHandle()).GetPIPMode();
 		}
 
 		protected override void SetPIPMode_ImageTypeSpecific([MarshalAs(UnmanagedType.U1)] bool pipMode)
 		{
-			((ControlImageFlexCam)_controlImage.get()).SetPIPMode(pipMode);
+			((ControlImageFlexCam)_controlImage.GetHandle()).SetPIPMode(pipMode);
 		}
 
         protected override int GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific()
@@ -350,14 +350,14 @@ namespace Selmetra.Thermography.IRImage
 				return GetImageTypeCompatibleBlendingLevelValueForFullIR();
 			}
 
-            return ((ControlImageFlexCam)_controlImage.get()).GetAlphaLevel();
+            return ((ControlImageFlexCam)_controlImage.GetHandle()).GetAlphaLevel();
         }
 
 		protected override void SetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific(byte blendingLevelValue)
 		{
 			if (IsBlendingLevelAdjustmentSupported())
 			{
-				((ControlImageFlexCam)_controlImage.get()).SetAlphaLevel(blendingLevelValue);
+				((ControlImageFlexCam)_controlImage.GetHandle()).SetAlphaLevel(blendingLevelValue);
 			}
 		}
 

@@ -57,7 +57,7 @@ namespace Selmetra.Thermography.IRImage
 				var sensorSize = GetTIDeviceIRModelSensorSize_ImageTypeSpecific();
 				// With an embedded control image the PIP size comes from the control image.
 				// Otherwise the full target size is used.
-				targetImageSize = _controlImage.op_MemberSelection().GetPIPAreaSize(sensorSize);
+				targetImageSize = _controlImage.GetHandle().GetPIPAreaSize(sensorSize);
 			}
 			
 			return targetImageSize;
@@ -65,7 +65,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override Size GetTIDeviceIRModelSensorSize_ImageTypeSpecific()
 		{
-			return _irSensor.op_MemberSelection().GetSize();
+			return _irSensor.GetHandle().GetSize();
 		}
 
 		protected override Size GetTIDeviceVLSensorSize_ImageTypeSpecific()
@@ -126,7 +126,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override string GetTIDeviceModelName_ImageTypeSpecific()
 		{
-			if (_cameraInfo.get() == null)
+			if (_cameraInfo.GetHandle() == null)
 			{
 				return null;
 			}
@@ -136,7 +136,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override string GetTIDeviceSerialNumber_ImageTypeSpecific()
 		{
-			if (_cameraInfo.get() == null)
+			if (_cameraInfo.GetHandle() == null)
 			{
 				return null;
 			}
@@ -216,13 +216,13 @@ namespace Selmetra.Thermography.IRImage
 
         protected IControlImageDataRGB565 GetControlImage()
         {
-            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_GLADIATOR);
+            var segmentNumber = _loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_CONTROL_IMAGE_GLADIATOR);
             if (segmentNumber < 0)
             {
                 return null;
             }
 
-            return _loader.op_MemberSelection().LoadCtrlImgGln(segmentNumber);
+            return _loader.GetLoader().LoadCtrlImgGln(segmentNumber);
         }
 		
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
@@ -240,10 +240,10 @@ namespace Selmetra.Thermography.IRImage
             }
 
 			if (iiIRPaletteData != null && 
-                _upgradedFeatures.get() != null)
+                _upgradedFeatures.GetHandle() != null)
             {
                 // The stored ultra contrast flag overrides the palette's own field.
-                iiIRPaletteData.WriteUltraContrastModeField(UpgradedFeatures_GetUltraContrastModeFlag(_upgradedFeatures.get()));
+                iiIRPaletteData.WriteUltraContrastModeField(UpgradedFeatures_GetUltraContrastModeFlag(_upgradedFeatures.GetHandle()));
             }
 			
 			return iiIRPaletteData;
@@ -299,14 +299,14 @@ namespace Selmetra.Thermography.IRImage
 
         private IIRFusionParallaxParams GetFusionParameters()
         {
-            var segmentNumber = _loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_IR_FUSION_PARALLAX_PARAMS);
+            var segmentNumber = _loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_IR_FUSION_PARALLAX_PARAMS);
             // A negative segment number means the file has no fusion parallax segment.
             if (segmentNumber < 0)
             {
                 return null;
             }
 
-            return _loader.op_MemberSelection().LoadFsnPlxParams(segmentNumber);
+            return _loader.GetLoader().LoadFsnPlxParams(segmentNumber);
         }
 
         public void NoOpGladiator()

@@ -110,7 +110,7 @@ namespace Selmetra.Thermography.IRImage
 				Size pipControlInner = new Size( 320, 240 );
 				// With a control image present, the PIP size comes from the control image's PIP
 				// area computed for a 320x240 inner region, not from the standard 640x480 target.
-				sizePIP = _controlImage.op_MemberSelection().GetPIPAreaSize( pipControlInner );
+				sizePIP = _controlImage.GetHandle().GetPIPAreaSize( pipControlInner );
 			}
 			return sizePIP;
 		}
@@ -141,12 +141,12 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// The device info read through the loader takes precedence; the IR sensor's own size
 			// is used only when that lookup returns null.
-			IIRCameraInfo3 tiDevice = IIRDataServices.GetTIDeviceInfo3( _loader.get() );
+			IIRCameraInfo3 tiDevice = IIRDataServices.GetTIDeviceInfo3( _loader.GetLoader() );
 			if ( tiDevice != null )
 			{
 				return new Size( (int)tiDevice.GetModelIRSensorWidth(), (int)tiDevice.GetModelIRSensorHeight() );
 			}
-			return _irSensor.op_MemberSelection().GetSize();
+			return _irSensor.GetHandle().GetSize();
 		}
 
 		protected override Size GetTIDeviceVLSensorSize_ImageTypeSpecific()
@@ -407,7 +407,7 @@ namespace Selmetra.Thermography.IRImage
 		protected override bool IsPIPModeSupported_CameraSpecific()
 		{
 			// Nemesis only turns PIP mode on or off, no granularity
-			if ( _controlImage.op_MemberSelection().IsPIPModeSupported() && _imageInfoNemesis.IsPIPModeSupported() )
+			if ( _controlImage.GetHandle().IsPIPModeSupported() && _imageInfoNemesis.IsPIPModeSupported() )
 			{
 				return true;
 			}
@@ -464,7 +464,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// This returns 0 when settings already exist or were created now, 8 when creating the
 			// proxy ran out of memory, and 13 when the palette segment has no alarm data.
-			if ( _colorAlarmSettings.get() == null )
+			if ( _colorAlarmSettings.GetHandle() == null )
 			{
 				IPaletteDataContainer container = ReadPaletteSegment( SegmentType.ST_PALETTE_INFO, null );
 				ITempAlarmData tempAlarmData = container != null ? container.GetTempAlarmData() : null;
@@ -478,7 +478,7 @@ namespace Selmetra.Thermography.IRImage
 					{
 						_colorAlarmSettings.reset( null );
 					}
-					return ( _colorAlarmSettings.get() != null ) ? 0 : 8;
+					return ( _colorAlarmSettings.GetHandle() != null ) ? 0 : 8;
 				}
 				return 13;
 			}

@@ -220,7 +220,7 @@ namespace Selmetra.Thermography.IRImage
 				Drawing.Size targetAreaSize = new Size((int)this._cameraInfoPritara.GetVLSensorWidth(), (int)this._cameraInfoPritara.GetVLSensorHeight());
 				// The PIP area is derived from the control image, scaled against the visible light
 				// sensor size.
-				pipAreaSize = this._controlImage.get().GetPIPAreaSize(targetAreaSize);
+				pipAreaSize = this._controlImage.GetHandle().GetPIPAreaSize(targetAreaSize);
 			}
 			return pipAreaSize;
 		}
@@ -255,7 +255,7 @@ namespace Selmetra.Thermography.IRImage
 				throw new ApplicationException();
 			}
 
-			IIRSensorData2 sensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.get());
+			IIRSensorData2 sensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.GetLoader());
 
 			float emissivity = sensorData2.GetEmissivity();
 			float bgTempC = sensorData2.GetBgTempC();
@@ -370,14 +370,14 @@ namespace Selmetra.Thermography.IRImage
 
 				// instantiate new T (DATA) ReferenceBackup (segment)
 				int segmentIndex = 0;
-				this._loader.get().AppendSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, ref segmentIndex);
+				this._loader.GetLoader().AppendSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, ref segmentIndex);
 				IRData.ICalibratedMeasurementPointBackup tDataCenterBackup =
 					this.ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null)
 					as IRData.ICalibratedMeasurementPointBackup;
 
 				if (null != tDataCenterBackup)
 				{
-					tDataCenterBackup.InitializeNew(this._loader.get(),
+					tDataCenterBackup.InitializeNew(this._loader.GetLoader(),
 						irSensorData2.GetEmissivity(),
 						irSensorData2.GetBgTempC());
 				}
@@ -393,7 +393,7 @@ namespace Selmetra.Thermography.IRImage
 			float emissivity = 0.0f;
 			IIRSensorData2 irSensorData2;
 
-			irSensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.get());
+			irSensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.GetLoader());
 			if (null != irSensorData2)
 			{
 				emissivity = irSensorData2.GetEmissivity();
@@ -411,7 +411,7 @@ namespace Selmetra.Thermography.IRImage
 			this._imageInfoPritara.SetEmissivity(emissivity);
 
 			IIRSensorData2 irSensorData2 =
-				(IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.get());
+				(IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.GetLoader());
 			if (null != irSensorData2)
 			{
 				irSensorData2.SetEmissivity(emissivity);
@@ -446,7 +446,7 @@ namespace Selmetra.Thermography.IRImage
 			// -274 C is below absolute zero. It is returned when no sensor data segment exists.
 			float backgroundTempC = -274f;
 
-			IIRSensorData2 irSensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.get());
+			IIRSensorData2 irSensorData2 = (IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.GetLoader());
 			if(null != irSensorData2)
 			{
 				backgroundTempC = irSensorData2.GetBgTempC();
@@ -464,7 +464,7 @@ namespace Selmetra.Thermography.IRImage
 			this._imageInfoPritara.SetBgTempC(bgTempC);
 
 			IIRSensorData2 irSensorData2 =
-				(IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.get());
+				(IIRSensorData2)IIRDataServices.GetIRSensorData(this._loader.GetLoader());
 			if (null != irSensorData2)
 			{
 				irSensorData2.SetBgTempC(bgTempC);
@@ -515,13 +515,13 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override bool IsPIPModeSupported_CameraSpecific()
 		{
-			return (this._controlImage.get().IsPIPModeSupported() && this._imageInfoPritara.IsPIPModeSupported());
+			return (this._controlImage.GetHandle().IsPIPModeSupported() && this._imageInfoPritara.IsPIPModeSupported());
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override bool IsPIPModeRequired_CameraSpecific()
 		{
-			return (this._controlImage.get().IsPIPModeSupported() && this._controlImage.get().IsPIPModeRequired());
+			return (this._controlImage.GetHandle().IsPIPModeSupported() && this._controlImage.GetHandle().IsPIPModeRequired());
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -540,7 +540,7 @@ namespace Selmetra.Thermography.IRImage
 			}
 
 			// The control image size determines whether the fusion image can be displayed in PIP mode
-			return this._controlImage.get().GetWidth() < 105;
+			return this._controlImage.GetHandle().GetWidth() < 105;
 		}
 			
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -585,7 +585,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Returns 0 when settings already exist or were created, 8 when creating the proxy ran
 			// out of memory, and 13 when the palette segment or its alarm data is missing.
-			if(null != this._colorAlarmSettings.get())
+			if(null != this._colorAlarmSettings.GetHandle())
 			{
 				return (int)0;
 			}
@@ -607,7 +607,7 @@ namespace Selmetra.Thermography.IRImage
 						// reports code 8 instead of throwing.
 						this._colorAlarmSettings.reset(null);
 					}
-					return (null == this._colorAlarmSettings.get()) ? ((int)8) : ((int)0);
+					return (null == this._colorAlarmSettings.GetHandle()) ? ((int)8) : ((int)0);
 				}
 			}
 			return (int)13;

@@ -149,7 +149,7 @@ namespace Selmetra.Thermography.IRImage
         {
             get
             {
-                IS2Loader loaderPtr = _loader.get();
+                IS2Loader loaderPtr = _loader.GetLoader();
                 return IIRDataServices.GetIRTSensorData(false, loaderPtr);
             }
         }
@@ -221,7 +221,7 @@ namespace Selmetra.Thermography.IRImage
             if (ContainsEmbeddedControlImage())
             {
                 Size targetImageSize = new Size(240, 320);
-                sz = _controlImage.op_MemberSelection().GetPIPAreaSize(targetImageSize);
+                sz = _controlImage.GetHandle().GetPIPAreaSize(targetImageSize);
             }
             return sz;
         }
@@ -237,7 +237,7 @@ namespace Selmetra.Thermography.IRImage
 
         protected override Size GetTIDeviceIRModelSensorSize_ImageTypeSpecific()
         {
-            return _irSensor.op_MemberSelection().GetSize();
+            return _irSensor.GetHandle().GetSize();
         }
 
         protected override Size GetTIDeviceVLSensorSize_ImageTypeSpecific()
@@ -363,7 +363,7 @@ namespace Selmetra.Thermography.IRImage
 
         protected virtual bool UpdateTDataSegments()
         {
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
 
             // Get in-memory, ITemperatureData from loader
             IIRTemperatureData TD = IIRDataServices.GetIRTSensorData(true, loaderPtr);
@@ -408,7 +408,7 @@ namespace Selmetra.Thermography.IRImage
         /// </summary>
         protected bool BackupTDataSegment()
         {
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
             // Get in-memory, IIRTemperatureData from loader
             IIRTemperatureData TDetc = IIRDataServices.GetIRTSensorData(true, loaderPtr);
 
@@ -458,7 +458,7 @@ namespace Selmetra.Thermography.IRImage
             // recalculating.
             _iiFlexCam.op_MemberSelection().SetEmissivity(emissivity);
 
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
             IIRTemperatureData TD = IIRDataServices.GetIRTSensorData(false, loaderPtr);
             if (null != TD)
             {
@@ -476,7 +476,7 @@ namespace Selmetra.Thermography.IRImage
             // If there is no sensor data, 1.0 is used, meaning full transmission.
             float transmissionCorrectionCoefficient = 1.0f;
 
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
             IIRTemperatureData TD = IIRDataServices.GetIRTSensorData(false, loaderPtr);
             if (null != TD)
             {
@@ -496,9 +496,9 @@ namespace Selmetra.Thermography.IRImage
 
             // The sensor is given the value first; the sensor data segment may then adjust what it
             // stores.
-            _irSensor.get().SetTransmissionCorrectionCoeff(transmissivity);
+            _irSensor.GetHandle().SetTransmissionCorrectionCoeff(transmissivity);
 
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
             IIRTemperatureData TD = IIRDataServices.GetIRTSensorData(false, loaderPtr);
             if (null != TD)
             {
@@ -524,7 +524,7 @@ namespace Selmetra.Thermography.IRImage
             _imageInfoRomulus.SetBgTempC(bgTempC);
             _iiFlexCam.op_MemberSelection().SetBgTempC(bgTempC);
 
-            IS2Loader loaderPtr = _loader.get();
+            IS2Loader loaderPtr = _loader.GetLoader();
             IIRTemperatureData TD = IIRDataServices.GetIRTSensorData(false, loaderPtr);
             if (null != TD)
             {
@@ -579,7 +579,7 @@ namespace Selmetra.Thermography.IRImage
         protected override bool IsPIPModeSupported_CameraSpecific()
         {
             // if at least one of them doesn't support PIP mode, then the option for the other has to be incompatible
-            if (_controlImage.op_MemberSelection().IsPIPModeSupported() && _imageInfoRomulus.IsPIPModeSupported())
+            if (_controlImage.GetHandle().IsPIPModeSupported() && _imageInfoRomulus.IsPIPModeSupported())
                 return true;
 
             return false;
@@ -588,7 +588,7 @@ namespace Selmetra.Thermography.IRImage
         protected override bool IsPIPModeRequired_CameraSpecific()
         {
             // if at least one of them doesn't support PIP mode, then the option for the other has to be incompatible
-            if (_controlImage.op_MemberSelection().IsPIPModeSupported() && _controlImage.op_MemberSelection().IsPIPModeRequired())
+            if (_controlImage.GetHandle().IsPIPModeSupported() && _controlImage.GetHandle().IsPIPModeRequired())
                 return true;
 
             return false;
@@ -606,7 +606,7 @@ namespace Selmetra.Thermography.IRImage
 
             // Full screen mode is required unless the embedded image is wide enough to display a full IR image
             // 1200 width should be correct, if the embedded image is wide enough for 640*480 format (PDA)
-            return _controlImage.op_MemberSelection().GetWidth() < 1200;
+            return _controlImage.GetHandle().GetWidth() < 1200;
         }
 
         protected override bool GetPIPMode_ImageTypeSpecific()
@@ -646,7 +646,7 @@ namespace Selmetra.Thermography.IRImage
             // when there is no palette segment or alarm data.
             int rtn = 13;
 
-            if (_colorAlarmSettings.get() != null)
+            if (_colorAlarmSettings.GetHandle() != null)
             {
                 // Early out - we already have this!
                 rtn = 0;
@@ -669,7 +669,7 @@ namespace Selmetra.Thermography.IRImage
                             _colorAlarmSettings.reset(null);
                         }
 
-                        if (_colorAlarmSettings.get() != null)
+                        if (_colorAlarmSettings.GetHandle() != null)
                         {
                             rtn = 0;
                         }

@@ -882,14 +882,14 @@ namespace Selmetra.Thermography.IRImage
 		{
 			float num = 0f;
 			// The native conversion is always given frame 0 here.
-			this._irSensor.op_MemberSelection().ConvertSensorValue2TempC(0, sensorValue, em, bgTempC, transmissionCoeff, ref num);
+			this._irSensor.GetHandle().ConvertSensorValue2TempC(0, sensorValue, em, bgTempC, transmissionCoeff, ref num);
 			return (double)num;
 		}
 
 		public double ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff)
 		{
 			float num = 0f;
-			this._irSensor.op_MemberSelection().ConvertTempC2SensorValue(0, tempC, em, bgTempC, transmissionCoeff, ref num);
+			this._irSensor.GetHandle().ConvertTempC2SensorValue(0, tempC, em, bgTempC, transmissionCoeff, ref num);
 			return (double)num;
 		}
 
@@ -985,7 +985,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual int GetMovieTimeOffsetInMilliseconds(int frameIndex)
 		{
-			int movieTimeOffsetInMilliseconds = this._irSensor.op_MemberSelection().GetMovieTimeOffsetInMilliseconds(frameIndex);
+			int movieTimeOffsetInMilliseconds = this._irSensor.GetHandle().GetMovieTimeOffsetInMilliseconds(frameIndex);
 			// A negative frame offset is treated as corrupt and throws.
 			bool flag = movieTimeOffsetInMilliseconds < 0;
 			if (flag)
@@ -1671,7 +1671,7 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool ContainsAudioSegment()
 		{
-			return this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA) >= 0;
+			return this._loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA) >= 0;
 		}
 
 		public IRSensor2IRBitmapCoordinatesMapper GetCoordinatesMapper()
@@ -2487,13 +2487,13 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// Reuses the first colour-alarm segment if one exists. Otherwise one is created,
 				// and its error code is returned on failure.
-				int index = this._loader.op_MemberSelection().FindFirstSegmentOfType(SegmentType.ST_IMAGE_COLOR_ALARM);
+				int index = this._loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_IMAGE_COLOR_ALARM);
 				ImageColorAlarm imageColorAlarm;
 				bool flag2 = index < 0;
 				if (flag2)
 				{
 					int result2 = 0;
-					imageColorAlarm = this._loader.op_MemberSelection().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref result2);
+					imageColorAlarm = this._loader.GetLoader().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref result2);
 					bool flag3 = imageColorAlarm == null;
 					if (flag3)
 					{
@@ -2502,7 +2502,7 @@ namespace Selmetra.Thermography.IRImage
 				}
 				else
 				{
-					imageColorAlarm = this._loader.op_MemberSelection().GetImageColorAlarmAt(index);
+					imageColorAlarm = this._loader.GetLoader().GetImageColorAlarmAt(index);
 				}
 				try
 				{

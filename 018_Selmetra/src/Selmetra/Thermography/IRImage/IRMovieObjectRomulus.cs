@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			get
 			{
-				IS2Loader ptr = _loader.get();
+				IS2Loader ptr = _loader.GetLoader();
 				return IIRDataServices.GetIRTSensorData_Movie(false, ptr);
 			}
 		}
@@ -130,7 +130,7 @@ namespace Selmetra.Thermography.IRImage
 			// empty one.
 			nativeMovieDimensions = new Size(-1, -1);
 			byte[] result = null;
-			if (null != _videoSegment.get())
+			if (null != _videoSegment.GetHandle())
 			{
 				result = _videoSegment.op_MemberSelection().GetMovieBlob(ref nativeMovieDimensions);
 			}
@@ -156,11 +156,11 @@ namespace Selmetra.Thermography.IRImage
 		public override FrameMapEntry[] GetFrameMap()
 		{
 			FrameMapEntry[] result = null;
-			if (null != _videoSegment.get())
+			if (null != _videoSegment.GetHandle())
 			{
 				// A flags value below 3 is treated as Motion JPEG when reading the frame map.
 				bool bIsMotionJPEG = _videoSegment.op_MemberSelection().ReadEncodedVideoFrameMapFlags() < 3U;
-				if (null != _frameMapSegment.get())
+				if (null != _frameMapSegment.GetHandle())
 				{
 					result = _frameMapSegment.op_MemberSelection().GetFrameMap(bIsMotionJPEG);
 				}
@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected override Size GetTIDeviceIRModelSensorSize_ImageTypeSpecific()
 		{
-			return _irSensor.op_MemberSelection().GetSize();
+			return _irSensor.GetHandle().GetSize();
 		}
 
 		protected override Size GetTIDeviceVLSensorSize_ImageTypeSpecific()
@@ -470,7 +470,7 @@ namespace Selmetra.Thermography.IRImage
 		/// </summary>
 		protected override int EnsureColorAlarmsSegmentPresence()
 		{
-			if (_colorAlarmSettings.get() != null)
+			if (_colorAlarmSettings.GetHandle() != null)
 			{
 				return 0;
 			}
@@ -488,7 +488,7 @@ namespace Selmetra.Thermography.IRImage
 					{
 						_colorAlarmSettings.reset(null);
 					}
-					if (_colorAlarmSettings.get() != null)
+					if (_colorAlarmSettings.GetHandle() != null)
 					{
 						return 0;
 					}

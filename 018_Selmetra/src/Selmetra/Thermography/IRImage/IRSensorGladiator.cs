@@ -282,7 +282,7 @@ namespace Selmetra.Thermography.IRImage
                 // The size is computed in int and then cast to uint. Example: 320x240 at 4 bytes
                 // gives 307200.
                 block.reset(MemoryBlock.New((uint) (areaOfInterest.Width * areaOfInterest.Height * valueByteAlignment)));
-                if (block.get() == null)
+                if (block.GetBlock() == null)
                 {
                     err = (int)ErrorCode.ERR_ALLOC_FAILED;
                 }
@@ -391,7 +391,7 @@ namespace Selmetra.Thermography.IRImage
                 }
                 else
                 {
-                    if (null != block.get())
+                    if (null != block.GetBlock())
                     {
                         block.reset((MemoryBlock) null);
                     }
@@ -461,7 +461,7 @@ namespace Selmetra.Thermography.IRImage
                 // Overrides are applied before this allocation, so the block always matches the
                 // loop bounds below.
                 block.reset(MemoryBlock.New((uint) (outputheight * outputwidth * valueByteAlignment)));
-                if (block.get() == null)
+                if (block.GetBlock() == null)
                 {
                     err = (int)ErrorCode.ERR_ALLOC_FAILED;
                 }
@@ -536,7 +536,7 @@ namespace Selmetra.Thermography.IRImage
                 }
                 else
                 {
-                    if (null != block.get())
+                    if (null != block.GetBlock())
                     {
                         block.reset((MemoryBlock) null);
                     }

@@ -458,7 +458,7 @@ namespace Selmetra.Thermography.IRImage
                 // Size is width × height × alignment. For example, 160 × 120 with 4-byte values
                 // needs 76800 bytes.
                 srcPixelDataMap.reset(MemoryBlock.New((uint)(areaOfInterest.Width * areaOfInterest.Height * valueByteAlignment)));
-                if (srcPixelDataMap.get() == null)
+                if (srcPixelDataMap.GetBlock() == null)
                 {
                     err = 8;
                 }
@@ -476,7 +476,7 @@ namespace Selmetra.Thermography.IRImage
 
                     if (4 == valueByteAlignment)
                     {
-                        int* lPDM = (int*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        int* lPDM = (int*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                         IRPIXEL* lIRSD = (dataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_DATA_TYPE_NON_RADIOMETRIC) ? (IRPIXEL*)irNonRadiometricSensorData : irRadiometricSensorData;
 
                         for (row = 0; row < col_cnt; row++)
@@ -492,7 +492,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else if (2 == valueByteAlignment)
                     {
-                        short* lPDM = (short*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        short* lPDM = (short*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                         IRPIXEL* lIRSD = (dataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_DATA_TYPE_NON_RADIOMETRIC) ? (IRPIXEL*)irNonRadiometricSensorData : irRadiometricSensorData;
 
                         for (row = 0; row < col_cnt; row++)
@@ -507,7 +507,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else if (8 == valueByteAlignment)
                     {
-                        long* lPDM = (long*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        long* lPDM = (long*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                         IRPIXEL* lIRSD = (dataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_DATA_TYPE_NON_RADIOMETRIC) ? (IRPIXEL*)irNonRadiometricSensorData : irRadiometricSensorData;
 
                         for (row = 0; row < col_cnt; row++)
@@ -525,7 +525,7 @@ namespace Selmetra.Thermography.IRImage
                 // a complete map.
                 if (0 != err)
                 {
-                    if (null != srcPixelDataMap.get())
+                    if (null != srcPixelDataMap.GetBlock())
                     {
                         srcPixelDataMap.reset((MemoryBlock)null);
                     }
@@ -579,7 +579,7 @@ namespace Selmetra.Thermography.IRImage
             using (MemoryBlockHandle srcPixelDataMap = new MemoryBlockHandle())
             {
                 srcPixelDataMap.reset(MemoryBlock.New((uint)(height_out * width_out * valueByteAlignment)));
-                if (srcPixelDataMap.get() == null)
+                if (srcPixelDataMap.GetBlock() == null)
                 {
                     err = 8;
                 }
@@ -601,15 +601,15 @@ namespace Selmetra.Thermography.IRImage
 
                     if (2 == valueByteAlignment)
                     {
-                        irSensorDataInt16 = (short*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        irSensorDataInt16 = (short*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                     }
                     else if (4 == valueByteAlignment)
                     {
-                        irSensorDataInt32 = (int*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        irSensorDataInt32 = (int*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                     }
                     else if (8 == valueByteAlignment)
                     {
-                        irSensorDataInt64 = (long*)srcPixelDataMap.get().GetMemoryPtrDirect();
+                        irSensorDataInt64 = (long*)srcPixelDataMap.GetBlock().GetMemoryPtrDirect();
                     }
 
 
@@ -652,7 +652,7 @@ namespace Selmetra.Thermography.IRImage
                 }
                 if (0 != err)
                 {
-                    if (srcPixelDataMap.get() != null)
+                    if (srcPixelDataMap.GetBlock() != null)
                     {
                         srcPixelDataMap.reset((MemoryBlock)null);
                     }

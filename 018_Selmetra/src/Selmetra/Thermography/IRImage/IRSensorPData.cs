@@ -148,7 +148,7 @@ namespace Selmetra.Thermography.IRImage
                 // advances linearly across the whole output.
                 buff.reset(MemoryBlock.New((uint)(capacity * num_pixels * valueByteAlignment)));
 
-                if(buff.get()==null)
+                if(buff.GetBlock()==null)
                 {
                     err = 8;
                 }
@@ -165,7 +165,7 @@ namespace Selmetra.Thermography.IRImage
 
                     if(valueByteAlignment == 4)
                     {
-                        int* int_buff = (Int32*)buff.get().GetMemoryPtrDirect();
+                        int* int_buff = (Int32*)buff.GetBlock().GetMemoryPtrDirect();
 
                         if(IR_SENSOR_DATA_TYPE.SENSOR_DATA_VALUE_SHORT == sensorDataType)
                         {
@@ -205,7 +205,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else if(valueByteAlignment == 2)
                     {
-                        Int16* int_buff = (Int16*)buff.get().GetMemoryPtrDirect();
+                        Int16* int_buff = (Int16*)buff.GetBlock().GetMemoryPtrDirect();
 
                         if(IR_SENSOR_DATA_TYPE.SENSOR_DATA_VALUE_SHORT == sensorDataType)
                         {
@@ -245,7 +245,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else if(valueByteAlignment == 8)
                     {
-                        Int64* int_buff = (Int64*)buff.get().GetMemoryPtrDirect();
+                        Int64* int_buff = (Int64*)buff.GetBlock().GetMemoryPtrDirect();
 
                         if(IR_SENSOR_DATA_TYPE.SENSOR_DATA_VALUE_SHORT == sensorDataType)
                         {
@@ -292,7 +292,7 @@ namespace Selmetra.Thermography.IRImage
                     return buff.release();
                 }
 
-                if(null!=buff.get())
+                if(null!=buff.GetBlock())
                     buff.reset(null);
                 GC.KeepAlive(this);
                 return null;
@@ -403,15 +403,15 @@ namespace Selmetra.Thermography.IRImage
                     convTblPtr = conversionTable + Math.Abs(globalMin);
                 }
 
-                if(null == tempMap.get())
+                if(null == tempMap.GetBlock())
                     return null;
 
-                capacity = (int)(tempMap.get().GetNumAllocatedBytes() / ((uint)pixelByteSize));
+                capacity = (int)(tempMap.GetBlock().GetNumAllocatedBytes() / ((uint)pixelByteSize));
 
                 if(true == tempInDoubles)
                 {
                     Int64* pixVals64;
-                    pixVals64 = (Int64*)tempMap.get().GetMemoryPtrDirect();
+                    pixVals64 = (Int64*)tempMap.GetBlock().GetMemoryPtrDirect();
 
                     for(x_ = 0; x_ < capacity; ++x_)
                     {
@@ -432,7 +432,7 @@ namespace Selmetra.Thermography.IRImage
                 else
                 {
                     Int32* pixVals32;
-                    pixVals32 = (Int32*)tempMap.get().GetMemoryPtrDirect();
+                    pixVals32 = (Int32*)tempMap.GetBlock().GetMemoryPtrDirect();
 
                     GetMinCalibratedTempC(-1);
                     GetMaxCalibratedTempC(-1);
@@ -454,7 +454,7 @@ namespace Selmetra.Thermography.IRImage
                 {
                     return tempMap.release();
                 }
-                if(null!=tempMap.get())
+                if(null!=tempMap.GetBlock())
                     tempMap.reset(null);
                 return null;
             }

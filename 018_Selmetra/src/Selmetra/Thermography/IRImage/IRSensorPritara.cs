@@ -377,7 +377,7 @@ namespace Selmetra.Thermography.IRImage
                 // 8 the block is allocated but left unfilled.
                 pixelDataMapPtr.reset(MemoryBlock.New(
                                     (UInt32)(areaOfInterest.Width * areaOfInterest.Height * valueByteAlignment)));
-                if (pixelDataMapPtr.get() != null)
+                if (pixelDataMapPtr.GetBlock() != null)
                 {
                     IR_SENSOR_DATA_TYPE sensorDataType = GetIRSensorDataType();
                     // Stays null unless the data type is UINT16, and a null source skips the copy
@@ -457,7 +457,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else
                     {
-                        if (null != pixelDataMapPtr.get())
+                        if (null != pixelDataMapPtr.GetBlock())
                         {
                             pixelDataMapPtr.reset(null);
                         }
@@ -499,7 +499,7 @@ namespace Selmetra.Thermography.IRImage
             {
 
                 pixelDataMapPtr.reset(MemoryBlock.New((uint)(H_out * W_out * valueByteAlignment)));
-                if (pixelDataMapPtr.get() != null)
+                if (pixelDataMapPtr.GetBlock() != null)
                 {
                     if (sensorDataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_VALUE_FLOAT32)
                     {
@@ -566,7 +566,7 @@ namespace Selmetra.Thermography.IRImage
                 }
                 else
                 {
-                    if (null != pixelDataMapPtr.get())
+                    if (null != pixelDataMapPtr.GetBlock())
                     {
                         pixelDataMapPtr.reset(null);
                     }

@@ -412,7 +412,7 @@ namespace Selmetra.Thermography.IRImage
       using(var hUnscaledData = new MemoryBlockHandle())
       {  
         hUnscaledData.reset(MemoryBlock.New((uint)((areaOfInterest.Width*areaOfInterest.Height)*valueByteAlignment)));
-        if(hUnscaledData.get() == null) 
+        if(hUnscaledData.GetBlock() == null) 
         { 
           err = 8;  //  out of memory
         }
@@ -462,7 +462,7 @@ namespace Selmetra.Thermography.IRImage
           return hUnscaledData.release();  
         }
 
-        if(null != hUnscaledData.get())
+        if(null != hUnscaledData.GetBlock())
         {
           hUnscaledData.reset((MemoryBlock)null);      
         }
@@ -507,7 +507,7 @@ namespace Selmetra.Thermography.IRImage
       using(var hScaledData = new MemoryBlockHandle())
       {
         hScaledData.reset(MemoryBlock.New((uint)(height_out*width_out*valueByteAlignment)));
-        if(hScaledData.get() == null) 
+        if(hScaledData.GetBlock() == null) 
         { 
           err = 8;  //  out of memory
         }
@@ -573,7 +573,7 @@ namespace Selmetra.Thermography.IRImage
           return hScaledData.release();
         }  //  if err == ...
 
-        if(null != hScaledData.get())
+        if(null != hScaledData.GetBlock())
         {
           hScaledData.reset((MemoryBlock)null);
         }

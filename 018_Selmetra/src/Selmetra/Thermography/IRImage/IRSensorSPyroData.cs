@@ -176,7 +176,7 @@ namespace Selmetra.Thermography.IRImage
                     return tempMapTemp_ts0.release();
                 }
 
-                if (null != tempMapTemp_ts0.get())
+                if (null != tempMapTemp_ts0.GetBlock())
                 {
                     tempMapTemp_ts0.reset(null);
                 }

@@ -30,7 +30,7 @@ namespace Selmetra.Thermography.IRImage
                     return tempMapTemp_ts0.release();
                 }
 
-                if (null != tempMapTemp_ts0.get())
+                if (null != tempMapTemp_ts0.GetBlock())
                 {
                     tempMapTemp_ts0.reset(null);
                 }
@@ -106,7 +106,7 @@ namespace Selmetra.Thermography.IRImage
                 // The block is sized width*height*alignment; any other alignment allocates but
                 // leaves the block unfilled.
                 tempMapTemp_ts0.reset(tl.MemoryBlock.New((uint)(areaOfInterest.Width * areaOfInterest.Height * valueByteAlignment)));
-                if (tempMapTemp_ts0.get() == null)
+                if (tempMapTemp_ts0.GetBlock() == null)
                 {
                     // 8 is returned when allocation fails.
                     err = 8;
@@ -199,7 +199,7 @@ namespace Selmetra.Thermography.IRImage
                     return tempMapTemp_ts0.release();
                 }
 
-                if (null != tempMapTemp_ts0.get())
+                if (null != tempMapTemp_ts0.GetBlock())
                 {
                     tempMapTemp_ts0.reset(null);
                 }
@@ -290,7 +290,7 @@ namespace Selmetra.Thermography.IRImage
                             if (idx_NewMinAndMax == 0)
                             {
                                 tempMapTemp_ts0.reset(this.BuildTempMap(frameIndex, getPIPScaledData, tempInDoubles, emNormalized, transmissionCoeff, bgTempC, ref areaOfInterestAsNormalized, ref err));
-                                if (tempMapTemp_ts0.get() != null)
+                                if (tempMapTemp_ts0.GetBlock() != null)
                                 {
                                     // Maps are built in °C, so only K and F need the in-place
                                     // conversion; the count is bytes>>2 for floats and bytes>>3
@@ -352,7 +352,7 @@ namespace Selmetra.Thermography.IRImage
                             }
                         }
 
-                        if (null != tempMapTemp_ts0.get())
+                        if (null != tempMapTemp_ts0.GetBlock())
                         {
                             tempMapTemp_ts0.reset(null);
                         }

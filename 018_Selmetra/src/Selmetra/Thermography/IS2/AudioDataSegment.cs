@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IS2 {
                 // Error 5023 is returned only when the segment is not initialized and no wave file
                 // is attached either.
                 if (!IsInitialized()
-                    && m_waveFile.get() == null)
+                    && m_waveFile.GetHandle() == null)
                 {
                     err = 5023;
                     return -1;

@@ -78,7 +78,7 @@ namespace Selmetra.Thermography.IS2
 				{
 					using (MemoryBlockHandle segmentData = new MemoryBlockHandle(GetSerializedSegmentData(outStreamOffset, ref err)))
 					{
-						if (segmentData.get() == null)
+						if (segmentData.GetBlock() == null)
 						{
 							return -1;
 						}

@@ -41,7 +41,7 @@ namespace Selmetra.Thermography.IS2 {
         /// set.
         /// </summary>
         public override bool IsInitialized() {
-            return (m_cachedData.get() != null
+            return (m_cachedData.GetBlock() != null
                 && m_cachedData.op_MemberSelection().IsValid()
                 && GetThumbnailsCount() != 0)
                 ? true : false;

@@ -62,7 +62,7 @@ namespace Selmetra.Thermography.IS2
             // file offset -1 means no position in the file is used.
             using (ClrMarshal.MemoryBlockHandle segment = new ClrMarshal.MemoryBlockHandle(GetSerializedSegmentData(-1, ref err)))
             {
-                if (segment.get() == null)
+                if (segment.GetBlock() == null)
                     return err;
             
                 return uuidGenerator.StartContinueGeneration((byte*) segment.op_MemberSelection().GetMemoryPtrDirect(), segment.op_MemberSelection().GetNumAllocatedBytes());

@@ -119,7 +119,7 @@ namespace Selmetra.Thermography.IS2
                 memBlock = new MemoryBlockHandle(
                 GetSerializedSegmentData(-1, ref serializedBlockLength)))
             {
-                if (memBlock.get() == null)
+                if (memBlock.GetBlock() == null)
                 {
                     return serializedBlockLength;
                 }
@@ -129,7 +129,7 @@ namespace Selmetra.Thermography.IS2
                 unsafe
                 {
                     return uuidGenerator.StartContinueGeneration(
-                        (byte*)memBlock.get().GetMemoryPtrDirect(), memBlock.get().GetNumAllocatedBytes());
+                        (byte*)memBlock.GetBlock().GetMemoryPtrDirect(), memBlock.GetBlock().GetNumAllocatedBytes());
                 }
             }
         }

@@ -77,7 +77,7 @@ namespace Selmetra.Thermography.IS2
 					result = m_coldPoint.op_MemberSelection().GetSegmentSize(-1) + result + 4;
 					result = m_centerBox.op_MemberSelection().GetSegmentSize(-1) + result + 4;
 					result = m_palScale.op_MemberSelection().GetSegmentSize(-1) + result + 4;
-					result = m_isoScale.op_MemberSelection().GetSegmentSize(-1) + result + 4;
+					result = m_isoScale.GetScale().GetSegmentSize(-1) + result + 4;
 					dynamicArray = m_pointMarkers.op_MemberSelection();
 					IRMarkerSegment irMarkerSegmentPtr = null;
 					if ((dynamicArray != null) && (dynamicArray.GetLength() > 0))
@@ -283,7 +283,7 @@ namespace Selmetra.Thermography.IS2
 										annotSeg = m_palScale.op_MemberSelection();
 										break;
 									case 1:
-										annotSeg = m_isoScale.op_MemberSelection();
+										annotSeg = m_isoScale.GetScale();
 										break;
 									case 2:
 										annotSeg = m_centerPoint.op_MemberSelection();
@@ -616,7 +616,7 @@ namespace Selmetra.Thermography.IS2
 
 	        public virtual ITempIsothermData GetIsothermData()
 			{
-				return m_isoScale.op_MemberSelection();
+				return m_isoScale.GetScale();
 			}
 
 	        public virtual IIRRectMarkerSetup GetCenterBox()
@@ -1268,7 +1268,7 @@ namespace Selmetra.Thermography.IS2
 					(m_coldPoint.op_MemberSelection() != null) && (m_centerBox.op_MemberSelection() != null) && 
 					(m_palScale.op_MemberSelection() != null))
 				{
-					tmp = (m_isoScale.op_MemberSelection() != null) ? (byte)1 : (byte)0;
+					tmp = (m_isoScale.GetScale() != null) ? (byte)1 : (byte)0;
 				}
 				else
 				{

@@ -37,7 +37,7 @@ namespace Selmetra.Thermography.IS2
 		public override uint GetIS2DataSizeBytes()
 		{
 			uint result;
-			if (m_cachedData.get() != null)
+			if (m_cachedData.GetBlock() != null)
 			{
 				result = m_cachedData.op_MemberSelection().GetNumAllocatedBytes();
 			}

@@ -721,7 +721,7 @@ namespace Selmetra.Thermography.IS2
                 // Zeroed memory is needed because padding entries and the unused header bytes are
                 // never written.
                 segmentTable.reset(MemoryBlock.NewZeroed((uint) (segTblEntrySize * numSegments) + headerAndSegmentTableSize));
-                if (segmentTable.get() == null) {
+                if (segmentTable.GetBlock() == null) {
                     err = 8;  // ERROR_NOT_ENOUGH_MEMORY
                     return null;
                 }
@@ -838,7 +838,7 @@ namespace Selmetra.Thermography.IS2
         {
             MemoryBlockHandle buffer = new MemoryBlockHandle(MemoryBlock.New((uint) fileSize));
             try {
-                if (buffer.get() == null) {
+                if (buffer.GetBlock() == null) {
                     err = 8;    // ERROR_NOT_ENOUGH_MEMORY
                     return -1;
                 }
@@ -1517,7 +1517,7 @@ namespace Selmetra.Thermography.IS2
                         }
                     }
                     segmentTable.reset(IS2Loader.CreateInMemorySegmentTable(descriptors, magicNumber, fileVersion, cameraFamily, localm_dataSerializer, ref numSegments, is2FileSignature, irImageSignature, ref err));
-                    if (segmentTable.get() != null) {
+                    if (segmentTable.GetBlock() != null) {
                         // An empty table has already been refused above. This keeps 5023 for a
                         // zero count.
                         if (numSegments <= 0) {
@@ -1528,7 +1528,7 @@ namespace Selmetra.Thermography.IS2
                             // Allocation failure leaves err at 0 and skips all writing.
                             if (largestUnrecognizedSize > 0) {
                                 unrecognizedTempBuffer.reset(MemoryBlock.New((uint) largestUnrecognizedSize));
-                                bufferReady = (unrecognizedTempBuffer.get() != null);
+                                bufferReady = (unrecognizedTempBuffer.GetBlock() != null);
                             }
                             if (bufferReady) {
                                 // Segment data starts just past the header and padded table.
@@ -1562,7 +1562,7 @@ namespace Selmetra.Thermography.IS2
                                     }
                                     // cnt counts only segments that were written, so table entries
                                     // stay dense with no gaps for skipped descriptors.
-                                    err = IS2Loader.UpdateSegmentTableEntry(segmentTable.get(), cnt, curDescriptor.GetSegmentType(), segmentFileSize, fileVersion, localm_dataSerializer);
+                                    err = IS2Loader.UpdateSegmentTableEntry(segmentTable.GetBlock(), cnt, curDescriptor.GetSegmentType(), segmentFileSize, fileVersion, localm_dataSerializer);
                                     if (err != 0)
                                         break;
                                     cnt++;
@@ -1677,7 +1677,7 @@ namespace Selmetra.Thermography.IS2
             if (outIS2Descriptor != null) {
                 // The header fields are kept exactly as loaded: GUID, magic, version, family, byte
                 // order and both signatures.
-                funcResult = IS2Loader.SaveSegments(outIS2Descriptor, this.m_segmentsDescriptors.get(), this.m_is2Guid, this.m_magicNumber, this.m_fileVersion, this.m_dataSerializer.IsLittleEndianSerializer(), this.m_cameraFamily, this.is2FileSignature.get(), this.irImageSignature.get(), ref lossOfFile);
+                funcResult = IS2Loader.SaveSegments(outIS2Descriptor, this.m_segmentsDescriptors.get(), this.m_is2Guid, this.m_magicNumber, this.m_fileVersion, this.m_dataSerializer.IsLittleEndianSerializer(), this.m_cameraFamily, this.is2FileSignature.GetBlock(), this.irImageSignature.GetBlock(), ref lossOfFile);
                 if (funcResult == 0) {
                     // Saved positions are committed only after the whole file is written. A failed
                     // save leaves the previous positions in place.

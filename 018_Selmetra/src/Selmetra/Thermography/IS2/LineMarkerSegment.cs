@@ -60,8 +60,8 @@ namespace Selmetra.Thermography.IS2
                 if(err != 0)
                     return null;
 
-                Int32 numBytesToCopy = (Int32)allocatedMemory.get().GetNumAllocatedBytes();
-                void* ptrToData = allocatedMemory.get().GetMemoryPtrDirect();
+                Int32 numBytesToCopy = (Int32)allocatedMemory.GetBlock().GetNumAllocatedBytes();
+                void* ptrToData = allocatedMemory.GetBlock().GetMemoryPtrDirect();
 
                 // Same header as the point marker: visibility at byte 0, emissivity at byte 1,
                 // background temperature at byte 5, and the label from byte 9.

@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool IsInitialized()
 		{
-			return m_fullCalDataSet.get() != null;
+			return m_fullCalDataSet.GetBlock() != null;
 		}
 
 		/// <summary>
@@ -34,7 +34,7 @@ namespace Selmetra.Thermography.IS2
 		public override unsafe int SerializeToFile(BufferedIO outStream, int outStreamOffset, ref int err)
 		{
 			int result;
-			if (m_fullCalDataSet.get() == null)
+			if (m_fullCalDataSet.GetBlock() == null)
 			{
 				err = 5023;
 				result = -1;

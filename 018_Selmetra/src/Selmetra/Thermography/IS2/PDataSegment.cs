@@ -212,7 +212,7 @@ namespace Selmetra.Thermography.IS2
 			{
 				// The cropped copy is built once and reused on later calls; replacing the sub-area
 				// definition does not rebuild it.
-				if(m_availableDataBlock.get() == null)
+				if(m_availableDataBlock.GetBlock() == null)
 				{
 					int upperLeftX = m_availableIRData.GetUpperLeft_X();
 					int upperLeftY = m_availableIRData.GetUpperLeft_Y();

@@ -63,8 +63,8 @@ namespace Selmetra.Thermography.IS2
                 if(err != 0)
                     return null;
                 
-                Int32 numBytesToCopy = (Int32)allocatedMemory.get().GetNumAllocatedBytes();
-                void* ptrToData = allocatedMemory.get().GetMemoryPtrDirect();
+                Int32 numBytesToCopy = (Int32)allocatedMemory.GetBlock().GetNumAllocatedBytes();
+                void* ptrToData = allocatedMemory.GetBlock().GetMemoryPtrDirect();
 
                 // Layout: byte 0 holds visibility as 0 or 1, bytes 1 to 4 emissivity, bytes 5 to 8
                 // background temperature, and the label starts at byte 9.

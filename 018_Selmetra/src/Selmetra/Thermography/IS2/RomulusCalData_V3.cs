@@ -17,7 +17,7 @@ namespace Selmetra.Thermography.IS2
 		/// </summary>
 		public unsafe override int SerializeToFile(BufferedIO outStream, int outStreamOffset, ref int err)
 		{
-			if (this.m_fullCalDataSet.@get() == null)
+			if (this.m_fullCalDataSet.GetBlock() == null)
 			{
 				err = 5023;
 				return -1;
@@ -41,7 +41,7 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool IsInitialized()
 		{
-			return null != this.m_fullCalDataSet.@get();
+			return null != this.m_fullCalDataSet.GetBlock();
 		}
 
 		public unsafe override int GetComputationID()

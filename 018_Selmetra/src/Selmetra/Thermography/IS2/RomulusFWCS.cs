@@ -43,7 +43,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		{
 			return -1;
 		}
-		if (m_dataBlock.get() == null)
+		if (m_dataBlock.GetBlock() == null)
 		{
 			void* memoryPtrDirect = data.op_MemberSelection().GetMemoryPtrDirect();
 			m_dataBlock.reset(MemoryBlock.NewCopyOfMemory(data.op_MemberSelection().GetMemoryPtrDirect(), data.op_MemberSelection().GetNumAllocatedBytes()));

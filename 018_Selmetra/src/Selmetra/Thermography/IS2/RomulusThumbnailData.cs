@@ -292,7 +292,7 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         protected unsafe void* GetThumbnailDataHeader_b()
         {
-            if(null != m_thumbnailDataHeader.get())
+            if(null != m_thumbnailDataHeader.GetBlock())
             {
                 return m_thumbnailDataHeader.op_MemberSelection().GetMemoryPtrDirect();
             }
@@ -384,7 +384,7 @@ namespace Selmetra.Thermography.IS2
             // Returns false, with no swapping, when the serializer is big-endian or no separate
             // header exists. Swapping happens only when serializer and platform byte order differ.
             if( ser.IsLittleEndianSerializer() && 
-                null != m_thumbnailDataHeader.get())
+                null != m_thumbnailDataHeader.GetBlock())
             {
                 if( ser.IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform() )
                 {

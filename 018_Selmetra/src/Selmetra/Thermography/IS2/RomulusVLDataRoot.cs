@@ -678,7 +678,7 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
         uint num = bytesInVLFrame + 60;
         m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
         // If allocation fails, null is returned before the data host's cache is touched.
-        if (m_vlDataHeader.get() == null)
+        if (m_vlDataHeader.GetBlock() == null)
         {
             return null;
         }
@@ -721,7 +721,7 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
         ClrMarshal.MemoryBlockHandle vlDataPayloadBlock = null;
         uint num = bytesInVLFrame + 60;
         m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
-        if (m_vlDataHeader.get() == null)
+        if (m_vlDataHeader.GetBlock() == null)
         {
             return null;
         }

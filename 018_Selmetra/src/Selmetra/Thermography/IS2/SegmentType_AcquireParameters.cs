@@ -432,7 +432,7 @@ namespace Selmetra.Thermography.IS2
         {
             void* pThumbnailDataHeader;
 
-            if (null != m_thumbnailDataHeader.get())
+            if (null != m_thumbnailDataHeader.GetBlock())
             {
                 pThumbnailDataHeader = m_thumbnailDataHeader.op_MemberSelection().GetMemoryPtrDirect();
             }
@@ -542,7 +542,7 @@ namespace Selmetra.Thermography.IS2
 
             // Returns false, with no swap, for a big-endian serializer or when there is no
             // separate header block.
-            if (serializer.IsLittleEndianSerializer() && (null != m_thumbnailDataHeader.get()))
+            if (serializer.IsLittleEndianSerializer() && (null != m_thumbnailDataHeader.GetBlock()))
             {
                 if (
                     (serializer.IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform()) &&

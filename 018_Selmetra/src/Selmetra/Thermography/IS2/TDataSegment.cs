@@ -230,7 +230,7 @@ internal partial class TDataSegment : DataSegment, CompassData, IIRTemperatureDa
 		T_DATA_HEADER_V2* iS2DataPtr = (T_DATA_HEADER_V2*)((IS2DataHost)this).GetIS2DataPtr();
 		if (IntPtr.Zero != (IntPtr)iS2DataPtr)
 		{
-			if (null == m_unpackedData.get())
+			if (null == m_unpackedData.GetBlock())
 			{
 				uint height = (uint)(*(int*)((byte*)iS2DataPtr + IrDataHeightOffset));
 				uint width = (uint)(*(int*)((byte*)iS2DataPtr + IrDataWidthOffset));

@@ -315,7 +315,7 @@ namespace Selmetra.Thermography.IS2 {
 					FrameCacheEntry foundData = FindCachedFrame(frameIndex);
 					if (null != foundData)
 					{
-						retVal = (float*)foundData.packedData.get().GetMemoryPtrDirect();
+						retVal = (float*)foundData.packedData.GetBlock().GetMemoryPtrDirect();
 						err = 0;
 					}
 				}

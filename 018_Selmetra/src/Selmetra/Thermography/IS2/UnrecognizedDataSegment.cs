@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.IS2
         protected override System.Int32 GetSegmentSize(System.Int32 fileOffset)
         {
             uint num = 0u;
-            if (this.m_dataBuffer.get() != null)
+            if (this.m_dataBuffer.GetBlock() != null)
             {
                 num = this.m_dataBuffer.op_MemberSelection().GetNumAllocatedBytes();
             }

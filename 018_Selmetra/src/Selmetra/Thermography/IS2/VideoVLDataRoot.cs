@@ -279,10 +279,10 @@ namespace Selmetra.Thermography.IS2
             GetVLPayloadData(ref payloadData, ref blobDataSizeBytes);
             try
             {
-                if (payloadData.get() != null)
+                if (payloadData.GetBlock() != null)
                 {
                     blob = new byte[blobDataSizeBytes];
-                    byte* payloadPtr = (byte*)payloadData.get().GetMemoryPtrDirect();
+                    byte* payloadPtr = (byte*)payloadData.GetBlock().GetMemoryPtrDirect();
                     for (int pos = 0; pos < blobDataSizeBytes; pos++)
                     {
                         blob[pos] = payloadPtr[pos];
@@ -322,7 +322,7 @@ namespace Selmetra.Thermography.IS2
 
         protected unsafe virtual Selmetra.Thermography.IS2.VL_VIDEO_V2* GetVLVideoHeaderPtr_V2()
         {
-            void* header = m_vlDataHeader.get().GetMemoryPtrDirect();
+            void* header = m_vlDataHeader.GetBlock().GetMemoryPtrDirect();
             if (null == header) return null;
             uint magicV2 = *(uint*)header;
             if ((2 == magicV2) || (3 == magicV2))

@@ -41,8 +41,8 @@ namespace Selmetra.Thermography.IS2
         {
             int loadedBytes = -1;
             bool needAllocVideoDataObj = false;
-            void* rawData = data.get().GetMemoryPtrDirect();
-            int bufferSize = (int)data.get().GetNumAllocatedBytes();
+            void* rawData = data.GetBlock().GetMemoryPtrDirect();
+            int bufferSize = (int)data.GetBlock().GetNumAllocatedBytes();
             IRAccess.TI_FAMILY detectedTIDevice = m_loader.GetDetectedTIDeviceFamily();
             Selmetra.Thermography.LibSupport1.DataSerializer nS2TestSerializer = m_loader.GetDataSerializer();
             err = 13;

@@ -97,11 +97,11 @@ namespace Selmetra.Thermography.LibSupport1
 				return 0;
 			}
 			m_buffer.reset(MemoryBlock.New((uint)m_bufferSize));
-			if (m_buffer.get() == null)
+			if (m_buffer.GetBlock() == null)
 			{
 				return 8;
 			}
-			m_rawBuffer = (byte*)m_buffer.get().GetMemoryPtrDirect();
+			m_rawBuffer = (byte*)m_buffer.GetBlock().GetMemoryPtrDirect();
 			return 0;
 		}
 

@@ -58,7 +58,7 @@ namespace Selmetra.Thermography.LibSupport1
 			int result;
 			// The buffer handle counts as valid once a block has been allocated; the raw pointer
 			// is not checked here.
-			if (m_buffer.get() == null)
+			if (m_buffer.GetBlock() == null)
 			{
 				result = 0;
 			}
@@ -83,11 +83,11 @@ namespace Selmetra.Thermography.LibSupport1
 			// Returns 8 when allocation fails. m_rawBuffer stays null in that case, so a later
 			// call tries again.
 			m_buffer.reset(MemoryBlock.New((uint)m_bufferAllocatedSize));
-			if (m_buffer.get() == null)
+			if (m_buffer.GetBlock() == null)
 			{
 				return 8;
 			}
-			m_rawBuffer = (byte*)m_buffer.get().GetMemoryPtrDirect();
+			m_rawBuffer = (byte*)m_buffer.GetBlock().GetMemoryPtrDirect();
 			// A fresh buffer starts with both the read and write positions at zero.
 			m_ReadPos = 0;
 			m_WritePos = 0;

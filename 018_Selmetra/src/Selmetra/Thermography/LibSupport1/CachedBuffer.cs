@@ -71,7 +71,7 @@ namespace Selmetra.Thermography.LibSupport1
 					MemoryBlockHandle memoryBlock = new MemoryBlockHandle(MemoryBlock.New((uint)bufferSizeBytes));
 					try
 					{
-						if (memoryBlock.@get() != null)
+						if (memoryBlock.GetBlock() != null)
 						{
 							_newlyAllocated = true;
 							_bufferInfo.pBuffer = memoryBlock.op_MemberSelection().GetMemoryPtrDirect();
