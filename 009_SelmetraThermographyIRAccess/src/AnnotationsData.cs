@@ -31,8 +31,8 @@ namespace Selmetra.Thermography.IRAccess
 
 	public interface RelativeHumidityData
 	{
-		double GetRelativeHumidityValue();
-		double SetRelativeHumidityValue(double value);
+		double GetRelativeHumidity();
+		double SetRelativeHumidity(double value);
 	}
 
 	public interface DistanceMeasurementData
