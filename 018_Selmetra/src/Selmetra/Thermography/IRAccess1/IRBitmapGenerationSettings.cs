@@ -40,20 +40,20 @@ namespace Selmetra.Thermography.IRAccess1
         static IRBitmapGenerationSettings()
         {
             DEFAULT_BITMAP_SIZE = new Size(320, 240);
-            DEFAULT_BITMAP_OBJECT_TYPE = BITMAP_OBJECT_TYPE.BT_PORTABLE;
+            DEFAULT_BITMAP_OBJECT_TYPE = BITMAP_OBJECT_TYPE.NET_BITMAP;
             // These shared presets are mutable. A caller that changes one changes it for every
             // user.
             _initialLibraryReleaseSettings = new IRBitmapGenerationSettings();
-            _initialLibraryReleaseSettings.BitmapObjectType = BITMAP_OBJECT_TYPE.BT_WINDOWS_DIB;
+            _initialLibraryReleaseSettings.BitmapObjectType = BITMAP_OBJECT_TYPE.STDOLE_PICTURE;
             _lowQualityHighSpeed = new IRBitmapGenerationSettings();
-            _lowQualityHighSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.BT_PORTABLE;
+            _lowQualityHighSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.NET_BITMAP;
             _lowQualityHighSpeed.IRPortionInterpolationMode = InterpolationMode.NearestNeighbor;
             _lowQualityHighSpeed.VLPortionInterpolationMode = InterpolationMode.NearestNeighbor;
             // Same as a default instance apart from the explicitly set object type.
             _mediumQualityMediumSpeed = new IRBitmapGenerationSettings();
-            _mediumQualityMediumSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.BT_PORTABLE;
+            _mediumQualityMediumSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.NET_BITMAP;
             _highQualityLowSpeed = new IRBitmapGenerationSettings();
-            _highQualityLowSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.BT_PORTABLE;
+            _highQualityLowSpeed.BitmapObjectType = BITMAP_OBJECT_TYPE.NET_BITMAP;
             _highQualityLowSpeed.IRPortionInterpolationMode = InterpolationMode.Bicubic;
             _highQualityLowSpeed.VLPortionInterpolationMode = InterpolationMode.Bicubic;
         }
@@ -76,14 +76,14 @@ namespace Selmetra.Thermography.IRAccess1
             _fractionalZoom = 1;
             switch (bitmapObjectType)
             {
-                case BITMAP_OBJECT_TYPE.BT_WINDOWS_DIB:
-                    _bitmapObjectType = BITMAP_OBJECT_TYPE.BT_WINDOWS_DIB;
+                case BITMAP_OBJECT_TYPE.STDOLE_PICTURE:
+                    _bitmapObjectType = BITMAP_OBJECT_TYPE.STDOLE_PICTURE;
                     break;
-                case BITMAP_OBJECT_TYPE.BT_PORTABLE:
-                    _bitmapObjectType = BITMAP_OBJECT_TYPE.BT_PORTABLE;
+                case BITMAP_OBJECT_TYPE.NET_BITMAP:
+                    _bitmapObjectType = BITMAP_OBJECT_TYPE.NET_BITMAP;
                     break;
-                case BITMAP_OBJECT_TYPE.BT_SELMETRA_DIB:
-                    _bitmapObjectType = BITMAP_OBJECT_TYPE.BT_SELMETRA_DIB;
+                case BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE:
+                    _bitmapObjectType = BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE;
                     break;
                 default:
                     _bitmapObjectType = DEFAULT_BITMAP_OBJECT_TYPE;

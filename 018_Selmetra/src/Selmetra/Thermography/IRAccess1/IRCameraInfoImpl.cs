@@ -382,7 +382,7 @@ namespace Selmetra.Thermography.IRAccess1
 					return movObj.IRCameraFamily;
 				}
 				// With neither source set, the family defaults to SPRINTIR.
-				return IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_SPRINTIR;
+				return IR_CAMERA_FAMILY.FLEXCAM;
 			}
 		}
 
@@ -395,18 +395,18 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 				switch (this.IRCameraFamily)
 				{
-					case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_SPRINTIR:
+					case IR_CAMERA_FAMILY.FLEXCAM:
 						{
 							Size retSize = new Size(320, 240);
 							return retSize;
 						}
-					case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_SIERRA:
-					case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_RSERIES:
+					case IR_CAMERA_FAMILY.TI_ROMULUS:
+					case IR_CAMERA_FAMILY.TI_PRITARA:
 						{
 							Size retSize = new Size(640, 480);
 							return retSize;
 						}
-					case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_BIRCH:
+					case IR_CAMERA_FAMILY.TI_GLADIATOR:
 						{
 							// BIRCH is reported as portrait, with width and height swapped
 							// relative to SPRINTIR.

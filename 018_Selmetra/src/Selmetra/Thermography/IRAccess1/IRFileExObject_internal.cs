@@ -555,27 +555,27 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 				switch (imageObj.GetIRCameraFamily())
 				{
-					case IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM:
+					case IRAccess.IR_CAMERA_FAMILY.FLEXCAM:
 					{
 						img = new IRImageFlexCam(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 						break;
 					}
-					case IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_GLADIATOR:
+					case IRAccess.IR_CAMERA_FAMILY.TI_GLADIATOR:
 					{
 						img = new IRImageGladiator(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 						break;
 					}
-					case IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_NEMESIS:
+					case IRAccess.IR_CAMERA_FAMILY.TI_NEMESIS:
 					{
 						img = new IRImageNemesis(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 						break;
 					}
-					case IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_ROMULUS:
+					case IRAccess.IR_CAMERA_FAMILY.TI_ROMULUS:
 					{
 						img = new IRImageRomulus(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 						break;
 					}
-					case IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_PRITARA:
+					case IRAccess.IR_CAMERA_FAMILY.TI_PRITARA:
 					{
 						img = new IRImagePritara(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 						break;
@@ -654,7 +654,7 @@ namespace Selmetra.Thermography.IRAccess1
 			// instance unloaded.
 			if (IRAccess.ImageTypes.IRMovie == fileType)
 			{
-				if (imageObj.GetIRCameraFamily() == IRAccess.IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_ROMULUS)
+				if (imageObj.GetIRCameraFamily() == IRAccess.IR_CAMERA_FAMILY.TI_ROMULUS)
 				{
 					// IR-image video is loaded from IS3 data
 					obj = new IRMovieObjectRomulus(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);

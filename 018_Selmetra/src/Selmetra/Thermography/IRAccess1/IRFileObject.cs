@@ -510,16 +510,16 @@ namespace Selmetra.Thermography.IRAccess1
 				// IR camera family of the loaded image
 				switch (imageObj.GetIRCameraFamily())
 				{
-				case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM:
+				case IR_CAMERA_FAMILY.FLEXCAM:
 					irImage = new IRImageFlexCam(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 					break;
-				case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_GLADIATOR:
+				case IR_CAMERA_FAMILY.TI_GLADIATOR:
 					irImage = new IRImageGladiator(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 					break;
-				case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_NEMESIS:
+				case IR_CAMERA_FAMILY.TI_NEMESIS:
 					irImage = new IRImageNemesis(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 					break;
-				case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_ROMULUS:
+				case IR_CAMERA_FAMILY.TI_ROMULUS:
 					irImage = new IRImageRomulus(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 					break;
 				}

@@ -49,7 +49,7 @@ namespace Selmetra.Thermography.IRAccess1
                         cmarker.InitializeNew(this._loader, sdata2.GetEmissivity(), sdata2.GetBgTempC());
                     }
                 }
-                this._centerPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.MARKER_CENTERPOINT, ir0maker);
+                this._centerPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.STD_CENTER_POINT, ir0maker);
                 // Image info supplies the show flags for the hot and cold markers.
                 IRData.IIRImageInfoV1 imageInfo = (IRData.IIRImageInfoV1)IRData.IIRDataServices.GetThermalImageInfo(IRAccess.TI_FAMILY.TI_FAMILY_PALM, this._loader);
 
@@ -88,8 +88,8 @@ namespace Selmetra.Thermography.IRAccess1
 
                         // Both markers must be created inside the using block, while the handles
                         // still hold their segments.
-                        this._hotPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.MARKER_HOTPOINT, hotMarkerData);
-                        this._coldPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.MARKER_COLDPOINT, coldMarkerData);
+                        this._hotPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.STD_HOTTEST_POINT, hotMarkerData);
+                        this._coldPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.STD_COLDEST_POINT, coldMarkerData);
 
                         this._hotPoint.Visible = imageInfo.GetShowHotpoint();
                         this._coldPoint.Visible = imageInfo.GetShowColdpoint();

@@ -318,7 +318,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	{
 		get
 		{
-			return ImageTypes.STILL_IMAGE;
+			return ImageTypes.IRImage;
 		}
 	}
 
@@ -1412,15 +1412,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	{
 		switch (stdMarkerType)
 		{
-		case IR_MARKER_TYPE.CENTER_POINT:
+		case IR_MARKER_TYPE.STD_CENTER_POINT:
 			return _centerPoint;
-		case IR_MARKER_TYPE.CENTER_BOX:
+		case IR_MARKER_TYPE.STD_CENTER_BOX:
 			return _centerBox;
-		case IR_MARKER_TYPE.HOT_POINT:
+		case IR_MARKER_TYPE.STD_HOTTEST_POINT:
 			return _hotPoint;
-		case IR_MARKER_TYPE.COLD_POINT:
+		case IR_MARKER_TYPE.STD_COLDEST_POINT:
 			return _coldPoint;
-		case IR_MARKER_TYPE.FULL_IRSENSOR_BOX:
+		case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
 			return _fullIRSensorBox;
 		default:
 			// Only the five standard types are accepted; user-defined types throw
@@ -2410,15 +2410,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		// Standard types ignore markerIndex and return the single standard marker.
 		switch (markerType)
 		{
-		case IR_MARKER_TYPE.CENTER_POINT:
+		case IR_MARKER_TYPE.STD_CENTER_POINT:
 			return _centerPoint;
-		case IR_MARKER_TYPE.CENTER_BOX:
+		case IR_MARKER_TYPE.STD_CENTER_BOX:
 			return _centerBox;
-		case IR_MARKER_TYPE.HOT_POINT:
+		case IR_MARKER_TYPE.STD_HOTTEST_POINT:
 			return _hotPoint;
-		case IR_MARKER_TYPE.COLD_POINT:
+		case IR_MARKER_TYPE.STD_COLDEST_POINT:
 			return _coldPoint;
-		case IR_MARKER_TYPE.FULL_IRSENSOR_BOX:
+		case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
 			return _fullIRSensorBox;
 		}
 		int num2 = 0;
@@ -3816,7 +3816,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	protected virtual void InitMarkers_FlexCam()
 	{
 		IRImageBase imageObj = _imageObj;
-		_centerPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.CENTER_POINT, imageObj.GetCenterPoint());
+		_centerPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_CENTER_POINT, imageObj.GetCenterPoint());
 		// The full-sensor box is a detached rectangle setup (no owning segment) covering the whole
 		// sensor rectangle, so it is never written back as a file marker.
 		IIRRectMarkerSetup iIRRectMarkerSetup = new RectMarkerSegment(null);
@@ -3827,23 +3827,23 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		// other families keep the location stored in the center box setup.
 		switch (CameraInfo.IRCameraFamily)
 		{
-		case IR_CAMERA_FAMILY.NEMESIS:
+		case IR_CAMERA_FAMILY.TI_NEMESIS:
 		{
 			Rectangle centerBoxRectangle3 = ((IRImageNemesis)_imageObj).GetCenterBoxRectangle();
 			centerBox.SetRectLocation(centerBoxRectangle3);
 			break;
 		}
-		case IR_CAMERA_FAMILY.ROMULUS:
+		case IR_CAMERA_FAMILY.TI_ROMULUS:
 		{
 			Rectangle centerBoxRectangle2 = ((IRImageRomulus)_imageObj).GetCenterBoxRectangle();
 			centerBox.SetRectLocation(centerBoxRectangle2);
 			break;
 		}
 		}
-		_centerBox = new IRMarkerImpl(this, IR_MARKER_TYPE.CENTER_BOX, centerBox);
-		_hotPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.HOT_POINT, imageObj.GetHotPoint());
-		_coldPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.COLD_POINT, imageObj.GetColdPoint());
-		_fullIRSensorBox = new IRMarkerImpl(this, IR_MARKER_TYPE.FULL_IRSENSOR_BOX, iIRRectMarkerSetup);
+		_centerBox = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_CENTER_BOX, centerBox);
+		_hotPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_HOTTEST_POINT, imageObj.GetHotPoint());
+		_coldPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_COLDEST_POINT, imageObj.GetColdPoint());
+		_fullIRSensorBox = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_FULL_IR_SENSOR, iIRRectMarkerSetup);
 		int resultCode = 0;
 		for (int i = 0; i < imageObj.GetPointMarkersCount(); i++)
 		{

@@ -43,11 +43,11 @@ namespace Selmetra.Thermography.IRAccess1
         internal static bool IsStdMarkerType(IR_MARKER_TYPE markerType)
         {
             switch (markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     return true;
 
                 default:
@@ -611,7 +611,7 @@ namespace Selmetra.Thermography.IRAccess1
             // first.
             UpdatePointRectEllipseIRSensorLocation(newLocation);
 
-            if (IR_MARKER_TYPE.POINT_MARKER == _markerType) {
+            if (IR_MARKER_TYPE.POINT == _markerType) {
                 // Only the position of a point marker matters
                 if (oldLocation.Left != newLocation.Left || oldLocation.Top != newLocation.Top) { InvalidateTempStatistics(); }
             }
@@ -871,11 +871,11 @@ namespace Selmetra.Thermography.IRAccess1
         internal void Initialize()
         {
             switch (_markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     // Do NOT fix IR marker params, leave them exactly as they're in the .IS2/MOB
                     break;
 
@@ -932,11 +932,11 @@ namespace Selmetra.Thermography.IRAccess1
             ThrowIfOrphan();
 
             switch (_markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     // Nothing to do
                     break;
 
@@ -979,11 +979,11 @@ namespace Selmetra.Thermography.IRAccess1
         private void EnsureMarkerCoordinatesAreWithinIRSensorBoundary()
         {
             switch (_markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     // Nothing to do
                     break;
 
@@ -1007,7 +1007,7 @@ namespace Selmetra.Thermography.IRAccess1
                         }
 
                         switch (_markerType) {
-                            case IR_MARKER_TYPE.POINT_MARKER: {
+                            case IR_MARKER_TYPE.POINT: {
                                 IIRPointMarkerSetup pointSetup = (IIRPointMarkerSetup) _markerSetup;
                                 Point locationSensor;
                                 locationSensor = GeometryHelpers.MakeSurePointIsWithinRect(pointSetup.GetPointLocation(), sensorBounds);
@@ -1015,7 +1015,7 @@ namespace Selmetra.Thermography.IRAccess1
                                 break;
                             }
 
-                            case IR_MARKER_TYPE.RECT_MARKER: {
+                            case IR_MARKER_TYPE.RECTANGLE: {
                                 IIRRectMarkerSetup rectSetup = (IIRRectMarkerSetup) _markerSetup;
                                 Rectangle locationSensor;
                                 locationSensor = GeometryHelpers.MakeSureRectIsWithinRect(rectSetup.GetRectLocation(), sensorBounds);
@@ -1023,7 +1023,7 @@ namespace Selmetra.Thermography.IRAccess1
                                 break;
                             }
 
-                            case IR_MARKER_TYPE.LINE_MARKER: {
+                            case IR_MARKER_TYPE.LINE: {
                                 IIRLineMarkerSetup lineSetup = (IIRLineMarkerSetup) _markerSetup;
                                 Point ptNewStart, ptNewEnd;
                                 ptNewStart = GeometryHelpers.MakeSurePointIsWithinRect(lineSetup.GetStartLocation(), sensorBounds);
@@ -1033,7 +1033,7 @@ namespace Selmetra.Thermography.IRAccess1
                                 break;
                             }
 
-                            case IR_MARKER_TYPE.ELLIPSE_MARKER: {
+                            case IR_MARKER_TYPE.ELLIPSE: {
                                 IIREllipseMarkerSetup ellipseSetup = (IIREllipseMarkerSetup) _markerSetup;
                                 Rectangle locationSensor;
                                 locationSensor = GeometryHelpers.MakeSureRectIsWithinRect(ellipseSetup.GetEllipseLocation(), sensorBounds);
@@ -1041,7 +1041,7 @@ namespace Selmetra.Thermography.IRAccess1
                                 break;
                             }
 
-                            case IR_MARKER_TYPE.POLYGON_MARKER: {
+                            case IR_MARKER_TYPE.POLYGON: {
                                 // The point list is not cloned, so the points are adjusted in place
                                 newPoints = ((IIRPolygonMarkerSetup) _markerSetup).GetPointList(false);
 
@@ -1071,11 +1071,11 @@ namespace Selmetra.Thermography.IRAccess1
             [return: MarshalAs(UnmanagedType.I1)]
             get {
                 switch (_markerType) {
-                    case IR_MARKER_TYPE.HS_MAX_MARKER:
-                    case IR_MARKER_TYPE.HS_MIN_MARKER:
-                    case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                    case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                    case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                    case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                    case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                    case IR_MARKER_TYPE.STD_CENTER_POINT:
+                    case IR_MARKER_TYPE.STD_CENTER_BOX:
+                    case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                         // Intrinsic markers use the emissivity and background temp of their source image object.
                         return true;
 
@@ -1149,11 +1149,11 @@ namespace Selmetra.Thermography.IRAccess1
         private int DetermineUserAnnotationsIndex()
         {
             switch (_markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     // We currently don't support annotations over these markers
                     return -1;
             }
@@ -1286,9 +1286,9 @@ namespace Selmetra.Thermography.IRAccess1
         private void UpdatePointRectEllipseIRSensorLocation(Rectangle location)
         {
             switch (_markerType) {
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.POINT_MARKER: {
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.POINT: {
                     IIRPointMarkerSetup pointSetup = (IIRPointMarkerSetup) _markerSetup;
                     // Point-like types keep only the top-left corner of the rectangle.
                     Point pt = new Point(location.Left, location.Top);
@@ -1296,13 +1296,13 @@ namespace Selmetra.Thermography.IRAccess1
                     break;
                 }
 
-                case IR_MARKER_TYPE.RECT_MARKER: {
+                case IR_MARKER_TYPE.RECTANGLE: {
                     IIRRectMarkerSetup rectSetup = (IIRRectMarkerSetup) _markerSetup;
                     rectSetup.SetRectLocation(location);
                     break;
                 }
 
-                case IR_MARKER_TYPE.ELLIPSE_MARKER: {
+                case IR_MARKER_TYPE.ELLIPSE: {
                     IIREllipseMarkerSetup ellipseSetup = (IIREllipseMarkerSetup) _markerSetup;
                     ellipseSetup.SetEllipseLocation(location);
                     break;
@@ -1315,7 +1315,7 @@ namespace Selmetra.Thermography.IRAccess1
 
         private void UpdateLineIRSensorLocation(Point startPoint, Point endPoint)
         {
-            if (_markerType != IR_MARKER_TYPE.LINE_MARKER) { throw new InvalidOperationException(); }
+            if (_markerType != IR_MARKER_TYPE.LINE) { throw new InvalidOperationException(); }
 
             IIRLineMarkerSetup lineSetup = (IIRLineMarkerSetup) _markerSetup;
             lineSetup.SetStartLocation(startPoint);
@@ -1324,14 +1324,14 @@ namespace Selmetra.Thermography.IRAccess1
 
         private Point[] GetPolygonIRSensorLocation([MarshalAs(UnmanagedType.I1)] bool clone)
         {
-            if (_markerType != IR_MARKER_TYPE.POLYGON_MARKER) { throw new InvalidOperationException(); }
+            if (_markerType != IR_MARKER_TYPE.POLYGON) { throw new InvalidOperationException(); }
 
             return ((IIRPolygonMarkerSetup) _markerSetup).GetPointList(clone);
         }
 
         private int UpdatePolygonIRSensorLocation(Point[] polygonPoints)
         {
-            if (_markerType != IR_MARKER_TYPE.POLYGON_MARKER) { throw new InvalidOperationException(); }
+            if (_markerType != IR_MARKER_TYPE.POLYGON) { throw new InvalidOperationException(); }
 
             // This passes true and the point count as a ushort; SetPolygonCoordinates limits the
             // count to 65535, so the cast does not wrap.
@@ -1421,15 +1421,15 @@ namespace Selmetra.Thermography.IRAccess1
             irSensorOverlapArea = Rectangle.Empty;
 
             switch (_markerType) {
-                case IR_MARKER_TYPE.HS_MAX_MARKER:
-                case IR_MARKER_TYPE.HS_MIN_MARKER:
-                case IR_MARKER_TYPE.REFERENCE_TEMP_MARKER:
-                case IR_MARKER_TYPE.ISOTHERM_MARKER:
-                case IR_MARKER_TYPE.HOT_COLD_MARKER:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                 // Point markers share the rectangle raster; the non-zero-area step in
                 // BuildPointOrRectCoordinateRaster turns the location into at least one pixel.
-                case IR_MARKER_TYPE.POINT_MARKER:
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.POINT:
+                case IR_MARKER_TYPE.RECTANGLE:
                     Rectangle location = GetPointRectEllipseIRSensorLocation(frameIndex, true);
                     return BuildPointOrRectCoordinateRaster(location, ref irSensorOverlapArea, out sensorSize);
                 default:

@@ -387,7 +387,7 @@ namespace Selmetra.Thermography.IRAccess1
             get
             {
                 // This class always reports itself as a movie, whatever the file holds.
-                return ImageTypes.MOVIE;
+                return ImageTypes.IRMovie;
             } // ImageType/get
         } // ImageType property
 
@@ -877,15 +877,15 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (stdMarkerType)
             {
-                case IR_MARKER_TYPE.CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
                     return _centerPoint;
-                case IR_MARKER_TYPE.CENTER_BOX:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
                     return _centerBox;
-                case IR_MARKER_TYPE.HOTSPOT_POINT:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
                     return _hotPoint;
-                case IR_MARKER_TYPE.COLDSPOT_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
                     return _coldPoint;
-                case IR_MARKER_TYPE.FULL_IR_SENSOR_RECT:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     return _fullIRSensorBox;
             } // switch
 
@@ -897,15 +897,15 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (userDefinedMarkerType)
             {
-                case IR_MARKER_TYPE.POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     return _pointMarkers.Count;
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.RECTANGLE:
                     return _rectMarkers.Count;
-                case IR_MARKER_TYPE.LINE_MARKER:
+                case IR_MARKER_TYPE.LINE:
                     return _lineMarkers.Count;
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     return _ellipseMarkers.Count;
-                case IR_MARKER_TYPE.POLYGON_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     return _polygonMarkers.Count;
             } // switch
 
@@ -914,23 +914,23 @@ namespace Selmetra.Thermography.IRAccess1
         } // GetMarkerCount(IR_MARKER_TYPE)
         public virtual IRMarker GetPointMarkerByIndex(int pointMarkerIndex)
         {
-            return GetMarkerByIndex(IR_MARKER_TYPE.POINT_MARKER, pointMarkerIndex);
+            return GetMarkerByIndex(IR_MARKER_TYPE.POINT, pointMarkerIndex);
         } // GetPointMarkerByIndex(int)
         public virtual IRMarker GetRectangleMarkerByIndex(int rectMarkerIndex)
         {
-            return GetMarkerByIndex(IR_MARKER_TYPE.RECT_MARKER, rectMarkerIndex);
+            return GetMarkerByIndex(IR_MARKER_TYPE.RECTANGLE, rectMarkerIndex);
         } // GetRectangleMarkerByIndex(int)
         public virtual IRMarker GetEllipseMarkerByIndex(int markerIndex)
         {
-            return GetMarkerByIndex(IR_MARKER_TYPE.ELLIPSE_MARKER, markerIndex);
+            return GetMarkerByIndex(IR_MARKER_TYPE.ELLIPSE, markerIndex);
         } // GetEllipseMarkerByIndex(int)
         public virtual IRMarker GetPolygonMarkerByIndex(int markerIndex)
         {
-            return GetMarkerByIndex(IR_MARKER_TYPE.POLYGON_MARKER, markerIndex);
+            return GetMarkerByIndex(IR_MARKER_TYPE.POLYGON, markerIndex);
         } // GetPolygonMarkerByIndex(int)
         public virtual IRMarker GetLineMarkerByIndex(int markerIndex)
         {
-            return GetMarkerByIndex(IR_MARKER_TYPE.LINE_MARKER, markerIndex);
+            return GetMarkerByIndex(IR_MARKER_TYPE.LINE, markerIndex);
         } // GetLineMarkerByIndex(int)
         /// <summary>
         /// Scans a float temperature map for its extremes. The block must hold float elements, not
@@ -990,14 +990,14 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             int capacity = 0;
-            IR_MARKER_TYPE iterativeType = IR_MARKER_TYPE.POINT_MARKER;
+            IR_MARKER_TYPE iterativeType = IR_MARKER_TYPE.POINT;
             // capacity counts the markers in every list already passed. The test capacity + Count
             // - 1 >= index means the index falls inside the current list.
             while (capacity <= pointMarkerIndex)
             {
                 switch (iterativeType)
                 {
-                    case IR_MARKER_TYPE.POINT_MARKER:
+                    case IR_MARKER_TYPE.POINT:
                         if (capacity + (_pointMarkers.Count) - 1 >= pointMarkerIndex)
                         {
                             {
@@ -1008,9 +1008,9 @@ namespace Selmetra.Thermography.IRAccess1
                             }
                         }
                         capacity += _pointMarkers.Count;
-                        iterativeType = IR_MARKER_TYPE.RECT_MARKER;
+                        iterativeType = IR_MARKER_TYPE.RECTANGLE;
                         break;
-                    case IR_MARKER_TYPE.RECT_MARKER:
+                    case IR_MARKER_TYPE.RECTANGLE:
                         if (capacity + (_rectMarkers.Count) - 1 >= pointMarkerIndex)
                         {
                             {
@@ -1020,9 +1020,9 @@ namespace Selmetra.Thermography.IRAccess1
                             }
                         }
                         capacity += _rectMarkers.Count;
-                        iterativeType = IR_MARKER_TYPE.ELLIPSE_MARKER;
+                        iterativeType = IR_MARKER_TYPE.ELLIPSE;
                         break;
-                    case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                    case IR_MARKER_TYPE.ELLIPSE:
                         if (capacity + (_ellipseMarkers.Count) - 1 >= pointMarkerIndex)
                         {
                             {
@@ -1032,9 +1032,9 @@ namespace Selmetra.Thermography.IRAccess1
                             }
                         }
                         capacity += _ellipseMarkers.Count;
-                        iterativeType = IR_MARKER_TYPE.LINE_MARKER;
+                        iterativeType = IR_MARKER_TYPE.LINE;
                         break;
-                    case IR_MARKER_TYPE.LINE_MARKER:
+                    case IR_MARKER_TYPE.LINE:
                         if (capacity + (_lineMarkers.Count) - 1 >= pointMarkerIndex)
                         {
                             {
@@ -1045,9 +1045,9 @@ namespace Selmetra.Thermography.IRAccess1
                             }
                         }
                         capacity += _lineMarkers.Count;
-                        iterativeType = IR_MARKER_TYPE.POLYGON_MARKER;
+                        iterativeType = IR_MARKER_TYPE.POLYGON;
                         break;
-                    case IR_MARKER_TYPE.POLYGON_MARKER:
+                    case IR_MARKER_TYPE.POLYGON:
                         if (capacity + (_polygonMarkers.Count) - 1 >= pointMarkerIndex)
                         {
                             {
@@ -1103,19 +1103,19 @@ namespace Selmetra.Thermography.IRAccess1
             ArrayList each = null;
             switch (irMarker.Type)
             {
-                case IR_MARKER_TYPE.POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     each = _pointMarkers;
                     break;
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.RECTANGLE:
                     each = _rectMarkers;
                     break;
-                case IR_MARKER_TYPE.LINE_MARKER:
+                case IR_MARKER_TYPE.LINE:
                     each = _lineMarkers;
                     break;
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     each = _ellipseMarkers;
                     break;
-                case IR_MARKER_TYPE.POLYGON_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     each = _polygonMarkers;
                     break;
             } // switch
@@ -1143,23 +1143,23 @@ namespace Selmetra.Thermography.IRAccess1
             SegmentType segmentType;
             switch (typeOfMarkersToDelete)
             {
-                case IR_MARKER_TYPE.POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     markers = _pointMarkers;
                     segmentType = SegmentType.POINT_MARK_DATA;
                     break;
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.RECTANGLE:
                     markers = _rectMarkers;
                     segmentType = SegmentType.RECT_MARK_DATA;
                     break;
-                case IR_MARKER_TYPE.LINE_MARKER:
+                case IR_MARKER_TYPE.LINE:
                     markers = _lineMarkers;
                     segmentType = SegmentType.LINE_MARK_DATA;
                     break;
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     markers = _ellipseMarkers;
                     segmentType = SegmentType.ELLIPSE_MARK_DATA;
                     break;
-                case IR_MARKER_TYPE.POLYGON_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     markers = _polygonMarkers;
                     segmentType = SegmentType.POLYGON_MARK_DATA;
                     break;
@@ -1969,22 +1969,22 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (markerType)
             {
-                case IR_MARKER_TYPE.CENTER_POINT:
-                case IR_MARKER_TYPE.CENTER_BOX:
-                case IR_MARKER_TYPE.HOTSPOT_POINT:
-                case IR_MARKER_TYPE.COLDSPOT_POINT:
-                case IR_MARKER_TYPE.FULL_IR_SENSOR_RECT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     switch (markerType)
                     {
-                        case IR_MARKER_TYPE.CENTER_POINT:
+                        case IR_MARKER_TYPE.STD_CENTER_POINT:
                             return _centerPoint;
-                        case IR_MARKER_TYPE.CENTER_BOX:
+                        case IR_MARKER_TYPE.STD_CENTER_BOX:
                             return _centerBox;
-                        case IR_MARKER_TYPE.HOTSPOT_POINT:
+                        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
                             return _hotPoint;
-                        case IR_MARKER_TYPE.COLDSPOT_POINT:
+                        case IR_MARKER_TYPE.STD_COLDEST_POINT:
                             return _coldPoint;
-                        case IR_MARKER_TYPE.FULL_IR_SENSOR_RECT:
+                        case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                             return _fullIRSensorBox;
                     } // switch
 
@@ -1999,19 +1999,19 @@ namespace Selmetra.Thermography.IRAccess1
 
             switch (markerType)
             {
-                case IR_MARKER_TYPE.POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     GC.KeepAlive(this);
                     return (IRMarker2)_pointMarkers[markerIndex];
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.RECTANGLE:
                     GC.KeepAlive(this);
                     return (IRMarker2)_rectMarkers[markerIndex];
-                case IR_MARKER_TYPE.LINE_MARKER:
+                case IR_MARKER_TYPE.LINE:
                     GC.KeepAlive(this);
                     return (IRMarker2)_lineMarkers[markerIndex];
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     GC.KeepAlive(this);
                     return (IRMarker2)_ellipseMarkers[markerIndex];
-                case IR_MARKER_TYPE.POLYGON_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     GC.KeepAlive(this);
                     return (IRMarker2)_polygonMarkers[markerIndex];
             } // switch
@@ -2023,9 +2023,9 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (markerType)
             {
-                case IR_MARKER_TYPE.POINT_MARKER:
-                case IR_MARKER_TYPE.RECT_MARKER:
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.POINT:
+                case IR_MARKER_TYPE.RECTANGLE:
+                case IR_MARKER_TYPE.ELLIPSE:
                     {
                         // Sanitize marker coordinates according to this IR image's characteristics
                         // -------- beginning :-------
@@ -2057,21 +2057,21 @@ namespace Selmetra.Thermography.IRAccess1
                         {
                             switch (markerType)
                             {
-                                case IR_MARKER_TYPE.POINT_MARKER:
+                                case IR_MARKER_TYPE.POINT:
                                     {
-                                        int pointMarkerCount = GetMarkerCount(IR_MARKER_TYPE.POINT_MARKER);
+                                        int pointMarkerCount = GetMarkerCount(IR_MARKER_TYPE.POINT);
                                         markerName2Finalize = "P" + pointMarkerCount.ToString();
                                     }
                                     break;
-                                case IR_MARKER_TYPE.RECT_MARKER:
+                                case IR_MARKER_TYPE.RECTANGLE:
                                     {
-                                        int rectMarkerCount = GetMarkerCount(IR_MARKER_TYPE.RECT_MARKER);
+                                        int rectMarkerCount = GetMarkerCount(IR_MARKER_TYPE.RECTANGLE);
                                         markerName2Finalize = "A" + rectMarkerCount.ToString();
                                     }
                                     break;
-                                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                                case IR_MARKER_TYPE.ELLIPSE:
                                     {
-                                        int ellipseMarkerCount = GetMarkerCount(IR_MARKER_TYPE.ELLIPSE_MARKER);
+                                        int ellipseMarkerCount = GetMarkerCount(IR_MARKER_TYPE.ELLIPSE);
                                         markerName2Finalize = "E" + ellipseMarkerCount.ToString();
                                     }
                                     break;
@@ -2085,7 +2085,7 @@ namespace Selmetra.Thermography.IRAccess1
                         IIRMarkerSetup markerSetup = null;
                         switch (markerType)
                         {
-                            case IR_MARKER_TYPE.POINT_MARKER:
+                            case IR_MARKER_TYPE.POINT:
                                 markersCollection = _pointMarkers;
                                 {
                                     IIRPointMarkerSetup pointMarkerSetup = (IIRPointMarkerSetup)_imageObj.CreatePointMarker(markerName2Finalize, ref iErr);
@@ -2097,7 +2097,7 @@ namespace Selmetra.Thermography.IRAccess1
                                     pointMarkerSetup.SetPointLocation(newLocation);
                                 }
                                 break;
-                            case IR_MARKER_TYPE.RECT_MARKER:
+                            case IR_MARKER_TYPE.RECTANGLE:
                                 markersCollection = _rectMarkers;
                                 {
                                     IIRRectMarkerSetup rectMarkerSetup = (IIRRectMarkerSetup)_imageObj.CreateRectMarker(markerName2Finalize, ref iErr);
@@ -2108,7 +2108,7 @@ namespace Selmetra.Thermography.IRAccess1
                                     rectMarkerSetup.SetRectLocation(rect2MapInto[0]);
                                 }
                                 break;
-                            case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                            case IR_MARKER_TYPE.ELLIPSE:
                                 markersCollection = _ellipseMarkers;
                                 {
                                     IIREllipseMarkerSetup ellipseMarkerSetup = (IIREllipseMarkerSetup)_imageObj.CreateEllipseMarker(markerName2Finalize, ref iErr);
@@ -2183,7 +2183,7 @@ namespace Selmetra.Thermography.IRAccess1
             string markerName2Finalize = IRMarkerImpl.NormalizeMarkerName(markerName);
             if (string.IsNullOrEmpty(markerName2Finalize))
             {
-                int lineMarkerCount = GetMarkerCount(IR_MARKER_TYPE.LINE_MARKER);
+                int lineMarkerCount = GetMarkerCount(IR_MARKER_TYPE.LINE);
                 markerName2Finalize = "L" + lineMarkerCount.ToString();
             }
 
@@ -2205,7 +2205,7 @@ namespace Selmetra.Thermography.IRAccess1
             IRMarkerImpl lineMarkerImpl = null;
             try
             {
-                lineMarkerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.LINE_MARKER, lineMarkerSetup);
+                lineMarkerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.LINE, lineMarkerSetup);
                 _lineMarkers.Add(lineMarkerImpl);
             } // try
             catch (Exception)
@@ -2265,7 +2265,7 @@ namespace Selmetra.Thermography.IRAccess1
             string markerName2Finalize = IRMarkerImpl.NormalizeMarkerName(markerName);
             if (string.IsNullOrEmpty(markerName2Finalize))
             {
-                int polygonMarkerCount = GetMarkerCount(IR_MARKER_TYPE.POLYGON_MARKER);
+                int polygonMarkerCount = GetMarkerCount(IR_MARKER_TYPE.POLYGON);
                 // Default polygon names use the "A" prefix, the same as rectangle markers,
                 // numbered by the current polygon count.
                 markerName2Finalize = "A" + polygonMarkerCount.ToString();
@@ -2298,7 +2298,7 @@ namespace Selmetra.Thermography.IRAccess1
             IRMarkerImpl polygonMarkerImpl = null;
             try
             {
-                polygonMarkerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POLYGON_MARKER, polygonMarkerSetup);
+                polygonMarkerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POLYGON, polygonMarkerSetup);
                 _polygonMarkers.Add(polygonMarkerImpl);
             } // try
             catch (Exception)
@@ -3215,7 +3215,7 @@ namespace Selmetra.Thermography.IRAccess1
         {
             IRMovieObjectBase irImageObj = _imageObj;
 
-            _centerPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.CENTER_POINT, irImageObj.GetCenterPoint());
+            _centerPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_CENTER_POINT, irImageObj.GetCenterPoint());
 
             IIRRectMarkerSetup irRectMarkerSetup = new RectMarkerSegment(null);
             Rectangle irSensorRect = irImageObj.GetIRSensor().GetSensorRect();
@@ -3224,17 +3224,17 @@ namespace Selmetra.Thermography.IRAccess1
             IIRRectMarkerSetup centerBox = irImageObj.GetCenterBox();
             // Only Romulus-family images correct the center box from their own rectangle. The cast
             // assumes that family is always backed by IRMovieObjectRomulus.
-            if (IR_CAMERA_FAMILY.ROMULUS == CameraInfo.IRCameraFamily)
+            if (IR_CAMERA_FAMILY.TI_ROMULUS == CameraInfo.IRCameraFamily)
             {
                 var irMovieObjectRomulus = (IRMovieObjectRomulus)irImageObj;
                 System.Drawing.Rectangle centerBoxRectangle = irMovieObjectRomulus.GetCenterBoxRectangle();
                 centerBox.SetRectLocation(centerBoxRectangle);
             }
 
-            _centerBox = new IRMarkerImpl(this, IR_MARKER_TYPE.CENTER_BOX, centerBox);
-            _hotPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.HOTSPOT_POINT, irImageObj.GetHotPoint());
-            _coldPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.COLDSPOT_POINT, irImageObj.GetColdPoint());
-            _fullIRSensorBox = new IRMarkerImpl(this, IR_MARKER_TYPE.FULL_IR_SENSOR_RECT, irRectMarkerSetup);
+            _centerBox = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_CENTER_BOX, centerBox);
+            _hotPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_HOTTEST_POINT, irImageObj.GetHotPoint());
+            _coldPoint = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_COLDEST_POINT, irImageObj.GetColdPoint());
+            _fullIRSensorBox = new IRMarkerImpl(this, IR_MARKER_TYPE.STD_FULL_IR_SENSOR, irRectMarkerSetup);
 
             {
                 int max, i = 0;
@@ -3243,28 +3243,28 @@ namespace Selmetra.Thermography.IRAccess1
                 max = irImageObj.GetPointMarkersCount();
                 for (; i < max; i++)
                 {
-                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POINT_MARKER, irImageObj.GetPointMarker(i, ref markerErr));
+                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POINT, irImageObj.GetPointMarker(i, ref markerErr));
                     _pointMarkers.Add(markerImpl);
                 }
 
                 max = irImageObj.GetRectMarkersCount();
                 for (i = 0; i < max; i++)
                 {
-                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.RECT_MARKER, irImageObj.GetRectMarker(i, ref markerErr));
+                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.RECTANGLE, irImageObj.GetRectMarker(i, ref markerErr));
                     _rectMarkers.Add(markerImpl);
                 }
 
                 max = irImageObj.GetEllipseMarkersCount();
                 for (i = 0; i < max; i++)
                 {
-                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.ELLIPSE_MARKER, irImageObj.GetEllipseMarker(i, ref markerErr));
+                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.ELLIPSE, irImageObj.GetEllipseMarker(i, ref markerErr));
                     _ellipseMarkers.Add(markerImpl);
                 }
 
                 max = irImageObj.GetLineMarkersCount();
                 for (i = 0; i < max; i++)
                 {
-                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.LINE_MARKER, irImageObj.GetLineMarker(i, ref markerErr));
+                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.LINE, irImageObj.GetLineMarker(i, ref markerErr));
                     _lineMarkers.Add(markerImpl);
                 }
 
@@ -3279,7 +3279,7 @@ namespace Selmetra.Thermography.IRAccess1
                         continue;
                     }
 
-                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POLYGON_MARKER, polyMarkerSetup);
+                    IRMarkerImpl markerImpl = new IRMarkerImpl(this, IR_MARKER_TYPE.POLYGON, polyMarkerSetup);
                     _polygonMarkers.Add(markerImpl);
                 }
             }
@@ -3421,7 +3421,7 @@ namespace Selmetra.Thermography.IRAccess1
                             {
                                 Size topLevelDrawingSurfaceSize = ovlyBmpArea.Size;
                                 Rectangle currentParentRect = ovlyBmpArea;
-                                IRMarker pMarkerInst = GetStdMarker(IR_MARKER_TYPE.CENTER_POINT);
+                                IRMarker pMarkerInst = GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
                                 Color cColor = GetMarkerConfig_Color(pMarkerInst);
                                 DrawPointMarker(frameIndex, pMarkerInst, rotationAngle, cColor, gfx.GetHandle(),
                                                 currentParentRect, topLevelDrawingSurfaceSize, displayRect, units, false/*=not for printing*/);
@@ -3431,7 +3431,7 @@ namespace Selmetra.Thermography.IRAccess1
                             {
                                 Size topLevelDrawingSurfaceSize = ovlyBmpArea.Size;
                                 Rectangle currentParentRect = ovlyBmpArea;
-                                IRMarker cbmInst = GetStdMarker(IR_MARKER_TYPE.CENTER_BOX);
+                                IRMarker cbmInst = GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
                                 DrawRectangleEllipseLineMarker(frameIndex, cbmInst, rotationAngle, gfx.GetHandle(),
                                                                currentParentRect, topLevelDrawingSurfaceSize, displayRect, units, false/*=not for printing*/);
                             }
@@ -3536,14 +3536,14 @@ namespace Selmetra.Thermography.IRAccess1
         protected void DrawCenterBoxMarker(int frameIndex, float rotationAngle, Graphics g, Rectangle rectParent,
                                            Size topLevelDrawingSurfaceSize, Rectangle displayRect, TemperatureUnit units, [MarshalAs(UnmanagedType.U1)] bool forPrinting)
         {
-            IRMarker cbmInst = GetStdMarker(IR_MARKER_TYPE.CENTER_BOX);
+            IRMarker cbmInst = GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
 
             DrawRectangleEllipseLineMarker(frameIndex, cbmInst, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
         } // DrawCenterBoxMarker(int, float, Graphics, Rectangle, Size, Rectangle, TemperatureUnit, bool)
         protected void DrawCenterPointMarker(int frameIndex, float rotationAngle, Graphics g, Rectangle rectParent,
                                              Size topLevelDrawingSurfaceSize, Rectangle displayRect, TemperatureUnit units, [MarshalAs(UnmanagedType.U1)] bool forPrinting)
         {
-            IRMarker markerInst = GetStdMarker(IR_MARKER_TYPE.CENTER_POINT);
+            IRMarker markerInst = GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
             Color markerColor = GetMarkerConfig_Color(markerInst);
 
             DrawPointMarker(frameIndex, markerInst, rotationAngle, markerColor, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
@@ -3556,12 +3556,12 @@ namespace Selmetra.Thermography.IRAccess1
             IRMarker marker;
             if (drawHotMarker)
             {
-                marker = GetStdMarker(IR_MARKER_TYPE.HOTSPOT_POINT);
+                marker = GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
                 markerTranslucentColor = (marker.Visible) ? Color.FromArgb(255, 255, 0, 0) : Color.FromArgb(0, 0, 0, 0);
             }
             else
             {
-                marker = GetStdMarker(IR_MARKER_TYPE.COLDSPOT_POINT);
+                marker = GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
                 markerTranslucentColor = (marker.Visible) ? Color.FromArgb(255, 0, 0, 255) : Color.FromArgb(0, 0, 0, 0);
             }
 
@@ -3871,8 +3871,8 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (markerType)
             {
-                case IR_MARKER_TYPE.CENTER_BOX:
-                case IR_MARKER_TYPE.RECT_MARKER:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.RECTANGLE:
                     if (0.0f == rotationAngle)
                     {
                         *x1 += 2;
@@ -3902,11 +3902,11 @@ namespace Selmetra.Thermography.IRAccess1
                         *y2 += 1;
                     }
                     break;
-                case IR_MARKER_TYPE.HOTSPOT_POINT:
-                case IR_MARKER_TYPE.COLDSPOT_POINT:
-                case IR_MARKER_TYPE.FULL_IR_SENSOR_RECT:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
                     break;
-                case IR_MARKER_TYPE.POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     if (!isPIP)
                     {
                         if (0.0f == rotationAngle)
@@ -3970,7 +3970,7 @@ namespace Selmetra.Thermography.IRAccess1
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.LINE_MARKER:
+                case IR_MARKER_TYPE.LINE:
                     if (!isPIP)
                     {
                         if (0.0f == rotationAngle)
@@ -4034,7 +4034,7 @@ namespace Selmetra.Thermography.IRAccess1
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     if (!isPIP)
                     {
                         if (0.0f == rotationAngle)
@@ -4098,7 +4098,7 @@ namespace Selmetra.Thermography.IRAccess1
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.POLYGON_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     if (0.0f == rotationAngle)
                     {
                         *x1 += -0;
@@ -4128,7 +4128,7 @@ namespace Selmetra.Thermography.IRAccess1
                         *y2 += 2;
                     }
                     break;
-                case IR_MARKER_TYPE.POINT_MARKERS_DLGTOP:
+                case IR_MARKER_TYPE.TEXT:
                     if (!isPIP)
                     {
                         if (0.0f == rotationAngle)
@@ -5067,18 +5067,18 @@ namespace Selmetra.Thermography.IRAccess1
                 marker = GetUserDefinedMarkerByIndex(i);
                 switch ((marker.Type))
                 {
-                    case IR_MARKER_TYPE.POINT_MARKER:
+                    case IR_MARKER_TYPE.POINT:
                         Color markerColor = GetMarkerConfig_Color(marker);
                         DrawPointMarker(frameIndex, marker, rotationAngle, markerColor, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
 
-                    case IR_MARKER_TYPE.RECT_MARKER:
-                    case IR_MARKER_TYPE.LINE_MARKER:
-                    case IR_MARKER_TYPE.ELLIPSE_MARKER:
+                    case IR_MARKER_TYPE.RECTANGLE:
+                    case IR_MARKER_TYPE.LINE:
+                    case IR_MARKER_TYPE.ELLIPSE:
                         DrawRectangleEllipseLineMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
 
-                    case IR_MARKER_TYPE.POLYGON_MARKER:
+                    case IR_MARKER_TYPE.POLYGON:
                         DrawPolygonMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
                 } // switch
@@ -5100,10 +5100,10 @@ namespace Selmetra.Thermography.IRAccess1
                 {
                     switch (markerType)
                     {
-                        case IR_MARKER_TYPE.CENTER_POINT:
-                        case IR_MARKER_TYPE.HOTSPOT_POINT:
-                        case IR_MARKER_TYPE.COLDSPOT_POINT:
-                        case IR_MARKER_TYPE.POINT_MARKER:
+                        case IR_MARKER_TYPE.STD_CENTER_POINT:
+                        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                        case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                        case IR_MARKER_TYPE.POINT:
                             {
                                 string loc = "DisplayNameOnLabel";
                                 bool displayName = false;
@@ -5135,11 +5135,11 @@ namespace Selmetra.Thermography.IRAccess1
                             }
                             break;
 
-                        case IR_MARKER_TYPE.CENTER_BOX:
-                        case IR_MARKER_TYPE.RECT_MARKER:
-                        case IR_MARKER_TYPE.LINE_MARKER:
-                        case IR_MARKER_TYPE.ELLIPSE_MARKER:
-                        case IR_MARKER_TYPE.POLYGON_MARKER:
+                        case IR_MARKER_TYPE.STD_CENTER_BOX:
+                        case IR_MARKER_TYPE.RECTANGLE:
+                        case IR_MARKER_TYPE.LINE:
+                        case IR_MARKER_TYPE.ELLIPSE:
+                        case IR_MARKER_TYPE.POLYGON:
                             {
                                 string loc = "DisplayNameOnLabel";
                                 bool displayName = false;

@@ -33,11 +33,11 @@ namespace Selmetra.Thermography.IRAccess1
 			// The saturation-colours scheme is accepted as loaded even if the support check
 			// rejects it; any other unsupported scheme is replaced by the normal rainbow rather
 			// than making construction fail.
-			if(_palScaleSetup.GetPaletteScheme() != IRAccess.IR_PALETTE.PALETTE_RAINBOW_SATURATION_COLORS &&
+			if(_palScaleSetup.GetPaletteScheme() != IRAccess.IR_PALETTE.CUSTOM &&
 				!IRPaletteDef.IsSupportedPaletteScheme(_palScaleSetup.GetPaletteScheme()))
 			{
 				/*Workaround here: Do not fail: Use normal palette instead.*/
-				this.PaletteScheme = IRAccess.IR_PALETTE.PALETTE_RAINBOW_NORMAL;
+				this.PaletteScheme = IRAccess.IR_PALETTE.GRAYSCALE;
 			}
 		}
 		#endregion
@@ -75,8 +75,8 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 				// While the current scheme is the saturation-colours scheme, assigning that same
 				// scheme again is ignored; any other combination goes on to validation.
-				if(_palScaleSetup.GetPaletteScheme() != IRAccess.IR_PALETTE.PALETTE_RAINBOW_SATURATION_COLORS ||
-					value != IRAccess.IR_PALETTE.PALETTE_RAINBOW_SATURATION_COLORS)
+				if(_palScaleSetup.GetPaletteScheme() != IRAccess.IR_PALETTE.CUSTOM ||
+					value != IRAccess.IR_PALETTE.CUSTOM)
 				{
 					// An invalid value is dropped without an exception, leaving the scheme
 					// unchanged.

@@ -676,13 +676,13 @@ namespace Selmetra.Thermography.IRAccess1
 		{
 			// Above is returned when alarms are disabled, and also when neither scale end is
 			// enabled outside inside-range mode.
-			ColorAlarmRangeSelection result = ColorAlarmRangeSelection.Above;
+			ColorAlarmRangeSelection result = ColorAlarmRangeSelection.AlarmAboveThreshold;
 
 			if (_palette.IsColorAlarmsEnabled)
 			{
 				if (_colorAlarmSettings.GetInsideRange())
 				{
-					result = ColorAlarmRangeSelection.Inside;
+					result = ColorAlarmRangeSelection.AlarmInsideRange;
 				}
 				else
 				{
@@ -691,15 +691,15 @@ namespace Selmetra.Thermography.IRAccess1
 					scaleMinEnabled = _colorAlarmSettings.IsScaleMinEnabled();
 					if (scaleMaxEnabled && scaleMinEnabled)
 					{
-						result = ColorAlarmRangeSelection.Outside;
+						result = ColorAlarmRangeSelection.AlarmOutsideRange;
 					}
 					else if (scaleMaxEnabled)
 					{
-						result = ColorAlarmRangeSelection.Above;
+						result = ColorAlarmRangeSelection.AlarmAboveThreshold;
 					}
 					else if (scaleMinEnabled)
 					{
-						result = ColorAlarmRangeSelection.Below;
+						result = ColorAlarmRangeSelection.AlarmBelowThreshold;
 					}
 				}
 			}
@@ -710,28 +710,28 @@ namespace Selmetra.Thermography.IRAccess1
 		{
 			switch (alarmMode)
 			{
-			case ColorAlarmRangeSelection.Above:
+			case ColorAlarmRangeSelection.AlarmAboveThreshold:
 				_palette.EnableColorAlarms(true);
 				_colorAlarmSettings.SetInsideRange(false);
 				_colorAlarmSettings.EnableScaleMax(true);
 				_colorAlarmSettings.EnableScaleMin(false);
 				break;
-			case ColorAlarmRangeSelection.Below:
-			// BelowLimited is stored exactly like Below. GetAlarmMode therefore reports it back as
+			case ColorAlarmRangeSelection.AlarmBelowThreshold:
+			// AlarmDewPoint is stored exactly like Below. GetAlarmMode therefore reports it back as
 			// Below.
-			case ColorAlarmRangeSelection.BelowLimited:
+			case ColorAlarmRangeSelection.AlarmDewPoint:
 				_palette.EnableColorAlarms(true);
 				_colorAlarmSettings.SetInsideRange(false);
 				_colorAlarmSettings.EnableScaleMax(false);
 				_colorAlarmSettings.EnableScaleMin(true);
 				break;
-			case ColorAlarmRangeSelection.Inside:
+			case ColorAlarmRangeSelection.AlarmInsideRange:
 				_palette.EnableColorAlarms(true);
 				_colorAlarmSettings.SetInsideRange(true);
 				_colorAlarmSettings.EnableScaleMax(true);
 				_colorAlarmSettings.EnableScaleMin(true);
 				break;
-			case ColorAlarmRangeSelection.Outside:
+			case ColorAlarmRangeSelection.AlarmOutsideRange:
 				_palette.EnableColorAlarms(true);
 				_colorAlarmSettings.SetInsideRange(false);
 				_colorAlarmSettings.EnableScaleMax(true);
@@ -1004,7 +1004,7 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 			    // This property always reports Inside, and the setter ignores its value. The mode
 			    // itself is read and set through the colour-alarm temperature range.
-			    return ColorAlarmRangeSelection.Inside;
+			    return ColorAlarmRangeSelection.AlarmInsideRange;
 			}
 			set
 			{

@@ -59,7 +59,7 @@ namespace Selmetra.Thermography.IRAccess1
             // Validate the bitmap object type
             switch (bitmapObjectType)
             {
-                case BITMAP_OBJECT_TYPE.BT_DEFAULT:
+                case BITMAP_OBJECT_TYPE.DEFAULT:
                     if (allowDefault != false)
                     {
                         valid = true;
@@ -69,9 +69,9 @@ namespace Selmetra.Thermography.IRAccess1
                         valid = false;
                     }
                     break;
-                case BITMAP_OBJECT_TYPE.BT_PORTABLE:
-                case BITMAP_OBJECT_TYPE.BT_SELMETRA_DIB:
-                case BITMAP_OBJECT_TYPE.BT_WINDOWS_DIB:
+                case BITMAP_OBJECT_TYPE.NET_BITMAP:
+                case BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE:
+                case BITMAP_OBJECT_TYPE.STDOLE_PICTURE:
                     valid = true;
                     break;
             }
@@ -260,21 +260,20 @@ namespace Selmetra.Thermography.IRAccess1
         {
             switch (paletteScheme)
             {
-                case IR_PALETTE.IR_PALETTE_GRAY:
-                case IR_PALETTE.IR_PALETTE_IRON_BOW:
-                case IR_PALETTE.IR_PALETTE_RAIN_BOW:
-                case IR_PALETTE.IR_PALETTE_LAVA:
-                case IR_PALETTE.IR_PALETTE_ARCTIC:
-                case IR_PALETTE.IR_PALETTE_GLOBOW:
-                case IR_PALETTE.IR_PALETTE_GRAY_SAT:
-                case IR_PALETTE.IR_PALETTE_HOT_METAL:
-                case IR_PALETTE.IR_PALETTE_DIRECT_SDK:
-                case IR_PALETTE.IR_PALETTE_RED_HOT:
-                case IR_PALETTE.IR_PALETTE_VIRIDIS:
-                case IR_PALETTE.IR_PALETTE_CIVIDIS:
-                case IR_PALETTE.IR_PALETTE_COLOR:
+                case IR_PALETTE.GRAYSCALE:
+                case IR_PALETTE.GRAYSCALE_INVERTED:
+                case IR_PALETTE.BLUE_RED:
+                case IR_PALETTE.HIGH_CONTRAST:
+                case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.IRONBOW:
+                case IR_PALETTE.AMBER:
+                case IR_PALETTE.AMBER_INVERTED:
+                case IR_PALETTE.HIGH_CONTRAST_VT:
+                case IR_PALETTE.RAINBOW_VT:
+                case IR_PALETTE.IRONBOW_VT:
+                case IR_PALETTE.HOT_METAL_VT:
                     return true;
-                case IR_PALETTE.IR_PALETTE_CUSTOM:
+                case IR_PALETTE.CUSTOM:
                     if (allowCustomScheme)
                         return true;
                     break;

@@ -2041,7 +2041,7 @@ namespace Selmetra.Thermography.IRImage
 				ref int err
 				)
 		{
-			fileType = ImageTypes.Unknown;
+			fileType = ImageTypes.InvalidImage;
 
 			// A null or empty name is rejected before any file access. It returns null with err
 			// set to 87, and fileType stays Unknown.
@@ -2077,7 +2077,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			try
 			{ 
-				fileType = ImageTypes.Unknown;
+				fileType = ImageTypes.InvalidImage;
 
 				// The copy is the handle that LoadFromIS2Loader keeps. The caller's loader is
 				// always disposed in the finally block, whether the load succeeds, returns null or

@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.IRImage
 
         public override IR_CAMERA_FAMILY GetIRCameraFamily()
 		{
-			return IR_CAMERA_FAMILY.CAMERA_FAMILY_GLADIATOR_0;
+			return IR_CAMERA_FAMILY.TI_GLADIATOR;
 		}
 
 		public override Rectangle GetCenterPointIRSensorLocation()

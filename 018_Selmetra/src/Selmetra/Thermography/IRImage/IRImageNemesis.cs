@@ -21,7 +21,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IR_CAMERA_FAMILY GetIRCameraFamily()
 		{
-			return IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TI_DEVICE;
+			return IR_CAMERA_FAMILY.TI_NEMESIS;
 		}
 
 		public override Rectangle GetCenterPointIRSensorLocation()
@@ -556,9 +556,9 @@ namespace Selmetra.Thermography.IRImage
 						// scaleRange is less than 10 C, return without ultra contrast
 						if ( Math.Abs(maxTempC - minTempC) < 10 )
 						{
-							if ( IR_PALETTE.IR_PALETTE_GRAYSCALE == paletteScheme || IR_PALETTE.IR_PALETTE_WHITEHOT == paletteScheme ||
-								 IR_PALETTE.IR_PALETTE_COLORFUL_BLUE_TO_RED == paletteScheme ||
-								 IR_PALETTE.IR_PALETTE_EXTENDED_GRAYS == paletteScheme )
+							if ( IR_PALETTE.GRAYSCALE == paletteScheme || IR_PALETTE.GRAYSCALE_INVERTED == paletteScheme ||
+								 IR_PALETTE.AMBER == paletteScheme ||
+								 IR_PALETTE.AMBER_INVERTED == paletteScheme )
 							{
 								return false;
 							}
@@ -598,21 +598,21 @@ namespace Selmetra.Thermography.IRImage
 					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_1:
 						switch (nPalette)
 						{
-						case IR_PALETTE.IR_PALETTE_GRAYSCALE:
+						case IR_PALETTE.GRAYSCALE:
 							return 6.0f;
-						case IR_PALETTE.IR_PALETTE_WHITEHOT:
+						case IR_PALETTE.GRAYSCALE_INVERTED:
 							return 6.0f;
-						case IR_PALETTE.IR_PALETTE_RAINBOW:
+						case IR_PALETTE.BLUE_RED:
 							return 7.0f;
-						case IR_PALETTE.IR_PALETTE_IRON:
+						case IR_PALETTE.HIGH_CONTRAST:
 							return 10.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_STANDARD:
+						case IR_PALETTE.HOT_METAL:
 							return 6.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_GRAYSCALE:
+						case IR_PALETTE.IRONBOW:
 							return 6.0f;
-						case IR_PALETTE.IR_PALETTE_COLORFUL_BLUE_TO_RED:
+						case IR_PALETTE.AMBER:
 							return 6.0f;
-						case IR_PALETTE.IR_PALETTE_EXTENDED_GRAYS:
+						case IR_PALETTE.AMBER_INVERTED:
 							return 6.0f;
 						default:
 							return base.ReadMinPaletteSpanCForAutoScaleMode();
@@ -620,21 +620,21 @@ namespace Selmetra.Thermography.IRImage
 					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_2:
 						switch (nPalette)
 						{
-						case IR_PALETTE.IR_PALETTE_GRAYSCALE:
+						case IR_PALETTE.GRAYSCALE:
 							return 12.0f;
-						case IR_PALETTE.IR_PALETTE_WHITEHOT:
+						case IR_PALETTE.GRAYSCALE_INVERTED:
 							return 12.0f;
-						case IR_PALETTE.IR_PALETTE_RAINBOW:
+						case IR_PALETTE.BLUE_RED:
 							return 14.0f;
-						case IR_PALETTE.IR_PALETTE_IRON:
+						case IR_PALETTE.HIGH_CONTRAST:
 							return 20.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_STANDARD:
+						case IR_PALETTE.HOT_METAL:
 							return 12.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_GRAYSCALE:
+						case IR_PALETTE.IRONBOW:
 							return 12.0f;
-						case IR_PALETTE.IR_PALETTE_COLORFUL_BLUE_TO_RED:
+						case IR_PALETTE.AMBER:
 							return 12.0f;
-						case IR_PALETTE.IR_PALETTE_EXTENDED_GRAYS:
+						case IR_PALETTE.AMBER_INVERTED:
 							return 12.0f;
 						default:
 							return base.ReadMinPaletteSpanCForAutoScaleMode();
@@ -642,21 +642,21 @@ namespace Selmetra.Thermography.IRImage
 					case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_3:
 						switch (nPalette)
 						{
-						case IR_PALETTE.IR_PALETTE_GRAYSCALE:
+						case IR_PALETTE.GRAYSCALE:
 							return 24.0f;
-						case IR_PALETTE.IR_PALETTE_WHITEHOT:
+						case IR_PALETTE.GRAYSCALE_INVERTED:
 							return 24.0f;
-						case IR_PALETTE.IR_PALETTE_RAINBOW:
+						case IR_PALETTE.BLUE_RED:
 							return 28.0f;
-						case IR_PALETTE.IR_PALETTE_IRON:
+						case IR_PALETTE.HIGH_CONTRAST:
 							return 40.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_STANDARD:
+						case IR_PALETTE.HOT_METAL:
 							return 24.0f;
-						case IR_PALETTE.IR_PALETTE_SYM_GRAYSCALE:
+						case IR_PALETTE.IRONBOW:
 							return 24.0f;
-						case IR_PALETTE.IR_PALETTE_COLORFUL_BLUE_TO_RED:
+						case IR_PALETTE.AMBER:
 							return 24.0f;
-						case IR_PALETTE.IR_PALETTE_EXTENDED_GRAYS:
+						case IR_PALETTE.AMBER_INVERTED:
 							return 24.0f;
 						default:
 							return base.ReadMinPaletteSpanCForAutoScaleMode();

@@ -86,7 +86,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IR_CAMERA_FAMILY GetIRCameraFamily()
 		{
-			return IR_CAMERA_FAMILY.PRITARA;
+			return IR_CAMERA_FAMILY.TI_PRITARA;
 		}
 
 		public override float GetCenterPointTempC(int frameIndex)

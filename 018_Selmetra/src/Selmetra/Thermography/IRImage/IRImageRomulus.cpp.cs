@@ -142,7 +142,7 @@ namespace Selmetra.Thermography.IRImage
 
         public override IR_CAMERA_FAMILY GetIRCameraFamily()
         {
-            return IR_CAMERA_FAMILY.IR_FAMILY_ROMULUS;
+            return IR_CAMERA_FAMILY.TI_ROMULUS;
         }
 
         public override CompassData CompassInfo

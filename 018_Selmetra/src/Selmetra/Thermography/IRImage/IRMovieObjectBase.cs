@@ -1437,7 +1437,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public static IRMovieObjectBase LoadFromFile(string fileName, uint openFlags, ref ImageTypes fileType, ref int err)
 		{
-			fileType = ImageTypes.IMAGE_TYPE_UNKNOWN;
+			fileType = ImageTypes.InvalidImage;
 			// A null or empty file name fails early with error 87, and no loader is created.
 			bool flag = fileName == null || fileName.Length == 0;
 			IRMovieObjectBase result;

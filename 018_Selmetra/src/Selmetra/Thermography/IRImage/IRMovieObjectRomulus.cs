@@ -17,7 +17,7 @@ namespace Selmetra.Thermography.IRImage
 	{
 		public override IR_CAMERA_FAMILY GetIRCameraFamily()
 		{
-			return IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TI_IR;
+			return IR_CAMERA_FAMILY.TI_ROMULUS;
 		}
 
 		public override CompassData CompassInfo
@@ -600,17 +600,17 @@ namespace Selmetra.Thermography.IRImage
 				case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_1:
 					switch (ir_PALETTE)
 					{
-					case IR_PALETTE.IR_PALETTE_GRAY:
-					case IR_PALETTE.IR_PALETTE_INVERTED_GRAY:
+					case IR_PALETTE.GRAYSCALE:
+					case IR_PALETTE.GRAYSCALE_INVERTED:
 						return 6f;
-					case IR_PALETTE.IR_PALETTE_IRON:
+					case IR_PALETTE.BLUE_RED:
 						return 7f;
-					case IR_PALETTE.IR_PALETTE_INVERTED_IRON:
+					case IR_PALETTE.HIGH_CONTRAST:
 						return 10f;
-					case IR_PALETTE.IR_PALETTE_HEAT_SPECTRUM:
-					case IR_PALETTE.IR_PALETTE_YELLOW:
-					case IR_PALETTE.IR_PALETTE_RED:
-					case IR_PALETTE.IR_PALETTE_BLUE:
+					case IR_PALETTE.HOT_METAL:
+					case IR_PALETTE.IRONBOW:
+					case IR_PALETTE.AMBER:
+					case IR_PALETTE.AMBER_INVERTED:
 						return 6f;
 					default:
 						return base.ReadMinPaletteSpanCForAutoScaleMode();
@@ -618,21 +618,21 @@ namespace Selmetra.Thermography.IRImage
 				case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_2:
 					switch (ir_PALETTE)
 					{
-					case IR_PALETTE.IR_PALETTE_GRAY:
+					case IR_PALETTE.GRAYSCALE:
 						return 12f;
-					case IR_PALETTE.IR_PALETTE_INVERTED_GRAY:
+					case IR_PALETTE.GRAYSCALE_INVERTED:
 						return 12f;
-					case IR_PALETTE.IR_PALETTE_IRON:
+					case IR_PALETTE.BLUE_RED:
 						return 14f;
-					case IR_PALETTE.IR_PALETTE_INVERTED_IRON:
+					case IR_PALETTE.HIGH_CONTRAST:
 						return 20f;
-					case IR_PALETTE.IR_PALETTE_HEAT_SPECTRUM:
+					case IR_PALETTE.HOT_METAL:
 						return 12f;
-					case IR_PALETTE.IR_PALETTE_YELLOW:
+					case IR_PALETTE.IRONBOW:
 						return 12f;
-					case IR_PALETTE.IR_PALETTE_RED:
+					case IR_PALETTE.AMBER:
 						return 12f;
-					case IR_PALETTE.IR_PALETTE_BLUE:
+					case IR_PALETTE.AMBER_INVERTED:
 						return 12f;
 					default:
 						return base.ReadMinPaletteSpanCForAutoScaleMode();
@@ -640,21 +640,21 @@ namespace Selmetra.Thermography.IRImage
 				case CAL_RANGE_CLASSIFIER.CAL_RANGE_CLASS_3:
 					switch (ir_PALETTE)
 					{
-					case IR_PALETTE.IR_PALETTE_GRAY:
+					case IR_PALETTE.GRAYSCALE:
 						return 24f;
-					case IR_PALETTE.IR_PALETTE_INVERTED_GRAY:
+					case IR_PALETTE.GRAYSCALE_INVERTED:
 						return 24f;
-					case IR_PALETTE.IR_PALETTE_IRON:
+					case IR_PALETTE.BLUE_RED:
 						return 28f;
-					case IR_PALETTE.IR_PALETTE_INVERTED_IRON:
+					case IR_PALETTE.HIGH_CONTRAST:
 						return 40f;
-					case IR_PALETTE.IR_PALETTE_HEAT_SPECTRUM:
+					case IR_PALETTE.HOT_METAL:
 						return 24f;
-					case IR_PALETTE.IR_PALETTE_YELLOW:
+					case IR_PALETTE.IRONBOW:
 						return 24f;
-					case IR_PALETTE.IR_PALETTE_RED:
+					case IR_PALETTE.AMBER:
 						return 24f;
-					case IR_PALETTE.IR_PALETTE_BLUE:
+					case IR_PALETTE.AMBER_INVERTED:
 						return 24f;
 					default:
 						return base.ReadMinPaletteSpanCForAutoScaleMode();

@@ -556,19 +556,19 @@ namespace Selmetra.Thermography.IRImage
         {
             switch (schemeName)
             {
-                case IR_PALETTE.PAL_AVIATION_HC:
-                case IR_PALETTE.PAL_AVIATION_LC:
-                case IR_PALETTE.PAL_BLUE_RED:
-                case IR_PALETTE.PAL_GRAY_SCALE:
-                case IR_PALETTE.PAL_IRON:
-                case IR_PALETTE.PAL_RAINBOW_HC:
-                case IR_PALETTE.PAL_RAINBOW_NORMAL:
-                case IR_PALETTE.PAL_TRUE1:
-                case IR_PALETTE.PAL_USER:
-                case IR_PALETTE.PAL_TRUE2:
-                case IR_PALETTE.PAL_USER1:
-                case IR_PALETTE.PAL_USER2:
-                case IR_PALETTE.PAL_AURORA:
+                case IR_PALETTE.GRAYSCALE:
+                case IR_PALETTE.GRAYSCALE_INVERTED:
+                case IR_PALETTE.BLUE_RED:
+                case IR_PALETTE.HIGH_CONTRAST:
+                case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.IRONBOW:
+                case IR_PALETTE.AMBER:
+                case IR_PALETTE.AMBER_INVERTED:
+                case IR_PALETTE.CUSTOM:
+                case IR_PALETTE.HIGH_CONTRAST_VT:
+                case IR_PALETTE.RAINBOW_VT:
+                case IR_PALETTE.IRONBOW_VT:
+                case IR_PALETTE.HOT_METAL_VT:
                     return true;
                 default:
                     return false;
@@ -610,19 +610,19 @@ namespace Selmetra.Thermography.IRImage
             // in step.
             switch (schemeName)
             {
-                case IR_PALETTE.PAL_AVIATION_HC:
-                case IR_PALETTE.PAL_AVIATION_LC:
-                case IR_PALETTE.PAL_BLUE_RED:
-                case IR_PALETTE.PAL_GRAY_SCALE:
-                case IR_PALETTE.PAL_IRON:
-                case IR_PALETTE.PAL_RAINBOW_HC:
-                case IR_PALETTE.PAL_RAINBOW_NORMAL:
-                case IR_PALETTE.PAL_TRUE1:
-                case IR_PALETTE.PAL_USER:
-                case IR_PALETTE.PAL_TRUE2:
-                case IR_PALETTE.PAL_USER1:
-                case IR_PALETTE.PAL_USER2:
-                case IR_PALETTE.PAL_AURORA:
+                case IR_PALETTE.GRAYSCALE:
+                case IR_PALETTE.GRAYSCALE_INVERTED:
+                case IR_PALETTE.BLUE_RED:
+                case IR_PALETTE.HIGH_CONTRAST:
+                case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.IRONBOW:
+                case IR_PALETTE.AMBER:
+                case IR_PALETTE.AMBER_INVERTED:
+                case IR_PALETTE.CUSTOM:
+                case IR_PALETTE.HIGH_CONTRAST_VT:
+                case IR_PALETTE.RAINBOW_VT:
+                case IR_PALETTE.IRONBOW_VT:
+                case IR_PALETTE.HOT_METAL_VT:
                     // Continue execution...
                     break;
                 default:
@@ -633,45 +633,45 @@ namespace Selmetra.Thermography.IRImage
             uint RVal;
             switch (schemeName)
             {
-                case IR_PALETTE.PAL_AVIATION_HC:
+                case IR_PALETTE.GRAYSCALE:
                     RVal = ((minColor) ? (0xFF0000u) : (0x0000FFu));      // Blue (0,0,1)
                     break;
 
-                case IR_PALETTE.PAL_AVIATION_LC:
+                case IR_PALETTE.GRAYSCALE_INVERTED:
                     RVal = ((minColor) ? (0xFF0000u) : (0x0000FFu));      // Blue (0,0,1)
                     break;
 
-                case IR_PALETTE.PAL_BLUE_RED:
+                case IR_PALETTE.BLUE_RED:
                     RVal = ((minColor) ? (0x000000u) : (0xFFFFFFu));      // Black (0,0,0)
                     break;
 
-                case IR_PALETTE.PAL_GRAY_SCALE:
+                case IR_PALETTE.HIGH_CONTRAST:
                     RVal = ((minColor) ? (0x33405Cu) : (0x767F52u));
                     break;
 
-                case IR_PALETTE.PAL_IRON:
-                case IR_PALETTE.PAL_TRUE1:
+                case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.AMBER_INVERTED:
                     RVal = ((minColor) ? (0x000000u) : (0xFFFFFFu));      // Black (0,0,0)
                     break;
 
-                case IR_PALETTE.PAL_RAINBOW_HC:
-                case IR_PALETTE.PAL_TRUE2:
+                case IR_PALETTE.IRONBOW:
+                case IR_PALETTE.HIGH_CONTRAST_VT:
                     RVal = ((minColor) ? (0x5096B4u) : (0x008100u));
                     break;
 
-                case IR_PALETTE.PAL_RAINBOW_NORMAL:
+                case IR_PALETTE.AMBER:
                     RVal = ((minColor) ? (0xFF0000u) : (0x0000FFu));      // Blue (0,0,1)
                     break;
 
-                case IR_PALETTE.PAL_USER:
+                case IR_PALETTE.CUSTOM:
                     RVal = ((minColor) ? (0xFF0000u) : (0x0000FFu));      // Blue (0,0,1)
                     break;
 
-                case IR_PALETTE.PAL_USER1:
+                case IR_PALETTE.RAINBOW_VT:
                     RVal = ((minColor) ? (0x33405Cu) : (0x767F52u));
                     break;
 
-                case IR_PALETTE.PAL_USER2:
+                case IR_PALETTE.IRONBOW_VT:
                     RVal = ((minColor) ? (0x33405Cu) : (0x767F52u));
                     break;
 
