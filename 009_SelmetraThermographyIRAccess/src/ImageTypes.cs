@@ -3,7 +3,8 @@ namespace Selmetra.Thermography.IRAccess
 	/// <summary>
 	/// What an image, a loadable or an image-loader plug-in holds, and which kind of source the
 	/// IR library loads an image from. InvalidImage (0) is "no type". The IR image kinds are
-	/// distinct bits, so IsiImageMask selects all of them at once.
+	/// distinct bits, so IsiImageMask selects all of them at once; the other kinds are
+	/// multiples of 0x20 and stay outside the mask.
 	/// </summary>
 	public enum ImageTypes
 	{
@@ -18,26 +19,26 @@ namespace Selmetra.Thermography.IRAccess
 		IsiImageMask = IRImage | PIP | IRMovie | IR_VIDEO | Streaming,
 
 		Sequence = 0x20,
-		PowerImage,
-		ProIRImage,
-		IR_OVERLAY_IMAGE,
-		Audio,
+		PowerImage = 0x40,
+		ProIRImage = 0x60,
+		IR_OVERLAY_IMAGE = 0x80,
+		Audio = 0xA0,
 
 		// Image sources and file formats the IR library reads
-		MatroskaMKV,
-		MAXFileV2_SplitVector,
-		ImageTypes_ExtensionBased,
-		RTVImages,
-		RexAhab,
-		SelmetraVideoIS3,
-		IMAGE_TYPE_COMBOTOOL,
-		IR_IMAGE_TYPE_RAPTOR,
-		IR_IMAGE_TYPE_DAYTONA_MPI,
+		MatroskaMKV = 0xC0,
+		MAXFileV2_SplitVector = 0xE0,
+		ImageTypes_ExtensionBased = 0x100,
+		RTVImages = 0x120,
+		RexAhab = 0x140,
+		SelmetraVideoIS3 = 0x160,
+		IMAGE_TYPE_COMBOTOOL = 0x180,
+		IR_IMAGE_TYPE_RAPTOR = 0x1A0,
+		IR_IMAGE_TYPE_DAYTONA_MPI = 0x1C0,
 
 		// Other images and sources
-		VISIBLE_LIGHT_IMAGE,
-		JPG,
-		MOV,
-		Camera
+		VISIBLE_LIGHT_IMAGE = 0x1E0,
+		JPG = 0x200,
+		MOV = 0x220,
+		Camera = 0x240
 	}
 }
