@@ -67,7 +67,8 @@ namespace Selmetra.Tests
             }
             Directory.Delete(Folder, true);
             // What WebUpdateForm downloaded.
-            Directory.Delete(Path.Combine(Path.GetTempPath(), "SmartView Updates"), true);
+            if (Directory.Exists(Path.Combine(Path.GetTempPath(), "SmartView Updates")))
+                Directory.Delete(Path.Combine(Path.GetTempPath(), "SmartView Updates"), true);
         }
     }
 
