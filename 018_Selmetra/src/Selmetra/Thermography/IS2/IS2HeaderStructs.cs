@@ -406,6 +406,7 @@ namespace Selmetra.Thermography.IS2
         public int pipFOVHeight;
         public int fsFOVWidth;
         public int fsFOVHeight;
+        public int reserved;
     }
 
     // 011 LegacyIS2.VL_DATA_HEADER_V5.
@@ -431,13 +432,28 @@ namespace Selmetra.Thermography.IS2
         public int fovImageHeight;
     }
 
-    // Movie visible-light header; VideoVLData_V1 finds the payload at 36 (V1) or 60 (V2).
+    // Movie visible-light headers; VideoVLData_V1 finds the payload at 36 (V1, 9 fields) or 60
+    // (V2, 15 fields).
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
+    public struct VL_VIDEO_V1
+    {
+        public uint version;
+        public int headerSize;
+        public int videoFormat;
+        public uint numFrames;
+        public uint hasAudio;
+        public int dataWidth;
+        public int dataHeight;
+        public int orientation;
+        public int reserved;
+    }
+
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct VL_VIDEO_V2
     {
         public uint version;
-        public uint headerSize;
-        public uint mapFlags;
+        public int headerSize;
+        public int mapFlags;
         public int videoFormat;
         public uint numFrames;
         public uint hasAudio;
@@ -460,8 +476,8 @@ namespace Selmetra.Thermography.IS2
         public uint version;
         public uint structSize;
         public fixed byte fwcsVersion[20];
-        public uint deviceCount;
-        public uint dataRecordCount;
+        public int deviceCount;
+        public int dataRecordCount;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]

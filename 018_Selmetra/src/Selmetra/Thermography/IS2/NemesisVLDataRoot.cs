@@ -14,6 +14,11 @@ namespace Selmetra.Thermography.IS2
 
         protected readonly MemoryBlockHandle m_vlDataHeader;
 
+        protected unsafe void* GetVLDataHeaderPtr()
+        {
+            return GetIS2DataEmbeddedVersion() == 1 ? GetIS2DataPtr() : null;
+        }
+
         public abstract unsafe void* GetVLPixelData(ref int dataSizeBytes);
 
         [return: MarshalAs(UnmanagedType.U1)]

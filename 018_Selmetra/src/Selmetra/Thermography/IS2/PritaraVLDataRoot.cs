@@ -22,6 +22,11 @@ namespace Selmetra.Thermography.IS2
 		// core functions
 		//
 
+		protected VL_DATA_HEADER_V4* GetVLDataHeaderPtr_V4()
+		{
+			return GetIS2DataEmbeddedVersion() == 4 ? (VL_DATA_HEADER_V4*)GetIS2DataPtr() : null;
+		}
+
 		public abstract void GetVLPayloadData(ref MemoryBlockHandle ppPayloadData, ref int dataSizeBytes);
 
 		private void ReleaseHeader()

@@ -15,6 +15,13 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 
 	protected readonly MemoryBlockHandle deviceNumberToDevInfoIndex;
 
+	protected unsafe WIRELESS_FWCS_HEADER_V1* GetHeaderPtr_V1()
+	{
+		MemoryBlock block = m_dataBlock.GetBlock();
+		void* header = (null == block) ? null : block.GetMemoryPtrDirect();
+		return (null != header && 1 == *(uint*)header) ? (WIRELESS_FWCS_HEADER_V1*)header : null;
+	}
+
 	protected override int GetSegmentSize(int fileOffset)
 	{
 		return (int)m_dataBlock.op_MemberSelection().GetNumAllocatedBytes();

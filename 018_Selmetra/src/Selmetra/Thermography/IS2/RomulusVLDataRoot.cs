@@ -617,6 +617,21 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
         return 5023;
     }
 
+    protected VL_DATA_HEADER_V2* GetVLDataHeaderPtr_V2()
+    {
+        return GetIS2DataEmbeddedVersion() == 2 ? (VL_DATA_HEADER_V2*)GetIS2DataPtr() : null;
+    }
+
+    protected VL_DATA_HEADER_V3* GetVLDataHeaderPtr_V3()
+    {
+        return GetIS2DataEmbeddedVersion() == 3 ? (VL_DATA_HEADER_V3*)GetIS2DataPtr() : null;
+    }
+
+    protected VL_DATA_HEADER_V5* GetVLDataHeaderPtr_V5()
+    {
+        return GetIS2DataEmbeddedVersion() == 5 ? (VL_DATA_HEADER_V5*)GetIS2DataPtr() : null;
+    }
+
     /// <summary>
     /// Each later check overrides the earlier one, so when several views are non-null V5 wins over
     /// V3 and V3 over V2. The field readers use the opposite preference.

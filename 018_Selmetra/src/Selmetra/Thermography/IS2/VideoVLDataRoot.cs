@@ -320,6 +320,13 @@ namespace Selmetra.Thermography.IS2
             return null;
         }
 
+        protected unsafe virtual Selmetra.Thermography.IS2.VL_VIDEO_V1* GetVLVideoHeaderPtr_V1()
+        {
+            void* header = m_vlDataHeader.GetBlock().GetMemoryPtrDirect();
+            if (null == header) return null;
+            return (1 == *(uint*)header) ? (Selmetra.Thermography.IS2.VL_VIDEO_V1*)header : null;
+        }
+
         protected unsafe virtual Selmetra.Thermography.IS2.VL_VIDEO_V2* GetVLVideoHeaderPtr_V2()
         {
             void* header = m_vlDataHeader.GetBlock().GetMemoryPtrDirect();
