@@ -88,7 +88,7 @@ namespace Selmetra.Thermography.IS2
     }
 
     // 011 LegacyIS2.THERMAL_IMAGE_INFO_DATA_V1_0; NemesisImageInfo_V1 writes the timestamp at 16,
-    // the centre pixel index at 64 and the centre pixel count at 68.
+    // the centre pixel index at 64 and the centre pixel count at 68; 356 bytes.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public unsafe struct THERMAL_IMAGE_INFO_DATA_V1_0
     {
@@ -122,7 +122,7 @@ namespace Selmetra.Thermography.IS2
         public fixed ushort addOnIRLensSerial32Chars[32];
     }
 
-    // V1_0 followed by the centre box geometry.
+    // V1_0 followed by the centre box geometry: 376 bytes.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct THERMAL_IMAGE_INFO_DATA_V1_1
     {
@@ -130,10 +130,10 @@ namespace Selmetra.Thermography.IS2
         public uint centerboxFlags;
         public int centerboxTopLeft;
         public int centerboxBottomRight;
-        public uint minimumCenterboxWidth;
-        public uint minimumCenterboxHeight;
-        public uint maximumCenterboxWidth;
-        public uint maximumCenterboxHeight;
+        public ushort minimumCenterboxWidth;
+        public ushort minimumCenterboxHeight;
+        public ushort maximumCenterboxWidth;
+        public ushort maximumCenterboxHeight;
     }
 
     // Romulus image info.

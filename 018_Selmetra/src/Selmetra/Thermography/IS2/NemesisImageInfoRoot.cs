@@ -23,6 +23,13 @@ namespace Selmetra.Thermography.IS2
         {
         }
 
+        // V1_1 (376 bytes) starts with the V1_0 layout (356 bytes).
+        protected unsafe THERMAL_IMAGE_INFO_DATA_V1_0* GetDataPtr_V1_0()
+        {
+            uint size = this.GetIS2DataEmbeddedSize();
+            return size == 356U || size == 376U ? (THERMAL_IMAGE_INFO_DATA_V1_0*)this.GetIS2DataPtr() : (THERMAL_IMAGE_INFO_DATA_V1_0*)null;
+        }
+
         protected unsafe THERMAL_IMAGE_INFO_DATA_V1_1* GetDataPtr_V1_1()
         {
             // Only an embedded block of exactly 376 bytes is read as V1_1. For any other size this
