@@ -168,7 +168,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 AUDIO_CAPABILITY_DATA_VGPB _audioCapabilityData = new AUDIO_CAPABILITY_DATA_VGPB();
                 // The legacy integer format code is cast directly, so the legacy codes and the
                 // AUDIO_DATA_FORMAT values have to line up.
-                _audioCapabilityData.audioDataFormat = (AUDIO_DATA_FORMAT)_audioDataHeader.audioCapabilityData.audioDataFormat;
+                _audioCapabilityData.audioDataFormat = (ProtocolBuffers.AUDIO_DATA_FORMAT)_audioDataHeader.audioCapabilityData.audioDataFormat;
                 _audioCapabilityData.maxInCameraAudioDurationSecs = (int)_audioDataHeader.audioCapabilityData.maxInCameraAudioDurationSecs;
                 _audioData.audioDescriptor = _audioCapabilityData;
                 return _audioData;

@@ -138,7 +138,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 AUDIO_DATA _audioData = new AUDIO_DATA();
                 AUDIO_CAPABILITY_DATA_VGPB _audioCapabilityData = new AUDIO_CAPABILITY_DATA_VGPB();
                 // Direct cast; the legacy codes must match the AUDIO_DATA_FORMAT values.
-                _audioCapabilityData.audioDataFormat = (AUDIO_DATA_FORMAT)_audioDataHeader.audioCapabilityData.audioDataFormat;
+                _audioCapabilityData.audioDataFormat = (ProtocolBuffers.AUDIO_DATA_FORMAT)_audioDataHeader.audioCapabilityData.audioDataFormat;
                 _audioCapabilityData.maxInCameraAudioDurationSecs = (int)_audioDataHeader.audioCapabilityData.maxInCameraAudioDurationSecs;
                 _audioData.audioDescriptor = _audioCapabilityData;
                 return _audioData;

@@ -71,7 +71,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 // always uses 2.
                 uint strLenLength = (uint)(br.BigEndian?4:2);
 
-                if (cameraFamily == TI_FAMILY.TI_FAMILY_NEMESIS) //Nemesis files can have 2-byte length prefixes instead of 4.
+                if (cameraFamily == TI_FAMILY.NEMESIS) //Nemesis files can have 2-byte length prefixes instead of 4.
                 {
                     strLenLength = 2;
                 }

@@ -127,7 +127,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 {
                     WIRELESS_FWCS_DEVICE_INFO_VGPB repDevice = new WIRELESS_FWCS_DEVICE_INFO_VGPB();
                     // Every device is marked as display mode.
-                    repDevice.deviceDisplaySaveMode = FWCS_WDeviceItemMode.W_DISPLAY; //Save Mode is not available in the original IS2
+                    repDevice.deviceDisplaySaveMode = ProtocolBuffers.FWCS_WDeviceItemMode.W_DISPLAY; //Save Mode is not available in the original IS2
                     repDevice.deviceInfo = device.DeviceInfo;
                     repDevice.deviceNumber = (int)device.deviceNumber;
                     repDevice.deviceUserString = device.DeviceUserString;

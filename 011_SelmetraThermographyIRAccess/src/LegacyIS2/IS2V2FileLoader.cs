@@ -830,7 +830,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
                 tidv.irDataWidth = (int)irDataSegment.NextGenRepresentation.irDataWidth;
                 tidv.irDataHeight = (int)irDataSegment.NextGenRepresentation.irDataHeight;
-                tidv.irDataFormat = (IR_DATA_FORMAT)irDataSegment.NextGenRepresentation.irDataFormat;
+                tidv.irDataFormat = (ProtocolBuffers.IR_DATA_FORMAT)irDataSegment.NextGenRepresentation.irDataFormat;
 
                 tidv.compassReading = null;
 
@@ -1899,7 +1899,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
                 tidv.irDataWidth = (int)irDataSegment.NextGenRepresentation.irDataWidth;
                 tidv.irDataHeight = (int)irDataSegment.NextGenRepresentation.irDataHeight;
-                tidv.irDataFormat = (IR_DATA_FORMAT)irDataSegment.NextGenRepresentation.irDataFormat;
+                tidv.irDataFormat = (ProtocolBuffers.IR_DATA_FORMAT)irDataSegment.NextGenRepresentation.irDataFormat;
 
                 // ROMULUS temperature data carries its own scale factor and capture conditions, so
                 // the image info takes those values from the data header.

@@ -91,7 +91,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
                 representation.numHeaderRows = 0;
                 representation.numFooterRows = 0;
-                representation.irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE;
+                representation.irDataFormat = ProtocolBuffers.IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE;
                 representation.irScaleFactor = 0;
                 representation.capturedEmissivity = 0;
                 // -274.15 is below absolute zero, so it marks a missing temperature; it is
@@ -100,7 +100,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 representation.capturedTransmissionFactor = 0;
                 representation.irPaletteSetup = null;
 
-                representation.irOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
+                representation.irOrientation = ProtocolBuffers.DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
                 representation.irDataEncoding = ENCODING_ENDIANNESS.T_ENCODING_LITTLE_ENDIAN;
 
                 representation.irFpaTempC = 0;

@@ -94,7 +94,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
                 representation.numHeaderRows = 0;
                 representation.numFooterRows = 0;
-                representation.irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE;
+                representation.irDataFormat = ProtocolBuffers.IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE;
                 representation.irScaleFactor = 0;
                 representation.capturedEmissivity = 0;
                 representation.capturedBackgroundTempC = -274.15f;
@@ -102,7 +102,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 representation.basicPresentationFlags = _record.BasicPresentationFlags;
                 representation.irPaletteSetup = null;
 
-                representation.irOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
+                representation.irOrientation = ProtocolBuffers.DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
                 representation.irDataEncoding = ENCODING_ENDIANNESS.T_ENCODING_LITTLE_ENDIAN;
 
                 representation.irFpaTempC = 0;

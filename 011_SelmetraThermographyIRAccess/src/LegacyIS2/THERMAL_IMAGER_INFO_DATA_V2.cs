@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             {
                 return new AUDIO_CAPABILITY_DATA_VGPB
                 {
-                    audioDataFormat = (AUDIO_DATA_FORMAT)this.audioCapabilityData.audioDataFormat,
+                    audioDataFormat = (ProtocolBuffers.AUDIO_DATA_FORMAT)this.audioCapabilityData.audioDataFormat,
                     maxInCameraAudioDurationSecs = (int)this.audioCapabilityData.maxInCameraAudioDurationSecs,
                 };
             }

@@ -49,7 +49,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 rep.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_TOP_DOWN_RGB565;
                 rep.vlDataFormat = (VL_DATA_FORMAT)vlDataFormat;
 
-                rep.vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
+                rep.vlOrientation = ProtocolBuffers.DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
 
                 // In this version the parallax offsets are read directly as the PIP window origin.
                 rep.pipModeFOVWindowX = xParallaxOffset;

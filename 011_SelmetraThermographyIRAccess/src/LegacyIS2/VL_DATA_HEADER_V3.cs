@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 rep.fovDataRequired = 0;
                 rep.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
                 rep.vlDataFormat = (VL_DATA_FORMAT)vlDataFormat;
-                rep.vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
+                rep.vlOrientation = ProtocolBuffers.DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
 
                 rep.pipModeFOVWindowWidth = pipModeFOVWindowWidth;
                 rep.pipModeFOVWindowHeight = pipModeFOVWindowHeight;

@@ -40,7 +40,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
       vlImageMetadataVgpb.fovDataRequired = 0;
       vlImageMetadataVgpb.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
       vlImageMetadataVgpb.vlDataFormat = (VL_DATA_FORMAT) this.vlDataFormat;
-      vlImageMetadataVgpb.vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
+      vlImageMetadataVgpb.vlOrientation = ProtocolBuffers.DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
       vlImageMetadataVgpb.pipModeFOVWindowWidth = this.pipModeFOVWindowWidth;
       vlImageMetadataVgpb.pipModeFOVWindowHeight = this.pipModeFOVWindowHeight;
       vlImageMetadataVgpb.fsModeFOVWindowWidth = this.fsModeFOVWindowWidth;

@@ -338,7 +338,7 @@ namespace Selmetra.Thermography.GigE
                 return;
             }
 
-            var unackHeader = GigEVision_Utils.RawDeserialize(receiveBytes, 0, typeof(GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER)) as GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER?;
+            var unackHeader = GigEVision_Utils.RawDeserialize(receiveBytes, 0, typeof(GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER), true) as GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER?;
             if (unackHeader.HasValue)
             {
                 GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER ackheader = unackHeader.Value;
@@ -1007,7 +1007,7 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 var address = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
-                var reduceRDataResolutionBy2Value = (UInt32)GigEVisionDeviceControlCommands.ReduceDataResolutionBy2;
+                var reduceRDataResolutionBy2Value = (UInt32)ControlCommands.ReduceDataResolutionBy2;
                 var r = WriteRegister(address, reduceRDataResolutionBy2Value, true);
                 if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
@@ -1025,7 +1025,7 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 var address = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
-                var reduceRDataResolutionBy2Value = (UInt32)GigEVisionDeviceControlCommands.RestoreNativeDataResolution;
+                var reduceRDataResolutionBy2Value = (UInt32)ControlCommands.RestoreNativeDataResolution;
                 var r = WriteRegister(address, reduceRDataResolutionBy2Value, true);
                 if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
@@ -1104,7 +1104,7 @@ namespace Selmetra.Thermography.GigE
             {
                 // Auto Range
                 var AutoRangeIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
-                var AutoRangeValue = (uint)GigEVisionDeviceControlCommands.AutoCalRange;
+                var AutoRangeValue = (uint)ControlCommands.AutoCalRange;
                 var r = WriteRegister(AutoRangeIndex, AutoRangeValue, true);
                 if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
@@ -1124,7 +1124,7 @@ namespace Selmetra.Thermography.GigE
             {
                 // Disable Fine Offset Calibration
                 var DisableAutoOffsetIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
-                var DisableAutoOffsetValue = (uint)GigEVisionDeviceControlCommands.DisableAutoFineOffset;
+                var DisableAutoOffsetValue = (uint)ControlCommands.DisableAutoFineOffset;
                 var r = WriteRegister(DisableAutoOffsetIndex, DisableAutoOffsetValue, true);
                 if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
@@ -1144,7 +1144,7 @@ namespace Selmetra.Thermography.GigE
             {
                 // Enable Fine Offset Calibration
                 var EnableAutoOffsetIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
-                var EnableAutoOffsetValue = (uint)GigEVisionDeviceControlCommands.EnableAutoFineOffset;
+                var EnableAutoOffsetValue = (uint)ControlCommands.EnableAutoFineOffset;
                 var r = WriteRegister(EnableAutoOffsetIndex, EnableAutoOffsetValue, true);
                 if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {

@@ -9,7 +9,7 @@ using System.Collections.Concurrent;
 
 namespace Selmetra.Thermography.GigE
 {
-    public class GigEVision_Utils
+    public partial class GigEVision_Utils
     {
         #region Frames
 
