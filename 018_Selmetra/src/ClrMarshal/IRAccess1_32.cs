@@ -96,6 +96,11 @@ namespace Selmetra.Thermography.IS2
 
     internal class NemesisCalDataExtensionSegment : DataSegment
     {
+        public NemesisCalDataExtensionSegment(Selmetra.Thermography.IS2.DemandLoad_Interface loader) : base(loader)
+        {
+            m_calDataExtension = new CalDataExtensionHandle(null);
+        }
+
         private readonly CalDataExtensionHandle m_calDataExtension;
 
         public override IIRRelatedData GetDataInterface()
@@ -216,6 +221,11 @@ namespace Selmetra.Thermography.IS2
 
     internal abstract partial class NemesisThumbnailDataRoot : IS2DataProxy, IThumbnailImageData
     {
+        public NemesisThumbnailDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+            m_thumbnailDataHeader = new ClrMarshal.MemoryBlockHandle();
+        }
+
         protected uint m_thumbnailDataBlobOffset;
         protected readonly ClrMarshal.MemoryBlockHandle m_thumbnailDataHeader;
 
@@ -496,6 +506,11 @@ namespace Selmetra.Thermography.IS2
 
     internal class NemesisThumbnailDataSegment : DataSegment
     {
+        public NemesisThumbnailDataSegment(Selmetra.Thermography.IS2.DemandLoad_Interface loader) : base(loader)
+        {
+            m_thumbnailData = new ThumbnailDataHandle(null);
+        }
+
         protected readonly ThumbnailDataHandle m_thumbnailData;
 
         public override IIRRelatedData GetDataInterface()
@@ -854,6 +869,10 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class RomulusCameraInfo_V2 : RomulusCameraInfoRoot
     {
+        public RomulusCameraInfo_V2(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+        }
+
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
         {

@@ -293,6 +293,11 @@ namespace Selmetra.Thermography.IS2
 {
     internal abstract class DataSegmentWithConfiguration : DataSegment, Selmetra.Thermography.IRData.IConfigDataContainerIRData
     {
+        public DataSegmentWithConfiguration(DemandLoad_Interface loader) : base(loader)
+        {
+            m_ConfigData = new ClrMarshal.ConfigDataHandle();
+        }
+
         protected readonly ClrMarshal.ConfigDataHandle m_ConfigData;
 
         public virtual Selmetra.Thermography.IRData.IConfigDataContainerIRData GetConfigData()

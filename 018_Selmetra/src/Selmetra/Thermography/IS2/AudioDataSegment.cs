@@ -9,6 +9,12 @@ using ClrMarshal;
 namespace Selmetra.Thermography.IS2 {
     // TMSC1 segment 0x53:
     partial class AudioDataSegment : DataSegment {
+        public AudioDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_audioDataHeader = new MemoryBlockHandle();
+            m_waveFile = new AudioFileHandle();
+        }
+
         #region Constants
         /// <summary>
         /// "RIFF", little endian

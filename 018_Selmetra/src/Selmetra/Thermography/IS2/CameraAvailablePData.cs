@@ -13,6 +13,10 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     class CameraAvailablePData : DataSegment, ICameraAvailableIRData
     {
+        public CameraAvailablePData(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         protected ushort m_segmentVersion;
         protected ushort m_UpperLeft_X;
         protected ushort m_UpperLeft_Y;

@@ -14,6 +14,14 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     class CameraInfoDataSegment : DataSegment, IIRCameraInfo2
     {
+        public CameraInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_CompanyName = new StringHandle();
+            m_ModelName = new StringHandle();
+            m_LensDescription = new StringHandle();
+            m_LensModelSerialNumber = new StringHandle();
+        }
+
         protected readonly StringHandle m_CompanyName;
         protected readonly StringHandle m_ModelName;
         protected readonly StringHandle m_LensDescription;

@@ -12,6 +12,10 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal partial class ControlImageSegmentFlexCam : DataSegment, IControlImageFlexCam
     {
+        public ControlImageSegmentFlexCam(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         /// <summary>
         /// The control image is fixed at 1280x1024; a segment whose header gives any other size is
         /// rejected on load.

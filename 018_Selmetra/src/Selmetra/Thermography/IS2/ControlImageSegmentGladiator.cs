@@ -8,6 +8,10 @@ namespace Selmetra.Thermography.IS2
 	/// </summary>
 	class ControlImageSegmentGladiator : DataSegment, IControlImageDataRGB565
 	{
+		public ControlImageSegmentGladiator(DemandLoad_Interface loader) : base(loader)
+		{
+		}
+
 		//Gladiator-specific control  image (vl-view) dimensions
 		public const int CONTROL_IMAGE_WIDTH = 640;
 		public const int CONTROL_IMAGE_HEIGHT = 480;

@@ -8,6 +8,10 @@ using ClrMarshal;
 
 namespace Selmetra.Thermography.IS2 {
     class FlexCamThumbnailSegment : DataSegment {
+        public FlexCamThumbnailSegment(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         #region Constants
         /// <summary>
         /// 56 x 44 pixels at 2 bytes per RGB565 pixel gives 4928 bytes, which must equal
@@ -296,6 +300,10 @@ namespace Selmetra.Thermography.IS2 {
     /// algorithm ID.
     /// </summary>
     class IRFusionParallaxParams : DataSegment, IIRFusionParallaxParams {
+        public IRFusionParallaxParams(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         private UInt16 m_fieldOfView_X;
         private UInt16 m_fieldOfView_Y;
         private UInt16 m_algorithmID;
@@ -500,6 +508,11 @@ namespace ClrMarshal {
 }
 namespace Selmetra.Thermography.IS2 {
     class FeaturesUpgradesDataSegment : DataSegment {
+        public FeaturesUpgradesDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_upgradedFeatures = new UpgradesSegmentHolder(null);
+        }
+
         private readonly UpgradesSegmentHolder m_upgradedFeatures;
         #region IIRRelatedData interface
         public override IIRRelatedData GetDataInterface() {
@@ -598,6 +611,10 @@ namespace Selmetra.Thermography.IS2 {
         #endregion Destroy
     };
     partial class FeaturesUpgradesDataSegment_V1 : FeaturesUpgradesDataSegmentRoot {
+        public FeaturesUpgradesDataSegment_V1(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+        }
+
         #region implementation for IS2DataProxy
         protected override unsafe bool ChangeEndianess(IO_STAGE ioStage) {
             DataSerializer littleEndianSer = ((DataSegment)m_dataHost).GetLoader().GetDataSerializer();

@@ -13,6 +13,10 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class GladiatorCenterBoxDataSegment : DataSegment, IGladiatorCenterbox
     {
+        public GladiatorCenterBoxDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         /// <summary>
         /// Center-box limits, in the order they are stored in the 24-byte segment.
         /// </summary>

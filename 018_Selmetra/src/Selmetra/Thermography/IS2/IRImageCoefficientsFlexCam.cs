@@ -12,6 +12,11 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal partial class IRImageCoefficientsFlexCam : DataSegment, IIRImageCoefficientsFlexCam
     {
+        public IRImageCoefficientsFlexCam(DemandLoad_Interface loader) : base(loader)
+        {
+            m_coefficients = new ClrMarshal.FloatArrayHandle();
+        }
+
         /// <summary>
         /// Coefficients of one block; the serialized size is 8 bytes of header plus 4 bytes per
         /// float.

@@ -8,6 +8,11 @@ namespace Selmetra.Thermography.IS2
 {
     partial class IRImageCoefficientsGladiator : DataSegment, IIRImageCoefficientsGladiator
     {
+        public IRImageCoefficientsGladiator(DemandLoad_Interface loader) : base(loader)
+        {
+            m_UInverseSegments = new SegmentArrayHandle(null);
+        }
+
         /// <summary>
         /// Sequential layout of two shorts and three floats, so Marshal.SizeOf gives 16 bytes per
         /// record. CalcSegmentSize relies on this.

@@ -17,6 +17,21 @@ namespace Selmetra.Thermography.IS2
 	    /// </summary>
 	    internal class IRImageInfoDataSegment : DataSegment, IIRImageInfo
 	{
+	    	public IRImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+	    	{
+	    		m_centerPoint = new MarkerSegmentHandle();
+	    		m_hotPoint = new MarkerSegmentHandle();
+	    		m_coldPoint = new MarkerSegmentHandle();
+	    		m_centerBox = new MarkerSegmentHandle();
+	    		m_palScale = new PaletteScaleHandle();
+	    		m_isoScale = new IsothermScaleHandle();
+	    		m_pointMarkers = new LibObjectHandle();
+	    		m_rectMarkers = new LibObjectHandle();
+	    		m_lineMarkers = new LibObjectHandle();
+	    		m_ellipseMarkers = new LibObjectHandle();
+	    		m_polygonMarkers = new LibObjectHandle();
+	    	}
+
 		protected bool m_showAnnotations;
 		protected byte m_centerPointWidth;
 		protected float m_emissivity;

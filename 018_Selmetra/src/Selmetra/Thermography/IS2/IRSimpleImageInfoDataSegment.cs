@@ -10,6 +10,11 @@ namespace Selmetra.Thermography.IS2
 	[SuppressMessage("Microsoft.Performance", "CA1806:DoNotIgnoreMethodResults", MessageId = "System.GC.KeepAlive(System.Object)")]
 	internal class IRSimpleImageInfoDataSegment : DataSegment, Selmetra.Thermography.IRData.IIRSimpleImageInfo
 	{
+		public IRSimpleImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_coefficients = new ClrMarshal.FloatArrayHandle();
+		}
+
 		protected ushort m_irSensorWidth;
 		protected ushort m_irSensorHeight;
 		protected bool m_showCenterpoint;

@@ -888,6 +888,10 @@ namespace Selmetra.Thermography.IS2
 
 	internal class PritaraImageInfo_V3 : PritaraImageInfoRoot
 	{
+		public PritaraImageInfo_V3(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override bool ChangeEndianess(IO_STAGE ioStage)
 		{
@@ -967,6 +971,11 @@ namespace Selmetra.Thermography.IS2
 
 	internal class PritaraImageInfoDataSegment : DataSegment
 	{
+		public PritaraImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_imageInfo = new SmartHandleHolder(null);
+		}
+
 		private readonly SmartHandleHolder m_imageInfo;
 
 		public override IIRRelatedData GetDataInterface()

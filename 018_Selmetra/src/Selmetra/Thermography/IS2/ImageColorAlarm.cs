@@ -15,6 +15,10 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class ImageColorAlarm : DataSegment, ITempAlarmData
 {
+	public ImageColorAlarm(DemandLoad_Interface loader) : base(loader)
+	{
+	}
+
 	protected bool m_enabled;
 
 	protected bool m_insideRange;

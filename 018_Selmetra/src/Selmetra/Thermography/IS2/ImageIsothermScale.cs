@@ -14,6 +14,10 @@ namespace Selmetra.Thermography.IS2
   class ImageIsothermScale : DataSegment,
                              ITempIsothermData
   {
+      public ImageIsothermScale(DemandLoad_Interface loader) : base(loader)
+      {
+      }
+
     // ITempIsothermaData setup fields 
     protected Boolean m_enabled;
     /// <summary>

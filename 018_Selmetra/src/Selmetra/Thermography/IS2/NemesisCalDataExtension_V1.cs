@@ -8,6 +8,10 @@ namespace Selmetra.Thermography.IS2
 {
 	internal class NemesisCalDataExtension_V1 : NemesisCalDataExtensionRoot
 	{
+		public NemesisCalDataExtension_V1(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+		}
+
 		/// <summary>
 		/// Accepts only little-endian serialized blocks of exactly 56 bytes, swapped as 14 4-byte
 		/// words when the platform byte order differs.

@@ -14,6 +14,11 @@ namespace Selmetra.Thermography.IS2
 	/// </summary>
 	internal class NemesisCalDataSegment : DataSegment
 	{
+		public NemesisCalDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_calData = new NemesisCalDataHandle(null);
+		}
+
 		private readonly NemesisCalDataHandle m_calData;
 
 		public override IIRRelatedData GetDataInterface()

@@ -13,6 +13,11 @@ namespace Selmetra.Thermography.IS2
 	/// </summary>
 	internal class NemesisCalData_V1 : NemesisCalDataRoot
 	{
+		public NemesisCalData_V1(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+			m_fullCalDataSet = new MemoryBlockHandle();
+		}
+
 		private const uint CAL_DATA_SIZE = 5364u;
 
 		private uint m_minValidP;

@@ -12,6 +12,11 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class NemesisCameraInfoDataSegment : DataSegment
     {
+        public NemesisCameraInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_cameraInfo = new CameraInfoHandle(null);
+        }
+
         readonly CameraInfoHandle m_cameraInfo;
 
         public override IIRRelatedData GetDataInterface()

@@ -8,6 +8,11 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class NemesisImageInfoDataSegment : Selmetra.Thermography.IS2.DataSegment
     {
+        public NemesisImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_imageInfo = new global::ClrMarshal.HandleHolder(null);
+        }
+
         private readonly global::ClrMarshal.HandleHolder m_imageInfo;
 
         /// <summary>

@@ -8,6 +8,10 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class NemesisImageInfo_V1 : Selmetra.Thermography.IS2.NemesisImageInfoRoot
     {
+        public NemesisImageInfo_V1(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+        }
+
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
         {

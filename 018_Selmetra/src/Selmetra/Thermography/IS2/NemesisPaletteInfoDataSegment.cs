@@ -10,6 +10,11 @@ namespace Selmetra.Thermography.IS2
 
     internal class NemesisPaletteInfoDataSegment : DataSegment
     {
+        public NemesisPaletteInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_paletteInfo = new HandleHolder2(null);
+        }
+
         private readonly HandleHolder2 m_paletteInfo;
 
         public override IIRRelatedData GetDataInterface()

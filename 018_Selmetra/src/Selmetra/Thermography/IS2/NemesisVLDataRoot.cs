@@ -10,6 +10,11 @@ namespace Selmetra.Thermography.IS2
 
     internal abstract class NemesisVLDataRoot : IS2DataProxy, IVLData
     {
+        public NemesisVLDataRoot(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+            m_vlDataHeader = new MemoryBlockHandle();
+        }
+
         protected bool m_vlPixelDataShouldBeSerializedInBigEndianFormat;
 
         protected readonly MemoryBlockHandle m_vlDataHeader;

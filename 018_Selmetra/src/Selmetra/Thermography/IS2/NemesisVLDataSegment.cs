@@ -14,6 +14,11 @@ namespace Selmetra.Thermography.IS2
 	/// </summary>
 	internal class NemesisVLDataSegment : DataSegment
 	{
+		public NemesisVLDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_vlData = new NemesisVLDataHandle(null);
+		}
+
 		private readonly NemesisVLDataHandle m_vlData;
 
 		public override IIRRelatedData GetDataInterface()

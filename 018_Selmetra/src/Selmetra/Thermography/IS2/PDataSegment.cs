@@ -7,6 +7,11 @@ namespace Selmetra.Thermography.IS2
 {
 	partial class PDataSegment : DataSegment, IIRSensorData
 	{
+		public PDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_availableDataBlock = new ClrMarshal.MemoryBlockHandle();
+		}
+
 		//DataSegment Methods
 		protected override int GetSegmentSize(int fileOffset)
 		{

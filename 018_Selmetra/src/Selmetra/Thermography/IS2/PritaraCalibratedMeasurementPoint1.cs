@@ -245,6 +245,10 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class PritaraCalibratedMeasurementPoint_V1 : PritaraCalibratedMeasurementPoint
     {
+        public PritaraCalibratedMeasurementPoint_V1(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+        }
+
         /// <summary>
         /// Returns true without swapping, so the V1 record's byte order is left as stored.
         /// </summary>

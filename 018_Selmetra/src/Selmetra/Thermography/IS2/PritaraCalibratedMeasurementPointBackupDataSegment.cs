@@ -10,6 +10,11 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class PritaraCalibratedMeasurementPointBackupDataSegment : DataSegment
     {
+        public PritaraCalibratedMeasurementPointBackupDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_pointInfo = new PointV2Handle(null);
+        }
+
         private readonly PointV2Handle m_pointInfo;
 
         public override IIRRelatedData GetDataInterface()

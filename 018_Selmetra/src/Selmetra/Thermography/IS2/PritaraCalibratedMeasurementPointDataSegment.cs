@@ -10,6 +10,11 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class PritaraCalibratedMeasurementPointDataSegment : DataSegment
     {
+        public PritaraCalibratedMeasurementPointDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_pointInfo = new PointV1Handle(null);
+        }
+
         /// <summary>
         /// The segment owns this handle; Dispose releases it after the base segment.
         /// </summary>

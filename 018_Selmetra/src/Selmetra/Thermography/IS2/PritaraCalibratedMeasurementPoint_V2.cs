@@ -10,6 +10,10 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class PritaraCalibratedMeasurementPoint_V2 : PritaraCalibratedMeasurementPointBackup
     {
+        public PritaraCalibratedMeasurementPoint_V2(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+        }
+
         /// <summary>
         /// Returns true without swapping, so the V2 record's byte order is left as stored.
         /// </summary>

@@ -14,6 +14,11 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class PritaraCameraInfoDataSegment : DataSegment
 {
+	public PritaraCameraInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+	{
+		m_cameraInfo = new CameraInfoHandle3(null);
+	}
+
 	private readonly CameraInfoHandle3 m_cameraInfo;
 
 	public override IIRRelatedData GetDataInterface()

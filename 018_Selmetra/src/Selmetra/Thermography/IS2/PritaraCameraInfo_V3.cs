@@ -13,6 +13,10 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class PritaraCameraInfo_V3 : PritaraCameraInfoRoot
 {
+	public PritaraCameraInfo_V3(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+	{
+	}
+
 	[return: MarshalAs(UnmanagedType.U1)]
 	protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
 	{

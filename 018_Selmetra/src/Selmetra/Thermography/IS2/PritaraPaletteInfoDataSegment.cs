@@ -17,6 +17,11 @@ namespace Selmetra.Thermography.IS2
 	/// </summary>
 	internal class PritaraPaletteInfoDataSegment : DataSegment
 	{
+		public PritaraPaletteInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_paletteInfo = new AutoPtr(null);
+		}
+
 		private readonly AutoPtr m_paletteInfo;
 
 		public override IIRRelatedData GetDataInterface()

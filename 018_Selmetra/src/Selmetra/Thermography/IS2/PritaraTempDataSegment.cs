@@ -10,6 +10,13 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal partial class PritaraTempDataSegment : DataSegment, IRAccess.CompassData, IRData.IIRSensorData2
     {
+        public PritaraTempDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_unpackedData = new ClrMarshal.MemoryBlockHandle();
+            m_TemperatureTable = new ClrMarshal.OwnedArray();
+            m_EnergyTable = new ClrMarshal.OwnedArray();
+        }
+
         protected float inMemory_capturedBackgroundTempC;
 
         /// <summary>

@@ -12,6 +12,11 @@ namespace Selmetra.Thermography.IS2
     //-------------------------------------------------------------
     internal partial class PritaraThumbnailDataSegment : DataSegment
     {
+        public PritaraThumbnailDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_thumbnailData = new ThumbnailRootHandle(null);
+        }
+
         private const int ERROR_SUCCESS = 0;
         private const int ERROR_NOT_ENOUGH_MEMORY = 8;
         private const int ERROR_INVALID_DATA = 13;

@@ -15,6 +15,11 @@ namespace Selmetra.Thermography.IS2
 	//
 	unsafe internal abstract partial class PritaraVLDataRoot : IS2DataProxy, IVLData
 	{
+		public PritaraVLDataRoot(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+			m_vlDataHeader = new MemoryBlockHandle();
+		}
+
 		protected readonly MemoryBlockHandle m_vlDataHeader;
 		protected bool m_vlPixelDataShouldBeSerializedInBigEndianFormat;
 
@@ -363,6 +368,11 @@ namespace Selmetra.Thermography.IS2
 
 	unsafe internal partial class PritaraVLData_V4 : PritaraVLDataRoot
 	{
+		public PritaraVLData_V4(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+			m_vlDataBitmapCache = new BitmapHandle();
+		}
+
 		protected readonly BitmapHandle m_vlDataBitmapCache;
 
 		//

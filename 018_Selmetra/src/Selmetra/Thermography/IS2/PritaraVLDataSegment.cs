@@ -14,6 +14,10 @@ namespace Selmetra.Thermography.IS2
 	//
 	unsafe internal class PritaraVLDataSegment : DataSegment
 	{
+		public PritaraVLDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+		}
+
 		private readonly OwnedPointer m_vlData = new OwnedPointer(null);
 
 		//

@@ -13,6 +13,11 @@ namespace Selmetra.Thermography.IS2
 {
 	internal partial class RomulusCalDataSegment : DataSegment
 	{
+		public RomulusCalDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_calData = new ScopedHandle(null);
+		}
+
 		public override IIRRelatedData GetDataInterface()
 		{
 			return (IIRRelatedData)((this.m_calData.@get() == null) ? null : this.m_calData.@get());

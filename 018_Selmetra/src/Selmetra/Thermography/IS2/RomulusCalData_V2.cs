@@ -12,6 +12,11 @@ namespace Selmetra.Thermography.IS2
 {
 	internal partial class RomulusCalData_V2 : RomulusCalDataRoot
 	{
+		public RomulusCalData_V2(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+			m_fullCalDataSet = new MemoryBlockHandle();
+		}
+
 		/// <summary>
 		/// Writes the raw 544-byte block only when the stored size matches exactly. Error 5023
 		/// means there is no data or the size is wrong; otherwise err carries the write result, and

@@ -12,6 +12,11 @@ namespace Selmetra.Thermography.IS2
 {
 	internal partial class RomulusCalData_V3 : RomulusCalDataRoot
 	{
+		public RomulusCalData_V3(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		{
+			m_fullCalDataSet = new MemoryBlockHandle();
+		}
+
 		/// <summary>
 		/// Same rule as the version 2 writer, but the exact block size here is 568 bytes.
 		/// </summary>

@@ -11,6 +11,11 @@ namespace Selmetra.Thermography.IS2
 {
     class RomulusCameraInfoDataSegment : DataSegment
     {
+        public RomulusCameraInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_cameraInfo = new CameraInfoHandle2(null);
+        }
+
         private readonly CameraInfoHandle2 m_cameraInfo;
 
         public override IIRRelatedData GetDataInterface()

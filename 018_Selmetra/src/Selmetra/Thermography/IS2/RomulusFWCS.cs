@@ -11,6 +11,12 @@ namespace Selmetra.Thermography.IS2;
 
 internal partial class RomulusFWCS : DataSegment, IFWCSData
 {
+	public RomulusFWCS(DemandLoad_Interface loader) : base(loader)
+	{
+		m_dataBlock = new MemoryBlockHandle();
+		deviceNumberToDevInfoIndex = new MemoryBlockHandle();
+	}
+
 	protected readonly MemoryBlockHandle m_dataBlock;
 
 	protected readonly MemoryBlockHandle deviceNumberToDevInfoIndex;

@@ -13,6 +13,11 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class RomulusImageInfoDataSegment : DataSegment
     {
+        public RomulusImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_imageInfo = new ImageInfoHandle(null);
+        }
+
         private readonly ImageInfoHandle m_imageInfo;
 
         private void init_references()

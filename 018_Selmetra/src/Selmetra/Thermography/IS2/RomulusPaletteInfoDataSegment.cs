@@ -11,6 +11,11 @@ namespace Selmetra.Thermography.IS2
 {
     internal class RomulusPaletteInfoDataSegment : DataSegment
     {
+        public RomulusPaletteInfoDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_paletteInfo = new HandleHolder3(null);
+        }
+
         private readonly HandleHolder3 m_paletteInfo;
 
         void OnDispose() { }

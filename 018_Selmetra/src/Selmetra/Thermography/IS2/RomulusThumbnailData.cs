@@ -15,6 +15,12 @@ namespace Selmetra.Thermography.IS2
     unsafe internal abstract partial class RomulusThumbnailDataRoot
         : IS2DataProxy, IThumbnailImageData
     {
+        public RomulusThumbnailDataRoot(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+            m_thumbnailDataHeader = new MemoryBlockHandle();
+            m_thumbnailDataRotated = new MemoryBlockHandle();
+        }
+
         /// <summary>
         /// Valid only when the header reports version 2 or 3 and the IS2 data pointer is present;
         /// any other version reads as uninitialized.

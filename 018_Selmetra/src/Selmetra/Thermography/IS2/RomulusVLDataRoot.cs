@@ -2,6 +2,11 @@ namespace Selmetra.Thermography.IS2;
 
 internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetra.Thermography.IRData.IVLData
 {
+    public RomulusVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+    {
+        m_vlDataHeader = new ClrMarshal.MemoryBlockHandle();
+    }
+
     /// <summary>
     /// When set, the pixel payload is to be written big-endian; nothing in this class reads the
     /// flag, so it is honoured elsewhere.

@@ -13,6 +13,11 @@ namespace Selmetra.Thermography.IS2
 {
 	internal partial class RomulusVLDataSegment : DataSegment
 	{
+		public RomulusVLDataSegment(DemandLoad_Interface loader) : base(loader)
+		{
+			m_vlData = new RootDataHandle(null);
+		}
+
 		/// <summary>
 		/// Clearing the root disposes the loaded visible-light data; the handle itself stays usable
 		/// for a later load.

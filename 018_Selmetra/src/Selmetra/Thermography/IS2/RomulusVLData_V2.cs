@@ -6,6 +6,11 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class RomulusVLData_V2 : RomulusVLDataRoot
 {
+    public RomulusVLData_V2(IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+    {
+        m_vlDataBitmapCache = new ClrMarshal.BitmapHandle();
+    }
+
     protected readonly ClrMarshal.BitmapHandle m_vlDataBitmapCache;
 
     private void ReleaseBitmapCache()

@@ -14,6 +14,12 @@ namespace Selmetra.Thermography.IS2
     internal abstract partial class PritaraThumbnailDataRoot : IS2DataProxy,
         Selmetra.Thermography.IRData.IThumbnailImageData
     {
+        public PritaraThumbnailDataRoot(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+            m_thumbnailDataHeader = new MemoryBlockHandle();
+            m_thumbnailDataRotated = new MemoryBlockHandle();
+        }
+
         protected const int ERROR_SUCCESS = 0;
         protected const int ERROR_NOT_ENOUGH_MEMORY = 8;
         protected const int ERROR_INVALID_PARAMETER = 87;

@@ -10,6 +10,13 @@ namespace Selmetra.Thermography.IS2;
 
 internal partial class TDataSegment : DataSegment, CompassData, IIRTemperatureData
 {
+	public TDataSegment(DemandLoad_Interface loader) : base(loader)
+	{
+		m_unpackedData = new MemoryBlockHandle();
+		m_TemperatureTable = new OwnedArray();
+		m_EnergyTable = new OwnedArray();
+	}
+
 	/// <summary>
 	/// Byte offsets into the segment header. The header is 60 bytes and the 16-bit pixel values
 	/// start right after it.

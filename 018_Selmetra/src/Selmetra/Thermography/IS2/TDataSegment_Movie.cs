@@ -12,6 +12,14 @@ namespace Selmetra.Thermography.IS2 {
 
 
 	internal unsafe partial class TDataSegment_Movie : DataSegment, CompassData, IIRTemperatureData {
+		public TDataSegment_Movie(DemandLoad_Interface loader) : base(loader)
+		{
+			m_frameCache = new ClrMarshal.HandleOwner(null);
+			m_decompressor = new LibSupport1.HuffmanDecompressor();
+			m_TemperatureTable = new ClrMarshal.OwnedArray();
+			m_EnergyTable = new ClrMarshal.OwnedArray();
+		}
+
 		protected float inMemory_capturedBackgroundTempC;
 		protected float inMemory_capturedTransmissionFactor;
 		protected float inMemory_capturedEmissivity;

@@ -15,6 +15,10 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class TextDataSegment : DataSegment, IStringProperty
 {
+	public TextDataSegment(DemandLoad_Interface loader) : base(loader)
+	{
+	}
+
 	protected StringPair m_keyAndData;
 
 	protected override DataSerializer GetImageTypeSpecificSerializer()

@@ -12,6 +12,10 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     class TransmissionDataSegment : DataSegment, Selmetra.Thermography.IRData.ITransmissionDataSegment
     {
+        public TransmissionDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         protected float m_transmission;
 
         protected override System.Int32 GetSegmentSize(System.Int32 fileOffset)

@@ -11,6 +11,11 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     class UnrecognizedDataSegment : DataSegment
     {
+        public UnrecognizedDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_dataBuffer = new MemoryBlockHandle();
+        }
+
         protected readonly MemoryBlockHandle m_dataBuffer;
         protected uint m_asDeliveredSegmentType;
 

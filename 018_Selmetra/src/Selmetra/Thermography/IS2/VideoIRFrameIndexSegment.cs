@@ -3,6 +3,10 @@ namespace Selmetra.Thermography.IS2
     internal class VideoIRFrameIndexSegment : DataSegment,
         Selmetra.Thermography.IRData.IVideoIRFrameData
     {
+        public VideoIRFrameIndexSegment(DemandLoad_Interface loader) : base(loader)
+        {
+        }
+
         protected int m_sizeOfTIndexDataInMemory;
 
         protected override int GetSegmentSize(int fileOffset)

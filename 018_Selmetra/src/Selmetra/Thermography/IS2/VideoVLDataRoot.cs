@@ -3,6 +3,11 @@ namespace Selmetra.Thermography.IS2
     internal abstract partial class VideoVLDataRoot : IS2DataProxy,
         Selmetra.Thermography.IRData.IVideoData
     {
+        public VideoVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        {
+            m_vlDataHeader = new ClrMarshal.MemoryBlockHandle();
+        }
+
         protected readonly ClrMarshal.MemoryBlockHandle m_vlDataHeader;
         protected bool m_vlPixelDataShouldBeSerializedInBigEndianFormat;
 

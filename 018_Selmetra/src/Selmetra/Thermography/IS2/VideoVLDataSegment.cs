@@ -2,6 +2,11 @@ namespace Selmetra.Thermography.IS2
 {
     internal class VideoVLDataSegment : DataSegment
     {
+        public VideoVLDataSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_videoData = new ClrMarshal.VideoVLDataHandle(null);
+        }
+
         private readonly ClrMarshal.VideoVLDataHandle m_videoData;
 
         private void ReleaseVideoData()

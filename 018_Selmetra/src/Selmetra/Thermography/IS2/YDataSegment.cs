@@ -15,6 +15,11 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class YDataSegment : DataSegment, IIRSensorData
 {
+	public YDataSegment(DemandLoad_Interface loader) : base(loader)
+	{
+		m_decompressedPixelData = new MemoryBlockHandle();
+	}
+
 	protected bool m_compressionAllowed;
 
 	protected bool m_dataIsInStorageFormat;
