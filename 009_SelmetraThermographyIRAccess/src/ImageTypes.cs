@@ -2,9 +2,8 @@ namespace Selmetra.Thermography.IRAccess
 {
 	/// <summary>
 	/// What an image, a loadable or an image-loader plug-in holds, and which kind of source the
-	/// IR library loads an image from. InvalidImage (0) is "no type". The IR image kinds are
-	/// distinct bits, so IsiImageMask selects all of them at once; the other kinds are
-	/// multiples of 0x20 and stay outside the mask.
+	/// IR library loads an image from. InvalidImage (0) is "no type"; IsiImageMask has every
+	/// bit set, so it shares a bit with every kind an image or plug-in can have.
 	/// </summary>
 	public enum ImageTypes
 	{
@@ -16,7 +15,7 @@ namespace Selmetra.Thermography.IRAccess
 		IRMovie = 0x4,
 		IR_VIDEO = 0x8,
 		Streaming = 0x10,
-		IsiImageMask = IRImage | PIP | IRMovie | IR_VIDEO | Streaming,
+		IsiImageMask = 0x7FFFFFFF,
 
 		Sequence = 0x20,
 		PowerImage = 0x40,

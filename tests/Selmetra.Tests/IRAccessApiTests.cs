@@ -50,10 +50,10 @@ namespace Selmetra.Tests
         public void FlagWordsCombineTheLayersAndKindsTheyName()
         {
             Assert.Equal(OverlayFrameChoice.BackgroundImage | OverlayFrameChoice.MarkerOverlay | OverlayFrameChoice.PaletteOverlay, OverlayFrameChoice.ALL);
-            foreach (ImageTypes irKind in new[] { ImageTypes.IRImage, ImageTypes.PIP, ImageTypes.IRMovie, ImageTypes.IR_VIDEO, ImageTypes.Streaming })
-                Assert.Equal(irKind, irKind & ImageTypes.IsiImageMask);
-            foreach (ImageTypes other in Enum.GetValues(typeof(ImageTypes)).Cast<ImageTypes>().Where(t => t > ImageTypes.IsiImageMask))
-                Assert.Equal(ImageTypes.InvalidImage, other & ImageTypes.IsiImageMask);
+            // The open-file dialog lists every plug-in whose image type shares a bit with the mask;
+            // only a plug-in without an image type stays out.
+            foreach (ImageTypes kind in Enum.GetValues(typeof(ImageTypes)))
+                Assert.Equal(kind != ImageTypes.InvalidImage, (kind & ImageTypes.IsiImageMask) != 0);
             // The loaders refuse the interactive bit, which is what OpenSilent sets.
             Assert.Equal(IR_IMAGE_OPEN_FLAGS.ALLOW_INTERACTIVE_MODE, (int)IOOpenFlags.OpenSilent);
         }
