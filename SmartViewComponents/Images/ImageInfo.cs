@@ -130,11 +130,4 @@ namespace Selmetra.Thermography.SmartView.Components
         Rugd,
         Prima
     }
-
-    /// <summary>Unit system for distances: SI (metres) or Standard (US customary).</summary>
-    public enum MeasurementUnitSystem
-    {
-        SI = 0,
-        Standard = 1
-    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Drawing2D;
 using Selmetra.Thermography.IRAccess;
 
 namespace Selmetra.Thermography.SmartView.Components
@@ -56,6 +57,24 @@ namespace Selmetra.Thermography.SmartView.Components
         {
             return image is IImageInfo && image.ImageInfoAvailable;
         }
+
+        /// <summary>Whether the image has a palette scale to show.</summary>
+        public static bool HasPalette(IsiImage image)
+        {
+            return image is IRadiometricPalette || image is ISimplePalette;
+        }
+
+        public static bool IsRadiometric(IsiImage image)
+        {
+            return image is IRadiometric;
+        }
+
+        /// <summary>Whether the temperatures of every pixel can be exported (not only those of markers).</summary>
+        public static bool PixelFieldIsExportable(IsiImage image)
+        {
+            ICapabilities capabilities = image as ICapabilities;
+            return capabilities != null && capabilities.PixelFieldIsExportable;
+        }
         #endregion
 
         #region Content
@@ -107,14 +126,17 @@ namespace Selmetra.Thermography.SmartView.Components
             get { return false; }
         }
 
-        public virtual string ImageSharpeningModeSettings
-        {
-            get { return string.Empty; }
-        }
+        public virtual string ImageSharpeningModeSettings { get; set; }
 
         public virtual double VisualLightBrightnessLevel { get; set; }
 
         public virtual double VisualLightImageSharpnessLevel { get; set; }
+
+        /// <summary>How a fused (infrared over visible) image is drawn; null for images without fusion.</summary>
+        public virtual FusionImageDrawingAttributes FusionAttributes
+        {
+            get { return null; }
+        }
 
         /// <summary>Offset of the infrared image over the visible one as the camera stored it.</summary>
         public virtual Point OriginalFusionOffset
@@ -201,17 +223,47 @@ namespace Selmetra.Thermography.SmartView.Components
                 if (main == null)
                     return Size.Empty;
                 Size size = main.Size;
-                int quarter = ((int)Math.Round(angle / 90f) % 4 + 4) % 4;
-                return (quarter % 2 == 1) ? new Size(size.Height, size.Width) : size;
+                return (QuarterTurns(angle) % 2 == 1) ? new Size(size.Height, size.Width) : size;
             }
         }
 
-        /// <summary>Draws the image and then its children into rectParent.</summary>
-        public void Render(Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, bool forPrinting, IsiImage parentImage)
+        /// <summary>Whether the image is drawn (children can be hidden).</summary>
+        public bool Visible { get; set; } = true;
+
+        /// <summary>Whether the child images are drawn over this one.</summary>
+        public bool ShowChildImages { get; set; } = true;
+
+        /// <summary>
+        /// Draws the image, then its visible children, into rectParent, turned by angle degrees
+        /// (whole quarter turns) about the centre of rectParent.
+        /// </summary>
+        public void Draw(Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, bool forPrinting, float angle, IsiImage parentImage)
         {
-            RenderMe(g, rectParent, topLevelDrawingSurfaceSize, forPrinting, parentImage);
-            foreach (IsiImage child in childImages)
-                child.Render(g, rectParent, topLevelDrawingSurfaceSize, forPrinting, this);
+            int quarter = QuarterTurns(angle);
+            GraphicsState state = g.Save();
+            Rectangle target = rectParent;
+            if (quarter != 0)
+            {
+                g.TranslateTransform(rectParent.X + rectParent.Width / 2f, rectParent.Y + rectParent.Height / 2f);
+                g.RotateTransform(quarter * 90f);
+                Size size = (quarter % 2 == 1) ? new Size(rectParent.Height, rectParent.Width) : rectParent.Size;
+                target = new Rectangle(-size.Width / 2, -size.Height / 2, size.Width, size.Height);
+            }
+            RenderMe(g, target, topLevelDrawingSurfaceSize, forPrinting, parentImage);
+            if (ShowChildImages)
+            {
+                foreach (IsiImage child in childImages)
+                {
+                    if (child.Visible)
+                        child.Draw(g, target, topLevelDrawingSurfaceSize, forPrinting, 0f, this);
+                }
+            }
+            g.Restore(state);
+        }
+
+        private static int QuarterTurns(float angle)
+        {
+            return ((int)Math.Round(angle / 90f) % 4 + 4) % 4;
         }
 
         /// <summary>Draws the main picture scaled into rectParent.</summary>
@@ -246,18 +298,10 @@ namespace Selmetra.Thermography.SmartView.Components
         /// <summary>The image with its children, rotated, scaled into a bitmap of the given size.</summary>
         public Image GetCompositeBitmap(Size size)
         {
-            int quarter = ((int)Math.Round(angle / 90f) % 4 + 4) % 4;
-            Size unrotated = (quarter % 2 == 1) ? new Size(size.Height, size.Width) : size;
-            Bitmap bmp = new Bitmap(Math.Max(1, unrotated.Width), Math.Max(1, unrotated.Height));
+            Bitmap bmp = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
             using (Graphics g = Graphics.FromImage(bmp))
             {
-                Render(g, new Rectangle(Point.Empty, bmp.Size), bmp.Size, false, null);
-            }
-            switch (quarter)
-            {
-                case 1: bmp.RotateFlip(RotateFlipType.Rotate90FlipNone); break;
-                case 2: bmp.RotateFlip(RotateFlipType.Rotate180FlipNone); break;
-                case 3: bmp.RotateFlip(RotateFlipType.Rotate270FlipNone); break;
+                Draw(g, new Rectangle(Point.Empty, bmp.Size), bmp.Size, false, angle, null);
             }
             return bmp;
         }

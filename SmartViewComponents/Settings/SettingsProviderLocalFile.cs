@@ -5,7 +5,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Xml;
 
-namespace Selmetra.Thermography.SmartView.Components
+namespace Selmetra.Thermography.SmartView.Base.Settings
 {
     /// <summary>
     /// Keeps the user settings in a plain XML file of the user's choosing, by default

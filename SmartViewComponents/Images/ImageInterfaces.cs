@@ -1,0 +1,145 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using Selmetra.Thermography.IRAccess;
+
+namespace Selmetra.Thermography.SmartView.Components
+{
+    /// <summary>An image that combines an infrared and a visible-light picture.</summary>
+    public interface IFusion
+    {
+        /// <summary>Opacity of the infrared picture over the visible one, 0..255.</summary>
+        int Alpha { get; set; }
+        FusionDisplayMode DisplayMode { get; set; }
+        bool SupportsFusion { get; }
+        Image GetInfraredImage();
+        int GetVLReferenceImageCount();
+        /// <summary>
+        /// Visible-light picture number index (0 = the main one) at the requested size ((-1, -1) for
+        /// its own size), cut as size says.
+        /// </summary>
+        Image GetVisibleLightImage(Size requestedEnvelope, CropSize size, int index);
+    }
+
+    /// <summary>How a fused image must be shown.</summary>
+    public interface FusionImageDrawingAttributes
+    {
+        bool IsPIPModeRequired { get; }
+        bool IsFSModeRequired { get; }
+    }
+
+    /// <summary>An image with temperatures per pixel.</summary>
+    public interface IRadiometric
+    {
+        /// <summary>Where the radiometric (infrared) pixels are in the main picture.</summary>
+        Rectangle RadiometricArea { get; }
+        Point ColdPoint { get; }
+        Point HotPoint { get; }
+        TemperatureRange AccurateRange { get; }
+        TemperatureRange ApproximateRange { get; }
+        TemperatureRange CalculationsRange { get; }
+        Temperature GetSensorTemperature(int frameIndex, int x, int y);
+        IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int frameIndex, out Size sensorSize);
+    }
+
+    /// <summary>One sensor pixel and its temperature.</summary>
+    public class SensorTemperaturePoint
+    {
+        public int X { get; set; }
+        public int Y { get; set; }
+        public Temperature TemperatureValue { get; set; }
+    }
+
+    /// <summary>An image whose colours come from a palette that maps temperatures.</summary>
+    public interface IRadiometricPalette
+    {
+        bool UltraContrastRequired { get; }
+        /// <summary>Whether the palette span stays fixed instead of following the image.</summary>
+        bool IsFixedImage { get; set; }
+        TemperatureRange AutoScaleRange { get; }
+        PaletteColorScheme ColorScheme { get; set; }
+        /// <summary>The schemes the camera allows, by scheme key.</summary>
+        Dictionary<int, PaletteColorScheme> AllowedColorSchemes { get; }
+        Image GetPaletteScaleImage(TemperatureUnit unit, Size sz);
+    }
+
+    /// <summary>An image with a palette but no temperatures.</summary>
+    public interface ISimplePalette
+    {
+        Image GetPaletteScaleImage();
+    }
+
+    /// <summary>A colour scheme of a palette, as offered for choice.</summary>
+    public struct PaletteColorScheme
+    {
+        public int key;
+        public string title;
+        public Image paletteColorsImage;
+        public Color standardSatLowColor;
+        public Color standardSatHighColor;
+    }
+
+    /// <summary>An image that carries measurement markers.</summary>
+    public interface IMarkers
+    {
+        event EventHandler MarkerAdded;
+        event EventHandler MarkerModified;
+        event EventHandler MarkerRemoved;
+        event EventHandler ShowMarkersChanged;
+        List<IPointMarker> PointMarkersForReport { get; }
+        List<IShapeMarker> ShapeMarkersForReport { get; }
+        void SetTemperatureUnit(TemperatureUnit unit);
+    }
+
+    /// <summary>What a report and an export show of a point marker.</summary>
+    public interface IPointMarker
+    {
+        string Name { get; }
+        string AnnotationText { get; }
+        string EmissivityDisplayString { get; }
+        string GetBackgroundTempDisplayString(TemperatureUnit unit, bool showUnits);
+        string GetTemperatureDisplayString(TemperatureUnit unit, bool showUnits);
+    }
+
+    /// <summary>What a report and an export show of an area or line marker.</summary>
+    public interface IShapeMarker
+    {
+        string Name { get; }
+        string AnnotationText { get; }
+        string EmissivityDisplayString { get; }
+        string StdevDisplayString { get; }
+        string GetBackgroundTempDisplayString(TemperatureUnit unit, bool showUnits);
+        string GetMinTempDisplayString(TemperatureUnit unit, bool showUnits);
+        string GetMaxTempDisplayString(TemperatureUnit unit, bool showUnits);
+        string GetAvgTempDisplayString(TemperatureUnit unit, bool showUnits);
+    }
+
+    /// <summary>The emissivity and transmission correction of an image.</summary>
+    public interface IEmissivity
+    {
+        Emissivity Emissivity { get; }
+        Transmission Transmission { get; }
+    }
+
+    /// <summary>An image with reference images attached.</summary>
+    public interface IReferenceImagesContainer
+    {
+        List<IReferenceImage> InfraredReferenceImages { get; }
+        List<IReferenceImage> VisibleReferenceImages { get; }
+    }
+
+    /// <summary>What an image can do beyond the base class.</summary>
+    public interface ICapabilities
+    {
+        bool AreAudioAnnotationsSupported { get; }
+        bool PixelFieldIsExportable { get; }
+        bool SupportsRotation { get; }
+    }
+
+    /// <summary>Raw sensor temperatures of an image.</summary>
+    public interface IRSensorBulkData
+    {
+        /// <summary>Temperatures [C] row by row; sensorAreaSize returns the sensor size. Null when the frame has none.</summary>
+        double[] GetOriginalSensorPixelTemperatures(int frameIndex, ref Size sensorAreaSize);
+    }
+}
