@@ -384,7 +384,7 @@ namespace Selmetra.Thermography.IRImage
                     // The on-disk ETC segment is created on demand so that the recalculation has a
                     // target; if creation fails, the recalculation is skipped.
                     int LastSubSegmentType = 0;
-                    loaderPtr.CreateDataSegment(SegmentType.ST_T_DATA_2, ref LastSubSegmentType);
+                    loaderPtr.CreateDataSegment(SegmentType.ST_T_DATA, ref LastSubSegmentType);
                     TDetc = IIRDataServices.GetIRTSensorData(false, loaderPtr);
                 }
                 if (null != TDetc)
