@@ -5,6 +5,8 @@ namespace ClrMarshal
 {
     internal partial class ManagedHandleHolder : IDisposable
     {
+        private IRImageRomulus.IRPaletteScaleProxyRomulusInternal m_handle;
+
         private void ReleaseHandle()
         {
             // The holder owns the handle, and releasing it disposes the handle.

@@ -4,6 +4,8 @@ namespace ClrMarshal
 {
 	internal partial class PaletteScaleHandle3 : IDisposable
 	{
+		private Selmetra.Thermography.IRImage.IRImageNemesis.IRPaletteScaleProxyNemesisInternal m_handle;
+
 		private void DestroyHandle()
 		{
 			var iiPalette = m_handle;

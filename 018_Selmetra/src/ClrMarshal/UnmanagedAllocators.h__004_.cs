@@ -2,6 +2,8 @@ namespace ClrMarshal
 {
     internal partial class NodeBufferHandle : global::System.IDisposable
     {
+        private Selmetra.Thermography.LibSupport1.ListArray.ListArrayNode[] m_handle;
+
         /// <summary>
         /// Holder for a node array. Dropping the handle only clears the reference.
         /// </summary>

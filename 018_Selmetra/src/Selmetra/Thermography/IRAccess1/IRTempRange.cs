@@ -18,6 +18,9 @@ namespace Selmetra.Thermography.IRAccess1
 		protected double					_rangeMax;
 		protected bool						_defaultUnits;
 
+		// The units in force: the palette's default units while this range follows them.
+		protected TemperatureUnit ActiveTempUnits => _defaultUnits ? _palette.GetDefaultTempUnits() : _rangeUnits;
+
 		public abstract void GetAdjustmentIntervalForHighBoundary([MarshalAs(UnmanagedType.U1)] bool constrained,
 			out double boundaryLowerLimit, out double boundaryUpperLimit);
 
