@@ -1266,7 +1266,7 @@ namespace Selmetra.Thermography.IRAccess
                 try
                 {
                     MatroskaParser mParser = new MatroskaParser();
-                    if ((mParser.MatroskaFileType(fileName) != MatroskaParser.M_FTYPE_NONE))
+                    if ((mParser.MatroskaFileType(fileName) != MatroskaParser.MatroskaFileTypes.NotMatroska))
                     {
                         result = true;
                     }

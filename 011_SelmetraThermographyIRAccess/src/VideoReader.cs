@@ -60,7 +60,7 @@ namespace Selmetra.Thermography.IRAccess
         {
             _matroskaParser = new MatroskaParser();
             MatroskaParser.MatroskaFileTypes mkvType = _matroskaParser.MatroskaFileType(filename);
-            if (mkvType != MatroskaParser.MatroskaFileTypes.File_None)
+            if (mkvType != MatroskaParser.MatroskaFileTypes.NotMatroska)
             {
                 IsMatroska = true;
                 _filename = filename;
@@ -424,10 +424,10 @@ namespace Selmetra.Thermography.IRAccess
                         /* .Net memory management, open FrameMapEntry_Implementation wrapper calls available for list */
                         if (e != null)
                         {
-                            if ((e.GetFrameType() == (int)MatroskaParser.FrameTypeInfo.UncompressedDifferenceUncompressedData)
-                            || (e.GetFrameType() == (int)MatroskaParser.FrameTypeInfo.Difference_MP2_P_FRAME)
-                            || (e.GetFrameType() == (int)MatroskaParser.FrameTypeInfo.HUFFMAN_P_IR_STREAM)
-                            || (e.GetFrameType() == (int)MatroskaParser.FrameTypeInfo.UncompressedIntraframeCompressibleData))
+                            if ((e.GetFrameType() == (int)CompressionAlgorithm.HuffmanDecoderFrameIndex)
+                            || (e.GetFrameType() == (int)CompressionAlgorithm.NoCompression)
+                            || (e.GetFrameType() == (int)CompressionAlgorithm.LosslessHighCompressionKeyFrame)
+                            || (e.GetFrameType() == (int)CompressionAlgorithm.HuffmanUncompressed))
                             {
                                 result = frameNumber;
                                 break;

@@ -431,14 +431,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 try
                 {
-                    return PaletteData.ultraContrastMode;
+                    return (PALETTE_MODE_TYPE)PaletteData.ultraContrastMode;
                 }
                 catch { }
                 // Falls back to LINEAR if the palette data can't be read.
                 return PALETTE_MODE_TYPE.LINEAR;
             }
             // Writes straight through with no change check and no PropertyChanged event.
-            set { PaletteData.ultraContrastMode = value; }
+            set { PaletteData.ultraContrastMode = (PaletteModeType)value; }
         }
 
         public TemperatureUnit TempUnits

@@ -483,10 +483,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     FrameMapEntry_Implementation entry = frameMap[frameNumber] as FrameMapEntry_Implementation;
                     if (entry != null)
                     {
-                        if (entry.GetFrameType() == (int)CAMERA_FRAME_TYPE.kOnlyIrFrame ||
-                            entry.GetFrameType() == (int)CAMERA_FRAME_TYPE.kPipIrFrame ||
-                            entry.GetFrameType() == (int)CAMERA_FRAME_TYPE.k1XAreaIrFrame ||
-                            entry.GetFrameType() == (int)CAMERA_FRAME_TYPE.k16XAreaIrFrame)
+                        if (entry.GetFrameType() == (int)CompressionAlgorithm.HuffmanDecoderFrameIndex ||
+                            entry.GetFrameType() == (int)CompressionAlgorithm.HuffmanUncompressed ||
+                            entry.GetFrameType() == (int)CompressionAlgorithm.NoCompression ||
+                            entry.GetFrameType() == (int)CompressionAlgorithm.LosslessHighCompressionKeyFrame)
                         {
                             irFrameNumber = frameNumber;
                             break;

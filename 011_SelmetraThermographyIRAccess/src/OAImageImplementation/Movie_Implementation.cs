@@ -95,7 +95,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // In auto scale mode the palette range follows this frame's own minimum and maximum.
             // This is why the shared palette settings and the protobuf record are rewritten on
             // every call.
-            if (paletteData.paletteScaleMode == IR_PALETTE_SCALE_MODE.IR_PALETTE_AUTO)
+            if (paletteData.paletteScaleMode == PaletteScaleMode.PSM_AUTO)
             {
                 float tempMin;
                 float tempMax;
@@ -650,7 +650,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         RectangleF DrawTick(Graphics g, double t, RectangleF rectYAxis, Rectangle rectPalette, RectangleF[] rectForbiddenAreas, string format, Font font, string labelOverride, TemperatureUnit tempUnit)
         {
             RectangleF rectOut = new RectangleF(0.0f, 0.0f, 0.0f, 0.0f);
-            IRTemperatureRange boundaries = _irImage_Implementation.Palette.Settings.TempRange;
+            IRTempRange boundaries = _irImage_Implementation.Palette.Settings.TempRange;
             // The position is computed in Celsius against the palette range. The conversion below
             // affects only the label text.
             float yTick = YFromTemperature(rectPalette.Top, rectPalette.Bottom-1, _irImage_Implementation.Palette.Settings.TempRange.GetLowBoundaryTemp(), _irImage_Implementation.Palette.Settings.TempRange.GetHighBoundaryTemp(), t);

@@ -679,7 +679,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			// Every sensor temperature read returns absolute zero converted to the requested unit.
 			// Callers can treat this value as "no data".
-			return TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			return TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 		}
 
 		public double GetIRSensorTempEx(int sensorCol, int sensorRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
@@ -689,29 +689,29 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 		public double GetIRSensorTempEx(int frameIndex, int sensorCol, int sensorRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
 		{
-			return TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			return TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 		}
 
 		public double GetIRImageBitmapTemp(int bitmapCol, int bitmapRow, TemperatureUnit desiredTempUnits)
 		{
-			return TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			return TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 		}
 
 		public double GetIRImageBitmapTempEx(int bitmapCol, int bitmapRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
 		{
-			return TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			return TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 		}
 
 		public double[] GetTempMapOfIRSensor(Rectangle rectOnSensor, out double average, out int minTempArrayIndex, out int maxTempArrayIndex, TemperatureUnit desiredTempUnits)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
 		}
 
 		public double[] GetTempMapOfIRSensorEx(Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, out double average, out int minTempArrayIndex, out int maxTempArrayIndex, TemperatureUnit desiredTempUnits)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
 		}
@@ -962,7 +962,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		#region Data access
 		public double ConvertSensorValue2TempC(int frameIndex, float sensorValue, float em, float bgTempC, float transmissionCoeff)
 		{
-			return IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS;
+			return TempConstFloatC.ABSOLUTE_ZERO;
 		}
 
 		public double ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff)
@@ -1054,7 +1054,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			// The autoscale range comes back as a single point at absolute zero, in the requested
 			// unit.
-			float val = (float)TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			float val = (float)TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			rangeMin = val;
 			rangeMax = val;
 		}
@@ -1892,7 +1892,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		/// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor2(bool tempsInDoubles, System.Drawing.Rectangle rectOnSensor, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
@@ -1913,7 +1913,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor2Ex(bool tempsInDoubles, System.Drawing.Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
@@ -1933,7 +1933,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor2(int frameIndex, bool tempsInDoubles, System.Drawing.Rectangle rectOnSensor, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
@@ -1955,7 +1955,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor2Ex(int frameIndex, bool tempsInDoubles, System.Drawing.Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
@@ -1977,7 +1977,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor3Ex(bool tempsInDoubles, bool getPIPScaledData, System.Drawing.Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;
@@ -2000,7 +2000,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <returns></returns>
 		public IDisposableDataBlock GetTempMapOfIRSensor3Ex(int frameIndex, bool tempsInDoubles, bool getPIPScaledData, System.Drawing.Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 		{
-			average = TemperatureMath.ConvertTemperatureUnits(IRMeterUnits.ABSOLUTE_ZERO_TEMP_CELSIUS, TemperatureUnit.Celsius, desiredTempUnits);
+			average = TemperatureMath.ConvertTemperatureUnits(TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
 			stdDev = 0.0;
 			minTempArrayIndex = maxTempArrayIndex = 0;
 			return null;

@@ -557,7 +557,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       /// </summary>
       public double GetIRSensorTemp(int frameIndex, int sensorCol, int sensorRow, TemperatureUnit desiredTempUnits)
       {
-          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
       }
       public double GetIRSensorTempEx(int sensorCol, int sensorRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
       {
@@ -565,15 +565,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       }
       public double GetIRSensorTempEx(int frameIndex, int sensorCol, int sensorRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
       {
-          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
       }
       public double GetIRImageBitmapTemp(int bitmapCol, int bitmapRow, TemperatureUnit desiredTempUnits)
       {
-          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
       }
       public double GetIRImageBitmapTempEx(int bitmapCol, int bitmapRow, double emissivity, double backgroundTempCelsius, TemperatureUnit desiredTempUnits)
       {
-          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          return Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
       }
       /// <summary>
       /// This returns null with an average of absolute zero and both indices 0.
@@ -584,7 +584,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             out int maxTempArrayIndex,
                                             TemperatureUnit desiredTempUnits)
       {
-         average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+         average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
          minTempArrayIndex = 0;
          maxTempArrayIndex = 0;
          return null;
@@ -598,7 +598,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             TemperatureUnit desiredTempUnits)
       {
          double convertedAverage =
-            Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+            Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
          average = convertedAverage;
          minTempArrayIndex = 0;
          maxTempArrayIndex = 0;
@@ -742,7 +742,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       }
       public double ConvertSensorValue2TempC(int frameIndex, float sensorValue, float em, float bgTempC, float transmissionCoeff)
       { 
-          return Utilities.ABSOLUTE_ZERO.C ;
+          return Utilities.TempConstFloatC.ABSOLUTE_ZERO ;
       }
       public double ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff)
       {
@@ -842,7 +842,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                                        ref float rangeMin, ref float rangeMax)
       {
          double desiredABSOLUTE_ZERO_C =
-             Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+             Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
          rangeMin = (float)desiredABSOLUTE_ZERO_C;
          rangeMax = (float)desiredABSOLUTE_ZERO_C;
       }
@@ -1007,7 +1007,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                      
                      cbo = cp.markerRectangle;
                   }
-                  IRSize IRSensorSize = this.CameraInfo.IRSensorSize;
+                  System.Drawing.Size IRSensorSize = this.CameraInfo.IRSensorSize;
                   if(IRSensorSize != this.ImageInfo.ModelIRSensorSize) { }
 
                   _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_RECTANGLE] = IRMarker_Implementation.New(this,
@@ -1587,7 +1587,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                                       )
 
         {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev= 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;
@@ -1605,7 +1605,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             out int maxTempArrayIndex
                                    )
       {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev = 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;
@@ -1623,7 +1623,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                                       )
 
           {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev= 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;
@@ -1642,7 +1642,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             out int maxTempArrayIndex
                                    )
       {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev = 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;
@@ -1661,7 +1661,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             out int maxTempArrayIndex
                                            )
       {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev = 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;
@@ -1680,7 +1680,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                           out int minTempArrayIndex,
                                           out int maxTempArrayIndex)
       {
-          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.ABSOLUTE_ZERO.C, TemperatureUnit.Celsius, desiredTempUnits);
+          average = Selmetra.Thermography.IRAccess.Utilities.TemperatureMath.ConvertTemperatureUnits(Utilities.TempConstFloatC.ABSOLUTE_ZERO, TemperatureUnit.Celsius, desiredTempUnits);
           stdDev = 0.0;
           minTempArrayIndex = maxTempArrayIndex = 0;
           return null;

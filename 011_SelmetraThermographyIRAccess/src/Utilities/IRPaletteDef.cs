@@ -232,5 +232,26 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         return colorCopy;
       }
     }
+
+    /// <summary>
+    /// A palette bar of the given size: the lowest entry at the bottom (or left when horizontal)
+    /// and the highest at the top (or right).
+    /// </summary>
+    public Bitmap GetPaletteImage(bool horizontal, int width, int height)
+    {
+      Bitmap bmp = new Bitmap(width, height);
+      int n = this._colors.Length;
+      for (int y = 0; y < height; y++)
+      {
+        for (int x = 0; x < width; x++)
+        {
+          int index = horizontal
+            ? (width > 1 ? x * (n - 1) / (width - 1) : 0)
+            : (height > 1 ? (height - 1 - y) * (n - 1) / (height - 1) : 0);
+          bmp.SetPixel(x, y, this._colors[index]);
+        }
+      }
+      return bmp;
+    }
   }
 }

@@ -39,5 +39,33 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 			ColorF b = table[index + 1];
 			return new ColorF(a.R + (b.R - a.R) * fraction, a.G + (b.G - a.G) * fraction, a.B + (b.B - a.B) * fraction);
 		}
+
+		/// <summary>
+		/// Table of RGB565 values, the first entry the colour of intensity 0 and the last the colour
+		/// of intensity 1.
+		/// </summary>
+		protected ColorF GetTableColor(ushort[] table565, double intensity)
+		{
+			if (UseSaturationColors)
+			{
+				if (intensity < 0)
+					return SaturateLowColor;
+				else if (intensity > 1.0)
+					return SaturateHighColor;
+			}
+			else
+			{
+				if (intensity < 0)
+					intensity = 0.0;
+				else if (intensity > 1.0)
+					intensity = 1.0;
+			}
+
+			if (Inverted)
+				intensity = 1.0 - intensity;
+
+			int v = table565[(int)Math.Round(intensity * (table565.Length - 1))];
+			return new ColorF(((v >> 11) & 31) / 31.0, ((v >> 5) & 63) / 63.0, (v & 31) / 31.0);
+		}
 	}
 }
