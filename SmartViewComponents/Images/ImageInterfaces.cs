@@ -60,6 +60,7 @@ namespace Selmetra.Thermography.SmartView.Components
         PaletteColorScheme ColorScheme { get; set; }
         /// <summary>The schemes the camera allows, by scheme key.</summary>
         Dictionary<int, PaletteColorScheme> AllowedColorSchemes { get; }
+        Image GetPaletteScaleImage(TemperatureUnit unit);
         Image GetPaletteScaleImage(TemperatureUnit unit, Size sz);
     }
 
@@ -107,7 +108,7 @@ namespace Selmetra.Thermography.SmartView.Components
         string Name { get; }
         string AnnotationText { get; }
         string EmissivityDisplayString { get; }
-        string StdevDisplayString { get; }
+        string StdevDisplayString(TemperatureUnit unit);
         string GetBackgroundTempDisplayString(TemperatureUnit unit, bool showUnits);
         string GetMinTempDisplayString(TemperatureUnit unit, bool showUnits);
         string GetMaxTempDisplayString(TemperatureUnit unit, bool showUnits);
@@ -141,5 +142,62 @@ namespace Selmetra.Thermography.SmartView.Components
     {
         /// <summary>Temperatures [C] row by row; sensorAreaSize returns the sensor size. Null when the frame has none.</summary>
         double[] GetOriginalSensorPixelTemperatures(int frameIndex, ref Size sensorAreaSize);
+    }
+}
+
+namespace Selmetra.Thermography.SmartView.Components
+{
+    /// <summary>An image whose visible light can be shifted against the infrared picture.</summary>
+    public interface IFusion2
+    {
+        bool SupportsParallaxAdjustment { get; }
+    }
+
+    /// <summary>What the histogram view shows of an image's temperatures, and how.</summary>
+    public interface IHistogram
+    {
+        IRadiometricPalette Palette { get; }
+        TemperatureRange CalRange { get; }
+        TemperatureRange DisplayRange { get; }
+        TemperatureRange TempRange { get; }
+        XAxisRangeMode XAxisRangeMode { get; set; }
+        TemperatureRange XAxisRange { get; set; }
+        BinCountMode BinCountMode { get; set; }
+        int BinCount { get; set; }
+        bool ShowXAxis { get; set; }
+        bool ShowUnits { get; set; }
+        YAxisRangeMode YAxisRangeMode { get; set; }
+        int YAxisMin { get; set; }
+        int YAxisMax { get; set; }
+        YTickCountMode YTickCountMode { get; set; }
+        int YTickCount { get; set; }
+        bool ShowYAxis { get; set; }
+        HistogramColorMode HistogramColorMode { get; set; }
+        Color BarColor { get; set; }
+        Color BarBorderColor { get; set; }
+        Color BackColor { get; set; }
+        /// <summary>The temperatures of one frame, in unit.</summary>
+        double[] GetValues(int frameIndex, TemperatureUnit unit);
+        Image GetHistogramImage(int frameIndex, TemperatureUnit unit);
+        Image GetHistogramImage(int frameIndex, TemperatureUnit unit, Size size);
+    }
+
+    public enum XAxisRangeMode { AUTO }
+    public enum YAxisRangeMode { AUTO }
+    public enum BinCountMode { AUTO }
+    public enum YTickCountMode { AUTO }
+    public enum HistogramColorMode { DEFAULT }
+
+    /// <summary>
+    /// An image that can carry a voice note. Its members are those the audio-annotation control
+    /// calls (written with that control).
+    /// </summary>
+    public interface IAudioAnnotationContainer
+    {
+    }
+
+    /// <summary>An infrared image (implemented by the IS2 image; no caller uses members through it).</summary>
+    public interface IInfraredImage
+    {
     }
 }
