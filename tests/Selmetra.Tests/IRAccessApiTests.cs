@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Linq;
 using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess.Language;
 using Xunit;
 
 namespace Selmetra.Tests
@@ -44,6 +45,14 @@ namespace Selmetra.Tests
             // The application settings store units by name, with these defaults.
             Assert.Equal(TemperatureUnit.Fahrenheit, (TemperatureUnit)Enum.Parse(typeof(TemperatureUnit), "Fahrenheit"));
             Assert.Equal(MeasurementUnitSystem.SI, (MeasurementUnitSystem)Enum.Parse(typeof(MeasurementUnitSystem), "SI"));
+        }
+
+        [Fact]
+        public void UnitNamesAreTheUiPhraseIds()
+        {
+            // Unit choices are shown by member name; each upper-cased name is a phrase ID of the lookup.
+            foreach (string name in Enum.GetNames(typeof(TemperatureUnit)).Concat(Enum.GetNames(typeof(MeasurementUnitSystem))))
+                Assert.Equal(name.ToUpperInvariant(), typeof(LanguageLookup).GetField(name.ToUpperInvariant())?.GetRawConstantValue());
         }
 
         [Fact]
