@@ -3,7 +3,9 @@ using System.Runtime.InteropServices;
 // Temperature data headers of the native IS2 reader (byte-packed, fields in stored order).
 namespace Selmetra.Thermography.IRData
 {
-    // Romulus temperature data.
+    // Romulus temperature data: the offsets TDataSegment reads (width 12, height 16, format 20,
+    // scale factor 28, detector temperature 32, emissivity 36, transmission 40, background 44,
+    // compass 48..56); the pixels follow at 60.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct T_DATA_HEADER_V2
     {

@@ -15,4 +15,19 @@ namespace Selmetra.Thermography.IRImage
         TEMPERATURE_DATA_TYPE,
         SUP_DATA_TYPE,
     }
+
+    // Result codes of the native sensor code (Win32 codes: 8 out of memory, 13 invalid data, 87
+    // invalid parameter).
+    public enum ErrorCode
+    {
+        NO_ERROR = 0,
+        ERR_ALLOC_FAILED = 8,
+        ERR_INVALID_DIMENSIONS = 13,
+        ERR_INVALID_PARAMETER = 87,
+    }
+
+    public enum IR_ERROR
+    {
+        IR_ERROR_SUCCESS = 0,
+    }
 }

@@ -103,4 +103,31 @@ namespace Selmetra.Thermography.IS2
         INT16_CT = 1,
         INT16_CT_AUDIO = 2,
     }
+
+    // Result codes of the native reader (the Win32 codes the code returns elsewhere: 8 out of
+    // memory, 13 invalid data, 87 invalid parameter).
+    public enum IS2_StatusCode
+    {
+        IS2_E_MEMORY = 8,
+        IS2_E_SEGMENT_CORRUPTED = 13,
+        IS2_E_ENTRY_COUNT = 87,
+    }
+
+    public enum AccessError
+    {
+        IRA_ERR_OUT_OF_MEMORY = 8,
+        IRA_ERR_PARAM_CONFLICT = 13,
+        IRA_ERR_INVALID_PARAMS = 87,
+    }
+
+    public enum IRProcessingErrors
+    {
+        i_NO_ERROR = 0,
+    }
+
+    internal static class errors
+    {
+        public const int m_success = 0;
+        public const int m_failure = -1;
+    }
 }

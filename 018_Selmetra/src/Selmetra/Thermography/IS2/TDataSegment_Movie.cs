@@ -30,6 +30,38 @@ namespace Selmetra.Thermography.IS2 {
 		protected readonly ClrMarshal.OwnedArray m_TemperatureTable;
 		protected readonly ClrMarshal.OwnedArray m_EnergyTable;
 
+		// The conversion tables between temperature and band radiance (Module1.TemperatureToRadiance,
+		// in millikelvin), one entry per whole degree from -70 to 1500 C, where the radiance rises
+		// monotonically.
+		protected void InitTempTable()
+		{
+			const int firstTempC = -70, count = 1571;
+			double[] temps = new double[count];
+			double[] energies = new double[count];
+			for (int i = 0; i < count; i++)
+			{
+				temps[i] = firstTempC + i;
+				energies[i] = global::Module1.TemperatureToRadiance((long)((temps[i] + 273.15) * 1000.0));
+			}
+			m_TemperatureTable.reset(temps);
+			m_EnergyTable.reset(energies);
+		}
+
+		// Linear interpolation of ys at x in the ascending table xs, clamped to its ends.
+		protected static float Interpolate(double[] xs, double[] ys, float x)
+		{
+			int hi = Array.BinarySearch(xs, (double)x);
+			if (hi >= 0)
+				return (float)ys[hi];
+			hi = ~hi;
+			if (hi == 0)
+				return (float)ys[0];
+			if (hi == xs.Length)
+				return (float)ys[xs.Length - 1];
+			int lo = hi - 1;
+			return (float)(ys[lo] + (ys[hi] - ys[lo]) * ((x - xs[lo]) / (xs[hi] - xs[lo])));
+		}
+
 
 		private bool IsFrameInBuffer(long frameOffset, long frameBytes)
 		{
