@@ -302,7 +302,7 @@ namespace Selmetra.Thermography.IRAccess
                     // sanity pass at the frames as they are read from the file, just to check that all file frames are present
                     try
                     {
-                        ImageEnergySource_Gemini_IS2.DoFrameCorrelation(DictionaryBufferHelpers.GetCameraInfo(dict).cameraFamily,-1, dict );
+                        ImageEnergySource_Gemini_IS2.DoFrameCorrelation((IR_CAMERA_FAMILY)DictionaryBufferHelpers.GetCameraInfo(dict).cameraFamily,-1, dict );
                     }
                     catch(Exception cause)
                     {

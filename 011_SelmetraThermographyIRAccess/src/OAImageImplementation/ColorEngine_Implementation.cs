@@ -999,10 +999,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                         if (newMinValue < nextBinNumber)
                         {
-                            var nextBinTempC = GemTemp.ComputeTempC(calDataType, nextBinNumber, 1, initialTempInC: 20);
-                            var totalRange = nextBinTempC - GemTemp.ComputeTempC(calDataType, lastBinNumber, 1, initialTempInC: 20);
+                            var nextBinTempC = GemTemp.ComputeTempC(calDataType, nextBinNumber, 1, bgTempC: 20, tr: 1);
+                            var totalRange = nextBinTempC - GemTemp.ComputeTempC(calDataType, lastBinNumber, 1, bgTempC: 20, tr: 1);
 
-                            var valueOfInterest = nextBinTempC - GemTemp.ComputeTempC(calDataType, newMinValue, 1, initialTempInC: 20);
+                            var valueOfInterest = nextBinTempC - GemTemp.ComputeTempC(calDataType, newMinValue, 1, bgTempC: 20, tr: 1);
 
                             histogramEngine.Counts[lastBinNumber] = (int)(histogramEngine.Counts[lastBinNumber] * (valueOfInterest/totalRange));
                         }
@@ -1018,12 +1018,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         
                         if (newMaxValue < nextBinNumber)
                         {
-                            var totalRange = GemTemp.ComputeTempC(calDataType, LastBinNumber, 1, initialTempInC: 20);
+                            var totalRange = GemTemp.ComputeTempC(calDataType, LastBinNumber, 1, bgTempC: 20, tr: 1);
                             var initTempC = totalRange;
-                            totalRange = GemTemp.ComputeTempC(calDataType, nextBinNumber, 1, initialTempInC: 20);
+                            totalRange = GemTemp.ComputeTempC(calDataType, nextBinNumber, 1, bgTempC: 20, tr: 1);
                             totalRange -= initTempC;
 
-                            var valueOfInterest = GemTemp.ComputeTempC(calDataType, newMaxValue, 1, initialTempInC: 20);
+                            var valueOfInterest = GemTemp.ComputeTempC(calDataType, newMaxValue, 1, bgTempC: 20, tr: 1);
                             valueOfInterest -= initTempC;
 
                             histogramEngine.Counts[LastBinNumber] = (int)(histogramEngine.Counts[LastBinNumber] * (valueOfInterest / totalRange));

@@ -241,7 +241,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
 
 		public IR_CAMERA_FAMILY IRCameraFamily {
 			get {
-				return _srcBuffer.cameraFamily;
+				return (IR_CAMERA_FAMILY)_srcBuffer.cameraFamily;
 			}
 		}
 

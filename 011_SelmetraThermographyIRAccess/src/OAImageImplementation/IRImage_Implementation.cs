@@ -2616,7 +2616,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				THERMAL_IMAGER_INFO_DATA_GPB cameraInfo = GetCameraInfo();
 				if (null != cameraInfo)
 				{
-					return cameraInfo.cameraFamily;
+					return (IR_CAMERA_FAMILY)cameraInfo.cameraFamily;
 				}
 				// Typhoon is assumed when no camera info is stored.
 				return IR_CAMERA_FAMILY.CAMERA_FAMILY_TYPHOON;

@@ -197,7 +197,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 else
                 {
                     // Some, but NOT all requested.
-                    retVal = PixelUtilities.SelectRegion<int>(pixelData, region);
+                    retVal = PixelUtilities.SelectRegion(pixelData, region);
                 }
             }
 

@@ -292,7 +292,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 else
                 {
                     // Select a region of the original data
-                    cooked = PixelUtilities.SelectRegion<int>(raw, region);
+                    cooked = PixelUtilities.SelectRegion(raw, region);
                 }
             }
 

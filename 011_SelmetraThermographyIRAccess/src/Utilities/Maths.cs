@@ -33,3 +33,21 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         }
     }
 }
+
+namespace Selmetra.Thermography.IRAccess.Utilities
+{
+    /// <summary>
+    /// Limits a value to the range min..max.
+    /// </summary>
+    public static class ClampMath
+    {
+        public static T Clamp<T>(T value, T min, T max) where T : IComparable<T>
+        {
+            if (value.CompareTo(min) < 0)
+                return min;
+            if (value.CompareTo(max) > 0)
+                return max;
+            return value;
+        }
+    }
+}

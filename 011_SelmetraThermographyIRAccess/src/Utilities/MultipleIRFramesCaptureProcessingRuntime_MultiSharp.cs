@@ -386,7 +386,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             // The mask starts all ones, so when ghost masking is off every frame counts as valid
             // everywhere.
-            _validmask = PixelUtilities.InitializeArray<UInt16>(_frames_ReducedSizeDataset.Length, xsize, ysize, 1);
+            _validmask = PixelUtilities.InitializeArray(_frames_ReducedSizeDataset.Length, xsize, ysize, 1);
 
             //compute mask            
             // we will let focus merit measure show most intense ghost regions
@@ -396,7 +396,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             if (_applyGhostEliminationMask)
             {
-                ghostregionhfmeasure_dbl = PixelUtilities.InitializeArray<double>(xsize, ysize, 0.0);
+                ghostregionhfmeasure_dbl = PixelUtilities.InitializeArray(xsize, ysize, 0.0);
                 for (int y = 0; y < ysize; y++)
                 {
                     for (int x = 0; x < xsize; x++)
@@ -440,8 +440,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 }
             }
             //select output frame
-            ushort[,] outframeprev = PixelUtilities.InitializeArray<ushort>(xsize, ysize, 0);
-            outframecand = PixelUtilities.InitializeArray<ushort>(xsize, ysize, 0);
+            ushort[,] outframeprev = PixelUtilities.InitializeArray(xsize, ysize, (ushort)0);
+            outframecand = PixelUtilities.InitializeArray(xsize, ysize, (ushort)0);
             // In this output map, 0 means no frame chosen yet. Frame 0 therefore cannot be
             // selected and is indistinguishable from unset.
             for (int source = 1; source < _validmask.Length; source++)
@@ -1427,7 +1427,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             // The mask starts at zero here, so with ghost masking off no frame is valid and every
             // pixel falls back to the sharpest frame.
-            _validmask = PixelUtilities.InitializeArray<UInt16>(_frames_ReducedSizeDataset.Length, xsize, ysize, 0);
+            _validmask = PixelUtilities.InitializeArray(_frames_ReducedSizeDataset.Length, xsize, ysize, 0);
 
             //compute mask            
             // we will let focus merit measure show most intense ghost regions
@@ -1437,7 +1437,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             if (_applyGhostEliminationMask)
             {
-                ghostregionhfmeasure_dbl = PixelUtilities.InitializeArray<double>(xsize, ysize, 0.0);
+                ghostregionhfmeasure_dbl = PixelUtilities.InitializeArray(xsize, ysize, 0.0);
                 for (int y = 0; y < ysize; y++)
                 {
                     for (int x = 0; x < xsize; x++)
@@ -1468,9 +1468,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 }
             }
 
-            ushort[,] outframeprev = PixelUtilities.InitializeArray<ushort>(xsize, ysize, 0);
+            ushort[,] outframeprev = PixelUtilities.InitializeArray(xsize, ysize, (ushort)0);
             // UInt16.MaxValue means unset, so 0 remains a valid frame index.
-            outframecand = PixelUtilities.InitializeArray<ushort>(xsize, ysize, UInt16.MaxValue);
+            outframecand = PixelUtilities.InitializeArray(xsize, ysize, UInt16.MaxValue);
             for (int source = 0; source < _validmask.Length; source++)
             {
                 for (int y = 1; y < ysize - 1; y++)

@@ -198,8 +198,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                 superFramePixelHeight *= 2;
             }
 
-            ushort[][] srcImageData = PixelUtilities.Unflatten(from, pixelWidth, pixelHeight);
-            ushort[][] srcImageSuperImageData = PixelUtilities.RescaleUsingBilinearInterpolation_UInt16(
+            ushort[,] srcImageData = PixelUtilities.Unflatten(from, pixelWidth, pixelHeight);
+            ushort[,] srcImageSuperImageData = PixelUtilities.RescaleUsingBilinearInterpolation_UInt16(
                 srcImageData, superFramePixelWidth, superFramePixelHeight);
             ushort[] retVal = PixelUtilities.Flatten(srcImageSuperImageData);
 

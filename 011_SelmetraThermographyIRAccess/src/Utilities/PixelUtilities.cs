@@ -1291,6 +1291,23 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             return bmp;
         }
 
+        public static Bitmap CreateBitmapWithScale(Int32[,] frame, IR_PALETTE palette, Int32 minPixelValue, Int32 maxPixelValue, bool clamp = true)
+        {
+            float[,] values = new float[frame.GetLength(0), frame.GetLength(1)];
+            for (int x = 0; x < frame.GetLength(0); x++)
+                for (int y = 0; y < frame.GetLength(1); y++)
+                    values[x, y] = frame[x, y];
+            return CreateBitmapWithScale(values, palette, minPixelValue, maxPixelValue, clamp);
+        }
+
+        public static Bitmap CreateBitmapWithScale(Int32[][] frame, IR_PALETTE palette, Int32 minPixelValue, Int32 maxPixelValue, bool clamp = true)
+        {
+            double[][] values = new double[frame.Length][];
+            for (int y = 0; y < frame.Length; y++)
+                values[y] = Array.ConvertAll(frame[y], v => (double)v);
+            return CreateBitmapWithScale(values, palette, minPixelValue, maxPixelValue, clamp);
+        }
+
         public static Bitmap CreateBitmap(float[,] frame, IR_PALETTE palette)
         {
             int cols = frame.GetLength(0);
@@ -1499,7 +1516,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         {
             // Two bytes per pixel: the buffer is viewed as a dataHeight x dataWidth two-channel
             // 8-bit image, with no copy made.
-            Mat corresondingYUV = new Mat(dataHeight, dataWidth, MatType.CV_8UC2, pixelDataInBytes);
+            Mat corresondingYUV = Mat.FromPixelData(dataHeight, dataWidth, MatType.CV_8UC2, pixelDataInBytes);
             Mat colorMat = new Mat(new OpenCvSharp.Size(dataWidth, dataHeight), MatType.CV_8UC3);
 
             // YUY2 conversion expects the byte order Y0, U, Y1, V. The output is four-channel
@@ -1517,7 +1534,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// <returns></returns>
         public static Mat CreateOpenCVBitmap_From_YUVY422(byte[] pixelDataInBytes, int dataWidth, int dataHeight)
         {
-            Mat corresondingYUV = new Mat(dataHeight, dataWidth, MatType.CV_8UC2, pixelDataInBytes);
+            Mat corresondingYUV = Mat.FromPixelData(dataHeight, dataWidth, MatType.CV_8UC2, pixelDataInBytes);
             Mat colorMat = new Mat(new OpenCvSharp.Size(dataWidth, dataHeight), MatType.CV_8UC3);
 
             // UYVY conversion expects the byte order U, Y0, V, Y1. This is the one difference from
@@ -2063,6 +2080,28 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 }
             }
             return frame;
+        }
+
+        /// <summary>
+        /// Converts a UInt16 two-dimensional array into an Int32 two-dimensional array of the same
+        /// dimension order, reusing dest when its shape matches.
+        /// </summary>
+        public static Int32[,] ConvertToInt32Array(UInt16[,] src, ref Int32[,] dest)
+        {
+            int d0 = src.GetLength(0);
+            int d1 = src.GetLength(1);
+            if (dest == null || dest.GetLength(0) != d0 || dest.GetLength(1) != d1)
+            {
+                dest = new Int32[d0, d1];
+            }
+            for (int i = 0; i < d0; i++)
+            {
+                for (int j = 0; j < d1; j++)
+                {
+                    dest[i, j] = src[i, j];
+                }
+            }
+            return dest;
         }
 
         public static unsafe Int32[][] ConvertToInt32Array(UInt16[][] src, ref Int32[][] dest)
