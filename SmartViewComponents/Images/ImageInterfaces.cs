@@ -42,14 +42,6 @@ namespace Selmetra.Thermography.SmartView.Components
         IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int frameIndex, out Size sensorSize);
     }
 
-    /// <summary>One sensor pixel and its temperature.</summary>
-    public class SensorTemperaturePoint
-    {
-        public int X { get; set; }
-        public int Y { get; set; }
-        public Temperature TemperatureValue { get; set; }
-    }
-
     /// <summary>An image whose colours come from a palette that maps temperatures.</summary>
     public interface IRadiometricPalette
     {
@@ -196,8 +188,9 @@ namespace Selmetra.Thermography.SmartView.Components
     {
     }
 
-    /// <summary>An infrared image (implemented by the IS2 image; no caller uses members through it).</summary>
+    /// <summary>An infrared image: its picture.</summary>
     public interface IInfraredImage
     {
+        Image Image { get; }
     }
 }
