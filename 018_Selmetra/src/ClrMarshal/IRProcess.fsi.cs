@@ -697,7 +697,7 @@ namespace Selmetra.Thermography.IS2
 
         public virtual unsafe void* GetFileHandle()
         {
-            return Module1.ld(m_fileHandle);
+            return Module1.GetHandlePointer(m_fileHandle);
         }
 
         public virtual Selmetra.Thermography.LibSupport1.BufferedIO GetIO()

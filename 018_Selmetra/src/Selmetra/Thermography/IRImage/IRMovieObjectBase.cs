@@ -1036,7 +1036,7 @@ namespace Selmetra.Thermography.IRImage
 				byte b = 0;
 				byte b2 = 0;
 				uint num3 = 0U;
-				bool flag2 = !IRAccessFunctions.DecodeCalibrationDateTime64(num, ref num2, ref b, ref b2, ref num3);
+				bool flag2 = !Module1.DecodeTimeStamp(num, ref num2, ref b, ref b2, ref num3);
 				if (flag2)
 				{
 					// Keeps this object alive until the native camera-info call has finished.
@@ -1047,7 +1047,7 @@ namespace Selmetra.Thermography.IRImage
 				{
 					// Only year, month and day are packed. The time-of-day part decoded above is
 					// dropped and 0 is passed instead.
-					long num4 = IRAccessFunctions.DateTimeLibPack(num2, b, b2, 0U);
+					long num4 = Module1.DateToTicks(num2, b, b2, 0U);
 					GC.KeepAlive(this);
 					result = num4;
 				}
@@ -1207,7 +1207,7 @@ namespace Selmetra.Thermography.IRImage
 			// Widens and clamps [rangeMin, rangeMax] in place. It uses the span and the
 			// display/calibration limits found above. A nonzero return means the pair could not be
 			// made to fit, and that is treated as a hard failure.
-			bool flag3 = IRAccessFunctions.AccurateTemperatureBoundaries(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0;
+			bool flag3 = Module1.FitRangeWithin(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0;
 			if (flag3)
 			{
 				throw new ApplicationException("");

@@ -643,7 +643,7 @@ namespace Selmetra.Thermography.IRImage
             int y;
             int val;
 
-            rc = Module1.MakeIRDataValid_MinMaxInPIP_Short(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
+            rc = Module1.FindMinMaxIndices(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
 
             // CONVERSION FROM SENSOR A RECTANGLE AREA INDEX TO THE WORKING RECTANGLE AREA INDEX 
             val = minValueIdx;
@@ -670,7 +670,7 @@ namespace Selmetra.Thermography.IRImage
             int y;
             int val;
 
-            rc = Module1.MakeIRDataValid_MinMaxInPIP_UShort(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
+            rc = Module1.FindMinMaxIndices(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
 
             // CONVERSION FROM SENSOR A RECTANGLE AREA INDEX TO THE WORKING RECTANGLE AREA INDEX 
             val = minValueIdx;
@@ -694,7 +694,7 @@ namespace Selmetra.Thermography.IRImage
             int y;
             int val;
 
-            rc = Module1.MakeIRDataValid_MinMaxInPIP(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
+            rc = Module1.FindMinMaxIndices(sensorValues, _sensorWidth, _sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
 
             // CONVERSION FROM SENSOR A RECTANGLE AREA INDEX TO THE WORKING RECTANGLE AREA INDEX 
             val = minValueIdx;

@@ -271,7 +271,7 @@ namespace Selmetra.Thermography.IRImage
         /// </summary>
         public unsafe int ConvertMinMaxIndicesToArea(short* sensorValues, nu.Rectangle sensorArea, ref int minValueIdx, ref int maxValueIdx)
         {
-            int swig_r = Module1.lk(sensorValues, this._sensorWidth, this._sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
+            int swig_r = Module1.FindMinMaxIndices(sensorValues, this._sensorWidth, this._sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
             {
                 int tmp_SWIG_0 = default, tmp_SWIG_1 = default, tmp_SWIG_2 = default, tmp_SWIG_3 = default, tmp_SWIG_4 = default;
                 tmp_SWIG_0 = minValueIdx;

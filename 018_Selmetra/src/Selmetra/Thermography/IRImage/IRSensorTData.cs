@@ -322,11 +322,11 @@ namespace Selmetra.Thermography.IRImage
 
                                         if (!tempInDoubles)
                                         {
-                                            err = Module1.ln((float*)tempMapTemp_ts0.op_MemberSelection().GetMemoryPtrDirect(), areaOfInterestAsNormalized.Width, areaOfInterestAsNormalized.Height, minMaxArea, ref avg_TempC, ref stdDev_TempC);
+                                            err = Module1.GetAreaAverageAndStdDev((float*)tempMapTemp_ts0.op_MemberSelection().GetMemoryPtrDirect(), areaOfInterestAsNormalized.Width, areaOfInterestAsNormalized.Height, minMaxArea, ref avg_TempC, ref stdDev_TempC);
                                         }
                                         else
                                         {
-                                            err = Module1.lo((double*)tempMapTemp_ts0.op_MemberSelection().GetMemoryPtrDirect(), areaOfInterestAsNormalized.Width, areaOfInterestAsNormalized.Height, minMaxArea, ref avg_TempC, ref stdDev_TempC);
+                                            err = Module1.GetAreaAverageAndStdDev((double*)tempMapTemp_ts0.op_MemberSelection().GetMemoryPtrDirect(), areaOfInterestAsNormalized.Width, areaOfInterestAsNormalized.Height, minMaxArea, ref avg_TempC, ref stdDev_TempC);
                                         }
 
                                         // Out values are only written when every step succeeded;
@@ -491,7 +491,7 @@ namespace Selmetra.Thermography.IRImage
         {
             // Same index conversion as the 16-bit variant, but the native search runs over float
             // values.
-            int swig_r = Module1.lq(sensorValues, this._sensorWidth, this._sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
+            int swig_r = Module1.FindMinMaxIndicesByColumn(sensorValues, this._sensorWidth, this._sensorHeight, sensorArea, ref minValueIdx, ref maxValueIdx);
             {
                 int tmp_SWIG_0 = default, tmp_SWIG_1 = default, tmp_SWIG_2 = default, tmp_SWIG_3 = default, tmp_SWIG_4 = default;
                 tmp_SWIG_0 = minValueIdx;

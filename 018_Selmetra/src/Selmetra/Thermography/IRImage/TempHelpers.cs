@@ -1237,12 +1237,12 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Delegates directly, so the argument checks and return codes come from the native
 			// helper rather than from this class.
-			return NativeTemperatureHelpers.ChangeDoubleTemperatureUnits(temps, numTemps, fromTempUnits, toTempUnits, normalize);
+			return Module1.ConvertTemperatures(temps, numTemps, fromTempUnits, toTempUnits, normalize);
 		}
 
 		public unsafe static int ChangeTemperatureUnits(float* temps, int numTemps, TemperatureUnit fromTempUnits, TemperatureUnit toTempUnits, [MarshalAs(UnmanagedType.U1)] bool normalize)
 		{
-			return NativeTemperatureHelpers.ChangeFloatTemperatureUnits(temps, numTemps, fromTempUnits, toTempUnits, normalize);
+			return Module1.ConvertTemperatures(temps, numTemps, fromTempUnits, toTempUnits, normalize);
 		}
 	}
 }

@@ -57,19 +57,19 @@ namespace Selmetra.Thermography.IS2
 
                 // The strings are written one after another; each returned offset moves the write
                 // position forward, and a negative result stops the rest.
-                int offset = Module1.mk((void*)(pArray + 22), cbArray - 22, m_CompanyName.get(), false, ref err);
+                int offset = ModuleFunctions.CalcMStrEncodedSize((void*)(pArray + 22), cbArray - 22, m_CompanyName.get(), false, ref err);
                 if (offset >= 0)
                 {
                     int res = offset + 22;
-                    offset = Module1.mk((void*)(pArray + res), cbArray - res, m_ModelName.get(), false, ref err);
+                    offset = ModuleFunctions.CalcMStrEncodedSize((void*)(pArray + res), cbArray - res, m_ModelName.get(), false, ref err);
                     if (offset >= 0)
                     {
                         res = offset + res;
-                        offset = Module1.mk((void*)(pArray + res), cbArray - res, m_LensDescription.get(), false, ref err);
+                        offset = ModuleFunctions.CalcMStrEncodedSize((void*)(pArray + res), cbArray - res, m_LensDescription.get(), false, ref err);
                         if (offset >= 0)
                         {
                             res = offset + res;
-                            Module1.mk((void*)(pArray + res), cbArray - res, m_LensModelSerialNumber.get(), false, ref err);
+                            ModuleFunctions.CalcMStrEncodedSize((void*)(pArray + res), cbArray - res, m_LensModelSerialNumber.get(), false, ref err);
                         }
                     }
                 }
@@ -151,7 +151,7 @@ namespace Selmetra.Thermography.IS2
 
             calDateWinFormat = -1;
 
-            if (!Module1.mm(encodedCalDate, ref year, ref month, ref day, ref timeFromCalendarValue)) return false;
+            if (!Module1.DecodeTimeStamp(encodedCalDate, ref year, ref month, ref day, ref timeFromCalendarValue)) return false;
             // Only the calendar date is kept; any time of day from the decode is dropped.
             timeFromCalendarValue = 0;
 
@@ -166,7 +166,7 @@ namespace Selmetra.Thermography.IS2
                     year =(ushort)(year + retCode);
                 }
             }
-            long lResult = Module1.mp(year, month, day, timeFromCalendarValue);	// day = 0..30
+            long lResult = Module1.DateToTicks(year, month, day, timeFromCalendarValue);	// day = 0..30
             if(lResult<0) return false;
 
             calDateWinFormat = (long) lResult;

@@ -181,7 +181,7 @@ namespace Selmetra.Thermography.IS2
             Int32 errorCode = 0;
             // The label is converted first. If conversion fails, the old label is kept and the
             // converter's error code is returned.
-            String newLabel = Module1.mx(label, ref lengthInfo, ref errorCode);
+            String newLabel = Module1.CheckStringLength(label, ref lengthInfo, ref errorCode);
             if (newLabel == null)
                 return errorCode;
 

@@ -198,7 +198,7 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual long GetImageTimestampInWindowsFormat()
 		{
-			long convertedTimeStamp = Module1.mn(m_timeStamp);
+			long convertedTimeStamp = Module1.TimeStampToTicks(m_timeStamp);
 			GC.KeepAlive(this);
 
 			return convertedTimeStamp;

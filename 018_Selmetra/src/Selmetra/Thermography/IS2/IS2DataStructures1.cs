@@ -561,7 +561,7 @@ namespace Selmetra.Thermography.IS2
 				}
 				else
 				{
-					long num2 = global::Module1.mn(num);
+					long num2 = global::Module1.TimeStampToTicks(num);
 					GC.KeepAlive(this);
 					result = num2;
 				}
@@ -926,7 +926,7 @@ namespace Selmetra.Thermography.IS2
 				// value sits at offset 16. Otherwise -1 is passed on, the same value the timestamp
 				// getter returns when it has no value.
 				long num2 = IsValidIS2DataOffset(24) ? *(long*)((byte*)((IS2DataProxy)this).GetIS2DataPtr() + 16) : (-1);
-				if (global::Module1.mo(num2))
+				if (global::Module1.IsValidTimeStamp(num2))
 				{
 					displayTemperatureUnits = GetDisplayTemperatureUnits();
 					switch (displayTemperatureUnits)

@@ -185,7 +185,7 @@ namespace Selmetra.Thermography.IS2
             }
             // IndexOfSegment matches by segment object, so only a segment obtained from this
             // loader can be found.
-            int idx = IS2Globals.IndexOfSegment(this.m_segmentsDescriptors.get(), segment);
+            int idx = Module1.FindSegmentIndex(this.m_segmentsDescriptors.get(), segment);
             
             int funcResult;
             if (idx < 0) {
@@ -215,7 +215,7 @@ namespace Selmetra.Thermography.IS2
             if (segment == null) {
                 return 87;
             }
-            int idx = IS2Globals.IndexOfSegment(this.m_segmentsDescriptors.get(), segment);
+            int idx = Module1.FindSegmentIndex(this.m_segmentsDescriptors.get(), segment);
 
             int funcResult;
             if (idx < 0) {
@@ -1681,7 +1681,7 @@ namespace Selmetra.Thermography.IS2
                 if (funcResult == 0) {
                     // Saved positions are committed only after the whole file is written. A failed
                     // save leaves the previous positions in place.
-                    funcResult = IS2Globals.CommitSavedSegments(this.m_segmentsDescriptors.get());
+                    funcResult = Module1.RestoreSavedFilePositions(this.m_segmentsDescriptors.get());
                 }
             }
             GC.KeepAlive(this);

@@ -109,7 +109,7 @@ namespace Selmetra.Thermography.IS2
                                     {
                                         menu_id = *(long*)(GetIS2DataPtr() + 16);
                                     }
-                                    if (Module1.mo(menu_id))
+                                    if (Module1.IsValidTimeStamp(menu_id))
                                     {
                                         displayTemperatureUnits = GetDisplayTemperatureUnits();
                                         // Any display unit other than C, F or K is replaced with

@@ -123,10 +123,10 @@ namespace Selmetra.Thermography.IS2
                         // The inputs are fixed-point: Kelvin times 100, emissivity times 100,
                         // background in Kelvin times 1000. The result of mc is passed to mb after
                         // being cut to a whole multiple of 100.
-                        double rawValue = Module1.mc((int) (temp * 100.0), (int) (originalEmissivity * 100.0), (int) (originalBgTemp * 1000.0));
+                        double rawValue = Module1.CompensateEmissivity((int) (temp * 100.0), (int) (originalEmissivity * 100.0), (int) (originalBgTemp * 1000.0));
                         // The result of mb is divided by 100 and cut to an integer Kelvin before
                         // the unit conversion.
-                        float newTemp = (int) (Module1.mb((int) (((int) (rawValue / 100.0)) * 100.0), (int) (newEmissivity * 100.0), (int) (newBGTempC * 1000.0)) / 100.0);
+                        float newTemp = (int) (Module1.ApplyEmissivity((int) (((int) (rawValue / 100.0)) * 100.0), (int) (newEmissivity * 100.0), (int) (newBGTempC * 1000.0)) / 100.0);
                         TempHelpers.ConvertTemp(ref newTemp, TemperatureUnit.Kelvin, unit);
                         int decimals = 0;
                         // Uses at most 2 decimals: multiply by 10 until the fraction is under

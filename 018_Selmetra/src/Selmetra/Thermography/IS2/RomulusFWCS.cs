@@ -143,7 +143,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 			{
 				int num = default(int);
 				int num2 = default(int);
-				gc = new StringHandle(Module1.mi((void*)((byte*)ptr2 + 4), 92, ref num, ref num2));
+				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)ptr2 + 4), 92, ref num, ref num2));
 				string result;
 				try
 				{
@@ -179,7 +179,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 			{
 				int num = default(int);
 				int num2 = default(int);
-				gc = new StringHandle(Module1.mi((void*)((byte*)ptr2 + 96), 92, ref num, ref num2));
+				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)ptr2 + 96), 92, ref num, ref num2));
 				string result;
 				try
 				{
@@ -259,7 +259,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		{
 			int num = default(int);
 			int num2 = default(int);
-			gc = new StringHandle(Module1.mi((void*)((byte*)dataRecord + 12), 92, ref num2, ref num));
+			gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref num2, ref num));
 			string result;
 			try
 			{
@@ -309,7 +309,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 				result = true;
 			}
 		}
-		Module1.mw("RomulusFWCS::IsLoadedDataValid() completed\r\n", new object[0]);
+		IS2Globals.TraceWrite("RomulusFWCS::IsLoadedDataValid() completed\r\n", new object[0]);
 		GC.KeepAlive(this);
 		return result;
 	}
