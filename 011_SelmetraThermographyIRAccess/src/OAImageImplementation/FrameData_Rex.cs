@@ -361,8 +361,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         if (null != _calData)
                         {
                             TemperatureUnit minMaxToDisplayTemperatureUnits = TemperatureUnit.Celsius;
-                            float minDisplayTemperature = _calData.GetDisplayRangeMinTemp(minMaxToDisplayTemperatureUnits);
-                            float maxDisplayTemperature = _calData.GetDisplayRangeMaxTemp(minMaxToDisplayTemperatureUnits);
+                            float minDisplayTemperature = (float)_calData.GetDisplayRangeMinTemp(minMaxToDisplayTemperatureUnits);
+                            float maxDisplayTemperature = (float)_calData.GetDisplayRangeMaxTemp(minMaxToDisplayTemperatureUnits);
 
                             float minInterpolationValue = GuideApiImport.getTemperatureByY16(minPixelVal);
                             float maxInterpolationValue = GuideApiImport.getTemperatureByY16(24575);

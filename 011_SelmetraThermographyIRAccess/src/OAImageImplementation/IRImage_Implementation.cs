@@ -625,7 +625,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     ImageEnergySource_Phantom_IS3 phantomEnergySource = this._imageEnergySource as ImageEnergySource_Phantom_IS3;
                     if (null != phantomEnergySource)
                     {
-						PhantomSingleFrameDataProvider phantomFrameData = PhantomSingleFrameDataProvider.New(phantomEnergySource.GetIRData(frameIndex));
+						PhantomSingleFrameDataProvider phantomFrameData = PhantomSingleFrameDataProvider.New(phantomEnergySource.GetIRData(frameIndex), null);
 						IRDataFrame_Phantom iRDataFrame = phantomFrameData.GetIRDataFrameForSingleFrame(0) as IRDataFrame_Phantom;
 						UInt16[] pixels = iRDataFrame.PixelData16;
 						TemporaryFileProxy tempIrbFile = TemporaryFileProxy.New();

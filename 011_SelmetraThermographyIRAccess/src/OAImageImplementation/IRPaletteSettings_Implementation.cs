@@ -116,7 +116,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         #region IRPaletteSettings
         public IR_PALETTE PaletteScheme
         {
-            get { return this.PaletteData.paletteScheme; }
+            get { return (IR_PALETTE)this.PaletteData.paletteScheme; }
 
             set
             {
@@ -124,10 +124,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 IR_PALETTE_DATA_VGPB data = null;
                 DictionaryBufferHelpers.GetPaletteData(DictionaryBufferHelpers.DEFAULT_SINGLE_FRAME_INDEX, ref _sourceData, out data);
                 // The event fires only on a real change; setting the same scheme again is silent.
-                if (data.paletteScheme != value)
+                if (data.paletteScheme != (PaletteSchemes)value)
                 {
                     change = true;
-                    data.paletteScheme = value;
+                    data.paletteScheme = (PaletteSchemes)value;
                 }
                 if (change && this.PropertyChanged != null)
                 {
@@ -154,7 +154,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 default:
                     // STANDARD and any other choice take the scheme's own low colour, with a fixed
                     // fallback if the scheme is unknown.
-                    Palette palette = CommonPalettes.GetPalette(PaletteData.paletteScheme);
+                    Palette palette = CommonPalettes.GetPalette((IR_PALETTE)PaletteData.paletteScheme);
                     if (palette != null)
                     {
                         saturationColor = palette.SaturateLowColor;
@@ -200,7 +200,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     saturationColor = System.Drawing.Color.White;
                     break;
                 default:
-                    Palette palette = CommonPalettes.GetPalette(PaletteData.paletteScheme);
+                    Palette palette = CommonPalettes.GetPalette((IR_PALETTE)PaletteData.paletteScheme);
                     if (palette != null)
                     {
                         saturationColor = palette.SaturateHighColor;

@@ -14,7 +14,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
   /// untouched original header beside a current header whose pixels are recomputed for the active
   /// emissivity, background temperature and transmission.
   /// </summary>
-  public class ImageEnergySource_Romulus_IS2 : ImageEnergySource_Common
+  public class ImageEnergySource_Romulus_IS2 : ImageEnergySource_Common, ImageEnergySource
   {
     private SingleFrameDataProvider _frameDataProvider, _frameDataProvider_Original;
     private const string romKey_OriginalFrame = "IRData.Romulus.Original";

@@ -23,7 +23,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             };
             // Built once from the calibration data; GetMinMax uses it for the display-range
             // limits.
-            i._cal = Selmetra.Thermography.IRAccess.IRCalData_Factory.New(i._calibrationData);
+            i._cal = IRCalData_Factory.New(i._calibrationData);
              return i as ImageTemperatureSource;
         }
 

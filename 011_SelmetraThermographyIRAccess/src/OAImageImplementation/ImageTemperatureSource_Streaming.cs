@@ -9,7 +9,7 @@ using static Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler;
 namespace Selmetra.Thermography.IRAccess.OAImageImplementation 
 {
 
-    public class ImageTemperatureSource_Streaming : ImagePixelValue_Temperature_Helper
+    public class ImageTemperatureSource_Streaming : ImagePixelValue_Temperature_Helper, ImageTemperatureSource
     {
         private ImageEnergySource _energyDataSource;
         private ImageEnergySource_Streaming _downcastEnergyDataSource;

@@ -6,7 +6,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 {
     public class RomulusSingleFrameData : SingleFrameDataProvider
     {
-        private T_DATA_HEADER_V2 _srcData = null;
+        private T_DATA_HEADER_V2 _srcData;
         public static RomulusSingleFrameData New(T_DATA_HEADER_V2 rawData)
         {
             RomulusSingleFrameData ret = new RomulusSingleFrameData();

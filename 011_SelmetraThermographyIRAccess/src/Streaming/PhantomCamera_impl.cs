@@ -608,7 +608,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                         }
                     }
 
-                    if (0 != (CurrentStreamMode & StreamMode.VisibleOnly))
+                    if (0 != (CurrentStreamMode & StreamMode.VisibleLightOnly))
                     {
                         var vis_Frame = PhantomWrapper.vc_irbonline_grab_visible_frame(CurrentConnectedDevice.CameraHandle, true);
 

@@ -17,7 +17,7 @@ using Newtonsoft.Json;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
 {
-    public class StreamingCamera_impl : StreamingCamera_Interface
+    public class StreamingCamera_impl : StreamingCamera_Interface, EmissivityBGTempTransmission, IRImageRenderingInfo, Camera_RemoteControl_Interface
     {
         private const uint DEFAULT_HEARTBEAT_PERIOD = 3000;
         private const int NumRangesMax = 100;

@@ -132,7 +132,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
       try
       {
         {
-          Palette schemedPalette = CommonPalettes.GetPalette(schemeName);
+          Palette schemedPalette = CommonPalettes.GetPalette((IR_PALETTE)schemeName);
           // If no palette is found, nothing is set and _colors stays null, so NumEntries and the
           // color getters then throw.
           if (schemedPalette != null)

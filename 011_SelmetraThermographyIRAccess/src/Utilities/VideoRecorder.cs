@@ -251,10 +251,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             // case here drops the frame without writing it.
             switch (_irCompressionScheme[trackIndex])
             {
-                case CompressionScheme.NoCompression:
-                // Lossy_MediumCompression is written through the uncompressed encoder, the same as
-                // NoCompression.
-                case CompressionScheme.Lossy_MediumCompression:
+                case CompressionScheme.None:
+                // Lossless_Fast is written through the uncompressed encoder, the same as
+                // None.
+                case CompressionScheme.Lossless_Fast:
                     {
                         byte[] compressed = NoCompressionEncoder.EncodeData(data);
 
