@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess.Language;
 
 namespace Selmetra.Thermography.SmartView.Components
 {
@@ -13,7 +14,9 @@ namespace Selmetra.Thermography.SmartView.Components
     public abstract class IsiImage : IDisposable
     {
         private Image mainImage;
-        private IRLoadable loadableObject;
+        /// <summary>The IRAccess object the image was loaded from (see LoadableObject).</summary>
+        protected IRLoadable _loadableObject;
+        private ImageTypes imageType;
         private bool dirty;
         private bool allowDirtyChanges = true;
         private float angle;
@@ -87,13 +90,20 @@ namespace Selmetra.Thermography.SmartView.Components
         /// <summary>The IRAccess object the image was loaded from.</summary>
         public virtual IRLoadable LoadableObject
         {
-            get { return loadableObject; }
-            set { loadableObject = value; }
+            get { return _loadableObject; }
+            set { _loadableObject = value; }
         }
 
+        /// <summary>The kind of image; until one is set, that of the loadable object.</summary>
         public virtual ImageTypes ImageType
         {
-            get { return LoadableObject != null ? LoadableObject.ImageType : default(ImageTypes); }
+            get
+            {
+                if (imageType == ImageTypes.InvalidImage && LoadableObject != null)
+                    return LoadableObject.ImageType;
+                return imageType;
+            }
+            set { imageType = value; }
         }
 
         /// <summary>Frame shown from a multi-frame image or movie.</summary>
@@ -117,6 +127,54 @@ namespace Selmetra.Thermography.SmartView.Components
         public List<IsiImage> ChildImages
         {
             get { return childImages; }
+        }
+
+        /// <summary>Makes every child of the type (or a type derived from it) visible.</summary>
+        protected void UnhideChildrenOfType(Type type)
+        {
+            SetVisibleOfChildren(type, true);
+        }
+
+        /// <summary>Hides every child of the type (or a type derived from it).</summary>
+        protected void HideChildrenOfType(Type type)
+        {
+            SetVisibleOfChildren(type, false);
+        }
+
+        private void SetVisibleOfChildren(Type type, bool visible)
+        {
+            bool changed = false;
+            foreach (IsiImage child in childImages)
+            {
+                if (type.IsInstanceOfType(child) && child.Visible != visible)
+                {
+                    child.Visible = visible;
+                    changed = true;
+                }
+            }
+            if (changed)
+                RaiseImageChangedEvent();
+        }
+
+        /// <summary>Localized names of the standard markers.</summary>
+        public static string LocalizedCenterPoint
+        {
+            get { return LanguageLookup.GetString(LanguageLookup.CENTER_POINT); }
+        }
+
+        public static string LocalizedCenterBox
+        {
+            get { return LanguageLookup.GetString(LanguageLookup.CENTER_BOX); }
+        }
+
+        public static string LocalizedHot
+        {
+            get { return LanguageLookup.GetString(LanguageLookup.HOT); }
+        }
+
+        public static string LocalizedCold
+        {
+            get { return LanguageLookup.GetString(LanguageLookup.COLD); }
         }
 
         public virtual IMAGE_SHARPENING_MODE ImageSharpeningMode { get; set; }
