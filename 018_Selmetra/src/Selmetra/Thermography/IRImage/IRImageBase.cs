@@ -2194,6 +2194,11 @@ namespace Selmetra.Thermography.IRImage
 
 
 
+		public override Size GetTIDeviceModelIRSensorSize()
+		{
+			return GetTIDeviceIRModelSensorSize_ImageTypeSpecific();
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool ContainsAudioSegment()
 		{

@@ -138,29 +138,29 @@ namespace Selmetra.Thermography.IRImage
 		public abstract void SetImageTypeCompatibleBlendingLevelValue(int blendingLevel);
 		#endregion IBlendingLevelControl Implementation
 
-		public abstract string GetTitle();
+		public virtual string GetTitle() { return GetNamedProperty("Title"); }
 		/// <summary>
 		/// Setters return a string rather than void, which lets an implementation report back the
 		/// value it kept.
 		/// </summary>
-		public abstract string SetTitle(string titleStr);
+		public virtual string SetTitle(string titleStr) { return SetNamedProperty("Title", titleStr); }
 
-		public abstract string GetComments();
-		public abstract string SetComments(string commentStr);
+		public virtual string GetComments() { return GetNamedProperty("Comments"); }
+		public virtual string SetComments(string commentStr) { return SetNamedProperty("Comments", commentStr); }
 
-		public abstract string GetPresentationSettings();
-		public abstract string SetPresentationSettings(string str);
+		public virtual string GetPresentationSettings() { return GetNamedProperty("PresentationSettings"); }
+		public virtual string SetPresentationSettings(string str) { return SetNamedProperty("PresentationSettings", str); }
 		public abstract string GetPresentationSettingsValue(string keyName);
 
-		public abstract IStringProperty GetCommentsProperty(bool createIfNotExists);
+		public virtual IStringProperty GetCommentsProperty(bool createIfNotExists) { return GetNamedPropertySegment("Comments", createIfNotExists); }
 
-		public abstract IStringProperty GetTitleProperty(bool createIfNotExists);
+		public virtual IStringProperty GetTitleProperty(bool createIfNotExists) { return GetNamedPropertySegment("Title", createIfNotExists); }
 
-		public abstract string GetSeverity();
-		public abstract string SetSeverity(string severityStr);
+		public virtual string GetSeverity() { return GetNamedProperty("Severity"); }
+		public virtual string SetSeverity(string severityStr) { return SetNamedProperty("Severity", severityStr); }
 
 		public abstract bool ContainsAudioSegment();
-		public abstract bool ContainsUserAnnotationsSegment();
+		public virtual bool ContainsUserAnnotationsSegment() { return GetLoader().FindNamedTextSegment("UserAnnotations_Converted") >= 0; }
 		public abstract bool GetShowRadiometricAnnotations();
 		public abstract void SetShowRadiometricAnnotations(bool showFlag);
 
@@ -220,6 +220,38 @@ namespace Selmetra.Thermography.IRImage
 		public abstract float GetCalRangeMinTempC(int selectedRange);
 		public abstract float GetCalRangeMaxTempC(int selectedRange);
 
-		public abstract bool ContainsCNXReadings();
+		public virtual bool ContainsCNXReadings() { return GetLoader().FindFirstSegmentOfType(SegmentType.ST_FWCS) >= 0; }
+
+		// The image's named text properties (Title, Comments, Severity, PresentationSettings) are
+		// text segments of the file named after the property.
+		protected IStringProperty GetNamedPropertySegment(string name, bool createIfNotExists)
+		{
+			IS2Loader loader = GetLoader();
+			int idx = loader.FindNamedTextSegment(name);
+			if (idx >= 0)
+				return loader.GetStringPropertyAt(idx, null);
+			if (!createIfNotExists)
+				return null;
+			int err = 0;
+			TextDataSegment segment = loader.CreateTextDataSegment(SegmentType.ST_TEXT_BLOB, ref err);
+			if (null == segment || 0 != segment.SetPropertyName(name))
+				return null;
+			return segment;
+		}
+
+		protected string GetNamedProperty(string name)
+		{
+			IStringProperty property = GetNamedPropertySegment(name, false);
+			return null == property ? null : property.GetPropertyValue();
+		}
+
+		// Returns the value kept, or null when it could not be stored.
+		protected string SetNamedProperty(string name, string value)
+		{
+			IStringProperty property = GetNamedPropertySegment(name, true);
+			if (null == property || 0 != property.SetPropertyValue(value))
+				return null;
+			return property.GetPropertyValue();
+		}
 	}
 }

@@ -1668,6 +1668,11 @@ namespace Selmetra.Thermography.IRImage
 			return text;
 		}
 
+		public override Size GetTIDeviceModelIRSensorSize()
+		{
+			return GetTIDeviceIRSensorSize();
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool ContainsAudioSegment()
 		{
