@@ -83,20 +83,29 @@ static void *(*p_invoke)(void *method, void *obj, void **params, void **exc);
 static void *(*p_attach)(void *domain);
 static void (*p_detach)(void *thread);
 static void *(*p_root_domain)(void);
+static void *(*p_enter_gc_safe)(void **stackdata);
+static void (*p_exit_gc_safe)(void *cookie, void **stackdata);
 static void *set_event_method;
-static pthread_once_t mono_once = PTHREAD_ONCE_INIT;
+static pthread_once_t mono_once = PTHREAD_ONCE_INIT, method_once = PTHREAD_ONCE_INIT;
 
 static void mono_resolve(void)
+{
+    p_invoke = (void *(*)(void *, void *, void **, void **))dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
+    p_attach = (void *(*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_attach");
+    p_detach = (void (*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_detach");
+    p_root_domain = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_root_domain");
+    p_enter_gc_safe = (void *(*)(void **))dlsym(RTLD_DEFAULT, "mono_threads_enter_gc_safe_region");
+    p_exit_gc_safe = (void (*)(void *, void **))dlsym(RTLD_DEFAULT, "mono_threads_exit_gc_safe_region");
+}
+
+/* Runs on a thread attached to the runtime. */
+static void method_resolve(void)
 {
     void *(*get_corlib)(void) = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_corlib");
     void *(*class_from_name)(void *, const char *, const char *) =
         (void *(*)(void *, const char *, const char *))dlsym(RTLD_DEFAULT, "mono_class_from_name");
     void *(*method_from_name)(void *, const char *, int) =
         (void *(*)(void *, const char *, int))dlsym(RTLD_DEFAULT, "mono_class_get_method_from_name");
-    p_invoke = (void *(*)(void *, void *, void **, void **))dlsym(RTLD_DEFAULT, "mono_runtime_invoke");
-    p_attach = (void *(*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_attach");
-    p_detach = (void (*)(void *))dlsym(RTLD_DEFAULT, "mono_thread_detach");
-    p_root_domain = (void *(*)(void))dlsym(RTLD_DEFAULT, "mono_get_root_domain");
     if (get_corlib && class_from_name && method_from_name) {
         void *k = class_from_name(get_corlib(), "System.Threading", "NativeEventCalls");
         if (k)
@@ -106,8 +115,11 @@ static void mono_resolve(void)
 
 static void set_event(void *handle)
 {
+    if (!handle)
+        return;
     pthread_once(&mono_once, mono_resolve);
-    if (handle && set_event_method && p_invoke) {
+    pthread_once(&method_once, method_resolve);
+    if (set_event_method && p_invoke) {
         void *args[1] = {&handle};
         p_invoke(set_event_method, NULL, args, NULL);
     }
@@ -135,10 +147,13 @@ static double now_sec(void)
 static void *device_thread(void *arg)
 {
     wave_device *d = arg;
-    void *mono_thread = NULL;
+    void *mono_thread = NULL, *gc_cookie = NULL, *stackmark = NULL;
     pthread_once(&mono_once, mono_resolve);
-    if (p_attach && p_root_domain)
+    /* Attached so that it may set events; the GC need not wait for it while it waits here. */
+    if (p_attach && p_root_domain && p_enter_gc_safe && p_exit_gc_safe && p_detach) {
         mono_thread = p_attach(p_root_domain());
+        gc_cookie = p_enter_gc_safe(&stackmark);
+    }
 
     int ticking = 0;
     double last = 0;
@@ -172,8 +187,10 @@ static void *device_thread(void *arg)
         }
     }
     pthread_mutex_unlock(&d->mu);
-    if (mono_thread && p_detach)
+    if (mono_thread) {
+        p_exit_gc_safe(gc_cookie, &stackmark);
         p_detach(mono_thread);
+    }
     return NULL;
 }
 

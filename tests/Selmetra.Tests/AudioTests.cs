@@ -10,6 +10,12 @@ namespace Selmetra.Tests
 {
     public class AudioTests
     {
+        public AudioTests()
+        {
+            // The camera streams keep their data in temporary files there; on Windows it always exists.
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+        }
+
         static string TempWave()
         {
             return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".wav");
