@@ -734,12 +734,7 @@ namespace Selmetra.Thermography.IRAccess1
 		/// <param name="disposing"><c>true</c> when called from Dispose, <c>false</c> when finalizing</param>
 		protected virtual new void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-		  // Only the finalizer path does work here; explicit disposal releases nothing in this
-		  // class.
-		  if(disposing == false)
-		  {
-			base.Finalize();
-		  }
+		  // Nothing to release: the base finalizer (object's) does nothing.
 		}
 		
 		public void Dispose()

@@ -200,12 +200,6 @@ namespace Selmetra.Thermography.IRData
 
 	internal interface IStringProperty : IIRRelatedData
 	{
-		/// <summary>
-		/// Both limits are 0xFFFF (65535), the largest length a 16-bit count can hold.
-		/// </summary>
-		const int MAX_PROPERTY_NAME_LENGTH = 0xFFFF;		//65535
-		const int MAX_PROPERTY_VALUE_LENGTH = 0xFFFF;		//65535
-
 		string GetPropertyName();
 		int SetPropertyName (string propName);
 

@@ -76,7 +76,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         value /= 10f;
                     }
-                    TempHelpers.ConvertTemp(ref value, (TemperatureUnit) *((int*) ((byte*) pointer + 8)), units);
+                    TempHelpers.ConvertTemp(ref value, (TemperatureUnit)(*((int*) ((byte*) pointer + 8))), units);
                     return value;
                 }
             }
@@ -116,7 +116,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         // Keep the record's own unit, so the result is written back in the same
                         // unit it was read in.
-                        TemperatureUnit unit = (TemperatureUnit) *((int*) ((byte*) pointer + 8));
+                        TemperatureUnit unit = (TemperatureUnit)(*((int*) ((byte*) pointer + 8)));
                         TempHelpers.ConvertTemp(ref temp, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
                         TempHelpers.ConvertTemp(ref originalBgTemp, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
                         TempHelpers.ConvertTemp(ref newBGTempC, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);

@@ -63,7 +63,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         value /= 10f;
                     }
-                    TempHelpers.ConvertTemp(ref value, (TemperatureUnit) *((int*) ((byte*) pointer + 8)), units);
+                    TempHelpers.ConvertTemp(ref value, (TemperatureUnit)(*((int*) ((byte*) pointer + 8))), units);
                     return value;
                 }
             }

@@ -317,7 +317,7 @@ namespace Selmetra.Thermography.LibSupport1
             // unchecked context: 32767 + 1 stores -32768. There is no saturation.
             for (i = 0; i < cnt; ++i)
             {
-                *targetShortPtr = (Int16)((Int16)*targetShortPtr + value);
+                *targetShortPtr = (Int16)((Int16)(*targetShortPtr) + value);
                 ++targetShortPtr;
             }
 
