@@ -751,8 +751,8 @@ namespace Selmetra.Thermography.AudioLib
         }
 
         /// <summary>
-        /// The byte branch copies stored bytes one per element and drops the last byte of each
-        /// chunk read. The short branch widens each byte into its own short.
+        /// The byte branch copies stored bytes one per element. The short branch widens each byte
+        /// into its own short.
         /// </summary>
         public Array GetHardwareCompatibleAudioDataFromBytes(short maxAudioSampleAmplitude, Type sampleType)
         {
@@ -867,8 +867,8 @@ namespace Selmetra.Thermography.AudioLib
                             // Debug!
                             System.Diagnostics.Debug.Assert(retARGB != null);
 
-                            // Copies indices 0 to read_size - 2, one byte per element.
-                            for (int si = 0; si < read_size - 1; si++)
+                            // Copies indices 0 to read_size - 1, one byte per element.
+                            for (int si = 0; si < read_size; si++)
                             {
                                 // Each element gets one raw byte.
                                 retARGB[pcm_sample_pos] = (byte)tempBuffer[si];

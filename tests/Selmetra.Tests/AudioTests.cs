@@ -106,6 +106,22 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void WaveInSoundCameraFormatIsTakenAsItIs()
+        {
+            byte[] data = Enumerable.Range(1, 1600).Select(i => (byte)i).ToArray();
+            string path = WriteWave(GladiatorAudioStream.RomulusAudioFormat, data);
+            try
+            {
+                using (GladiatorAudioStream gas = new GladiatorAudioStream(path))
+                {
+                    Assert.True(gas.AudioDataFormat == GladiatorAudioStream.RomulusAudioFormat);
+                    Assert.Equal(data, (byte[])gas.GetHardwareCompatibleAudioData(0, typeof(byte)));
+                }
+            }
+            finally { File.Delete(path); }
+        }
+
+        [Fact]
         public void DeviceOffersEveryPcmFormatItAccepts()
         {
             using (PCMAudioPlayer player = new PCMAudioPlayer(0))
