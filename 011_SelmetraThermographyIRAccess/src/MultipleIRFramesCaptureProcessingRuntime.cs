@@ -221,6 +221,6 @@ namespace Selmetra.Thermography.IRAccess
         }
 
 
-        private IR_CAMERA_FAMILY _cameraFamily = IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_UNDEFINED;
+        private IR_CAMERA_FAMILY _cameraFamily = IR_CAMERA_FAMILY.TI_UNRECOGNIZED;
     }
 }

@@ -82,7 +82,7 @@ namespace Selmetra.Thermography.IRAccess
 				// thresholds.
 				switch (AlarmRange)
 				{
-					case ColorAlarmRangeSelection.MinThreshold:
+					case ColorAlarmRangeSelection.AlarmBelowThreshold:
                         // This compares Power references, so a different object holding the same
                         // value still counts as a change.
                         if (oldMin !=value.Min)
@@ -93,8 +93,8 @@ namespace Selmetra.Thermography.IRAccess
 						}
 						break;
 
-					case ColorAlarmRangeSelection.MaxThreshold:
-					case ColorAlarmRangeSelection.IsothermSingle:
+					case ColorAlarmRangeSelection.AlarmAboveThreshold:
+					case ColorAlarmRangeSelection.AlarmAboveThreshold:
                         if (oldMax != value.Max)
 						{
                             oldMax = value.Max;
@@ -103,8 +103,8 @@ namespace Selmetra.Thermography.IRAccess
 						}
 						break;
 
-					case ColorAlarmRangeSelection.InsideThresholdRange:
-					case ColorAlarmRangeSelection.OutsideThresholdRange:
+					case ColorAlarmRangeSelection.AlarmInsideRange:
+					case ColorAlarmRangeSelection.AlarmOutsideRange:
                         // This compares references, so a different range object always counts as
                         // changed and is copied.
                         if (PowerRange != value)

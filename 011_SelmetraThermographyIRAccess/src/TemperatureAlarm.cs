@@ -30,11 +30,11 @@ namespace Selmetra.Thermography.IRAccess
 		{
 			TEMP_ALARM_MODE mode = TEMP_ALARM_MODE.TEMP_ALARM_DISABLED;
 			switch (alarmMode) {
-				case ColorAlarmRangeSelection.AboveThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD; break;
-				case ColorAlarmRangeSelection.BelowThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD; break;
-				case ColorAlarmRangeSelection.BetweenThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS; break;
-				case ColorAlarmRangeSelection.OutsideThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS; break;
-				case ColorAlarmRangeSelection.Dewpoint: mode = TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT; break;
+				case ColorAlarmRangeSelection.AlarmAboveThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD; break;
+				case ColorAlarmRangeSelection.AlarmBelowThreshold: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD; break;
+				case ColorAlarmRangeSelection.AlarmInsideRange: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS; break;
+				case ColorAlarmRangeSelection.AlarmOutsideRange: mode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS; break;
+				case ColorAlarmRangeSelection.AlarmDewPoint: mode = TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT; break;
 			}
 			return mode;
 		}
@@ -44,14 +44,14 @@ namespace Selmetra.Thermography.IRAccess
 		/// </summary>
 		public static ColorAlarmRangeSelection Convert(TEMP_ALARM_MODE alarmMode)
 		{
-			ColorAlarmRangeSelection mode = ColorAlarmRangeSelection.BetweenThreshold;
+			ColorAlarmRangeSelection mode = ColorAlarmRangeSelection.AlarmInsideRange;
 			switch (alarmMode) {
-				case TEMP_ALARM_MODE.TEMP_ALARM_DISABLED: mode = ColorAlarmRangeSelection.BetweenThreshold; break;
-				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD: mode = ColorAlarmRangeSelection.AboveThreshold; break;
-				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD: mode = ColorAlarmRangeSelection.BelowThreshold; break;
-				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS: mode = ColorAlarmRangeSelection.BetweenThreshold; break;
-				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS: mode = ColorAlarmRangeSelection.OutsideThreshold; break;
-				case TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT: mode = ColorAlarmRangeSelection.Dewpoint; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_DISABLED: mode = ColorAlarmRangeSelection.AlarmInsideRange; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD: mode = ColorAlarmRangeSelection.AlarmAboveThreshold; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD: mode = ColorAlarmRangeSelection.AlarmBelowThreshold; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS: mode = ColorAlarmRangeSelection.AlarmInsideRange; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS: mode = ColorAlarmRangeSelection.AlarmOutsideRange; break;
+				case TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT: mode = ColorAlarmRangeSelection.AlarmDewPoint; break;
 			}
 			return mode;
 		}
@@ -114,7 +114,7 @@ namespace Selmetra.Thermography.IRAccess
 				Temperature minThreshold = temperatureRange.Min;
 				Temperature maxThreshold = temperatureRange.Max;
 				switch (AlarmRange) {
-					case ColorAlarmRangeSelection.AboveThreshold:
+					case ColorAlarmRangeSelection.AlarmAboveThreshold:
 						if (minThreshold != value.Min) {
 							minThreshold = value.Min;
 							temperatureRange.SetMinMaxValues(minThreshold, this.temperatureRange.Max);
@@ -122,8 +122,8 @@ namespace Selmetra.Thermography.IRAccess
 						}
 						break;
 
-					case ColorAlarmRangeSelection.BelowThreshold:
-					case ColorAlarmRangeSelection.Dewpoint:
+					case ColorAlarmRangeSelection.AlarmBelowThreshold:
+					case ColorAlarmRangeSelection.AlarmDewPoint:
 						if (maxThreshold != value.Max) {
 							maxThreshold = value.Max;
 							temperatureRange.SetMinMaxValues(temperatureRange.Min, maxThreshold);
@@ -131,8 +131,8 @@ namespace Selmetra.Thermography.IRAccess
 						}
 						break;
 
-					case ColorAlarmRangeSelection.BetweenThreshold:
-					case ColorAlarmRangeSelection.OutsideThreshold:
+					case ColorAlarmRangeSelection.AlarmInsideRange:
+					case ColorAlarmRangeSelection.AlarmOutsideRange:
 						// Compares references, because TemperatureRange defines no equality. A
 						// different instance with the same values still copies, but the change
 						// event only fires when a value actually moves.

@@ -289,80 +289,77 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 switch (palScheme)
                 {
-                    case IR_PALETTE.IR_PALETTE__WhiteHot:
-                    case IR_PALETTE.IR_PALETTE_AlarmGrayColor:
+                    case IR_PALETTE.GRAYSCALE:
                         pal = new GrayScalePalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__BlackHot:
+                    case IR_PALETTE.GRAYSCALE_INVERTED:
                         pal = new GrayScalePalette(true, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__BlueRed:
+                    case IR_PALETTE.BLUE_RED:
                         pal = new BlueRedPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__HighContrast:
+                    case IR_PALETTE.HIGH_CONTRAST:
                         pal = new HighContrastPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Hotmetal:
-                    case IR_PALETTE.IR_PALETTE__ExtendedHotMetalMode:
-                    case IR_PALETTE.IR_PALETTE_AlarmHotMetalColor:
+                    case IR_PALETTE.HOT_METAL:
+                    case IR_PALETTE.HOT_METAL_VT:
                         pal = new HotMetalPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Ironbow1:
-                    case IR_PALETTE.IR_PALETTE_IronBowAlarmIronBowColor:
+                    case IR_PALETTE.IRONBOW:
                         pal = new IronBowPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Ocean:
+                    case IR_PALETTE.AMBER:
                         pal = new AmberPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Amber:
+                    case IR_PALETTE.AMBER_INVERTED:
                         pal = new AmberPalette(true, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Iron:
+                    case IR_PALETTE.HIGH_CONTRAST_VT:
                         pal = new HighContrastPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Rainbow:
+                    case IR_PALETTE.RAINBOW:
                         pal = new RainbowPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_IronBowP:
+                    case IR_PALETTE.IRONBOW_VT:
                         pal = new IronBowPalette(false, true);
                         break;
-                    case IR_PALETTE.IR_PALETTE__ExtendedHotMetalMode_Phantom:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_BLRED:
                         pal = new PhantomPalette_thvblred();
                         break;
-                    case IR_PALETTE.IR_PALETTE__ExtendedGrayScaleMode:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_VBW:
                         pal = new PhantomPalette_thvbw();
                         break;
-                    case IR_PALETTE.IR_PALETTE__IRONBOW_Extended:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_VIRON:
                         pal = new PhantomPalette_thviron();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Visible_Extended:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_RAINBOW:
                         pal = new PhantomPalette_thvrainb();
                         break;
-                    case IR_PALETTE.IR_PALETTE__VARIO_Extended:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_VVARIO:
                         pal = new PhantomPalette_thvvario();
                         break;
-                    case IR_PALETTE.IR_PALETTE__RAINBOW_Extended:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_STUF10:
                         pal = new PhantomPalette_stuf10();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_BlueRed:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_BKRED:
                         pal = new PhantomPalette_thvbkred();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_ExtendedGrayScaleMode:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_FIRE:
                         pal = new PhantomPalette_thvfire();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_Ocean:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_MENTHOL:
                         pal = new PhantomPalette_thvmenthol();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_Amber:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_SEPIA:
                         pal = new PhantomPalette_thvsepia();
                         break;
-                    case IR_PALETTE.IR_PALETTE__Future_Vario_Extended:
+                    case IR_PALETTE.PALSCHEME_PHANTOM_SWVARIO:
                         pal = new PhantomPalette_thvswvario();
                         break;
                     default:
                         // Unknown schemes use BlueRed and are cached under the BlueRed key, so an
                         // unknown scheme never gets a cache entry of its own.
-                        palScheme = IR_PALETTE.IR_PALETTE__BlueRed;
+                        palScheme = IR_PALETTE.BLUE_RED;
                         if (!_palettes.TryGetValue(palScheme, out pal))
                         {
                             pal = new BlueRedPalette(false, true);
@@ -638,7 +635,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                     switch ( _palette.ColorAlarmSettings.AlarmRange)
                     {
-                        case ColorAlarmRangeSelection.Above:
+                        case ColorAlarmRangeSelection.AlarmAboveThreshold:
                             recs = new ColorOverrideRecord[2];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
@@ -647,19 +644,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[1].lastBucketIndex = totalBuckets - 1;
                             recs[1].colorValue = alarmColor;
                             break;
-                        case ColorAlarmRangeSelection.Between:
+                        case ColorAlarmRangeSelection.AlarmInsideRange:
                             recs = new ColorOverrideRecord[1];
 
                             recs[0].firstBucketIndex = colorAlarmRange_minInC_inIndex;
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.Below:
+                        case ColorAlarmRangeSelection.AlarmBelowThreshold:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex - 1;
                             break;
-                        case ColorAlarmRangeSelection.Any:
-                        case ColorAlarmRangeSelection.Outside:
+                        case ColorAlarmRangeSelection.AlarmOutsideRange:
+                        case ColorAlarmRangeSelection.AlarmOutsideRange:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = colorAlarmRange_minInC_inIndex;
                             recs[0].lastBucketIndex = totalBuckets - 1;
@@ -839,7 +836,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                     switch (_palette.ColorAlarmSettings.AlarmRange)
                     {
-                        case ColorAlarmRangeSelection.Above:
+                        case ColorAlarmRangeSelection.AlarmAboveThreshold:
                             recs = new ColorOverrideRecord[2];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
@@ -848,19 +845,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[1].lastBucketIndex = totalBuckets - 1;
                             recs[1].colorValue = alarmColor;
                             break;
-                        case ColorAlarmRangeSelection.Between:
+                        case ColorAlarmRangeSelection.AlarmInsideRange:
                             recs = new ColorOverrideRecord[1];
 
                             recs[0].firstBucketIndex = colorAlarmRange_minInC_inIndex;
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.Below:
+                        case ColorAlarmRangeSelection.AlarmBelowThreshold:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.Any:
-                        case ColorAlarmRangeSelection.Outside:
+                        case ColorAlarmRangeSelection.AlarmOutsideRange:
+                        case ColorAlarmRangeSelection.AlarmOutsideRange:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = colorAlarmRange_maxInC_inIndex ;
                             recs[0].lastBucketIndex = totalBuckets - 1;
@@ -1364,7 +1361,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     int colorAlarmRange_maxInC_inIndex = (int)((colorAlarmRange_maxInC - minTemperature) * temperatureScalingFactor);
                     switch ( _palette.ColorAlarmSettings.AlarmRange)
                     {
-                        case ColorAlarmRangeSelection.Above:
+                        case ColorAlarmRangeSelection.AlarmAboveThreshold:
                             recs = new ColorOverrideRecord[2];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex ;
@@ -1373,18 +1370,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[1].lastBucketIndex = totalBuckets - 1;
                             recs[1].colorValue = alarmColor;
                             break;
-                        case ColorAlarmRangeSelection.Between:
+                        case ColorAlarmRangeSelection.AlarmInsideRange:
                             recs = new ColorOverrideRecord[1];
 
                             recs[0].firstBucketIndex = colorAlarmRange_minInC_inIndex;
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.Below:
+                        case ColorAlarmRangeSelection.AlarmBelowThreshold:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.Any:
+                        case ColorAlarmRangeSelection.AlarmOutsideRange:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = colorAlarmRange_maxInC_inIndex;
                             recs[0].lastBucketIndex = totalBuckets - 1;

@@ -1028,7 +1028,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     object jpg = null;
 
                     #region "Patch up insufficient metadata for VL stream in REX family."
-                    bool validRex = IR_CAMERA_FAMILY.IR_CAMERA_LEONARDO_REX_FAMILY == cameraFamily;
+                    bool validRex = IR_CAMERA_FAMILY.TI_REX == cameraFamily;
                     if (validRex)
                     {
                         // First thing is to patch values to try and make this work with the gstreamer decoded values.
@@ -1485,7 +1485,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         // The retail case is: a stream of 320x240 from a Muse 1280x960 camera.  In that case, the code
                         // expects an well-defined set of jpg files, but Muse only gives [0].main, so these tests
                         // will always fall into the simple path (which has been verified through watching the execution)
-                        if (IR_CAMERA_FAMILY.IR_CAMERA_LEONARDO_REX_FAMILY == cameraFamily)
+                        if (IR_CAMERA_FAMILY.TI_REX == cameraFamily)
                         {
                             // StM-43320 - The requested solution is to represent an IR sized VL picture exactly.
                             // Get the values from GetControlImageForSingleFrame_REX_Family, and return at this time:

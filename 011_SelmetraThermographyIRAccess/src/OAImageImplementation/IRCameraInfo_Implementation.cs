@@ -148,7 +148,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
 
 				// The lens is inferred only for this camera family; every other family, or a
 				// missing parent image, gets an empty description.
-				if (this.IRCameraFamily == IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_NEMESIS) {
+				if (this.IRCameraFamily == IR_CAMERA_FAMILY.TI_NEMESIS) {
                     IRImageCommonAttributes irImg = _irImageImplementation;
                     if (irImg != null) {
                         {
@@ -235,7 +235,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
 
 		public IR_LENS_TYPE IRLensType {
 			get {
-				return IR_LENS_TYPE.IRLT_UNKNOWN;
+				return IR_LENS_TYPE.UNKNOWN;
 			}
 		}
 
@@ -275,7 +275,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
 
 		public IR_LENS_TYPE AddOnIRLensType {
 			get {
-				return IR_LENS_TYPE.IRLT_UNKNOWN;
+				return IR_LENS_TYPE.UNKNOWN;
 			}
 		}
 

@@ -99,7 +99,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             get
             {
-                ColorAlarmRangeSelection range = ColorAlarmRangeSelection.Between;       // init to UI expectation
+                ColorAlarmRangeSelection range = ColorAlarmRangeSelection.AlarmInsideRange;       // init to UI expectation
                 IR_PALETTE_DATA_VGPB palette;
 
                 DictionaryBufferHelpers.GetPaletteData(DictionaryBufferHelpers.DEFAULT_SINGLE_FRAME_INDEX, ref _sourceData, out palette);
@@ -107,23 +107,23 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Between.
                 if (palette.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD)
                 {
-                    range = ColorAlarmRangeSelection.Above;
+                    range = ColorAlarmRangeSelection.AlarmAboveThreshold;
                 }
                 else if (palette.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD)
                 {
-                    range = ColorAlarmRangeSelection.Below;
+                    range = ColorAlarmRangeSelection.AlarmBelowThreshold;
                 }
                 else if (palette.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS)
                 {
-                    range = ColorAlarmRangeSelection.Between;
+                    range = ColorAlarmRangeSelection.AlarmInsideRange;
                 }
                 else if (palette.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS)
                 {
-                    range = ColorAlarmRangeSelection.Outside;
+                    range = ColorAlarmRangeSelection.AlarmOutsideRange;
                 }
                 else if (palette.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT)
                 {
-                    range = ColorAlarmRangeSelection.Dewpoint;
+                    range = ColorAlarmRangeSelection.AlarmDewPoint;
                 }
 
                 return range;
@@ -138,23 +138,23 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // A value outside the five listed cases leaves the stored mode as it was.
                 switch (value)
                 {
-                    case ColorAlarmRangeSelection.Above:
+                    case ColorAlarmRangeSelection.AlarmAboveThreshold:
                         palette.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD;
                         break;
 
-                    case ColorAlarmRangeSelection.Below:
+                    case ColorAlarmRangeSelection.AlarmBelowThreshold:
                         palette.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD;
                         break;
 
-                    case ColorAlarmRangeSelection.Between:
+                    case ColorAlarmRangeSelection.AlarmInsideRange:
                         palette.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS;
                         break;
 
-                    case ColorAlarmRangeSelection.Outside:
+                    case ColorAlarmRangeSelection.AlarmOutsideRange:
                         palette.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_OUTSIDE_MIN_MAX_THRESHOLDS;
                         break;
 
-                    case ColorAlarmRangeSelection.Dewpoint:
+                    case ColorAlarmRangeSelection.AlarmDewPoint:
                         palette.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_DEWPOINT;
                         break;
                 }

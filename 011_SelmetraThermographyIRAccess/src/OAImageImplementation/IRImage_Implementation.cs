@@ -446,7 +446,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			{
 				return _movie.GetFileType ();
 			}
-			return FILE_TYPE.FILE_TYPE_STANDARD;
+			return FILE_TYPE.IRVIDEO;
         }
 
         public string GetMovieFileName()
@@ -767,16 +767,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			switch (IRCameraFamily)
 			{
-			case IR_CAMERA_FAMILY.CAMERA_FAMILY_TYPHOON:
-			case IR_CAMERA_FAMILY.CAMERA_FAMILY_DYNAMIC:
+			case IR_CAMERA_FAMILY.TI_GEMINI:
+			case IR_CAMERA_FAMILY.TI_STREAMING:
 			case IR_CAMERA_FAMILY.CAMERA_FAMILY_KESSEL:
 			case IR_CAMERA_FAMILY.CAMERA_FAMILY_KATANA:
 				UpdateThumbnails_Gemini(persistingToDisk);
 				break;
-			case IR_CAMERA_FAMILY.CAMERA_FAMILY_ROMULUS:
+			case IR_CAMERA_FAMILY.TI_ROMULUS:
 				worked = UpdateThumbnails_Romulus(persistingToDisk);
 				break;
-			case IR_CAMERA_FAMILY.CAMERA_FAMILY_NEMESIS:
+			case IR_CAMERA_FAMILY.TI_NEMESIS:
 				worked = UpdateThumbnails_Nemesis(persistingToDisk);
 				break;
 			}
@@ -1620,28 +1620,28 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			{
 				// The ".0" format gives one decimal in the current culture, with no leading zero
 				// below 1. Example: 0.5 becomes ".5" and 23.46 becomes "23.5".
-				properties["IRPROP_THERMAL_IMAGE_MIN_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.MARKER_TYPE_COLDPOINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
+				properties["IRPROP_THERMAL_IMAGE_MIN_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
 			}
 			catch
 			{
 			}
 			try
 			{
-				properties["IRPROP_THERMAL_IMAGE_MAX_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.MARKER_TYPE_HOTPOINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
+				properties["IRPROP_THERMAL_IMAGE_MAX_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
 			}
 			catch
 			{
 			}
 			try
 			{
-				properties["IRPROP_THERMAL_IMAGE_CENTER_POINT_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.MARKER_TYPE_CENTERPOINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
+				properties["IRPROP_THERMAL_IMAGE_CENTER_POINT_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
 			}
 			catch
 			{
 			}
 			try
 			{
-				properties["IRPROP_THERMAL_IMAGE_AVG_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.MARKER_TYPE_IMAGE_AVERAGE).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
+				properties["IRPROP_THERMAL_IMAGE_AVG_TEMP_C"] = Markers.GetStdMarker(IR_MARKER_TYPE.STD_FULL_IR_SENSOR).GetAvgTemp(TemperatureUnit.Celsius).ToString(".0");
 			}
 			catch
 			{
@@ -2120,7 +2120,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				{
 					return true;
 				}
-				bool isTyphoon = CameraInfo.IRCameraFamily == IR_CAMERA_FAMILY.CAMERA_FAMILY_TYPHOON;
+				bool isTyphoon = CameraInfo.IRCameraFamily == IR_CAMERA_FAMILY.TI_GEMINI;
 				bool isMovie = null != MovieObject;
 				THERMAL_IMAGE_INFO_DATA_VGPB imageInfo = GetImageInfo(DEFAULT_SINGLE_FRAME_INDEX);
 				if (isTyphoon & isMovie)
@@ -2310,9 +2310,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			{
 				switch (IRCameraFamily)
 				{
-				case IR_CAMERA_FAMILY.CAMERA_FAMILY_PHANTOM:
+				case IR_CAMERA_FAMILY.TI_PHANTOM:
 					return new Size(640, 480);
-				case IR_CAMERA_FAMILY.CAMERA_FAMILY_ROMULUS:
+				case IR_CAMERA_FAMILY.TI_ROMULUS:
 					{
 						Size sensorSize = CameraInfo.IRSensorSize;
 						if (sensorSize.Width == 80)
@@ -2325,9 +2325,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 						}
 						return new Size(sensorSize.Width * 2, sensorSize.Height * 2);
 					}
-				case IR_CAMERA_FAMILY.CAMERA_FAMILY_DYNAMIC:
+				case IR_CAMERA_FAMILY.TI_STREAMING:
 					return CameraInfo.IRSensorSize;
-				case IR_CAMERA_FAMILY.CAMERA_FAMILY_TYPHOON:
+				case IR_CAMERA_FAMILY.TI_GEMINI:
 					{
 						Size bitmapSize = CameraInfo.IRSensorSize;
 						if (bitmapSize.Width < 640)
@@ -2533,7 +2533,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				if (null == _annotations)
 				{
 					XmlDocument annotationsDoc = DictionaryBufferHelpers.GetAnnotationsXmlDoc(_sourceData);
-					_annotations = new AnnotationsBlock_Impl(this, IR_OBJECT_TYPE.IR_OBJECT_IMAGE, annotationsDoc);
+					_annotations = new AnnotationsBlock_Impl(this, IR_OBJECT_TYPE.IR_IMAGE, annotationsDoc);
 				}
 				return _annotations;
 			}
@@ -2619,7 +2619,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					return (IR_CAMERA_FAMILY)cameraInfo.cameraFamily;
 				}
 				// Typhoon is assumed when no camera info is stored.
-				return IR_CAMERA_FAMILY.CAMERA_FAMILY_TYPHOON;
+				return IR_CAMERA_FAMILY.TI_GEMINI;
 			}
 		}
 
@@ -3493,7 +3493,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			{
 				return new Size(640, 480);
 			}
-			if (IR_CAMERA_FAMILY.CAMERA_FAMILY_PHANTOM == CameraInfo.IRCameraFamily)
+			if (IR_CAMERA_FAMILY.TI_PHANTOM == CameraInfo.IRCameraFamily)
 			{
 				return new Size(640, 480);
 			}
@@ -3546,7 +3546,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					{
 						pipSize = new Size(vlMetaData.pipModeAreaWidth * 2, vlMetaData.pipModeAreaHeight * 2);
 					}
-					else if (IR_CAMERA_FAMILY.CAMERA_FAMILY_PHANTOM == CameraInfo.IRCameraFamily)
+					else if (IR_CAMERA_FAMILY.TI_PHANTOM == CameraInfo.IRCameraFamily)
 					{
 						if (vlMetaData.pipModeAreaWidth < 0)
 						{
@@ -3637,15 +3637,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			{
 				if (DictionaryBufferHelpers.GetImageInfo(DEFAULT_SINGLE_FRAME_INDEX, _sourceData).basicPresentationFlags.edgeSharpIntensity > 0)
 				{
-					return IMAGE_SHARPENING_MODE.EDGE_SHARP;
+					return IMAGE_SHARPENING_MODE.ES_EDGESHARP;
 				}
-				return IMAGE_SHARPENING_MODE.NONE;
+				return IMAGE_SHARPENING_MODE.ES_NONE;
 			}
 			// Any mode other than NONE stores a fixed intensity of 4.
 			set
 			{
 				THERMAL_IMAGE_INFO_DATA_VGPB imageInfo = DictionaryBufferHelpers.GetImageInfo(DEFAULT_SINGLE_FRAME_INDEX, _sourceData);
-				if (value == IMAGE_SHARPENING_MODE.NONE)
+				if (value == IMAGE_SHARPENING_MODE.ES_NONE)
 				{
 					imageInfo.basicPresentationFlags.edgeSharpIntensity = 0;
 					return;
@@ -3706,7 +3706,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			Bitmap sharpened = null;
 
-			if (sharpenMode == IMAGE_SHARPENING_MODE.NONE)
+			if (sharpenMode == IMAGE_SHARPENING_MODE.ES_NONE)
 			{
 				_ed = null;
 				return sharpened;
@@ -3726,7 +3726,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			if (null == _ed)
 			{
-				if (sharpenMode == IMAGE_SHARPENING_MODE.EDGE_SHARP)
+				if (sharpenMode == IMAGE_SHARPENING_MODE.ES_EDGESHARP)
 				{
 					_ed = new EdgeSharpEdgeDetector(imageSharpeningModeSettings);
 					_sharpeningSettings = imageSharpeningModeSettings;
@@ -3950,7 +3950,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 							centerpointWrapper.markerPoint.markerPixelIndex.Y = cameraInfo.irSensorHeight / 2;
 							centerpointData = centerpointWrapper.markerPoint;
 						}
-						_standardMarkers[0] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.MARKER_TYPE_CENTERPOINT, centerpointData, this.ImageTemperatureSource, null);
+						_standardMarkers[0] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_CENTER_POINT, centerpointData, this.ImageTemperatureSource, null);
 					}
 					catch
 					{
@@ -3988,7 +3988,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 									centerbox.markerPixelIndexLR.Y = defaultLowerRight.Y;
 								}
 							}
-							_standardMarkers[1] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.MARKER_TYPE_CENTERBOX, centerboxData, this.ImageTemperatureSource, null);
+							_standardMarkers[1] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_CENTER_BOX, centerboxData, this.ImageTemperatureSource, null);
 
 							// Extra centerbox rectangles become temporary user markers with a
 							// "__tmp_" ID, unless an equal one by name and location already
@@ -4015,7 +4015,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 								{
 									additionalRect.characteristics.markerEnabledFlag = true;
 									additionalRect.characteristics.useImageEBT = true;
-									IRMarker_Implementation additionalMarker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.MARKER_TYPE_USER_RECTANGLE, additionalRect, this.ImageTemperatureSource, "__tmp_" + additionalName);
+									IRMarker_Implementation additionalMarker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.RECTANGLE, additionalRect, this.ImageTemperatureSource, "__tmp_" + additionalName);
 									_userDefinedMarkers.Add(additionalMarker);
 								}
 								additionalIndex++;
@@ -4044,7 +4044,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 								hotpointWrapper.markerPoint.markerPixelIndex.Y = -1;
 								hotpointData = hotpointWrapper.markerPoint;
 							}
-							_standardMarkers[2] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.MARKER_TYPE_HOTPOINT, hotpointData, this.ImageTemperatureSource, null);
+							_standardMarkers[2] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_HOTTEST_POINT, hotpointData, this.ImageTemperatureSource, null);
 						}
 					}
 					catch
@@ -4067,7 +4067,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 								coldpointWrapper.markerPoint.markerPixelIndex.Y = -1;
 								coldpointData = coldpointWrapper.markerPoint;
 							}
-							_standardMarkers[3] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.MARKER_TYPE_COLDPOINT, coldpointData, this.ImageTemperatureSource, null);
+							_standardMarkers[3] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_COLDEST_POINT, coldpointData, this.ImageTemperatureSource, null);
 						}
 					}
 					catch
@@ -4087,7 +4087,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					// load and never saved.
 					wholeImageRect.markerPixelIndexLR.X = CameraInfo.IRSensorSize.Width;
 					wholeImageRect.markerPixelIndexLR.Y = CameraInfo.IRSensorSize.Height;
-					_standardMarkers[4] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.MARKER_TYPE_IMAGE_AVERAGE, wholeImageRect, this.ImageTemperatureSource, null);
+					_standardMarkers[4] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_FULL_IR_SENSOR, wholeImageRect, this.ImageTemperatureSource, null);
 				}
 
 				bool lineGraphFeature = false;
@@ -4148,7 +4148,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 						{
 							if (null != markerKey)
 							{
-								IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.MARKER_TYPE_UNDEFINED, markerGroup[markerKey], this.ImageTemperatureSource, null);
+								IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, markerGroup[markerKey], this.ImageTemperatureSource, null);
 								if (null != marker)
 								{
 									// Unnamed markers take their dictionary key as their name.
@@ -4368,7 +4368,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			switch (markerType)
 			{
-			case IR_MARKER_TYPE.MARKER_TYPE_USER_POINT:
+			case IR_MARKER_TYPE.POINT:
 				wrapper = CreateMarkerPoint();
 				// A point marker sits at the center of the given rectangle, using integer
 				// division.
@@ -4376,7 +4376,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				wrapper.markerPoint.markerPixelIndex.Y = markerLocation.Y + markerLocation.Height / 2;
 				characteristics = wrapper.markerPoint.characteristics;
 				break;
-			case IR_MARKER_TYPE.MARKER_TYPE_USER_RECTANGLE:
+			case IR_MARKER_TYPE.RECTANGLE:
 				wrapper = CreateMarkerRectangle();
 				wrapper.markerRectangle.markerPixelIndexUL.X = markerLocation.Left;
 				wrapper.markerRectangle.markerPixelIndexUL.Y = markerLocation.Top;
@@ -4384,7 +4384,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				wrapper.markerRectangle.markerPixelIndexLR.Y = markerLocation.Bottom;
 				characteristics = wrapper.markerRectangle.characteristics;
 				break;
-			case IR_MARKER_TYPE.MARKER_TYPE_USER_ELLIPSE:
+			case IR_MARKER_TYPE.ELLIPSE:
 				wrapper = CreateMarkerEllipse();
 				wrapper.markerEllipse.markerPixelIndexUL.X = markerLocation.Left;
 				wrapper.markerEllipse.markerPixelIndexUL.Y = markerLocation.Top;
@@ -4404,7 +4404,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			// succeeds.
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(characteristics), wrapper))
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.MARKER_TYPE_UNDEFINED, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				_userDefinedMarkers.Add(marker);
 				newMarker = marker;
 			}
@@ -4423,7 +4423,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			wrapper.markerLine.markerPixelIndexFinish.Y = lineEnd.Y;
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(wrapper.markerLine.characteristics), wrapper))
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.MARKER_TYPE_UNDEFINED, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				_userDefinedMarkers.Add(marker);
 				newMarker = marker;
 			}
@@ -4445,7 +4445,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			}
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(wrapper.markerPolygon.characteristics), wrapper))
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.MARKER_TYPE_UNDEFINED, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				_userDefinedMarkers.Add(marker);
 				newMarker = marker;
 			}

@@ -223,7 +223,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         ColorAlarmRangeSelection IRTempRange.GetAlarmMode()
         {
             // Always reports Between, whatever mode the palette holds.
-            return ColorAlarmRangeSelection.Between;
+            return ColorAlarmRangeSelection.AlarmInsideRange;
         }
 
         /// <summary>

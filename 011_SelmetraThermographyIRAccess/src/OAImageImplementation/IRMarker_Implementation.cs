@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     private ImageTemperatureSource _temperatureSource;
     private MARKER_COMMON_CHARACTERISTICS _commonCharacteristics;
     private ConfigData_Implementation _configData;
-    private IR_MARKER_TYPE _markerType = IR_MARKER_TYPE.unknown;
+    private IR_MARKER_TYPE _markerType = IR_MARKER_TYPE.INVALID;
 
     /// <summary>
     /// Returns null when srcData is null. A non-null result is returned even when LoadFrom rejects
@@ -73,16 +73,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         // flag1 false.
         switch (standardMarkerType)
         {
-          case IR_MARKER_TYPE.centerBox:
-          case IR_MARKER_TYPE.imageArea:
+          case IR_MARKER_TYPE.STD_CENTER_BOX:
+          case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
             this._markerType = standardMarkerType;
             this._bufferData.markerRectangle = marker as USER_DEFINED_MARKER_RECTANGLE;
             this._commonCharacteristics = this._bufferData.markerRectangle.characteristics;
             flag1 = true;
             break;
-          case IR_MARKER_TYPE.centerPoint:
-          case IR_MARKER_TYPE.hotSpot:
-          case IR_MARKER_TYPE.coldSpot:
+          case IR_MARKER_TYPE.STD_CENTER_POINT:
+          case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+          case IR_MARKER_TYPE.STD_COLDEST_POINT:
             this._markerType = standardMarkerType;
             this._bufferData.markerPoint = marker as USER_DEFINED_MARKER_POINT;
             this._commonCharacteristics = this._bufferData.markerPoint.characteristics;
@@ -92,7 +92,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       }
       else if (marker != null)
       {
-        this._markerType = IR_MARKER_TYPE.unknown;
+        this._markerType = IR_MARKER_TYPE.INVALID;
         // A wrapper is used as it is. Any other object is tried against every shape type, and at
         // most one of the casts is non-null.
         if (marker is USER_DEFINED_MARKER_WRAPPER definedMarkerWrapper)
@@ -113,31 +113,31 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         // rectangle, then point. Reordering them changes which shape the marker represents.
         if (this._bufferData.markerPoint != null)
         {
-          this._markerType = IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POINT;
+          this._markerType = IR_MARKER_TYPE.POINT;
           this._commonCharacteristics = this._bufferData.markerPoint.characteristics;
         }
         if (this._bufferData.markerRectangle != null)
         {
-          this._markerType = IR_MARKER_TYPE.area_USER_DEFINED_MARKER_RECTANGLE;
+          this._markerType = IR_MARKER_TYPE.RECTANGLE;
           this._commonCharacteristics = this._bufferData.markerRectangle.characteristics;
         }
         if (this._bufferData.markerEllipse != null)
         {
-          this._markerType = IR_MARKER_TYPE.area_USER_DEFINED_MARKER_ELLIPSE;
+          this._markerType = IR_MARKER_TYPE.ELLIPSE;
           this._commonCharacteristics = this._bufferData.markerEllipse.characteristics;
         }
         if (this._bufferData.markerLine != null)
         {
-          this._markerType = IR_MARKER_TYPE.line_USER_DEFINED_MARKER_LINE;
+          this._markerType = IR_MARKER_TYPE.LINE;
           this._commonCharacteristics = this._bufferData.markerLine.characteristics;
         }
         if (this._bufferData.markerPolygon != null)
         {
-          this._markerType = IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POLYGON;
+          this._markerType = IR_MARKER_TYPE.POLYGON;
           this._commonCharacteristics = this._bufferData.markerPolygon.characteristics;
         }
         // Unknown here means the wrapper held no shape at all.
-        flag1 = this._markerType != IR_MARKER_TYPE.unknown;
+        flag1 = this._markerType != IR_MARKER_TYPE.INVALID;
       }
       if (flag1)
       {
@@ -179,13 +179,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         object obj;
         switch (this._markerType)
         {
-          case IR_MARKER_TYPE.centerBox:
-          case IR_MARKER_TYPE.imageArea:
+          case IR_MARKER_TYPE.STD_CENTER_BOX:
+          case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
             obj = (object) this._bufferData.markerRectangle;
             break;
-          case IR_MARKER_TYPE.centerPoint:
-          case IR_MARKER_TYPE.hotSpot:
-          case IR_MARKER_TYPE.coldSpot:
+          case IR_MARKER_TYPE.STD_CENTER_POINT:
+          case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+          case IR_MARKER_TYPE.STD_COLDEST_POINT:
             obj = (object) this._bufferData.markerPoint;
             break;
           default:
@@ -307,15 +307,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       Rectangle sensorLocation = Rectangle.Empty;
       switch (this._markerType)
       {
-        case IR_MARKER_TYPE.centerPoint:
-        case IR_MARKER_TYPE.centerBox:
-        case IR_MARKER_TYPE.imageArea:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POINT:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_RECTANGLE:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_ELLIPSE:
+        case IR_MARKER_TYPE.STD_CENTER_POINT:
+        case IR_MARKER_TYPE.STD_CENTER_BOX:
+        case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
+        case IR_MARKER_TYPE.POINT:
+        case IR_MARKER_TYPE.RECTANGLE:
+        case IR_MARKER_TYPE.ELLIPSE:
           sensorLocation = this.GetPointRectEllipseCoordinates(frameIndex, true);
           break;
-        case IR_MARKER_TYPE.line_USER_DEFINED_MARKER_LINE:
+        case IR_MARKER_TYPE.LINE:
           Point startPoint;
           Point endPoint;
           this.GetLineCoordinates(true, out startPoint, out endPoint);
@@ -323,8 +323,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           // the line runs left or up.
           sensorLocation = new Rectangle(startPoint.X, startPoint.Y, endPoint.X - startPoint.X, endPoint.Y - startPoint.Y);
           break;
-        case IR_MARKER_TYPE.hotSpot:
-        case IR_MARKER_TYPE.coldSpot:
+        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+        case IR_MARKER_TYPE.STD_COLDEST_POINT:
           sensorLocation = this.GetBoundingBox(frameIndex);
           break;
       }
@@ -582,13 +582,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       RasterizedIRMarkerIterator_Implementation markerCoordinates = (RasterizedIRMarkerIterator_Implementation) null;
       switch (this._markerType)
       {
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POLYGON:
+        case IR_MARKER_TYPE.POLYGON:
           markerCoordinates = this.GetRasterizedPolygonMarkerCoordinates(out sensorSize);
           break;
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_ELLIPSE:
+        case IR_MARKER_TYPE.ELLIPSE:
           markerCoordinates = this.GetRasterizedEllipseMarkerCoordinates(out sensorSize);
           break;
-        case IR_MARKER_TYPE.line_USER_DEFINED_MARKER_LINE:
+        case IR_MARKER_TYPE.LINE:
           markerCoordinates = this.GetRasterizedLineMarkerCoordinates(out sensorSize);
           break;
         default:
@@ -736,33 +736,33 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       Rectangle boundingBox = Rectangle.Empty;
       switch (this._markerType)
       {
-        case IR_MARKER_TYPE.centerPoint:
-        case IR_MARKER_TYPE.centerBox:
-        case IR_MARKER_TYPE.imageArea:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POINT:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_RECTANGLE:
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_ELLIPSE:
+        case IR_MARKER_TYPE.STD_CENTER_POINT:
+        case IR_MARKER_TYPE.STD_CENTER_BOX:
+        case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
+        case IR_MARKER_TYPE.POINT:
+        case IR_MARKER_TYPE.RECTANGLE:
+        case IR_MARKER_TYPE.ELLIPSE:
           boundingBox = this.GetPointRectEllipseCoordinates(frameIndex, true);
           break;
-        case IR_MARKER_TYPE.line_USER_DEFINED_MARKER_LINE:
+        case IR_MARKER_TYPE.LINE:
           Point startPoint;
           Point endPoint;
           this.GetLineCoordinates(true, out startPoint, out endPoint);
           boundingBox = new Rectangle(startPoint, new Size(endPoint.X - startPoint.X, endPoint.Y - startPoint.Y));
           break;
-        case IR_MARKER_TYPE.hotSpot:
+        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
           if (!this._markerStats.CachedStatsAreValid(frameIndex))
             this.RecomputeStatistics(frameIndex);
           Point maxTempLocation = this._markerStats.Stat_MaxTempLocation(frameIndex);
           boundingBox = new Rectangle(maxTempLocation, new Size(1, 1));
           break;
-        case IR_MARKER_TYPE.coldSpot:
+        case IR_MARKER_TYPE.STD_COLDEST_POINT:
           if (!this._markerStats.CachedStatsAreValid(frameIndex))
             this.RecomputeStatistics(frameIndex);
           Point minTempLocation = this._markerStats.Stat_MinTempLocation(frameIndex);
           boundingBox = new Rectangle(minTempLocation, new Size(1, 1));
           break;
-        case IR_MARKER_TYPE.area_USER_DEFINED_MARKER_POLYGON:
+        case IR_MARKER_TYPE.POLYGON:
           Point[] polygonCoordinates = this.GetPolygonCoordinates(true);
           int minY;
           // The scan starts from 10000 and -1, so an empty polygon yields X=10000, Y=10000,
@@ -849,17 +849,17 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       // single pixel as their whole statistics. imageArea is resized to cover the full frame.
       switch (this._markerType)
       {
-        case IR_MARKER_TYPE.coldSpot:
+        case IR_MARKER_TYPE.STD_COLDEST_POINT:
           Rectangle boundary1 = new Rectangle(minTempLocation, new Size(1, 1));
           this.SetPointRectEllipseCoordinates(true, boundary1);
           avgTempC = maxTempC = minTempC;
           pixelCount = 1;
           stdDeviationK = 0.0;
           break;
-        case IR_MARKER_TYPE.imageArea:
+        case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
           this.SetPointRectEllipseCoordinates(true, rectangle);
           break;
-        case IR_MARKER_TYPE.hotSpot:
+        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
           Rectangle boundary2 = new Rectangle(maxTempLocation, new Size(1, 1));
           this.SetPointRectEllipseCoordinates(true, boundary2);
           avgTempC = minTempC = maxTempC;
@@ -1001,9 +1001,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
           switch (this._markerType)
           {
-            case IR_MARKER_TYPE.hotSpot:
-            case IR_MARKER_TYPE.coldSpot:
-            case IR_MARKER_TYPE.imageArea:
+            case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+            case IR_MARKER_TYPE.STD_COLDEST_POINT:
+            case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
               this.RecomputeStatistics_StandardMarker(frameIndex, out avgTempC, out minTempC, out maxTempC, out stdDeviationK, out pixelCount, out maxTempLocation, out minTempLocation);
               break;
             default:

@@ -521,7 +521,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         ColorAlarmRangeSelection IRTempRange.GetAlarmMode()
         {
-            return ColorAlarmRangeSelection.BoundariesSetAtCameraCenter; // unsupported
+            return ColorAlarmRangeSelection.AlarmInsideRange; // unsupported
         }
 
         public void GetAdjustmentIntervalForHighBoundary(Boolean constrained, out double boundaryLowerLimit, out double boundaryUpperLimit)

@@ -235,29 +235,26 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         #region Local Methods
         /// <summary>
-        /// USER is always valid. CUSTOM is valid only when allowCustom is true, and any other value
-        /// is rejected.
+        /// The standard schemes are always valid. CUSTOM is valid only when allowCustom is true, and
+        /// any other value is rejected.
         /// </summary>
         public static Boolean IsValidIRPaletteScheme(IR_PALETTE scheme, Boolean allowCustom)
         {
             switch (scheme)
             {
-                case IR_PALETTE.BLUE:
-                case IR_PALETTE.BLUE_HOT:
-                case IR_PALETTE.FUSION:
-                case IR_PALETTE.GRAY_ASC:
-                case IR_PALETTE.GRAY_DESC:
-                case IR_PALETTE.GREEN_HOT:
-                case IR_PALETTE.IRON:
-                case IR_PALETTE.IRON_DESC:
-                case IR_PALETTE.MON_BLUE:
-                case IR_PALETTE.MON_GREEN:
+                case IR_PALETTE.BLUE_RED:
+                case IR_PALETTE.HIGH_CONTRAST:
+                case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.GRAYSCALE:
+                case IR_PALETTE.GRAYSCALE_INVERTED:
+                case IR_PALETTE.AMBER:
+                case IR_PALETTE.IRONBOW:
+                case IR_PALETTE.AMBER_INVERTED:
+                case IR_PALETTE.HIGH_CONTRAST_VT:
+                case IR_PALETTE.RAINBOW_VT:
                 case IR_PALETTE.RAINBOW:
-                case IR_PALETTE.REDCHROME:
-                case IR_PALETTE.RED_HOT:
-                case IR_PALETTE.RUSSIAN:
-                case IR_PALETTE.SOLAR:
-                case IR_PALETTE.USER:
+                case IR_PALETTE.IRONBOW_VT:
+                case IR_PALETTE.HOT_METAL_VT:
                     return true;
                 case IR_PALETTE.CUSTOM:
                     return allowCustom;
@@ -271,9 +268,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             switch (mode)
             {
                 case PaletteScaleMode.PSM_AUTO:
-                case PaletteScaleMode.PSM_FIX_TOP:
+                case PaletteScaleMode.PSM_FIX_MAX:
                 case PaletteScaleMode.PSM_FIX_BOTH:
-                case PaletteScaleMode.PSM_FIX_BOTTOM:
+                case PaletteScaleMode.PSM_FIX_MIN:
                     return true;
                 default: return false;
             }

@@ -878,7 +878,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         // Draw a simple rectangle with the appropriate text label
         private void DrawCenterBoxMarker(int frameIndex, float rotationAngle, Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, Rectangle displayRect, TemperatureUnit units, bool forPrinting)
         {
-            IRMarker marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.VGA_STD_MARKER_BOX);
+            IRMarker marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
             DrawRectangleEllipseLineMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
         }
         /// <summary>
@@ -892,7 +892,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             Rectangle rectXY;
             IR_MARKER_TYPE markerType = marker.Type;
-            if (markerType == IR_MARKER_TYPE.VGA_STD_MARKER_LINE)
+            if (markerType == IR_MARKER_TYPE.LINE)
             {
                 Point adjPointXY1;
                 Point adjPointXY2;
@@ -953,14 +953,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // Rounded out to pixels
             switch (markerType)
             {
-                case IR_MARKER_TYPE.VGA_STD_MARKER_LINE:
+                case IR_MARKER_TYPE.LINE:
                     {
                         g.DrawLine(penMarkerOutlineEdges, rect.Left, rect.Top, rect.Right, rect.Bottom);
                         g.DrawLine(penMarker, rect.Left, rect.Top, rect.Right, rect.Bottom);
                         break;
                     }
-                case IR_MARKER_TYPE.VGA_STD_MARKER_BOX:
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_RECT_MARKER:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.RECTANGLE:
                     {
                         // Boxes get a thin dark frame just outside and just inside the coloured
                         // rectangle. Min and Abs keep this correct for rectangles with negative
@@ -979,7 +979,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             Math.Min(rect.Left, rect.Right), Math.Min(rect.Top, rect.Bottom), Math.Abs(rect.Size.Width), Math.Abs(rect.Size.Height));
                         break;
                     }
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     {
                         g.DrawEllipse(penMarkerOutlineEdges, rect.Left, rect.Top, rect.Width, rect.Height);
                         g.DrawEllipse(penMarker, rect.Left, rect.Top, rect.Width, rect.Height);
@@ -1002,7 +1002,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             string drawMarkerText = GetMarkerLabelText(frameIndex, marker, units);
 
             // Interlaced drawing shadow and text (for legibility on bright backgrounds)
-            bool isParentALineMarker = markerType == IR_MARKER_TYPE.VGA_STD_MARKER_LINE ? true : false;
+            bool isParentALineMarker = markerType == IR_MARKER_TYPE.LINE ? true : false;
             DrawMarkerText(rotationAngle, labelAlignment, largeFont, drawMarkerText, g, rect, rectParent.Size, displayRect, outline, marker2, isParentALineMarker, forPrinting);
 
             largeFont = null;
@@ -1025,7 +1025,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             switch (markerType)
             {
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_POINT_MARKER:
+                case IR_MARKER_TYPE.POINT:
                     if (isPIP == false)
                     {
                         if (rotationAngle == 0)
@@ -1065,7 +1065,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.VGA_STD_MARKER_LINE:
+                case IR_MARKER_TYPE.LINE:
                     if (isPIP == false)
                     {
                         if (rotationAngle == 0)
@@ -1105,8 +1105,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.VGA_STD_MARKER_BOX:
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_RECT_MARKER:
+                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.RECTANGLE:
                     if (rotationAngle == 0)
                     {
                         x1 += 2; y1 += 2; x2 += 0; y2 += 1;
@@ -1124,7 +1124,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         x1 -= 3; y1 += 2; x2 -= 4; y2 += 1;
                     }
                     break;
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_ELLIPSE_MARKER:
+                case IR_MARKER_TYPE.ELLIPSE:
                     if (isPIP == false)
                     {
                         if (rotationAngle == 0)
@@ -1188,7 +1188,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         }
                     }
                     break;
-                case IR_MARKER_TYPE.VGA_USER_DEFINED_POLY_MARKER:
+                case IR_MARKER_TYPE.POLYGON:
                     if (rotationAngle == 0)
                     {
                         x1 -= 0; y1 += 1; x2 += 0; y2 += 1;
@@ -1208,7 +1208,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     break;
                 // These palette offsets are applied to marker label rectangles in DrawMarkerText,
                 // not to the colour bar.
-                case IR_MARKER_TYPE.VGA_STD_MARKER_PALETTE:
+                case IR_MARKER_TYPE.TEXT:
                     if (isPIP == false)
                     {
                         if (rotationAngle == 0)
@@ -1255,7 +1255,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         private void DrawCenterPointMarker(int frameIndex, float rotationAngle, Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, Rectangle displayRect, TemperatureUnit units, bool forPrinting)
         {
-            IRMarker marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.VGA_STD_MARKER_POINT);
+            IRMarker marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
             DrawPointMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
         }
         private void DrawPointMarker(int frameIndex, IRMarker marker, float rotationAngle, Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, Rectangle displayRect, TemperatureUnit units, bool forPrinting)
@@ -1333,14 +1333,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             Color drawColor = Color.White;
             if (drawHotMarker)
             {
-                marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.VGA_STD_MARKER_HOTSPOT);
+                marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
                 if (marker.Visible)
                     drawColor = Color.FromArgb(255, 255, 0, 0);
             }
 
             else
             {
-                marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.VGA_STD_MARKER_COLDSPOT);
+                marker = _irImage_Implementation.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
                 if (marker.Visible)
                     drawColor = Color.FromArgb(255, 0, 0, 255);
             }
@@ -1359,7 +1359,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             float top = location.Y + rectParent.Y;
             float right = location.X + lineWidth + rectParent.X;
             float bottom = location.Y + lineWidth + rectParent.Y;
-            AdjustBoundingRect(IR_MARKER_TYPE.VGA_USER_DEFINED_POINT_MARKER, rotationAngle, _irImage_Implementation.PIPMode,
+            AdjustBoundingRect(IR_MARKER_TYPE.POINT, rotationAngle, _irImage_Implementation.PIPMode,
                 ref left, ref top, ref right, ref bottom);
             Rectangle rect = GeometryHelpers.RECT_INIT_WIDTH_HEIGHT(left, top, location.Width, location.Height);
             Rectangle rectPoint = GeometryHelpers.RECT_INIT_WIDTH_HEIGHT(left, top, lineWidth, lineWidth);
@@ -1397,10 +1397,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 {
                     switch (markerType)
                     {
-                        case IR_MARKER_TYPE.VGA_STD_MARKER_POINT:
-                        case IR_MARKER_TYPE.VGA_STD_MARKER_HOTSPOT:
-                        case IR_MARKER_TYPE.VGA_STD_MARKER_COLDSPOT:
-                        case IR_MARKER_TYPE.VGA_USER_DEFINED_POINT_MARKER:
+                        case IR_MARKER_TYPE.STD_CENTER_POINT:
+                        case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                        case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                        case IR_MARKER_TYPE.POINT:
                             {
                                 bool displayMarkerName = GetMarkerConfigBool(configData, displayNameOnLabelMarkerConfigKey, false);
                                 bool displayMarkerTemp = GetMarkerConfigBool(configData, displayTempOnLabelMarkerConfigKey, true);
@@ -1423,11 +1423,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                                 break;
                             }
-                        case IR_MARKER_TYPE.VGA_STD_MARKER_BOX:
-                        case IR_MARKER_TYPE.VGA_USER_DEFINED_RECT_MARKER:
-                        case IR_MARKER_TYPE.VGA_STD_MARKER_LINE:
-                        case IR_MARKER_TYPE.VGA_USER_DEFINED_ELLIPSE_MARKER:
-                        case IR_MARKER_TYPE.VGA_USER_DEFINED_POLY_MARKER:
+                        case IR_MARKER_TYPE.STD_CENTER_BOX:
+                        case IR_MARKER_TYPE.RECTANGLE:
+                        case IR_MARKER_TYPE.LINE:
+                        case IR_MARKER_TYPE.ELLIPSE:
+                        case IR_MARKER_TYPE.POLYGON:
                             {
                                 bool displayMarkerName = GetMarkerConfigBool(configData, displayNameOnLabelMarkerConfigKey, false);
                                 bool displayMarkerTempMin = GetMarkerConfigBool(configData, displayMinOnLabelMarkerConfigKey, true);
@@ -1506,7 +1506,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             float bottom = adjLocation.Bottom;
             // Label rectangles use the palette marker offsets from AdjustBoundingRect, not those
             // of the marker type.
-            AdjustBoundingRect(IR_MARKER_TYPE.VGA_STD_MARKER_PALETTE, rotationAngle, _irImage_Implementation.PIPMode,
+            AdjustBoundingRect(IR_MARKER_TYPE.TEXT, rotationAngle, _irImage_Implementation.PIPMode,
                 ref left, ref top, ref right, ref bottom);
             Rectangle rectLabel = GeometryHelpers.RECT_INIT_WIDTH_HEIGHT(left, top, adjLocation.Size.Width, adjLocation.Size.Height);
 
@@ -2663,7 +2663,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             float y1 = p1.Y;
             float y2 = p2.Y;
 
-            AdjustBoundingRect(IR_MARKER_TYPE.VGA_USER_DEFINED_POLY_MARKER, rotationAngle, _irImage_Implementation.PIPMode,
+            AdjustBoundingRect(IR_MARKER_TYPE.POLYGON, rotationAngle, _irImage_Implementation.PIPMode,
                 ref x1, ref y1, ref x2, ref y2);
 
             g.DrawLine(penOutline, x1, y1, x2, y2);
@@ -2685,15 +2685,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                 switch (marker.Type)
                 {
-                    case IR_MARKER_TYPE.VGA_USER_DEFINED_RECT_MARKER:  // box
-                    case IR_MARKER_TYPE.VGA_USER_DEFINED_ELLIPSE_MARKER: // circle
-                    case IR_MARKER_TYPE.VGA_STD_MARKER_LINE: // line
+                    case IR_MARKER_TYPE.RECTANGLE:  // box
+                    case IR_MARKER_TYPE.ELLIPSE: // circle
+                    case IR_MARKER_TYPE.LINE: // line
                         DrawRectangleEllipseLineMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
-                    case IR_MARKER_TYPE.VGA_USER_DEFINED_POLY_MARKER:
+                    case IR_MARKER_TYPE.POLYGON:
                         DrawPolygonMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
-                    case IR_MARKER_TYPE.VGA_USER_DEFINED_POINT_MARKER:
+                    case IR_MARKER_TYPE.POINT:
                         DrawPointMarker(frameIndex, marker, rotationAngle, g, rectParent, topLevelDrawingSurfaceSize, displayRect, units, forPrinting);
                         break;
                 }
@@ -2839,7 +2839,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         public FILE_TYPE GetFileType()
         {
-            return FILE_TYPE.MOVIE;
+            return FILE_TYPE.IRVIDEO;
         }
 
         public string GetMovieFileName()

@@ -1215,7 +1215,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 						// and SaveMarkersCollection writes back under the same key, so a marker
 						// that was created here because the key was missing is stored on the next
 						// save.
-						_standardMarkers[(int)IR_MARKER_TYPE.CENTERPOINT_MARKER] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.CENTERPOINT_MARKER, stateObj, this.ImageTemperatureSource, null);
+						_standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_CENTER_POINT, stateObj, this.ImageTemperatureSource, null);
 					}
 					catch { }
 					//
@@ -1243,7 +1243,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 							stateObj = userRectMarker;
 						}
 
-						_standardMarkers[(int)IR_MARKER_TYPE.CENTERBOX_MARKER] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.CENTERBOX_MARKER, stateObj, this.ImageTemperatureSource, null);
+						_standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_CENTER_BOX, stateObj, this.ImageTemperatureSource, null);
 					}
 					catch { }
 
@@ -1267,7 +1267,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 							userPointMarker.markerPixelIndex.Y = -1;
 							stateObj = userPointMarker;
 						}
-						_standardMarkers[(int)IR_MARKER_TYPE.HOTPOINT_MARKER] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.HOTPOINT_MARKER, stateObj, this.ImageTemperatureSource, null);
+						_standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_HOTTEST_POINT, stateObj, this.ImageTemperatureSource, null);
 					}
 					catch { }
 
@@ -1288,7 +1288,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 							userPointMarker.markerPixelIndex.Y = -1;
 							stateObj = userPointMarker;
 						}
-						_standardMarkers[(int)IR_MARKER_TYPE.COLDPOINT_MARKER] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.COLDPOINT_MARKER, stateObj, this.ImageTemperatureSource, null);
+						_standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_COLDEST_POINT, stateObj, this.ImageTemperatureSource, null);
 					}
 					catch { }
 
@@ -1312,7 +1312,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					// and not the real sensor size.
 					markerRect.markerPixelIndexLR.X = ModelIRSensorSize.Width;
 					markerRect.markerPixelIndexLR.Y = ModelIRSensorSize.Height;
-					_standardMarkers[(int)IR_MARKER_TYPE.FULL_SENSOR_MARKER] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.FULL_SENSOR_MARKER, markerRect, this.ImageTemperatureSource, null);
+					_standardMarkers[(int)IR_MARKER_TYPE.STD_FULL_IR_SENSOR] = IRMarker_Implementation.New(this, true, IR_MARKER_TYPE.STD_FULL_IR_SENSOR, markerRect, this.ImageTemperatureSource, null);
 				}
 
 				Dictionary<String, Object> userMarkers = null;
@@ -1330,7 +1330,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 						// would then throw.
 						foreach (String key2 in idDictionary.Keys)
 						{
-							IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.UNKNOWN, idDictionary[key2], this.ImageTemperatureSource, null);
+							IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, idDictionary[key2], this.ImageTemperatureSource, null);
 							if (marker != null)
 							{
 								_userDefinedMarkers.Add(marker);
@@ -1372,10 +1372,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					{
 						marker.PrepareForSerialization();
 					}
-					standardMarkers[ZipFileLoader.GetKeyFor("Centerpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.CENTERPOINT_MARKER].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Centerbox")] = _standardMarkers[(int)IR_MARKER_TYPE.CENTERBOX_MARKER].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Hotpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.HOTPOINT_MARKER].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.COLDPOINT_MARKER].State;
+					standardMarkers[ZipFileLoader.GetKeyFor("Centerpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
+					standardMarkers[ZipFileLoader.GetKeyFor("Centerbox")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
+					standardMarkers[ZipFileLoader.GetKeyFor("Hotpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
+					standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
 				}
 
 
@@ -1616,7 +1616,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			switch (markerType)
 			{
-				case IR_MARKER_TYPE.POINT_MARKER:
+				case IR_MARKER_TYPE.POINT:
 					wrapper = CreateMarkerPoint();
 					// A point marker is placed at the integer center of the given rectangle. For
 					// example, X 10 with Width 5 gives 12.
@@ -1625,7 +1625,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     mc = wrapper.markerPoint.characteristics;
 					break;
 
-				case IR_MARKER_TYPE.RECTANGLE_MARKER:
+				case IR_MARKER_TYPE.RECTANGLE:
 					wrapper = CreateMarkerRectangle();
 					wrapper.markerRectangle.markerPixelIndexUL.X = markerLocation.Left;
 					wrapper.markerRectangle.markerPixelIndexUL.Y = markerLocation.Top;
@@ -1636,7 +1636,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					mc = wrapper.markerRectangle.characteristics;
 					break;
 
-				case IR_MARKER_TYPE.ELLIPSE_MARKER:
+				case IR_MARKER_TYPE.ELLIPSE:
 					wrapper = CreateMarkerEllipse();
 					wrapper.markerEllipse.markerPixelIndexUL.X = markerLocation.Left;
 					wrapper.markerEllipse.markerPixelIndexUL.Y = markerLocation.Top;
@@ -1658,7 +1658,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			// the helpers receive null.
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(mc), wrapper) == true)
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.UNKNOWN, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				this._userDefinedMarkers.Add(marker);
 				retVal = marker;
 			}
@@ -1678,7 +1678,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			wrapper.markerLine.markerPixelIndexFinish.Y = lineEnd.Y;
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(wrapper.markerLine.characteristics), wrapper) == true)
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.UNKNOWN, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				this._userDefinedMarkers.Add(marker);
 				retVal = marker;
 			}
@@ -1701,7 +1701,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			}
 			if (AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(wrapper.markerPolygon.characteristics), wrapper) == true)
 			{
-				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.UNKNOWN, wrapper, this.ImageTemperatureSource, null);
+				IRMarker_Implementation marker = IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, wrapper, this.ImageTemperatureSource, null);
 				this._userDefinedMarkers.Add(marker);
 				retVal = marker;
 			}

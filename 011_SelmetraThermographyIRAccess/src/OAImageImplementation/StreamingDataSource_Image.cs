@@ -12,7 +12,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           MarkersCollection, ISimpleMarkerCollection, CalibrationInfo, IRImageInfo, SensorTemperatureAccess
     {
         #region Data Members
-        private IR_CAMERA_FAMILY _camFam = IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_NOT_SET;
+        private IR_CAMERA_FAMILY _camFam = IR_CAMERA_FAMILY.TI_UNRECOGNIZED;
         private CalibrationInfo? _calInfo;
         private IRCameraInfo_Implementation? _cameraInfo;
         private ImageTypes _imageType;
@@ -313,7 +313,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       {
           get
           {
-              return IMAGE_SHARPENING_MODE.Default;
+              return IMAGE_SHARPENING_MODE.ES_NONE;
           }
           set
           {
@@ -973,9 +973,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                   // The marker type's integer value is the slot index into the five-element
                   // _standardMarkers array. Each standard type used here must therefore be below
                   // 5.
-                  _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_POINT] = IRMarker_Implementation.New(this,
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT] = IRMarker_Implementation.New(this,
                                                                                                        true, // It's standard
-                                                                                                       IR_MARKER_TYPE.ANNOTATION_POINT,       // Type of marker
+                                                                                                       IR_MARKER_TYPE.STD_CENTER_POINT,       // Type of marker
                                                                                                        cpo,      // Marker object
                                                                                                        ImageTemperatureSource, null);
                }
@@ -1010,9 +1010,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                   System.Drawing.Size IRSensorSize = this.CameraInfo.IRSensorSize;
                   if(IRSensorSize != this.ImageInfo.ModelIRSensorSize) { }
 
-                  _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_RECTANGLE] = IRMarker_Implementation.New(this,
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX] = IRMarker_Implementation.New(this,
                                                                                                              true, // It's standard
-                                                                                                             IR_MARKER_TYPE.ANNOTATION_RECTANGLE,       // Type of marker
+                                                                                                             IR_MARKER_TYPE.STD_CENTER_BOX,       // Type of marker
                                                                                                              cbo,      // Marker object
                                                                                                              ImageTemperatureSource, null);
                }
@@ -1037,9 +1037,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                      cp.markerPoint.markerPixelIndex.Y = -1;
                      hpo = cp.markerPoint;
                   }
-                  _standardMarkers[(int)IR_MARKER_TYPE.HOTSPOT_MARKER] = IRMarker_Implementation.New(this,
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT] = IRMarker_Implementation.New(this,
                                                                                                          true, // It's standard
-                                                                                                         IR_MARKER_TYPE.HOTSPOT_MARKER,        // Type of marker
+                                                                                                         IR_MARKER_TYPE.STD_HOTTEST_POINT,        // Type of marker
                                                                                                          hpo,      // Marker object
                                                                                                          ImageTemperatureSource, null);
                }
@@ -1062,9 +1062,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                      cp.markerPoint.markerPixelIndex.Y = -1;
                      cpo = cp.markerPoint;
                   }
-                  _standardMarkers[(int)IR_MARKER_TYPE.COLDSPOT_MARKER] = IRMarker_Implementation.New(this,
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT] = IRMarker_Implementation.New(this,
                                                                                                           true, // It's standard
-                                                                                                          IR_MARKER_TYPE.COLDSPOT_MARKER,        // Type of marker
+                                                                                                          IR_MARKER_TYPE.STD_COLDEST_POINT,        // Type of marker
                                                                                                           cpo,      // Marker object
                                                                                                           ImageTemperatureSource, null);
                }
@@ -1088,9 +1088,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                wholeImageMarker.markerPixelIndexLR.X = ModelIRSensorSize.Width;
                wholeImageMarker.markerPixelIndexLR.Y = ModelIRSensorSize.Height;
 
-               _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_WHOLE_IMAGE] = IRMarker_Implementation.New(this,
+               _standardMarkers[(int)IR_MARKER_TYPE.STD_FULL_IR_SENSOR] = IRMarker_Implementation.New(this,
                                                                                                                true, // It's standard
-                                                                                                               IR_MARKER_TYPE.ANNOTATION_WHOLE_IMAGE,// Type of marker
+                                                                                                               IR_MARKER_TYPE.STD_FULL_IR_SENSOR,// Type of marker
                                                                                                                wholeImageMarker,                     // Marker object
                                                                                                                ImageTemperatureSource, null);
                #endregion
@@ -1114,7 +1114,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                      IRMarker_Implementation? mark = 
                         IRMarker_Implementation.New(this, 
                                                          false, //Standard flag
-                                                         IR_MARKER_TYPE.INVALID_MARKER,    // Marker type
+                                                         IR_MARKER_TYPE.INVALID,    // Marker type
                                                          markersById[markerId],            // Marker itself
                                                          ImageTemperatureSource, null);
                      if(mark != null)
@@ -1157,16 +1157,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                }
 
                esm_[ZipFileLoader.GetKeyFor("Centerpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_POINT].State;
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
 
                esm_[ZipFileLoader.GetKeyFor("Centerbox")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.ANNOTATION_RECTANGLE].State;
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
 
                esm_[ZipFileLoader.GetKeyFor("Hotpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.HOTSPOT_MARKER].State;
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
 
                esm_[ZipFileLoader.GetKeyFor("Coldpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.COLDSPOT_MARKER].State;
+                  _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
             }
             /*
                Next, create a new dictionary to house our user markers.
@@ -1324,7 +1324,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           MARKER_COMMON_CHARACTERISTICS? common = null;
           switch(markerType)
           {
-          case IR_MARKER_TYPE.USER_DEFINED_POINT:
+          case IR_MARKER_TYPE.POINT:
               {
                  marker = CreateMarkerPoint();
                  // A point marker takes the centre of the given rectangle, rounded down. For
@@ -1334,7 +1334,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                  common = marker.markerPoint.characteristics;
                  break;
               }
-          case IR_MARKER_TYPE.USER_DEFINED_RECTANGLE:
+          case IR_MARKER_TYPE.RECTANGLE:
               {
                  marker = CreateMarkerRectangle();
                  marker.markerRectangle.markerPixelIndexUL.X = markerLocation.Left;
@@ -1346,7 +1346,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                  common = marker.markerRectangle.characteristics;
                  break;
               }
-          case IR_MARKER_TYPE.USER_DEFINED_ELLIPSE:
+          case IR_MARKER_TYPE.ELLIPSE:
               {
                  marker = CreateMarkerEllipse();
                  marker.markerEllipse.markerPixelIndexUL.X = markerLocation.Left;
@@ -1372,7 +1372,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
              AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(common), marker))
           {
               IRMarker_Implementation newMarker = 
-                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID_MARKER, // Not standard marker
+                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, // Not standard marker
                                                    marker, ImageTemperatureSource, null);
               _userDefinedMarkers.Add(newMarker);
               markReturn = newMarker;
@@ -1393,7 +1393,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
              AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(marker.markerLine.characteristics), marker))
           {
               IRMarker_Implementation newMarker = 
-                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID_MARKER, // Not a standard marker
+                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, // Not a standard marker
                                                                      marker, ImageTemperatureSource, null);
               _userDefinedMarkers.Add(newMarker);
               markReturn = newMarker;
@@ -1422,7 +1422,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
              AddUserDefinedMarkerToImageState(GProtoHelpers.GetMarkerIDKey(marker.markerPolygon.characteristics), marker))
           {
               IRMarker_Implementation newMarker = 
-                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID_MARKER, // Not a standard marker
+                  IRMarker_Implementation.New(this, false, IR_MARKER_TYPE.INVALID, // Not a standard marker
                                                                      marker, ImageTemperatureSource, null);
               _userDefinedMarkers.Add(newMarker);
               markReturn = newMarker;

@@ -143,12 +143,12 @@ namespace Selmetra.Thermography.IRAccess.OpenAccessImplementation
 
             switch (direction)
             {
-                case FusionAdjustmentDirection.atRight: deltaX = 1; break;
-                case FusionAdjustmentDirection.atLeft: deltaX = -1; break;
+                case FusionAdjustmentDirection.Right: deltaX = 1; break;
+                case FusionAdjustmentDirection.Left: deltaX = -1; break;
                 // atTop increases Y. Whether that moves the window up depends on how the caller
                 // applies the delta.
-                case FusionAdjustmentDirection.atTop: deltaY = 1; break;
-                case FusionAdjustmentDirection.atBottom: deltaY = -1; break;
+                case FusionAdjustmentDirection.Up: deltaY = 1; break;
+                case FusionAdjustmentDirection.Down: deltaY = -1; break;
             }
 
             return new Point(deltaX, deltaY);

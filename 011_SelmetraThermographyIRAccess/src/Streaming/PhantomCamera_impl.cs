@@ -1144,7 +1144,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         {
             get
             {
-                return IMAGE_SHARPENING_MODE.ISM_NONE;
+                return IMAGE_SHARPENING_MODE.ES_NONE;
             }
             set
             {

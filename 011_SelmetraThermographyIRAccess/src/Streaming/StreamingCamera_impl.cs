@@ -947,7 +947,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     case IR_CAMERA_FAMILY.TR32Family:
                         lstStreamModes.Add(StreamMode.IrOnly);
                         break;
-                    case IR_CAMERA_FAMILY.GeminiFamily:
+                    case IR_CAMERA_FAMILY.TI_GEMINI:
                     case IR_CAMERA_FAMILY.JupiterFamily:
                         lstStreamModes.Add(StreamMode.IrOnly);
                         lstStreamModes.Add(StreamMode.Fusion);
@@ -1627,7 +1627,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         {
             get
             {
-                return IMAGE_SHARPENING_MODE.DISABLED;
+                return IMAGE_SHARPENING_MODE.ES_NONE;
             }
             set
             {

@@ -234,7 +234,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// Converts from gdi+ bitmap to requested type.
         /// </summary>
         /// <param name="bmp">Bitmap to convert.  Note this can be set to null</param>
-        /// <param name="requiredType">BITMAP_OBJECT_TYPE of the framework. in this framework, Supported type are only BITMAP_OBJECT_TYPE.WINDOWS_MEDIA_BITMAPSOURCE/BITMAP_OBJECT_TYPE.BITMAP/BITMAP_OBJECT_TYPE.UNDEFINED/BITMAP_OBJECT_TYPE.DEFAULT.
+        /// <param name="requiredType">BITMAP_OBJECT_TYPE of the framework. in this framework, Supported type are only BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE/BITMAP_OBJECT_TYPE.NET_BITMAP/BITMAP_OBJECT_TYPE.DEFAULT/BITMAP_OBJECT_TYPE.DEFAULT.
         /// If the undefined or default was specified as "requiredType", defaultType will be used</param>
         /// <param name="defaultType">Used when the "requiredType" was undefined or default</param>
         /// <returns>converted object</returns>
@@ -248,7 +248,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 {
                     case BITMAP_OBJECT_TYPE.STDOLE_PICTURE:
                         throw new NotSupportedException("ConvertBitmap2SpecifiedType:BITMAP_OBJECT_TYPE.STDOLE_PICTURE");
-                    case BITMAP_OBJECT_TYPE.WINDOWS_MEDIA_BITMAPSOURCE:
+                    case BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE:
                         retBmp = ConvertBitmap2WPFImageSource(bmp);
                         break;
                     default:

@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// </summary>
         public static IR_CAMERA_FAMILY GetCameraFamily(string cameraSerialNumber)
         {
-            IR_CAMERA_FAMILY r_family = IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_UNDEFINED;
+            IR_CAMERA_FAMILY r_family = IR_CAMERA_FAMILY.TI_UNRECOGNIZED;
 
             if (string.IsNullOrEmpty(cameraSerialNumber) == false)
             {

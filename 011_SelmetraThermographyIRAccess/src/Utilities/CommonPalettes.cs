@@ -43,11 +43,11 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 		/// </summary>
 		public void InitPalettes(int tableLength) 
 		{
-			this.AddPalette(IR_PALETTE.IR_PAL_GRAYSCALE, GrayScale);
-			this.AddPalette(IR_PALETTE.IR_PAL_GRAYSCALE_INV, GrayScaleInv);
-			this.AddPalette(IR_PALETTE.IR_PAL_BLUE_RED_PAL, BlueRed);
-			this.AddPalette(IR_PALETTE.IR_PAL_IRON_BOW, IronBow);		
-			this.AddPalette(IR_PALETTE.IR_PAL_HI_CONTRAST, HighContrast);						this.AddPalette(IR_PALETTE.IR_PAL_AMBER_PAL, Amber);			this.AddPalette(IR_PALETTE.IR_PAL_AMBER_PAL_INV, AmberInverted);			this.AddPalette(IR_PALETTE.IR_PAL_HOT_METAL, HotMetal);
+			this.AddPalette(IR_PALETTE.GRAYSCALE, GrayScale);
+			this.AddPalette(IR_PALETTE.GRAYSCALE_INVERTED, GrayScaleInv);
+			this.AddPalette(IR_PALETTE.BLUE_RED, BlueRed);
+			this.AddPalette(IR_PALETTE.IRONBOW, IronBow);		
+			this.AddPalette(IR_PALETTE.HIGH_CONTRAST, HighContrast);						this.AddPalette(IR_PALETTE.AMBER, Amber);			this.AddPalette(IR_PALETTE.AMBER_INVERTED, AmberInverted);			this.AddPalette(IR_PALETTE.HOT_METAL, HotMetal);
 		}
 
 		public override string ToString()
@@ -56,90 +56,82 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 		}
 
 		/// <summary>
-		/// Unlike the static fields, this builds a new palette on every call. Several codes share
-		/// one class: GRAY_SCALE_16 gives gray scale, HOT_METAL_2 and COLD_METAL_8 give hot metal,
-		/// and COLD_METAL_4 gives iron bow. RESERVED and any code not listed return null, which
-		/// callers must handle.
+		/// Unlike the static fields, this builds a new palette on every call. Any code not listed
+		/// returns null, which callers must handle.
 		/// </summary>
 		public static Palette GetPalette(IR_PALETTE palScheme)
 		{
 			Palette pal = null;
 			switch (palScheme)
 			{
-				case IR_PALETTE.IR_PAL_GRAYSCALE:
-				case IR_PALETTE.IR_PAL_GRAY_SCALE_16:
+				case IR_PALETTE.GRAYSCALE:
 					pal = new GrayScalePalette();
 					break;
-				case IR_PALETTE.IR_PAL_GRAYSCALE_INV:
+				case IR_PALETTE.GRAYSCALE_INVERTED:
 					pal = new GrayScalePalette(true);
 					break;
-					case (IR_PALETTE.IR_PAL_BLUE_RED_PAL):
+					case (IR_PALETTE.BLUE_RED):
 					pal = new BlueRedPalette();
 					break;
-				case IR_PALETTE.IR_PAL_HI_CONTRAST:
+				case IR_PALETTE.HIGH_CONTRAST:
 					pal = new HighContrastPalette();
 					break;
-				case (IR_PALETTE.IR_PAL_HOT_METAL):
-				case (IR_PALETTE.IR_PAL_HOT_METAL_2):
-				case (IR_PALETTE.IR_PAL_COLD_METAL_8):
+				case (IR_PALETTE.HOT_METAL):
 					pal = new HotMetalPalette();
 					break;
-				case (IR_PALETTE.IR_PAL_IRON_BOW):
-				case (IR_PALETTE.IR_PAL_COLD_METAL_4):				
+				case (IR_PALETTE.IRONBOW):
 					pal = new IronBowPalette();
 					break;
-				case (IR_PALETTE.IR_PAL_AMBER_PAL):
+				case (IR_PALETTE.AMBER):
 					pal = new AmberPalette();
 					break;
-				case (IR_PALETTE.IR_PAL_AMBER_PAL_INV):
+				case (IR_PALETTE.AMBER_INVERTED):
 					pal = new AmberPalette(true);
 					break;
 
-				case (IR_PALETTE.IR_PAL_HI_CONTRAST_VT):				
+				case (IR_PALETTE.HIGH_CONTRAST_VT):				
 					pal = new HighContrastPalette_VT();
 					break;
 				// IR_PAL_RAINBOW maps to Rainbow_VT, not to the RainbowPalette type held in the
 				// Rainbow field.
-				case (IR_PALETTE.IR_PAL_RAINBOW):
+				case (IR_PALETTE.RAINBOW_VT):
 					pal = new Rainbow_VT();
 					break;
-				case (IR_PALETTE.IR_PAL_VT_IRON_BOW):				
+				case (IR_PALETTE.IRONBOW_VT):				
 					pal = new IronBowPalette_VT();
 					break;
-				case IR_PALETTE.IR_PAL_THV_BLRED:
+				case IR_PALETTE.PALSCHEME_PHANTOM_BLRED:
 					pal = new PhantomPalette_thvblred();
 					break;
-				case IR_PALETTE.IR_PAL_THV_BW:
+				case IR_PALETTE.PALSCHEME_PHANTOM_VBW:
 					pal = new PhantomPalette_thvbw();
 					break;
-				case IR_PALETTE.IR_PAL_THV_IRON:
+				case IR_PALETTE.PALSCHEME_PHANTOM_VIRON:
 					pal = new PhantomPalette_thviron();
 					break;
-				case IR_PALETTE.IR_PAL_THV_RAINB:
+				case IR_PALETTE.PALSCHEME_PHANTOM_RAINBOW:
 					pal = new PhantomPalette_thvrainb();
 					break;
-				case IR_PALETTE.IR_PAL_THV_VARIO:
+				case IR_PALETTE.PALSCHEME_PHANTOM_VVARIO:
 					pal = new PhantomPalette_thvvario();
 					break;
-				case IR_PALETTE.IR_PAL_STUF10:
+				case IR_PALETTE.PALSCHEME_PHANTOM_STUF10:
 					pal = new PhantomPalette_stuf10();
 					break;
-				case IR_PALETTE.IR_PAL_THV_BKRED:
+				case IR_PALETTE.PALSCHEME_PHANTOM_BKRED:
 					pal = new PhantomPalette_thvbkred();
 					break;
-				case IR_PALETTE.IR_PAL_THV_FIRE:
+				case IR_PALETTE.PALSCHEME_PHANTOM_FIRE:
 					pal = new PhantomPalette_thvfire();
 					break;
-				case IR_PALETTE.IR_PAL_THV_MENTHOL:
+				case IR_PALETTE.PALSCHEME_PHANTOM_MENTHOL:
 					pal = new PhantomPalette_thvmenthol();
 					break;
-				case IR_PALETTE.IR_PAL_THV_SEPIA:
+				case IR_PALETTE.PALSCHEME_PHANTOM_SEPIA:
 					pal = new PhantomPalette_thvsepia();
 					break;
-				case IR_PALETTE.IR_PAL_THV_SWVAIRO:
+				case IR_PALETTE.PALSCHEME_PHANTOM_SWVARIO:
 					pal = new PhantomPalette_thvswvario();
-					break;
-				case IR_PALETTE.IR_PAL_RESERVED:
 					break;
 			}
 

@@ -34,13 +34,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
     {
       return cnt >= IRPaletteDef.MinSupportedPaletteEntries && cnt <= IRPaletteDef.MaxSupportedPaletteEntries;
     }
-    /// <summary>
-    /// PALSCHEME_GRAYSCALE is not in this list, so a request for it throws even though the cache
-    /// holds a 255-entry grayscale definition.
-    /// </summary>
     public static bool IsSupportedPaletteScheme(PaletteSchemes schemeName)
     {
-      return schemeName == PaletteSchemes.PALSCHEME_NONE ||
+      return schemeName == PaletteSchemes.PALSCHEME_GRAYSCALE ||
         schemeName == PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED ||
         schemeName == PaletteSchemes.PALSCHEME_BLUERED ||
         schemeName == PaletteSchemes.PALSCHEME_HIGHCONTRAST ||

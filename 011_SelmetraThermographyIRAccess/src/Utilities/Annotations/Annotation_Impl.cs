@@ -62,20 +62,20 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 		/// </summary>
 		public IR_ANNOTATION_TYPE DetermineType(string categoryType)
 		{
-			IR_ANNOTATION_TYPE tmp = IR_ANNOTATION_TYPE.SINGLE_SELECTION_TYPE;
+			IR_ANNOTATION_TYPE tmp = IR_ANNOTATION_TYPE.SINGLE_VALUE;
 			string token = categoryType.ToUpper();
 
 			if (token.CompareTo("USER") == 0)
 			{
-				tmp = IR_ANNOTATION_TYPE.USER_TYPE;
+				tmp = IR_ANNOTATION_TYPE.USER_ENTERED;
 			}
 			else if (token.CompareTo("SINGLE") == 0 || token.CompareTo("1") == 0)
 			{
-				tmp = IR_ANNOTATION_TYPE.SINGLE_SELECTION_TYPE;
+				tmp = IR_ANNOTATION_TYPE.SINGLE_VALUE;
 			}
 			else if (token.CompareTo("MULTI") == 0 || token.CompareTo("MANY") == 0)
 			{
-				tmp = IR_ANNOTATION_TYPE.MULTIPLE_SELECTION_TYPE;
+				tmp = IR_ANNOTATION_TYPE.MULTIPLE_VALUE;
 			}
 			return tmp;
 		}

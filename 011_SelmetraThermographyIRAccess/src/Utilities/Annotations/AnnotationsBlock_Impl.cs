@@ -12,7 +12,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 	public class AnnotationsBlock_Impl : IRAnnotationsBlock
 	{
 		private object _annotatedObject;
-		private IR_OBJECT_TYPE _annotatedObjectType = IR_OBJECT_TYPE.INVALID_TYPE;
+		private IR_OBJECT_TYPE _annotatedObjectType = IR_OBJECT_TYPE.UNKNOWN;
 		private Dictionary<string, Annotation_Impl> _annotations;
 		private int[] _annotationsIterators;
 		private bool _dirtyFlag;
