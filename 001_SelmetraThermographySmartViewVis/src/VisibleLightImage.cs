@@ -131,9 +131,9 @@ namespace Selmetra.Thermography.SmartView.VisibleLightPlugIn
         public string LensDescription { get { return string.Empty; } }
         public string LensSerialNum { get { return string.Empty; } }
         /// <summary>
-        /// Returns UNKNOWN_LENS because no lens information exists.
+        /// Returns Unknown because no lens information exists.
         /// </summary>
-        public IRLens_Type LensType { get { return IRLens_Type.UNKNOWN_LENS; } }
+        public IRLens_Type LensType { get { return IRLens_Type.Unknown; } }
         public Version DspVersion { get { return null; } }
         public string DspVersionLabel { get { return null; } }
         public Version OcaVersion { get { return null; } }

@@ -82,11 +82,11 @@ namespace Selmetra.Thermography.SmartView.VisibleLightPlugIn
         /// Return the confidence we can load the incoming image type.  Too good to be true for our case
         /// </summary>
         /// <param name="imageReference">Strongly assume this is a file name</param>
-        /// <returns>A confidence level, where ImageLoadingConfidence.LOAD_SUGGESTED represents
+        /// <returns>A confidence level, where ImageLoadingConfidence.HighConfidenceCanLoad represents
         /// that we really think we can do it.</returns>
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
-            ImageLoadingConfidence ret = ImageLoadingConfidence.NO_LOAD;
+            ImageLoadingConfidence ret = ImageLoadingConfidence.None;
 
             string filename = imageReference as string;
             if (!string.IsNullOrEmpty(filename))
@@ -102,7 +102,7 @@ namespace Selmetra.Thermography.SmartView.VisibleLightPlugIn
                     // an extension gives "", which matches no pattern.
                     if (string.Compare(ext, e.Trim('*'), true) == 0)
                     {
-                        ret = ImageLoadingConfidence.LOAD_SUGGESTED;
+                        ret = ImageLoadingConfidence.HighConfidenceCanLoad;
                         break;
                     }
                 }
