@@ -108,7 +108,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
         private System.Drawing.Size IRsize = new System.Drawing.Size();
         private System.Drawing.Size MUsize = new System.Drawing.Size();
 
-        private TemperatureUnit displayTemperatureUnits = TemperatureUnit.DevDefault;
+        private TemperatureUnit displayTemperatureUnits = TemperatureUnit.Celsius;
 
         public const float XposAdjust = .96f; // fudge factor to make 640 use the image properly (probably to be researched further)
         public const float YposAdjust = 0.9580838f; // fudge factor to make 480 use the image properly (probably to be researched further)
@@ -1484,7 +1484,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
             // A partial refresh fetches only the IR layer. A full refresh also records this frame
             // as the last one with fresh marker overlays.
             if (fullOverlayRefresh == false) // true after marker adjustment for instance
-                ofc = OverlayFrameChoice.IR_OVERLAY_ONLY;
+                ofc = OverlayFrameChoice.BackgroundImage;
             else
                 _mostRecentlyDisplayedMarkerOverlay = currentFrameNumber;
 
@@ -1699,7 +1699,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
             System.Drawing.Point originalPoint = new System.Drawing.Point((int)adjustedPoint.X, (int)adjustedPoint.Y), pointInsensor = new System.Drawing.Point();
             if (movie == null)
                 return;
-            (movie as IRAn.IRImageCommonAttributes).MapIRBitmapPoint2IRSensorPoint(ref originalPoint, ref pointInsensor);
+            (movie as IRAn.IRImageCommonAttributes).MapIRBitmapPoint2IRSensorPoint(ref originalPoint, out pointInsensor);
 
             // The temperature is read for the displayed frame, not the frame under the play head.
             string readOut = (movie as IRAccess.IRMovieObject).GetIRSensorTempString(DisplayedIRFrameNumber, pointInsensor.X, pointInsensor.Y, DisplayTemperatureUnits);
