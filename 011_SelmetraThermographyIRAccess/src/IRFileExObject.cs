@@ -278,7 +278,7 @@ namespace Selmetra.Thermography.IRAccess
             IRLoadable retVal = null;
             // Logging happens only when the logger's area mask includes Thermography and its level
             // mask includes the given level.
-            if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.STARTSTOP & (int)log.LoggingLevel) != 0)
+            if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
             {
                 log.LogData.AppendLine("IRAccess.IRFileExObject.Load entered");
             }
@@ -289,12 +289,12 @@ namespace Selmetra.Thermography.IRAccess
                 if (ZipFileLoader.CanHandleThisFile(fileName))
                 {
                     _loader = new ZipFileLoader(null);
-                    if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.BASIC & (int)log.LoggingLevel) != 0)
+                    if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
                     {
                         log.LogData.AppendLine("IRAccess.IRFileExObject.Load deserializing file contents");
                     }
                     Dictionary<String, Object> dict = _loader.Deserialize(fileName, log, showProgressBar);
-                    if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.BASIC & (int)log.LoggingLevel) != 0)
+                    if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
                     {
                         log.LogData.AppendLine("IRAccess.IRFileExObject.Load deserialized file contents");
                     }
@@ -306,7 +306,7 @@ namespace Selmetra.Thermography.IRAccess
                     }
                     catch(Exception cause)
                     {
-                        if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.BASIC & (int)log.LoggingLevel) != 0)
+                        if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
                         {
                             log.LogData.AppendLine("IRAccess.IRFileExObject.Load error correlating frames: " + cause.Message);
                         }
@@ -328,7 +328,7 @@ namespace Selmetra.Thermography.IRAccess
                         {
                             imageType = ImageTypes.MAXFileV2_SplitVector;
                         }
-                        if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.BASIC & (int)log.LoggingLevel) != 0)
+                        if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
                         {
                             log.LogData.AppendLine("IRAccess.IRFileExObject.Load reassembling file contents");
                         }
@@ -338,7 +338,7 @@ namespace Selmetra.Thermography.IRAccess
                         img.SetFileObject(this);
                         _loadable = img;
                         retVal = _loadable;
-                        if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.BASIC & (int)log.LoggingLevel) != 0)
+                        if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
                         {
                             log.LogData.AppendLine("IRAccess.IRFileExObject.Load reassembled file contents");
                         }
@@ -383,13 +383,13 @@ namespace Selmetra.Thermography.IRAccess
             }
             catch (Exception cause)
             {
-                if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.FAILURE & (int)log.LoggingLevel) != 0)
+                if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.AppErrors & (int)log.LoggingLevel) != 0)
                 {
                     log.LogData.AppendLine("IRAccess.IRFileExObject.Load exception caught: " + cause.Message);
                     log.LogData.AppendLine("\tStacktrace: " + cause.StackTrace);
                 }
             }
-            if (log != null && ((int)Area.Thermography & (int)log.LoggingArea) != 0 && ((int)LogLevel.STARTSTOP & (int)log.LoggingLevel) != 0)
+            if (log != null && ((int)DebugLogArea.DataFileLoading & (int)log.LoggingArea) != 0 && ((int)DebugLogLevels.LightTracing & (int)log.LoggingLevel) != 0)
             {
                 log.LogData.AppendLine("IRAccess.IRFileExObject.Load exiting");
             }

@@ -94,7 +94,6 @@ namespace Selmetra.Thermography.IRAccess
 						break;
 
 					case ColorAlarmRangeSelection.AlarmAboveThreshold:
-					case ColorAlarmRangeSelection.AlarmAboveThreshold:
                         if (oldMax != value.Max)
 						{
                             oldMax = value.Max;

@@ -1408,7 +1408,7 @@ namespace Selmetra.Thermography.IRAccess
         public Dictionary<string, object> Deserialize(string fileName, IDebuggingLogger log, bool showProgressBar)
         {
             Dictionary<string, object> dictionary = null;
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(fileName,...) entered");
             }
@@ -1420,7 +1420,7 @@ namespace Selmetra.Thermography.IRAccess
                     dictionary = (Deserialize(zf, log, showProgressBar));
                 }
             }
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(fileName,...) exiting");
             }
@@ -1439,7 +1439,7 @@ namespace Selmetra.Thermography.IRAccess
         public Dictionary<string, Object> Deserialize(Stream stream, IDebuggingLogger log, bool showProgressBar)
         {
             Dictionary<string, Object> contents = null;
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(strm,...) entered");
             }
@@ -1457,7 +1457,7 @@ namespace Selmetra.Thermography.IRAccess
             {
                 contents = null;
             }
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(strm,...) exiting");
             }
@@ -1475,7 +1475,7 @@ namespace Selmetra.Thermography.IRAccess
         public static Dictionary<string, object> Deserialize(ZipFile zf, IDebuggingLogger log, bool showProgressBar)
         {
             Dictionary<string, object> dictionary = new Dictionary<string, object>();
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(zf,...) entered");
             }
@@ -1612,7 +1612,7 @@ namespace Selmetra.Thermography.IRAccess
                 dictionary.Clear();
                 dictionary = null;
             }
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.Deserialize(zf,...) exiting");
             }
@@ -1645,7 +1645,7 @@ namespace Selmetra.Thermography.IRAccess
         protected static bool HandleNestedElementLoading(ref Dictionary<string, Object> dictionary, string[] pathSegments, Stream entryStream, IDebuggingLogger log)
         {
             bool loaded = false;
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.HandleNestedElementLoading(ref dict<str,obj>,...) entered");
             }
@@ -1749,7 +1749,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
 			}
 
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.HandleNestedElementLoading(ref dict<str,obj>,...) exiting");
             }
@@ -1767,7 +1767,7 @@ namespace Selmetra.Thermography.IRAccess
         private static object LoadUserDefinedMarker(Stream entryStream, string markerGroup, IDebuggingLogger log)
         {
             object loadedObject = null;
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.LoadUserDefinedMarker(strm,...) entered");
             }
@@ -1809,7 +1809,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
                 catch(Exception e)
                 {
-                    if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS == (log.LoggingLevel & LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS))
+                    if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                     {
                         log.LogData.AppendLine("IRAccess.ZipFileLoader.LoadUserDefinedMarker (mg='"+markerGroup.ToString()+"') caught exception: "+e.Message);
                         log.LogData.AppendLine("\tStacktrace: "+e.StackTrace);
@@ -1817,7 +1817,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
             }
 
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.LoadUserDefinedMarker(strm,...) exiting");
             }
@@ -1836,7 +1836,7 @@ namespace Selmetra.Thermography.IRAccess
         protected static object LoadElementFromStream(string endpointFilename, Stream inputStream, IDebuggingLogger log)
         {
             object loaded = null;
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.LoadElementFromStream('"+endpointFilename+"',...) entered");
             }
@@ -1858,7 +1858,7 @@ namespace Selmetra.Thermography.IRAccess
                     {
                         if (0 == string.Compare(endpointFilename, entry.entityName, true))
                         {
-                            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+                            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                             {
                                 log.LogData.AppendLine("\tLoadElementFromStream deserializing data of type: " + entry.GPBMapEntryType.Name);
                             }
@@ -1882,7 +1882,7 @@ namespace Selmetra.Thermography.IRAccess
                             }
 
                             loadSuccess = true;
-                            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+                            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                             {
                                 log.LogData.AppendLine("\tLoadElementFromStream deserialized data of type: " + entry.GPBMapEntryType.Name);
                             }
@@ -1893,7 +1893,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
                 catch (System.Exception e1)
                 {
-                    if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS == (log.LoggingLevel & LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS))
+                    if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                     {
                         log.LogData.AppendLine("\tLoadElementFromStream gpb deserializing failure: " + e1.Message);
                     }
@@ -1917,7 +1917,7 @@ namespace Selmetra.Thermography.IRAccess
                     catch (System.Exception e2)
                     {
                         loaded = null;
-                        if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS == (log.LoggingLevel & LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS))
+                        if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                         {
                             log.LogData.AppendLine("\tLoadElementFromStream jpg deserializing failure: " + e2.Message);
                         }
@@ -1940,7 +1940,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
                 catch (System.Exception e3)
                 {
-                    if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS == (log.LoggingLevel & LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS))
+                    if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                     {
                         log.LogData.AppendLine("\tLoadElementFromStream xml deserializing failure: " + e3.Message);
                     }
@@ -1958,7 +1958,7 @@ namespace Selmetra.Thermography.IRAccess
                 }
                 catch (System.Exception e)
                 {
-                    if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS == (log.LoggingLevel & LoggingLevel_k.DEVELOPER_SPECIAL_NEEDS))
+                    if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                     {
                         log.LogData.AppendLine("\tLoadElementFromStream json deserializing failure: " + e.Message);
                     }
@@ -1967,7 +1967,7 @@ namespace Selmetra.Thermography.IRAccess
 
             if (!loadSuccess)
             {
-                if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+                if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                 {
                     log.LogData.AppendLine("\tLoadElementFromStream deserializing binary");
                 }
@@ -1978,12 +1978,12 @@ namespace Selmetra.Thermography.IRAccess
                 byte[] rawdata = new byte[sizeOf];
                 inputStream.Read(rawdata, 0, sizeOf);
                 loaded = rawdata;
-                if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+                if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
                 {
                     log.LogData.AppendLine("\tLoadElementFromStream deserialized binary");
                 }
             }
-            if (null != log && LoggingAreas_k.OA == (log.LoggingArea & LoggingAreas_k.OA) && LoggingLevel_k.DIAGNOSTIC == (log.LoggingLevel & LoggingLevel_k.DIAGNOSTIC))
+            if (null != log && DebugLogArea.DataFileLoading == (log.LoggingArea & DebugLogArea.DataFileLoading) && DebugLogLevels.DeepTracing == (log.LoggingLevel & DebugLogLevels.DeepTracing))
             {
                 log.LogData.AppendLine("IRAccess.ZipFileLoader.LoadElementFromStream('"+endpointFilename+"',...) exiting");
             }

@@ -45,36 +45,36 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             uint bitSamples = 8;
             _parent.getWaveFileProperties(_waveFileData, ref sampleFreq, ref numChannels, ref bitSamples);
             
-            // Any rate not listed stays Frequency_Error and is still passed on to the PCM format
+            // Any rate not listed stays _Invalid and is still passed on to the PCM format
             // below.
-            AudioSamplingFrequency audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_Error;
+            AudioSamplingFrequency audLibAudioSampleFreq = AudioSamplingFrequency._Invalid;
             if (sampleFreq == 11025)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_11KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._11_025KHz;
             }
             else if (sampleFreq == 16000)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_16KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._16KHz;
             }
             else if (sampleFreq == 22050)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_22KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._22_05KHz;
             }
             else if (sampleFreq == 44100)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_44KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._44_1KHz;
             }
             else if (sampleFreq == 48000)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_48KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._48KHz;
             }
             else if (sampleFreq == 8000)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_8KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._8KHz;
             }
             else if (sampleFreq == 96000)
             {
-                audLibAudioSampleFreq = AudioSamplingFrequency.Frequency_96KHz;
+                audLibAudioSampleFreq = AudioSamplingFrequency._96KHz;
             }
 
             // A unique name under the user's local application data folder, so notes do not
@@ -87,7 +87,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             tempWaveFile.Write(_waveFileData, 0, _waveFileData.Length);
 
             // go back to the beginning of the wave file data
-            tempWaveFile.ChangeStreamType(AudioStreamType.RandomAccess);
+            tempWaveFile.ChangeStreamType(AudioStreamType.AudioDataSource);
 
             this._streamType = tempWaveFile.StreamType;
             this._audioFormat = tempWaveFile.AudioDataFormat;
@@ -98,12 +98,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         #region public interface
         /// <summary>
-        /// Always reports RandomAccess, even after ChangeStreamType has switched the underlying
+        /// Always reports AudioDataSource, even after ChangeStreamType has switched the underlying
         /// file to another type.
         /// </summary>
         public override AudioStreamType StreamType
         {
-            get { return AudioStreamType.RandomAccess; }
+            get { return AudioStreamType.AudioDataSource; }
         }
 
         public override void ChangeStreamType(AudioStreamType newStreamType) {

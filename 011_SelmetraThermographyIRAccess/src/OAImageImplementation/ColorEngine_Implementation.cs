@@ -656,7 +656,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex - 1;
                             break;
                         case ColorAlarmRangeSelection.AlarmOutsideRange:
-                        case ColorAlarmRangeSelection.AlarmOutsideRange:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = colorAlarmRange_minInC_inIndex;
                             recs[0].lastBucketIndex = totalBuckets - 1;
@@ -856,7 +855,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
                             break;
-                        case ColorAlarmRangeSelection.AlarmOutsideRange:
                         case ColorAlarmRangeSelection.AlarmOutsideRange:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = colorAlarmRange_maxInC_inIndex ;

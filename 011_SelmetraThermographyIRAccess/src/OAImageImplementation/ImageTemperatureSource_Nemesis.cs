@@ -111,7 +111,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
 
             float Eapp = (float)ebtInfo.GetEmissivity();
-            float Tapp = (float)ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius);
+            float Tapp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
             float Ttr = (float)ebtInfo.GetTransmissionCorrectionCoefficient();
             float PrefApp = ImageTemperatureSource_Nemesis.GraybodyEnergyForTemperature(Tapp, currentCalRange);
 
@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Without correction data, emissivity 1, background 0 °C and transmission 1 are
                 // used, which leaves the measured energy unchanged.
                 double em = (null != ebtInfo) ? ebtInfo.GetEmissivity() : 1.0;
-                double bgTempC = (null != ebtInfo) ? ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius) : 0.0;
+                double bgTempC = (null != ebtInfo) ? ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius) : 0.0;
                 double tr = (null != ebtInfo) ? ebtInfo.GetTransmissionCorrectionCoefficient() : 1.0;
 
                 minFrameValue = (float)this.ComputeTempC(calRangeIndex, minEnergyValue, em, bgTempC, tr);
@@ -659,7 +659,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Rounding to two decimals (background to 0000.00) means settings differing only
                 // past that share one cached table.
                 sb.Append(ebtInfo.GetEmissivity().ToString("0.00") + ",");
-                sb.Append(ebtInfo.GetBackgroundTemp(Selmetra.Thermography.TemperatureUnit.Celsius).ToString("0000.00") + ",");
+                sb.Append(ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius).ToString("0000.00") + ",");
                 sb.Append(ebtInfo.GetTransmissionCorrectionCoefficient().ToString("0.00"));
             }
 
