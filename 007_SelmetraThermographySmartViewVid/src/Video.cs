@@ -8,12 +8,7 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
     using System.Runtime.Remoting;
     using System.Windows.Forms;
     using Selmetra.Thermography.IRAccess;
-    using Selmetra.Thermography.IRAccess.Asset;
-    using Selmetra.Thermography.IRAccess.IO;
     using Selmetra.Thermography.IRAccess.Language;
-    using Selmetra.Thermography.IRAccess.PhotoNotes;
-    using Selmetra.Thermography.IRAccess.PhotoNotes.PresentationSettings;
-    using Selmetra.Thermography.IRAccess.RTF;
     using Selmetra.Thermography.SmartView;
     using Selmetra.Thermography.SmartView.Components;
     using ImageTypes = Selmetra.Thermography.IRAccess.ImageTypes;
@@ -351,7 +346,7 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
         {
             get
             {
-                return IRLens_Type.IRLens_Undetermined;
+                return IRLens_Type.Unknown;
             }
         }
 
@@ -583,7 +578,7 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
 
         public FILE_TYPE GetFileType()
         {
-            return FILE_TYPE.FILE_TYPE_AVI;
+            return FILE_TYPE.VIDEO;
         }
 
         #endregion

@@ -136,7 +136,7 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
                         IRMovie movie = results.MovieObject as IRMovie;
                         if (null != movie)
                         {
-                            if (movie.GetFileType() == FILE_TYPE.FILE_TYPE_AVI)
+                            if (movie.GetFileType() == FILE_TYPE.VIDEO)
                             {
                                 // This instance has no FileName, so GetMovieBlob fails and
                                 // GetMovieFileName returns empty for it.
