@@ -154,7 +154,7 @@ namespace Selmetra.Thermography.IRAccess1
                     // checked below and may differ.
                     bmp.reset(this.GetFusedBitmap(w, h,
                         this.BlendingLevel, this.PIPMode, 0, "",
-                        IRData.IThumbnailImageData.GetPixelFormat(thumbData),
+                        IRData.ThumbnailImageDataHelpers.GetPixelFormat(thumbData),
                         System.Drawing.Drawing2D.InterpolationMode.Default, System.Drawing.Drawing2D.InterpolationMode.Default, 0f));
 
                     // handle resizing of the image...
@@ -407,20 +407,20 @@ namespace Selmetra.Thermography.IRAccess1
                             -1,
                             this.BlendingLevel,
                             this.PIPMode,
-                            IRData.IThumbnailImageData.GetPixelFormat(thumbData),
+                            IRData.ThumbnailImageDataHelpers.GetPixelFormat(thumbData),
                             System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor,
                             0f));
 
                     // A copy is also needed when only the pixel format differs, because the stored
                     // blob must match the thumbnail format.
-                    if (w != bmp.op_MemberSelection().Width || h != bmp.op_MemberSelection().Height || bmp.op_MemberSelection().PixelFormat != IRData.IThumbnailImageData.GetPixelFormat(thumbData))
+                    if (w != bmp.op_MemberSelection().Width || h != bmp.op_MemberSelection().Height || bmp.op_MemberSelection().PixelFormat != IRData.ThumbnailImageDataHelpers.GetPixelFormat(thumbData))
                     {
                         using (ClrMarshal.BitmapHandle tmpBmp = new ClrMarshal.BitmapHandle())
                         using (ClrMarshal.GraphicsHandle gfx = new ClrMarshal.GraphicsHandle())
                         {
                             try
                             {
-                                tmpBmp.reset(new Bitmap(w, h, IRData.IThumbnailImageData.GetPixelFormat(thumbData)));
+                                tmpBmp.reset(new Bitmap(w, h, IRData.ThumbnailImageDataHelpers.GetPixelFormat(thumbData)));
                             }
                             catch (OutOfMemoryException)
                             {

@@ -76,20 +76,20 @@ namespace Selmetra.Thermography.IRAccess1
 					// The fused bitmap is rendered at its default size, so it may differ from the
 					// stored thumbnail size or pixel format.
 					readBitmap.reset(GetFusedBitmap(-1, -1, this.BlendingLevel, this.PIPMode, 0, "", 
-						IThumbnailImageData.GetPixelFormat(imageData),  System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, 
+						ThumbnailImageDataHelpers.GetPixelFormat(imageData),  System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, 
 						System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, 0));
 					int actualWidth = readBitmap.PeekBitmap().Width, actualHeight = readBitmap.PeekBitmap().Height;
 					// A size or pixel-format mismatch is resolved by copying into a bitmap with
 					// the thumbnail's size and format.
 					if (width != actualWidth || height != actualHeight || 
-						readBitmap.PeekBitmap().PixelFormat != IThumbnailImageData.GetPixelFormat(imageData))
+						readBitmap.PeekBitmap().PixelFormat != ThumbnailImageDataHelpers.GetPixelFormat(imageData))
 					{
 						using (BitmapHandle modBitmap = new BitmapHandle())
 						{
 							try
 							{
 								modBitmap.reset(new Bitmap(width, height,
-									IThumbnailImageData.GetPixelFormat(imageData)));
+									ThumbnailImageDataHelpers.GetPixelFormat(imageData)));
 							}
 							catch (OutOfMemoryException)
 							{

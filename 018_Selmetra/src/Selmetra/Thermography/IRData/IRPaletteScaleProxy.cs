@@ -215,7 +215,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual UInt32 GetPaletteSize()
         {
-            return IIRPaletteData.GetPaletteSize(this);
+            return PaletteDataHelpers.GetPaletteSize(this);
         }
 
         /// <summary>
@@ -223,22 +223,22 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual float GetMinPaletteRangeSpanC(PaletteScaleMode scaleMode)
         {
-            return IIRPaletteData.GetMinPaletteRangeSpanC(this, scaleMode);
+            return PaletteDataHelpers.GetMinPaletteRangeSpanC(this, scaleMode);
         }
 
         public virtual bool GetAutoScaleMode()
         {
-            return IIRPaletteData.GetAutoScaleMode(this);
+            return PaletteDataHelpers.GetAutoScaleMode(this);
         }
 
         public virtual void SetAutoScaleMode(bool autoScaleModeFlag)
         {
-            IIRPaletteData.SetAutoScaleMode(this, autoScaleModeFlag);
+            PaletteDataHelpers.SetAutoScaleMode(this, autoScaleModeFlag);
         }
 
         public virtual IR_PALETTE GetPaletteScheme()
         {
-            return IIRPaletteData.GetPaletteScheme(this);
+            return PaletteDataHelpers.GetPaletteScheme(this);
         }
 
         /// <summary>
@@ -246,7 +246,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual int SetPaletteScheme(IR_PALETTE scheme)
         {
-            return IIRPaletteData.SetPaletteScheme(this, scheme);
+            return PaletteDataHelpers.SetPaletteScheme(this, scheme);
         }
 
         /// <summary>
@@ -255,27 +255,27 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual float GetScaleMin()
         {
-            return IIRPaletteData.GetPaletteRangeMinTempC(this);
+            return PaletteDataHelpers.GetPaletteRangeMinTempC(this);
         }
 
         public virtual int SetScaleMin(float scaleMin)
         {
-            return IIRPaletteData.SetPaletteRangeMinTempC(this, scaleMin);
+            return PaletteDataHelpers.SetPaletteRangeMinTempC(this, scaleMin);
         }
 
         public virtual float GetScaleMax()
         {
-            return IIRPaletteData.GetPaletteRangeMaxTempC(this);
+            return PaletteDataHelpers.GetPaletteRangeMaxTempC(this);
         }
 
         public virtual int SetScaleMax(float scaleMax)
         {
-            return IIRPaletteData.SetPaletteRangeMaxTempC(this, scaleMax);
+            return PaletteDataHelpers.SetPaletteRangeMaxTempC(this, scaleMax);
         }
 
         public virtual PaletteSaturationColorChoice GetSaturationColorChoice()
         {
-            return IIRPaletteData.GetSaturationColorChoice(this);
+            return PaletteDataHelpers.GetSaturationColorChoice(this);
         }
 
         /// <summary>
@@ -283,22 +283,22 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual UInt32 GetMinSaturationColor(bool argbFormat)
         {
-            return IIRPaletteData.GetMinSaturationColor(this, argbFormat);
+            return PaletteDataHelpers.GetMinSaturationColor(this, argbFormat);
         }
 
         public virtual UInt32 GetMaxSaturationColor(bool argbFormat)
         {
-            return IIRPaletteData.GetMaxSaturationColor(this, argbFormat);
+            return PaletteDataHelpers.GetMaxSaturationColor(this, argbFormat);
         }
 
         public virtual UInt32 GetStdMinSaturationColor(bool argbFormat)
         {
-            return IIRPaletteData.GetStdMinSaturationColor(this, argbFormat);
+            return PaletteDataHelpers.GetStdMinSaturationColor(this, argbFormat);
         }
 
         public virtual UInt32 GetStdMaxSaturationColor(bool argbFormat)
         {
-            return IIRPaletteData.GetStdMaxSaturationColor(this, argbFormat);
+            return PaletteDataHelpers.GetStdMaxSaturationColor(this, argbFormat);
         }
 
         /// <summary>
@@ -306,7 +306,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual PaletteSaturationColorChoice DetermineSaturationColorChoice(UInt32 lowSaturationColor, UInt32 highSaturationColor, bool argbFormat)
         {
-            return IIRPaletteData.DetermineSaturationColorChoice(this, lowSaturationColor, highSaturationColor, argbFormat);
+            return PaletteDataHelpers.DetermineSaturationColorChoice(this, lowSaturationColor, highSaturationColor, argbFormat);
         }
 
         /// <summary>
@@ -315,7 +315,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual int SetSaturationColors(PaletteSaturationColorChoice pscc, UInt32 minSatColor, UInt32 maxSatColor, bool setMin, bool setMax, bool argbFormat)
         {
-            return IIRPaletteData.SetSaturationColors(this, pscc, minSatColor, maxSatColor, setMin, setMax, argbFormat);
+            return PaletteDataHelpers.SetSaturationColors(this, pscc, minSatColor, maxSatColor, setMin, setMax, argbFormat);
         }
 
         #endregion IIRPaletteScale interface methods

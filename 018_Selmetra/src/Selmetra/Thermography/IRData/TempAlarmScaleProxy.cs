@@ -144,12 +144,12 @@ namespace Selmetra.Thermography.IRData
 
         public virtual bool IsEnabled()
         {
-            return ITempAlarmData.IsTempAlarmEnabled(this);
+            return TempAlarmDataHelpers.IsTempAlarmEnabled(this);
         }
 
         public virtual void Enable(bool enable)
         {
-            ITempAlarmData.EnableTempAlarm(this, enable);
+            TempAlarmDataHelpers.EnableTempAlarm(this, enable);
         }
 
         /// <summary>
@@ -158,7 +158,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual bool GetInsideRange()
         {
-            return !ITempAlarmData.IsTempAlarmRangeInverted(this);
+            return !TempAlarmDataHelpers.IsTempAlarmRangeInverted(this);
         }
 
         public virtual void SetInsideRange(bool insideRange)
@@ -166,17 +166,17 @@ namespace Selmetra.Thermography.IRData
             // Maps true to 0 and false to 1, so the inverted flag is set exactly when insideRange
             // is false; the result is the same as passing !insideRange.
             byte insideRangeFlag = unchecked((byte)(insideRange ? 0 : 1));
-            ITempAlarmData.SetTempAlarmRangeInverted(this, insideRangeFlag != 0);
+            TempAlarmDataHelpers.SetTempAlarmRangeInverted(this, insideRangeFlag != 0);
         }
 
         public virtual bool IsScaleMinEnabled()
         {
-            return ITempAlarmData.IsTempAlarmRangeMinEnabled(this);
+            return TempAlarmDataHelpers.IsTempAlarmRangeMinEnabled(this);
         }
 
         public virtual void EnableScaleMin(bool enable)
         {
-            ITempAlarmData.EnableTempAlarmRangeMin(this, enable);
+            TempAlarmDataHelpers.EnableTempAlarmRangeMin(this, enable);
         }
 
         /// <summary>
@@ -185,47 +185,47 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual float GetScaleMin()
         {
-            return ITempAlarmData.GetTempAlarmRangeMinTempC(this);
+            return TempAlarmDataHelpers.GetTempAlarmRangeMinTempC(this);
         }
 
         public virtual int SetScaleMin(float scaleMin)
         {
-            return ITempAlarmData.SetTempAlarmRangeMinTempC(this, scaleMin);
+            return TempAlarmDataHelpers.SetTempAlarmRangeMinTempC(this, scaleMin);
         }
 
         public virtual bool IsScaleMaxEnabled()
         {
-            return ITempAlarmData.IsTempAlarmRangeMaxEnabled(this);
+            return TempAlarmDataHelpers.IsTempAlarmRangeMaxEnabled(this);
         }
 
         public virtual void EnableScaleMax(bool enable)
         {
-            ITempAlarmData.EnableTempAlarmRangeMax(this, enable);
+            TempAlarmDataHelpers.EnableTempAlarmRangeMax(this, enable);
         }
 
         public virtual float GetScaleMax()
         {
-            return ITempAlarmData.GetTempAlarmRangeMaxTempC(this);
+            return TempAlarmDataHelpers.GetTempAlarmRangeMaxTempC(this);
         }
 
         public virtual int SetScaleMax(float scaleMax)
         {
-            return ITempAlarmData.SetTempAlarmRangeMaxTempC(this, scaleMax);
+            return TempAlarmDataHelpers.SetTempAlarmRangeMaxTempC(this, scaleMax);
         }
 
         public virtual bool IsIsothermModeEnabled() 
         {
-            return ITempAlarmData.IsIsothermModeEnabled(this);
+            return TempAlarmDataHelpers.IsIsothermModeEnabled(this);
         }
 
         public virtual void EnableIsothermMode(bool isothermModeFlag)
         {
-            ITempAlarmData.EnableIsothermMode(this, isothermModeFlag);
+            TempAlarmDataHelpers.EnableIsothermMode(this, isothermModeFlag);
         }
 
         public virtual UInt32 GetIsothermModeColor(bool argbColorRequired)
         {
-            return ITempAlarmData.GetIsothermModeColor(this, argbColorRequired);
+            return TempAlarmDataHelpers.GetIsothermModeColor(this, argbColorRequired);
         }
 
         /// <summary>
@@ -233,7 +233,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual void SetIsothermModeColor(UInt32 argbColor)
         {
-            ITempAlarmData.SetIsothermModeColor(this, argbColor);
+            TempAlarmDataHelpers.SetIsothermModeColor(this, argbColor);
         }
 
         #endregion IIRColorAlarmScaleSetup interface methods

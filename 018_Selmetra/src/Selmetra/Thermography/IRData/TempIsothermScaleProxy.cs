@@ -113,32 +113,32 @@ namespace Selmetra.Thermography.IRData
 
         public virtual bool IsEnabled()
         {
-            return ITempIsothermData.IsTempIsothermEnabled(this);
+            return TempIsothermDataHelpers.IsTempIsothermEnabled(this);
         }
 
         public virtual void Enable(bool enable)
         {
-            ITempIsothermData.EnableTempIsotherm(this, enable);
+            TempIsothermDataHelpers.EnableTempIsotherm(this, enable);
         }
 
         public virtual float GetScaleMin()
         {
-            return ITempIsothermData.GetTempIsothermRangeMinTempC(this);
+            return TempIsothermDataHelpers.GetTempIsothermRangeMinTempC(this);
         }
 
         public virtual int SetScaleMin(float scaleMin)
         {
-            return ITempIsothermData.SetTempIsothermRangeMinTempC(this, scaleMin);
+            return TempIsothermDataHelpers.SetTempIsothermRangeMinTempC(this, scaleMin);
         }
 
         public virtual float GetScaleMax()
         {
-            return ITempIsothermData.GetTempIsothermRangeMaxTempC(this);
+            return TempIsothermDataHelpers.GetTempIsothermRangeMaxTempC(this);
         }
 
         public virtual int SetScaleMax(float scaleMax)
         {
-            return ITempIsothermData.SetTempIsothermRangeMaxTempC(this, scaleMax);
+            return TempIsothermDataHelpers.SetTempIsothermRangeMaxTempC(this, scaleMax);
         }
 
         /// <summary>
@@ -146,12 +146,12 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual IsothermColorChoice GetColorChoice()
         {
-            return ITempIsothermData.GetTempIsothermColorChoice(this);
+            return TempIsothermDataHelpers.GetTempIsothermColorChoice(this);
         }
 
         public virtual UInt32 GetColor(bool argbFormat)
         {
-            return ITempIsothermData.GetTempIsothermColor(this, argbFormat);
+            return TempIsothermDataHelpers.GetTempIsothermColor(this, argbFormat);
         }
 
         /// <summary>
@@ -159,7 +159,7 @@ namespace Selmetra.Thermography.IRData
         /// </summary>
         public virtual int SetColorChoice(IsothermColorChoice icc, UInt32 colorValue, bool argbFormat)
         {
-            return ITempIsothermData.SetTempIsothermColorChoice(this, icc, colorValue, argbFormat);
+            return TempIsothermDataHelpers.SetTempIsothermColorChoice(this, icc, colorValue, argbFormat);
         }
 
         #endregion IIRIsothermScaleSetup interface methods

@@ -37,30 +37,30 @@ namespace Selmetra.Thermography.IRData
 
             // Bits 1 to 4 are set only together with bit 0; with a null or invalid vlData all
             // flags stay 0.
-            if ( (null != localData) && IVLDataInfo.IsValidVLDataInfo(localData))
+            if ( (null != localData) && VLDataInfoHelpers.IsValidVLDataInfo(localData))
             {
                 _flags |= ((UInt32)flag_bits.VLDI_BIT0);
 
                 // Without bit 1, GetRemainingFOVTravelLimit returns 0 and IsFOVAdjustmentSupported
                 // reports false.
-                if ( IVLDataInfo.GetMaxFOVRectDims(_vlData, 
+                if ( VLDataInfoHelpers.GetMaxFOVRectDims(_vlData, 
                                                     ref _maxFOVRectWidth, 
                                                     ref _maxFOVRectHeight) )
                 {
                      _flags |= ((UInt32)flag_bits.VLDI_BIT1);
                 }
 
-                if (IVLDataInfo.IsPIPModeSupported(_vlData))
+                if (VLDataInfoHelpers.IsPIPModeSupported(_vlData))
                 {
                      _flags |= ((UInt32)flag_bits.VLDI_BIT2);
                 }
 
-                if (IVLDataInfo.IsPIPModeRequired(_vlData))
+                if (VLDataInfoHelpers.IsPIPModeRequired(_vlData))
                 {
                      _flags |= ((UInt32)flag_bits.VLDI_BIT3);
                 }
 
-                if (IVLDataInfo.IsFSModeRequired(_vlData))
+                if (VLDataInfoHelpers.IsFSModeRequired(_vlData))
                 {
                      _flags |= ((UInt32)flag_bits.VLDI_BIT4);
                 }

@@ -91,10 +91,10 @@ namespace Selmetra.Thermography.IRImage
 				ContainsEmbeddedControlImage()
 				&& (	GetImageTypeCompatibleBlendingLevelValueForFullIR()
 						!= GetImageTypeCompatibleBlendingLevelValueForFullVL() ) 
-				&& IBlendingLevelControl.IsValidBlendingLevelValue(
+				&& IRAccess1.Validators.IsValidBlendingLevel(false, 
 						GetImageTypeCompatibleBlendingLevelValueForFullIR()
 						)
-				&& IBlendingLevelControl.IsValidBlendingLevelValue(
+				&& IRAccess1.Validators.IsValidBlendingLevel(false, 
 						GetImageTypeCompatibleBlendingLevelValueForFullVL()
 						)
 				)

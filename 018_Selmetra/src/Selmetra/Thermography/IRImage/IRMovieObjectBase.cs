@@ -380,7 +380,7 @@ namespace Selmetra.Thermography.IRImage
 			// Blending is adjustable only for files with embedded video whose full-IR and full-VL
 			// levels differ and are both valid. With the defaults below that means levels 0
 			// through 31.
-			return this.ContainsEmbeddedControlMovie() && imageTypeCompatibleBlendingLevelValueForFullIR != imageTypeCompatibleBlendingLevelValueForFullVL && IBlendingLevelControl.IsValidBlendingLevelValue(imageTypeCompatibleBlendingLevelValueForFullIR) && IBlendingLevelControl.IsValidBlendingLevelValue(imageTypeCompatibleBlendingLevelValueForFullVL);
+			return this.ContainsEmbeddedControlMovie() && imageTypeCompatibleBlendingLevelValueForFullIR != imageTypeCompatibleBlendingLevelValueForFullVL && IRAccess1.Validators.IsValidBlendingLevel(false, imageTypeCompatibleBlendingLevelValueForFullIR) && IRAccess1.Validators.IsValidBlendingLevel(false, imageTypeCompatibleBlendingLevelValueForFullVL);
 		}
 
 		public override int GetImageTypeCompatibleBlendingLevelValueForFullIR()

@@ -146,7 +146,7 @@ namespace Selmetra.Thermography.IS2
             (byte*)dataDestinationPointer, sizeof(Byte) + sizeof(float),
             Math.Max(this.m_minimum, this.m_maximum));
           // The color written comes from ITempIsothermData.GetTempIsothermColor.
-          uint constcolor = ITempIsothermData.GetTempIsothermColor(this, false);
+          uint constcolor = TempIsothermDataHelpers.GetTempIsothermColor(this, false);
           this.GetImageTypeSpecificSerializer().U32ToBuffer(
             (byte*)dataDestinationPointer, sizeof(Byte) + 2 * sizeof(float),
             constcolor);

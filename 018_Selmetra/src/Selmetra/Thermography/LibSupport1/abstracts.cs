@@ -676,7 +676,7 @@ namespace Selmetra.Thermography.IRImage
                     break;
 
                 // Unreachable for the schemes shown: every scheme admitted by the first switch but
-                // PAL_AURORA has a case above, and PAL_AURORA lands here with err 5023 even though
+                // HOT_METAL_VT has a case above, and HOT_METAL_VT lands here with err 5023 even though
                 // IsSupportedPaletteScheme accepts it.
                 default:
                 {
