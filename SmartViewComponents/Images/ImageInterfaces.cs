@@ -45,6 +45,8 @@ namespace Selmetra.Thermography.SmartView.Components
     /// <summary>An image whose colours come from a palette that maps temperatures.</summary>
     public interface IRadiometricPalette
     {
+        /// <summary>The palette settings the image is coloured with.</summary>
+        Palette Palette { get; }
         bool UltraContrastRequired { get; }
         /// <summary>Whether the palette span stays fixed instead of following the image.</summary>
         bool IsFixedImage { get; set; }
