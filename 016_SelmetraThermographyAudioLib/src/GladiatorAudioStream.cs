@@ -296,6 +296,32 @@ namespace Selmetra.Thermography.AudioLib
         }
 
         /// <summary>
+        /// Initializes a new instance of the GladiatorAudioStream class over the wave file
+        /// behind the specified handle (an image's audio segment), which it then owns
+        /// </summary>
+        /// <param name="waveFileHandle">Handle of a wave file opened for reading and writing</param>
+        /// <param name="streamType">Stream type to start in</param>
+        public GladiatorAudioStream(Microsoft.Win32.SafeHandles.SafeFileHandle waveFileHandle, AudioStreamType streamType)
+            : base()
+        {
+            _maxAmplitude = 0;
+            try
+            {
+                using (WaveFileHandle genericStream = new WaveFileHandle(new WaveFile(waveFileHandle, streamType)))
+                {
+                    _streamType = genericStream.GetWaveFile().StreamType;
+                    _audioFormat = genericStream.GetWaveFile().AudioDataFormat;
+                    _stream = genericStream.release();
+                }
+            }
+            catch
+            {
+                base.Dispose(true);
+                throw;
+            }
+        }
+
+        /// <summary>
         /// Initializes a new instance of the GladiatorAudioStream class with an
         /// empty audio stream in the Gladiator audio format
         /// </summary>
