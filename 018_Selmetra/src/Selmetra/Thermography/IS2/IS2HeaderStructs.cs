@@ -486,14 +486,14 @@ namespace Selmetra.Thermography.IS2
         public uint deviceNumber;
         public fixed byte deviceInfo[92];
         public fixed byte deviceUserString[92];
-        public uint deviceDisplaySaveMode;
+        public uint requestedDisplaySaveModeAtStartup;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public unsafe struct WIRELESS_FWCS_DEVICE_DATA_RECORD
     {
         public uint deviceNumber;
-        public uint recordOffset_ms;
+        public uint offset_ms;
         public int frameIndex;
         public fixed byte measurement[20];
     }

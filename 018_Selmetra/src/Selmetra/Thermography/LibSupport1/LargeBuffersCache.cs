@@ -129,7 +129,7 @@ namespace Selmetra.Thermography.LibSupport1
 					bufferInfo.bufferSize = 0;
 					// Every read and write of m_cachedBuffersSize and the list happens under this
 					// lock.
-					@lock cacheGuard = new @lock(m_cacheLock);
+					System.Threading.Monitor.Enter(m_cacheLock);
 					try
 					{
 						ListArray handle = m_cache.GetHandle();
@@ -176,7 +176,7 @@ namespace Selmetra.Thermography.LibSupport1
 					}
 					finally
 					{
-						((IDisposable)cacheGuard).Dispose();
+						System.Threading.Monitor.Exit(m_cacheLock);
 					}
 				}
 			}
@@ -190,7 +190,7 @@ namespace Selmetra.Thermography.LibSupport1
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool RemoveBuffer(long bufferCookie, ref BufferInfo bi)
 		{
-			@lock cacheGuard = new @lock(m_cacheLock);
+			System.Threading.Monitor.Enter(m_cacheLock);
 			try
 			{
 				if (m_cache.GetHandle() == null)
@@ -206,7 +206,7 @@ namespace Selmetra.Thermography.LibSupport1
 			}
 			finally
 			{
-				((IDisposable)cacheGuard).Dispose();
+				System.Threading.Monitor.Exit(m_cacheLock);
 			}
 		}
 
@@ -223,7 +223,7 @@ namespace Selmetra.Thermography.LibSupport1
 			}
 			unsafe
 			{
-				@lock cacheGuard = new @lock(m_cacheLock);
+				System.Threading.Monitor.Enter(m_cacheLock);
 				try
 				{
 					ListArray handle = m_cache.GetHandle();
@@ -254,7 +254,7 @@ namespace Selmetra.Thermography.LibSupport1
 				}
 				finally
 				{
-					((IDisposable)cacheGuard).Dispose();
+					System.Threading.Monitor.Exit(m_cacheLock);
 				}
 			}
 			return true;
@@ -267,7 +267,7 @@ namespace Selmetra.Thermography.LibSupport1
 		/// </summary>
 		public void FreeCachedData()
 		{
-			@lock cacheGuard = new @lock(m_cacheLock);
+			System.Threading.Monitor.Enter(m_cacheLock);
 			try
 			{
 				int previousLimit = (int)m_maxBufferSizeBytes;
@@ -276,7 +276,7 @@ namespace Selmetra.Thermography.LibSupport1
 			}
 			finally
 			{
-				((IDisposable)cacheGuard).Dispose();
+				System.Threading.Monitor.Exit(m_cacheLock);
 			}
 		}
 
