@@ -20,6 +20,33 @@ namespace Selmetra.Thermography.IRAccess
         TI_STREAMING = 9,
         TI_REX = 10,
         TI_MCLAREN = 11,
+
+        // Camera models and hardware platforms that the IR library tells apart by serial number,
+        // stream or model; they are no file family code, so they sit above the file codes.
+        CAMERA_FAMILY_KESSEL = 100,
+        CAMERA_FAMILY_KATANA = 101,
+        CAMERA_FAMILY_YUKON = 102,
+        IR_CAMERA_LEONARDO_FAMILY = 103,
+        STX = 104,
+        DPA = 105,
+        IP7 = 106,
+        PK410 = 107,
+        PT1x = 108,
+        PT = 109,
+        IRCameraFamaily_InternalUse_PASS_THROUGH = 110,
+        IR_CAMERA_FAMILY_VULCAN_HD = 111,
+        IRC_UGC_1 = 112,
+        IRC_UGC_2 = 113,
+        IRC_UGC_3 = 114,
+        TR32Family = 115,
+        JupiterFamily = 116,
+        IR_CAMERA_FAMILY_LUCAS_UX = 117,
+        IR_CAMERA_FAMILY_V = 118,
+        IR_CAMERA_FAMILY_VENUS_PLUS = 119,
+        IR_CAMERA_FAMILY_VENUS_PLUS_2 = 120,
+        IR_CAMERA_FAMILY_RAGEXB = 121,
+        IR_CAMERA_FAMILY_OUTLAND_20931 = 122,
+        VLSTREAM = 123,
     }
 
     public enum IR_ANNOTATION_TYPE
