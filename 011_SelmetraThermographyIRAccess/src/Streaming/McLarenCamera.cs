@@ -98,9 +98,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
           case StreamType.VL_IR_15HZ:
             _currentStreamMode = StreamMode.Fusion;
             break;
-          case StreamType.IR:
-          case StreamType.VL:
-          case StreamType.VL_IR_5HZ:
+          case StreamType.IR_30HZ:
+          case StreamType.IR_60HZ:
+          case StreamType.IR_120HZ:
             _currentStreamMode = StreamMode.IrOnly;
             break;
         }
