@@ -516,7 +516,7 @@ namespace Selmetra.Thermography.IRImage
 		/// Global member data
 		///--------------------------------------------------------------------------------------
 
-		private class IRPaletteScaleProxyNemesisInternal : IRPaletteScaleProxy
+		internal class IRPaletteScaleProxyNemesisInternal : IRPaletteScaleProxy
 		{
 			public IRImageBase _ownerImage;
 			public INemesisCalDataExtension _calDataExtension;

@@ -627,7 +627,7 @@ namespace Selmetra.Thermography.IRImage
 		/// Palette scale proxy with PRITARA-specific fixed answers: a palette size of 0xef and ultra
 		/// contrast always supported. It hands back itself as the palette data.
 		/// </summary>
-		private class IRPaletteScaleProxyPritaraInternal : IRPaletteScaleProxy
+		internal class IRPaletteScaleProxyPritaraInternal : IRPaletteScaleProxy
 		{
 			public IRImageBase _ownerImage;
 			public bool        _privatePaletteScaleSetupView;

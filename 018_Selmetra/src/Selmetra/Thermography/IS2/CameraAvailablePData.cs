@@ -80,7 +80,7 @@ namespace Selmetra.Thermography.IS2
             return SegmentType.ST_CAMERA_AVAILABLE_P_DATA;
         }
 
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             return (5 * sizeof(ushort));
         }

@@ -36,7 +36,7 @@ namespace Selmetra.Thermography.IS2
         /// Example: company "ABC" (8), model "X1" (6) and two null lens strings (2 each) give 18 +
         /// 18 = 36 bytes.
         /// </summary>
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             return CalcSegmentSizeForStrings(
                 m_CompanyName.@get(),

@@ -8,7 +8,7 @@ namespace Selmetra.Thermography.IS2
 {
 	internal abstract class DataSegment : IS2DataHost
 	{
-		protected DemandLoad_Interface m_loader;
+		protected internal DemandLoad_Interface m_loader;
 
 		protected DataSegment(DemandLoad_Interface loader)
 		{
@@ -32,7 +32,7 @@ namespace Selmetra.Thermography.IS2
 			return 50;
 		}
 
-		protected virtual int GetSegmentSize(int fileOffset)
+		protected internal virtual int GetSegmentSize(int fileOffset)
 		{
 			return 0;
 		}

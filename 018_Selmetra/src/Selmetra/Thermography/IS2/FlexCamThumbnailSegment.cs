@@ -37,7 +37,7 @@ namespace Selmetra.Thermography.IS2 {
         /// A 12-byte header, then for each thumbnail a 2-byte kind tag and 4928 pixel bytes (4930
         /// in all). For example, two thumbnails take 2 * 4930 + 12 = 9872 bytes.
         /// </summary>
-        protected override int GetSegmentSize(int fileOffset) {
+        protected internal override int GetSegmentSize(int fileOffset) {
             return GetThumbnailsCount() * 4930 + 12;
         }
         /// <summary>
@@ -307,7 +307,7 @@ namespace Selmetra.Thermography.IS2 {
         private UInt16 m_fieldOfView_X;
         private UInt16 m_fieldOfView_Y;
         private UInt16 m_algorithmID;
-        protected override int GetSegmentSize(int fileOffset) {
+        protected internal override int GetSegmentSize(int fileOffset) {
             return 8;
         }
 

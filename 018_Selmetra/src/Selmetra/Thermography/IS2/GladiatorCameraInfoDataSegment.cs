@@ -26,7 +26,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// Returns the size in bytes of the segment for the current strings.
         /// </summary>
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             // The fixed part is 22 bytes: a 2-byte version, an 8-byte date and three 4-byte
             // values. The four strings follow it.

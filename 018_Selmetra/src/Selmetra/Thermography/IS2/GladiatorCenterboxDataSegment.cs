@@ -35,7 +35,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// Overridden segment size
         /// </summary>
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             // Version 0 is the only version accepted, and it is always 24 bytes.
             return 24;

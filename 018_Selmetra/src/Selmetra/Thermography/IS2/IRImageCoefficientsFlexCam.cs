@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// Implement the part of GetSegmentSize(int fileOffset) that might be reused by subclasses.
         /// </summary>
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             // Example: 10 coefficients give 10 * 4 + 8 = 48 bytes. An uninitialized block reports
             // a size of 0.

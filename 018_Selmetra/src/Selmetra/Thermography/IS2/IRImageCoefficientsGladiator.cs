@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.IS2
 
         protected readonly SegmentArrayHandle m_UInverseSegments;
 
-        protected override int
+        protected internal override int
         GetSegmentSize(int fileOffset)
         {
             return CalcSegmentSize(m_ComputationId, m_NumUInverseSegments);

@@ -74,7 +74,7 @@ namespace Selmetra.Thermography.IS2
 			/// Must agree byte for byte with what GetSerializedSegmentData writes, because the
 			/// buffer is sized from this value and every write is checked against that size.
 			/// </summary>
-			protected override int GetSegmentSize(int fileOffset)
+			protected internal override int GetSegmentSize(int fileOffset)
 			{
 				MarkerSegmentList dynamicArray;
 				int result = 0;

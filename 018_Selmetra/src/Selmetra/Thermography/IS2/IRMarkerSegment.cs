@@ -93,7 +93,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// The base reports 0. Each concrete marker computes its real size.
         /// </summary>
-        protected override int
+        protected internal override int
         GetSegmentSize(Int32 fileOffset)
         {
             return 0;

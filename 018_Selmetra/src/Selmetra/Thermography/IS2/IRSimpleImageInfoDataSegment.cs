@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IS2
 		/// when there is one. For example, 3 coefficients give 82 + 2 + 12 = 96 bytes, and no array
 		/// gives 86 bytes.
 		/// </summary>
-		protected override int GetSegmentSize(int fileOffset)
+		protected internal override int GetSegmentSize(int fileOffset)
 		{
 			if (IsInitialized() == false)
 				return 0;

@@ -99,7 +99,7 @@ namespace Selmetra.Thermography.IS2
 			return defaultValue;
 		}
 
-		protected unsafe string ExtractFixedLengthUnicodeString(int offset, int strLength)
+		protected internal unsafe string ExtractFixedLengthUnicodeString(int offset, int strLength)
 		{
 			return ExtractFixedLengthUnicodeString(GetIS2DataPtr(), offset, strLength);
 		}
@@ -154,7 +154,7 @@ namespace Selmetra.Thermography.IS2
 			return -1;
 		}
 
-		protected virtual unsafe uint GetIS2DataEmbeddedVersion()
+		protected internal virtual unsafe uint GetIS2DataEmbeddedVersion()
 		{
 			int result;
 			// The embedded version is the first 4 bytes. It reads as 0 when the data is shorter
@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.IS2
 			return (uint)result;
 		}
 
-		protected virtual unsafe uint GetIS2DataEmbeddedSize()
+		protected internal virtual unsafe uint GetIS2DataEmbeddedSize()
 		{
 			int result;
 			// The embedded size is bytes 4 to 7. It reads as 0 when the data is shorter than 8

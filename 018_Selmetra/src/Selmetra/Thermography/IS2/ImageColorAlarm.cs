@@ -47,7 +47,7 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 
 	protected uint m_isothermModeColor;
 
-	protected override int GetSegmentSize(int fileOffset)
+	protected internal override int GetSegmentSize(int fileOffset)
 	{
 		return 25;
 	}

@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IS2
     /// <summary>
     /// 1 flag byte + two 4-byte floats + a 4-byte color = 13 bytes.
     /// </summary>
-    protected override Int32 GetSegmentSize(Int32 fileOffset)
+    protected internal override Int32 GetSegmentSize(Int32 fileOffset)
     {
       return sizeof(Byte) + 2 * sizeof(float) + sizeof(UInt32);
     }

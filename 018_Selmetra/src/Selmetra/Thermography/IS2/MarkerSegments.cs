@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IS2
     /// The total is the fixed part plus the encoded label plus any config data. It must match what
     /// GetSerializedSegmentData writes, because the buffer is allocated from this size.
     /// </summary>
-    public override int GetSegmentSize(int fileOffset)
+    protected internal override int GetSegmentSize(int fileOffset)
     {
       int segsize = base.GetSizeBytesRequiredForLabel() + this.GetMinSegmentSize();
       return (int)(base.GetConfigDataSize() + segsize);
@@ -354,7 +354,7 @@ namespace Selmetra.Thermography.IS2
     /// <summary>
     /// Fixed part plus label plus config data. It must match what GetSerializedSegmentData writes.
     /// </summary>
-    public override int GetSegmentSize(int fileOffset)
+    protected internal override int GetSegmentSize(int fileOffset)
     {
       int segsize = base.GetSizeBytesRequiredForLabel() + this.GetMinSegmentSize();
       return (int)(base.GetConfigDataSize() + segsize);

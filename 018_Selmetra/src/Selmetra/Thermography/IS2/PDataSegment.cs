@@ -13,7 +13,7 @@ namespace Selmetra.Thermography.IS2
 		}
 
 		//DataSegment Methods
-		protected override int GetSegmentSize(int fileOffset)
+		protected internal override int GetSegmentSize(int fileOffset)
 		{
 			// An uninitialized segment reports size 0 rather than the UInt32.MaxValue sentinel,
 			// which would cast to -1.

@@ -21,7 +21,7 @@ namespace Selmetra.Thermography.IS2
 
         #region Implementation of GaladaDataSegment
 
-        public override Int32
+        protected internal override Int32
         GetSegmentSize(Int32 fileOffset)
         {
             // The size is 19 fixed bytes, plus 2 per label character, plus the configuration data.

@@ -33,7 +33,7 @@ namespace Selmetra.Thermography.IS2
     /// Each point adds 4 bytes: two Int16 coordinates. For example, 5 points add 20 bytes to the
     /// fixed size, the label and the config data.
     /// </summary>
-    public override int GetSegmentSize(int fileOffset)
+    protected internal override int GetSegmentSize(int fileOffset)
     {
       Int32 pointCoordCombinedBytes;
       UInt16 numberPointsStored = this.m_NumPoints;

@@ -34,7 +34,7 @@ namespace Selmetra.Thermography.IS2
         protected readonly ClrMarshal.OwnedArray m_TemperatureTable;
         protected readonly ClrMarshal.OwnedArray m_EnergyTable;
 
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             uint size;
             int returnValue;

@@ -28,7 +28,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		return (null != header && 1 == *(uint*)header) ? (WIRELESS_FWCS_HEADER_V1*)header : null;
 	}
 
-	protected override int GetSegmentSize(int fileOffset)
+	protected internal override int GetSegmentSize(int fileOffset)
 	{
 		return (int)m_dataBlock.op_MemberSelection().GetNumAllocatedBytes();
 	}

@@ -93,7 +93,7 @@ internal partial class TDataSegment : DataSegment, CompassData, IIRTemperatureDa
 		return (float)(ys[lo] + (ys[hi] - ys[lo]) * ((x - xs[lo]) / (xs[hi] - xs[lo])));
 	}
 
-	protected override int GetSegmentSize(int fileOffset)
+	protected internal override int GetSegmentSize(int fileOffset)
 	{
 		if (!IsInitialized())
 		{

@@ -87,7 +87,7 @@ namespace Selmetra.Thermography.IS2 {
 		}
 
 
-		protected override int GetSegmentSize(int fileOffset)
+		protected internal override int GetSegmentSize(int fileOffset)
 		{
 			if (!IsInitialized())
 				return 0;    // Though don't crash!

@@ -33,7 +33,7 @@ internal class TextDataSegment : DataSegment, IStringProperty
 		return m_loader.GetDataSerializer();
 	}
 
-	protected override int GetSegmentSize(int fileOffset)
+	protected internal override int GetSegmentSize(int fileOffset)
 	{
 		return m_keyAndData.GetRequiredStorageSizeBytes();
 	}

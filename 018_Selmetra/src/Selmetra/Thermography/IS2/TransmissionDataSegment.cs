@@ -18,7 +18,7 @@ namespace Selmetra.Thermography.IS2
 
         protected float m_transmission;
 
-        protected override System.Int32 GetSegmentSize(System.Int32 fileOffset)
+        protected internal override System.Int32 GetSegmentSize(System.Int32 fileOffset)
         {
             return 6;
         }

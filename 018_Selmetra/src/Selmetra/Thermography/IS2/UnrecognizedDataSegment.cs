@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IS2
         /// <summary>
         /// Size is 0 until data has been loaded.
         /// </summary>
-        protected override System.Int32 GetSegmentSize(System.Int32 fileOffset)
+        protected internal override System.Int32 GetSegmentSize(System.Int32 fileOffset)
         {
             uint num = 0u;
             if (this.m_dataBuffer.GetBlock() != null)

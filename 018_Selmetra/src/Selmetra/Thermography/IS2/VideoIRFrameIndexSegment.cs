@@ -9,7 +9,7 @@ namespace Selmetra.Thermography.IS2
 
         protected int m_sizeOfTIndexDataInMemory;
 
-        protected override int GetSegmentSize(int fileOffset)
+        protected internal override int GetSegmentSize(int fileOffset)
         {
             if (!IsInitialized())
                 return 0;
