@@ -95,3 +95,13 @@ internal partial class Module1
 		return strLengthBytes + 2 * count;
 	}
 }
+
+// The Windows GUID layout that Module1.ToGuid reads.
+[StructLayout(LayoutKind.Sequential, Pack = 1)]
+internal unsafe struct _GUID
+{
+	public uint Data1;
+	public ushort Data2;
+	public ushort Data3;
+	public fixed byte Data4[8];
+}
