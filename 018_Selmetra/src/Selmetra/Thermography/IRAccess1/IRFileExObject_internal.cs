@@ -196,6 +196,33 @@ namespace Selmetra.Thermography.IRAccess1
 		}
 
 		/// <summary>
+		/// Serializes the loaded IR data to an in-memory file and loads a new IR object from it, as
+		/// IRFileObject.SaveAsRAMFile does for still images.
+		/// </summary>
+		/// <exception cref="System.InvalidOperationException">Thrown when an IR image is not loaded.</exception>
+		public virtual IRAccess.IRLoadable SaveAsRAMFile(IRAccess.IDebuggingLogger log, [MarshalAs(UnmanagedType.U1)] bool showProgressBar)
+		{
+			ThrowIfIRImageIsNotLoaded();
+			try
+			{
+				PrepareForSave(false);
+				LibSupport1.BufferedIO_RAM memoryBuffer = new LibSupport1.BufferedIO_RAM(false);
+				int loaderError = _loader.Save(memoryBuffer);
+				if (0 != loaderError)
+					IRAccessLibException.ThrowIOException(null, loaderError);
+				ClrMarshal.LoaderHandle loader = new ClrMarshal.LoaderHandle(IS2.IS2Loader.LoadIS2(memoryBuffer, 1u, ref loaderError));
+				if (null == loader.GetLoader())
+					IRAccessLibException.ThrowIOException(null, loaderError);
+				IRAccess.ImageTypes fileType = AssessFileContents(loader.GetLoader());
+				return new IRFileExObject_internal().LoadPrivate_IS2_IS3(loader, _openFlags, null, false, ref fileType, log, showProgressBar);
+			}
+			finally
+			{
+				DoAfterSaveProcessing();
+			}
+		}
+
+		/// <summary>
 		/// Save loaded IR file as another file
 		/// </summary>
 		/// <param name="fileName">
@@ -224,7 +251,7 @@ namespace Selmetra.Thermography.IRAccess1
 				PrepareForSave(true);
 				// A null fileName saves in place; a name saves as a new file in the loaded file's
 				// directory.
-				res = _loader.Save(fileName, ref bIsFileExists, ref bReadOnlyAttr, ref bReadOnlyCD);
+				res = _loader.ReSave(fileName, ref bIsFileExists, ref bReadOnlyAttr, ref bReadOnlyCD);
 				if (0 != res)
 				{
 					// Checked in priority order: read-only media first, then an existing file,
@@ -543,7 +570,7 @@ namespace Selmetra.Thermography.IRAccess1
 			}
 		}
 		
-		private IRAccess.IRLoadable LoadPrivate_IS2_2(IRImageBase imageObj, uint openFlags, IRAccess.IIRBitmapGenerationSettings bmpGenerationSettings,
+		private IRAccess.IRLoadable LoadPrivate_IS2_2(IRImageBase imageObj, uint openFlags, IRBitmapGenerationSettings bmpGenerationSettings,
 												[MarshalAs(UnmanagedType.U1)] bool irCameraBehaviorMode, ref IRAccess.ImageTypes fileType, IRAccess.IDebuggingLogger log,
 												[MarshalAs(UnmanagedType.U1)] bool showProgressBar)
 		{
@@ -645,7 +672,7 @@ namespace Selmetra.Thermography.IRAccess1
 			}
 		}
 		
-		private IRAccess.IRLoadable LoadPrivate_IS3_2(IRMovieObjectBase imageObj, uint openFlags, IRAccess.IIRBitmapGenerationSettings bmpGenerationSettings, 
+		private IRAccess.IRLoadable LoadPrivate_IS3_2(IRMovieObjectBase imageObj, uint openFlags, IRBitmapGenerationSettings bmpGenerationSettings, 
 													[MarshalAs(UnmanagedType.U1)] bool irCameraBehaviorMode, ref IRAccess.ImageTypes fileType, 
 													IRAccess.IDebuggingLogger log, [MarshalAs(UnmanagedType.U1)] bool showProgressBar)
 		{

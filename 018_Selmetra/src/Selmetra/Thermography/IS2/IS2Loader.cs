@@ -1610,7 +1610,7 @@ namespace Selmetra.Thermography.IS2
         /// file is refused on CD-ROM media (19) or with the read-only attribute set (1013). On
         /// success the loader switches to the newly created descriptor.
         /// </summary>
-        protected int ReSave(string requestedFileName, ref bool readOnlyMedia, ref bool readOnlyFile, ref bool lossOfFile)
+        protected internal int ReSave(string requestedFileName, ref bool readOnlyMedia, ref bool readOnlyFile, ref bool lossOfFile)
         {
             int err = 0;
             IS2DescriptorHolder outIS2Descriptor = new IS2DescriptorHolder();

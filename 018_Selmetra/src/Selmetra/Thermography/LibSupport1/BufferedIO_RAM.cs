@@ -25,6 +25,13 @@ namespace Selmetra.Thermography.LibSupport1
 
 		protected int m_ReadPos;
 
+		// A memory file that starts as a reader or as a writer.
+		public BufferedIO_RAM(bool readerMode)
+		{
+			m_buffer = new MemoryBlockHandle();
+			m_readerMode = readerMode;
+		}
+
 		public unsafe virtual void* GetHandle()
 		{
 			return null;
