@@ -136,6 +136,57 @@ namespace Selmetra.Thermography.LibSupport1
 			return 0;
 		}
 
+		// Writes bufferSize bytes at filePos, growing the memory as needed; returns the bytes
+		// written, or -1 when the memory cannot be had.
+		public unsafe virtual int Write(byte* buffer, int bufferSize, int filePos, [MarshalAs(UnmanagedType.U1)] bool allowCaching)
+		{
+			if (null == buffer || bufferSize < 0 || filePos < 0)
+				return -1;
+			BecomeWriter();
+			if (0 != InitBuffer())
+				return -1;
+			int end = filePos + bufferSize;
+			if (end > m_bufferAllocatedSize)
+			{
+				int newSize = Math.Max(end, 2 * m_bufferAllocatedSize);
+				MemoryBlock grown = MemoryBlock.New((uint)newSize);
+				if (null == grown)
+					return -1;
+				byte* newRaw = (byte*)grown.GetMemoryPtrDirect();
+				Buffer.MemoryCopy(m_rawBuffer, newRaw, newSize, m_bufferContentsSize);
+				m_buffer.reset(grown);
+				m_rawBuffer = newRaw;
+				m_bufferAllocatedSize = newSize;
+			}
+			Buffer.MemoryCopy(buffer, m_rawBuffer + filePos, bufferSize, bufferSize);
+			if (end > m_bufferContentsSize)
+				m_bufferContentsSize = end;
+			m_WritePos = end;
+			return bufferSize;
+		}
+
+		// Reads up to bufferSize bytes from filePos; returns the bytes read (fewer at the end of the
+		// data), with err 38 (end of file) when filePos lies beyond it.
+		public unsafe virtual int Read(byte* buffer, int bufferSize, int filePos, ref int err)
+		{
+			err = 0;
+			if (null == buffer || bufferSize < 0 || filePos < 0)
+			{
+				err = 87;
+				return -1;
+			}
+			BecomeReader();
+			if (filePos > m_bufferContentsSize || (bufferSize > 0 && filePos == m_bufferContentsSize))
+			{
+				err = 38;
+				return 0;
+			}
+			int count = Math.Min(bufferSize, m_bufferContentsSize - filePos);
+			Buffer.MemoryCopy(m_rawBuffer + filePos, buffer, bufferSize, count);
+			m_ReadPos = filePos + count;
+			return count;
+		}
+
 		[HandleProcessCorruptedStateExceptions]
 		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
