@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // ramp, so an instance always has numEntries colours.
             try
             {
-                Palette pal = CommonPalettes.GetPalette(schemeName);
+                Palette pal = CommonPalettes.GetPalette((IRAccess.IR_PALETTE)schemeName);
                 if (!(pal == null))
                 {
                     _scheme = schemeName;
@@ -73,19 +73,19 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // Seven common schemes are built at 255 entries at type load; other combinations are
             // added on first request.
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetBlackToWhite, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_GRAYSCALE, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetFerric, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_HOTMETAL, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetGlowbow, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_GLOWBOW, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetIron, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_IRONBOW, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetRainbow, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_RAINBOW, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetRainbowHC, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_HIGHCONTRAST, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.ColorGradientGetWhiteTowBlack, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED, 255));
         }
 
         /// <summary>

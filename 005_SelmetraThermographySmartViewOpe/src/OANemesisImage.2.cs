@@ -11,7 +11,6 @@ using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.Interfaces;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
-using Selmetra.Thermography.SmartView.Settings;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 {
@@ -33,9 +32,9 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             if (!_fusionDataValid) {
                 GetFusionData();
             }
-            if (size == Selmetra.Thermography.SmartView.Components.CropSize.FULL) {
+            if (size == Selmetra.Thermography.SmartView.Components.CropSize.Full) {
                 if (index == 0) {
-                    bitmap = IrImage.GetControlImageBitmap(Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.BITMAPOJB_FULL_SIZE_IMAGE, requestedEnvelope.Width, requestedEnvelope.Height) as System.Drawing.Image;
+                    bitmap = IrImage.GetControlImageBitmap(Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.NET_BITMAP, requestedEnvelope.Width, requestedEnvelope.Height) as System.Drawing.Image;
                 } else {
                     references = Attributes.ReferenceImagesList;
                     if (references != null) {
@@ -65,19 +64,19 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 FusionDisplayMode mode = DisplayMode;
                 // Files that cannot do PIP are always blended, whatever the requested size.
                 if (!Attributes.IsPIPModeSupported) {
-                    mode = FusionDisplayMode.Blend;
+                    mode = FusionDisplayMode.Standard;
                 } else {
-                    // QUATERSCREEN keeps the user's display mode, CROPPED forces a blend and PIP
+                    // ViewSettings keeps the user's display mode, Cropped forces a blend and PIP
                     // forces PIP. Other sizes keep the current DisplayMode.
                     switch (size) {
-                        case Selmetra.Thermography.SmartView.Components.CropSize.QUATERSCREEN:
+                        case Selmetra.Thermography.SmartView.Components.CropSize.ViewSettings:
                             mode = DisplayMode;
                             break;
-                        case Selmetra.Thermography.SmartView.Components.CropSize.CROPPED:
-                            mode = FusionDisplayMode.Blend;
+                        case Selmetra.Thermography.SmartView.Components.CropSize.Cropped:
+                            mode = FusionDisplayMode.Standard;
                             break;
                         case Selmetra.Thermography.SmartView.Components.CropSize.PIP:
-                            mode = FusionDisplayMode.PIP;
+                            mode = FusionDisplayMode.PictureInPicture;
                             break;
                     }
                 }
@@ -88,14 +87,14 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     // A full-size image at native size (-1, -1) is returned only when the
                     // quarter-screen view keeps the current mode, PIP is unsupported and there is
                     // no PIP area.
-                    if (((size == Selmetra.Thermography.SmartView.Components.CropSize.QUATERSCREEN) && (mode == DisplayMode)) && (!Attributes.IsPIPModeSupported && (pIPAreaSize.Width == 0))) {
-                        bitmap = IrImage.GetControlImageBitmap(Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.BITMAPOJB_FULL_SIZE_IMAGE, -1, -1) as System.Drawing.Image;
-                    } else if ((pIPAreaSize.Width == 0) && (mode == FusionDisplayMode.PIP)) {
+                    if (((size == Selmetra.Thermography.SmartView.Components.CropSize.ViewSettings) && (mode == DisplayMode)) && (!Attributes.IsPIPModeSupported && (pIPAreaSize.Width == 0))) {
+                        bitmap = IrImage.GetControlImageBitmap(Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.NET_BITMAP, -1, -1) as System.Drawing.Image;
+                    } else if ((pIPAreaSize.Width == 0) && (mode == FusionDisplayMode.PictureInPicture)) {
                         bitmap = null;
                     } else if (index == 0) {
                         // Rotation is passed in here, so the fused bitmap needs no RotateFlip
                         // afterwards, unlike the full-size branch.
-                        bitmap = ((IRImg)LoadableObject).GetFusedBitmap(requestedEnvelope.Width, requestedEnvelope.Height, FullVisibleAlpha, (mode == FusionDisplayMode.PIP), 0, "", PixelFormat.Format32bppArgb, InterpolationMode.Default, InterpolationMode.Default, Angle);
+                        bitmap = ((IRImg)LoadableObject).GetFusedBitmap(requestedEnvelope.Width, requestedEnvelope.Height, FullVisibleAlpha, (mode == FusionDisplayMode.PictureInPicture), 0, "", PixelFormat.Format32bppArgb, InterpolationMode.Default, InterpolationMode.Default, Angle);
                     } else {
                         references = Attributes.ReferenceImagesList;
                         if (references != null) {
@@ -131,7 +130,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 IRPalette palette = Attributes.Palette;
                 // Color alarms take precedence over isotherms when both are enabled.
                 if (palette.IsColorAlarmsEnabled && palette.ColorAlarmSettings != null) {
-                    colorAlarm.AlarmMode = ColorAlarmMode.ALARMMODE_COLOR;
+                    colorAlarm.AlarmMode = ColorAlarmMode.ColorAlarm;
                     if (palette.ColorAlarmSettings != null) {
                         colorAlarm.MinThreshold.Celsius = palette.ColorAlarmSettings.TempRange.GetLowBoundaryTemp();
                         colorAlarm.MaxThreshold.Celsius = palette.ColorAlarmSettings.TempRange.GetHighBoundaryTemp();
@@ -144,17 +143,17 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     colorAlarm.AlarmRange = palette.ColorAlarmSettings.TempRange.GetAlarmMode();
 
                 } else if (palette.IsIsothermsEnabled) {
-                    colorAlarm.AlarmMode = ColorAlarmMode.ALARMMODE_ISOTHERM;
+                    colorAlarm.AlarmMode = ColorAlarmMode.Isotherm;
                     colorAlarm.MinThreshold.Celsius = palette.IsothermSettings.TempRange.GetLowBoundaryTemp(); 
                     colorAlarm.MaxThreshold.Celsius = palette.IsothermSettings.TempRange.GetHighBoundaryTemp();
-                    colorAlarm.AlarmRange = ColorAlarmRangeSelection.IsOperatorAlarm;
+                    colorAlarm.AlarmRange = ColorAlarmRangeSelection.AlarmInsideRange;
                 } else {
                     // With nothing enabled, the thresholds span the palette's full temperature
                     // limits.
-                    colorAlarm.AlarmMode = ColorAlarmMode.ALARMMODE_NONE;
+                    colorAlarm.AlarmMode = ColorAlarmMode.Disabled;
                     colorAlarm.MinThreshold.Celsius = palette.Settings.TempRange.LowBoundaryTempLimit;
                     colorAlarm.MaxThreshold.Celsius = palette.Settings.TempRange.HighBoundaryTempLimit;
-                    colorAlarm.AlarmRange = ColorAlarmRangeSelection.IsOperatorAlarm;
+                    colorAlarm.AlarmRange = ColorAlarmRangeSelection.AlarmInsideRange;
                 }
             
                 _fusionDataValid = true;
@@ -171,15 +170,15 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 if (null != Attributes.Palette.ColorAlarmSettings) {
                     // The two enable calls make color alarms and isotherms mutually exclusive,
                     // following the current alarm mode.
-                    Attributes.Palette.EnableColorAlarms(ColorAlarmMode.ALARMMODE_COLOR == ColorAlarm.AlarmMode);
-                    Attributes.Palette.EnableIsotherms(ColorAlarmMode.ALARMMODE_ISOTHERM == ColorAlarm.AlarmMode);
+                    Attributes.Palette.EnableColorAlarms(ColorAlarmMode.ColorAlarm == ColorAlarm.AlarmMode);
+                    Attributes.Palette.EnableIsotherms(ColorAlarmMode.Isotherm == ColorAlarm.AlarmMode);
 
                     if (null != Attributes.Palette.ColorAlarmSettings) {
                         TemperatureRange tr = ColorAlarm.ThresholdValues;
                         bool handled = false;
 
                         switch (ColorAlarm.AlarmMode) {
-                            case ColorAlarmMode.ALARMMODE_ISOTHERM:
+                            case ColorAlarmMode.Isotherm:
                                 // Thresholds are converted into the file's temperature units
                                 // before being stored as float.
                                 Attributes.Palette.IsothermSettings.TempRange.SetLowBoundaryTemp((float)tr.Min.GetAs(Attributes.TempUnits));
@@ -187,7 +186,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                                 handled = true;
                                 break;
                         
-                            case ColorAlarmMode.ALARMMODE_COLOR:
+                            case ColorAlarmMode.ColorAlarm:
                                 Attributes.Palette.ColorAlarmSettings.TempRange.SetLowBoundaryTemp((float)tr.Min.GetAs(Attributes.TempUnits));
                                 Attributes.Palette.ColorAlarmSettings.TempRange.SetHighBoundaryTemp((float)tr.Max.GetAs(Attributes.TempUnits));
                                 handled = true;
@@ -221,7 +220,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 var cameraFamily = Attributes.CameraInfo.IRCameraFamily;
 
                 // flex cam family - So far only Fd76
-                if ((cameraFamily == IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM) && (Attributes != null) && (Attributes.Annotations != null)) {
+                if ((cameraFamily == IR_CAMERA_FAMILY.FLEXCAM) && (Attributes != null) && (Attributes.Annotations != null)) {
                     // For this family the XML is rebuilt from Attributes on every read, and the
                     // cached text is overwritten each time.
                     annotationSeg = Attributes.Annotations.ToXml(false);
@@ -307,7 +306,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 annotationSeg = value; 
 
                 // store or use camera specific pv3 native xml routines
-                if ((Attributes.CameraInfo.IRCameraFamily == IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM) && (Attributes != null) && (Attributes.Annotations != null)) {
+                if ((Attributes.CameraInfo.IRCameraFamily == IR_CAMERA_FAMILY.FLEXCAM) && (Attributes != null) && (Attributes.Annotations != null)) {
                     // All existing annotations are cleared before the XML is loaded, so the set
                     // replaces them rather than adding to them.
                     Attributes.Annotations.DeleteAllAnnotations();
@@ -342,7 +341,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             switch (cameraFamily) {
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_P:
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_E_OR_P_SERIES:
-                case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM:
+                case IR_CAMERA_FAMILY.FLEXCAM:
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TS: {
                     // These families store annotations natively in Attributes, in the new XML
                     // syntax.
@@ -377,7 +376,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
             switch (cameraFamily) {
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_E_OR_P_SERIES:
-                case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM:
+                case IR_CAMERA_FAMILY.FLEXCAM:
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TS:
                     // Native families write straight into Attributes. No private segment is
                     // involved.
@@ -802,7 +801,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                         case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_E:
                         case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_P:
                         case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_E_OR_P_SERIES:
-                        case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_FLEXCAM:
+                        case IR_CAMERA_FAMILY.FLEXCAM:
                         case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_T:
                         case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TLT:
                             retVal = true;
@@ -864,7 +863,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         public bool SupportsHistogram {
             get {                
                 // if 16 bit color; do not allow the histogram, it doesn't work well and crashes
-                if (ImageTypes.IMAGE_IR_16BITS == ImageType)
+                if (ImageTypes.IRImage == ImageType)
                     return false;
 
                 return true;

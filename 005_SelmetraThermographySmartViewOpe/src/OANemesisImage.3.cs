@@ -417,10 +417,10 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 				// Lens description and serial number are kept only for the lens types listed; D45
 				// and unknown lenses get empty strings even though D45 maps to its own IRLens_Type
 				// below.
-				if (Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.IR_LENS_LENS_TYPE_NONE ||
-					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.IR_LENS_LENS_TYPE_20_DEGREE ||
-					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.IR_LENS_LENS_TYPE_45_DEGREE ||
-					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.IR_LENS_LENS_TYPE_24_DEGREE ||
+				if (Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.UNKNOWN ||
+					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.TELEPHOTO_IR_LENS ||
+					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.WIDE_ANGLE_IR_LENS ||
+					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.STANDARD_IR_LENS ||
 					Attributes.CameraInfo.IRLensType == IR_LENS_TYPE.IR_LENS_LENS_TYPE_24_DEGREE_T)
 				{
 					lensDescription = Attributes.CameraInfo.IRLensDescription.Trim();
@@ -445,22 +445,22 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 				switch (Attributes.CameraInfo.IRLensType)
 				{
-					case IR_LENS_TYPE.IR_LENS_LENS_TYPE_NONE:
+					case IR_LENS_TYPE.UNKNOWN:
 						{
 							lensType = Selmetra.Thermography.SmartView.Components.IRLens_Type.None;
 							break;
 						}
-					case IR_LENS_TYPE.IR_LENS_LENS_TYPE_20_DEGREE:
+					case IR_LENS_TYPE.TELEPHOTO_IR_LENS:
 						{
 							lensType = Selmetra.Thermography.SmartView.Components.IRLens_Type.Lens20Degree;
 							break;
 						}
-					case IR_LENS_TYPE.IR_LENS_LENS_TYPE_45_DEGREE:
+					case IR_LENS_TYPE.WIDE_ANGLE_IR_LENS:
 						{
 							lensType = Selmetra.Thermography.SmartView.Components.IRLens_Type.Lens45Degree;
 							break;
 						}
-					case IR_LENS_TYPE.IR_LENS_LENS_TYPE_24_DEGREE:
+					case IR_LENS_TYPE.STANDARD_IR_LENS:
 						{
 							lensType = Selmetra.Thermography.SmartView.Components.IRLens_Type.Lens24Degree;
 							break;
@@ -1012,7 +1012,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 								sb.Append("m");
 								break;
 							}
-						case MeasurementUnitSystem.English:
+						case MeasurementUnitSystem.Imperial:
 							{
 								int numFeet = (int)(feet / 12.0f);
 								// Feet and inches are truncated, not rounded.

@@ -397,15 +397,15 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 			int i;
 			switch (fileMarkerParam.Type)
 			{
-				case IR_MARKER_TYPE.STD_MARKER_CENTER: matchingIndex = -1; break;
-				case IR_MARKER_TYPE.STD_MARKER_CENTERBOX: matchingIndex = -1; break;
-				case IR_MARKER_TYPE.STD_MARKER_HOT: matchingIndex = -1; break;
-				case IR_MARKER_TYPE.STD_MARKER_COLD: matchingIndex = -1; break;
-				case IR_MARKER_TYPE.USR_MARKER_POINT:
-				case IR_MARKER_TYPE.USR_MARKER_BOX:
-				case IR_MARKER_TYPE.USR_MARKER_ELLIPSE:
-				case IR_MARKER_TYPE.USR_MARKER_LINE:
-				case IR_MARKER_TYPE.USR_MARKER_POLY:
+				case IR_MARKER_TYPE.STD_CENTER_POINT: matchingIndex = -1; break;
+				case IR_MARKER_TYPE.STD_CENTER_BOX: matchingIndex = -1; break;
+				case IR_MARKER_TYPE.STD_HOTTEST_POINT: matchingIndex = -1; break;
+				case IR_MARKER_TYPE.STD_COLDEST_POINT: matchingIndex = -1; break;
+				case IR_MARKER_TYPE.POINT:
+				case IR_MARKER_TYPE.RECTANGLE:
+				case IR_MARKER_TYPE.ELLIPSE:
+				case IR_MARKER_TYPE.LINE:
+				case IR_MARKER_TYPE.POLYGON:
 					for (i = 0; i < (int)Attributes.Markers.GetUserDefinedMarkerCount(); i++)
 					{
 						if((Attributes.Markers.GetUserDefinedMarkerByIndex(i) as IRMarker2).Equals(fileMarkerParam))
@@ -432,19 +432,19 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 			}
 			else if (marker is MarkerCenterPoint)
 			{
-				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_MARKER_CENTER) as IRMarker2;
+				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT) as IRMarker2;
 			}
 			else if (marker is MarkerCenterBox)
 			{
-				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_MARKER_CENTERBOX) as IRMarker2;
+				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX) as IRMarker2;
 			}
 			else if (marker is MarkerCold)
 			{
-				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_MARKER_COLD) as IRMarker2;
+				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT) as IRMarker2;
 			}
 			else if (marker is MarkerHot)
 			{
-				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_MARKER_HOT) as IRMarker2;
+				fileMarker = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT) as IRMarker2;
 			}
 			return fileMarker;
 		}
@@ -526,39 +526,39 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 			switch (srcMarker.Type)
 			{
-				case IR_MARKER_TYPE.STD_MARKER_CENTER:
+				case IR_MARKER_TYPE.STD_CENTER_POINT:
 					marker = CreateMarkerCenterPoint(srcMarker, displayUnits);
 					marker.Name = IsiImage.LocalizedCenterPoint;
 					doNameAssignment = false;
 					break;
-				case IR_MARKER_TYPE.STD_MARKER_HOT:
+				case IR_MARKER_TYPE.STD_HOTTEST_POINT:
 					marker = CreateMarkerHot(srcMarker, displayUnits);
 					marker.Name = IsiImage.LocalizedHot;
 					doNameAssignment = false;
 					break;
-				case IR_MARKER_TYPE.STD_MARKER_COLD:
+				case IR_MARKER_TYPE.STD_COLDEST_POINT:
 					marker = CreateMarkerCold(srcMarker, displayUnits);
 					marker.Name = IsiImage.LocalizedCold;
 					doNameAssignment = false;
 					break;
-				case IR_MARKER_TYPE.STD_MARKER_CENTERBOX:
+				case IR_MARKER_TYPE.STD_CENTER_BOX:
 					marker = CreateMarkerCenterBox(srcMarker, displayUnits);
 					marker.Name = IsiImage.LocalizedCenterBox;
 					doNameAssignment = false;
 					break;
-				case IR_MARKER_TYPE.USR_MARKER_BOX:
+				case IR_MARKER_TYPE.RECTANGLE:
 					marker = CreateMarkerBox(srcMarker, displayUnits);
 					break;
-				case IR_MARKER_TYPE.USR_MARKER_ELLIPSE:
+				case IR_MARKER_TYPE.ELLIPSE:
 					marker = CreateMarkerEllipse(srcMarker, displayUnits);
 					break;
-				case IR_MARKER_TYPE.USR_MARKER_LINE:
+				case IR_MARKER_TYPE.LINE:
 					marker = CreateMarkerLine(srcMarker, displayUnits);
 					break;
-				case IR_MARKER_TYPE.USR_MARKER_POINT:
+				case IR_MARKER_TYPE.POINT:
 					marker = CreateMarkerPoint(srcMarker, displayUnits);
 					break;
-				case IR_MARKER_TYPE.USR_MARKER_POLY:
+				case IR_MARKER_TYPE.POLYGON:
 					marker = CreateMarkerPolygon(srcMarker, displayUnits);
 					break;
 			}
@@ -586,7 +586,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 			// This loop assumes the standard marker types are contiguous enum values from center
 			// through cold.
-			for (IR_MARKER_TYPE type = IR_MARKER_TYPE.STD_MARKER_CENTER; type <= IR_MARKER_TYPE.STD_MARKER_COLD; ++type)
+			for (IR_MARKER_TYPE type = IR_MARKER_TYPE.STD_CENTER_POINT; type <= IR_MARKER_TYPE.STD_COLDEST_POINT; ++type)
 			{
 				mkr = Attributes.Markers.GetStdMarker(type) as IRMarker2;
 				if (mkr != null)

@@ -1,21 +1,12 @@
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.SmartView.Classes;
 using Selmetra.Thermography.SmartView.Components;
-using Selmetra.Thermography.SmartView.Components.AudioAnnotations;
-using Selmetra.Thermography.SmartView.Components.PlotAttributes;
-using Selmetra.Thermography.SmartView.Interfaces.VideoAdapter;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 using LanguageLookup = Selmetra.Thermography.IRAccess.Language.LanguageLookup;
-using Selmetra.Thermography.SmartView.IRAccess;
-using Selmetra.Thermography.SmartView.Language;
 using System;
 using System.Drawing;
-using Selmetra.Thermography.SmartView.ColorPalette;
-using PaletteType_enum = Selmetra.Thermography.IRAccess.PaletteType_enum;
 using System.Xml.Serialization;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView.Interfaces;
-using Selmetra.Thermography.ImageUtils;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 {
@@ -172,12 +163,12 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // The result is then the converted origin with zero size.
             switch (srcMarker.Type)
             {
-                case IR_MARKER_TYPE.IR_MARKER_POINT:
-                case IR_MARKER_TYPE.IR_MARKER_ELLIPSE:
-                case IR_MARKER_TYPE.IR_MARKER_RECT:
-                case IR_MARKER_TYPE.IR_MARKER_HOT:
-                case IR_MARKER_TYPE.IR_MARKER_COLD:
-                case IR_MARKER_TYPE.IR_MARKER_ISOTHERM:
+                case IR_MARKER_TYPE.POINT:
+                case IR_MARKER_TYPE.ELLIPSE:
+                case IR_MARKER_TYPE.RECTANGLE:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
+                case IR_MARKER_TYPE.STD_CENTER_POINT:
                     // Only the corners are used, so for point, hot, cold and isotherm markers the
                     // area is the small point rectangle.
                     Rectangle r = srcMarker.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
@@ -186,7 +177,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     x2 = r.Right;
                     y2 = r.Bottom;
                     break;
-                case IR_MARKER_TYPE.IR_MARKER_LINE:
+                case IR_MARKER_TYPE.LINE:
                     Point p1;
                     Point p2;
                     // For lines the "area" spans from the start point to the end point. The size
@@ -300,7 +291,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 bool sensorCoordOutOfRange = false;
                 // Hot and cold markers derive from MarkerPoint but are excluded. Their location
                 // comes from the image maximum or minimum, not from a stored coordinate.
-                if (marker is MarkerPoint && !(marker is MarkerHot) && !(marker is MarkerCold) && null != m && IR_MARKER_TYPE.IR_MARKER_POINT == m.Type)
+                if (marker is MarkerPoint && !(marker is MarkerHot) && !(marker is MarkerCold) && null != m && IR_MARKER_TYPE.POINT == m.Type)
                 {
                     Rectangle r = m.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
                     int x1 = r.Left;
@@ -312,7 +303,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                         sensorCoordOutOfRange = true;
                     }
                 }
-                if (marker is MarkerRectangle && null != m && IR_MARKER_TYPE.IR_MARKER_RECT == m.Type)
+                if (marker is MarkerRectangle && null != m && IR_MARKER_TYPE.RECTANGLE == m.Type)
                 {
                     // Stale rectangles could also be outside of the range as well, but this rectangle check uses
                     // a different method of determining out-of-range situation. Rectangle stats are also more
@@ -328,7 +319,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                         sensorCoordOutOfRange = true;
                     }
                 }
-                if (marker is MarkerLine && null != m && IR_MARKER_TYPE.IR_MARKER_LINE == m.Type)
+                if (marker is MarkerLine && null != m && IR_MARKER_TYPE.LINE == m.Type)
                 {
                     m.GetLineCoordinates(true, out p1, out p2);
                     Rectangle imageRect = new Rectangle(0, 0, (int)IRFrameColumns, (int)IRFrameRows);
@@ -591,7 +582,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     Rectangle r = new Rectangle(q.X, q.Y, 1, 1);
                     // Each new marker is created with a small placeholder geometry. The matching
                     // Update call then replaces it with the annotation's real geometry.
-                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_POINT, r, marker.Name, marker.Visible, false) as IRMarker2;
+                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.POINT, r, marker.Name, marker.Visible, false) as IRMarker2;
                     UpdateAnnotationPoint(fileMarker, pm);
                 }
                 else if (null != lm)
@@ -604,14 +595,14 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     // A 4x4 placeholder is used; the real size is applied by UpdateAnnotationBox.
                     Size defaultRectSizeMarker = new Size(4, 4); // to avoid default thumbnail size
                     Rectangle r = new Rectangle(q.X, q.Y, defaultRectSizeMarker.Width, defaultRectSizeMarker.Height);
-                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_RECT, r, marker.Name, marker.Visible, false) as IRMarker2;
+                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, r, marker.Name, marker.Visible, false) as IRMarker2;
                     UpdateAnnotationBox(fileMarker, bm);
                 }
                 else if (null != em)
                 {
                     Size defaultEllipseSizeMarker = new Size(4, 4);
                     Rectangle r = new Rectangle(q.X, q.Y, defaultEllipseSizeMarker.Width, defaultEllipseSizeMarker.Height);
-                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_ELLIPSE, r, marker.Name, marker.Visible, false) as IRMarker2;
+                    fileMarker = Attributes.Markers.CreatePointRectEllipseMarker(IR_MARKER_TYPE.ELLIPSE, r, marker.Name, marker.Visible, false) as IRMarker2;
                     UpdateAnnotationEllipse(fileMarker, em);
                 }
                 else if (null != poly)

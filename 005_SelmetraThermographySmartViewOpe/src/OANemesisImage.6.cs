@@ -1,10 +1,7 @@
-using Selmetra.Thermography.Convert;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.Preferences;
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
-using Selmetra.Thermography.SmartView.Shared;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -145,7 +142,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 fileMarker.SetEmissivity((float)markerRad.Emissivity.Value);
                 // The background temperature is always written in Celsius, together with an
                 // explicit unit.
-                fileMarker.SetBackgroundTemp((float)markerRad.BackgroundTemp.Celsius, TemperatureUnit.CELSIUS);
+                fileMarker.SetBackgroundTemp((float)markerRad.BackgroundTemp.Celsius, TemperatureUnit.Celsius);
             }
 
             var config = fileMarker.ConfigData;
@@ -170,7 +167,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             float screenY = point.Y;
 
             Point resultPoint = new Point();
-            Attributes.MapIRSensorPoint2IRBitmapPoint( ref point, ref resultPoint);
+            Attributes.MapIRSensorPoint2IRBitmapPoint( ref point, out resultPoint);
 
             screenX = resultPoint.X;
             screenY = resultPoint.Y;
@@ -227,7 +224,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // The int cast truncates toward zero, so fractional positions fall onto the lower
             // pixel.
             Point p = new Point((int)relativePoint.X, (int)relativePoint.Y);
-            Attributes.MapIRBitmapPoint2IRSensorPoint(ref p, ref point);
+            Attributes.MapIRBitmapPoint2IRSensorPoint(ref p, out point);
 
             return point;
         }
@@ -335,7 +332,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             SetMarkerConfigData(config, key, data.ToString(CultureInfo.InvariantCulture));
         }
 
-        private static string GetMarkerConfigData(IConfigDataContainer config, string key)
+        private string GetMarkerConfigData(IConfigDataContainer config, string key)
         {
             string data = string.Empty;
             if (config != null)
@@ -351,7 +348,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             return data;
         }
 
-        private static bool GetMarkerConfigBool(IConfigDataContainer config, string key, bool defaultValue)
+        private bool GetMarkerConfigBool(IConfigDataContainer config, string key, bool defaultValue)
         {
             var boolValue = defaultValue;
             if (config != null)
@@ -511,12 +508,12 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 {
                     // GetMarkerRaster takes sensorSize by ref, so the size reported to the caller
                     // is whatever the raster call leaves in it.
-                    var raster = fileMarker.GetMarkerRaster(0, ref sensorSize);
+                    var raster = fileMarker.GetMarkerRaster(0, out sensorSize);
                     if (raster != null)
                     {
                         bool EOF = false;
                         int sensorRowIndex = 0;
-                        int[] sensorColumnIndices = raster.GetFirstRasterLine(ref sensorRowIndex);
+                        int[] sensorColumnIndices = raster.GetFirstRasterLine(out sensorRowIndex);
 
                         do
                         {
@@ -529,7 +526,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                             // when either MoveNext reports the end or no further line is returned.
                             // The first line is read before the loop, so it is always processed.
                             EOF = !raster.MoveNext();
-                            sensorColumnIndices = raster.GetNextRasterLine(ref sensorRowIndex);
+                            sensorColumnIndices = raster.GetNextRasterLine(out sensorRowIndex);
                             if (sensorColumnIndices == null)
                             {
                                 EOF = true;
@@ -553,7 +550,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 IRMarker2 fileMarker = GetMatchingFileMarker(marker);
                 if (fileMarker != null)
                 {
-                    var raster = fileMarker.GetMarkerRaster(0, ref sensorSize);
+                    var raster = fileMarker.GetMarkerRaster(0, out sensorSize);
                     // The map is allocated only after GetMarkerRaster has had a chance to update
                     // sensorSize. That way the row and column indices from the raster fall inside
                     // it.
@@ -566,7 +563,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     {
                         bool EOF = false;
                         int sensorRowIndex = 0;
-                        int[] sensorColumnIndices = raster.GetFirstRasterLine(ref sensorRowIndex);
+                        int[] sensorColumnIndices = raster.GetFirstRasterLine(out sensorRowIndex);
 
                         do
                         {
@@ -578,7 +575,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                             }
 
                             EOF = !raster.MoveNext();
-                            sensorColumnIndices = raster.GetNextRasterLine(ref sensorRowIndex);
+                            sensorColumnIndices = raster.GetNextRasterLine(out sensorRowIndex);
                             if (sensorColumnIndices == null)
                             {
                                 EOF = true;
@@ -639,27 +636,27 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 var min = 0.0f;
                 var max = 0.0f;
 
-                var markerBg = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.IR_ENTIRE_IMAGE_MARKER);
+                var markerBg = Attributes.Markers.GetStdMarker(IR_MARKER_TYPE.STD_FULL_IR_SENSOR);
                 
                 if (markerBg is IRMarker2 largeMarker)
                 {
                     // All statistics come from the file's whole-image standard marker. Without it,
                     // none of the fields are changed.
-                    averageTemp.Celsius = largeMarker.GetAvgTemp(frameIndex, TemperatureUnit.CELSIUS);
+                    averageTemp.Celsius = largeMarker.GetAvgTemp(frameIndex, TemperatureUnit.Celsius);
 
-                    min = (float)largeMarker.GetMinTemp(frameIndex, TemperatureUnit.CELSIUS);
+                    min = (float)largeMarker.GetMinTemp(frameIndex, TemperatureUnit.Celsius);
                     coldPoint = largeMarker.GetMinTempLocation(frameIndex);
 
-                    max = (float)markerBg.GetMaxTemp(frameIndex, TemperatureUnit.CELSIUS);
+                    max = (float)markerBg.GetMaxTemp(frameIndex, TemperatureUnit.Celsius);
                     hotPoint = largeMarker.GetMaxTempLocation(frameIndex);
 
-                    stdev = largeMarker.GetStdDev(frameIndex, TemperatureUnit.CELSIUS);
+                    stdev = largeMarker.GetStdDev(frameIndex, TemperatureUnit.Celsius);
 
                     // The temperature range is updated only when both extremes are numbers. A NaN
                     // leaves the old range untouched.
                     if (!(float.IsNaN(min) || float.IsNaN(max)))
                     {
-                        imageTempRange.SetMinMaxValues(TemperatureUnit.CELSIUS, min, max);
+                        imageTempRange.SetMinMaxValues(TemperatureUnit.Celsius, min, max);
                     }
                 }
             }
@@ -730,18 +727,18 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     {
                         // The display point is mapped to sensor coordinates before reading. If
                         // Attributes is null, the point stays at (0, 0).
-                        Attributes.MapIRBitmapPoint2IRSensorPoint(ref losPoint, ref imagePoint);
+                        Attributes.MapIRBitmapPoint2IRSensorPoint(ref losPoint, out imagePoint);
                     }
 
                     t = new Temperature();
                     if(this.IrImage != null)
                     {
-                        t.Celsius = this.IrImage.GetIRSensorTemp(frameIndex, imagePoint.X, imagePoint.Y, TemperatureUnit.CELSIUS);
+                        t.Celsius = this.IrImage.GetIRSensorTemp(frameIndex, imagePoint.X, imagePoint.Y, TemperatureUnit.Celsius);
                     }
                     else if(this.Attributes != null)
                     {
                         IRMovieObject movieObj = this.Attributes as IRMovieObject;
-                        t.Celsius = movieObj.GetIRSensorTemp(this.MovieFrameIndex, imagePoint.X, imagePoint.Y, TemperatureUnit.CELSIUS);
+                        t.Celsius = movieObj.GetIRSensorTemp(this.MovieFrameIndex, imagePoint.X, imagePoint.Y, TemperatureUnit.Celsius);
 
                     }
                 }
@@ -773,7 +770,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 t = new Temperature();
                 if(this.IrImage != null)
                 {
-                    t.Celsius = IrImage.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, TemperatureUnit.CELSIUS);
+                    t.Celsius = IrImage.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, TemperatureUnit.Celsius);
                 }
                 else //movie
                 {
@@ -783,7 +780,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                         // Movie readings get a fixed relative humidity of 1.00 alongside the given
                         // emissivity and background.
                         double relHumidity = 1.00;
-                        t.Celsius = movieObj.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, relHumidity, TemperatureUnit.CELSIUS);
+                        t.Celsius = movieObj.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, relHumidity, TemperatureUnit.Celsius);
                     }
                 }
             }
@@ -803,14 +800,14 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             t = new Temperature();
             if(this.IrImage != null)
             {
-                t.Celsius = IrImage.GetIRSensorTemp(frameIndex, x, y, TemperatureUnit.CELSIUS);
+                t.Celsius = IrImage.GetIRSensorTemp(frameIndex, x, y, TemperatureUnit.Celsius);
             }
             else //movie
             {
                 IRMovieObject movieObj = this.Attributes as IRMovieObject;
                 if(movieObj != null)
                 {
-                    t.Celsius = movieObj.GetIRSensorTemp(frameIndex, x, y, TemperatureUnit.CELSIUS);
+                    t.Celsius = movieObj.GetIRSensorTemp(frameIndex, x, y, TemperatureUnit.Celsius);
                 }
             }
 
@@ -823,7 +820,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             t = new Temperature();
             if(IrImage != null)
             {
-                t.Celsius = this.IrImage.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, TemperatureUnit.CELSIUS);
+                t.Celsius = this.IrImage.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, TemperatureUnit.Celsius);
             }
             else //movie
             {
@@ -831,7 +828,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 if(movieObj != null)
                 {
                     double relHumidity = 1.00;
-                    t.Celsius = movieObj.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, relHumidity, TemperatureUnit.CELSIUS);
+                    t.Celsius = movieObj.GetIRSensorTempEx(frameIndex, x, y, emiss, bgTemp, relHumidity, TemperatureUnit.Celsius);
                 }
             }
 

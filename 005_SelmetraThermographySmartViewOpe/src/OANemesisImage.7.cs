@@ -1209,7 +1209,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 				case IR_CAMERA_FAMILY.VIS2:
 
 					// VIS2 sizing depends on whether the full visible image is 320 pixels wide.
-					System.Drawing.Image newImage = GetVisibleLightImage(new System.Drawing.Size(-1, -1), CropSize.FullSize, 0);
+					System.Drawing.Image newImage = GetVisibleLightImage(new System.Drawing.Size(-1, -1), CropSize.Full, 0);
 					if (newImage != null && newImage.Width == 320)
 					{
 						if (PIPMode)

@@ -52,7 +52,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
             // Movie frames are painted straight to the picture box, so an existing movie bitmap is
             // kept and not rebuilt here.
-            if (ImageType == ImageTypes.movieFile && mainNemesisImage != null)
+            if (ImageType == ImageTypes.IRMovie && mainNemesisImage != null)
             {
                 // for movies, we're drawing directly to the picturebox
                 return;
@@ -125,7 +125,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 {
                     return ria.ImageSharpeningMode;
                 }
-                return IMAGE_SHARPENING_MODE.IMAGE_SHARPENING_MODE_OFF;
+                return IMAGE_SHARPENING_MODE.ES_NONE;
             }
 
             set
@@ -206,36 +206,36 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // AllowedColorSchemes.
             List<IRPaletteDef> paletteDefs = new List<IRPaletteDef>();
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_GRAYSCALE, 1024)); // Grayscale
-            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_GRAYSCALEI, 1024)); // Grayscale inverted
+            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED, 1024)); // Grayscale inverted
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_BLUERED, 1024)); // Blue Red
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HIGHCONTRAST, 1024)); // High Contrast
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HOTMETAL, 1024)); // Hot Metal
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_IRONBOW, 1024)); // Ironbow
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_AMBER, 1024)); // Amber
-            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_AMBERI, 1024)); // Amber inverted
+            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_AMBER_INVERTED, 1024)); // Amber inverted
 
             // versatile tools:
-            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HIGHCONTRASTVT, 255)); // High Contrast VT
+            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HIGH_CONTRAST_VT, 255)); // High Contrast VT
             // These three definitions are requested with 255 entries, unlike the 1024 used for the
             // others.
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_RAINBOW, 255)); // Rainbow
-            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_IRONBOWVT, 255)); // Ironbow VT
+            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_IRONBOW_VT, 255)); // Ironbow VT
             // The extended rainbow is added for this camera type only; the open-access types get
             // it in the block below instead.
             if (ct == CameraType_enum.FlotoCam)
             {
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_RAINBOW_EXT, 1024)); // Rainbow
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW, 1024)); // Rainbow
             }
             if (ct == CameraType_enum.IR_OPEN_ACCESS || ct == CameraType_enum.IR_OPEN_ACCESS_EX)
             {
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_BLUERED_EXT, 1024)); // Blue Red
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_GRAYSCALE_EXT, 1024)); // Grayscale
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_IRON_EXT, 1024)); // Ironbow
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HICONTRAST_EXT, 1024)); // High Contrast
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_RAINBOW_EXT, 1024)); // Rainbow
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_BLRED, 1024)); // Blue Red
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_VBW, 1024)); // Grayscale
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_VIRON, 1024)); // Ironbow
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_VVARIO, 1024)); // High Contrast
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW, 1024)); // Rainbow
                 paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_STUF10, 1024)); // Stuf
                 paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_BKRED, 1024)); // Bkred
-                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HOTMETAL_EXT, 1024)); // Hot Metal
+                paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_FIRE, 1024)); // Hot Metal
                 paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_MENTHOL, 1024)); // Menthol
                 paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_SEPIA, 1024)); // Sepia
                 paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_PHANTOM_SWVARIO, 1024)); // SW VARIO
@@ -283,7 +283,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_AMBERI:
+                case PaletteSchemes.PALSCHEME_AMBER_INVERTED:
                     {
                         strResult = LanguageLookup.GetString("AMBER_INVERTED");
                     }
@@ -301,7 +301,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_GRAYSCALEI:
+                case PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED:
                     {
                         strResult = LanguageLookup.GetString("GRAYSCALE_INVERTED");
                     }
@@ -331,49 +331,49 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_HIGHCONTRASTVT:
+                case PaletteSchemes.PALSCHEME_HIGH_CONTRAST_VT:
                     {
                         strResult = LanguageLookup.GetString("HIGH_CONTRAST") + " VT";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_IRONBOWVT:
+                case PaletteSchemes.PALSCHEME_IRONBOW_VT:
                     {
                         strResult = LanguageLookup.GetString("IRONBOW") + " VT";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_HOTMETALVT:
+                case PaletteSchemes.PALSCHEME_HOTMETAL_VT:
                     {
                         strResult = LanguageLookup.GetString("HOT_METAL") + " VT";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_BLUERED_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_BLRED:
                     {
                         strResult = LanguageLookup.GetString("BLUE_RED") + " X";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_GRAYSCALE_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_VBW:
                     {
                         strResult = LanguageLookup.GetString("GRAYSCALE") + " X";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_IRON_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_VIRON:
                     {
                         strResult = LanguageLookup.GetString("IRONBOW") + " X";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_HICONTRAST_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_VVARIO:
                     {
                         strResult = LanguageLookup.GetString("HIGH_CONTRAST") + " X";
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_RAINBOW_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW:
                     {
                         strResult = LanguageLookup.GetString("RAINBOW") + " X";
                     }
@@ -391,7 +391,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_HOTMETAL_EXT:
+                case PaletteSchemes.PALSCHEME_PHANTOM_FIRE:
                     {
                         strResult = LanguageLookup.GetString("HOT_METAL") + " X";
                     }
@@ -868,11 +868,11 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // threshold order above; with neither enabled the mode is left unchanged.
             if (ps.IsIsothermsEnabled)
             {
-                this.palette.ColorAlarm.AlarmMode = ColorAlarmMode.Isotherms;
+                this.palette.ColorAlarm.AlarmMode = ColorAlarmMode.Isotherm;
             }
             else if (ps.IsColorAlarmsEnabled)
             {
-                this.palette.ColorAlarm.AlarmMode = ColorAlarmMode.Alarms;
+                this.palette.ColorAlarm.AlarmMode = ColorAlarmMode.ColorAlarm;
             }
 
             // White is the isotherm colour when no isotherm settings exist.
@@ -914,8 +914,8 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 // match; only a match replaces the scheme's standard colours set above.
                 Color high = Color.Black;
                 Color low = Color.Black;
-                ps.Settings.GetLowTempSaturationColor(ref low);
-                ps.Settings.GetHighTempSaturationColor(ref high);
+                ps.Settings.GetLowTempSaturationColor(out low);
+                ps.Settings.GetHighTempSaturationColor(out high);
                 bool foundMatch = false;
                 if (Matches(low, Color.Blue) && Matches(high, Color.Red))
                 {

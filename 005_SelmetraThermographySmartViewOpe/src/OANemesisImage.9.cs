@@ -2,22 +2,16 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using Selmetra.Shared;
 
 using Selmetra.Thermography.AudioLib;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.IRAccess.Metadata;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 using Selmetra.Thermography.SmartView.Interfaces;
-using Selmetra.Thermography.SmartView.Win;
-using Selmetra.Thermography.SmartView.Settings;
 
-using Selmetra.Language;
-using Selmetra.Language.SmartView.LanguageKeys;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 {
@@ -25,7 +19,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 		ICapabilities, IRSensorBulkData, CompassData, GPSData, AirTemperatureData, RelativeHumidityData,
 		Interfaces.CameraTypes.CameraType_Interface
 	{
-		public static readonly WaveFormatEx GladiatorAudioFormat = WaveFormatPCM.CreateStdPCMFormat(AudioSamplingFrequency._08_kHz, 1, 16);
+		public static readonly WaveFormatEx GladiatorAudioFormat = WaveFormatPCM.CreateStdPCMFormat(AudioSamplingFrequency._8KHz, 1, 16);
 
 		/// <summary>
 		/// Converts the stored palette energy limits back to temperatures under the new object
@@ -48,7 +42,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 			// Both limits are set in one call so the range never holds a new minimum with the old
 			// maximum.
-			palette.Range.SetMinMaxValues(Selmetra.Thermography.IRAccess.TemperatureUnit.C, min, max);
+			palette.Range.SetMinMaxValues(Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, min, max);
 
 			calculatingFixedImagePalette = false;
 		}
@@ -83,7 +77,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 					{
 						// For movies a manual range must switch autoscale off, or the next frame
 						// would rescale and overwrite it.
-						if( ImageType == IRAccess.ImageTypes.movie) (this.Attributes as IRImg).Palette.Settings.AutoscaleMode = false;
+						if( ImageType == IRAccess.ImageTypes.IRMovie) (this.Attributes as IRImg).Palette.Settings.AutoscaleMode = false;
 						UpdatePaletteRange(); 
 
 						// Fixed images also keep their palette limits in energy units so later
@@ -145,7 +139,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     (IrImage as IRImg).Palette.Settings.EnableSaturationColors(true);
                     (IrImage as IRImg).Palette.Settings.SetSaturationColors(palette.SaturationColorLow, palette.SaturationColorHigh);
 					break;
-				case PaletteSaturationType.OFF:
+				case PaletteSaturationType.None:
                     (IrImage as IRImg).Palette.Settings.EnableSaturationColors(false);
 					break;
 				case PaletteSaturationType.Custom_Disabled:
@@ -176,13 +170,13 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 			if (palette != null && palette.ColorAlarm != null)
 			{
-				if (ColorAlarmMode.isotherm == palette.ColorAlarm.AlarmMode)
+				if (ColorAlarmMode.Isotherm == palette.ColorAlarm.AlarmMode)
 				{
 					TemperatureAlarm alarm = palette.ColorAlarm;
 
 					(this.Attributes as IRImg).Palette.EnableIsotherms(true);
 					// Isotherm mode always forces the alarm to cover the full range.
-					alarm.AlarmRange = ColorAlarmRangeSelection.full;
+					alarm.AlarmRange = ColorAlarmRangeSelection.AlarmInsideRange;
 					if ((this.Attributes as IRImg).Palette.ColorAlarmSettings != null)
 						(this.Attributes as IRImg).Palette.ColorAlarmSettings.IsothermMode = true;
 					(this.Attributes as IRImg).Palette.IsothermSettings.TempRange.SetLowBoundaryTemp((float)alarm.ThresholdValues.Min.GetAs(Attributes.TempUnits));
@@ -194,7 +188,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 
 				// Alarm mode writes the thresholds without enabling isotherms, so the isotherm
 				// state from earlier calls stays as it was.
-				if (ColorAlarmMode.alarm == palette.ColorAlarm.AlarmMode)
+				if (ColorAlarmMode.ColorAlarm == palette.ColorAlarm.AlarmMode)
 				{
 					TemperatureAlarm alarm = palette.ColorAlarm;
 					(this.Attributes as IRImg).Palette.ColorAlarmSettings.TempRange.SetLowBoundaryTemp((float)alarm.ThresholdValues.Min.GetAs(Attributes.TempUnits));
@@ -203,7 +197,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 					change = true;
 				}
 
-				if (ColorAlarmMode.none == palette.ColorAlarm.AlarmMode)
+				if (ColorAlarmMode.Disabled == palette.ColorAlarm.AlarmMode)
 				{
 					(this.Attributes as IRImg).Palette.EnableIsotherms(false);
 					change = true;

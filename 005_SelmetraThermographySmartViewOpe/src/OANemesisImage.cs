@@ -493,9 +493,9 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // get header info from IsiImage
             GetImageInfo();
 
-            TemperatureUnit unit = TemperatureUnit.Celcius;
+            TemperatureUnit unit = TemperatureUnit.Celsius;
             if (Palette.UltraContrastRequired)
-                unit = TemperatureUnit.Extended;
+                unit = TemperatureUnit.UltraContrast;
 
             GetMarkers(unit);
 
@@ -515,7 +515,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                         ImageType = ImageTypes.PIP;
                         break;
                     default:
-                        ImageType = ImageTypes.Infrared;
+                        ImageType = ImageTypes.IRImage;
                         break;
                 }
             }
@@ -1021,11 +1021,11 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // the fusion data, so the temporarily disabled color alarm takes effect in this
             // render.
             this._fusionDataValid = false; // It appears that ColorAlarms defines the palette and I'm to lazy to figure out where exactly
-            // So instead I flag the fusion data for re-evaluation so colorAlarm.AlarmMode = ColorAlarmMode.Off will work.
+            // So instead I flag the fusion data for re-evaluation so colorAlarm.AlarmMode = ColorAlarmMode.Disabled will work.
 
             FusionDisplayMode displayMode = this.DisplayMode;
             Selmetra.Thermography.IRAccess.ColorAlarmMode alarmMode = this.colorAlarm.AlarmMode;
-            this.colorAlarm.AlarmMode = ColorAlarmMode.Off;
+            this.colorAlarm.AlarmMode = ColorAlarmMode.Disabled;
 
             int fullAlpha = this.Alpha;
             this.Alpha = this.FullInfraredAlpha;

@@ -136,7 +136,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         /// <value>The type of the image.</value>
         ImageTypes IImageLoaderPlugIn.ImageType
         {
-            get { return ImageTypes.IsiImage; }
+            get { return ImageTypes.IRImage; }
         }
         #endregion
 
@@ -151,7 +151,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         /// <returns></returns>
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
-            ImageLoadingConfidence confidence = ImageLoadingConfidence.CannotLoad;
+            ImageLoadingConfidence confidence = ImageLoadingConfidence.None;
 
             string filepath = imageReference as string;
 
