@@ -866,7 +866,7 @@ namespace Selmetra.Thermography.IS2
 					(annot != m_coldPoint.op_MemberSelection()) &&
 					(annot != m_centerBox.op_MemberSelection()))
 				{
-					switch(marker.GetMarkerType())
+					switch((SegmentType)marker.GetMarkerType())
 					{
 					case SegmentType.POINT_MARK_DATA:
 						{

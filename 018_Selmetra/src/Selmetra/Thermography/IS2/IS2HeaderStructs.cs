@@ -45,7 +45,7 @@ namespace Selmetra.Thermography.IS2
         public float fRangeMin;
         public float fRangeMax;
         public uint uUltraContrastMode;
-        public uint nIsothermModeColorRGB32;
+        public int nIsothermModeColorRGB32;
         public uint uAlarmStateFlags;
         public float fAlarmRangeMin;
         public float fAlarmRangeMax;
@@ -56,12 +56,12 @@ namespace Selmetra.Thermography.IS2
     public struct IR_PALETTE_DATA_V3
     {
         public IR_PALETTE_DATA_V2 v2;
-        public uint uLogLinMixTempMaxMin;
-        public uint uLogLinMix;
-        public int lParamA;
-        public int lParamB;
-        public int lSpare1;
-        public int lSpare2;
+        public ushort uLogLinMixTempMaxMin;
+        public ushort uLogLinMix;
+        public short lParamA;
+        public short lParamB;
+        public short lSpare1;
+        public short lSpare2;
         public int iIRDisplayRampThresh;
         public int iIRDisplayRampShift;
     }
@@ -80,9 +80,9 @@ namespace Selmetra.Thermography.IS2
         public int saturationColor;
         public float paletteFixedMinTempC;
         public float paletteFixedMaxTempC;
-        public uint ultracontrastMode;
-        public uint isothermColorChoice;
-        public uint tempAlarmData;
+        public int ultracontrastMode;
+        public int isothermColorChoice;
+        public int tempAlarmData;
         public float tempAlarmMinTempC;
         public float tempAlarmMaxTempC;
     }
@@ -97,7 +97,7 @@ namespace Selmetra.Thermography.IS2
         public uint vldataWidth;
         public uint vldataHeight;
         public long timestamp00;
-        public uint flags00;
+        public int flags00;
         public float emissivity;
         public float transmissionCoeff;
         public float bgTempC;
@@ -127,7 +127,7 @@ namespace Selmetra.Thermography.IS2
     public struct THERMAL_IMAGE_INFO_DATA_V1_1
     {
         public THERMAL_IMAGE_INFO_DATA_V1_0 v1_0;
-        public uint centerboxFlags;
+        public int centerboxFlags;
         public int centerboxTopLeft;
         public int centerboxBottomRight;
         public ushort minimumCenterboxWidth;
@@ -264,9 +264,9 @@ namespace Selmetra.Thermography.IS2
         public uint version;
         public uint structSize;
         public float transmissionCorrectionCoeff;
-        public uint isothermModeFlag;
-        public uint isotherm4StatesModeFlag;
-        public uint isothermColor;
+        public int isothermModeFlag;
+        public int isotherm4StatesModeFlag;
+        public int isothermColor;
     }
 
     // Romulus movie header (T_VIDEO segment).
@@ -290,7 +290,7 @@ namespace Selmetra.Thermography.IS2
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct T_VIDEO_FRAME_V2
     {
-        public uint nextFrameOffset;
+        public int nextFrameOffset;
         public int fileFrameIndex;
         public int frameType;
         public uint frameTimeDeltaMS;
@@ -308,7 +308,7 @@ namespace Selmetra.Thermography.IS2
         public long filePositionOffset;
         public int fileFrameIndex;
         public int frameType;
-        public uint frameTimeDeltaMS;
+        public int frameTimeDeltaMS;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -333,9 +333,9 @@ namespace Selmetra.Thermography.IS2
     {
         public uint version;
         public uint structSize;
-        public uint m_invertHalfWordsInDataProduction;
-        public uint m_width;
-        public uint m_height;
+        public int m_invertHalfWordsInDataProduction;
+        public int m_width;
+        public int m_height;
         public int m_ccdFormat;
         public int m_ccdXParallaxOffset;
         public int m_ccdYParallaxOffset;
@@ -395,8 +395,8 @@ namespace Selmetra.Thermography.IS2
         public uint version;
         public uint structSize;
         public uint thermalOffset;
-        public uint payloadWidth;
-        public uint payloadHeight;
+        public int payloadWidth;
+        public int payloadHeight;
         public int payloadFormat;
         public int xParallaxOffset;
         public int yParallaxOffset;
@@ -455,8 +455,8 @@ namespace Selmetra.Thermography.IS2
         public int headerSize;
         public int mapFlags;
         public int videoFormat;
-        public uint numFrames;
-        public uint hasAudio;
+        public int numFrames;
+        public int hasAudio;
         public int dataWidth;
         public int dataHeight;
         public int orientation;
@@ -483,16 +483,16 @@ namespace Selmetra.Thermography.IS2
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public unsafe struct WIRELESS_FWCS_DEVICE_INFO
     {
-        public uint deviceNumber;
+        public int deviceNumber;
         public fixed byte deviceInfo[92];
         public fixed byte deviceUserString[92];
-        public uint requestedDisplaySaveModeAtStartup;
+        public int requestedDisplaySaveModeAtStartup;
     }
 
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public unsafe struct WIRELESS_FWCS_DEVICE_DATA_RECORD
     {
-        public uint deviceNumber;
+        public int deviceNumber;
         public uint offset_ms;
         public int frameIndex;
         public fixed byte measurement[20];
@@ -578,7 +578,7 @@ namespace Selmetra.Thermography.IS2
         public const uint hdrVersion = 2;
         public uint dwVersion;
         public uint dwHeaderSize;
-        public uint dwFormat;
+        public int dwFormat;
         public uint dwWidth;
         public uint dwHeight;
     }
@@ -590,7 +590,7 @@ namespace Selmetra.Thermography.IS2
         public const int sizeof_me = 52;
         public uint dwVersion;
         public uint dwHeaderSize;
-        public uint dwFormat;
+        public int dwFormat;
         public uint dwWidth;
         public uint dwHeight;
         public uint dwImageDataOffset;
