@@ -39,7 +39,12 @@ namespace Selmetra.Thermography.SmartView.Components
         TemperatureRange ApproximateRange { get; }
         TemperatureRange CalculationsRange { get; }
         Temperature GetSensorTemperature(int frameIndex, int x, int y);
+        Temperature GetTemperature(int frameIndex, int x, int y);
+        /// <summary>The colour the pixel is shown in.</summary>
+        Color GetColor(int frameIndex, int x, int y);
         IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int frameIndex, out Size sensorSize);
+        /// <summary>The pixels a marker covers, with their temperatures.</summary>
+        IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int frameIndex, MarkerRadiometric marker, out Size sensorSize);
     }
 
     /// <summary>An image whose colours come from a palette that maps temperatures.</summary>
@@ -81,6 +86,7 @@ namespace Selmetra.Thermography.SmartView.Components
         event EventHandler MarkerModified;
         event EventHandler MarkerRemoved;
         event EventHandler ShowMarkersChanged;
+        List<Marker> Markers { get; }
         List<IPointMarker> PointMarkersForReport { get; }
         List<IShapeMarker> ShapeMarkersForReport { get; }
         void SetTemperatureUnit(TemperatureUnit unit);
@@ -136,6 +142,10 @@ namespace Selmetra.Thermography.SmartView.Components
     {
         /// <summary>Temperatures [C] row by row; sensorAreaSize returns the sensor size. Null when the frame has none.</summary>
         double[] GetOriginalSensorPixelTemperatures(int frameIndex, ref Size sensorAreaSize);
+        /// <summary>Temperatures [C] of the sensor data expanded to the displayed size.</summary>
+        double[] GetExpandedSensorPixelTemperatures(int frameIndex, ref Size sensorAreaSize);
+        /// <summary>Colours (ARGB) of the sensor data expanded to the displayed size.</summary>
+        uint[] GetExpandedSensorPixelColors(int frameIndex, ref Size sensorAreaSize);
     }
 }
 

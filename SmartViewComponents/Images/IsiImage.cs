@@ -292,8 +292,8 @@ namespace Selmetra.Thermography.SmartView.Components
         public bool ShowChildImages { get; set; } = true;
 
         /// <summary>
-        /// Draws the image, then its visible children, into rectParent, turned by angle degrees
-        /// (whole quarter turns) about the centre of rectParent.
+        /// Draws the image, then its visible children over the drawn picture, into rectParent,
+        /// turned by angle degrees (whole quarter turns) about the centre of rectParent.
         /// </summary>
         public void Draw(Graphics g, Rectangle rectParent, Size topLevelDrawingSurfaceSize, bool forPrinting, float angle, IsiImage parentImage)
         {
@@ -310,10 +310,12 @@ namespace Selmetra.Thermography.SmartView.Components
             RenderMe(g, target, topLevelDrawingSurfaceSize, forPrinting, parentImage);
             if (ShowChildImages)
             {
+                // Children (markers) are placed relative to the picture as drawn.
+                Rectangle childArea = MainImage != null ? GetDrawLocation(target, topLevelDrawingSurfaceSize, forPrinting) : target;
                 foreach (IsiImage child in childImages)
                 {
                     if (child.Visible)
-                        child.Draw(g, target, topLevelDrawingSurfaceSize, forPrinting, 0f, this);
+                        child.Draw(g, childArea, topLevelDrawingSurfaceSize, forPrinting, 0f, this);
                 }
             }
             g.Restore(state);
