@@ -99,6 +99,19 @@ namespace Selmetra.Thermography.IS2
 			return defaultValue;
 		}
 
+		// A UTF-16 string of at most strLength units at offset, ending at the first NUL; null when
+		// there is no data.
+		protected internal static unsafe string ExtractFixedLengthUnicodeString(byte* data, int offset, int strLength)
+		{
+			if (data == null || offset < 0 || strLength <= 0)
+				return null;
+			char* chars = (char*)(data + offset);
+			int len = 0;
+			while (len < strLength && chars[len] != '\0')
+				len++;
+			return new string(chars, 0, len);
+		}
+
 		protected internal unsafe string ExtractFixedLengthUnicodeString(int offset, int strLength)
 		{
 			return ExtractFixedLengthUnicodeString(GetIS2DataPtr(), offset, strLength);

@@ -84,7 +84,7 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				string text = ((IS2DataProxy)this).ExtractFixedLengthUnicodeString(((IS2DataProxy)this).GetIS2DataPtr(), primaryIRLensStringOffset, 32);
+				string text = IS2DataProxy.ExtractFixedLengthUnicodeString(((IS2DataProxy)this).GetIS2DataPtr(), primaryIRLensStringOffset, 32);
 				if (text == null)
 				{
 					text = string.Empty;
