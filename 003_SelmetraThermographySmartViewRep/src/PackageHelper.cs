@@ -25,7 +25,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
         /// <summary>
         /// Everything written to the package lives in this stream until Save copies it to disk.
         /// </summary>
-        private MemoryTributary packageStream;
+        private MemoryStream packageStream;
         private Package package;
 
         public PackageHelper(string fileName)
@@ -56,7 +56,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
         {
             try
             {
-                packageStream = new MemoryTributary();
+                packageStream = new MemoryStream();
                 // The stream position ends up after the data. Package.Open works on the stream as
                 // a whole with read-write access.
                 packageStream.Write(fileData, 0, fileData.Length);

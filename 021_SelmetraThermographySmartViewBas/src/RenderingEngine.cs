@@ -256,13 +256,13 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
         private TemperatureUnit GetTempUnitFromArgs(Dictionary<string, object> args)
         {
             // With no UNITS entry the result is always Celsius, not a unit read from the image.
-            TemperatureUnit temp = TemperatureUnit.C;
+            TemperatureUnit temp = TemperatureUnit.Celsius;
 
             if (ValidateRequestValue(args, REQUEST_TEMP_UNIT))
             {
                 // Gas-find images only reach this when UNITS is present. They then get the value
-                // -1 cast to TemperatureUnit, which is not a named unit. Formatting code
-                // downstream receives that raw value.
+                // -1 cast to TemperatureUnit, which is UltraContrast (no unit). Formatting code
+                // downstream receives that value.
                 if (this.IMAGE_GASFIND_MODE(args))
                 {
                     temp = ((TemperatureUnit)((-1)));
@@ -603,7 +603,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
 
                 // This cast assumes every IImageInfo here is also an IsiImage. An object that
                 // implements only IImageInfo would throw on ImageType.
-                if ((args[RenderingEngine.REQUEST_IS2] as IsiImage).ImageType == ImageTypes.FusionImage)
+                if ((args[RenderingEngine.REQUEST_IS2] as IsiImage).ImageType == ImageTypes.PIP)
                 {
                     isProIRImage = true;
                 }
@@ -1178,7 +1178,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                     Transmission temp = (args[RenderingEngine.REQUEST_IS2] as IEmissivity).Transmission;
                     // A transmission of zero or less is reported as an empty string.
                     // IMAGE_INFO_TABLE relies on that to leave the transmission row out.
-                    if (temp.Value > 0.0f)
+                    if (temp.Value > 0)
                     {
                         result.Contents = temp.ToString();
                     }
@@ -1253,7 +1253,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                     if (isii != null)
                     {
                         bool graphTypeOverride = false;
-                        ProfileCtrl.ChartTypes chartType = ProfileCtrl.ChartTypes.xAxis;
+                        ProfileCtrl.ChartTypes chartType = ProfileCtrl.ChartTypes.XProfile;
                         // When PROFILE_TYPE is given it must unbox as ProfileCtrl.ChartTypes, and
                         // it replaces the x-axis default. graphTypeOverride tells ProfileCtrl to
                         // honour it.
@@ -1478,7 +1478,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
 
             List<DataTable> tables = new List<DataTable>();
 
-            CameraType_enum cameraType = CameraType_enum.UNKNOWN_CAM;
+            CameraType_enum cameraType = CameraType_enum.CAMERA_TYPE_UNDEFINED;
             IsiImage isii = args[RenderingEngine.REQUEST_IS2] as IsiImage;
             if (null != isii)
             {
@@ -2370,9 +2370,9 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                         // Force the display mode to match fullframe in case they posted VIEW_SETTINGS from the UI
                         if (imageDisplaySetting == "FULL_FRAME")
                         {
-                            if (tool.DisplayMode != FusionDisplayMode.FullFrame)
+                            if (tool.DisplayMode != FusionDisplayMode.Standard)
                             {
-                                tool.DisplayMode = FusionDisplayMode.FullFrame;
+                                tool.DisplayMode = FusionDisplayMode.Standard;
                             }
                         }
 
@@ -2584,7 +2584,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                     switch (args["IMAGE_DISPLAY_SETTING"].ToString())
                     {
                         case "FULL_FRAME":
-                            size = CropSize.Fullframe;
+                            size = CropSize.Full;
                             break;
                         case "PICTURE_IN_PICTURE":
                             size = CropSize.Cropped;
