@@ -48,7 +48,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 		{
 			get
 			{
-				MarkerTypes types = MarkerTypes.NONE;
+				MarkerTypes types = MarkerTypes.None;
 
 				switch (this.CameraType)
 				{
@@ -492,7 +492,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 				// exists. Shape-specific updates above still receive a null fileMarker.
 				if (fileMarker != null)
 				{
-					this.UpdateAnnotationBase(fileMarker, marker);
+					UpdateAnnotationBase(fileMarker, marker);
 				}
 
 				Dirty = true;

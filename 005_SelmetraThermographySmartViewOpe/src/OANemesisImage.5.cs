@@ -656,7 +656,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             IConfigDataContainer markerConfigData = fileMarker.ConfigData;
             if (null != markerConfigData)
             {
-                this.SetMarkerConfigBool(markerConfigData, displayTempOnLabelMarkerConfigKey, marker.DisplayTemperatureOnLabel);
+                SetMarkerConfigBool(markerConfigData, displayTempOnLabelMarkerConfigKey, marker.DisplayTemperatureOnLabel);
             }
         }
 
