@@ -31,9 +31,9 @@ namespace Selmetra.Thermography.IS2
         public float alarmRangeMax;
     }
 
-    // Romulus palette.
+    // Romulus palette: 96 bytes (RomulusPaletteDataRoot.GetDataPtr_V2).
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct IR_PALETTE_DATA_V2
+    public unsafe struct IR_PALETTE_DATA_V2
     {
         public uint uVersion;
         public uint uSizeInBytes;
@@ -49,9 +49,10 @@ namespace Selmetra.Thermography.IS2
         public uint uAlarmStateFlags;
         public float fAlarmRangeMin;
         public float fAlarmRangeMax;
+        public fixed byte reserved[40];
     }
 
-    // Romulus palette, V2 followed by the log/linear display ramp parameters.
+    // Romulus palette, V2 followed by the log/linear display ramp parameters: 116 bytes.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct IR_PALETTE_DATA_V3
     {
@@ -66,9 +67,9 @@ namespace Selmetra.Thermography.IS2
         public int iIRDisplayRampShift;
     }
 
-    // Pritara palette.
+    // Pritara palette: 96 bytes (PritaraPaletteDataRoot.GetDataPtr_V4).
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct IR_PALETTE_DATA_V4
+    public unsafe struct IR_PALETTE_DATA_V4
     {
         public uint version;
         public uint structSize;
@@ -85,6 +86,7 @@ namespace Selmetra.Thermography.IS2
         public int tempAlarmData;
         public float tempAlarmMinTempC;
         public float tempAlarmMaxTempC;
+        public fixed byte reserved[36];
     }
 
     // 011 LegacyIS2.THERMAL_IMAGE_INFO_DATA_V1_0; NemesisImageInfo_V1 writes the timestamp at 16,
