@@ -1080,7 +1080,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			int origThumbWidth = 0;
 			int origThumbHeight = 0;
 
-			PixelFormat f = System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
+			PixelFormat f = System.Drawing.Imaging.PixelFormat.Format32bppRgb; // libgdiplus draws into no 16-bit bitmap
 			origThumbWidth = sz.Width;
 			origThumbHeight = sz.Height;
 
@@ -1099,7 +1099,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				origThumbHeight = trueThumbHeight;
 
 			if (origThumbWidth != trueThumbWidth || origThumbHeight != trueThumbHeight ||
-				thumb.PixelFormat != System.Drawing.Imaging.PixelFormat.Format16bppRgb565)
+				thumb.PixelFormat != f)
 			{
 				Bitmap bitmapResize = new Bitmap(origThumbWidth, origThumbHeight, f);
 

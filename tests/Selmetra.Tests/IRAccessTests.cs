@@ -1,0 +1,197 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess.Utilities;
+using Selmetra.Thermography.IRAccess.ProtocolBuffers;
+using Selmetra.Thermography.IRAccess.Utilities.ImageProcessing;
+using Xunit;
+using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
+
+namespace Selmetra.Tests
+{
+    public class IRAccessTests
+    {
+        // A raw Phantom IR frame as the movie recorder hands it to the lossless encoder: a header
+        // whose first two bytes give its length and bytes 34..37 the width and height, then the pixels.
+        static byte[] PhantomFrame(int width, int height, Func<int, int, ushort> pixel)
+        {
+            const int headerLength = 64;
+            byte[] frame = new byte[headerLength + width * height * 2];
+            frame[0] = headerLength;
+            frame[34] = (byte)width; frame[35] = (byte)(width >> 8);
+            frame[36] = (byte)height; frame[37] = (byte)(height >> 8);
+            int i = headerLength;
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    ushort v = pixel(x, y);
+                    frame[i++] = (byte)v;
+                    frame[i++] = (byte)(v >> 8);
+                }
+            return frame;
+        }
+
+        [Fact]
+        public void LosslessCodecRestoresKeyAndDeltaFrames()
+        {
+            byte[] first = PhantomFrame(32, 20, (x, y) => (ushort)(20000 + 37 * x + 11 * y));
+            byte[] second = PhantomFrame(32, 20, (x, y) => (ushort)(20000 + 37 * x + 11 * y + ((x + y) % 7) - 3));
+            using (EncodeStaticTree encodeTree = new EncodeStaticTree())
+            using (DecodeStaticTree decodeTree = new DecodeStaticTree())
+            {
+                byte[] previousIn = null, previousOut = null;
+                bool isKey = false;
+                byte[] key = LosslessHighCompressionEncoder.EncodeData(first, ref previousIn, true, ref isKey, encodeTree.GetTree(), StaticHuffmanTree.StandardTree, DataFormatType.Phantom_IR_U16, 2);
+                Assert.True(isKey);
+                Assert.Equal(first, LosslessHighCompressionDecoder.Decode(key.Skip(1).ToArray(), ref previousOut, decodeTree));
+
+                byte[] delta = LosslessHighCompressionEncoder.EncodeData(second, ref previousIn, false, ref isKey, encodeTree.GetTree(), StaticHuffmanTree.StandardTree, DataFormatType.Phantom_IR_U16, 2);
+                Assert.False(isKey);
+                Assert.True(delta.Length < second.Length);
+                Assert.Equal(second, LosslessHighCompressionDecoder.Decode(delta.Skip(1).ToArray(), ref previousOut, decodeTree));
+            }
+        }
+
+        [Fact]
+        public void TemperatureUnitsConvert()
+        {
+            Assert.Equal(373.15, TemperatureMath.ConvertTemperatureUnits(100, TemperatureUnit.Celsius, TemperatureUnit.Kelvin), 6);
+            Assert.Equal(212, TemperatureMath.ConvertTemperatureUnits(100, TemperatureUnit.Celsius, TemperatureUnit.Fahrenheit), 3);
+            Assert.Equal(-40, TemperatureMath.ConvertTemperatureUnits(233.15, TemperatureUnit.Kelvin, TemperatureUnit.Fahrenheit), 3);
+        }
+
+        [Fact]
+        public void TablePalettesRunFromColdToHotAndSaturateOutside()
+        {
+            Palette iron = new IronBowPalette(false, true);
+            Assert.Equal(ColorF.Black.ToARGB(), iron.GetColor(0).ToARGB());
+            Assert.Equal(ColorF.White.ToARGB(), iron.GetColor(1).ToARGB());
+            Assert.Equal(iron.SaturateHighColor.ToARGB(), iron.GetColor(1.5).ToARGB());
+            Assert.Equal(iron.SaturateLowColor.ToARGB(), iron.GetColor(-0.5).ToARGB());
+
+            // Between two table entries the colour is blended.
+            ColorF mid = new GlowBowPalette(false, false).GetColor(0.125);
+            Assert.InRange(mid.R, 0.0, 1.0);
+            Assert.True(mid.R > 0.0 && mid.R < 0.803922);
+
+            // RGB565 tables (the _VT palettes) start at black.
+            Assert.Equal(ColorF.Black.ToARGB(), new IronBowPalette_VT(false, false).GetColor(0).ToARGB());
+            Assert.Equal(Color.FromArgb(255, 255, 255, 255).ToArgb(), new IronBowPalette(true, false).GetColor(0).ToARGB());
+        }
+
+        [Fact]
+        public void PaletteBarImageIsHotAtTop()
+        {
+            Bitmap bar = IRPaletteDef.GetIRPaletteDefinition(Selmetra.Thermography.IRAccess.ProtocolBuffers.PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED, 256).GetPaletteImage(false, 15, 256);
+            Assert.Equal(new Size(15, 256), bar.Size);
+            Assert.NotEqual(bar.GetPixel(0, 0).ToArgb(), bar.GetPixel(0, 255).ToArgb());
+        }
+
+        [Fact]
+        public void ColourMatrixMultiplies()
+        {
+            GeneralMatrix m = new GeneralMatrix(new double[] { 1, 2, 3, 4, 5, 6 }, 2);
+            GeneralMatrix v = new GeneralMatrix(3, 1);
+            v[0, 0] = 1; v[1, 0] = 0; v[2, 0] = -1;
+            GeneralMatrix r = m.Multiply(v);
+            Assert.Equal(-2, r[0, 0]);
+            Assert.Equal(-2, r[1, 0]);
+        }
+
+        // Energy of a Gemini pixel at temperature t (Celsius): U2*t^2 + U1*t + U0 over -20..150 C.
+        const float U0 = 10000f, U1 = 100f, U2 = 0.5f;
+        static ushort GeminiEnergy(double t) { return (ushort)Math.Round(U2 * t * t + U1 * t + U0); }
+
+        static string TempFile(string ext) { return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext); }
+
+        // A zip-format IS2 of the Gemini family, 320x240, written with the loader's own writer.
+        static string WriteGeminiIS2(Func<int, int, double> tempC)
+        {
+            const int w = 320, h = 240;
+            ATTACHMENT_DATA_VGPB attachment = new ATTACHMENT_DATA_VGPB { imageInfo = new THERMAL_IMAGE_INFO_DATA_VGPB { calRangeIndex = 0 } };
+            MemoryStream header = new MemoryStream();
+            ProtoBuf.Serializer.Serialize(header, attachment);
+            byte[] irData = new byte[w * 2 + w * h * 2];
+            Array.Copy(header.ToArray(), irData, (int)header.Length);
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                {
+                    ushort e = GeminiEnergy(tempC(x, y));
+                    int i = w * 2 + (y * w + x) * 2;
+                    irData[i] = (byte)e;
+                    irData[i + 1] = (byte)(e >> 8);
+                }
+
+            CALIBRATION_DATE calDate = new CALIBRATION_DATE { calibrationYear4Digits = 2020, calibrationMonth = 1, calibrationDay = 2 };
+            THERMAL_IMAGER_INFO_DATA_GPB camera = new THERMAL_IMAGER_INFO_DATA_GPB
+            {
+                cameraFamily = TI_FAMILY.TI_FAMILY_GEMINI,
+                irSensorWidth = w, irSensorHeight = h, vlSensorWidth = 640, vlSensorHeight = 480,
+                endUserPresentationWidth = w, endUserPresentationHeight = h,
+                cameraCalibrationDate = calDate,
+                softwareVersion = new VERSION_DATA_VGPB(),
+                companyName32Chars = "Test", cameraSerialNumber32Chars = "T-1", irEngineSerialNumber32Chars = "E-1",
+                cameraAudioCapability = new AUDIO_CAPABILITY_DATA_VGPB(),
+            };
+            CALIBRATION_RANGE_INFO_VGPB range = new CALIBRATION_RANGE_INFO_VGPB
+            {
+                calRangeIndex = 0, maxCalRangeIndex = 0,
+                calRangeMinTempC = -20, calRangeMaxTempC = 150, minDisplayableTempC = -20, maxDisplayableTempC = 150,
+                minManualPaletteSpanDegreesC = 1, minAutoPaletteSpanDegreesC = 2,
+            };
+            range.geminiUInverseCurves.Add(new GEMINI_UINVERSE_CURVE_DESCRIPTOR_VGPB { startTempC = -20, endTempC = 150, U0 = U0, U1 = U1, U2 = U2 });
+            CALIBRATION_DATA_VGPB calibration = new CALIBRATION_DATA_VGPB { cameraCalibrationDate = calDate };
+            calibration.calRangesInfo.Add(range);
+
+            THERMAL_IMAGE_INFO_DATA_VGPB imageInfo = new THERMAL_IMAGE_INFO_DATA_VGPB
+            {
+                calRangeIndex = 0, irDataWidth = w, irDataHeight = h, irScaleFactor = 1,
+                irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_PDATA_U16,
+                capturedEmissivity = 1, capturedBackgroundTempC = 20, capturedTransmissionFactor = 1,
+                imageDateTime = new THERMAL_IMAGE_DATE_TIME(),
+                basicPresentationFlags = new THERMAL_IMAGE_BASIC_PRESENTATION_FLAGS_VGPB { irAlphaLevel = 255, showRadiometricAnnotations = true },
+                irPaletteSetup = new IR_PALETTE_DATA_VGPB
+                {
+                    paletteSize = 256, paletteScheme = PaletteSchemes.PALSCHEME_IRONBOW, paletteScaleMode = PaletteScaleMode.PSM_AUTO,
+                    paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_STANDARD,
+                    paletteRangeMinTempC = 20, paletteRangeMaxTempC = 52,
+                },
+            };
+            Dictionary<string, object> main = new Dictionary<string, object> { { "IR.data", irData }, { "IRImageInfo.gpbenc", imageInfo } };
+            Dictionary<string, object> state = new Dictionary<string, object>
+            {
+                { "CameraInfo.gpbenc", camera },
+                { "CalibrationData.gpbenc", calibration },
+                { "Images", new Dictionary<string, object> { { "Main", main } } },
+            };
+            string path = TempFile(".is2");
+            Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
+            return path;
+        }
+
+        static IRImg Open(IRFileExObject file, string path)
+        {
+            DebuggingLogger log = new DebuggingLogger { LoggingArea = DebugLogArea.DataFileLoading, LoggingLevel = DebugLogLevels.AppErrors };
+            IRImg img = file.Load(path, 0, null, log, false) as IRImg;
+            Assert.True(img != null, log.LogData.ToString());
+            return img;
+        }
+
+        [Fact]
+        public void GeminiIS2OpensWithTemperatures()
+        {
+            string path = WriteGeminiIS2((x, y) => 20 + x / 10.0);
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.Equal(new Size(320, 240), img.CameraInfo.IRSensorSize);
+                Assert.InRange(img.GetIRSensorTemp(0, 0, TemperatureUnit.Celsius), 19.95, 20.05);
+                Assert.InRange(img.GetIRSensorTemp(319, 100, TemperatureUnit.Celsius), 51.85, 51.95);
+                Assert.InRange(img.GetIRSensorTemp(319, 100, TemperatureUnit.Kelvin), 325.0, 325.1);
+            }
+        }
+    }
+}
