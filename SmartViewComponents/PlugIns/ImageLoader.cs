@@ -221,9 +221,13 @@ namespace Selmetra.Thermography.SmartView.Components
                 cache.Remove(file.FileName);
         }
 
+        /// <summary>Releases the image a reference image opened through the loader.</summary>
         public static void UnloadImage(IReferenceImage referenceImage)
         {
-            if (referenceImage != null)
+            ReferenceImageFromFile fromFile = referenceImage as ReferenceImageFromFile;
+            if (fromFile != null)
+                fromFile.Release();
+            else if (referenceImage != null)
                 UnloadImage(referenceImage.IsiImage);
         }
 
