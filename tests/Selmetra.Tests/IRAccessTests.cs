@@ -166,6 +166,7 @@ namespace Selmetra.Tests
                 { "CameraInfo.gpbenc", camera },
                 { "CalibrationData.gpbenc", calibration },
                 { "Images", new Dictionary<string, object> { { "Main", main } } },
+                { "Markers", new Dictionary<string, object> { { "Standard", new Dictionary<string, object> { { "Centerpoint.gpbenc", GProtoHelpers.CreateStockPoint() } } } } },
             };
             string path = TempFile(".is2");
             Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
@@ -191,6 +192,35 @@ namespace Selmetra.Tests
                 Assert.InRange(img.GetIRSensorTemp(0, 0, TemperatureUnit.Celsius), 19.95, 20.05);
                 Assert.InRange(img.GetIRSensorTemp(319, 100, TemperatureUnit.Celsius), 51.85, 51.95);
                 Assert.InRange(img.GetIRSensorTemp(319, 100, TemperatureUnit.Kelvin), 325.0, 325.1);
+            }
+        }
+
+        [Fact]
+        public void EditedGeminiIS2IsSavedAndReopened()
+        {
+            string path = WriteGeminiIS2((x, y) => x < 160 ? 20 : 60);
+            string copy = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Bitmap ir = img.GetIRBitmap(320, 240, System.Drawing.Imaging.PixelFormat.Format32bppArgb, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
+                Assert.Equal(new Size(320, 240), ir.Size);
+                Assert.NotEqual(ir.GetPixel(10, 10).ToArgb(), ir.GetPixel(300, 10).ToArgb());
+
+                img.SetEmissivity(0.9);
+                img.Palette.Settings.PaletteScheme = IR_PALETTE.RAINBOW;
+                img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(200, 50, 40, 30), "Box", true, true);
+                file.SaveAs(copy, null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, copy);
+                Assert.Equal(0.9, img.GetEmissivity(), 3);
+                Assert.Equal(IR_PALETTE.RAINBOW, img.Palette.Settings.PaletteScheme);
+                Assert.Equal(1, img.GetUserDefinedMarkerCount());
+                // With emissivity below 1 an object warmer than the 20 C background reads warmer.
+                Assert.True(img.GetIRSensorTemp(300, 10, TemperatureUnit.Celsius) > 60.5);
+                Assert.InRange(img.GetIRSensorTemp(10, 10, TemperatureUnit.Celsius), 19.9, 20.1);
             }
         }
     }
