@@ -134,7 +134,7 @@ namespace Selmetra.Thermography.IS2
             err = 13;
             // Only OMAPL138 data is parsed, and the buffer needs more than 8 bytes so the two
             // leading 32-bit words can be read.
-            if ((detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_OMAPL138) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
+            if ((detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
             {
                 uint num4 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
                 uint num3 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
@@ -144,7 +144,7 @@ namespace Selmetra.Thermography.IS2
                 {
                     try
                     {
-                        this.m_calDataExtension.reset(new NemesisCalDataExtension_V1(this, TI_FAMILY.TI_FAMILY_OMAPL138, data));
+                        this.m_calDataExtension.reset(new NemesisCalDataExtension_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
                     }
                     catch (OutOfMemoryException)
                     {
@@ -221,7 +221,7 @@ namespace Selmetra.Thermography.IS2
 
     internal abstract partial class NemesisThumbnailDataRoot : IS2DataProxy, IThumbnailImageData
     {
-        public NemesisThumbnailDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        public NemesisThumbnailDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
         {
             m_thumbnailDataHeader = new ClrMarshal.MemoryBlockHandle();
         }
@@ -546,7 +546,7 @@ namespace Selmetra.Thermography.IS2
             {
                 err = 50;
             }
-            else if ((detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_OMAPL138) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
+            else if ((detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
             {
                 uint num4 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
                 uint num3 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
@@ -555,7 +555,7 @@ namespace Selmetra.Thermography.IS2
                 {
                     try
                     {
-                        this.m_thumbnailData.reset(new NemesisThumbnailData_V1(this, TI_FAMILY.TI_FAMILY_OMAPL138, data));
+                        this.m_thumbnailData.reset(new NemesisThumbnailData_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
                     }
                     catch (OutOfMemoryException)
                     {
@@ -869,7 +869,7 @@ namespace Selmetra.Thermography.IS2
 
     internal partial class RomulusCameraInfo_V2 : RomulusCameraInfoRoot
     {
-        public RomulusCameraInfo_V2(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        public RomulusCameraInfo_V2(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
         {
         }
 
@@ -947,7 +947,7 @@ namespace Selmetra.Thermography.IS2
             // The block passes only if all hold: embedded version 2, embedded size 0x174, device
             // family AM3359, an accepted IR sensor pair, exactly one center-point pixel, the top
             // bit of the OCA version clear and the top bit of the 64-bit calibration date clear.
-            return ((((((base.GetIS2DataEmbeddedVersion() == 2) && (base.GetIS2DataEmbeddedSize() == 0x174)) && ((this.GetTIDeviceFamily() == TI_FAMILY.TI_FAMILY_AM3359))) && (flag2 && (this.GetCenterPointPixelsCount() == 1))) && (flag && (0 == (this.GetOCAVersion() & 0x80000000)))) && (0 == (this.GetEncodedCalibrationDate64() & 0x8000000000000000UL)));
+            return ((((((base.GetIS2DataEmbeddedVersion() == 2) && (base.GetIS2DataEmbeddedSize() == 0x174)) && ((this.GetTIDeviceFamily() == TI_FAMILY.ROMULUS_TI_FAMILY))) && (flag2 && (this.GetCenterPointPixelsCount() == 1))) && (flag && (0 == (this.GetOCAVersion() & 0x80000000)))) && (0 == (this.GetEncodedCalibrationDate64() & 0x8000000000000000UL)));
         }
 
         [HandleProcessCorruptedStateExceptions]

@@ -51,7 +51,7 @@ namespace Selmetra.Thermography.IRAccess1
                 }
                 this._centerPoint = new IRMarkerImpl(this, IRAccess.IR_MARKER_TYPE.STD_CENTER_POINT, ir0maker);
                 // Image info supplies the show flags for the hot and cold markers.
-                IRData.IIRImageInfoV1 imageInfo = (IRData.IIRImageInfoV1)IRData.IIRDataServices.GetThermalImageInfo(IRAccess.TI_FAMILY.TI_FAMILY_PALM, this._loader);
+                IRData.IIRImageInfoV1 imageInfo = (IRData.IIRImageInfoV1)IRData.IIRDataServices.GetThermalImageInfo(IS2.TI_FAMILY.GLADIATOR_TI_FAMILY, this._loader);
 
                 {
                     // The hot and cold segments are built through handles, so the handles dispose

@@ -8,7 +8,7 @@ namespace Selmetra.Thermography.IRData
     /// </summary>
     internal interface IIRCameraInfo : IIRRelatedData
     {
-        Selmetra.Thermography.IRAccess.TI_FAMILY GetTIDeviceFamily();
+        IS2.TI_FAMILY GetTIDeviceFamily();
         string GetCompanyName();
         string GetModelName();
         string GetIRLensDescription();

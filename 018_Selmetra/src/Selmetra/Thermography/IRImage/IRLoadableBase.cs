@@ -32,7 +32,13 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// This does not check whether the loader is null. Unlike the Read methods, it throws
 			// after Dispose.
-			return _loader.Target().GetDetectedTIDeviceFamily();
+			switch (_loader.Target().GetDetectedTIDeviceFamily())
+			{
+				case TI_FAMILY.NEMESIS_TI_FAMILY: return IR_CAMERA_FAMILY.TI_NEMESIS;
+				case TI_FAMILY.ROMULUS_TI_FAMILY: return IR_CAMERA_FAMILY.TI_ROMULUS;
+				case TI_FAMILY.PRITARA_TI_FAMILY: return IR_CAMERA_FAMILY.TI_PRITARA;
+				default: return IR_CAMERA_FAMILY.TI_GLADIATOR;
+			}
 		}
 
 		public Guid GetImageDataGuid()

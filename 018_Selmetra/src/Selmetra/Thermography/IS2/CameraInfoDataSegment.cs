@@ -167,7 +167,7 @@ namespace Selmetra.Thermography.IS2
 
         public virtual TI_FAMILY GetTIDeviceFamily()
         {
-            return TI_FAMILY.Unknown;
+            return TI_FAMILY.TI_FAMILY_UNKNOWN;
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace Selmetra.Thermography.IS2
                 }
             }
         }
-        public override TI_FAMILY GetTIDeviceFamily() { return TI_FAMILY.TI_DM6443; }
+        public override TI_FAMILY GetTIDeviceFamily() { return TI_FAMILY.GLADIATOR_TI_FAMILY; }
     
         public override uint GetImageTimestampInSecondsSince1970() { return (uint)0; }
     

@@ -60,7 +60,7 @@ namespace Selmetra.Thermography.IS2
 			{
 				// This device family always gets a big-endian serializer; other families use the
 				// loader's serializer.
-				if (m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.I_n)
+				if (m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.GLADIATOR_TI_FAMILY)
 				{
 					return Selmetra.Thermography.LibSupport1.DataSerializer.bigEndianDataSerializer;
 				}

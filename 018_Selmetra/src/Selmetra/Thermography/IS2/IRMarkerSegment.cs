@@ -74,7 +74,7 @@ namespace Selmetra.Thermography.IS2
         {
             // The big-endian device family always serializes big-endian, whatever serializer the
             // loader supplies.
-            if(m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.UFSARFAMILY_BIGENDIAN)
+            if(m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.GLADIATOR_TI_FAMILY)
                 return LibSupport1.DataSerializer.bigEndianDataSerializer;
             
             return m_loader.GetDataSerializer();

@@ -1017,7 +1017,7 @@ namespace Selmetra.Thermography.IS2
 			{
 				// The header is two 32-bit values, so more than 8 bytes must be present before
 				// U32FromBuffer reads offsets 0 and 4. Only the TIF_DM64X family is parsed here.
-				if (systemTIDeviceFamily == TI_FAMILY.TIF_DM64X && num > 0 && num > 8)
+				if (systemTIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && num > 0 && num > 8)
 				{
 					uint num2 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
 					uint num3 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
@@ -1028,7 +1028,7 @@ namespace Selmetra.Thermography.IS2
 					{
 						try
 						{
-							m_imageInfo.reset(new PritaraImageInfo_V3(this, TI_FAMILY.TIF_DM64X, data));
+							m_imageInfo.reset(new PritaraImageInfo_V3(this, TI_FAMILY.PRITARA_TI_FAMILY, data));
 						}
 						catch (OutOfMemoryException)
 						{

@@ -324,8 +324,8 @@ namespace Selmetra.Thermography.IS2
         
         /// <summary>
         /// The header's camera family counts only when a serializer exists and the value is 2 or
-        /// more. For values below 2, a little-endian file is taken as _C1_CSK and a big-endian one
-        /// as _UNKNOWN.
+        /// more. For values below 2, a little-endian file is taken as NEMESIS_TI_FAMILY and a big-endian one
+        /// as TI_FAMILY_UNKNOWN.
         /// </summary>
         public virtual TI_FAMILY GetDetectedTIDeviceFamily()
         {
@@ -333,8 +333,8 @@ namespace Selmetra.Thermography.IS2
             DataSerializer localm_dataSerializer = this.m_dataSerializer;
             int localm_cameraFamily = this.m_cameraFamily;
             // Examples: family 3 with a serializer gives (TI_FAMILY)3, family 0 with a
-            // little-endian serializer gives _C1_CSK, and any family with no serializer gives
-            // _UNKNOWN.
+            // little-endian serializer gives NEMESIS_TI_FAMILY, and any family with no serializer gives
+            // TI_FAMILY_UNKNOWN.
             if ((localm_dataSerializer != null) && (localm_cameraFamily >= 2))
             {
                 funcResult = (TI_FAMILY) localm_cameraFamily;
@@ -343,14 +343,14 @@ namespace Selmetra.Thermography.IS2
             {
                 if (localm_dataSerializer == null)
                 {
-                    funcResult = TI_FAMILY._UNKNOWN;
+                    funcResult = TI_FAMILY.TI_FAMILY_UNKNOWN;
                 }
                 else
                 {
                     if ((localm_cameraFamily < 2) && (localm_dataSerializer.IsLittleEndianSerializer()))
-                        funcResult = TI_FAMILY._C1_CSK;
+                        funcResult = TI_FAMILY.NEMESIS_TI_FAMILY;
                     else
-                        funcResult = TI_FAMILY._UNKNOWN;
+                        funcResult = TI_FAMILY.TI_FAMILY_UNKNOWN;
                 }
             }
             return funcResult;
@@ -373,10 +373,10 @@ namespace Selmetra.Thermography.IS2
             	bool localm_cameraFamilyB = (cff == cf);
                 funcResult = (localm_cameraFamilyB != false);
             } else {
-                // With nothing stored, a family that GetConfirmedTIDeviceFamily reports at _C1_CSK
+                // With nothing stored, a family that GetConfirmedTIDeviceFamily reports at NEMESIS_TI_FAMILY
                 // or above also binds the request. Only below that is the new value stored.
                 confirmedDetection = this.GetConfirmedTIDeviceFamily();
-                if (confirmedDetection >= TI_FAMILY._C1_CSK) {
+                if (confirmedDetection >= TI_FAMILY.NEMESIS_TI_FAMILY) {
                     bool localm_cameraFamilyB = (confirmedDetection == tiDeviceFamily);
                     funcResult = (localm_cameraFamilyB != false);
                 } else {
@@ -878,7 +878,7 @@ namespace Selmetra.Thermography.IS2
             DataSegmentHandle segmentObject = new DataSegmentHandle();
             try {
                 bool memAllocSuccess = false;
-                // The family is read once here. Comparisons such as tiDevice < _C1_CSK depend on
+                // The family is read once here. Comparisons such as tiDevice < NEMESIS_TI_FAMILY depend on
                 // the numeric order of the TI_FAMILY values.
                 TI_FAMILY tiDevice = loader.GetDetectedTIDeviceFamily();
                 int err = 0;
@@ -911,8 +911,8 @@ namespace Selmetra.Thermography.IS2
                     break;
                 case SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET:
                     // The same camera-info type maps to a different class for each family.
-                    // Families above _C1_CSK other than _C3_CSK and _5_PRITARA get no object.
-                    if (tiDevice < TI_FAMILY._C1_CSK) {
+                    // Families above NEMESIS_TI_FAMILY other than ROMULUS_TI_FAMILY and PRITARA_TI_FAMILY get no object.
+                    if (tiDevice < TI_FAMILY.NEMESIS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new GladiatorCameraInfoDataSegment(loader));
@@ -920,7 +920,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C1_CSK) {
+                    } else if (tiDevice == TI_FAMILY.NEMESIS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisCameraInfoDataSegment(loader));
@@ -928,7 +928,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                    } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusCameraInfoDataSegment(loader));
@@ -936,7 +936,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new PritaraCameraInfoDataSegment(loader));
@@ -956,7 +956,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_T_DATA:
-                    if (tiDevice == TI_FAMILY._C3_CSK) {
+                    if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new TDataSegment(loader));
@@ -964,7 +964,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new PritaraTempDataSegment(loader));
@@ -1002,9 +1002,9 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_VL_DATA:
-                    // Little-endian files of family _C1_CSK or lower take the first branch, even
-                    // when the family is _C3_CSK or _5_PRITARA by another test.
-                    if (littleEndianSerialization && (tiDevice <= TI_FAMILY._C1_CSK)) {
+                    // Little-endian files of family NEMESIS_TI_FAMILY or lower take the first branch, even
+                    // when the family is ROMULUS_TI_FAMILY or PRITARA_TI_FAMILY by another test.
+                    if (littleEndianSerialization && (tiDevice <= TI_FAMILY.NEMESIS_TI_FAMILY)) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisVLDataSegment(loader));
@@ -1012,7 +1012,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                    } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusVLDataSegment(loader));
@@ -1020,7 +1020,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new PritaraVLDataSegment(loader));
@@ -1031,7 +1031,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_PALETTE_INFO:
-                    if (littleEndianSerialization && (tiDevice <= TI_FAMILY._C1_CSK)) {
+                    if (littleEndianSerialization && (tiDevice <= TI_FAMILY.NEMESIS_TI_FAMILY)) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisPaletteInfoDataSegment(loader));
@@ -1039,7 +1039,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                    } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusPaletteInfoDataSegment(loader));
@@ -1047,7 +1047,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new PritaraPaletteInfoDataSegment(loader));
@@ -1070,7 +1070,7 @@ namespace Selmetra.Thermography.IS2
                     // Big-endian files never get an index-based thumbnail object, whatever the
                     // family.
                     if (littleEndianSerialization) {
-                        if (tiDevice <= TI_FAMILY._C1_CSK) {
+                        if (tiDevice <= TI_FAMILY.NEMESIS_TI_FAMILY) {
                             memAllocSuccess = true;
                             try {
                                 segmentObject.reset(new NemesisThumbnailDataSegment(loader));
@@ -1078,7 +1078,7 @@ namespace Selmetra.Thermography.IS2
                             catch (OutOfMemoryException) {
                                 segmentObject.reset(null);
                             }
-                        } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                        } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                             memAllocSuccess = true;
                             try {
                                 segmentObject.reset(new RomulusThumbnailDataSegment(loader));
@@ -1086,7 +1086,7 @@ namespace Selmetra.Thermography.IS2
                             catch (OutOfMemoryException) {
                                 segmentObject.reset(null);
                             }
-                        } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                        } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                             memAllocSuccess = true;
                             try {
                                 segmentObject.reset(new PritaraThumbnailDataSegment(loader));
@@ -1116,7 +1116,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_VL_DATA_REFERENCE:
-                    if (tiDevice == TI_FAMILY._C3_CSK) {
+                    if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusVLDataReferenceImageSegment(loader));
@@ -1147,7 +1147,7 @@ namespace Selmetra.Thermography.IS2
                 // memAllocSuccess is set before the branch, because both paths always allocate.
                 case SegmentType.ST_IR_IMAGE_INFO:
                     memAllocSuccess = true;
-                    if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         try {
                             segmentObject.reset(new PritaraImageInfoDataSegment(loader));
                         }
@@ -1173,9 +1173,9 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_IR_SIMPLE_IMAGE_INFO:
-                    // Big-endian files below _C1_CSK get the simple class. Little-endian files up
-                    // to _C1_CSK get the Nemesis class.
-                    if ((tiDevice < TI_FAMILY._C1_CSK) && !littleEndianSerialization) {
+                    // Big-endian files below NEMESIS_TI_FAMILY get the simple class. Little-endian files up
+                    // to NEMESIS_TI_FAMILY get the Nemesis class.
+                    if ((tiDevice < TI_FAMILY.NEMESIS_TI_FAMILY) && !littleEndianSerialization) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new IRSimpleImageInfoDataSegment(loader));
@@ -1183,7 +1183,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if ((tiDevice <= TI_FAMILY._C1_CSK) && littleEndianSerialization) {
+                    } else if ((tiDevice <= TI_FAMILY.NEMESIS_TI_FAMILY) && littleEndianSerialization) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisImageInfoDataSegment(loader));
@@ -1191,7 +1191,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                    } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusImageInfoDataSegment(loader));
@@ -1199,7 +1199,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                    } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new PritaraImageInfoDataSegment(loader));
@@ -1282,9 +1282,9 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_CAL_DATA:
-                    // Family _C1_CSK gets the Nemesis class in either byte order. Families below
+                    // Family NEMESIS_TI_FAMILY gets the Nemesis class in either byte order. Families below
                     // it get it only when little-endian.
-                    if (((tiDevice < TI_FAMILY._C1_CSK) && littleEndianSerialization) || (tiDevice == TI_FAMILY._C1_CSK)) {
+                    if (((tiDevice < TI_FAMILY.NEMESIS_TI_FAMILY) && littleEndianSerialization) || (tiDevice == TI_FAMILY.NEMESIS_TI_FAMILY)) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisCalDataSegment(loader));
@@ -1292,7 +1292,7 @@ namespace Selmetra.Thermography.IS2
                         catch (OutOfMemoryException) {
                             segmentObject.reset(null);
                         }
-                    } else if (tiDevice == TI_FAMILY._C3_CSK) {
+                    } else if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusCalDataSegment(loader));
@@ -1303,7 +1303,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_CAL_DATA_EXTENSION:
-                    if ((tiDevice == TI_FAMILY._C1_CSK) && littleEndianSerialization) {
+                    if ((tiDevice == TI_FAMILY.NEMESIS_TI_FAMILY) && littleEndianSerialization) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new NemesisCalDataExtensionSegment(loader));
@@ -1341,7 +1341,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     break;
                 case SegmentType.ST_FWCS:
-                    if (tiDevice == TI_FAMILY._C3_CSK) {
+                    if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                         memAllocSuccess = true;
                         try {
                             segmentObject.reset(new RomulusFWCS(loader));
@@ -1367,7 +1367,7 @@ namespace Selmetra.Thermography.IS2
                     break;
                 case SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED_2:
                     if (littleEndianSerialization) {
-                        if (tiDevice == TI_FAMILY._C3_CSK) {
+                        if (tiDevice == TI_FAMILY.ROMULUS_TI_FAMILY) {
                             memAllocSuccess = true;
                             try {
                                 segmentObject.reset(new RomulusThumbnailDataSegmentSourceControlImage(loader));
@@ -1375,7 +1375,7 @@ namespace Selmetra.Thermography.IS2
                             catch (OutOfMemoryException) {
                                 segmentObject.reset(null);
                             }
-                        } else if (tiDevice == TI_FAMILY._5_PRITARA) {
+                        } else if (tiDevice == TI_FAMILY.PRITARA_TI_FAMILY) {
                             memAllocSuccess = true;
                             try {
                                 segmentObject.reset(new PritaraThumbnailDataSegmentSourceControlImage(loader));

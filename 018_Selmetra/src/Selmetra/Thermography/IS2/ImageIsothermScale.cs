@@ -36,7 +36,7 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     protected override DataSerializer GetImageTypeSpecificSerializer()
     {
-      if (this.m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.SUPER_SPECTRUM)
+      if (this.m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.GLADIATOR_TI_FAMILY)
       {
         return DataSerializer.bigEndianDataSerializer;
       }

@@ -130,4 +130,16 @@ namespace Selmetra.Thermography.IS2
         public const int m_success = 0;
         public const int m_failure = -1;
     }
+
+    // The camera family stored in a legacy IS2 file's header and camera-info records. The loader
+    // takes header values below 2 as Nemesis (little-endian files) or as unknown (big-endian
+    // files, which are the Gladiator ones), and compares families by their numeric order.
+    public enum TI_FAMILY
+    {
+        TI_FAMILY_UNKNOWN = 0,
+        GLADIATOR_TI_FAMILY = TI_FAMILY_UNKNOWN,
+        NEMESIS_TI_FAMILY = 1,
+        ROMULUS_TI_FAMILY = 3,
+        PRITARA_TI_FAMILY = 5,
+    }
 }

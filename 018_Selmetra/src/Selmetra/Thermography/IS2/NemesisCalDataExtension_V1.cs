@@ -8,7 +8,7 @@ namespace Selmetra.Thermography.IS2
 {
 	internal class NemesisCalDataExtension_V1 : NemesisCalDataExtensionRoot
 	{
-		public NemesisCalDataExtension_V1(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		public NemesisCalDataExtension_V1(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
 		{
 		}
 

@@ -59,7 +59,7 @@ namespace Selmetra.Thermography.IS2
 			TI_FAMILY detectedTIDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			DataSerializer dataSerializer = m_loader.GetDataSerializer();
 			err = 13;
-			if (detectedTIDeviceFamily == TI_FAMILY.TIDEVFAM_OMAP_L138 && numBytes > 0 && numBytes > 8)
+			if (detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && numBytes > 0 && numBytes > 8)
 			{
 				uint embeddedVersion = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
 				uint embeddedSize = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
@@ -72,7 +72,7 @@ namespace Selmetra.Thermography.IS2
 						createdHere = true;
 						try
 						{
-							m_calData.reset(new NemesisCalData_V1(this, TI_FAMILY.TIDEVFAM_OMAP_L138, data));
+							m_calData.reset(new NemesisCalData_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
 						}
 						catch (OutOfMemoryException)
 						{

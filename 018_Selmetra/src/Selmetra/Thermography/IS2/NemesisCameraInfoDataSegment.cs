@@ -59,7 +59,7 @@ namespace Selmetra.Thermography.IS2
             {
                 // a camera info segment is present in older Selmetra 2000 camera files
                 // so we need to detect and load it when we load such files
-                if (family == TI_FAMILY.TI_320_FAMILY && (aSize > 0) && aSize > (8)) // minimum: k + size
+                if (family == TI_FAMILY.NEMESIS_TI_FAMILY && (aSize > 0) && aSize > (8)) // minimum: k + size
                 {
                     // check if the data are a valid camera info entry
                     key =  ds.U32FromBuffer((byte*)aPtr, /*offset*/0);
@@ -71,7 +71,7 @@ namespace Selmetra.Thermography.IS2
                         // more validation will performed by this object:
                         try
                         {
-                            m_cameraInfo.reset(new NemesisCameraInfo_V1(this, TI_FAMILY.TI_320_FAMILY, data));
+                            m_cameraInfo.reset(new NemesisCameraInfo_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
                         }
                         catch (OutOfMemoryException)
                         {

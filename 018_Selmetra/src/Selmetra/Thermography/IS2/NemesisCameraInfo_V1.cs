@@ -7,7 +7,7 @@ namespace Selmetra.Thermography.IS2
     /// </summary>
     internal class NemesisCameraInfo_V1 : NemesisCameraInfoRoot
     {
-        public NemesisCameraInfo_V1(IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle cameraInfoData)
+        public NemesisCameraInfo_V1(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle cameraInfoData)
             : base(dataHost, tiDeviceFamily, cameraInfoData)
         {
         }
@@ -78,7 +78,7 @@ namespace Selmetra.Thermography.IS2
                     // centre pixel, OCA top bit clear and calibration date top bit clear.
                     return
                         GetIS2DataEmbeddedVersion() == 1 && // could scan serializer for earlier/later version numbers in case someone were to use an IS-II tool to write camera info from a camera file to a file
-                        GetTIDeviceFamily() == IRAccess.TI_FAMILY.TI_320_FAMILY &&
+                        GetTIDeviceFamily() == TI_FAMILY.NEMESIS_TI_FAMILY &&
                         irWidth == 320 && irHeight == 240 && GetCenterPointPixelsCount() == 1 && (GetOCAVersion() & 0x80000000) == 0 && // negative OCA versions are invalid
                         (GetEncodedCalibrationDate64() & (1ul << 63)) == 0;
 

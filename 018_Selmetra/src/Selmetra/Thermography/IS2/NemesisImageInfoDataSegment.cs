@@ -70,7 +70,7 @@ namespace Selmetra.Thermography.IS2
             num3 = (int)data.op_MemberSelection().GetNumAllocatedBytes();
             // The device family comes from the loader, so this segment depends on the loader
             // having already detected the device.
-            Selmetra.Thermography.IRAccess.TI_FAMILY detectedTiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
+            TI_FAMILY detectedTiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
             dataSerializer = m_loader.GetDataSerializer();
             // err starts at 13 so that every path that returns before the inner load reports a
             // failure; only the inner LoadFromTopLevelData can clear it.
@@ -82,7 +82,7 @@ namespace Selmetra.Thermography.IS2
                 // More than 8 bytes are needed because the header is two 32-bit words, version at
                 // offset 0 and size at offset 4. For example, a buffer of exactly 8 bytes is
                 // rejected.
-                if (detectedTiDeviceFamily == Selmetra.Thermography.IRAccess.TI_FAMILY.TIF_NEMESIS_FPA && (byte)((num3 > 0) ? 1 : 0) != 0 && num3 > 8)
+                if (detectedTiDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && (byte)((num3 > 0) ? 1 : 0) != 0 && num3 > 8)
                 {
                     // The header words are read through the loader's serializer, so they follow
                     // the file's byte order and not the platform's.
@@ -94,7 +94,7 @@ namespace Selmetra.Thermography.IS2
                         {
                             // A failed allocation is treated like a rejected block: the holder is
                             // emptied and err becomes 8 below.
-                            m_imageInfo.reset(new NemesisImageInfo_V1(this, Selmetra.Thermography.IRAccess.TI_FAMILY.TIF_NEMESIS_FPA, data));
+                            m_imageInfo.reset(new NemesisImageInfo_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
                         }
                         catch (OutOfMemoryException)
                         {

@@ -59,7 +59,7 @@ namespace Selmetra.Thermography.IS2
             {
                 // The first 8 bytes hold a version word and a size word, so shorter blocks are
                 // rejected before either is read.
-                if (deviceFamily == TI_FAMILY.TI_FAMILY_FPGA && dataSize > 0 && dataSize > 8)
+                if (deviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && dataSize > 0 && dataSize > 8)
                 {
                     uint version = serializer.U32FromBuffer((byte*)dataPtr, 0U);
                     uint sizeBytes = serializer.U32FromBuffer((byte*)dataPtr, 4U);

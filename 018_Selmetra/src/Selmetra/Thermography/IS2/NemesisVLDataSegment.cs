@@ -69,7 +69,7 @@ namespace Selmetra.Thermography.IS2
 			DataSerializer dataSerializer = m_loader.GetDataSerializer();
 			err = 13;
 			// More than 8 bytes are needed so both header words at offsets 0 and 4 can be read.
-			if (detectedTIDeviceFamily == TI_FAMILY.TIDEVFAM_OMAP_L138 && numBytes > 0 && numBytes > 8)
+			if (detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && numBytes > 0 && numBytes > 8)
 			{
 				uint embeddedVersion = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
 				uint embeddedSize = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
@@ -81,7 +81,7 @@ namespace Selmetra.Thermography.IS2
 						{
 							// An existing data object is reused on reload; only a newly created
 							// one is dropped again on failure.
-							m_vlData.reset(new NemesisVLData_V1(this, TI_FAMILY.TIDEVFAM_OMAP_L138, data));
+							m_vlData.reset(new NemesisVLData_V1(this, TI_FAMILY.NEMESIS_TI_FAMILY, data));
 						}
 						catch (OutOfMemoryException)
 						{

@@ -302,7 +302,7 @@ namespace Selmetra.Thermography.IS2
 			ushort pixelSize;
 			float scaleFactor;
 			int allocBlockSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
-			uint minHeaderSize = GetMinPossiblePDataHeaderSize(Selmetra.Thermography.IRAccess.TI_FAMILY.GLADIATOR_TI_FAMILY);//If header size check passed the supplied data block is good for be flagged as PDataSegment (hopefully)
+			uint minHeaderSize = GetMinPossiblePDataHeaderSize(TI_FAMILY.GLADIATOR_TI_FAMILY);//If header size check passed the supplied data block is good for be flagged as PDataSegment (hopefully)
 			int pDataSectionOffset = 12;
 
 			
@@ -335,7 +335,7 @@ namespace Selmetra.Thermography.IS2
 			
 			// Validates the dimensions and that the block holds header plus pixels before they are
 			// trusted further.
-			expectedTotalSize = (int)GetWholePDataSegmentSerializationSize(Selmetra.Thermography.IRAccess.TI_FAMILY.GLADIATOR_TI_FAMILY, (uint)1/*version_1*/, (uint)12/*gladiator*/, IR_DATA_FORMAT.IRDF_USER_IR_DATA, (uint)irSensorWidth, (uint)irSensorHeight);
+			expectedTotalSize = (int)GetWholePDataSegmentSerializationSize(TI_FAMILY.GLADIATOR_TI_FAMILY, (uint)1/*version_1*/, (uint)12/*gladiator*/, IR_DATA_FORMAT.IRDF_USER_IR_DATA, (uint)irSensorWidth, (uint)irSensorHeight);
 			if(expectedTotalSize <= 0 || expectedTotalSize > allocBlockSize)
 			{
 				err = 13;
@@ -391,7 +391,7 @@ namespace Selmetra.Thermography.IS2
 			uint irDataWidth;
 			int irDataFormat;
 			int allocBlockSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
-			uint minHeaderSize = GetMinPossiblePDataHeaderSize(Selmetra.Thermography.IRAccess.TI_FAMILY.NEMESIS_TI_FAMILY);//If header size check passed the supplied data block is good for be flagged as PDataSegment (hopefully)
+			uint minHeaderSize = GetMinPossiblePDataHeaderSize(TI_FAMILY.NEMESIS_TI_FAMILY);//If header size check passed the supplied data block is good for be flagged as PDataSegment (hopefully)
 			int pDataSectionOffset = 24;
 			
 			err = 0;//No error
@@ -421,7 +421,7 @@ namespace Selmetra.Thermography.IS2
 			irDataWidth = m_loader.GetDataSerializer().U32FromBuffer(topMemBlockPtr, 12);
 			irDataHeight = m_loader.GetDataSerializer().U32FromBuffer(topMemBlockPtr, 16);
 			irDataFormat = m_loader.GetDataSerializer().S32FromBuffer(topMemBlockPtr, 20);
-			expectedTotalSize = (int)GetWholePDataSegmentSerializationSize(Selmetra.Thermography.IRAccess.TI_FAMILY.NEMESIS_TI_FAMILY, (uint)2/*version_2*/, (uint)24/*nemesis*/, (IR_DATA_FORMAT)irDataFormat, irDataWidth, irDataHeight);
+			expectedTotalSize = (int)GetWholePDataSegmentSerializationSize(TI_FAMILY.NEMESIS_TI_FAMILY, (uint)2/*version_2*/, (uint)24/*nemesis*/, (IR_DATA_FORMAT)irDataFormat, irDataWidth, irDataHeight);
 			if((expectedTotalSize <= 0) || (expectedTotalSize > allocBlockSize))
 			{
 				err = 13;

@@ -47,11 +47,11 @@ namespace Selmetra.Thermography.IS2
             err = 13;
             // Requires a legacy device, more than 8 bytes, and a header of version 2 with size
             // 0x24.
-            if (((detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_LEGACY) && ((numAllocatedBytes > 0) && (numAllocatedBytes > 8))) && ((dataSerializer.U32FromBuffer(((byte*) memoryPtrDirect), 0) == 2) && (dataSerializer.U32FromBuffer(((byte*) memoryPtrDirect), 4) == 0x24)))
+            if (((detectedTIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY) && ((numAllocatedBytes > 0) && (numAllocatedBytes > 8))) && ((dataSerializer.U32FromBuffer(((byte*) memoryPtrDirect), 0) == 2) && (dataSerializer.U32FromBuffer(((byte*) memoryPtrDirect), 4) == 0x24)))
             {
                 try
                 {
-                    this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.TI_FAMILY_LEGACY, data));
+                    this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.PRITARA_TI_FAMILY, data));
                 }
                 catch (OutOfMemoryException)
                 {
@@ -121,7 +121,7 @@ namespace Selmetra.Thermography.IS2
                             }
                             try
                             {
-                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.TI_FAMILY_LEGACY, _ptr));
+                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.PRITARA_TI_FAMILY, _ptr));
                             }
                             catch (OutOfMemoryException)
                             {

@@ -52,7 +52,7 @@ namespace Selmetra.Thermography.IS2
             err = 13;
             if (!reload && (this.m_pointInfo.GetPoint() == null))
             {
-                if (detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_LEGACY)
+                if (detectedTIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY)
                 {
                     // More than 8 bytes are needed to read the two 32-bit header words: version at
                     // 0 and size at 4.
@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IS2
                         {
                             try
                             {
-                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V1(this, TI_FAMILY.TI_FAMILY_LEGACY, data));
+                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V1(this, TI_FAMILY.PRITARA_TI_FAMILY, data));
                             }
                             catch (OutOfMemoryException)
                             {

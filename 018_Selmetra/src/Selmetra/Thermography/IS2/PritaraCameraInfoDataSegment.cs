@@ -67,7 +67,7 @@ internal class PritaraCameraInfoDataSegment : DataSegment
 		{
 			// Needs more than 8 bytes so both leading words, the version and the size, can be
 			// read.
-			if (tIDeviceFamily == TI_FAMILY.TIF_IRIS_4 && numAllocatedBytes > 0 && numAllocatedBytes > 8)
+			if (tIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && numAllocatedBytes > 0 && numAllocatedBytes > 8)
 			{
 				uint num = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
 				uint numAllocatedBytes2 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
@@ -77,7 +77,7 @@ internal class PritaraCameraInfoDataSegment : DataSegment
 				{
 					try
 					{
-						m_cameraInfo.reset(new PritaraCameraInfo_V3(this, TI_FAMILY.TIF_IRIS_4, data));
+						m_cameraInfo.reset(new PritaraCameraInfo_V3(this, TI_FAMILY.PRITARA_TI_FAMILY, data));
 					}
 					catch (OutOfMemoryException)
 					{

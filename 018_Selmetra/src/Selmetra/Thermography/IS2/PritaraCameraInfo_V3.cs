@@ -81,7 +81,7 @@ internal class PritaraCameraInfo_V3 : PritaraCameraInfoRoot
 		{
 			flag4 = true;
 		}
-		if (flag3 && flag4 && GetTIDeviceFamily() == TI_FAMILY.TIF_IRIS_4 && flag2 && flag)
+		if (flag3 && flag4 && GetTIDeviceFamily() == TI_FAMILY.PRITARA_TI_FAMILY && flag2 && flag)
 		{
 			return true;
 		}

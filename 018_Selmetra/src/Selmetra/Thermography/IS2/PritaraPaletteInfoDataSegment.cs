@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IS2
                 Int32 inDataLen = (Int32)data.op_MemberSelection().GetNumAllocatedBytes();
 
                 Selmetra.Thermography.LibSupport1.DataSerializer deser = this.m_loader.GetDataSerializer();
-				Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
+				TI_FAMILY tiDeviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
 
 				err = (Int32)AccessError.IRA_ERR_INVALID_PARAMS;
 				// Loading happens only once: a reload, or a second load after success, gives a
@@ -59,7 +59,7 @@ namespace Selmetra.Thermography.IS2
                 {
                     // More than 8 bytes are needed to read the two 32-bit header words at offsets
                     // 0 and 4, version and size.
-                    if ((tiDeviceFamily == TI_FAMILY.TI_FAMILY_PRITARA_IXN_4_0) &&
+                    if ((tiDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY) &&
                             (false != (inDataLen > 0)) && 8 < inDataLen)
                     {
                         UInt32 versionId = deser.U32FromBuffer((byte*)inDataPtr, 0);
@@ -70,7 +70,7 @@ namespace Selmetra.Thermography.IS2
                         {
                             // An allocation failure is turned into an out-of-memory error code
                             // instead of an exception.
-                            try { this.m_paletteInfo.reset(new PritaraPaletteData_V4(this, TI_FAMILY.TI_FAMILY_PRITARA_IXN_4_0,  data)); }
+                            try { this.m_paletteInfo.reset(new PritaraPaletteData_V4(this, TI_FAMILY.PRITARA_TI_FAMILY,  data)); }
                             catch (System.OutOfMemoryException) { this.m_paletteInfo.reset(null); }
                             if (null == this.m_paletteInfo.GetHandle()) { err = (int)(AccessError.IRA_ERR_OUT_OF_MEMORY); }
                             else { nBytesConsumed = this.m_paletteInfo.op_MemberSelection().LoadFromTopLevelData(data, reload, ref err); }

@@ -110,7 +110,7 @@ namespace Selmetra.Thermography.IS2
                 byte* pixelData = (byte*)GetStoredPixelDataPtr_V3();
                 uint done;
                 int value1;
-                IRAccess.TI_FAMILY detectedFamily = m_loader.GetDetectedTIDeviceFamily();
+                TI_FAMILY detectedFamily = m_loader.GetDetectedTIDeviceFamily();
 
                 height = GetIRDataHeight();
                 width = GetIRDataWidth();
@@ -265,7 +265,7 @@ namespace Selmetra.Thermography.IS2
             {
                 value = tDataPtr->irDataWidth;
 
-                IRAccess.TI_FAMILY deviceFamily = m_loader.GetDetectedTIDeviceFamily();
+                TI_FAMILY deviceFamily = m_loader.GetDetectedTIDeviceFamily();
                 int bytesPerPixelCount;
                 uint calculatedSize;
 
@@ -335,7 +335,7 @@ namespace Selmetra.Thermography.IS2
             {
                 value = tDataPtr->irDataHeight;
 
-                IRAccess.TI_FAMILY deviceFamily = m_loader.GetDetectedTIDeviceFamily();
+                TI_FAMILY deviceFamily = m_loader.GetDetectedTIDeviceFamily();
                 int bytesPerPixelCount;
                 int bytesPerPixelCount2;
                 uint calculatedSize;
@@ -508,13 +508,13 @@ namespace Selmetra.Thermography.IS2
 
         #region Internal Methods
 
-        protected IRAccess.TI_FAMILY GetDetectedTIDeviceFamily()
+        protected TI_FAMILY GetDetectedTIDeviceFamily()
         {
             return this.m_loader.GetDetectedTIDeviceFamily();
         }
 
         // Note: tiDeviceFamily is currently unused.
-        protected static uint GetSizeOfTDataInMemory(IRAccess.TI_FAMILY tiDeviceFamily, uint version, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
+        protected static uint GetSizeOfTDataInMemory(TI_FAMILY tiDeviceFamily, uint version, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
         {
             int bytesPerPixelCount;
             uint calculatedSize;
@@ -575,7 +575,7 @@ namespace Selmetra.Thermography.IS2
                 int bytesPerPixelCount;
                 uint calculatedSize;
 
-                IRAccess.TI_FAMILY deviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
+                TI_FAMILY deviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
 
                 uint irDataHeight = ((uint)this.GetIRDataHeight());
                 uint irDataWidth = ((uint)this.GetIRDataWidth());
@@ -637,7 +637,7 @@ namespace Selmetra.Thermography.IS2
             return returnValue;
         }
 
-        protected static uint GetWholePritaraTempDataSegmentSerializationSize(IRAccess.TI_FAMILY tiDeviceFamily, uint version, uint headerSize, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
+        protected static uint GetWholePritaraTempDataSegmentSerializationSize(TI_FAMILY tiDeviceFamily, uint version, uint headerSize, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
         {
             uint returnValue;
 
@@ -762,7 +762,7 @@ namespace Selmetra.Thermography.IS2
         {
             uint tDataHeaderSize;
 
-            IRAccess.TI_FAMILY deviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
+            TI_FAMILY deviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
 
             uint version = this.GetSegmentVer32();
 
@@ -865,7 +865,7 @@ namespace Selmetra.Thermography.IS2
             return returnValue;
         }
 
-        protected static uint GetTDataOnlySerializationSize(IRAccess.TI_FAMILY tiDeviceFamily, uint version, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
+        protected static uint GetTDataOnlySerializationSize(TI_FAMILY tiDeviceFamily, uint version, IRData.T_DATA_FORMAT irDataFormat, uint irDataWidth, uint irDataHeight)
         {
             int bytesPerPixelCount;
             uint calculatedSize;

@@ -69,7 +69,7 @@ namespace Selmetra.Thermography.IS2
             {
                 err = ERROR_NOT_SUPPORTED;
             }
-            else if ((tiDeviceFamily == TI_FAMILY.TMSPC) && (0 < dataSize) && (8 < dataSize))
+            else if ((tiDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY) && (0 < dataSize) && (8 < dataSize))
             {
                 // The version is read through the serializer so that the file's byte order is
                 // respected.
@@ -80,7 +80,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         m_thumbnailData.reset(new PritaraThumbnailData_V4(
                             this,
-                            TI_FAMILY.TMSPC,
+                            TI_FAMILY.PRITARA_TI_FAMILY,
                             data));
                     }
                     catch (OutOfMemoryException)

@@ -95,7 +95,7 @@ namespace Selmetra.Thermography.IS2
 			// Only FUSION devices with more than 8 bytes are parsed. The first 32-bit word is the
 			// version; the second is read but not used. Any version other than 4 leaves err at 13
 			// and fails.
-			if(deviceFamily == TI_FAMILY.FUSION && true == (dataSizeBytes > 0) && dataSizeBytes > 8)
+			if(deviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && true == (dataSizeBytes > 0) && dataSizeBytes > 8)
 			{
 				uint versionNumber = pLocalDataSerializer.U32FromBuffer((byte *)srcPtr, 0);
 				pLocalDataSerializer.U32FromBuffer((byte *)srcPtr, 4);
@@ -107,7 +107,7 @@ namespace Selmetra.Thermography.IS2
 						{
 							try
 							{
-								m_vlData.reset( new PritaraVLData_V4(this, TI_FAMILY.FUSION, data) );
+								m_vlData.reset( new PritaraVLData_V4(this, TI_FAMILY.PRITARA_TI_FAMILY, data) );
 							}
 							catch(OutOfMemoryException)
 							{

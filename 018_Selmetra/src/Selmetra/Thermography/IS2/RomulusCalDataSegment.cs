@@ -48,7 +48,7 @@ namespace Selmetra.Thermography.IS2
 			TI_FAMILY detectedTIDeviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
 			DataSerializer dataSerializer = this.m_loader.GetDataSerializer();
 			err = 13;
-			if (detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_555_F && 0 < numBytes && numBytes > 8)
+			if (detectedTIDeviceFamily == TI_FAMILY.ROMULUS_TI_FAMILY && 0 < numBytes && numBytes > 8)
 			{
 				uint version = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
 				uint dataSize = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
@@ -65,11 +65,11 @@ namespace Selmetra.Thermography.IS2
 						{
 							if (isVersion2)
 							{
-								this.m_calData.reset(new RomulusCalData_V2(this, TI_FAMILY.TI_FAMILY_555_F, data));
+								this.m_calData.reset(new RomulusCalData_V2(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
 							}
 							else
 							{
-								this.m_calData.reset(new RomulusCalData_V3(this, TI_FAMILY.TI_FAMILY_555_F, data));
+								this.m_calData.reset(new RomulusCalData_V3(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
 							}
 						}
 						catch (OutOfMemoryException)

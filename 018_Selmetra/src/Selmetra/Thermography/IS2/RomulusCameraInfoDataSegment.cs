@@ -57,7 +57,7 @@ namespace Selmetra.Thermography.IS2
                 //   section version - (U32) - at offset 0
                 //   section length  - (U32) - at offset 4
                 // so the minimum valid length will be 8 Bytes (we require > for good measure).
-                if (family == TI_FAMILY.E3 && buffSize > 0 &&
+                if (family == TI_FAMILY.ROMULUS_TI_FAMILY && buffSize > 0 &&
                     buffSize > 8)
                 {
                     // Only the 4-byte version at offset 0 and the 4-byte length at offset 4 are
@@ -71,7 +71,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         try
                         {
-                            m_cameraInfo.reset(new RomulusCameraInfo_V2(this, TI_FAMILY.E3, data));
+                            m_cameraInfo.reset(new RomulusCameraInfo_V2(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
                         }
                         catch (OutOfMemoryException)
                         {

@@ -73,7 +73,7 @@ namespace Selmetra.Thermography.IS2
             {
                 err = ERR_ALREADY_LOADED;
             }
-            else if (tiFamily == TI_FAMILY.ROMULUS && dataSize > 0 && dataSize > 8)
+            else if (tiFamily == TI_FAMILY.ROMULUS_TI_FAMILY && dataSize > 0 && dataSize > 8)
             {
                 uint versionField = ds.U32FromBuffer((byte*)dataPtr, 0);
                 uint fileSizeField = ds.U32FromBuffer((byte*)dataPtr, 4);

@@ -7,7 +7,7 @@ namespace Selmetra.Thermography.IS2
 {
     internal partial class RomulusImageInfo_V2 : RomulusImageInfoRoot
     {
-        public RomulusImageInfo_V2(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        public RomulusImageInfo_V2(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
         {
         }
 

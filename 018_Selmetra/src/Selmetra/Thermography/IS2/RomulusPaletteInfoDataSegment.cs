@@ -55,7 +55,7 @@ namespace Selmetra.Thermography.IS2
             {
                 // The header is two 32-bit values, version then size, so at least 9 bytes are
                 // required before reading.
-                if (family == TI_FAMILY.TI_DSP_ROMULUS && (numBytes > 0) && (numBytes > 8))
+                if (family == TI_FAMILY.ROMULUS_TI_FAMILY && (numBytes > 0) && (numBytes > 8))
                 {
                     version = serializer.U32FromBuffer((byte*)memory, 0);
                     size = serializer.U32FromBuffer((byte*)memory, 4);
@@ -65,7 +65,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         try
                         {
-                            m_paletteInfo.reset(new RomulusPaletteData_V1(this, TI_FAMILY.TI_DSP_ROMULUS, data));
+                            m_paletteInfo.reset(new RomulusPaletteData_V1(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
                         }
                         catch (System.OutOfMemoryException)
                         {

@@ -55,7 +55,7 @@ namespace Selmetra.Thermography.IS2
             {
                 err = 50;
             }
-            else if(TI_FAMILY.ROMULUS_DS1 == tiFamily && (find_data_size > 0 && find_data_size > 8))
+            else if(TI_FAMILY.ROMULUS_TI_FAMILY == tiFamily && (find_data_size > 0 && find_data_size > 8))
             {
                 uint u32Vers = ser.U32FromBuffer((byte*)find_data, 0);
                 ser.U32FromBuffer((byte*)find_data, 4);
@@ -64,7 +64,7 @@ namespace Selmetra.Thermography.IS2
                 if(THUMBNAIL_DATA_HEADER_V2.hdrVersion == u32Vers || THUMBNAIL_DATA_HEADER_V3.hdrVersion == u32Vers)
                 {
                     try {
-                        m_thumbnailData.reset(new RomulusThumbnailData_V2(this, TI_FAMILY.ROMULUS_DS1, data));
+                        m_thumbnailData.reset(new RomulusThumbnailData_V2(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
                     }
                     catch(OutOfMemoryException)
                     {

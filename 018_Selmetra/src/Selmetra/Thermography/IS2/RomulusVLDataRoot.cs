@@ -2,7 +2,7 @@ namespace Selmetra.Thermography.IS2;
 
 internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetra.Thermography.IRData.IVLData
 {
-    public RomulusVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+    public RomulusVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
     {
         m_vlDataHeader = new ClrMarshal.MemoryBlockHandle();
     }

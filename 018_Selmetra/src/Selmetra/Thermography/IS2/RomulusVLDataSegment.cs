@@ -57,7 +57,7 @@ namespace Selmetra.Thermography.IS2
 			TI_FAMILY detectedTIDeviceFamily = this.m_loader.GetDetectedTIDeviceFamily();
 			DataSerializer dataSerializer = this.m_loader.GetDataSerializer();
 			err = 13;
-			if (detectedTIDeviceFamily == TI_FAMILY.TI_FAMILY_555_F && 0 < numBytes && numBytes > 8)
+			if (detectedTIDeviceFamily == TI_FAMILY.ROMULUS_TI_FAMILY && 0 < numBytes && numBytes > 8)
 			{
 				// The first header word is the layout version and is read through the loader's
 				// serializer, so byte order follows the file rather than the platform.
@@ -71,7 +71,7 @@ namespace Selmetra.Thermography.IS2
 					{
 						try
 						{
-							this.m_vlData.reset(new RomulusVLData_V2(this, TI_FAMILY.TI_FAMILY_555_F, data));
+							this.m_vlData.reset(new RomulusVLData_V2(this, TI_FAMILY.ROMULUS_TI_FAMILY, data));
 						}
 						catch (OutOfMemoryException)
 						{
@@ -132,7 +132,7 @@ namespace Selmetra.Thermography.IS2
 				emptyBlock.reset((MemoryBlock)null);
 				try
 				{
-					this.m_vlData.reset(new RomulusVLData_V2(this, TI_FAMILY.TI_FAMILY_555_F, emptyBlock));
+					this.m_vlData.reset(new RomulusVLData_V2(this, TI_FAMILY.ROMULUS_TI_FAMILY, emptyBlock));
 				}
 				catch (OutOfMemoryException)
 				{

@@ -6,7 +6,7 @@ namespace Selmetra.Thermography.IS2;
 /// </summary>
 internal class RomulusVLData_V2 : RomulusVLDataRoot
 {
-    public RomulusVLData_V2(IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+    public RomulusVLData_V2(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
     {
         m_vlDataBitmapCache = new ClrMarshal.BitmapHandle();
     }

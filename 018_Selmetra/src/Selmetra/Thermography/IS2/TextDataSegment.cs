@@ -26,7 +26,7 @@ internal class TextDataSegment : DataSegment, IStringProperty
 		// Devices of the TI_FAMILY_CPU0 family always use big-endian text data, whatever
 		// serializer the loader picked. Load and save must both go through this method so they use
 		// the same byte order.
-		if (m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.TI_FAMILY_CPU0)
+		if (m_loader.GetDetectedTIDeviceFamily() == TI_FAMILY.GLADIATOR_TI_FAMILY)
 		{
 			return DataSerializer.bigEndianDataSerializer;
 		}

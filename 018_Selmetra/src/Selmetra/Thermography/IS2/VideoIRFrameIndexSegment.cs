@@ -194,7 +194,7 @@ namespace Selmetra.Thermography.IS2
             return frameMap;
         }
 
-        protected Selmetra.Thermography.IRAccess.TI_FAMILY GetDetectedTIDeviceFamily()
+        protected TI_FAMILY GetDetectedTIDeviceFamily()
         {
             return m_loader.GetDetectedTIDeviceFamily();
         }

@@ -3,7 +3,7 @@ namespace Selmetra.Thermography.IS2
     internal abstract partial class VideoVLDataRoot : IS2DataProxy,
         Selmetra.Thermography.IRData.IVideoData
     {
-        public VideoVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        public VideoVLDataRoot(Selmetra.Thermography.IS2.IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
         {
             m_vlDataHeader = new ClrMarshal.MemoryBlockHandle();
         }

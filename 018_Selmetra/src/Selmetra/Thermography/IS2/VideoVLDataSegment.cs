@@ -48,10 +48,10 @@ namespace Selmetra.Thermography.IS2
             bool needAllocVideoDataObj = false;
             void* rawData = data.GetBlock().GetMemoryPtrDirect();
             int bufferSize = (int)data.GetBlock().GetNumAllocatedBytes();
-            IRAccess.TI_FAMILY detectedTIDevice = m_loader.GetDetectedTIDeviceFamily();
+            TI_FAMILY detectedTIDevice = m_loader.GetDetectedTIDeviceFamily();
             Selmetra.Thermography.LibSupport1.DataSerializer nS2TestSerializer = m_loader.GetDataSerializer();
             err = 13;
-            if ((IRAccess.TI_FAMILY.IR_FAMILY_RAPTOR == detectedTIDevice) && (bufferSize > 0) && (bufferSize > 8))
+            if ((TI_FAMILY.ROMULUS_TI_FAMILY == detectedTIDevice) && (bufferSize > 0) && (bufferSize > 8))
             {
                 uint mapFlags = nS2TestSerializer.U32FromBuffer((byte*)rawData, 0);
                 uint videoFormat = nS2TestSerializer.U32FromBuffer((byte*)rawData, 4);
@@ -61,7 +61,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         try
                         {
-                            m_videoData.reset((Selmetra.Thermography.IS2.VideoVLDataRoot)(new VideoVLData_V1(this, IRAccess.TI_FAMILY.IR_FAMILY_RAPTOR, data)));
+                            m_videoData.reset((Selmetra.Thermography.IS2.VideoVLDataRoot)(new VideoVLData_V1(this, TI_FAMILY.ROMULUS_TI_FAMILY, data)));
                         }
                         catch (System.OutOfMemoryException)
                         {

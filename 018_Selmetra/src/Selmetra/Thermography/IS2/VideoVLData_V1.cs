@@ -2,7 +2,7 @@ namespace Selmetra.Thermography.IS2
 {
     internal partial class VideoVLData_V1 : Selmetra.Thermography.IS2.VideoVLDataRoot
     {
-        public VideoVLData_V1(IS2DataHost dataHost, Selmetra.Thermography.IRAccess.TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+        public VideoVLData_V1(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, ClrMarshal.MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
         {
             m_vlDataBitmapCache = new ClrMarshal.BitmapHandle();
         }
