@@ -681,9 +681,9 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             // fall back to their defaults.
             if (null != markerConfigData)
             {
-                this.SetMarkerConfigBool(markerConfigData, displayMinOnLabelMarkerConfigKey, marker.DisplayMinOnLabel);
-                this.SetMarkerConfigBool(markerConfigData, displayMaxOnLabelMarkerConfigKey, marker.DisplayMaxOnLabel);
-                this.SetMarkerConfigBool(markerConfigData, displayAvgOnLabelMarkerConfigKey, marker.DisplayAverageOnLabel);
+                SetMarkerConfigBool(markerConfigData, displayMinOnLabelMarkerConfigKey, marker.DisplayMinOnLabel);
+                SetMarkerConfigBool(markerConfigData, displayMaxOnLabelMarkerConfigKey, marker.DisplayMaxOnLabel);
+                SetMarkerConfigBool(markerConfigData, displayAvgOnLabelMarkerConfigKey, marker.DisplayAverageOnLabel);
             }
         }
 
