@@ -47,6 +47,41 @@ namespace Selmetra.Thermography.IRAccess
         IR_CAMERA_FAMILY_RAGEXB = 121,
         IR_CAMERA_FAMILY_OUTLAND_20931 = 122,
         VLSTREAM = 123,
+        CAMERA_FAMILY_A_SERIES = 124,
+        CAMERA_FAMILY_E_SERIES = 125,
+        CAMERA_FAMILY_F_SERIES = 126,
+        CAMERA_FAMILY_GFW_1DETECTOR = 127,
+        CAMERA_FAMILY_GFW_2DETECTORS = 128,
+        CAMERA_FAMILY_P_SERIES = 129,
+        CAMERA_FAMILY_S_SERIES = 130,
+        CAMERA_FAMILY_TOPAZ_SPLIT = 131,
+        CAMERA_FAMILY_TP640x480_SERIES = 132,
+        CAMERA_FAMILY_VL1280x1024_SERIES = 133,
+        CAMERA_FAMILY_VL640x480_SERIES = 134,
+        DIAMOND = 135,
+        EXPORESOLUTIONSAFETY = 136,
+        IR_CAMERA_FAMILY_E = 137,
+        IR_CAMERA_FAMILY_E_OR_P_SERIES = 138,
+        IR_CAMERA_FAMILY_NEMESIS_11UM = 139,
+        IR_CAMERA_FAMILY_NEMESIS_B = 140,
+        IR_CAMERA_FAMILY_NEMESIS_B_20HZ = 141,
+        IR_CAMERA_FAMILY_NEMESIS_SC = 142,
+        IR_CAMERA_FAMILY_P = 143,
+        IR_CAMERA_FAMILY_T = 144,
+        IR_CAMERA_FAMILY_TLT = 145,
+        IR_CAMERA_FAMILY_TS = 146,
+        NIGHTHAWK = 147,
+        PerformIR = 148,
+        PerformIR_NoCompress = 149,
+        SCOPEPRO = 150,
+        SD511 = 151,
+        SelmetraBCamT300Series = 152,
+        SelmetraTiS = 153,
+        SymsIR = 154,
+        T62x = 155,
+        TiSeries = 156,
+        UltraMax = 157,
+        VIS2 = 158,
     }
 
     public enum IR_ANNOTATION_TYPE
@@ -96,6 +131,11 @@ namespace Selmetra.Thermography.IRAccess
         WIDE_ANGLE_IR_LENS = 6,
         ROMULUS_STANDARD_IRLENS = 7,
         PHANTOM_STANDARD_IR_LENS = 8,
+
+        // Lenses told apart by model only, above the file codes
+        IR_LENS_LENS_TYPE_24_DEGREE_T = 100,
+        IR_LENS_LENS_TYPE_D45 = 101,
+        LENS_TYPE_VS80 = 102,
     }
 
     public enum IR_MARKER_TYPE
