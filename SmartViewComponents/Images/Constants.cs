@@ -13,6 +13,16 @@ namespace Selmetra.Thermography.SmartView.Components
         public const int DEFAULT_LCD_640X480_YSIZE = 480;
     }
 
+    /// <summary>Values of the statistics an image works out for its markers.</summary>
+    public static class SmartCamImageStatistics
+    {
+        /// <summary>
+        /// The "no value" statistic [C]: below absolute zero, so below every temperature range;
+        /// markers show it blank.
+        /// </summary>
+        public const float MIN_TEMP = -274.15f;
+    }
+
     /// <summary>Kinds of marker (an image's supported kinds, the kind the mouse places).</summary>
     [Flags]
     public enum MarkerTypes

@@ -350,13 +350,13 @@ namespace Selmetra.Thermography.SmartView.Components
         }
 
         /// <summary>The image with its children, rotated, at its drawn size.</summary>
-        public Image GetCompositeBitmap()
+        public Bitmap GetCompositeBitmap()
         {
             return GetCompositeBitmap(DrawnSize);
         }
 
         /// <summary>The image with its children, rotated, scaled into a bitmap of the given size.</summary>
-        public Image GetCompositeBitmap(Size size)
+        public Bitmap GetCompositeBitmap(Size size)
         {
             Bitmap bmp = new Bitmap(Math.Max(1, size.Width), Math.Max(1, size.Height));
             using (Graphics g = Graphics.FromImage(bmp))

@@ -293,9 +293,12 @@ namespace Selmetra.Thermography.SmartView.Components
             return backgroundTemp != null ? backgroundTemp.ToString(unit, showUnits) : string.Empty;
         }
 
+        /// <summary>A temperature as text; blank for none and for the "no value" statistic (below absolute zero).</summary>
         protected string Format(Temperature temperature, TemperatureUnit unit, bool showUnits)
         {
-            return temperature != null ? temperature.ToString(unit, calibrationRange, displayRange, showUnits) : string.Empty;
+            if (temperature == null || temperature.Uninitialized || temperature.Celsius <= SmartCamImageStatistics.MIN_TEMP)
+                return string.Empty;
+            return temperature.ToString(unit, calibrationRange, displayRange, showUnits);
         }
 
         /// <summary>The temperatures of the marker's pixels, as the parent image reads them.</summary>

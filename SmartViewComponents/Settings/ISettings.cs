@@ -22,6 +22,13 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
         int SequenceInterval { get; set; }
     }
 
+    /// <summary>The options of a report (which tables and columns it includes), by name.</summary>
+    public interface IXMLReportSettings
+    {
+        object Get(string name);
+        bool GetBool(string name);
+    }
+
     /// <summary>What a report is written as: the Word document, a PDF made from it, or both.</summary>
     public enum ReportGenerationOutputFormats
     {
