@@ -290,7 +290,7 @@ namespace Selmetra.Thermography.IS2
 
     // One frame of a T_VIDEO segment; 60 bytes before the pixel data.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
-    public struct T_VIDEO_FRAME_V2
+    public unsafe struct T_VIDEO_FRAME_V2
     {
         public int nextFrameOffset;
         public int fileFrameIndex;

@@ -125,6 +125,38 @@ namespace Selmetra.Thermography.LibSupport1
             }
         }
 
+        // A float is stored as its 32 bits, most significant byte first.
+        public unsafe override void FloatToBuffer(byte* buffer, System.Int32 offs, System.Single float_value)
+        {
+            U32ToBuffer(buffer, offs, *(uint*)&float_value);
+        }
+
+        public unsafe override float FloatFromBuffer(byte* buffer, System.Int32 offs)
+        {
+            uint bits = U32FromBuffer(buffer, offs);
+            return *(float*)&bits;
+        }
+
+        // The 16 bytes GuidToBuffer writes.
+        public unsafe override System.Guid GuidFromBuffer(byte* buffer, System.Int32 offs)
+        {
+            byte[] array = new byte[16];
+            for (int i = 0; i < 16; i++)
+                array[i] = buffer[offs + i];
+            return new System.Guid(array);
+        }
+
+        // Byte arrays are copied as they are: byte order does not apply to them.
+        public unsafe override void ByteArrayToBuffer(void* dstBuffer, uint dstStartingPosition, void* srcByteArray, uint numElements)
+        {
+            Buffer.MemoryCopy(srcByteArray, (byte*)dstBuffer + dstStartingPosition, numElements, numElements);
+        }
+
+        public unsafe override void ByteArrayFromBuffer(void* dstByteArray, void* srcBuffer, uint srcStartingPosition, uint numElements)
+        {
+            Buffer.MemoryCopy((byte*)srcBuffer + srcStartingPosition, dstByteArray, numElements, numElements);
+        }
+
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose(System.Boolean A_0)
         {
@@ -243,6 +275,17 @@ namespace Selmetra.Thermography.LibSupport1
         public unsafe override System.Guid GuidFromBuffer(byte* buffer, System.Int32 offs)
         {
             return DataSerializer.bigEndianDataSerializer.GuidFromBuffer(buffer, offs);
+        }
+
+        // Byte arrays are copied as they are: byte order does not apply to them.
+        public unsafe override void ByteArrayToBuffer(void* dstBuffer, uint dstStartingPosition, void* srcByteArray, uint numElements)
+        {
+            Buffer.MemoryCopy(srcByteArray, (byte*)dstBuffer + dstStartingPosition, numElements, numElements);
+        }
+
+        public unsafe override void ByteArrayFromBuffer(void* dstByteArray, void* srcBuffer, uint srcStartingPosition, uint numElements)
+        {
+            Buffer.MemoryCopy((byte*)srcBuffer + srcStartingPosition, dstByteArray, numElements, numElements);
         }
 
         [HandleProcessCorruptedStateExceptions]
