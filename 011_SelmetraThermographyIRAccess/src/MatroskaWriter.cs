@@ -1145,7 +1145,7 @@ namespace Selmetra.Thermography.IRAccess
 
             // FileMode.Create truncates any existing file of that name. The 10,000,000-byte buffer
             // absorbs the many small writes and back-patches done per cluster.
-            BinaryWriter binaryWriter = new BinaryWriter(new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None, buffSize), Encoding.Default, true);
+            BinaryWriter binaryWriter = new BinaryWriter(new FileStream(fileName, FileMode.Create, FileAccess.ReadWrite, FileShare.None, buffSize), Encoding.Default, false);
             return binaryWriter;
         }
 

@@ -12,8 +12,16 @@ using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
 
 namespace Selmetra.Tests
 {
-    public class IRAccessTests
+    public class IRAccessTests : IDisposable
     {
+        readonly List<string> _files = new List<string>();
+
+        public void Dispose()
+        {
+            foreach (string f in _files)
+                File.Delete(f);
+        }
+
         // A raw Phantom IR frame as the movie recorder hands it to the lossless encoder: a header
         // whose first two bytes give its length and bytes 34..37 the width and height, then the pixels.
         static byte[] PhantomFrame(int width, int height, Func<int, int, ushort> pixel)
@@ -105,10 +113,15 @@ namespace Selmetra.Tests
         const float U0 = 10000f, U1 = 100f, U2 = 0.5f;
         static ushort GeminiEnergy(double t) { return (ushort)Math.Round(U2 * t * t + U1 * t + U0); }
 
-        static string TempFile(string ext) { return Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext); }
+        string TempFile(string ext)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ext);
+            _files.Add(path);
+            return path;
+        }
 
         // A zip-format IS2 of the Gemini family, 320x240, written with the loader's own writer.
-        static string WriteGeminiIS2(Func<int, int, double> tempC)
+        string WriteGeminiIS2(Func<int, int, double> tempC)
         {
             const int w = 320, h = 240;
             ATTACHMENT_DATA_VGPB attachment = new ATTACHMENT_DATA_VGPB { imageInfo = new THERMAL_IMAGE_INFO_DATA_VGPB { calRangeIndex = 0 } };
@@ -221,6 +234,33 @@ namespace Selmetra.Tests
                 // With emissivity below 1 an object warmer than the 20 C background reads warmer.
                 Assert.True(img.GetIRSensorTemp(300, 10, TemperatureUnit.Celsius) > 60.5);
                 Assert.InRange(img.GetIRSensorTemp(10, 10, TemperatureUnit.Celsius), 19.9, 20.1);
+            }
+        }
+
+        [Fact]
+        public void RecordedMovieIsParsedBackFrameByFrame()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            List<byte[]> frames = Enumerable.Range(0, 5).Select(n => PhantomFrame(32, 24, (x, y) => (ushort)(1000 * n + x + 40 * y))).ToList();
+            VideoRecorder recorder = new VideoRecorder(true, true, true, false, 32, 24, 32, 24, CompressionScheme.None, 1, 8000, 16);
+            recorder.StartRecording(path, start);
+            for (int n = 0; n < frames.Count; n++)
+                recorder.WriteIRFrameOfData(0, start.AddMilliseconds(100 * n), frames[n]);
+            recorder.CloseMatroskaFile();
+
+            Assert.Equal(MatroskaParser.MatroskaFileTypes.Matroska_V1, new MatroskaParser().MatroskaFileType(path));
+            using (VideoReader reader = new VideoReader(path))
+            {
+                Assert.True(reader.IsMatroska);
+                List<int> tracks = reader.GetTrackNumbers().Keys.ToList();
+                Dictionary<int, FrameMapEntry_Implementation[]> maps = reader.GetAllFrameMaps(tracks);
+                FrameMapEntry_Implementation[] irMap = maps.Values.Single(m => m != null && m.Length > 0);
+                Assert.Equal(frames.Count, irMap.Length);
+                Assert.Equal(300, irMap[3].GetMSReading() - irMap[0].GetMSReading());
+                int track = maps.Single(m => m.Value == irMap).Key;
+                byte[] third = (byte[])reader.ReadFrameOfData(track, 2, false);
+                Assert.Equal(frames[2], third.Skip(third.Length - frames[2].Length).ToArray());
             }
         }
     }
