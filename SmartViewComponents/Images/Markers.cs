@@ -331,6 +331,38 @@ namespace Selmetra.Thermography.SmartView.Components
         }
 
         /// <summary>
+        /// Writes the marker as rows "heading, value" (separator between the cells): the file (when a
+        /// file heading is given), name, emissivity, background, average, minimum, maximum, and the
+        /// temperature of every pixel it covers; then an empty row. Temperatures are in unit,
+        /// without the unit sign (the headings carry it).
+        /// </summary>
+        public void ExportData(char separator, TemperatureUnit unit, System.IO.TextWriter writer, string fileNameHeader, string fileName,
+            string labelHeader, string emissivityHeader, string backgroundHeader, string averageHeader, string minimumHeader,
+            string maximumHeader, string pointsHeader)
+        {
+            if (writer == null)
+                return;
+            if (fileNameHeader != null)
+                writer.WriteLine(fileNameHeader + separator + fileName);
+            writer.WriteLine(labelHeader + separator + Name);
+            writer.WriteLine(emissivityHeader + separator + EmissivityDisplayString);
+            writer.WriteLine(backgroundHeader + separator + GetBackgroundTempDisplayString(unit, false));
+            writer.WriteLine(averageHeader + separator + Format(AverageTemp, unit, false));
+            writer.WriteLine(minimumHeader + separator + (TempRange != null ? Format(TempRange.Min, unit, false) : string.Empty));
+            writer.WriteLine(maximumHeader + separator + (TempRange != null ? Format(TempRange.Max, unit, false) : string.Empty));
+            System.Text.StringBuilder points = new System.Text.StringBuilder(pointsHeader);
+            Size size = Size.Empty;
+            foreach (Temperature t in GetAllTemperatures(RadiometricConstants.DEFAULT_SINGLE_FRAME_INDEX, ref size))
+            {
+                points.Append(separator);
+                if (t != null)
+                    points.Append(t.ToString(unit, false));
+            }
+            writer.WriteLine(points.ToString());
+            writer.WriteLine();
+        }
+
+        /// <summary>
         /// The smallest box (inclusive bounds) around the values that are not NaN in rows of values;
         /// false when all are NaN.
         /// </summary>
