@@ -271,7 +271,7 @@ namespace Selmetra.Thermography.IS2
         public int isothermColor;
     }
 
-    // Romulus movie header (T_VIDEO segment).
+    // Romulus movie header (T_VIDEO segment): 48 bytes before the first frame.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct T_VIDEO_V1
     {
@@ -286,6 +286,7 @@ namespace Selmetra.Thermography.IS2
         public float emissivity;
         public float transmissionCoeff;
         public float bkgndTemp;
+        public uint reserved;
     }
 
     // One frame of a T_VIDEO segment; 60 bytes before the pixel data.
