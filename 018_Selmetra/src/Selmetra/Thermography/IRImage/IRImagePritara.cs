@@ -84,6 +84,13 @@ namespace Selmetra.Thermography.IRImage
 			this._internalPaletteScaleSetupView.reset(null);
 		}
 
+		// A 2x2 box just up and left of the sensor centre, as the FlexCam images mark it.
+		public override Rectangle GetCenterPointIRSensorLocation()
+		{
+			Size size = _irSensor.GetHandle().GetSize();
+			return new Rectangle((size.Width >> 1) - 1, (size.Height >> 1) - 1, 2, 2);
+		}
+
 		public override IR_CAMERA_FAMILY GetIRCameraFamily()
 		{
 			return IR_CAMERA_FAMILY.TI_PRITARA;
