@@ -366,7 +366,7 @@ namespace Selmetra.Thermography.IRAccess
                     Dictionary<String, Object> dict = _loader.Deserialize(fileName, log, showProgressBar);
                     if (dict != null)
                     {
-                        IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.MatroskaMKV, fileName, 0, dict, log, showProgressBar);
+                        IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRMovie, fileName, 0, dict, log, showProgressBar);
                         img.SetFileObject(this);
                         _loadable = img;
                         retVal = _loadable;
@@ -407,7 +407,7 @@ namespace Selmetra.Thermography.IRAccess
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Gemini_IS3.CanHandleThis(ImageTypes.IRImage, imageFileContents))
+            else if (ImageEnergySource_Gemini_IS3.CanHandleThis(ImageTypes.IRMovie, imageFileContents))
             {
                 retVal = true;
             }
@@ -415,7 +415,7 @@ namespace Selmetra.Thermography.IRAccess
             {
                 retVal = true;
             }
-            else if (ImageEnergySource_Phantom_IS3.CanHandleThis(ImageTypes.IRImage, imageFileContents))
+            else if (ImageEnergySource_Phantom_IS3.CanHandleThis(ImageTypes.IRMovie, imageFileContents))
             {
                 retVal = true;
             }
@@ -652,7 +652,7 @@ namespace Selmetra.Thermography.IRAccess
                         // reach it either way.
                         if (imageFileContents != null)
                         {
-                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.MatroskaMKV, fileName, 0, imageFileContents, log, showProgressBar);
+                            IRImage_Implementation img = IRImage_Implementation.Load(ImageTypes.IRMovie, fileName, 0, imageFileContents, log, showProgressBar);
                             img.SetFileObject(this);
                             _loadable = img;
                             retVal = _loadable;

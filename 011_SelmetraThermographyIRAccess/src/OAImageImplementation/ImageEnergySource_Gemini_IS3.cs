@@ -63,7 +63,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         #region Factory Methods
 
         /// <summary>
-        /// Only IS3 files whose camera info names the Gemini or Aurora family are accepted; movies
+        /// Only IS3 files whose camera info names the Gemini or Aurora family are accepted; IS2 images
         /// and every other type are refused.
         /// </summary>
         public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, object> sourceData)
@@ -71,11 +71,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             bool canHandle = false;
             switch (imageType)
             {
-                case ImageTypes.IRMovie:
+                case ImageTypes.IRImage:
                     canHandle = false;
                     break;
 
-                case ImageTypes.IRImage:
+                case ImageTypes.IRMovie:
                     {
                         THERMAL_IMAGER_INFO_DATA_GPB info = DictionaryBufferHelpers.GetCameraInfo(sourceData);
                         if (info != null)

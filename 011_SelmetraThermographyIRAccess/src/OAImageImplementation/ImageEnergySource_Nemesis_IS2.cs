@@ -39,7 +39,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         #region Factory methods
 
         /// <summary>
-        /// Only movies qualify. The dataset for index -1 must hold IRData.Nemesis and no
+        /// Only IR images qualify. The dataset for index -1 must hold IRData.Nemesis and no
         /// SourceFile.IRB; data with SourceFile.IRB is accepted by the Phantom source.
         /// </summary>
         public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, object> sourceData)
@@ -47,7 +47,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             bool canHandle = false;
             switch (imageType)
             {
-                case ImageTypes.IRMovie:
+                case ImageTypes.IRImage:
                     {
                         object data = null;
                         Dictionary<string, object> rawData  = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);

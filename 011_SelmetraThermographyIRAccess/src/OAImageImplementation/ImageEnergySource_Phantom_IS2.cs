@@ -44,12 +44,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, object> sourceData)
         {
-            // Only movies qualify, and the dataset for index -1 must hold non-null IRB bytes or an
+            // Only IR images qualify, and the dataset for index -1 must hold non-null IRB bytes or an
             // IRB file name.
             bool canHandle = false;
             switch (imageType)
             {
-                case ImageTypes.IRMovie:
+                case ImageTypes.IRImage:
                     {
                         object data = null;
                         Dictionary<string, object> rawData  = DictionaryBufferHelpers.GetDatasetForSingleFrame(-1, sourceData);

@@ -48,7 +48,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         canOpenIS2 = false;
                         break;
                     }
-                case ImageTypes.IRImage:
+                case ImageTypes.Streaming:
                     {
                         // check that we have received correct camera info
                         THERMAL_IMAGER_INFO_DATA_GPB camInfo = DictionaryBufferHelpers.GetCameraInfo(sourceData);

@@ -42,7 +42,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     rc = false;
                     break;
 
-                case ImageTypes.IRImage:
+                case ImageTypes.IRMovie:
                     var ci = DictionaryBufferHelpers.GetCameraInfo(sourceData);
                     if (ci != null)
                     {

@@ -38,7 +38,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     rc = false;
                     break;
 
-                case ImageTypes.IRImage:
+                case ImageTypes.Streaming:
                     var ci = DictionaryBufferHelpers.GetCameraInfo(sourceData);
                     if (ci != null)
                     {
