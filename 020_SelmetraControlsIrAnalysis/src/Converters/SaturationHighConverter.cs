@@ -6,6 +6,7 @@ namespace Selmetra.Controls.IrAnalysis.Converters
     using System.Linq;
     using System.Windows.Data;
     using System.Windows.Media;
+    using Palette = Selmetra.Controls.IrAnalysis.Models.Palette;
     
     /// <summary>
     /// Picks the high saturation marker brush from the first Saturation and the first Palette among
@@ -34,15 +35,15 @@ namespace Selmetra.Controls.IrAnalysis.Converters
                     color = palette.StandardSaturationHighColor;
                     break;
 
-                case PaletteSaturationType.AboveAmbient:
+                case PaletteSaturationType.BlackWhite:
                     color = Colors.White;
                     break;
 
-                case PaletteSaturationType.AboveBelowAmbient:
+                case PaletteSaturationType.None:
                     color = palette.HotColor;
                     break;
 
-                case PaletteSaturationType.Isotherm:
+                case PaletteSaturationType.BlueRed:
                     color = Colors.Red;
                     break;
 

@@ -6,6 +6,7 @@ namespace Selmetra.Controls.IrAnalysis.Converters
     using System.Linq;
     using System.Windows.Data;
     using System.Windows.Media;
+    using Palette = Selmetra.Controls.IrAnalysis.Models.Palette;
     
     /// <summary>
     /// Low-end counterpart of SaturationHighConverter. It takes the first Saturation and the first
@@ -34,15 +35,15 @@ namespace Selmetra.Controls.IrAnalysis.Converters
                     color = palette.StandardSaturationLowColor;
                     break;
 
-                case PaletteSaturationType.AboveAmbient:
+                case PaletteSaturationType.BlackWhite:
                     color = Colors.Black;
                     break;
 
-                case PaletteSaturationType.AboveBelowAmbient:
+                case PaletteSaturationType.None:
                     color = palette.ColdColor;
                     break;
 
-                case PaletteSaturationType.Isotherm:
+                case PaletteSaturationType.BlueRed:
                     color = Colors.Blue;
                     break;
 

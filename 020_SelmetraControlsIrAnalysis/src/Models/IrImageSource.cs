@@ -20,25 +20,25 @@ namespace Selmetra.Controls.IrAnalysis.Models
     {
         protected static IEnumerable<Palette> AllPalettes = new[]
         {
-            new Palette(LanguageLookup.GetString("GRAYSCALE"), PaletteSchemes.GRAYSCALE),
-            new Palette(LanguageLookup.GetString("PALSCHEME_GRAYSCALE_INVERTED"), PaletteSchemes.GRAYSCALE_INVERTED),
-            new Palette(LanguageLookup.GetString("BLUE_RED"), PaletteSchemes.BLUE_RED),
-            new Palette(LanguageLookup.GetString("HIGH_CONTRAST"), PaletteSchemes.HIGH_CONTRAST),
-            new Palette(LanguageLookup.GetString("HOT_METAL"), PaletteSchemes.HOT_METAL),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VIRON"), PaletteSchemes.IRONBOW),
-            new Palette(LanguageLookup.GetString("AMBER"), PaletteSchemes.AMBER),
-            new Palette(LanguageLookup.GetString("AMBER_INVERTED"), PaletteSchemes.AMBER_INVERTED),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_BLRED") + " X", PaletteSchemes.PHANTOM_BLRED),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VBW") + " X", PaletteSchemes.PHANTOM_VBW),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VIRON") + " X", PaletteSchemes.PHANTOM_VIRON),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_RAINBOW") + " X", PaletteSchemes.PHANTOM_RAINBOW),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VVARIO") + " X", PaletteSchemes.PHANTOM_VVARIO),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_STUF10") + " X", PaletteSchemes.PHANTOM_STUF10),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_BKRED") + " X", PaletteSchemes.PHANTOM_BKRED),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_FIRE") + " X", PaletteSchemes.PHANTOM_FIRE),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_MENTHOL") + " X", PaletteSchemes.PHANTOM_MENTHOL),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_SEPIA") + " X", PaletteSchemes.PHANTOM_SEPIA),
-            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_SWVARIO") + " X", PaletteSchemes.PHANTOM_SWVARIO)
+            new Palette(LanguageLookup.GetString("GRAYSCALE"), PaletteSchemes.PALSCHEME_GRAYSCALE),
+            new Palette(LanguageLookup.GetString("PALSCHEME_GRAYSCALE_INVERTED"), PaletteSchemes.PALSCHEME_GRAYSCALE_INVERTED),
+            new Palette(LanguageLookup.GetString("BLUE_RED"), PaletteSchemes.PALSCHEME_BLUERED),
+            new Palette(LanguageLookup.GetString("HIGH_CONTRAST"), PaletteSchemes.PALSCHEME_HIGHCONTRAST),
+            new Palette(LanguageLookup.GetString("HOT_METAL"), PaletteSchemes.PALSCHEME_HOTMETAL),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VIRON"), PaletteSchemes.PALSCHEME_IRONBOW),
+            new Palette(LanguageLookup.GetString("AMBER"), PaletteSchemes.PALSCHEME_AMBER),
+            new Palette(LanguageLookup.GetString("AMBER_INVERTED"), PaletteSchemes.PALSCHEME_AMBER_INVERTED),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_BLRED") + " X", PaletteSchemes.PALSCHEME_PHANTOM_BLRED),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VBW") + " X", PaletteSchemes.PALSCHEME_PHANTOM_VBW),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VIRON") + " X", PaletteSchemes.PALSCHEME_PHANTOM_VIRON),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_RAINBOW") + " X", PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_VVARIO") + " X", PaletteSchemes.PALSCHEME_PHANTOM_VVARIO),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_STUF10") + " X", PaletteSchemes.PALSCHEME_PHANTOM_STUF10),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_BKRED") + " X", PaletteSchemes.PALSCHEME_PHANTOM_BKRED),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_FIRE") + " X", PaletteSchemes.PALSCHEME_PHANTOM_FIRE),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_MENTHOL") + " X", PaletteSchemes.PALSCHEME_PHANTOM_MENTHOL),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_SEPIA") + " X", PaletteSchemes.PALSCHEME_PHANTOM_SEPIA),
+            new Palette(LanguageLookup.GetString("PALSCHEME_PHANTOM_SWVARIO") + " X", PaletteSchemes.PALSCHEME_PHANTOM_SWVARIO)
         };
 
         /// <summary>
@@ -47,13 +47,13 @@ namespace Selmetra.Controls.IrAnalysis.Models
         protected static IEnumerable<Saturation> AllSaturations = new[]
         {
             new Saturation(LanguageLookup.GetString("NONE"),
-                Thermography.SmartView.Components.PaletteSaturationType.NoFilter),
+                Thermography.SmartView.Components.PaletteSaturationType.None),
             new Saturation(LanguageLookup.GetString("STANDARD"),
-                Thermography.SmartView.Components.PaletteSaturationType.InverseGreyScale),
+                Thermography.SmartView.Components.PaletteSaturationType.Standard),
             new Saturation(LanguageLookup.GetString("REDBLUE"),
-                Thermography.SmartView.Components.PaletteSaturationType.BlueAndRed),
+                Thermography.SmartView.Components.PaletteSaturationType.BlueRed),
             new Saturation(LanguageLookup.GetString("WHITEBLACK"),
-                Thermography.SmartView.Components.PaletteSaturationType.Contrast)
+                Thermography.SmartView.Components.PaletteSaturationType.BlackWhite)
         };
 
         /// <summary>
@@ -61,14 +61,14 @@ namespace Selmetra.Controls.IrAnalysis.Models
         /// </summary>
         protected static IList<TemperatureAlarm> AllTemperatureAlarms = new[]
         {
-            new TemperatureAlarm(LanguageLookup.GetString("NONE"), ColorAlarmMode.None),
+            new TemperatureAlarm(LanguageLookup.GetString("NONE"), ColorAlarmMode.Disabled),
             new TemperatureAlarm(LanguageLookup.GetString("ISOTHERM"), ColorAlarmMode.Isotherm)
         };
 
         protected static IList<StreamingMode> AllStreamingModes = new[]
         {
-            new StreamingMode(LanguageLookup.GetString("FUSION"), StreamMode.StreamFusion),
-            new StreamingMode(LanguageLookup.GetString("STREAMING_IR_ONLY"), StreamMode.StreamInfrared)
+            new StreamingMode(LanguageLookup.GetString("FUSION"), StreamMode.Fusion),
+            new StreamingMode(LanguageLookup.GetString("STREAMING_IR_ONLY"), StreamMode.IrOnly)
         };
 
         protected static IEnumerable<MarkerDataInterval> AllMarkerDataIntervals = new[]
@@ -465,7 +465,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
         }
 
         public virtual bool IsFusion =>
-            _currentStreamingMode != null && _currentStreamingMode.Mode == StreamMode.StreamFusion;
+            _currentStreamingMode != null && _currentStreamingMode.Mode == StreamMode.Fusion;
 
         public int BlendingLevel
         {
@@ -551,10 +551,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 if (_streamingModes == null)
                 {
                     var temp = new List<StreamingMode>();
-                    temp.Add(new StreamingMode(LanguageLookup.GetString("STREAMING_IR_ONLY"), StreamMode.StreamInfrared));
+                    temp.Add(new StreamingMode(LanguageLookup.GetString("STREAMING_IR_ONLY"), StreamMode.IrOnly));
                     if (SupportsIRFusionBlending_internal)
                     {
-                        temp.Add(new StreamingMode(LanguageLookup.GetString("FUSION"), StreamMode.StreamFusion));
+                        temp.Add(new StreamingMode(LanguageLookup.GetString("FUSION"), StreamMode.Fusion));
                     }
                     _streamingModes = temp;
                 }

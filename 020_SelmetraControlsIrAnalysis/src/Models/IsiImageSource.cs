@@ -18,7 +18,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
     public class IsiImageSource : IrImageSource
     {
         private IRImageCommonAttributes _attributes;
-        private IRadiometricPalette _radiometricPalette;
+        private OANemesisImage _radiometricPalette;
         private DateTime _startVideoTime = DateTime.Now;
         private Dictionary<IR_MARKER_TYPE, IRMarker> _standardMarkersMap;
         private int _lastMilliseconds;
@@ -29,7 +29,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
         public IsiImageSource(IsiImage image)
         {
-            this.Markers = new System.Collections.ObjectModel.ObservableCollection<ViewModels.Markers.Marker>();
+            this.Markers = new System.Collections.ObjectModel.ObservableCollection<Models.Markers.Marker>();
             this.CurrentIndexList = new List<int>();
             InitializeSource(image);
             InitialImage = image;
@@ -47,10 +47,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
             _frameMap = Movie.GetFrameMap();
             _currentFrameIndex = 0;
 
-            this.Title = Path.GetFileName(Image.FileName);
+            this.Title = Path.GetFileName(((IIsiImageFile)Image).FileName);
             RaisePropertyChanged(nameof(Title));
             _attributes = (IRImageCommonAttributes)Image.LoadableObject;
-            _radiometricPalette = Image;
+            _radiometricPalette = (OANemesisImage)Image;
             this.StartVideoTime = _attributes.Timestamp;
             this.Width = _attributes.IRSensorFOV.SensorLocation.Width;
             this.Height = _attributes.IRSensorFOV.SensorLocation.Height;
@@ -140,9 +140,9 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
         public override IEnumerable<string> Subwindows => new[] { CalibrationRange };
         public override IEnumerable<string> CalibrationRanges => new[] { CalibrationRange };
-        public override double Emissivity { get { return (double)Image.Emissivity.Value; } set { } }
-        public override double BackgroundTemp { get { return Image.BackgroundTemp.GetAs(TempUnit); } set { } }
-        public override double Transmission { get { return (double)Image.Transmission.Value; } set { } }
+        public override double Emissivity { get { return (double)((IImageInfo)Image).Emissivity.Value; } set { } }
+        public override double BackgroundTemp { get { return ((IImageInfo)Image).BackgroundTemp.GetAs(TempUnit); } set { } }
+        public override double Transmission { get { return (double)((IImageInfo)Image).Transmission.Value; } set { } }
         public override int AutoFocus { set { } }
 
         #endregion
@@ -234,7 +234,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         var mk = m as Markers.PointMarker;
                         // A point marker is stored as a 1×1 rectangle at its centre pixel.
                         var rec = new System.Drawing.Rectangle((int)mk.CenterPixel.X, (int)mk.CenterPixel.Y, 1, 1);
-                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT, rec, m.Name, show:true, disableAutoscale:false);
+                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.POINT, rec, m.Name, true, false);
                     }
                     else if (m is Markers.LineMarker)
                     {
@@ -254,7 +254,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                             (int)((Markers.RectangleMarker)mk).UpperLeftPixel.Y,
                             (int)((Markers.RectangleMarker)mk).LowerRightPixel.X - (int)((Markers.RectangleMarker)mk).UpperLeftPixel.X,
                             (int)((Markers.RectangleMarker)mk).LowerRightPixel.Y - (int)((Markers.RectangleMarker)mk).UpperLeftPixel.Y);
-                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_RECTANGLE, rec, m.Name, true, false);
+                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, rec, m.Name, true, false);
 
                     }
                     else if (m is Markers.EllipseMarker)
@@ -265,7 +265,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                             (int)((Markers.EllipseMarker)mk).UpperLeftPixel.Y,
                             (int)((Markers.EllipseMarker)mk).LowerRightPixel.X - (int)((Markers.EllipseMarker)mk).UpperLeftPixel.X,
                             (int)((Markers.EllipseMarker)mk).LowerRightPixel.Y - (int)((Markers.EllipseMarker)mk).UpperLeftPixel.Y);
-                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_ELLIPSE, rec, m.Name, true, false);
+                        markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.ELLIPSE, rec, m.Name, true, false);
 
                     }
                     else if (m is Markers.PolygonMarker)
@@ -327,31 +327,31 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 case PaletteSaturationType.Standard:
                     _attributes.Palette.Settings.SelectStdSaturationColors();
                     break;
-                case PaletteSaturationType.Ocean:
+                case PaletteSaturationType.BlueRed:
                     _attributes.Palette.Settings.SetSaturationColors(System.Drawing.Color.Blue, System.Drawing.Color.Red);
                     break;
-                case PaletteSaturationType.HighLow:
+                case PaletteSaturationType.BlackWhite:
                     _attributes.Palette.Settings.SetSaturationColors(System.Drawing.Color.Black, System.Drawing.Color.White);
                     break;
             }
 
             // Isotherms are enabled only for the above/below alarm mode. The boundaries and colour
             // are set regardless of the mode.
-            _attributes.Palette.EnableIsotherms(TemperatureAlarm.Mode == ColorAlarmMode.IRA_ALARM_MODE_ABOVE_BELOW);
+            _attributes.Palette.EnableIsotherms(TemperatureAlarm.Mode == ColorAlarmMode.Isotherm);
             _attributes.Palette.IsothermSettings.TempRange.SetLowBoundaryTemp(AlarmLowRange);
             _attributes.Palette.IsothermSettings.TempRange.SetHighBoundaryTemp(AlarmHighRange);
             _attributes.Palette.IsothermSettings.IsothermColor = System.Drawing.Color.FromArgb(AlarmColor.A, AlarmColor.R, AlarmColor.G, AlarmColor.B);
 
             if (!IsAutoScale)
             {
-                var metricCelsius = TemperatureUnit.IRA_TU_CELSIUS;
+                var metricCelsius = TemperatureUnit.Celsius;
                 switch (TempUnit)
                 {
-                    case TemperatureUnit.IRA_TU_FAHRENHEIT:
-                        metricCelsius = TemperatureUnit.IRA_TU_FAHRENHEIT;
+                    case TemperatureUnit.Fahrenheit:
+                        metricCelsius = TemperatureUnit.Fahrenheit;
                         break;
-                    case TemperatureUnit.IRA_TU_KELVIN:
-                        metricCelsius = TemperatureUnit.IRA_TU_KELVIN;
+                    case TemperatureUnit.Kelvin:
+                        metricCelsius = TemperatureUnit.Kelvin;
                         break;
                 }
 
@@ -359,9 +359,9 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 // the current display unit and converted here. For example, a HighRange of 212
                 // while in Fahrenheit becomes 100 °C.
                 _attributes.Palette.Settings.TempRange.SetLowBoundaryTemp(
-                    new Temperature(metricCelsius, LowRange).GetAs(TemperatureUnit.IRA_TU_CELSIUS));
+                    new Temperature(metricCelsius, LowRange).GetAs(TemperatureUnit.Celsius));
                 _attributes.Palette.Settings.TempRange.SetHighBoundaryTemp(
-                    new Temperature(metricCelsius, HighRange).GetAs(TemperatureUnit.IRA_TU_CELSIUS));
+                    new Temperature(metricCelsius, HighRange).GetAs(TemperatureUnit.Celsius));
             }
 
             // calculates markers data; since I could not find an API for immediately getting this data
@@ -372,12 +372,12 @@ namespace Selmetra.Controls.IrAnalysis.Models
             // by reference rather than allocating a new one for each frame.
             if (frameArray == null)
             {
-                frameArray = Movie.GetOverlays(_currentFrameIndex, OverlayFrameChoice.IRA_OVERLAY_FRAME_COMPOSITE_LAYER,
+                frameArray = Movie.GetOverlays(_currentFrameIndex, OverlayFrameChoice.ALL,
                     new System.Drawing.Rectangle(), TempUnit);
             }
             else
             {
-                Movie.GetOverlays(_currentFrameIndex, OverlayFrameChoice.IRA_OVERLAY_FRAME_COMPOSITE_LAYER,
+                Movie.GetOverlays(_currentFrameIndex, OverlayFrameChoice.ALL,
                     new System.Drawing.Rectangle(), ref frameArray, TempUnit);
             }
 
@@ -463,19 +463,19 @@ namespace Selmetra.Controls.IrAnalysis.Models
         public void SaveMarkersColors()
         {
             var markersCollection = (Image as OANemesisImage).GetMarkersCollection();
-            var marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_HOT_POINT);
+            var marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
             var mm = Markers.FirstOrDefault(m => m is Markers.HotPointMarker);
             if (mm != null) SaveMarkerColor(marker, mm.Color.ToString());
 
-            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_COLD_POINT);
+            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
             mm = Markers.FirstOrDefault(m => m is Markers.ColdPointMarker);
             if (mm != null) SaveMarkerColor(marker, mm.Color.ToString());
 
-            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_POINT);
+            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
             mm = Markers.FirstOrDefault(m => m is Markers.CenterPointMarker);
             if (mm != null) SaveMarkerColor(marker, mm.Color.ToString());
 
-            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_BOX);
+            marker = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
             mm = Markers.FirstOrDefault(m => m is Markers.CenterBoxMarker);
             if (mm != null) SaveMarkerColor(marker, mm.Color.ToString());
 
@@ -585,16 +585,16 @@ namespace Selmetra.Controls.IrAnalysis.Models
         {
             var markersCollection = (image as OANemesisImage).GetMarkersCollection();
 
-            var hotPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_HOT_POINT);
-            var coldPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_COLD_POINT);
-            var centerPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_POINT);
-            var centerBox = markersCollection.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_BOX);
+            var hotPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
+            var coldPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
+            var centerPoint = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
+            var centerBox = markersCollection.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
 
             _standardMarkersMap = new Dictionary<IR_MARKER_TYPE, IRMarker>();
-            _standardMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_HOT_POINT, hotPoint);
-            _standardMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_COLD_POINT, coldPoint);
-            _standardMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_POINT, centerPoint);
-            _standardMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_BOX, centerBox);
+            _standardMarkersMap.Add(IR_MARKER_TYPE.STD_HOTTEST_POINT, hotPoint);
+            _standardMarkersMap.Add(IR_MARKER_TYPE.STD_COLDEST_POINT, coldPoint);
+            _standardMarkersMap.Add(IR_MARKER_TYPE.STD_CENTER_POINT, centerPoint);
+            _standardMarkersMap.Add(IR_MARKER_TYPE.STD_CENTER_BOX, centerBox);
 
         }
 
@@ -704,7 +704,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             string color = string.Empty;
             int colorLength = 0;
 
-            var marker = _standardMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_STD_HOT_POINT];
+            var marker = _standardMarkersMap[IR_MARKER_TYPE.STD_HOTTEST_POINT];
             double avgTemp = marker.GetAvgTemp(frameIndex, TempUnit);
             USER_DEFINED_MARKER_POINT markerPoint = ((IRMarker_Implementation)marker).State as USER_DEFINED_MARKER_POINT;
             var hotPointMarker = new Markers.HotPointMarker(marker.Name);
@@ -727,7 +727,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             }
 
 
-            marker = _standardMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_STD_COLD_POINT];
+            marker = _standardMarkersMap[IR_MARKER_TYPE.STD_COLDEST_POINT];
             var coldTemp = marker.GetAvgTemp(frameIndex, TempUnit);
             markerPoint = ((IRMarker_Implementation)marker).State as USER_DEFINED_MARKER_POINT;
             var coldPointMarker = new Markers.ColdPointMarker(marker.Name);
@@ -760,7 +760,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             // calculation is requested.
             if (!calculateMarkers) return;
 
-            marker = _standardMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_POINT];
+            marker = _standardMarkersMap[IR_MARKER_TYPE.STD_CENTER_POINT];
             var centerTemp = marker.GetAvgTemp(frameIndex, TempUnit); ;
             markerPoint = ((IRMarker_Implementation)marker).State as USER_DEFINED_MARKER_POINT;
             var centerPointMarker = new Markers.CenterPointMarker(marker.Name);
@@ -778,7 +778,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 ((Markers.CenterPointMarker)Markers.Single(m => m.Name == centerPointMarker.Name)).OnCenterPixelChanged(markerPoint.markerPixelIndex.X, markerPoint.markerPixelIndex.Y);
             }
 
-            marker = _standardMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_STD_CENTER_BOX];
+            marker = _standardMarkersMap[IR_MARKER_TYPE.STD_CENTER_BOX];
             var boxTemp = marker.GetAvgTemp(frameIndex, TempUnit);
             var minBoxTemp = marker.GetMinTemp(frameIndex, TempUnit);
             var maxBoxTemp = marker.GetMaxTemp(frameIndex, TempUnit);
@@ -844,30 +844,30 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 }
                 else
                 {
-                    if (marker.Type == IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT)
+                    if (marker.Type == IR_MARKER_TYPE.POINT)
                     {
                         markerForControl = new Markers.PointMarker(marker.Name);
                         ((Markers.PointMarker)markerForControl).CenterPixel = new System.Windows.Point((double)markerPointWrapper.markerPoint.markerPixelIndex.X, (double)markerPointWrapper.markerPoint.markerPixelIndex.Y);
                     }
-                    else if (marker.Type == IR_MARKER_TYPE.IR_MARKER_TYPE_USER_LINE)
+                    else if (marker.Type == IR_MARKER_TYPE.LINE)
                     {
                         markerForControl = new Markers.LineMarker(marker.Name);
                         ((Markers.LineMarker)markerForControl).UpperLeftPixel = new System.Windows.Point((double)markerPointWrapper.markerLine.markerPixelIndexStart.X, (double)markerPointWrapper.markerLine.markerPixelIndexStart.Y);
                         ((Markers.LineMarker)markerForControl).LowerRightPixel = new System.Windows.Point((double)markerPointWrapper.markerLine.markerPixelIndexFinish.X, (double)markerPointWrapper.markerLine.markerPixelIndexFinish.Y);
                     }
-                    else if (marker.Type == IR_MARKER_TYPE.IR_MARKER_TYPE_USER_ELLIPSE)
+                    else if (marker.Type == IR_MARKER_TYPE.ELLIPSE)
                     {
                         markerForControl = new Markers.EllipseMarker(marker.Name);
                         ((Markers.EllipseMarker)markerForControl).LowerRightPixel = new System.Windows.Point((double)markerPointWrapper.markerEllipse.markerPixelIndexLR.X, (double)markerPointWrapper.markerEllipse.markerPixelIndexLR.Y);
                         ((Markers.EllipseMarker)markerForControl).UpperLeftPixel = new System.Windows.Point((double)markerPointWrapper.markerEllipse.markerPixelIndexUL.X, (double)markerPointWrapper.markerEllipse.markerPixelIndexUL.Y);
                     }
-                    else if (marker.Type == IR_MARKER_TYPE.IR_MARKER_TYPE_USER_RECTANGLE)
+                    else if (marker.Type == IR_MARKER_TYPE.RECTANGLE)
                     {
                         markerForControl = new Markers.RectangleMarker(marker.Name);
                         ((Markers.RectangleMarker)markerForControl).LowerRightPixel = new System.Windows.Point((double)markerPointWrapper.markerRectangle.markerPixelIndexLR.X, (double)markerPointWrapper.markerRectangle.markerPixelIndexLR.Y);
                         ((Markers.RectangleMarker)markerForControl).UpperLeftPixel = new System.Windows.Point((double)markerPointWrapper.markerRectangle.markerPixelIndexUL.X, (double)markerPointWrapper.markerRectangle.markerPixelIndexUL.Y);
                     }
-                    else if (marker.Type == IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POLYGON)
+                    else if (marker.Type == IR_MARKER_TYPE.POLYGON)
                     {
                         markerForControl = new Markers.PolygonMarker(marker.Name);
                         ((Markers.PolygonMarker)markerForControl).Pixels = markerPointWrapper.markerPolygon.markerPixelXIndices;
@@ -1005,7 +1005,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 // at all.
                 if (index == 0) return null;
                 var fileName = titleBase + "_" + index.ToString("000") + ".is3";
-                return Path.Combine(Path.GetDirectoryName(Image.FileName), fileName);
+                return Path.Combine(Path.GetDirectoryName(((IIsiImageFile)Image).FileName), fileName);
             }
             else
                 return null;

@@ -28,6 +28,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
     using Size = System.Drawing.Size;
     using VC_IRB_IRDATA_HEADER = Selmetra.Thermography.IRAccess.Phantom.PhantomWrapper.VC_IRB_IRDATA_HEADER;
     using VC_IRB_VIS_HEADER = Selmetra.Thermography.IRAccess.Phantom.PhantomWrapper.VC_IRB_VIS_HEADER;
+    using Marker = Selmetra.Controls.IrAnalysis.Models.Markers.Marker;
+    using PaletteSaturationType = Selmetra.Thermography.SmartView.Components.PaletteSaturationType;
 
     public class PhantomImageSource : IrImageSource
     {
@@ -450,7 +452,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
         {
             get
             {
-                return CameraInformation.GetCameraFamily(this._engine.CurrentConnectedDevice.CameraSerial) == IR_CAMERA_FAMILY.ExpertSeriesCamera;
+                return CameraInformation.GetCameraFamily(this._engine.CurrentConnectedDevice.CameraSerial) == IR_CAMERA_FAMILY.TI_PHANTOM;
             }
         }
 
@@ -485,7 +487,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             this._engine = engine;
 
             this.Palettes = IrImageSource.AllPalettes;
-            this.Palette = Palettes.Single(p => p.PaletteScheme == Selmetra.Thermography.IRAccess.ProtocolBuffers.PaletteSchemes.Iron);
+            this.Palette = Palettes.Single(p => p.PaletteScheme == Selmetra.Thermography.IRAccess.ProtocolBuffers.PaletteSchemes.PALSCHEME_IRONBOW);
             this.Saturation = Saturations.First();
             this.TemperatureAlarm = TemperatureAlarms.First();
             this.AlarmColor = Colors.Red;
@@ -624,8 +626,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
             try
             {
-                this.SelectCurrentStreamingMode(StreamMode.IROnly);
-                engine.CurrentStreamMode = StreamMode.IROnly;
+                this.SelectCurrentStreamingMode(StreamMode.IrOnly);
+                engine.CurrentStreamMode = StreamMode.IrOnly;
 
                 engine.IRImageReceived += this._listener_IRImageReceived;
                 engine.VisibleImageReceived += this._listener_VisibleImageReceived;
@@ -717,7 +719,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                             // has already added it. The entry is replaced, not duplicated.
                             this._sourceData["CalibrationData.gpbenc"] = calibrationData;
 
-                            this._irImg = PhantomStreamingDataSource_Image.Load(ImageTypes.PHANTOM, string.Empty, 0, this._sourceData);
+                            this._irImg = PhantomStreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, this._sourceData);
 
                             this._frameStorage = this._irImg.ImageEnergySource as ImageEnergySource_Phantom_Realtime;
                             this._temperatureSource = this._irImg.ImageTemperatureSource as ImageTemperatureSource_Phantom;
@@ -811,14 +813,14 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         // only when fewer than 10 remain. Between 10 and 60 the current scheme is
                         // kept.
                         int qCount = this._queuedUpFrames.Count;
-                        if (qCount > 60 && _videoRecorder.IRTrackCompressionScheme[0] == CompressionScheme.Compressed_OldVersion)
+                        if (qCount > 60 && _videoRecorder.IRTrackCompressionScheme[0] == CompressionScheme.Lossless_HighCompression)
                         {
-                            this._videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.UncompressedPixelData;
+                            this._videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.None;
                         }
 
-                        if (_videoRecorder.IRTrackCompressionScheme[0] != CompressionScheme.Compressed_OldVersion && qCount < 10)
+                        if (_videoRecorder.IRTrackCompressionScheme[0] != CompressionScheme.Lossless_HighCompression && qCount < 10)
                         {
-                            this._videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.Compressed_OldVersion;
+                            this._videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.Lossless_HighCompression;
                         }
 
                         // If time is past autostop or a stop was requested, stop recording.
@@ -853,32 +855,32 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     try
                     {
                         // Each cycle, we must update all the processing parameters, they could change at any time.
-                        this._palette.Settings.PaletteScheme = this.Palette.PaletteScheme;
+                        this._palette.Settings.PaletteScheme = (IR_PALETTE)this.Palette.PaletteScheme;
                         this._palette.Settings.TempRange.TempUnits = this.TempUnit;
                         this._palette.Settings.AutoscaleMode = this.IsAutoScale;
                         switch (this.Saturation.Type)
                         {
-                            case PaletteSaturationType.Enabled: // Turn saturation colors off
+                            case PaletteSaturationType.None: // Turn saturation colors off
                                 if (this._palette.Settings.AreSaturationColorsInUse)
                                 {
                                     this._palette.Settings.EnableSaturationColors(false);
                                 }
 
                                 break;
-                            case PaletteSaturationType.NeutralColor: // Set to Standard saturation colors
+                            case PaletteSaturationType.Standard: // Set to Standard saturation colors
                                 if (!this._palette.Settings.AreStdSaturationColorsInUse)
                                 {
                                     this._palette.Settings.SelectStdSaturationColors();
                                 }
 
                                 break;
-                            case PaletteSaturationType.Blue: // Set to Blue and Red colors
+                            case PaletteSaturationType.BlueRed: // Set to Blue and Red colors
                                 this._palette.Settings.SetSaturationColors(Color.Blue, Color.Red);
                                 break;
-                            case PaletteSaturationType.Black: // Set to black and White colors
+                            case PaletteSaturationType.BlackWhite: // Set to black and White colors
                                 this._palette.Settings.SetSaturationColors(Color.Black, Color.White);
                                 break;
-                            case PaletteSaturationType.Disabled:
+                            case PaletteSaturationType.Custom:
                                 break;
                         }
 
@@ -888,12 +890,12 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         this._palette.IsothermSettings.TempRange.SetHighBoundaryTemp(this.AlarmHighRange);
                         this._palette.IsothermSettings.IsothermColor = Color.FromArgb(this.AlarmColor.A, this.AlarmColor.R, this.AlarmColor.G, this.AlarmColor.B);
 
-                        this.MinRange = this._engine.CurrentRangeInfo.DisplayRange_MinC.ConvertTemperatureUnits(TemperatureUnit.Celsius, TempUnit);
-                        this.MaxRange = this._engine.CurrentRangeInfo.DisplayRange_MaxC.ConvertTemperatureUnits(TemperatureUnit.Celsius, TempUnit);
+                        this.MinRange = TemperatureMath.ConvertTemperatureUnits(this._engine.CurrentRangeInfo.DisplayRange_MinC, TemperatureUnit.Celsius, TempUnit);
+                        this.MaxRange = TemperatureMath.ConvertTemperatureUnits(this._engine.CurrentRangeInfo.DisplayRange_MaxC, TemperatureUnit.Celsius, TempUnit);
 
                         //// calibration range limits are given in Kelvin
-                        this.MinCalibrationRange =  AdjustKelvinTemperature(this._engine.CurrentRangeInfo.TminKelvin).ConvertTemperatureUnits(TemperatureUnit.Kelvin, TempUnit);
-                        this.MaxCalibrationRange = AdjustKelvinTemperature(this._engine.CurrentRangeInfo.TmaxKelvin).ConvertTemperatureUnits(TemperatureUnit.Kelvin, TempUnit);
+                        this.MinCalibrationRange =  TemperatureMath.ConvertTemperatureUnits(AdjustKelvinTemperature(this._engine.CurrentRangeInfo.TminKelvin), TemperatureUnit.Kelvin, TempUnit);
+                        this.MaxCalibrationRange = TemperatureMath.ConvertTemperatureUnits(AdjustKelvinTemperature(this._engine.CurrentRangeInfo.TmaxKelvin), TemperatureUnit.Kelvin, TempUnit);
 
                         // convert Manual Low and High Temperature Range
                         if (!this.IsAutoScale)
@@ -996,7 +998,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 CALIBRATION_DATA_VGPB calibrationData = this.getCalibrationData(eventArgs.IrbIRHeader);
                 this._sourceData["CalibrationData.gpbenc"] = calibrationData;
 
-                this._irImg = PhantomStreamingDataSource_Image.Load(ImageTypes.PHANTOM, string.Empty, 0, this._sourceData);
+                this._irImg = PhantomStreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, this._sourceData);
 
                 this._frameStorage = this._irImg.ImageEnergySource as ImageEnergySource_Phantom_Realtime;
                 this._temperatureSource = this._irImg.ImageTemperatureSource as ImageTemperatureSource_Phantom;
@@ -1129,8 +1131,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 range.maxCalRangeIndex = 0;
 
                 //convert temp range in C
-                range.calRangeMinTempC = (float)((double)irHeader.Tmin).ConvertTemperatureUnits(TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
-                range.calRangeMaxTempC = (float)((double)irHeader.Tmax).ConvertTemperatureUnits(TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
+                range.calRangeMinTempC = (float)TemperatureMath.ConvertTemperatureUnits((double)irHeader.Tmin, TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
+                range.calRangeMaxTempC = (float)TemperatureMath.ConvertTemperatureUnits((double)irHeader.Tmax, TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
 
                 // the minimum displayable temperature is capped at 0 C.
                 range.minDisplayableTempC = range.calRangeMinTempC;
@@ -1186,7 +1188,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 camInfo = new THERMAL_IMAGER_INFO_DATA_GPB();
                 camInfo.companyName32Chars = "Selmetra";
                 camInfo.irEngineSerialNumber32Chars = irHeader.LensSerialNumber;
-                camInfo.cameraFamily = TI_FAMILY.Selmetra_Expert_Series_Thermal_Camera_Family;
+                camInfo.cameraFamily = TI_FAMILY.TI_FAMILY_PHANTOM;
                 string modelName = "Selmetra Expert Series Camera";
                 // Widths of 1024 and 2048 report model 1024. Every other width, including unknown
                 // ones, reports model 660.
@@ -1213,10 +1215,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 camInfo.modelName32Chars = modelName;
                 camInfo.endUserPresentationWidth = 960;
                 camInfo.endUserPresentationHeight = 720;
-                camInfo.thermalImagerEndianness = ENCODING_ENDIANNESS.BigEndien;
+                camInfo.thermalImagerEndianness = ENCODING_ENDIANNESS.T_ENCODING_BIG_ENDIAN;
                 camInfo.thermalImagerThumbnailWidth = 64;
                 camInfo.thermalImagerThumbnailHeight = 64;
-                camInfo.thermalImagerThumbnailFormat = THUMBNAIL_DATA_FORMAT.Format_32bpp_RGB;
+                camInfo.thermalImagerThumbnailFormat = THUMBNAIL_DATA_FORMAT.THUMBNAIL_DATA_FORMAT_JPEG;
                 camInfo.irSensorHeight = (Int32)irHeader.ImgHeight;
                 camInfo.irSensorWidth = (Int32)irHeader.ImgWidth;
                 camInfo.minimumCenterBoxWidth = 10;
@@ -1288,7 +1290,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
                 imageInfo.numHeaderRows = 0;
                 imageInfo.numFooterRows = 0;
-                imageInfo.irDataFormat = IR_DATA_FORMAT.IrDataFormatPixelValues14bits;
+                imageInfo.irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE;
                 imageInfo.irScaleFactor = 100;
                 imageInfo.capturedEmissivity = irHeader.Emissivity;
                 // AmbTemp is in Kelvin. Subtracting 273.15 gives Celsius, for example 296.15 K
@@ -1296,16 +1298,16 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 imageInfo.capturedBackgroundTempC = irHeader.AmbTemp - 273.15f; // [C] in Kelvin should be float.
                 imageInfo.capturedTransmissionFactor = irHeader.TauP;
                 imageInfo.basicPresentationFlags = new THERMAL_IMAGE_BASIC_PRESENTATION_FLAGS_VGPB();
-                imageInfo.basicPresentationFlags.presentationTempUnits = TEMP_UNIT.DegreesC;
+                imageInfo.basicPresentationFlags.presentationTempUnits = TEMP_UNIT.CELSIUS;
                 imageInfo.basicPresentationFlags.showRadiometricAnnotations = true;
                 imageInfo.basicPresentationFlags.irAlphaLevel = 255;
                 imageInfo.basicPresentationFlags.pipMode = 0;
 
                 imageInfo.irPaletteSetup = new IR_PALETTE_DATA_VGPB();
                 imageInfo.irPaletteSetup.paletteSize = 256;
-                imageInfo.irPaletteSetup.paletteScaleMode = PaletteScaleMode.SceneRange_Scaled;
-                imageInfo.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.ColorsInvisble;
-                imageInfo.irPaletteSetup.ultraContrastMode = PaletteModeType.PlateauModeOff;
+                imageInfo.irPaletteSetup.paletteScaleMode = PaletteScaleMode.PSM_AUTO;
+                imageInfo.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_OFF;
+                imageInfo.irPaletteSetup.ultraContrastMode = PaletteModeType.LINEAR;
 
                 // Level is the centre and Span the full width of the palette window, both in
                 // Kelvin. For example, Level 300 and Span 40 give 280 K to 320 K, which the lines
@@ -1333,51 +1335,51 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     imageInfo.irPaletteSetup.paletteRangeMaxTempC = 0;
                 }
                 
-                PaletteSchemes palette = PaletteSchemes.SaturationWarning;
+                PaletteSchemes palette = PaletteSchemes.PALSCHEME_GRAYSCALE;
                 // Maps the header's palette code to a palette scheme. Codes outside the listed
                 // cases fall back to Fusion_Only, and code 4 also switches saturation colours to
                 // blue and red.
                 switch(irHeader.Palette)
                 {
                     case 0: // grey
-                        palette = PaletteSchemes.Fusion_Only;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_VVARIO;
                         break;
                     case 1: // ironbow
-                        palette = PaletteSchemes.Ironbow;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_VBW;
                         break;
                     case 2: // rainbow                        
-                        palette = PaletteSchemes.Rainbow;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_VIRON;
                         break;
                     case 3: // inverted grey                        
-                        palette = PaletteSchemes.Gray;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_BLRED;
                         break;
                     case 4: // saturation warning
-                        palette = PaletteSchemes.Ironbow;
-                        imageInfo.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.StandardColorsBlueRed;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_VBW;
+                        imageInfo.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_REDBLUE;
                         break;
                     case 5: // aurora                        
-                        palette = PaletteSchemes.Auroura_IR;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW;
                         break;
                     case 6: // Glowbow
-                        palette = PaletteSchemes.Glowbow;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_STUF10;
                         break;
                     case 7: // fever                        
-                        palette = PaletteSchemes.Fever;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_BKRED;
                         break;
                     case 8: // Rainbow HC                    
-                        palette = PaletteSchemes.RainbowHaviCarver;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_FIRE;
                         break;
                     case 9: // Amber                        
-                        palette = PaletteSchemes.Amber;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_MENTHOL;
                         break;
                     case 10: // Amber Inverted                        
-                        palette = PaletteSchemes.AmberInverted;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_SEPIA;
                         break;
                     case 11: // HI                                           
-                        palette = PaletteSchemes.HiCon;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_SWVARIO;
                         break;
                     default:
-                        palette = PaletteSchemes.Fusion_Only;
+                        palette = PaletteSchemes.PALSCHEME_PHANTOM_VVARIO;
                         break;
                 }
 
@@ -1389,7 +1391,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     imageInfo.irPaletteSetup.paletteScheme = this.Palette.PaletteScheme;
                 }
 
-                imageInfo.irPaletteSetup.tempAlarmMode = TEMP_ALARM_MODE.IsothermOff;
+                imageInfo.irPaletteSetup.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_DISABLED;
                 imageInfo.irPaletteSetup.tempAlarmRangeMinTempC = 0;
                 imageInfo.irPaletteSetup.tempAlarmRangeMaxTempC = 0;
 
@@ -1458,9 +1460,9 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 imageMetadata.fovImageWidth = (int)irHeader.ImgWidth;
                 imageMetadata.fovImageHeight = (int)irHeader.ImgHeight;
                 imageMetadata.fovDataRequired = 1;
-                imageMetadata.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_PIXELS;
-                imageMetadata.vlDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_PIXELS;
-                imageMetadata.vlOrientation = DATA_ORIENT.DATA_ORIENTATION_NORMAL;
+                imageMetadata.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
+                imageMetadata.vlDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
+                imageMetadata.vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
                 imageMetadata.pipModeAreaWidth = -1;
                 imageMetadata.pipModeAreaHeight = -1;
                 imageMetadata.pipModeFOVWindowX = -1;
@@ -1590,7 +1592,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             var userPoints = points == null ? null : points.ToList();
 
             Dictionary<string, object> dpoints = new Dictionary<string, object>();
-            this._userDefMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT, new Dictionary<int, Marker>());
+            this._userDefMarkersMap.Add(IR_MARKER_TYPE.POINT, new Dictionary<int, Marker>());
             int userPointCounter = 0;
             if (userPoints != null)
             {
@@ -1603,7 +1605,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         // Names are dictionary keys, so two user markers of the same kind with the
                         // same name make Add throw.
                         dpoints.Add(p.Name, p.Instance);
-                        this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT][userPointCounter++] = p;
+                        this._userDefMarkersMap[IR_MARKER_TYPE.POINT][userPointCounter++] = p;
                     }
                 }
             }
@@ -1612,19 +1614,19 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
             var lines = this.Markers.Where(m => m is LineMarker).ToList();
             Dictionary<string, object> dlines = new Dictionary<string, object>();
-            this._userDefMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_LINE, new Dictionary<int, Marker>());
+            this._userDefMarkersMap.Add(IR_MARKER_TYPE.LINE, new Dictionary<int, Marker>());
             int userLineCounter = 0;
             foreach (var l in lines)
             {
                 dlines.Add(l.Name, l.Instance);
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_USER_LINE][userLineCounter++] = l;
+                this._userDefMarkersMap[IR_MARKER_TYPE.LINE][userLineCounter++] = l;
             }
 
             usrDefMarkers["Lines"] = dlines;
 
             var rectangles = this.Markers.Where(m => m is RectangleMarker).ToList();
             Dictionary<string, object> rects = new Dictionary<string, object>();
-            this._userDefMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_RECT, new Dictionary<int, Marker>());
+            this._userDefMarkersMap.Add(IR_MARKER_TYPE.RECTANGLE, new Dictionary<int, Marker>());
             int userRectCounter = 0;
             foreach (var r in rectangles)
             {
@@ -1632,7 +1634,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 if (!(r is CenterBoxMarker))
                 {
                     rects.Add(r.Name, r.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_USER_RECT][userRectCounter++] = r;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.RECTANGLE][userRectCounter++] = r;
                 }
             }
 
@@ -1640,24 +1642,24 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
             var ellipses = this.Markers.Where(m => m is EllipseMarker).ToList();
             Dictionary<string, object> dellipses = new Dictionary<string, object>();
-            this._userDefMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_ELLIPSE, new Dictionary<int, Marker>());
+            this._userDefMarkersMap.Add(IR_MARKER_TYPE.ELLIPSE, new Dictionary<int, Marker>());
             int userEllipseCounter = 0;
             foreach (var e in ellipses)
             {
                 dellipses.Add(e.Name, e.Instance);
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_USER_ELLIPSE][userEllipseCounter++] = e;
+                this._userDefMarkersMap[IR_MARKER_TYPE.ELLIPSE][userEllipseCounter++] = e;
             }
 
             usrDefMarkers["Ellipses"] = dellipses;
 
             var polygons = this.Markers.Where(m => m is PolygonMarker).ToList();
             Dictionary<string, object> pols = new Dictionary<string, object>();
-            this._userDefMarkersMap.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POLYGON, new Dictionary<int, Marker>());
+            this._userDefMarkersMap.Add(IR_MARKER_TYPE.POLYGON, new Dictionary<int, Marker>());
             int userPolCounter = 0;
             foreach (var p in polygons)
             {
                 pols.Add(p.Name, p.Instance);
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POLYGON][userPolCounter++] = p;
+                this._userDefMarkersMap[IR_MARKER_TYPE.POLYGON][userPolCounter++] = p;
             }
 
             usrDefMarkers["Polygons"] = pols;
@@ -1712,8 +1714,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
             // The hot and cold point averages become the autoscale bounds. In autoscale, the
             // palette range and LowRange/HighRange follow the scene on every frame.
-            IRMarker hiMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_HOTPOINT);
-            IRMarker loMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_COLDPOINT);
+            IRMarker hiMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
+            IRMarker loMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
 
             double minval = loMarker.GetAvgTemp(frame.FrameIndex, TempUnit);
             double maxval = hiMarker.GetAvgTemp(frame.FrameIndex, TempUnit);
@@ -1776,7 +1778,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 // Force repaint of maker even though it may not have naturally moved.
                 ((PointMarker)centerPointMarker).OnCenterPixelChanged(ix, iy);
 
-                IRMarker centerMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_COLDPOINT);
+                IRMarker centerMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
                 this.AddToCollection(centerPointMarker.AvgTemperaturesData, frame.FrameReceivedTime, centerMarker.GetAvgTemp(frame.FrameIndex, TempUnit));
             }
 
@@ -1799,7 +1801,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 // Force repaint of maker even though it may not have naturally moved.
                 ((RectangleMarker)centerBoxMarker).OnBoundsChanged(ix, iy, ix1, iy1);
 
-                IRMarker boxMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_CENTERBOX);
+                IRMarker boxMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
                 double avg = boxMarker.GetAvgTemp(frame.FrameIndex, TempUnit);
                 double min = boxMarker.GetMinTemp(frame.FrameIndex, TempUnit);
                 double max = boxMarker.GetMaxTemp(frame.FrameIndex, TempUnit);
@@ -1818,11 +1820,11 @@ namespace Selmetra.Controls.IrAnalysis.Models
             List<Marker> UserMarkers = this.Markers.Where(m => m.UserDefinedMarker).ToList();
 
             Dictionary<IR_MARKER_TYPE, int> ids = new Dictionary<IR_MARKER_TYPE, int>();
-            ids.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT, 0);
-            ids.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_LINE, 0);
-            ids.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_RECT, 0);
-            ids.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_ELLIPSE, 0);
-            ids.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POLYGON, 0);
+            ids.Add(IR_MARKER_TYPE.POINT, 0);
+            ids.Add(IR_MARKER_TYPE.LINE, 0);
+            ids.Add(IR_MARKER_TYPE.RECTANGLE, 0);
+            ids.Add(IR_MARKER_TYPE.ELLIPSE, 0);
+            ids.Add(IR_MARKER_TYPE.POLYGON, 0);
 
             for (int i = 0; i < UserMarkers.Count; i++)
             {
@@ -1855,7 +1857,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     {
                         this.AddToCollection(userMarker.AvgTemperaturesData, frame.FrameReceivedTime, double.NaN);
 
-                        if (irUserMarker.Type != IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT)
+                        if (irUserMarker.Type != IR_MARKER_TYPE.POINT)
                         {
                             this.AddToCollection(userMarker.MinTemperaturesData, frame.FrameReceivedTime, double.NaN);
                             this.AddToCollection(userMarker.MaxTemperaturesData, frame.FrameReceivedTime, double.NaN);
@@ -1868,7 +1870,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         // Unlike the other series, the average here is appended directly,
                         // bypassing the ordering and duplicate check in AddToCollection.
                         userMarker.AvgTemperaturesData.Append(frame.FrameReceivedTime, avg);
-                        if (irUserMarker.Type != IR_MARKER_TYPE.IR_MARKER_TYPE_USER_POINT)
+                        if (irUserMarker.Type != IR_MARKER_TYPE.POINT)
                         {
                             this.AddToCollection(userMarker.MinTemperaturesData, frame.FrameReceivedTime, min);
                             this.AddToCollection(userMarker.MaxTemperaturesData, frame.FrameReceivedTime, max);
@@ -2323,7 +2325,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             if (this._videoRecorder == null)
             {
                 // So create the video recorder with the dimensions of the frame data.
-                this._videoRecorder = new VideoRecorder(true, true, false, true, imageWidth, imageHeight, visibleWidth, visibleHeight, CompressionScheme.Compressed_OldVersion, 1, 0, 16);
+                this._videoRecorder = new VideoRecorder(true, true, false, true, imageWidth, imageHeight, visibleWidth, visibleHeight, CompressionScheme.Lossless_HighCompression, 1, 0, 16);
             }
 
             if (!this._videoRecorder.IsRecording)

@@ -22,6 +22,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Media;
 using Size = System.Drawing.Size;
+using Marker = Selmetra.Controls.IrAnalysis.Models.Markers.Marker;
+using PaletteSaturationType = Selmetra.Thermography.SmartView.Components.PaletteSaturationType;
 
 namespace Selmetra.Controls.IrAnalysis.Models
 {
@@ -814,7 +816,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     frameHeightToUse, //sensorHeight
                     displayWidth, //displayWidth
                     displayHeight, //displayHeight
-                    CompressionScheme.eNONE, //compressionScheme
+                    CompressionScheme.None, //compressionScheme
                     1, //numCompressionTracks
                     0, //GOP_ms
                     16, //workerThreads
@@ -970,7 +972,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     }
                     // The embedded visible image is cropped to the IR size, centred, and its
                     // metadata is changed to full-screen with no picture-in-picture.
-                    if (savedVisible?.GetBitmap() != null && bitmap != null && CurrentStreamingMode.Mode != StreamMode.Visible)
+                    if (savedVisible?.GetBitmap() != null && bitmap != null && CurrentStreamingMode.Mode != StreamMode.VisibleLightOnly)
                     {
                         var dim = new System.Drawing.Size(bitmap.Width, bitmap.Height);
                         var viiStreaming = main["VLImageInfo.gpbenc"] as VL_IMAGE_METADATA_VGPB;
@@ -1027,7 +1029,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
             // after the palette and calibration are ready.
             _engine = engine;
             this.Palettes = AllPalettes;
-            this.Palette = this.Palettes.Single(p => p.PaletteScheme == Selmetra.Thermography.IRAccess.ProtocolBuffers.PaletteSchemes.hot_metal);
+            this.Palette = this.Palettes.Single(p => p.PaletteScheme == Selmetra.Thermography.IRAccess.ProtocolBuffers.PaletteSchemes.PALSCHEME_HOTMETAL);
             this.Saturation = this.Saturations.First();
             this.TemperatureAlarm = this.TemperatureAlarms.First();
             this.AlarmColor = Colors.Red;
@@ -1084,7 +1086,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
                 case nameof(StreamingMode):
                     _engine.CurrentStreamMode = CurrentStreamingMode.Mode;
-                    if (CurrentStreamingMode.Mode == StreamMode.Visible)
+                    if (CurrentStreamingMode.Mode == StreamMode.VisibleLightOnly)
                     {
                         // Visible mode forces blending to fully visible.
                         BlendingLevel = 255;
@@ -1317,7 +1319,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
         /// </summary>
         private string EncodeFloat(float f)
         {
-            return "0x" + BitConverter.ToString(BitConverter.GetBytes(f).Reverse().ToArray()).Replace("-", "");
+            return "0x" + BitConverter.ToString(Enumerable.Reverse(BitConverter.GetBytes(f)).ToArray()).Replace("-", "");
         }
 
         private void SetTempVL()
@@ -1586,7 +1588,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         _sourceData = this.CreateOnlineSourceData(passedFrame);
                         var update = this.getCalibrationData(passedFrame.IrHeader);
                         _sourceData["CalibrationData.gpbenc"] = update;
-                        _irImg = StreamingDataSource_Image.Load(ImageTypes.StreamingData, string.Empty, 0, _sourceData);
+                        _irImg = StreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, _sourceData);
                         _frameStorage = _irImg.ImageEnergySource as ImageEnergySource_Streaming_Realtime;
                         _temperatureSource = _irImg.ImageTemperatureSource as ImageTemperatureSource_Gemini;
                         _palette = _irImg.Palette;
@@ -1603,7 +1605,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     // keeps stale queued frames out of a file that was just started.
                     if (_videoRecorder != null && _videoRecorder.IsRecording && passedFrame != null && _videoRecorder.MovieStartTime <= passedFrame.FrameReceivedTime)
                     {
-                        _videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.eNONE;
+                        _videoRecorder.IRTrackCompressionScheme[0] = CompressionScheme.None;
                         // The recording start is latched once per file. Auto-stop length is
                         // measured from this time, and IsRecording reads it.
                         if (_startRecordingTime == DateTime.MinValue)
@@ -1622,7 +1624,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         {
                             _videoRecorder.WriteVLFrameOfData(0, passedFrame.FrameReceivedTime, passedVisibleFrame.PixelDataInBytes);
                         }
-                        else if (_temporaryVLData != null && _engine.CurrentStreamMode == StreamMode.Visible)
+                        else if (_temporaryVLData != null && _engine.CurrentStreamMode == StreamMode.VisibleLightOnly)
                         {
                             _videoRecorder.WriteVLFrameOfData(0, passedFrame.FrameReceivedTime, _temporaryVLData);
                         }
@@ -1680,12 +1682,12 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
 
 
-                        _palette.Settings.PaletteScheme = this.Palette.PaletteScheme;
+                        _palette.Settings.PaletteScheme = (IR_PALETTE)this.Palette.PaletteScheme;
                         _palette.Settings.TempRange.TempUnits = this.TempUnit;
                         _palette.Settings.AutoscaleMode = this.IsAutoScale;
                         switch (this.Saturation.Type)
                         {
-                            case PaletteSaturationType.Custom:
+                            case PaletteSaturationType.None:
                                 {
                                     if (_palette.Settings.AreSaturationColorsInUse == true)
                                     {
@@ -1701,17 +1703,17 @@ namespace Selmetra.Controls.IrAnalysis.Models
                                     }
                                     break;
                                 }
-                            case PaletteSaturationType.Blue_Red:
+                            case PaletteSaturationType.BlueRed:
                                 {
                                     _palette.Settings.SetSaturationColors(System.Drawing.Color.Blue, System.Drawing.Color.Red);
                                     break;
                                 }
-                            case PaletteSaturationType.Black_White:
+                            case PaletteSaturationType.BlackWhite:
                                 {
                                     _palette.Settings.SetSaturationColors(System.Drawing.Color.Black, System.Drawing.Color.White);
                                     break;
                                 }
-                            case PaletteSaturationType.None:
+                            case PaletteSaturationType.Custom:
                                 {
                                     break;
                                 }
@@ -1721,7 +1723,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                                 }
                         }
 
-                        _palette.EnableIsotherms(this.TemperatureAlarm.Mode == ColorAlarmMode.Above);
+                        _palette.EnableIsotherms(this.TemperatureAlarm.Mode == ColorAlarmMode.Isotherm);
                         _palette.IsothermSettings.TempRange.SetLowBoundaryTemp(this.AlarmLowRange);
                         _palette.IsothermSettings.TempRange.SetHighBoundaryTemp(this.AlarmHighRange);
                         _palette.IsothermSettings.IsothermColor = System.Drawing.Color.FromArgb(AlarmColor.A, AlarmColor.R, AlarmColor.G, AlarmColor.B);
@@ -1753,7 +1755,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
                         // Energy values are mapped through the colour map that belongs to this
                         // frame index. The pixel count references carry over between calls.
-                        int[,] pixelsCM = _colorEngine.GetColorMap(passedFrame.FrameIndex).MapEnergyGrid(_frameStorage.GetEnergyValues(passedFrame.FrameIndex, false, ref sourcePixelCount, ref finalPixelCount));
+                        int[,] pixelsCM = _colorEngine.GetColorMap(passedFrame.FrameIndex).MapEnergyGrid(_frameStorage.GetEnergyValues(passedFrame.FrameIndex, false, out sourcePixelCount, out finalPixelCount));
                         FillMarkerData(passedFrame, passedFrame.IrHeader.IrWidth, passedFrame.IrHeader.IrHeight);
                         var frameArgs = new FrameEventArgs { PixelData = pixelsCM, MarkerStatistics = passedFrame.MarkerStats };
                         OnRenderFrameReceived(frameArgs);
@@ -1915,7 +1917,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 var existing = _sourceData["CalibrationData.gpbenc"] as CALIBRATION_DATA_VGPB;
                 var update = this.getCalibrationData(passedFrame.IrHeader);
                 _sourceData["CalibrationData.gpbenc"] = this.UpdateCalDataRecords(existing, update);
-                _irImg = StreamingDataSource_Image.Load(ImageTypes.StreamingData, string.Empty, 0, _sourceData);
+                _irImg = StreamingDataSource_Image.Load(ImageTypes.Streaming, string.Empty, 0, _sourceData);
                 _frameStorage = _irImg.ImageEnergySource as ImageEnergySource_Streaming_Realtime;
                 _temperatureSource = _irImg.ImageTemperatureSource as ImageTemperatureSource_Gemini;
                 _palette = _irImg.Palette;
@@ -1944,7 +1946,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     _videoRecorder.WriteVLFrameOfData(0, passedVisibleFrame.FrameReceivedTime, PixelUtilities.YUVY422_to_ABGR32_Scaled_Img(passedVisibleFrame.PixelDataInBytes, passedVisibleFrame.VisibleDataWidth, passedVisibleFrame.VisibleDataHeight, (int)passedVisibleFrame._visibleHeader.IrWidth, (int)passedVisibleFrame._visibleHeader.IrHeight));
 
                 }
-                else if (_temporaryVLData != null && _engine.CurrentStreamMode == StreamMode.Visible)
+                else if (_temporaryVLData != null && _engine.CurrentStreamMode == StreamMode.VisibleLightOnly)
                 {
                     _videoRecorder.WriteVLFrameOfData(0, passedFrame.FrameReceivedTime, _temporaryVLData);
                 }
@@ -2064,10 +2066,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 info.endUserPresentationHeight = this._engine.Subwindow.Height;
 
                 // Video file information (Not applicable for IS2 save)
-                info.thermalImagerEndianness = ENCODING_ENDIANNESS.ENCODING_ENDIANNESS_BIG_ENDIAN;
+                info.thermalImagerEndianness = ENCODING_ENDIANNESS.T_ENCODING_BIG_ENDIAN;
                 info.thermalImagerThumbnailWidth = 64;
                 info.thermalImagerThumbnailHeight = 64;
-                info.thermalImagerThumbnailFormat = THUMBNAIL_DATA_FORMAT.THUMBNAIL_DATA_FORMAT_YUV422_UBYTES_YUYV_ORDER;
+                info.thermalImagerThumbnailFormat = THUMBNAIL_DATA_FORMAT.THUMBNAIL_DATA_FORMAT_YUV422;
 
                 // Sensor information
                 info.irSensorHeight = (int)irHeader.IrHeight;
@@ -2137,14 +2139,14 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 info.irDataHeight = (int)irHeader.IrHeight;
                 info.numHeaderRows = 0;
                 info.numFooterRows = 0;
-                info.irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TEMPERATURE_LINEAR; // Linear temperature, 10mK per count with resolution scaled by value in irScaleFactor.
+                info.irDataFormat = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_FIXEDPOINTTEMPERATURE; // Linear temperature, 10mK per count with resolution scaled by value in irScaleFactor.
                 info.irScaleFactor = 100; // Given in K (35C = 30315K)
                 info.capturedEmissivity = irHeader.Emissivity;
                 info.capturedBackgroundTempC = irHeader.AmbTemp - 273.15F;
                 info.capturedTransmissionFactor = irHeader.TauP;
 
                 info.basicPresentationFlags = new THERMAL_IMAGE_BASIC_PRESENTATION_FLAGS_VGPB();
-                info.basicPresentationFlags.presentationTempUnits = TEMP_UNIT.TEMP_UNIT_CELSIUS;
+                info.basicPresentationFlags.presentationTempUnits = TEMP_UNIT.CELSIUS;
                 info.basicPresentationFlags.showRadiometricAnnotations = true;
                 info.basicPresentationFlags.irAlphaLevel = 255;
                 info.basicPresentationFlags.pipMode = 0;
@@ -2152,9 +2154,9 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
                 info.irPaletteSetup = new IR_PALETTE_DATA_VGPB();
                 info.irPaletteSetup.paletteSize = 256;
-                info.irPaletteSetup.paletteScaleMode = PaletteScaleMode.PALETTE_SCALE_MODE_LINEAR;
-                info.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PALETTE_SAT_COLORS_STANDARD;
-                info.irPaletteSetup.ultraContrastMode = PaletteModeType.PALETTE_MODE_TYPE_REPEATING;
+                info.irPaletteSetup.paletteScaleMode = PaletteScaleMode.PSM_AUTO;
+                info.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_STANDARD;
+                info.irPaletteSetup.ultraContrastMode = PaletteModeType.LINEAR;
 
                 // Palette bounds are level ± span/2. For example, level 300 K and span 20 give 290
                 // K to 310 K, which is 16.85 °C to 36.85 °C.
@@ -2185,68 +2187,68 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 {
                     case 0: // Grayscale
                         {
-                            scheme = PaletteSchemes.gray;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_VVARIO;
                             break;
                         }
                     case 1: //  IronRed_Saturation
                         {
-                            scheme = PaletteSchemes.amber;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_VBW;
                             break;
                         }
                     case 2: // Iron Red_IronRed
                         {
-                            scheme = PaletteSchemes.amber_inv;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_VIRON;
                             break;
                         }
                     case 3: // IronRed_Grayscale
                         {
-                            scheme = PaletteSchemes.gray_inv;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_BLRED;
                             break;
                         }
                     case 4: // Saturation Red_Blue
                         {
-                            scheme = PaletteSchemes.amber;
-                            info.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PALETTE_SAT_COLORS_RED_BLUE;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_VBW;
+                            info.irPaletteSetup.paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_REDBLUE;
                             break;
                         }
                     case 5: // Neva
                         {
-                            scheme = PaletteSchemes.glowbow;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_RAINBOW;
                             break;
                         }
                     case 6: // Fe-Rainbow
                         {
-                            scheme = PaletteSchemes.rainbow1;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_STUF10;
                             break;
                         }
                     case 7: // Splital_blue-red
                         {
-                            scheme = PaletteSchemes.rainbow2;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_BKRED;
                             break;
                         }
                     case 8: // BluRed
                         {
-                            scheme = PaletteSchemes.sepia;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_FIRE;
                             break;
                         }
                     case 9: // GreenBlack
                         {
-                            scheme = PaletteSchemes.stern;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_MENTHOL;
                             break;
                         }
                     case 10: // BlueGreenBlack
                         {
-                            scheme = PaletteSchemes.tint;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_SEPIA;
                             break;
                         }
                     case 11:
                         {
-                            scheme = PaletteSchemes.hot_metal;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_SWVARIO;
                             break;
                         }
                     default:
                         {
-                            scheme = PaletteSchemes.gray;
+                            scheme = PaletteSchemes.PALSCHEME_PHANTOM_VVARIO;
                             break;
                         }
                 }
@@ -2259,7 +2261,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     info.irPaletteSetup.paletteScheme = this.Palette.PaletteScheme;
                 }
 
-                info.irPaletteSetup.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_MODE_NONE;
+                info.irPaletteSetup.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_DISABLED;
                 info.irPaletteSetup.tempAlarmRangeMinTempC = 0; // Celsius
                 info.irPaletteSetup.tempAlarmRangeMaxTempC = 0; // Celsius
 
@@ -2320,9 +2322,9 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 info.fovImageWidth = irHeader.IrWidth;
                 info.fovImageHeight = irHeader.IrHeight;
                 info.fovDataRequired = 1;
-                info.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_YUV422_UBYTES_YUYV_ORDER;
-                info.vlDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_YUV422_UBYTES_YUYV_ORDER;
-                info.vlOrientation = DATA_ORIENT.DATA_ORIENT_TOP_LEFT;
+                info.fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
+                info.vlDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG;
+                info.vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE;
                 info.pipModeAreaWidth = -1;
                 info.pipModeAreaHeight = -1;
                 info.pipModeFOVWindowX = -1;
@@ -2431,7 +2433,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
                 var markersPoint = this.Markers.Where(m => m is PointMarker).ToList();
                 var pointMarkers = new Dictionary<string, object>();
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_POINT] = new Dictionary<int, Marker>();
+                this._userDefMarkersMap[IR_MARKER_TYPE.POINT] = new Dictionary<int, Marker>();
                 var i = 0;
                 foreach (var marker in markersPoint)
                 {
@@ -2441,26 +2443,26 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     }
 
                     pointMarkers.Add(marker.Name, marker.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_POINT][i++] = marker;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.POINT][i++] = marker;
                 }
 
                 usrDefMarkers["Points"] = pointMarkers;
 
                 var markersLine = this.Markers.Where(m => m is LineMarker).ToList();
                 var lineMarkers = new Dictionary<string, object>();
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_LINE] = new Dictionary<int, Marker>();
+                this._userDefMarkersMap[IR_MARKER_TYPE.LINE] = new Dictionary<int, Marker>();
                 i = 0;
                 foreach (var marker in markersLine)
                 {
                     lineMarkers.Add(marker.Name, marker.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_LINE][i++] = marker;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.LINE][i++] = marker;
                 }
 
                 usrDefMarkers["Lines"] = lineMarkers;
 
                 var markersRectangle = this.Markers.Where(m => m is RectangleMarker)?.ToList();
                 var rectangleMarkers = new Dictionary<string, object>();
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_ROI] = new Dictionary<int, Marker>();
+                this._userDefMarkersMap[IR_MARKER_TYPE.RECTANGLE] = new Dictionary<int, Marker>();
                 i = 0;
                 foreach (var marker in markersRectangle)
                 {
@@ -2471,31 +2473,31 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     }
 
                     rectangleMarkers.Add(marker.Name, marker.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_ROI][i++] = marker;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.RECTANGLE][i++] = marker;
                 }
 
                 usrDefMarkers["Rectangles"] = rectangleMarkers;
 
                 var markersEllipse = this.Markers.Where(m => m is EllipseMarker).ToList();
                 var ellipseMarkers = new Dictionary<string, object>();
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_ELLIPSE] = new Dictionary<int, Marker>();
+                this._userDefMarkersMap[IR_MARKER_TYPE.ELLIPSE] = new Dictionary<int, Marker>();
                 i = 0;
                 foreach (var marker in markersEllipse)
                 {
                     ellipseMarkers.Add(marker.Name, marker.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_ELLIPSE][i++] = marker;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.ELLIPSE][i++] = marker;
                 }
 
                 usrDefMarkers["Ellipses"] = ellipseMarkers;
 
                 var markersPolygon = this.Markers.Where(m => m is PolygonMarker).ToList();
                 var polygonMarkers = new Dictionary<string, object>();
-                this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_POLYGON] = new Dictionary<int, Marker>();
+                this._userDefMarkersMap[IR_MARKER_TYPE.POLYGON] = new Dictionary<int, Marker>();
                 i = 0;
                 foreach (var marker in markersPolygon)
                 {
                     polygonMarkers.Add(marker.Name, marker.Instance);
-                    this._userDefMarkersMap[IR_MARKER_TYPE.IR_MARKER_TYPE_POLYGON][i++] = marker;
+                    this._userDefMarkersMap[IR_MARKER_TYPE.POLYGON][i++] = marker;
                 }
 
                 usrDefMarkers["Polygons"] = polygonMarkers;
@@ -2552,8 +2554,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
             {
                 try
                 {
-                    var hotPointMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_SPOT_HI);
-                    var coldPointMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_SPOT_LO);
+                    var hotPointMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
+                    var coldPointMarker = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
                     var hotTemp = hotPointMarker.GetAvgTemp(frame.FrameIndex, this.TempUnit);
                     var coldTemp = coldPointMarker.GetAvgTemp(frame.FrameIndex, this.TempUnit);
 
@@ -2602,7 +2604,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         centerpointMarkerInstance.markerPixelIndex.Y = y;
                         ((PointMarker)centerpointMarker).OnCenterPixelChanged(x, y);
                         // This reads the low spot marker for the centre point's temperature.
-                        var centerpointMarkerTemp = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_SPOT_LO);
+                        var centerpointMarkerTemp = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
                         AddToCollection(centerpointMarker.AvgTemperaturesData, frame.FrameReceivedTime, centerpointMarkerTemp.GetAvgTemp(frame.FrameIndex, this.TempUnit));
                     }
 
@@ -2621,7 +2623,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         centerboxMarkerInstance.markerPixelIndexLR.X = x2;
                         centerboxMarkerInstance.markerPixelIndexLR.Y = y2;
                         ((RectangleMarker)centerboxMarker).OnBoundsChanged(x1, y1, x2, y2);
-                        var centerBoxMarkerTemp = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.IR_MARKER_TYPE_CENTER_BOX);
+                        var centerBoxMarkerTemp = _irImg.Markers.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
                         var avgTemp = centerBoxMarkerTemp.GetAvgTemp(frame.FrameIndex, this.TempUnit);
                         var minTemp = centerBoxMarkerTemp.GetMinTemp(frame.FrameIndex, this.TempUnit);
                         var maxTemp = centerBoxMarkerTemp.GetMaxTemp(frame.FrameIndex, this.TempUnit);
@@ -2748,11 +2750,11 @@ namespace Selmetra.Controls.IrAnalysis.Models
             var counters = new Dictionary<IR_MARKER_TYPE, int>();
 
             // Initialize to 0
-            counters.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_POINT, 0);
-            counters.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_LINE, 0);
-            counters.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_ROI, 0);
-            counters.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_ELLIPSE, 0);
-            counters.Add(IR_MARKER_TYPE.IR_MARKER_TYPE_POLYGON, 0);
+            counters.Add(IR_MARKER_TYPE.POINT, 0);
+            counters.Add(IR_MARKER_TYPE.LINE, 0);
+            counters.Add(IR_MARKER_TYPE.RECTANGLE, 0);
+            counters.Add(IR_MARKER_TYPE.ELLIPSE, 0);
+            counters.Add(IR_MARKER_TYPE.POLYGON, 0);
 
             for (int i = 0; i < results.Count; i++)
             {
@@ -2777,7 +2779,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     if (minTemp == 10000 && avgTemp == 0)
                     {
                         AddToCollection(defaultMarker.AvgTemperaturesData, frame.FrameReceivedTime, double.NaN);
-                        if (udm.Type != IR_MARKER_TYPE.IR_MARKER_TYPE_POINT)
+                        if (udm.Type != IR_MARKER_TYPE.POINT)
                         {
                             AddToCollection(defaultMarker.MinTemperaturesData, frame.FrameReceivedTime, double.NaN);
                             AddToCollection(defaultMarker.MaxTemperaturesData, frame.FrameReceivedTime, double.NaN);
@@ -2790,7 +2792,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         // Unlike the others, this appends directly, so the series is not checked
                         // for order or duplicates.
                         defaultMarker.AvgTemperaturesData.Append(frame.FrameReceivedTime, avgTemp);
-                        if (udm.Type != IR_MARKER_TYPE.IR_MARKER_TYPE_POINT)
+                        if (udm.Type != IR_MARKER_TYPE.POINT)
                         {
                             AddToCollection(defaultMarker.MinTemperaturesData, frame.FrameReceivedTime, minTemp);
                             AddToCollection(defaultMarker.MaxTemperaturesData, frame.FrameReceivedTime, maxTemp);

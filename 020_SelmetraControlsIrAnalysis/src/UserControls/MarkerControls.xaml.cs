@@ -1,8 +1,6 @@
 using Selmetra.Controls.IrAnalysis.Controls;
-using Selmetra.Controls.IrAnalysis.Enums;
 using Selmetra.Controls.IrAnalysis.Mvvm;
 using Selmetra.Thermography.IRAccess.Language;
-using SciChart.Core.Extensions;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -24,6 +24,9 @@ using Selmetra.Thermography.SmartView.Base.Settings;
 using Selmetra.Thermography.SmartView.Components;
 using SciChart.Charting.Visuals.RenderableSeries;
 using Xceed.Wpf.Toolkit.Zoombox;
+using Marker = Selmetra.Controls.IrAnalysis.Models.Markers.Marker;
+using Palette = Selmetra.Controls.IrAnalysis.Models.Palette;
+using TemperatureAlarm = Selmetra.Controls.IrAnalysis.Models.TemperatureAlarm;
 
 namespace Selmetra.Controls.IrAnalysis.ViewModels
 {
@@ -887,7 +890,7 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
 						metaData.imageDateTime.millisecondsSinceStartOfTheDay = (int) now.TimeOfDay.TotalMilliseconds;
 					}
 
-					if (vl?.GetBitmap() != null && visImage != null && sis.CurrentStreamingMode.Mode != StreamMode.FullFrame)
+					if (vl?.GetBitmap() != null && visImage != null && sis.CurrentStreamingMode.Mode != StreamMode.VisibleLightOnly)
 					{
 						System.Drawing.Size visSize = new System.Drawing.Size(visImage.Width, visImage.Height);
 						var vlMetaData = mainDict["VLImageInfo.gpbenc"] as VL_IMAGE_METADATA_VGPB;

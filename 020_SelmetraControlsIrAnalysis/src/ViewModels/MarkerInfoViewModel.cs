@@ -240,7 +240,7 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
                         if (!IsIS3File || i < _imageSource.CurrentIndexList.Count)
                         {
                             DataRow row = new DataRow(time, subRows);
-                            if (Collection.Count == 0 || MarkerDataInterval == null || MarkerDataInterval.Type == MarkerDataInterval.DataIntervalType.All)
+                            if (Collection.Count == 0 || MarkerDataInterval == null || MarkerDataInterval.Type == MarkerDataIntervalType.AllFrames)
                             {                                    
                                 Collection.Add(row);
                             }
