@@ -101,6 +101,71 @@ namespace Selmetra.Thermography.IRImage
         	return rc;
 		}
 
+        /// <summary>
+        /// Builds the temperature map of the area from the sensor values (as GetPixelDataMap
+        /// gives them, cropped or PIP-scaled) in °C, K or °F, with its mean and spread; the min
+        /// and max pixels are those of the whole sensor, as for temperature-data sensors. Any
+        /// other unit or an invalid background temperature returns null with 87.
+        /// </summary>
+        public override unsafe MemoryBlock GetTempMap(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool tempInDoubles, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, float em, float transmissionCoeff, float bgTempC, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits, ref Rectangle areaOfInterest, ref int err, ref double average, ref double stdDev, ref int minTempArrayIndex, ref int maxTempArrayIndex)
+        {
+            err = 0;
+            if ((desiredTempUnits != IRAccess.TemperatureUnit.Celsius && desiredTempUnits != IRAccess.TemperatureUnit.Kelvin && desiredTempUnits != IRAccess.TemperatureUnit.Fahrenheit) || !TempHelpers.IsValidTempC(bgTempC))
+            {
+                err = 87;
+                return null;
+            }
+            Rectangle area = areaOfInterest;
+            int minIdx = -1, maxIdx = -1;
+            err = DetermineMinMaxOfArea(frameIndex, GetSensorRect(), ref minIdx, ref maxIdx);
+            if (err != 0)
+                return null;
+            using (MemoryBlockHandle values = new MemoryBlockHandle(GetPixelDataMap(frameIndex, 4, getPIPScaledData, ref area, ref err)))
+            {
+                if (err != 0 || values.GetBlock() == null)
+                    return null;
+                int count = area.Width * area.Height;
+                int* sensorValues = (int*)values.GetBlock().GetMemoryPtrDirect();
+                using (MemoryBlockHandle map = new MemoryBlockHandle(MemoryBlock.New((uint)(count * (tempInDoubles ? 8 : 4)))))
+                {
+                    if (map.GetBlock() == null)
+                    {
+                        err = 8;
+                        return null;
+                    }
+                    void* temps = map.GetBlock().GetMemoryPtrDirect();
+                    for (int i = 0; i < count; i++)
+                    {
+                        float tempC = 0f;
+                        err = ConvertSensorValue2TempC(frameIndex, sensorValues[i], em, bgTempC, transmissionCoeff, ref tempC);
+                        if (err != 0)
+                            return null;
+                        if (tempInDoubles)
+                            ((double*)temps)[i] = tempC;
+                        else
+                            ((float*)temps)[i] = tempC;
+                    }
+                    if (desiredTempUnits != IRAccess.TemperatureUnit.Celsius)
+                        err = tempInDoubles ? TempHelpers.ConvertTemperaturesFromCToSpecified((double*)temps, count, desiredTempUnits, false)
+                                            : TempHelpers.ConvertTemperaturesFromCToSpecified((float*)temps, count, desiredTempUnits, false);
+                    if (err != 0)
+                        return null;
+                    double avg = 0d, dev = 0d;
+                    Rectangle whole = new Rectangle(0, 0, area.Width, area.Height);
+                    err = tempInDoubles ? Module1.GetAreaAverageAndStdDev((double*)temps, area.Width, area.Height, whole, ref avg, ref dev)
+                                        : Module1.GetAreaAverageAndStdDev((float*)temps, area.Width, area.Height, whole, ref avg, ref dev);
+                    if (err != 0)
+                        return null;
+                    average = avg;
+                    stdDev = dev;
+                    minTempArrayIndex = minIdx;
+                    maxTempArrayIndex = maxIdx;
+                    areaOfInterest = area;
+                    return map.release();
+                }
+            }
+        }
+
         public override MemoryBlock GetPixelDataMap(int frameIndex, int valueByteAlignment, bool getPIPScaledData, ref Rectangle areaOfInterest, float em, float bgTempC, float transmissionCoeff, ref int err)
         {
             return GetPixelDataMap(frameIndex, valueByteAlignment, getPIPScaledData, ref areaOfInterest, ref err);
