@@ -162,12 +162,11 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 {
                     // The false argument skips expensive data, keeping this check cheaper than a
                     // full load since the host may call it for many files.
-                    thermogram.Load(
+                    if (null != thermogram.Load(
                         filepath,
                         (IDebuggingLogger)null,
                         false   // loadExpensiveData
-                        );
-
+                        ))
                     // the IRAccess class successfully loaded the thermogram from the file: return High Confidence
                     confidence = ImageLoadingConfidence.HighConfidenceCanLoad;
                 }
@@ -235,7 +234,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
 
                     // if this is a video...
-                    if (null != irLoadableObject && ImageTypes.IR_VIDEO == irLoadableObject.ImageType)
+                    if (null != irLoadableObject && ImageTypes.IRMovie == irLoadableObject.ImageType)
                     {
                         if (null != log && ((int)LoggingAreas.SPVPlugins == ((int)LoggingAreas.SPVPlugins & (int)log.LoggingArea)) && ((int)LoggingLevels.LifecycleMessage == ((int)LoggingLevels.LifecycleMessage & (int)log.LoggingLevel)))
                         {
