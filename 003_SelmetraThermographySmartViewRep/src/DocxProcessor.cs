@@ -455,6 +455,10 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                     {
                         run.AppendChild(W("tab"));
                     }
+                    if (parts[j].Length == 0)
+                    {
+                        continue;
+                    }
                     XmlElement t = W("t");
                     t.SetAttribute("xml:space", "preserve");
                     t.InnerText = parts[j];

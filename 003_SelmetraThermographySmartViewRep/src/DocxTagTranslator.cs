@@ -11,8 +11,8 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
     {
         public enum DocxProperties
         {
-            Title,
-            Description
+            TemplateName,
+            TemplateDescription
         }
 
         public DocxTagTranslator()
@@ -23,8 +23,8 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
         {
             Dictionary<DocxProperties, string> propertyList = new Dictionary<DocxProperties, string>(2);
 
-            propertyList.Add(DocxProperties.Title, null);
-            propertyList.Add(DocxProperties.Description, null);
+            propertyList.Add(DocxProperties.TemplateName, null);
+            propertyList.Add(DocxProperties.TemplateDescription, null);
 
             // The package is opened only to read it; nothing is written back to the file.
             using (PackageHelper package = new PackageHelper(docxFileName))
@@ -37,13 +37,13 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 // A missing or empty element leaves the entry null instead of an empty string.
                 if (title != null && !string.IsNullOrEmpty(title.InnerText))
                 {
-                    propertyList[DocxProperties.Title] = title.InnerText;
+                    propertyList[DocxProperties.TemplateName] = title.InnerText;
                 }
 
                 XmlNode description = coreUri.SelectSingleNode("/cp:coreProperties/dc:description", Namespaces.NamespaceManager);
                 if (description != null && !string.IsNullOrEmpty(description.InnerText))
                 {
-                    propertyList[DocxProperties.Description] = description.InnerText;
+                    propertyList[DocxProperties.TemplateDescription] = description.InnerText;
                 }
             }
 
