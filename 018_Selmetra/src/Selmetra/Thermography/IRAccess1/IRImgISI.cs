@@ -2001,8 +2001,9 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <param name="ptOnIRSensor">The point on the IR sensor.</param>
 	/// <returns>True on success.</returns>
 	[return: MarshalAs(UnmanagedType.U1)]
-	public virtual bool MapIRBitmapPoint2IRSensorPoint(ref Point ptOnIRBitmap, ref Point ptOnIRSensor)
+	public virtual bool MapIRBitmapPoint2IRSensorPoint(ref Point ptOnIRBitmap, out Point ptOnIRSensor)
 	{
+		ptOnIRSensor = new Point();
 		return _imageObj.MapIRImageBitmapPointIntoIRSensorPoint(ref ptOnIRBitmap, ref ptOnIRSensor);
 	}
 
@@ -2013,8 +2014,9 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <param name="ptOnIRBitmap">The point on an IR bitmap.</param>
 	/// <returns>True on sucess.</returns>
 	[return: MarshalAs(UnmanagedType.U1)]
-	public virtual bool MapIRSensorPoint2IRBitmapPoint(ref Point ptOnIRSensor, ref Point ptOnIRBitmap)
+	public virtual bool MapIRSensorPoint2IRBitmapPoint(ref Point ptOnIRSensor, out Point ptOnIRBitmap)
 	{
+		ptOnIRBitmap = new Point();
 		return _imageObj.MapIRSensorPointIntoIRImageBitmapPoint(ref ptOnIRSensor, ref ptOnIRBitmap);
 	}
 
@@ -2167,6 +2169,51 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	public virtual IDisposableDataBlock GetTempMapOfIRSensor2Ex([MarshalAs(UnmanagedType.U1)] bool tempsInDoubles, Rectangle rectOnSensor, double emissivity, double bgTempC, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
 	{
 		return GetTempMapOfIRSensor2Ex(0, tempsInDoubles, rectOnSensor, emissivity, bgTempC, desiredTempUnits, out average, out stdDev, out minTempArrayIndex, out maxTempArrayIndex);
+	}
+
+	/// <summary>
+	/// The temperature map of the given sensor area of a frame, from the IR sensor with the given
+	/// emissivity and background temperature (and the image's transmission); throws when the
+	/// sensor cannot give it.
+	/// </summary>
+	public virtual IDisposableDataBlock GetTempMapOfIRSensor3Ex(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool tempsInDoubles, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, Rectangle rectOnSensor, double emissivity, double bgTempC, TemperatureUnit desiredTempUnits, out double average, out double stdDev, out int minTempArrayIndex, out int maxTempArrayIndex)
+	{
+		IRSensor sensor = _imageObj.GetIRSensor();
+		Rectangle roi = rectOnSensor;
+		int err = 0;
+		average = 0;
+		stdDev = 0;
+		minTempArrayIndex = -1;
+		maxTempArrayIndex = -1;
+		using (MemoryBlockHandle tempMap = new MemoryBlockHandle(sensor.GetTempMap(frameIndex, tempsInDoubles, getPIPScaledData, (float)emissivity, sensor.GetTransmissionCorrectionCoeff(), (float)bgTempC, desiredTempUnits, ref roi, ref err, ref average, ref stdDev, ref minTempArrayIndex, ref maxTempArrayIndex)))
+		{
+			if (err != 0 || tempMap.GetBlock() == null)
+				IRAccessLibException.ThrowIOException(null, err != 0 ? err : 8);
+			int count = 0;
+			return DisposableDataBlockImpl.New(new MemoryBlockHandle(tempMap), tempsInDoubles ? sizeof(double) : sizeof(float), roi, ref count);
+		}
+	}
+
+	/// <summary>
+	/// The temperatures of the given sensor area as an array, with the image's emissivity and
+	/// background temperature.
+	/// </summary>
+	public virtual double[] GetTempMapOfIRSensor(Rectangle rectOnSensor, out double average, out int minTempArrayIndex, out int maxTempArrayIndex, TemperatureUnit desiredTempUnits)
+	{
+		return GetTempMapOfIRSensorEx(rectOnSensor, _imageObj.GetEmissivity(), _imageObj.GetBackgroundTempC(), out average, out minTempArrayIndex, out maxTempArrayIndex, desiredTempUnits);
+	}
+
+	public virtual double[] GetTempMapOfIRSensorEx(Rectangle rectOnSensor, double emissivity, double backgroundTempCelsius, out double average, out int minTempArrayIndex, out int maxTempArrayIndex, TemperatureUnit desiredTempUnits)
+	{
+		double stdDev;
+		using (IDisposableDataBlock block = GetTempMapOfIRSensor2Ex(true, rectOnSensor, emissivity, backgroundTempCelsius, desiredTempUnits, out average, out stdDev, out minTempArrayIndex, out maxTempArrayIndex))
+		{
+			if (null == block)
+				return null;
+			double[] temps = new double[block.GetNumElements()];
+			Marshal.Copy(block.GetDataPtrDirectCLI(), temps, 0, temps.Length);
+			return temps;
+		}
 	}
 
 	/// <summary>

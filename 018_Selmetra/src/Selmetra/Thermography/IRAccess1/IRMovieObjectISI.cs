@@ -1402,23 +1402,23 @@ namespace Selmetra.Thermography.IRAccess1
         } // MapIRSensorRects2IRBitmapRects(ref Rectangle[], float, bool)
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool
-            MapIRBitmapPoint2IRSensorPoint(ref Point ptOnIRBitmap, ref Point ptOnIRSensor)
+            MapIRBitmapPoint2IRSensorPoint(ref Point ptOnIRBitmap, out Point ptOnIRSensor)
         {
             // The output is cleared first, so callers see an empty point if the mapping fails.
             ptOnIRSensor = new Point();
 
             IRMovieObjectBase irImageObj = _imageObj;
             return irImageObj.MapIRImageBitmapPointIntoIRSensorPoint(ref ptOnIRBitmap, ref ptOnIRSensor);
-        } // MapIRBitmapPoint2IRSensorPoint(ref Point, ref Point)
+        } // MapIRBitmapPoint2IRSensorPoint(ref Point, out Point)
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool
-            MapIRSensorPoint2IRBitmapPoint(ref Point ptOnIRSensor, ref Point ptOnIRBitmap)
+            MapIRSensorPoint2IRBitmapPoint(ref Point ptOnIRSensor, out Point ptOnIRBitmap)
         {
             ptOnIRBitmap = new Point();
 
             IRMovieObjectBase irImageObj = _imageObj;
             return irImageObj.MapIRSensorPointIntoIRImageBitmapPoint(ref ptOnIRSensor, ref ptOnIRBitmap);
-        } // MapIRSensorPoint2IRBitmapPoint(ref Point, ref Point)
+        } // MapIRSensorPoint2IRBitmapPoint(ref Point, out Point)
         /// <summary>
         /// Parses a flat object-like string such as {"k":"v","k2":"v2"} by splitting on commas and
         /// colons. Values that themselves contain ',' or ':' are not supported. An absent key gives

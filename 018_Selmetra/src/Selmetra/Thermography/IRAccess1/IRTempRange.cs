@@ -96,6 +96,19 @@ namespace Selmetra.Thermography.IRAccess1
 				return tempCDepends;
 			}
 		}
+		// The boundaries in the range's units.
+		public virtual double GetLowBoundaryTemp()
+		{
+			double temp = LowBoundaryTempC;
+			TempHelpers.ConvertTemp(ref temp, TemperatureUnit.Celsius, ActiveTempUnits);
+			return temp;
+		}
+		public virtual double GetHighBoundaryTemp()
+		{
+			double temp = HighBoundaryTempC;
+			TempHelpers.ConvertTemp(ref temp, TemperatureUnit.Celsius, ActiveTempUnits);
+			return temp;
+		}
 		public virtual double SetLowBoundaryTemp(double desiredMin)
 		{
 			Validators.IsValidTempValue(true, desiredMin, ActiveTempUnits);

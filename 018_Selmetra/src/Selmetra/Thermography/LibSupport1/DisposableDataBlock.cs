@@ -54,6 +54,16 @@ namespace Selmetra.Thermography.LibSupport1
         }
         #endregion IsValidRectangularBlock
 
+        // Takes over the block held by memBlock, of elements of eltSizeBytes laid out over
+        // associatedRect.
+        protected DisposableDataBlock(ClrMarshal.MemoryBlockHandle memBlock, Int32 eltSizeBytes, BlockOrganization blockOrganization, Rectangle associatedRect)
+        {
+            _memBlock = new ClrMarshal.MemoryBlockHandle(memBlock);
+            _eltSizeBytes = eltSizeBytes;
+            _blockOrganization = blockOrganization;
+            _associatedRect = associatedRect;
+        }
+
         #region From IDisposableDataBlock interface...
 
         /// <summary>
