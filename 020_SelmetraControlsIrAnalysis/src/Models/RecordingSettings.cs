@@ -66,8 +66,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
             get { return DEFAULT_DATE_TIME.AddMilliseconds(_autoStopLength); }
             set
             {
-                // Snaps picker values ending in 1 or 9 back to a multiple of ten, e.g. 1991
-                // becomes 1982 and 2001 becomes 2010; other values pass through unchanged.
+                // Snaps picker values ending in 1 or 9 back to a multiple of ten, e.g. 1999
+                // becomes 1990 and 2001 becomes 2010; other values pass through unchanged.
                 var milisecondsTotal = (int) (value - DEFAULT_DATE_TIME).TotalMilliseconds;
                 var mod10 = (milisecondsTotal)%10;
 
