@@ -285,6 +285,15 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 documentPartStream.SetLength(0);
                 partXml.Save(documentPartStream);
             }
+            // Mono's Package writes its PackageProperties over the core properties part when it
+            // flushes, so the title and description set in the part go there as well.
+            if (partUri == Contextex.DocumentCoreProperties)
+            {
+                XmlNode title = partXml.SelectSingleNode("/cp:coreProperties/dc:title", Namespaces.NamespaceManager);
+                XmlNode description = partXml.SelectSingleNode("/cp:coreProperties/dc:description", Namespaces.NamespaceManager);
+                package.PackageProperties.Title = title != null ? title.InnerText : null;
+                package.PackageProperties.Description = description != null ? description.InnerText : null;
+            }
         }
 
         public string CreateRelationship(Contextex contex, Uri uri)

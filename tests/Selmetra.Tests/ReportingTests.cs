@@ -162,6 +162,22 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void TranslateTemplate_GivesTagsInTheLanguagesTagFormAndTheKnownTemplatesTitle()
+        {
+            string template = WriteDocx("Basic.docx", "<w:p>" + Control("IMAGE_TIME", "<w:r><w:t>time</w:t></w:r>") + "</w:p>",
+                "<dc:title>old</dc:title><dc:description>old</dc:description>");
+            string translated = Path.Combine(dir, "translated.docx");
+
+            new DocxTagTranslator().TranslateDocxToLanguage(template, "en", translated);
+
+            XmlDocument document = ReadDocument(translated);
+            Assert.Equal("Image_Time", document.SelectSingleNode("//w:sdt/w:sdtPr/w:tag", Namespaces.NamespaceManager).Attributes["w:val"].Value);
+            Dictionary<DocxTagTranslator.DocxProperties, string> properties = new DocxTagTranslator().GetDocumentProperties(translated);
+            Assert.Equal("Basic", properties[DocxTagTranslator.DocxProperties.TemplateName]);
+            Assert.Equal("A basic report with one image per page.", properties[DocxTagTranslator.DocxProperties.TemplateDescription]);
+        }
+
+        [Fact]
         public void RenderingEngine_AnswersByRequestName_AndRefusesUnknownNamesAndMissingImages()
         {
             RenderingEngine engine = new RenderingEngine();
