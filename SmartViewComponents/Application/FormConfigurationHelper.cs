@@ -6,9 +6,10 @@ using System.Windows.Forms;
 namespace Selmetra.Thermography.SmartView.Components
 {
     /// <summary>
-    /// Remembered placement of one form. Derived classes add their own user-scoped settings; each
-    /// form keeps its values apart under its own settings key.
+    /// Remembered placement of one form, kept in the user's settings file. Derived classes add their
+    /// own user-scoped settings; each form keeps its values apart under its own settings key.
     /// </summary>
+    [SettingsProvider(typeof(Selmetra.Thermography.SmartView.Base.Settings.SettingsProviderLocalFile))]
     public class FormSettings : ApplicationSettingsBase
     {
         [UserScopedSetting]
@@ -53,6 +54,8 @@ namespace Selmetra.Thermography.SmartView.Components
             if (form != null && formSettings != null)
             {
                 formSettings.SettingsKey = form.GetType().FullName;
+                // The settings provider reads the key from the context (Mono does not put it there).
+                formSettings.Context["SettingsKey"] = formSettings.SettingsKey;
                 form.Load += new EventHandler(form_Load);
                 form.FormClosing += new FormClosingEventHandler(form_FormClosing);
             }

@@ -43,6 +43,16 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
             get { return Path.Combine(Application.UserAppDataPath, DefaultFileName); }
         }
 
+        /// <summary>
+        /// The name a setting is stored under: its own name, prefixed with the settings key when the
+        /// settings object has one (several objects of one class, e.g. one per form).
+        /// </summary>
+        private static string EntryName(SettingsContext context, string name)
+        {
+            string key = context != null ? context["SettingsKey"] as string : null;
+            return string.IsNullOrEmpty(key) ? name : key + "." + name;
+        }
+
         /// <summary>Values from the default file; settings it does not hold keep their defaults.</summary>
         public override SettingsPropertyValueCollection GetPropertyValues(SettingsContext context, SettingsPropertyCollection collection)
         {
@@ -51,7 +61,7 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
             foreach (SettingsProperty property in collection)
             {
                 SettingsPropertyValue value = new SettingsPropertyValue(property);
-                XmlElement stored = Find(doc, property.Name);
+                XmlElement stored = Find(doc, EntryName(context, property.Name));
                 if (stored != null)
                     SetSerializedValue(value, stored);
                 value.IsDirty = false;
@@ -67,7 +77,7 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
             SettingsPropertyValueCollection values = new SettingsPropertyValueCollection();
             foreach (SettingsProperty property in collection)
             {
-                XmlElement stored = Find(doc, property.Name);
+                XmlElement stored = Find(doc, EntryName(context, property.Name));
                 if (stored == null)
                     continue;
                 SettingsPropertyValue value = new SettingsPropertyValue(property);
@@ -94,16 +104,17 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
             XmlDocument doc = Load(target);
             foreach (SettingsPropertyValue value in collection)
             {
-                if (!IsUserScoped(value.Property))
+                // Values still at their defaults are not written (reading them back gives the default).
+                if (!IsUserScoped(value.Property) || value.UsingDefaultValue)
                     continue;
-                Store(doc, value);
+                Store(doc, EntryName(context, value.Name), value);
             }
             Save(doc, target);
 
             if (!string.Equals(Path.GetFullPath(target), Path.GetFullPath(DefaultFilePath), StringComparison.OrdinalIgnoreCase) && selected != null)
             {
                 XmlDocument defaults = Load(DefaultFilePath);
-                Store(defaults, selected);
+                Store(defaults, EntryName(context, selected.Name), selected);
                 Save(defaults, DefaultFilePath);
             }
         }
@@ -168,13 +179,13 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
                 value.SerializedValue = stored.InnerText;
         }
 
-        private static void Store(XmlDocument doc, SettingsPropertyValue value)
+        private static void Store(XmlDocument doc, string name, SettingsPropertyValue value)
         {
-            XmlElement element = Find(doc, value.Name);
+            XmlElement element = Find(doc, name);
             if (element == null)
             {
                 element = doc.CreateElement(SettingElement);
-                element.SetAttribute("name", value.Name);
+                element.SetAttribute("name", name);
                 doc.DocumentElement.AppendChild(element);
             }
             element.RemoveAttribute("null");
