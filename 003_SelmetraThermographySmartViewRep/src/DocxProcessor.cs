@@ -231,7 +231,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 XmlElement tag = control.SelectSingleNode("w:sdtPr/w:tag", Namespaces.NamespaceManager) as XmlElement;
                 XmlNode content = control.SelectSingleNode("w:sdtContent", Namespaces.NamespaceManager);
                 // A control inside one that was already filled has left the document.
-                if (tag == null || content == null || control.OwnerDocument != document || !IsInDocument(control))
+                if (tag == null || content == null || !IsInDocument(control))
                 {
                     continue;
                 }
