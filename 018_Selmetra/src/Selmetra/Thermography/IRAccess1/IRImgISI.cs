@@ -161,6 +161,32 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	}
 
 	/// <summary>
+	/// Wraps a loaded image of the file; the family classes then build the markers. Without
+	/// bitmap settings the medium quality defaults apply.
+	/// </summary>
+	protected IRImgISI(IRFile_Base irFile, IRImageBase imageObj, IRBitmapGenerationSettings bmpGenerationSettings, [MarshalAs(UnmanagedType.U1)] bool irCameraBehaviorMode)
+		: base(imageObj.GetLoader())
+	{
+		_irFile = irFile;
+		_imageObj = imageObj;
+		_bmpGenerationSettings = bmpGenerationSettings ?? IRBitmapGenerationSettings.DefaultMediumQualityMediumSpeedSettings;
+		_controlImage = new ControlImageHandle(null);
+		_userDefinedMarkers = new ArrayList();
+		InitBlendingLevelSetting();
+	}
+
+	/// <summary>
+	/// Gets the emissivity, background temperature and transmission used for temperatures.
+	/// </summary>
+	public virtual EmissivityBGTempTransmission EBT
+	{
+		get
+		{
+			return this;
+		}
+	}
+
+	/// <summary>
 	/// Gets the IR image measurement markers collection.
 	/// </summary>
 	public virtual MarkersCollection Markers

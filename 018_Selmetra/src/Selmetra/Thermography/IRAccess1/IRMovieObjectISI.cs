@@ -302,6 +302,26 @@ namespace Selmetra.Thermography.IRAccess1
                 return null;
             } // MovieObject/get
         } // MovieObject property
+        /// <summary>
+        /// Wraps a loaded movie of the file; the family classes then build the markers. Without
+        /// bitmap settings the medium quality defaults apply.
+        /// </summary>
+        protected IRMovieObjectISI(IRFileExObject_internal irFile, IRMovieObjectBase imageObj, IRBitmapGenerationSettings bmpGenerationSettings, [MarshalAs(UnmanagedType.U1)] bool irCameraBehaviorMode)
+            : base(imageObj.GetLoader())
+        {
+            _irFile = irFile;
+            _imageObj = imageObj;
+            _bmpGenerationSettings = bmpGenerationSettings ?? IRBitmapGenerationSettings.DefaultMediumQualityMediumSpeedSettings;
+            _controlImage = new ControlImageHandle(null);
+            _iiFlexCam = new ImageInfoHandle2();
+            _pointMarkers = new ArrayList();
+            _rectMarkers = new ArrayList();
+            _ellipseMarkers = new ArrayList();
+            _lineMarkers = new ArrayList();
+            _polygonMarkers = new ArrayList();
+            InitBlendingLevelSetting();
+        }
+
         public virtual EmissivityBGTempTransmission EBT
         {
             get
