@@ -10,7 +10,6 @@ using System.Xml;
 
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.SmartView.Interfaces;
 
 using Selmetra.Thermography.SmartView.Base.Settings;
 
