@@ -29,13 +29,14 @@ namespace Selmetra.Thermography.SmartView.Components
         MatchInfrared = 4
     }
 
-    /// <summary>What an export writes for an image with visible light.</summary>
+    /// <summary>
+    /// What an export writes for an image with visible light (the export dialogs list these; the
+    /// phrase table has the names InfraredOnly and VisibleLightOnly).
+    /// </summary>
     public enum FusionImageType
     {
-        /// <summary>Infrared only.</summary>
-        IR = 0,
-        /// <summary>Visible light only.</summary>
-        VLIR = 1,
+        InfraredOnly = 0,
+        VisibleLightOnly = 1,
         /// <summary>The fused picture as displayed.</summary>
         BLEND = 2,
         REGISTERED = 3,
