@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Reflection;
+using Selmetra.Thermography.IRAccess.Language;
 
 namespace Selmetra.Thermography.SmartView.Components
 {
@@ -32,6 +35,28 @@ namespace Selmetra.Thermography.SmartView.Components
                     this.value = value;
                     EmissivityChanged?.Invoke(this, EventArgs.Empty);
                 }
+            }
+        }
+
+        /// <summary>
+        /// The emissivity table: the localized EMISSIVITY_TABLE_* phrases, each "material (emissivity)",
+        /// in the order the phrase table declares them; phrases without text are left out.
+        /// </summary>
+        public static IEnumerable<string> Materials
+        {
+            get
+            {
+                List<string> materials = new List<string>();
+                foreach (FieldInfo field in typeof(LanguageLookup).GetFields(BindingFlags.Public | BindingFlags.Static))
+                {
+                    if (field.IsLiteral && field.Name.StartsWith("EMISSIVITY_TABLE_", StringComparison.Ordinal))
+                    {
+                        string text = LanguageLookup.GetString((string)field.GetValue(null));
+                        if (!string.IsNullOrEmpty(text))
+                            materials.Add(text);
+                    }
+                }
+                return materials;
             }
         }
 
