@@ -47,11 +47,11 @@ namespace Selmetra.Thermography.SmartView.Components
             get
             {
                 List<string> materials = new List<string>();
-                foreach (FieldInfo field in typeof(LanguageLookup).GetFields(BindingFlags.Public | BindingFlags.Static))
+                foreach (FieldInfo constant in typeof(LanguageLookup).GetFields(BindingFlags.Public | BindingFlags.Static))
                 {
-                    if (field.IsLiteral && field.Name.StartsWith("EMISSIVITY_TABLE_", StringComparison.Ordinal))
+                    if (constant.IsLiteral && constant.Name.StartsWith("EMISSIVITY_TABLE_", StringComparison.Ordinal))
                     {
-                        string text = LanguageLookup.GetString((string)field.GetValue(null));
+                        string text = LanguageLookup.GetString((string)constant.GetValue(null));
                         if (!string.IsNullOrEmpty(text))
                             materials.Add(text);
                     }
