@@ -785,7 +785,7 @@ namespace Selmetra.Thermography.IRAccess
                 try
                 {
                     visibleLightData = File.ReadAllBytes(
-                        Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location) +
+                        Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
                         "\\TemporaryVisualLightData.BIN");
                 }
                 catch

@@ -120,10 +120,13 @@ namespace Selmetra.Tests
             return path;
         }
 
-        // A zip-format IS2 of the Gemini family, 320x240, written with the loader's own writer.
-        string WriteGeminiIS2(Func<int, int, double> tempC)
+        const int W = 320, H = 240;
+
+        // A Gemini IR frame: a header row holding the frame's protocol-buffer attachment, then the
+        // 16-bit energies of W x H pixels.
+        static byte[] GeminiIRData(Func<int, int, double> tempC)
         {
-            const int w = 320, h = 240;
+            const int w = W, h = H;
             ATTACHMENT_DATA_VGPB attachment = new ATTACHMENT_DATA_VGPB { imageInfo = new THERMAL_IMAGE_INFO_DATA_VGPB { calRangeIndex = 0 } };
             MemoryStream header = new MemoryStream();
             ProtoBuf.Serializer.Serialize(header, attachment);
@@ -137,7 +140,12 @@ namespace Selmetra.Tests
                     irData[i] = (byte)e;
                     irData[i + 1] = (byte)(e >> 8);
                 }
+            return irData;
+        }
 
+        static THERMAL_IMAGER_INFO_DATA_GPB GeminiCamera()
+        {
+            const int w = W, h = H;
             CALIBRATION_DATE calDate = new CALIBRATION_DATE { calibrationYear4Digits = 2020, calibrationMonth = 1, calibrationDay = 2 };
             THERMAL_IMAGER_INFO_DATA_GPB camera = new THERMAL_IMAGER_INFO_DATA_GPB
             {
@@ -149,6 +157,12 @@ namespace Selmetra.Tests
                 companyName32Chars = "Test", cameraSerialNumber32Chars = "T-1", irEngineSerialNumber32Chars = "E-1",
                 cameraAudioCapability = new AUDIO_CAPABILITY_DATA_VGPB(),
             };
+            return camera;
+        }
+
+        static CALIBRATION_DATA_VGPB GeminiCalibration()
+        {
+            CALIBRATION_DATE calDate = new CALIBRATION_DATE { calibrationYear4Digits = 2020, calibrationMonth = 1, calibrationDay = 2 };
             CALIBRATION_RANGE_INFO_VGPB range = new CALIBRATION_RANGE_INFO_VGPB
             {
                 calRangeIndex = 0, maxCalRangeIndex = 0,
@@ -158,7 +172,12 @@ namespace Selmetra.Tests
             range.geminiUInverseCurves.Add(new GEMINI_UINVERSE_CURVE_DESCRIPTOR_VGPB { startTempC = -20, endTempC = 150, U0 = U0, U1 = U1, U2 = U2 });
             CALIBRATION_DATA_VGPB calibration = new CALIBRATION_DATA_VGPB { cameraCalibrationDate = calDate };
             calibration.calRangesInfo.Add(range);
+            return calibration;
+        }
 
+        static THERMAL_IMAGE_INFO_DATA_VGPB GeminiImageInfo()
+        {
+            const int w = W, h = H;
             THERMAL_IMAGE_INFO_DATA_VGPB imageInfo = new THERMAL_IMAGE_INFO_DATA_VGPB
             {
                 calRangeIndex = 0, irDataWidth = w, irDataHeight = h, irScaleFactor = 1,
@@ -173,11 +192,17 @@ namespace Selmetra.Tests
                     paletteRangeMinTempC = 20, paletteRangeMaxTempC = 52,
                 },
             };
-            Dictionary<string, object> main = new Dictionary<string, object> { { "IR.data", irData }, { "IRImageInfo.gpbenc", imageInfo } };
+            return imageInfo;
+        }
+
+        // A zip-format IS2 of the Gemini family, written with the loader's own writer.
+        string WriteGeminiIS2(Func<int, int, double> tempC)
+        {
+            Dictionary<string, object> main = new Dictionary<string, object> { { "IR.data", GeminiIRData(tempC) }, { "IRImageInfo.gpbenc", GeminiImageInfo() } };
             Dictionary<string, object> state = new Dictionary<string, object>
             {
-                { "CameraInfo.gpbenc", camera },
-                { "CalibrationData.gpbenc", calibration },
+                { "CameraInfo.gpbenc", GeminiCamera() },
+                { "CalibrationData.gpbenc", GeminiCalibration() },
                 { "Images", new Dictionary<string, object> { { "Main", main } } },
                 { "Markers", new Dictionary<string, object> { { "Standard", new Dictionary<string, object> { { "Centerpoint.gpbenc", GProtoHelpers.CreateStockPoint() } } } } },
             };
@@ -261,6 +286,41 @@ namespace Selmetra.Tests
                 int track = maps.Single(m => m.Value == irMap).Key;
                 byte[] third = (byte[])reader.ReadFrameOfData(track, 2, false);
                 Assert.Equal(frames[2], third.Skip(third.Length - frames[2].Length).ToArray());
+            }
+        }
+
+        [Fact]
+        public void GeminiMovieIsSteppedFrameByFrame()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            MatroskaWriter writer = new MatroskaWriter();
+            writer.OpenMatroskaFile(path,
+                new[] { new MatroskaWriter.VisualLightTrackSettings(1, 1, MatroskaWriter.TrackTypeEnum.Video, "V_MPEG4/ISO/AVC", 50, 640, 480, 9, 2.0) },
+                new[] { new MatroskaWriter.IRTrackSettings(3, 3, MatroskaWriter.TrackTypeEnum.Video, "V_SELMETRA_IR0/HUFF", 50, W, H, CompressionScheme.None) },
+                new MatroskaWriter.AudioTrackSettings(2, 2, MatroskaWriter.TrackTypeEnum.Audio, "A_PCM/INT/LIT", 1, 8000, 16), null, true);
+            writer.StartRecording(start);
+            MemoryStream jpeg = new MemoryStream();
+            new Bitmap(64, 48).Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            for (int n = 0; n < 4; n++)
+            {
+                writer.WriteFrameOfData(MatroskaWriter.DataType.Video, 0, start.AddMilliseconds(100 * n), jpeg.ToArray());
+                // An uncompressed Huffman-stream frame: type 2, no singleton, no code table.
+                byte[] frame = new byte[] { 2, 0, 0, 0 }.Concat(GeminiIRData((x, y) => 30 + 10 * n)).ToArray();
+                writer.WriteFrameOfData(MatroskaWriter.DataType.IR, 0, start.AddMilliseconds(100 * n), frame);
+            }
+            writer.StopRecording(start.AddMilliseconds(400));
+            MemoryStream attachments = new MemoryStream();
+            ProtoBuf.Serializer.Serialize(attachments, new SELMETRA_ATTACHMENTS_GPB { cameraInfo = GeminiCamera(), calibrationData = GeminiCalibration(), imageInfo = GeminiImageInfo() });
+            writer.WriteAttachmentsData(attachments.ToArray());
+            writer.CloseMatroskaFile();
+
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.NotNull(img.MovieObject);
+                Assert.InRange(img.GetIRSensorTemp(0, 5, 5, TemperatureUnit.Celsius), 29.95, 30.05);
+                Assert.InRange(img.GetIRSensorTemp(3, 5, 5, TemperatureUnit.Celsius), 59.95, 60.05);
             }
         }
     }

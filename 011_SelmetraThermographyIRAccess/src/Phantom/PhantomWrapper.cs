@@ -1106,7 +1106,7 @@ namespace Selmetra.Thermography.IRAccess.Phantom
 
       _connectedCameraList = new Dictionary<int, uint>();
       try {
-        string assemblyDirectory = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetEntryAssembly().Location);
+        string assemblyDirectory = System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
         var sampleFilename = System.IO.Path.Combine(assemblyDirectory, "TiX660_Sample_1.IRB");
 
         _sampleDataFiles = new Dictionary<int, SampleDataFileRecord>();
