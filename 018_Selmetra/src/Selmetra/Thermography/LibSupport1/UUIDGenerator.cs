@@ -15,6 +15,40 @@ namespace Selmetra.Thermography.LibSupport1
 
         private readonly MD5Generator m_md5;
 
+        public UUIDGenerator()
+        {
+            m_md5 = new MD5Generator();
+        }
+
+        // Feeds length bytes at data into a name-based (MD5, version 3) UUID, starting it with the
+        // namespace when it is not yet generating; 87 for a missing block or an unknown length.
+        public unsafe int StartContinueGeneration(void* data, uint length)
+        {
+            if (data == null || length == UInt32.MaxValue)
+                return 87;
+            if (!m_md5.IsGenerating())
+            {
+                m_md5.Init();
+                fixed (byte* ns = OID_NS_GUID)
+                    m_md5.Update(ns, UUID_LENGTH_BYTES);
+            }
+            m_md5.Update((byte*)data, length);
+            return 0;
+        }
+
+        public unsafe int StopGenerationGetUUID(ref Guid uuid)
+        {
+            if (!m_md5.IsGenerating())
+                return 87;
+            byte* digest = stackalloc byte[(int)MD5Generator.MD5_DIGEST_LENGTH_BYTES];
+            m_md5.Final(digest);
+            UUID_LAYOUT layout = Import(digest);
+            SetVersionInfo(ref layout, 3);
+            uuid = new Guid(layout.time_low, layout.time_mid, layout.time_hi_and_version, layout.clock_seq_hi_and_reserved, layout.clock_seq_low,
+                layout.mac_address_b0, layout.mac_address_b1, layout.mac_address_b2, layout.mac_address_b3, layout.mac_address_b4, layout.mac_address_b5);
+            return 0;
+        }
+
         #region "Method 'IsGenerating'"
 
         [return: MarshalAs(UnmanagedType.U1)]
