@@ -323,5 +323,22 @@ namespace Selmetra.Tests
                 Assert.InRange(img.GetIRSensorTemp(3, 5, 5, TemperatureUnit.Celsius), 59.95, 60.05);
             }
         }
+
+        [Fact]
+        public void ClonedImageIsIndependentOfTheOriginal()
+        {
+            string path = WriteGeminiIS2((x, y) => 40);
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                IRImg clone = new IRCloneObject().Clone(img, null, false) as IRImg;
+                Assert.NotNull(clone);
+                Assert.NotSame(img, clone);
+                clone.SetEmissivity(0.8);
+                Assert.Equal(1.0, img.GetEmissivity(), 3);
+                Assert.InRange(clone.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius), 42, 50);
+                Assert.InRange(img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius), 39.95, 40.05);
+            }
+        }
     }
 }
