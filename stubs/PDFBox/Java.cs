@@ -1,17 +1,25 @@
-// Stand-in for the Java class library parts of IKVM (java.io.FileInputStream, java.util.List)
+// Stand-in for the Java class library parts of IKVM (java.io.InputStream, FileInputStream, java.util.List)
 // that PDFBox hands to its callers; only the members the callers use.
 using System.Collections;
 using System.IO;
 
 namespace java.io
 {
-	public class FileInputStream
+	public class InputStream
 	{
 		internal readonly Stream Stream;
 
-		public FileInputStream(string name)
+		internal InputStream(Stream stream)
 		{
-			Stream = new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.Read);
+			Stream = stream;
+		}
+	}
+
+	public class FileInputStream : InputStream
+	{
+		public FileInputStream(string name)
+			: base(new FileStream(name, FileMode.Open, FileAccess.Read, FileShare.Read))
+		{
 		}
 	}
 }

@@ -1,4 +1,4 @@
-// Stand-in for Apache PDFBox (IKVM build): the parser and document model types that PDFHelp uses,
+// Stand-in for Apache PDFBox (IKVM build): the parser and document model types that PDFHelp (013) and Tools (003) use,
 // reading the document, its pages and its outline with PdfPig.
 using System;
 using UglyToad.PdfPig;
@@ -10,10 +10,10 @@ namespace org.apache.pdfbox.pdfparser
 {
 	public class PDFParser
 	{
-		private readonly java.io.FileInputStream input;
+		private readonly java.io.InputStream input;
 		private PDDocument document;
 
-		public PDFParser(java.io.FileInputStream input)
+		public PDFParser(java.io.InputStream input)
 		{
 			this.input = input;
 		}
@@ -56,6 +56,12 @@ namespace org.apache.pdfbox.pdmodel
 		internal PDPage[] Pages
 		{
 			get { return pages; }
+		}
+
+		public static PDDocument load(string fileName)
+		{
+			java.io.FileInputStream input = new java.io.FileInputStream(fileName);
+			return new PDDocument(PdfDocument.Open(input.Stream), input.Stream);
 		}
 
 		public int getNumberOfPages()
