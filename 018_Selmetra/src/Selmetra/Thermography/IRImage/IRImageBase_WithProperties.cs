@@ -164,6 +164,21 @@ namespace Selmetra.Thermography.IRImage
 		public abstract bool GetShowRadiometricAnnotations();
 		public abstract void SetShowRadiometricAnnotations(bool showFlag);
 
+		// The units temperatures are given in: the units asked for, or the image's default units
+		// when no real unit is asked for.
+		protected TemperatureUnit GetTemperatureDataUnits(TemperatureUnit desiredTempUnits)
+		{
+			switch (desiredTempUnits)
+			{
+				case TemperatureUnit.Celsius:
+				case TemperatureUnit.Fahrenheit:
+				case TemperatureUnit.Kelvin:
+					return desiredTempUnits;
+				default:
+					return GetDefaultTempUnits();
+			}
+		}
+
 		public abstract TemperatureUnit GetDefaultTempUnits();
 		public abstract void SetDefaultTempUnits(TemperatureUnit desiredTempUnits);
 

@@ -19,7 +19,7 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
 		{
-			DataSerializer dataSerializer = m_dataHost.GetLoader().GetDataSerializer();
+			DataSerializer dataSerializer = ((DataSegment)m_dataHost).GetLoader().GetDataSerializer();
 			bool result;
 			if (!dataSerializer.IsLittleEndianSerializer())
 			{

@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				DataSerializer dataSerializer = m_dataHost.GetLoader().GetDataSerializer();
+				DataSerializer dataSerializer = ((DataSegment)m_dataHost).GetLoader().GetDataSerializer();
 				uint iS2DataSizeBytes = GetIS2DataSizeBytes();
 				if (GetIS2DataPtr() != null && iS2DataSizeBytes == (5364u))
 				{
@@ -144,7 +144,7 @@ namespace Selmetra.Thermography.IS2
 		{
 			byte* ptr;
 			byte* ptr2;
-			DataSerializer dataSerializer = m_dataHost.GetLoader().GetDataSerializer();
+			DataSerializer dataSerializer = ((DataSegment)m_dataHost).GetLoader().GetDataSerializer();
 			if (dataSerializer.IsLittleEndianSerializer() && GetIS2DataSizeBytes() == (5364u))
 			{
 				if (dataSerializer.IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform())

@@ -93,7 +93,7 @@ namespace Selmetra.Thermography.IS2
 				irDataWidth = m_irSensorWidth;
 				irDataFormat = m_irDataFormat;
 				segmentVer = GetSegmentVer32();
-				tiDeviceFamily = GetDetectedTIDeviceFamily();
+				tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 				
 				// Example: 320x240 pixels gives 320*240*2 = 153600 bytes to hash.
 				if(tiDeviceFamily == TI_FAMILY.GLADIATOR_TI_FAMILY && segmentVer == 1 && irDataFormat == IR_DATA_FORMAT.IRDF_USER_IR_DATA)
@@ -132,7 +132,7 @@ namespace Selmetra.Thermography.IS2
 				return -1;
 			}
 
-			TI_FAMILY tiDeviceFamily = GetDetectedTIDeviceFamily();
+			TI_FAMILY tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			if(tiDeviceFamily == TI_FAMILY.GLADIATOR_TI_FAMILY)
 				totalSize = LoadGladiatorTIFamilyPData(data, reload, ref err);
 			else if(tiDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY)
@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.IS2
 			}
 			
 			//Are we GLADIATOR TI family?
-			TI_FAMILY tiDeviceFamily = GetDetectedTIDeviceFamily();
+			TI_FAMILY tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			if(tiDeviceFamily == TI_FAMILY.GLADIATOR_TI_FAMILY)
 				return SerializeToFileGladiatorTIFamilyPData(outStream, outStreamOffset, ref err);
 			else if(tiDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY)
@@ -481,7 +481,7 @@ namespace Selmetra.Thermography.IS2
 			
 			uint sizeOfPDataInMemory = 0;
 			
-			TI_FAMILY tiDeviceFamily = GetDetectedTIDeviceFamily();
+			TI_FAMILY tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			// Uses effective dimensions, so the result follows the sub-area when one is set.
 			uint irDataHeight = GetIRDataHeight();
 			uint irDataWidth = GetIRDataWidth();
@@ -566,7 +566,7 @@ namespace Selmetra.Thermography.IS2
 		
 		protected uint GetWholePDataSegmentSerializationSize()
 		{
-			TI_FAMILY tiDeviceFamily = GetDetectedTIDeviceFamily();
+			TI_FAMILY tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			uint version = GetSegmentVer32();
 			uint headerSize;
 			
@@ -590,7 +590,7 @@ namespace Selmetra.Thermography.IS2
 			{
 				m_irSensorDataInStorageFormat = storageFormatRequired;
 
-				TI_FAMILY tiDeviceFamily = GetDetectedTIDeviceFamily();
+				TI_FAMILY tiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 				if(tiDeviceFamily == TI_FAMILY.GLADIATOR_TI_FAMILY)
 				{
 					if(m_irDataFormat == IR_DATA_FORMAT.IRDF_USER_IR_DATA)
