@@ -383,6 +383,50 @@ namespace Selmetra.Thermography.IS2
 			return expectedTotalSize;
 		}
 
+		// The writers of the two layouts the loaders read: the header rewritten from the fields at
+		// the start of the held block, followed by the pixels in storage byte order. They return
+		// the bytes written, or -1 with err 29 (write fault) on a short write.
+		protected unsafe int SerializeToFileGladiatorTIFamilyPData(BufferedIO outStream, int outStreamOffset, ref int err)
+		{
+			ChangePDataFormat(true);
+			DataSerializer serializer = m_loader.GetDataSerializer();
+			byte* block = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect();
+			int size = 12 + m_irSensorWidth * m_irSensorHeight * 2;
+			serializer.U16ToBuffer(block, 0, 1);
+			serializer.U16ToBuffer(block, 2, m_irSensorHeight);
+			serializer.U16ToBuffer(block, 4, m_irSensorWidth);
+			serializer.U16ToBuffer(block, 6, 16);
+			serializer.FloatToBuffer(block, 8, m_scaleFactor);
+			return WritePDataBlock(outStream, block, size, outStreamOffset, ref err);
+		}
+
+		protected unsafe int SerializeToFileNemesisTIFamilyPData(BufferedIO outStream, int outStreamOffset, ref int err)
+		{
+			ChangePDataFormat(true);
+			DataSerializer serializer = m_loader.GetDataSerializer();
+			byte* block = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect();
+			int size = 24 + m_irSensorWidth * m_irSensorHeight * 2;
+			serializer.U32ToBuffer(block, 0, 2);
+			serializer.U32ToBuffer(block, 4, 24);
+			serializer.U32ToBuffer(block, 8, m_dataIsInBigEndianFormat ? 1u : 0u);
+			serializer.U32ToBuffer(block, 12, m_irSensorWidth);
+			serializer.U32ToBuffer(block, 16, m_irSensorHeight);
+			serializer.S32ToBuffer(block, 20, (int)m_irDataFormat);
+			return WritePDataBlock(outStream, block, size, outStreamOffset, ref err);
+		}
+
+		private unsafe int WritePDataBlock(BufferedIO outStream, byte* block, int size, int outStreamOffset, ref int err)
+		{
+			int written = outStream.Write(block, size, outStreamOffset, true);
+			if (written != size)
+			{
+				err = 29;
+				return -1;
+			}
+			err = 0;
+			return written;
+		}
+
 		protected unsafe int LoadNemesisTIFamilyPData(ClrMarshal.MemoryBlockHandle data, bool reload, ref int err)
 		{
 			byte * topMemBlockPtr = (byte*)data.op_MemberSelection().GetMemoryPtrDirect();
