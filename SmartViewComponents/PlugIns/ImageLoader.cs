@@ -56,10 +56,12 @@ namespace Selmetra.Thermography.SmartView.Components
                     AssemblyName name = AssemblyName.GetAssemblyName(file);
                     if (name.Name == selfName)
                         continue;
-                    // Only assemblies built against this one can hold a plug-in.
-                    Assembly assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.FullName == name.FullName) ?? Assembly.LoadFrom(file);
-                    if (assembly.GetReferencedAssemblies().Any(r => r.Name == selfName))
-                        assemblies.Add(assembly);
+                    // Only assemblies built against this one can hold a plug-in; the others are only
+                    // inspected, not loaded for execution.
+                    Assembly loaded = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.FullName == name.FullName);
+                    AssemblyName[] references = (loaded ?? Assembly.ReflectionOnlyLoadFrom(file)).GetReferencedAssemblies();
+                    if (references.Any(r => r.Name == selfName))
+                        assemblies.Add(loaded ?? Assembly.LoadFrom(file));
                 }
                 catch (BadImageFormatException)
                 {
