@@ -109,6 +109,52 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		return 0;
 	}
 
+	public virtual unsafe int GetRecordCount()
+	{
+		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
+		return 0 != (nint)headerPtr_V ? headerPtr_V->dataRecordCount : 0;
+	}
+
+	/// <summary>
+	/// Keeps the devices and the readings of frames up to finalFrameIndex: in a new object when
+	/// the selection is transient, else in this segment (which then returns itself).
+	/// </summary>
+	public virtual unsafe IFWCSData SelectReadings(int finalFrameIndex, [MarshalAs(UnmanagedType.U1)] bool transientStorage)
+	{
+		WIRELESS_FWCS_HEADER_V1* header = GetHeaderPtr_V1();
+		if (0 == (nint)header)
+			return null;
+		int kept = 0;
+		for (uint i = 0; i < (uint)header->dataRecordCount; i++)
+			if (GetDataRecord(i)->frameIndex <= finalFrameIndex)
+				kept++;
+		uint size = (uint)(36 + header->deviceCount * 192 + kept * 32);
+		MemoryBlockHandle selection = new MemoryBlockHandle(MemoryBlock.New(size));
+		if (selection.GetBlock() == null)
+			return null;
+		byte* dst = (byte*)selection.GetBlock().GetMemoryPtrDirect();
+		Buffer.MemoryCopy(header, dst, size, 36 + header->deviceCount * 192);
+		((WIRELESS_FWCS_HEADER_V1*)dst)->dataRecordCount = kept;
+		byte* record = dst + 36 + header->deviceCount * 192;
+		for (uint i = 0; i < (uint)header->dataRecordCount; i++)
+		{
+			WIRELESS_FWCS_DEVICE_DATA_RECORD* src = GetDataRecord(i);
+			if (src->frameIndex <= finalFrameIndex)
+			{
+				Buffer.MemoryCopy(src, record, 32, 32);
+				record += 32;
+			}
+		}
+		if (!transientStorage)
+		{
+			m_dataBlock.reset(selection.release());
+			return this;
+		}
+		RomulusFWCS result = new RomulusFWCS(m_loader);
+		int err = 0;
+		return result.LoadFromTopLevelData(selection, false, ref err) < 0 ? null : result;
+	}
+
 	/// <summary>
 	/// Device entry n starts at 36 + n * 192; for n = 2 that is byte 420. Out-of-range IDs return
 	/// 0.
