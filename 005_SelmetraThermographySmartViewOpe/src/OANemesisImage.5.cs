@@ -169,7 +169,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 case IR_MARKER_TYPE.STD_HOTTEST_POINT:
                 case IR_MARKER_TYPE.STD_COLDEST_POINT:
                 case IR_MARKER_TYPE.STD_CENTER_POINT:
-                    // Only the corners are used, so for point, hot, cold and isotherm markers the
+                    // Only the corners are used, so for point, hot, cold and centre-point markers the
                     // area is the small point rectangle.
                     Rectangle r = srcMarker.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
                     x1 = r.Left;

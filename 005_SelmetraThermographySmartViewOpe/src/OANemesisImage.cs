@@ -464,7 +464,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         protected virtual void OnNewIrImage()
         {
             // The order of the loaders matters. The palette must be read before GetMarkers,
-            // because its UltraContrastRequired flag chooses between the Extended and Celsius
+            // because its UltraContrastRequired flag chooses between the UltraContrast and Celsius
             // units for the markers.
             initializing = true;
 
@@ -500,7 +500,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             GetMarkers(unit);
 
             // Audio files keep the Audio type. Dual-sensor and GFW two-detector still images open
-            // as PIP, and other still images open as Infrared. A movie that is not audio leaves
+            // as PIP, and other still images open as IRImage. A movie that is not audio leaves
             // ImageType unchanged.
             if (this.IrLoaded.ImageType == ImageTypes.Audio)
             {
