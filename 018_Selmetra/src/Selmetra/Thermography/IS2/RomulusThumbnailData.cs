@@ -129,7 +129,7 @@ namespace Selmetra.Thermography.IS2
                                 Rectangle rc = new Rectangle(0, 0, n_cols, n_rows);
                                 pBmp.op_MemberSelection().LockBits(rc, ImageLockMode.ReadWrite, px_fmt, dat.get());
                                 IntPtr scan0 = dat.op_MemberSelection().Scan0;
-                                ushort* u16dst = (ushort*)scan0.ToInt32();
+                                ushort* u16dst = (ushort*)scan0.ToPointer();
                                 // The source holds each column as a contiguous run of n_rows
                                 // 16-bit values, so one output row gathers its pixels n_rows*2
                                 // bytes apart. Output rows are taken from the last source index
@@ -164,7 +164,7 @@ namespace Selmetra.Thermography.IS2
                             Rectangle rc = new Rectangle(0, 0, n_cols, n_rows);
                             pBmp.op_MemberSelection().LockBits(rc, ImageLockMode.ReadWrite, px_fmt, dat.get());
                             IntPtr scan0 = dat.op_MemberSelection().Scan0;
-                            ushort* dst = (ushort*)scan0.ToInt32();
+                            ushort* dst = (ushort*)scan0.ToPointer();
                             // Straight copy: source rows are packed at n_cols*2 bytes each with no
                             // padding, while the destination pointer runs on continuously.
                             for(int i = 0; i < n_rows; i++)
@@ -290,6 +290,39 @@ namespace Selmetra.Thermography.IS2
             long avail = (long)GetIS2DataSizeBytes();
             ulong needed = (ulong)m_thumbnailDataBlobOffset + (ulong)width * (ulong)height * 2UL;
             return avail >= 0 && needed <= (ulong)avail;
+        }
+
+        // Width, height and orientation from the thumbnail header (V2 or V3); 0 and the
+        // original orientation when there is no header.
+        public virtual unsafe ushort GetThumbnailImageWidth()
+        {
+            THUMBNAIL_DATA_HEADER_V2* v2 = (THUMBNAIL_DATA_HEADER_V2*)GetThumbnailDataHeader_b();
+            if (null == v2)
+                return 0;
+            return (ushort)(3 == v2->dwVersion ? ((THUMBNAIL_DATA_HEADER_V3*)v2)->dwWidth : v2->dwWidth);
+        }
+
+        public virtual unsafe ushort GetThumbnailImageHeight()
+        {
+            THUMBNAIL_DATA_HEADER_V2* v2 = (THUMBNAIL_DATA_HEADER_V2*)GetThumbnailDataHeader_b();
+            if (null == v2)
+                return 0;
+            return (ushort)(3 == v2->dwVersion ? ((THUMBNAIL_DATA_HEADER_V3*)v2)->dwHeight : v2->dwHeight);
+        }
+
+        protected unsafe DATA_ORIENT GetThumbnailOrientation()
+        {
+            THUMBNAIL_DATA_HEADER_V3* v3 = (THUMBNAIL_DATA_HEADER_V3*)GetThumbnailDataHeader_b();
+            return (null != v3 && 3 == v3->dwVersion) ? (DATA_ORIENT)v3->dwOrientation : DATA_ORIENT.DATA_ORIENT_ORIGINAL;
+        }
+
+        // A blob of RGB565 rows of stride bytes becomes the thumbnail; no blob removes it.
+        public virtual unsafe int SetThumbnailImageBlobPtr(void* thumbnailBlobPtr, uint stride, uint blobSizeBytes)
+        {
+            if (null == thumbnailBlobPtr || 0 == stride)
+                return SetThumbnailImage(null);
+            using (Bitmap bmp = new Bitmap((int)(stride / 2), (int)(blobSizeBytes / stride), (int)stride, PixelFormat.Format16bppRgb565, (IntPtr)thumbnailBlobPtr))
+                return SetThumbnailImage(bmp);
         }
 
         /// <summary>
