@@ -340,5 +340,47 @@ namespace Selmetra.Tests
                 Assert.InRange(img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius), 39.95, 40.05);
             }
         }
+
+        // The temperature SDK's own block as the Is2Temperature stand-in reads it (see
+        // stubs/Is2Temperature): size, stored emissivity/distance/background/transmission/humidity,
+        // the linear Y16 scale and the Y16 pixels.
+        static byte[] GuideBlock(int w, int h, float gain, float offset, Func<int, int, short> y16)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            bw.Write(new[] { (byte)'G', (byte)'I', (byte)'S', (byte)'2' });
+            bw.Write(w); bw.Write(h);
+            bw.Write((short)100); bw.Write((short)10); bw.Write((short)20); bw.Write((short)100); bw.Write((short)50);
+            bw.Write(gain); bw.Write(offset);
+            for (int y = 0; y < h; y++)
+                for (int x = 0; x < w; x++)
+                    bw.Write(y16(x, y));
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void RexIS2ReadsTemperaturesThroughTheCameraSdk()
+        {
+            THERMAL_IMAGER_INFO_DATA_GPB camera = GeminiCamera();
+            camera.cameraFamily = TI_FAMILY.TI_FAMILY_REX;
+            camera.irSensorWidth = 160; camera.irSensorHeight = 120;
+            THERMAL_IMAGE_INFO_DATA_VGPB imageInfo = GeminiImageInfo();
+            imageInfo.irDataWidth = 160; imageInfo.irDataHeight = 120;
+            Dictionary<string, object> state = new Dictionary<string, object>
+            {
+                { "CameraInfo.gpbenc", camera },
+                { "CalTempDataRex.gpbenc", GuideBlock(160, 120, 0.01f, 0f, (x, y) => (short)(x < 80 ? 2500 : 7000)) },
+                { "Images", new Dictionary<string, object> { { "Main", new Dictionary<string, object> { { "IRImageInfo.gpbenc", imageInfo } } } } },
+                { "Markers", new Dictionary<string, object> { { "Standard", new Dictionary<string, object> { { "Centerpoint.gpbenc", GProtoHelpers.CreateStockPoint() } } } } },
+            };
+            string path = TempFile(".is2");
+            Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.InRange(img.GetIRSensorTemp(10, 10, TemperatureUnit.Celsius), 24.85, 25.15);
+                Assert.InRange(img.GetIRSensorTemp(150, 10, TemperatureUnit.Celsius), 69.85, 70.15);
+            }
+        }
     }
 }

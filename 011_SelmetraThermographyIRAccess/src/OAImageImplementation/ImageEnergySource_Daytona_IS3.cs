@@ -17,8 +17,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public class ImageEnergySource_Daytona_IS3 : ImageEnergySource_Common, ImageEnergySource, System.ComponentModel.INotifyPropertyChanged, IDisposable
     {
         /// <summary>
-        /// True only for SelmetraVideoIS3 images whose camera info is REX family with "75" in the
-        /// model name. Every other type, including RexAhab, gives false.
+        /// True only for IS3 movies (IRMovie) whose camera info is REX family with "75" in the
+        /// model name. Every other type, including IS2 images (IRImage), gives false.
         /// </summary>
         public static bool CanHandleThis(ImageTypes imageType, Dictionary<string, Object> sourceData)
         {
@@ -26,11 +26,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             switch (imageType)
             {
-                case ImageTypes.RexAhab:
+                case ImageTypes.IRImage:
                     retVal = false;
                     break;
 
-                case ImageTypes.SelmetraVideoIS3:
+                case ImageTypes.IRMovie:
                     {
                         THERMAL_IMAGER_INFO_DATA_GPB cameraInfo = DictionaryBufferHelpers.GetCameraInfo(sourceData);
 

@@ -210,10 +210,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         // type from a Rex-family camera falls through to the Romulus path below.
                         switch (imageType)
                         {
-                            case ImageTypes.IR_IMAGE_TYPE_RAPTOR:
+                            case ImageTypes.IRImage:
                                 theSource = ImageTemperatureSource_Rex.New(energyDataSource, oaCalibrationData, cameraInfoData);
                                 break;
-                            case ImageTypes.IR_IMAGE_TYPE_DAYTONA_MPI:
+                            case ImageTypes.IRMovie:
                                 theSource = ImageTemperatureSource_Daytona_Video.New(energyDataSource, oaCalibrationData, cameraInfoData);
                                 break;
                         }
