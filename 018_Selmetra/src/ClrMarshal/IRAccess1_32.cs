@@ -264,6 +264,12 @@ namespace Selmetra.Thermography.IS2
             return 50;
         }
 
+        // Like SetThumbnailImage, not supported (50) for these thumbnails.
+        public virtual unsafe int SetThumbnailImageBlobPtr(void* thumbnailBlobPtr, uint stride, uint blobSizeBytes)
+        {
+            return 50;
+        }
+
         protected unsafe void* GetThumbnailDataHeader()
         {
             // With no separate header block, the header is read straight from the start of the

@@ -564,17 +564,27 @@ namespace Selmetra.Thermography.IS2
         public fixed byte reserved2[16];
     }
 
-    // Romulus thumbnail header.
+    // 011 LegacyIS2.THUMBNAIL_DATA_HEADER_V1 (Nemesis): 52 bytes; NemesisThumbnailDataRoot reads
+    // the format at 16, the width at 20 and the height at 24.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct THUMBNAIL_DATA_HEADER_V1
     {
-        public uint dwVersion;
-        public uint dwHeaderSize;
-        public uint dwFormat;
-        public uint dwWidth;
-        public uint dwHeight;
+        public uint version;
+        public uint structSize;
+        public uint dataIsInBigEndianFormat;
+        public int thumbnailGenerator;
+        public int thumbnailDataFormat;
+        public uint thumbnailWidth;
+        public uint thumbnailHeight;
+        public int cameraFamily;
+        public int cameraCalibrationMethod;
+        public uint irDataWidth;
+        public uint irDataHeight;
+        public uint vlDataWidth;
+        public uint vlDataHeight;
     }
 
+    // Romulus thumbnail headers.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct THUMBNAIL_DATA_HEADER_V2
     {
