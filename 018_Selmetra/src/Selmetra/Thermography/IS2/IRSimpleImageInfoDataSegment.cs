@@ -149,6 +149,15 @@ namespace Selmetra.Thermography.IS2
 			return 87;
 		}
 
+		// The centre point's sensor coordinates: its pixel index over the width of the given sensor
+		// size, or of the IR data when none is given.
+		public virtual unsafe System.Drawing.Point GetCenterpoint(System.Drawing.Size* irSensorSize)
+		{
+			int width = irSensorSize != null ? irSensorSize->Width : GetIRDataWidth();
+			uint idx = m_centerPointIndex;
+			return width > 0 ? new System.Drawing.Point((int)(idx % (uint)width), (int)(idx / (uint)width)) : System.Drawing.Point.Empty;
+		}
+
 		public virtual ushort GetIRDataWidth()
 		{
 			return GetIRSensorWidth();
