@@ -13,6 +13,14 @@ namespace Selmetra.Thermography.IS2
         protected float m_BgTempC;              // Background temperature rendering of reflected energy.
         protected Boolean m_Visible;            // A visibility flag for this annotation.
         protected readonly StringHandle m_MarkerLabel;  // Text
+
+        // A visible marker with no label yet; emissivity and background are set by the loader
+        // or the caller.
+        protected IRMarkerSegment(DemandLoad_Interface loader) : base(loader)
+        {
+            m_MarkerLabel = new StringHandle();
+            m_Visible = true;
+        }
         
         public abstract SegmentType
         GetRadiometricAnnotationType();

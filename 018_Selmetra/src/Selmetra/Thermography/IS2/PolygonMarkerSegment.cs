@@ -28,6 +28,13 @@ namespace Selmetra.Thermography.IS2
     protected System.UInt16 m_NumPoints;
     protected readonly PointArrayHandle m_Points;
 
+    public PolygonMarkerSegment(DemandLoad_Interface loader)
+      : base(loader)
+    {
+      m_Points = new PointArrayHandle();
+      m_NumPoints = 0;
+    }
+
 
     /// <summary>
     /// Each point adds 4 bytes: two Int16 coordinates. For example, 5 points add 20 bytes to the
@@ -245,6 +252,63 @@ namespace Selmetra.Thermography.IS2
     public virtual int GetPointCount()
     {
       return m_NumPoints;
+    }
+
+    // The points, as the held array (shared) or a copy of the used part.
+    public virtual Point[] GetPointList(bool clone)
+    {
+      Point[] points = m_Points.GetPoints();
+      if (!clone || points == null)
+        return points;
+      Point[] copy = new Point[m_NumPoints];
+      System.Array.Copy(points, copy, m_NumPoints);
+      return copy;
+    }
+
+    // Takes the first numPoints points (the array itself, or a copy of them).
+    public virtual int SetPointList(Point[] points, ushort numPoints, bool makeArrayCopy)
+    {
+      if (points == null ? numPoints != 0 : numPoints > points.Length)
+        return 87;
+      Point[] held = points;
+      if (makeArrayCopy && points != null)
+      {
+        held = new Point[numPoints];
+        System.Array.Copy(points, held, numPoints);
+      }
+      m_Points.reset(held);
+      m_NumPoints = numPoints;
+      return (int)IRProcessingErrors.i_NO_ERROR;
+    }
+
+    // Appends a point and returns its index, or -1 with err 87 when 65535 points are there.
+    public virtual int AddPoint(Point pt, ref int err)
+    {
+      if (m_NumPoints == ushort.MaxValue)
+      {
+        err = 87;
+        return -1;
+      }
+      Point[] points = new Point[m_NumPoints + 1];
+      if (m_NumPoints > 0)
+        System.Array.Copy(m_Points.GetPoints(), points, m_NumPoints);
+      points[m_NumPoints] = pt;
+      m_Points.reset(points);
+      err = (int)IRProcessingErrors.i_NO_ERROR;
+      return m_NumPoints++;
+    }
+
+    public virtual int DeletePoint(int pointIndex)
+    {
+      if ((uint)pointIndex >= (uint)m_NumPoints)
+        return 87;
+      Point[] old = m_Points.GetPoints();
+      Point[] points = new Point[m_NumPoints - 1];
+      System.Array.Copy(old, 0, points, 0, pointIndex);
+      System.Array.Copy(old, pointIndex + 1, points, pointIndex, m_NumPoints - pointIndex - 1);
+      m_Points.reset(points);
+      m_NumPoints--;
+      return (int)IRProcessingErrors.i_NO_ERROR;
     }
 
     /// <summary>
