@@ -385,7 +385,7 @@ namespace Selmetra.Thermography.IS2
 
 		// The writers of the two layouts the loaders read: the header rewritten from the fields at
 		// the start of the held block, followed by the pixels in storage byte order. They return
-		// the bytes written, or -1 with err 29 (write fault) on a short write.
+		// the bytes written, or -1 with the writer's error.
 		protected unsafe int SerializeToFileGladiatorTIFamilyPData(BufferedIO outStream, int outStreamOffset, ref int err)
 		{
 			ChangePDataFormat(true);
@@ -417,14 +417,8 @@ namespace Selmetra.Thermography.IS2
 
 		private unsafe int WritePDataBlock(BufferedIO outStream, byte* block, int size, int outStreamOffset, ref int err)
 		{
-			int written = outStream.Write(block, size, outStreamOffset, true);
-			if (written != size)
-			{
-				err = 29;
-				return -1;
-			}
-			err = 0;
-			return written;
+			err = outStream.Write(block, size, outStreamOffset, true);
+			return err == 0 ? size : -1;
 		}
 
 		protected unsafe int LoadNemesisTIFamilyPData(ClrMarshal.MemoryBlockHandle data, bool reload, ref int err)

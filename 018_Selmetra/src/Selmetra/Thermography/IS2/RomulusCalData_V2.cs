@@ -33,7 +33,7 @@ namespace Selmetra.Thermography.IS2
 			int dataSize = (int)this.GetIS2DataSizeBytes();
 			if (null != this.GetIS2DataPtr() && dataSize == 544)
 			{
-				int writeResult = outStream.Write((void*)this.GetIS2DataPtr(), 544, outStreamOffset, true);
+				int writeResult = outStream.Write(this.GetIS2DataPtr(), 544, outStreamOffset, true);
 				err = writeResult;
 				if (writeResult == 0)
 				{

@@ -31,7 +31,7 @@ namespace Selmetra.Thermography.IS2
 			int dataSize = (int)this.GetIS2DataSizeBytes();
 			if (null != this.GetIS2DataPtr() && dataSize == 568)
 			{
-				int writeResult = outStream.Write((void*)this.GetIS2DataPtr(), 568, outStreamOffset, true);
+				int writeResult = outStream.Write(this.GetIS2DataPtr(), 568, outStreamOffset, true);
 				err = writeResult;
 				if (writeResult == 0)
 				{

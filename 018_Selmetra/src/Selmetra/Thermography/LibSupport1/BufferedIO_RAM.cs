@@ -136,22 +136,24 @@ namespace Selmetra.Thermography.LibSupport1
 			return 0;
 		}
 
-		// Writes bufferSize bytes at filePos, growing the memory as needed; returns the bytes
-		// written, or -1 when the memory cannot be had.
+		// Writes bufferSize bytes at filePos, growing the memory as needed; 0 on success, else an
+		// error code (8 out of memory, 87 bad arguments). No bytes (a flush) is a success.
 		public unsafe virtual int Write(byte* buffer, int bufferSize, int filePos, [MarshalAs(UnmanagedType.U1)] bool allowCaching)
 		{
+			if (0 == bufferSize)
+				return 0;
 			if (null == buffer || bufferSize < 0 || filePos < 0)
-				return -1;
+				return 87;
 			BecomeWriter();
 			if (0 != InitBuffer())
-				return -1;
+				return 8;
 			int end = filePos + bufferSize;
 			if (end > m_bufferAllocatedSize)
 			{
 				int newSize = Math.Max(end, 2 * m_bufferAllocatedSize);
 				MemoryBlock grown = MemoryBlock.New((uint)newSize);
 				if (null == grown)
-					return -1;
+					return 8;
 				byte* newRaw = (byte*)grown.GetMemoryPtrDirect();
 				Buffer.MemoryCopy(m_rawBuffer, newRaw, newSize, m_bufferContentsSize);
 				m_buffer.reset(grown);
@@ -162,7 +164,7 @@ namespace Selmetra.Thermography.LibSupport1
 			if (end > m_bufferContentsSize)
 				m_bufferContentsSize = end;
 			m_WritePos = end;
-			return bufferSize;
+			return 0;
 		}
 
 		// Reads up to bufferSize bytes from filePos; returns the bytes read (fewer at the end of the

@@ -90,7 +90,7 @@ namespace Selmetra.Thermography.LibSupport1
 		/// <param name="bufferSize">The size of the buffer in bytes.</param>
 		/// <param name="filePos">The seek position in the file to begin writing at.</param>
 		/// <param name="allowCaching">Whether or not to allow caching of this buffer.</param>
-		/// <returns>The number of bytes successfully written to the file.</returns>
+		/// <returns>0 on success, otherwise the error code.</returns>
 		unsafe int Write (byte* buffer, int bufferSize, int filePos,
 			[MarshalAs (UnmanagedType.U1)] bool allowCaching);
 
