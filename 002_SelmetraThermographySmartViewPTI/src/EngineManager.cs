@@ -7,16 +7,9 @@ using System.Threading;
 using Microsoft.Win32;
 using System.Windows.Forms;
 
-using Components.Devices;
-using Components.Devices.MTPDevices;
-using Components.Devices.Common;
-
 using MediaDevices;
 using PortableDevices;
 
-using Selmetra.Thermography.IRAccess.Engine;
-using Selmetra.Thermography.IRAccess.Plugin;
-using Selmetra.Thermography.IRAccess.Plugin.PlugInFramework;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView.PTIToolPlugin;
 using Selmetra.Thermography.IRAccess.Utilities;
@@ -566,7 +559,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 								numDevices++;
 								dev.Connect(MediaDeviceAccess.Default, MediaDeviceShare.Default);
 
-								MediaDirectoryInfo[] matchingFolders = MediaDevicesUtilities.FindFolderRecursive(dev, matchingPathRegExp);
+								List<MediaDirectoryInfo> matchingFolders = MediaDevicesUtilities.FindFolderRecursive(dev, matchingPathRegExp);
 								foreach (MediaDirectoryInfo thisMatchedPath in matchingFolders)
 								{
 									MediaFileInfo versionFile = MediaDevicesUtilities.FindFile(thisMatchedPath, versionFilename);
@@ -871,7 +864,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 				if (null != device)
 				{
 					device.Connect(MediaDeviceAccess.Default, MediaDeviceShare.Default);
-					MediaDirectoryInfo[] destDirs = MediaDevicesUtilities.FindFolderRecursive(device, destPath);
+					List<MediaDirectoryInfo> destDirs = MediaDevicesUtilities.FindFolderRecursive(device, destPath);
 					// Disconnect sits inside the loop, so a second matching folder would be used
 					// after the device is already disconnected.
 					foreach (MediaDirectoryInfo destDir in destDirs)
@@ -904,7 +897,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 				if (null != device)
 				{
 					device.Connect(MediaDeviceAccess.Default, MediaDeviceShare.Default);
-					MediaDirectoryInfo[] destDirs = MediaDevicesUtilities.FindFolderRecursive(device, destPath);
+					List<MediaDirectoryInfo> destDirs = MediaDevicesUtilities.FindFolderRecursive(device, destPath);
 					foreach (MediaDirectoryInfo destDir in destDirs)
 					{
 						//remove any previous copy of the file

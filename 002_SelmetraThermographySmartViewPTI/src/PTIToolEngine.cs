@@ -1,12 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Components.Devices.MTPDevices;
-using Components.Devices.Common;
-
-using Selmetra.Thermography.IRAccess.Engine;
-using Selmetra.Thermography.IRAccess.Plugin;
-using Selmetra.Thermography.IRAccess.Plugin.PlugInFramework;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.IRAccess.Utilities;
 
@@ -328,7 +322,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 					// The leading "/.+/" pattern matches the folder under any storage root, so
 					// every matching storage contributes its files.
 					string searchForFolderPath = "/.+/" + @"DCIM/GCamera/SourceImage";
-					MediaDirectoryInfo[] sourceImageDirs = MediaDevicesUtilities.FindFolderRecursive(device, searchForFolderPath);
+					List<MediaDirectoryInfo> sourceImageDirs = MediaDevicesUtilities.FindFolderRecursive(device, searchForFolderPath);
 					foreach( MediaDirectoryInfo di in sourceImageDirs)
 					{
 						returnVal.AddRange(MediaDevicesUtilities.FindAllFileNames(searchForFolderPath, di, null));
@@ -359,7 +353,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
 				try{
 					string searchForFolderPath = "/.+/" + @"DCIM/GCamera/SourceImage";
-					MediaDirectoryInfo[] sourceImageFiles = MediaDevicesUtilities.FindFolderRecursive(device, searchForFolderPath);
+					List<MediaDirectoryInfo> sourceImageFiles = MediaDevicesUtilities.FindFolderRecursive(device, searchForFolderPath);
 					foreach( MediaDirectoryInfo di in sourceImageFiles)
 					{
 						List<string> archiveFileList = MediaDevicesUtilities.FindAllFileNames("/", di, null);

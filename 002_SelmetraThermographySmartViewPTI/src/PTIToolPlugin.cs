@@ -26,6 +26,7 @@ using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.IRAccess;
 
 using Selmetra.Thermography.SmartView.Components;
+using ProgressDialog = Selmetra.Thermography.SmartView.ComboToolPlugIn.ProgressDialog;
 
 namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 {
@@ -619,7 +620,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                     CameraConnected(this, null);
                 }
             }
-            else if (Manager.State == EngineState.ENGINE_UNINITIALIZED)
+            else if (Manager.State == EngineState.NOT_CONNECTED)
             {
                 ClearCameraStatusData();
                 HideIcon();
@@ -2075,7 +2076,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
-            return ImageLoadingConfidence.NoSupport;
+            return ImageLoadingConfidence.None;
         }
 
         IsiImage IImageLoaderPlugIn.LoadImage(object imageReference, IDebuggingLogger log, bool showProgressBar)
