@@ -6,6 +6,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn {
 	using System.Xml;
 	using Selmetra.Thermography.IRAccess.Utilities;
 
+	using Selmetra.Thermography.Utils;
 /// <summary>
 /// The firmware for the Romulus device is contained in a binary file made of a header and sections.
 /// Additionally this class supports:
@@ -218,15 +219,15 @@ public class FirmwareInformation {
 		}  // end CheckSum Property
 
 		public ushort Major {
-			get { return fileStamp.revision.Major; }
+			get { return (ushort)fileStamp.revision.Major; }
 		} // end Major Property
 
 		public ushort Middle {
-			get { return fileStamp.revision.Middle; }
+			get { return (ushort)fileStamp.revision.Middle; }
 		} // end Middle Property
 
 		public ushort Minor {
-			get { return fileStamp.revision.Minor; }
+			get { return (ushort)fileStamp.revision.Minor; }
 		} // end Minor property
 
 	#endregion
@@ -242,9 +243,9 @@ public class FirmwareInformation {
 		} // end SetVersionOther
 
 		public void GetVersion(ref ushort major, ref ushort middle, ref ushort minor) {
-			major = fileStamp.revision.Major;
-			middle = fileStamp.revision.Middle;
-			minor = fileStamp.revision.Minor;
+			major = (ushort)fileStamp.revision.Major;
+			middle = (ushort)fileStamp.revision.Middle;
+			minor = (ushort)fileStamp.revision.Minor;
 		} // end GetVersion
 
 		public void GetVersionFromServer(string address, out string serverReleaseNotes) {

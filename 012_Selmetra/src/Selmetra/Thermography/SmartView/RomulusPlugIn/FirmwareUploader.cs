@@ -8,9 +8,7 @@ using Raylib.IO.USB;
 using Raylib.IO.USB.Romulus;
 
 
-using Selmetra.Thermography.IRAccess.Serialization;
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.IRAccess.IRData;
 using Selmetra.Thermography.IRAccess.Language;
 
 

@@ -531,7 +531,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 if (CameraConnected != null)
                     CameraConnected(this, null);
             }
-            else if (Manager.State == EngineState.ENGINE_DISCONNECTED_NONE)
+            else if (Manager.State == EngineState.NOT_CONNECTED)
             {
                 ClearCameraStatusData();
                 HideIcon();
@@ -2079,7 +2079,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
 
         Version IImageLoaderPlugIn.Version => Assembly.GetExecutingAssembly().GetName().Version;
 
-        ImageTypes IImageLoaderPlugIn.ImageType => ImageTypes.IRCamera;
+        ImageTypes IImageLoaderPlugIn.ImageType => ImageTypes.Camera;
 
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
