@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Utilities;
+using System.Runtime.InteropServices;
+using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities.ImageProcessing;
 using Xunit;
@@ -380,6 +382,70 @@ namespace Selmetra.Tests
                 IRImg img = Open(file, path);
                 Assert.InRange(img.GetIRSensorTemp(10, 10, TemperatureUnit.Celsius), 24.85, 25.15);
                 Assert.InRange(img.GetIRSensorTemp(150, 10, TemperatureUnit.Celsius), 69.85, 70.15);
+            }
+        }
+
+        // An IR frame header of the IRB SDK with a linear calibration: tempVals gives the apparent
+        // temperature at pixel values 0, 65535/269, ..., 65535 (see stubs/TiX).
+        static byte[] IrbHeader(int w, int h, float emissivity, uint frameId, DateTime time)
+        {
+            Type t = typeof(PhantomWrapper.VC_IRB_IRDATA_HEADER_v2);
+            byte[] header = new byte[Marshal.SizeOf(t)];
+            Action<string, byte[]> put = (field, bytes) => Array.Copy(bytes, 0, header, (int)Marshal.OffsetOf(t, field), bytes.Length);
+            put("length", BitConverter.GetBytes((uint)header.Length));
+            put("version", BitConverter.GetBytes(2u));
+            put("imgWidth", BitConverter.GetBytes((ushort)w));
+            put("imgHeight", BitConverter.GetBytes((ushort)h));
+            put("emissivity", BitConverter.GetBytes(emissivity));
+            put("ambTemp", BitConverter.GetBytes(293.15f));
+            put("pathTemp", BitConverter.GetBytes(293.15f));
+            put("tauP", BitConverter.GetBytes(1f));
+            put("nrTemps", BitConverter.GetBytes((ushort)270));
+            put("tempVals", Enumerable.Range(0, 270).SelectMany(i => BitConverter.GetBytes(253.15f + i)).ToArray()); // -20 .. 249 C, in Kelvin
+            put("tmin", BitConverter.GetBytes(253.15f));
+            put("tmax", BitConverter.GetBytes(522.15f));
+            put("imgTime", BitConverter.GetBytes(time.ToOADate()));
+            put("frameId", BitConverter.GetBytes(frameId));
+            return header;
+        }
+
+        static ushort IrbPixel(double tempC) { return (ushort)Math.Round((tempC + 20) * 65535 / 269.0); }
+
+        // A file of the IRB SDK stand-in holding the given frames (see stubs/TiX).
+        string WriteIrb(int w, int h, params Func<int, int, double>[] frames)
+        {
+            string path = TempFile(".irb");
+            using (BinaryWriter bw = new BinaryWriter(File.Create(path)))
+            {
+                byte[] first = IrbHeader(w, h, 1f, 1, DateTime.Now);
+                bw.Write(new[] { (byte)'T', (byte)'I', (byte)'X', (byte)'S' });
+                bw.Write((uint)first.Length); bw.Write((uint)frames.Length);
+                bw.Write((uint)Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_VIS_HEADER))); bw.Write(0u); bw.Write(0u);
+                for (int n = 0; n < frames.Length; n++)
+                {
+                    bw.Write(IrbHeader(w, h, 1f, (uint)(n + 1), new DateTime(2024, 1, 2, 3, 4, 5).AddMilliseconds(100 * n)));
+                    for (int y = 0; y < h; y++)
+                        for (int x = 0; x < w; x++)
+                            bw.Write(IrbPixel(frames[n](x, y)));
+                }
+                bw.Write(new byte[Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_VIS_HEADER))]);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void IrbImageIsImportedAsIS2()
+        {
+            string irb = WriteIrb(64, 48, (x, y) => x < 32 ? 25 : 80);
+            string is2 = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.True(file.ImportIRBFile(irb, ref is2, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is2);
+                Assert.Equal(new Size(64, 48), img.CameraInfo.IRSensorSize);
+                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 24.5, 25.5);
+                Assert.InRange(img.GetIRSensorTemp(60, 40, TemperatureUnit.Celsius), 79.5, 80.5);
             }
         }
     }

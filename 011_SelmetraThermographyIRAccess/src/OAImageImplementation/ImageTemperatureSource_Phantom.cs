@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         irbin.ImgHeight = (UInt16)energyValues.GetLength(1);
                         irbin.ImgWidth = (UInt16)energyValues.GetLength(0);
                         irbin.Emissivity = (float)ebtInfo.GetEmissivity();
-                        irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
+                        irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin);
                         irbin.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
 
                         // The native handle must be closed. An exception between init and close
@@ -179,10 +179,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         UInt16[] flattened = PixelUtilities.Flatten(PixelUtilities.ConvertToUInt16(energyValues));
                         float[] temps = null;
                         PhantomWrapper.IRBW_vc_tempalg_gettemps_fromimage(irb, ref flattened, out temps);
-                        // The native algorithm is read here as returning Celsius. The result is
-                        // converted to Kelvin despite the method name, so callers receive Kelvin
-                        // values.
-                        temps = TemperatureMath.ConvertTemperatureUnits(temps, TemperatureUnit.Celsius, TemperatureUnit.Kelvin);
+                        // The SDK works in Kelvin (header temperatures and results alike, as
+                        // ImageTemperatureSource_Streaming and the IRB importer use it); callers
+                        // receive Celsius.
+                        temps = TemperatureMath.ConvertTemperatureUnits(temps, TemperatureUnit.Kelvin, TemperatureUnit.Celsius);
                         r = PixelUtilities.Unflatten(temps, irbin.ImgWidth, irbin.ImgHeight);
                         PhantomWrapper.IRBW_vc_tempalg_close_handle(irb);
 
@@ -618,7 +618,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 if (ebtInfo != null)
                 {
                     irbin.Emissivity = (float)ebtInfo.GetEmissivity();
-                    irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius);
+                    irbin.AmbTemp = (float)ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin);
                     irbin.TauP = ebtInfo.GetTransmissionCorrectionCoefficient();
                 }
 
