@@ -1,5 +1,3 @@
-using GenTLPort;
-using GenTLPortLibrary;
 using System;
 
 namespace Selmetra.Thermography.IRAccess.Streaming
