@@ -46,6 +46,33 @@ namespace Selmetra.Thermography.IRAccess1
 			throw new NotSupportedException("ConvertGdiPixelFormat2WPFPixelFormat");
 		}
 
+		/// <summary>
+		/// Converts a GDI+ bitmap to the requested object type; DEFAULT takes defaultType. When a
+		/// new object is made the bitmap is disposed and bmp set to null, otherwise bmp itself is
+		/// returned.
+		/// </summary>
+		public static Object ConvertBitmap2SpecifiedType(ref Bitmap bmp, Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE requiredType, Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE defaultType)
+		{
+			if (bmp == null)
+				return null;
+			if (requiredType == Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.DEFAULT)
+				requiredType = defaultType;
+			Object converted;
+			switch (requiredType) {
+			case Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.STDOLE_PICTURE:
+				converted = ConvertImage2IPictureDisp(bmp);
+				break;
+			case Selmetra.Thermography.IRAccess.BITMAP_OBJECT_TYPE.WPF_IMAGESOURCE:
+				converted = ConvertBitmap2WPFImageSource(bmp);
+				break;
+			default:
+				return bmp;
+			}
+			bmp.Dispose();
+			bmp = null;
+			return converted;
+		}
+
 		public static Object ConvertImage2IPictureDisp(Image img)
 		{
 			if (img == null)

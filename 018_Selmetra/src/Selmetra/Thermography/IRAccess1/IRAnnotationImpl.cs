@@ -19,8 +19,8 @@ namespace Selmetra.Thermography.IRAccess1
 			// before any field is set.
 			switch (annotationType)
 			{
-				case IR_ANNOTATION_TYPE.IR_ANNOTATION_TEXT:
-				case IR_ANNOTATION_TYPE.IR_ANNOTATION_SINGLECHOICE:
+				case IR_ANNOTATION_TYPE.USER_ENTERED:
+				case IR_ANNOTATION_TYPE.SINGLE_VALUE:
 					if (block == null)
 					{
 						throw new ArgumentNullException("IR annotation block == nullptr");

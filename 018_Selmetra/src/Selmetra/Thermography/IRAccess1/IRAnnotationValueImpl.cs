@@ -155,7 +155,7 @@ namespace Selmetra.Thermography.IRAccess1
             CheckValidity();
             // Only non-'annotation only' types enforce a single selection. Deselecting, or any
             // selection on an 'annotation only' annotation, just sets the flag and returns null.
-            if (selectFlag && (IRAccess.IR_ANNOTATION_TYPE.IR_ANNOTATION_TYPE_ANNOTATION_ONLY != _annotation.AnnotationType))
+            if (selectFlag && (IRAccess.IR_ANNOTATION_TYPE.USER_ENTERED != _annotation.AnnotationType))
             {
                 // 'select only one' type of IR annotation object, unselect the previously selected value
                 IRAnnotationValueImpl existingSelectedValue = _annotation.GetFirst(true, false); // works much faster than GetFirst(true, true)

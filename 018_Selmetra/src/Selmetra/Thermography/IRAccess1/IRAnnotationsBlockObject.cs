@@ -42,7 +42,7 @@ namespace Selmetra.Thermography.IRAccess1
         public IRAnnotationsBlockObject()
         {
             _annotatedObject = null;
-            _annotatedObjectType = IRAccess.IR_OBJECT_TYPE.ANNOTATED_OBJECT_TYPE_INVALID;
+            _annotatedObjectType = IRAccess.IR_OBJECT_TYPE.UNKNOWN;
             _annotations = new SortedList<string, IRAnnotationImpl>(StringComparer.Ordinal);
             // The array length comes from IteratorIndex_Count (4). Any new slot has to be added
             // before that member.
@@ -64,12 +64,11 @@ namespace Selmetra.Thermography.IRAccess1
                 throw new ArgumentNullException("annotatedObject==nullptr");
             }
 
-            // Only thermal and visual images can carry a block built this way. Every other type,
-            // including INVALID, is rejected.
+            // Only images can carry a block built this way. Every other type, including
+            // UNKNOWN, is rejected.
             switch (annotatedObjectType)
             {
-                case IRAccess.IR_OBJECT_TYPE.THERMAL_IMAGE_OBJECT:
-                case IRAccess.IR_OBJECT_TYPE.VISUAL_IMAGE_OBJECT:
+                case IRAccess.IR_OBJECT_TYPE.IR_IMAGE:
                     break;
                 default:
                     throw new ArgumentException("Invalid annotatedObjectType");
@@ -694,7 +693,7 @@ namespace Selmetra.Thermography.IRAccess1
 
                     // Every type other than SELECT_ONE, including 'annotation only', is written as
                     // "many".
-                    string tempString = (IRAccess.IR_ANNOTATION_TYPE.IR_ANNOTATION_TYPE_SELECT_ONE == iteratorAnnotationObj.AnnotationType) ? "1" : "many";
+                    string tempString = (IRAccess.IR_ANNOTATION_TYPE.SINGLE_VALUE == iteratorAnnotationObj.AnnotationType) ? "1" : "many";
                     xmlWriter.WriteElementString("select", tempString);
 
                     int idxValue;

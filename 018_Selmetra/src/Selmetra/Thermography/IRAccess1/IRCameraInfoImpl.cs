@@ -290,24 +290,24 @@ namespace Selmetra.Thermography.IRAccess1
 					IRImgISI irImg = _irImg;
 					if (null != irImg)
 					{
-						type = irImg.GetImageObj().GetAddOnIRLensType();
+						type = IRLensTypes.ToIRLensType(irImg.GetImageObj().GetAddOnIRLensType());
 						serialStr = _irImg.GetImageObj().GetIRLensSerialNumber();
 						addOnSerialStr = _irImg.GetImageObj().GetAddOnIRLensSerialNumber();
 					}
 					else
 					{
-						type = _IRMovieObject.GetMovieObj().GetAddOnIRLensType();
+						type = IRLensTypes.ToIRLensType(_IRMovieObject.GetMovieObj().GetAddOnIRLensType());
 						serialStr = _IRMovieObject.GetMovieObj().GetIRLensSerialNumber();
 						addOnSerialStr = _IRMovieObject.GetMovieObj().GetAddOnIRLensSerialNumber();
 					}
 
-					// Here the three add-on lens types select the add-on serial and anything else
-					// the base serial, keyed on a different enum than IRLensDescription.
+					// Here the add-on wide angle and telephoto lens types select the add-on serial
+					// and anything else the base serial, keyed on a different enum than
+					// IRLensDescription.
 					switch (type)
 					{
-						case IR_LENS_TYPE.ADDITIONAL_LENS_WIDE_ANGLE:
-						case IR_LENS_TYPE.ADDITIONAL_LENS_TELEPHOTO:
-						case IR_LENS_TYPE.ADDITIONAL_LENS_MICRO:
+						case IR_LENS_TYPE.WIDE_ANGLE_IR_LENS:
+						case IR_LENS_TYPE.TELEPHOTO_IR_LENS:
 							_lensSerial = addOnSerialStr;
 							break;
 
@@ -338,21 +338,20 @@ namespace Selmetra.Thermography.IRAccess1
 				IRImgISI irImg = _irImg;
 				if (null != irImg)
 				{
-					baseCameraLensType = irImg.GetImageObj().GetIRLensType();
-					addOnLensType = _irImg.GetImageObj().GetAddOnIRLensType();
+					baseCameraLensType = IRLensTypes.ToIRLensType(irImg.GetImageObj().GetIRLensType());
+					addOnLensType = IRLensTypes.ToIRLensType(_irImg.GetImageObj().GetAddOnIRLensType());
 				}
 				else
 				{
-					baseCameraLensType = _IRMovieObject.GetMovieObj().GetIRLensType();
-					addOnLensType = _IRMovieObject.GetMovieObj().GetAddOnIRLensType();
+					baseCameraLensType = IRLensTypes.ToIRLensType(_IRMovieObject.GetMovieObj().GetIRLensType());
+					addOnLensType = IRLensTypes.ToIRLensType(_IRMovieObject.GetMovieObj().GetAddOnIRLensType());
 				}
 
 				// An add-on lens overrides the base lens type; otherwise the base type applies.
 				switch (addOnLensType)
 				{
-					case IR_LENS_TYPE.ADDITIONAL_LENS_WIDE_ANGLE:
-					case IR_LENS_TYPE.ADDITIONAL_LENS_TELEPHOTO:
-					case IR_LENS_TYPE.ADDITIONAL_LENS_MICRO:
+					case IR_LENS_TYPE.WIDE_ANGLE_IR_LENS:
+					case IR_LENS_TYPE.TELEPHOTO_IR_LENS:
 						effectiveLensType = addOnLensType;
 						break;
 
@@ -475,11 +474,11 @@ namespace Selmetra.Thermography.IRAccess1
 				IRImgISI irImg = _irImg;
 				if (null != irImg)
 				{
-					return irImg.GetImageObj().GetAddOnIRLensType();
+					return IRLensTypes.ToIRLensType(irImg.GetImageObj().GetAddOnIRLensType());
 				}
 				else
 				{
-					return _IRMovieObject.GetMovieObj().GetAddOnIRLensType();
+					return IRLensTypes.ToIRLensType(_IRMovieObject.GetMovieObj().GetAddOnIRLensType());
 				}
 			}
 		}

@@ -1816,7 +1816,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 				privatePropertyInternal = IRAnnotationsBlockObject.EMPTY_ANNOTATIONS_BLOCK_XML;
 			}
-			iRAnnotationsBlockObject = new IRAnnotationsBlockObject(this, IR_OBJECT_TYPE.IMAGE_OBJECT, privatePropertyInternal);
+			iRAnnotationsBlockObject = new IRAnnotationsBlockObject(this, IR_OBJECT_TYPE.IR_IMAGE, privatePropertyInternal);
 			_annotationsBlock = iRAnnotationsBlockObject;
 			return iRAnnotationsBlockObject;
 		}
@@ -3314,7 +3314,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	{
 		get
 		{
-			return _imageObj.GetIRLensType();
+			return IRLensTypes.ToIRLensType(_imageObj.GetIRLensType());
 		}
 	}
 
@@ -3350,7 +3350,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 
 	internal IR_LENS_TYPE GetPrimaryIRLensType()
 	{
-		return _imageObj.GetIRLensType();
+		return IRLensTypes.ToIRLensType(_imageObj.GetIRLensType());
 	}
 
 	internal string GetPrimaryIRLensDescription()
@@ -3365,7 +3365,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 
 	internal IR_LENS_TYPE GetAddOnIRLensType()
 	{
-		return _imageObj.GetAddOnIRLensType();
+		return IRLensTypes.ToIRLensType(_imageObj.GetAddOnIRLensType());
 	}
 
 	internal string GetAddOnIRLensDescription()
@@ -3685,6 +3685,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			NotifyPIPAreaLocationChange();
 			NotifyIRBitmapChange();
 		}
+	}
+
+	protected float GetCurrentRotationAngle()
+	{
+		float rotationAngle = 0.0f;
+		_imageObj.GetCurrentRotationAngle(true, ref rotationAngle);
+		return rotationAngle;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

@@ -455,7 +455,7 @@ namespace Selmetra.Thermography.IRAccess1
                     string annotationsXml = configData.GetConfigItemData(_userAnnotationsIndex, ref err);
                     if (0 != err) { throw new IRAccessLibException(); }
 
-                    _annotationsBlock = new IRAnnotationsBlockObject(this, IR_OBJECT_TYPE.IR_MARKER_OBJECT, annotationsXml);
+                    _annotationsBlock = new IRAnnotationsBlockObject(this, IR_OBJECT_TYPE.IR_IMAGE_MARKER, annotationsXml);
                 }
                 catch (Exception) {
                     // Only an item created by this call is removed on failure. An existing item

@@ -1259,7 +1259,7 @@ namespace Selmetra.Thermography.IRAccess1
                     annotationsBlockXml = IRAnnotationsBlockObject.EMPTY_ANNOTATIONS_BLOCK_XML;
                 }
 
-                ret = new IRAnnotationsBlockObject(this, Selmetra.Thermography.IRAccess.IR_OBJECT_TYPE.IMAGE, annotationsBlockXml);
+                ret = new IRAnnotationsBlockObject(this, Selmetra.Thermography.IRAccess.IR_OBJECT_TYPE.IR_IMAGE, annotationsBlockXml);
                 _annotationsBlock = ret;
 
                 return ret;
@@ -1501,12 +1501,8 @@ namespace Selmetra.Thermography.IRAccess1
                 return irImageObj.GetFileType();
             }
 
-            if (null == irImageObj.GetFrameMap())
-            {
-                return FILE_TYPE.IMAGE_ONLY;
-            }
-
-            return FILE_TYPE.MULTIFRAME_ONLY;
+            // No file loaded.
+            return FILE_TYPE.NONE;
         } // GetFileType()
 
         /// <summary>
@@ -1668,7 +1664,7 @@ namespace Selmetra.Thermography.IRAccess1
             }
             get
             {
-                return IMAGE_SHARPENING_MODE.OFF;
+                return IMAGE_SHARPENING_MODE.ES_NONE;
             }
         } // ImageSharpeningMode property
         public virtual bool
@@ -2651,7 +2647,7 @@ namespace Selmetra.Thermography.IRAccess1
         {
             get
             {
-                return _imageObj.GetIRLensType();
+                return IRLensTypes.ToIRLensType(_imageObj.GetIRLensType());
             } // IRLensType/get
         } // IRLensType property
 
@@ -2687,7 +2683,7 @@ namespace Selmetra.Thermography.IRAccess1
 
         internal IR_LENS_TYPE GetPrimaryIRLensType()
         {
-            return _imageObj.GetIRLensType();
+            return IRLensTypes.ToIRLensType(_imageObj.GetIRLensType());
         }
 
         internal String GetPrimaryIRLensDescription()
@@ -2702,7 +2698,7 @@ namespace Selmetra.Thermography.IRAccess1
 
         internal IR_LENS_TYPE GetAddOnIRLensType()
         {
-            return _imageObj.GetAddOnIRLensType();
+            return IRLensTypes.ToIRLensType(_imageObj.GetAddOnIRLensType());
         }
 
         internal String GetAddOnIRLensDescription()
@@ -3054,6 +3050,13 @@ namespace Selmetra.Thermography.IRAccess1
         } // NotifyIRBitmapSizeChange()
 
         // Handy rotation angle stuff
+        protected float GetCurrentRotationAngle()
+        {
+            float rotationAngle = 0.0f;
+            _imageObj.GetCurrentRotationAngle(true, ref rotationAngle);
+            return rotationAngle;
+        } // GetCurrentRotationAngle()
+
         [return: MarshalAs(UnmanagedType.U1)]
         protected bool
             ChangeRotationAngle(float newRotationAngle)

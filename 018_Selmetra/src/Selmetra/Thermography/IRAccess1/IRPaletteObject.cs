@@ -383,7 +383,7 @@ namespace Selmetra.Thermography.IRAccess1
             }
             // This throws for a temperature outside the valid range for the unit before any
             // conversion happens.
-            Validators.IsValidTempValue(throwIfInvalid: true, temp: dblTemp, inputTemperatureUnits: tu);
+            Validators.IsValidTempValue(throwIfInvalid: true, temp: dblTemp, tu: tu);
 
             // The native lookup takes a Celsius float, so double precision is lost here. For
             // example, 98.6 °F becomes 37 °C.
@@ -599,8 +599,8 @@ namespace Selmetra.Thermography.IRAccess1
         {
             get
             {
-                // This always reports HighestPriority. The setter ignores its value.
-                return ColorAlarmMode.HighestPriority;
+                // This always reports ColorAlarm. The setter ignores its value.
+                return ColorAlarmMode.ColorAlarm;
             }
             set
             {
@@ -722,12 +722,12 @@ namespace Selmetra.Thermography.IRAccess1
                 // A value of 1 asks the native mapper for palette indexes instead of ARGB values.
                 // The results overwrite the caller's buffer in place.
                 byte convertIsIntoColorIndexes = (byte)(!convertIntoARGBColors ? 1 : 0);
-                result = _tcMapper.GetHandle().InplaceConvertTempsIntoARGBColorsOrColorIndexes(frameIndex, destBufferUsed: false, produceColorIndexes: convertIsIntoColorIndexes != 0, tempsAreSortedIncreasingly: false, trustGivenTemperatures: trustGivenTemperatures, temperatures: (float*)temperatures, numTemperatures: numTemperatures, tempsUnits: temperatureUnits, lowBoundaryTemp: Single.NaN, highBoundaryTemp: Single.NaN, fillEndPointsInAlphaChannel: Single.NaN, useUltraContrastMode: useUltraContrastMode, useIsotherms: useIsotherms, useTemperatureAlarms: useTemperatureAlarms, alphaChannelValue: alphaChannelByte);
+                result = _tcMapper.GetHandle().InplaceConvertTempsIntoARGBColorsOrColorIndexes(frameIndex, false, convertIsIntoColorIndexes != 0, false, trustGivenTemperatures, (float*)temperatures, numTemperatures, temperatureUnits, Single.NaN, Single.NaN, Single.NaN, useUltraContrastMode, useIsotherms, useTemperatureAlarms, alphaChannelByte);
             }
             else
             {
                 byte convertIsIntoColorIndexes = (byte)(!convertIntoARGBColors ? 1 : 0);
-                result = _tcMapper.GetHandle().InplaceConvertTempsIntoARGBColorsOrColorIndexes(frameIndex, destBufferUsed: false, produceColorIndexes: convertIsIntoColorIndexes != 0, tempsAreSortedIncreasingly: false, trustGivenTemperatures: trustGivenTemperatures, temperatures: (double*)temperatures, numTemperatures: numTemperatures, tempsUnits: temperatureUnits, lowBoundaryTemp: Single.NaN, highBoundaryTemp: Single.NaN, fillEndPointsInAlphaChannel: Single.NaN, useUltraContrastMode: useUltraContrastMode, useIsotherms: useIsotherms, useTemperatureAlarms: useTemperatureAlarms, alphaChannelValue: alphaChannelByte);
+                result = _tcMapper.GetHandle().InplaceConvertTempsIntoARGBColorsOrColorIndexes(frameIndex, false, convertIsIntoColorIndexes != 0, false, trustGivenTemperatures, (double*)temperatures, numTemperatures, temperatureUnits, Single.NaN, Single.NaN, Single.NaN, useUltraContrastMode, useIsotherms, useTemperatureAlarms, alphaChannelByte);
             }
             if (result != 0)
             {
@@ -804,6 +804,47 @@ namespace Selmetra.Thermography.IRAccess1
         }
 
         #region Initialization
+
+        // The palette of an image or a movie: the settings are the parent's, the mapper is built
+        // from them.
+        internal IRPaletteObject(IRImgISI img)
+        {
+            _img = img;
+            _defaultUnits = img.TempUnits;
+            _internalPaletteSettings = img.InternalPaletteSettings;
+            _internalIsothermSettings = img.InternalIsothermSettings;
+            _internalColorAlarmSettings = img.InternalColorAlarmSettings;
+            _tcMapper = new ClrMarshal.TCMapperHandle(null);
+            Initialize();
+        }
+
+        internal IRPaletteObject(IRMovieObjectISI movie)
+        {
+            _movie = movie;
+            _defaultUnits = movie.TempUnits;
+            _internalPaletteSettings = movie.InternalPaletteSettings;
+            _internalIsothermSettings = movie.InternalIsothermSettings;
+            _internalColorAlarmSettings = movie.InternalColorAlarmSettings;
+            _tcMapper = new ClrMarshal.TCMapperHandle(null);
+            Initialize();
+        }
+
+        // A transient copy of source whose mapper has numEntries palette colors.
+        internal IRPaletteObject(int numEntries, IRPaletteObject source)
+        {
+            _img = source._img;
+            _movie = source._movie;
+            _defaultUnits = source._defaultUnits;
+            _internalPaletteSettings = source._internalPaletteSettings;
+            _internalIsothermSettings = source._internalIsothermSettings;
+            _internalColorAlarmSettings = source._internalColorAlarmSettings;
+            _numPaletteEntries = numEntries;
+            _tcMapper = new ClrMarshal.TCMapperHandle(null);
+            Initialize();
+        }
+
+        // The palette color count of the mapper; 0 takes the size field of the palette data.
+        private readonly int _numPaletteEntries;
 
         protected void Initialize()
         {            
@@ -918,7 +959,7 @@ namespace Selmetra.Thermography.IRAccess1
             // at this point. That is why the settings objects and the isotherm/alarm exclusivity
             // check come first.
             _tcMapper.reset(TCMapperFactory.New(
-                (int)sps.GetIRPaletteData().
+                0 != _numPaletteEntries ? _numPaletteEntries : (int)sps.GetIRPaletteData().
                     ReadPaletteSizeField(),
                 sensor, sps, _internalIsothermSettings,
                 _internalColorAlarmSettings, ref numPaletteEntriesInstalled));

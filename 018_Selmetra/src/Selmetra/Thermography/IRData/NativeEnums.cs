@@ -19,6 +19,36 @@ namespace Selmetra.Thermography.IRData
         INVERSE_GALILEO,
     }
 
+    // The public IR_LENS_TYPE of a native lens type. The FlexCam lenses keep their control image
+    // codes 0..2; lens types with no public counterpart (micro, straight add-on, undefined) are
+    // UNKNOWN.
+    public static class IRLensTypes
+    {
+        public static Selmetra.Thermography.IRAccess.IR_LENS_TYPE ToIRLensType(IRLENS_TYPE type)
+        {
+            switch (type)
+            {
+                case IRLENS_TYPE.WIDE_ANGLE_9_MM:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.FLEXCAM_10mm;
+                case IRLENS_TYPE.FFC:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.FLEXCAM_20mm;
+                case IRLENS_TYPE.WIDE_ANGLE_16MM:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.FLEXCAM_54mm;
+                case IRLENS_TYPE.INVERSE_GALILEO:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.GLADIATOR_20mm;
+                case IRLENS_TYPE.IRLENS_TYPE_SOFD:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.STANDARD_IR_LENS;
+                case IRLENS_TYPE.SIERRA_LENS_STANDARD_TELEPHOTO:
+                case IRLENS_TYPE.SIERRA_LENS_EXTENDED_RANGE_TELEPHOTO:
+                case IRLENS_TYPE.IRLENS_TYPE_UNUSED__OLD_SMALL_40X20:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.TELEPHOTO_IR_LENS;
+                case IRLENS_TYPE.SIERRA_LENS_WIDE_ANGLE:
+                    return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.WIDE_ANGLE_IR_LENS;
+            }
+            return Selmetra.Thermography.IRAccess.IR_LENS_TYPE.UNKNOWN;
+        }
+    }
+
     public enum ADDON_IRLENS_TYPE
     {
         ADDON_IRLENS_TYPE_NONE = 0,

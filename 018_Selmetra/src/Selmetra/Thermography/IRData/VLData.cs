@@ -356,24 +356,24 @@ namespace Selmetra.Thermography.IRData
             // Directions not listed leave the delta at (0, 0).
             switch (direction)
             {
-                case FusionAdjustmentDirection.WIDE_DECREASE_X:
+                case FusionAdjustmentDirection.Left:
                     deltaOffX = -1;
                     break;
 
-                case FusionAdjustmentDirection.WIDE_INCREASE_X:
+                case FusionAdjustmentDirection.Right:
                     deltaOffX = 1;
                     break;
 
-                case FusionAdjustmentDirection.WIDE_DECREASE_Y:
+                case FusionAdjustmentDirection.Up:
                     deltaOffY = -1;
                     break;
 
-                case FusionAdjustmentDirection.WIDE_INCREASE_Y:
+                case FusionAdjustmentDirection.Down:
                     deltaOffY = 1;
                     break;
             }
 
-            // A data width of exactly 1200 mirrors the X step, so WIDE_INCREASE_X gives (-1, 0); Y
+            // A data width of exactly 1200 mirrors the X step, so Right gives (-1, 0); Y
             // is never mirrored.
             if (1200 == vldWidth)
             {

@@ -29,7 +29,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override Rectangle GetCenterPointIRSensorLocation()
 		{
-            var center_point_coordinate = _iiGladiator.GetCenterpoint(0);
+            var center_point_coordinate = _iiGladiator.GetCenterpoint(null);
 			// Returns a zero-size rectangle at the stored centerpoint, unlike the 2x2 box other
 			// families use.
 			return new Rectangle(center_point_coordinate.X, center_point_coordinate.Y, 0, 0);

@@ -26,7 +26,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override Rectangle GetCenterPointIRSensorLocation()
 		{
-			Point spot = _imageInfoNemesis.GetCenterpoint( 0 );
+			Point spot = _imageInfoNemesis.GetCenterpoint( null );
 			return new Rectangle( spot.X, spot.Y, 0, 0 );
 		}
 

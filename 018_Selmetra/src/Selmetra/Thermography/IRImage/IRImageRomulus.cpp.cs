@@ -157,7 +157,7 @@ namespace Selmetra.Thermography.IRImage
             get
             {
                 IS2Loader loaderPtr = _loader.GetLoader();
-                return IIRDataServices.GetIRTSensorData(false, loaderPtr);
+                return IIRDataServices.GetIRTSensorData(false, loaderPtr) as CompassData;
             }
         }
 

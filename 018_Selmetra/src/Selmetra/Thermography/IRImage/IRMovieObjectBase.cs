@@ -1521,7 +1521,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual FILE_TYPE GetFileType()
 		{
-			return FILE_TYPE.NOT_SUPPORTED;
+			return FILE_TYPE.NONE;
 		}
 
 		public override Size GetControlImageSize()

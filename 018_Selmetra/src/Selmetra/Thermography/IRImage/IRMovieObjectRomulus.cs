@@ -32,7 +32,7 @@ namespace Selmetra.Thermography.IRImage
 			get
 			{
 				IS2Loader ptr = _loader.GetLoader();
-				return IIRDataServices.GetIRTSensorData_Movie(false, ptr);
+				return IIRDataServices.GetIRTSensorData_Movie(false, ptr) as CompassData;
 			}
 		}
 
@@ -146,7 +146,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override FILE_TYPE GetFileType()
 		{
-			return FILE_TYPE.FILE_TYPE_IRW_ROMULUS;
+			return FILE_TYPE.IRVIDEO;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -224,7 +224,7 @@ namespace Selmetra.Thermography.IRImage
 			}
 			// An empty stored name falls back to the model ID: 130 and 132 give "Ti32", 131 and
 			// 133 give "TiR32", anything else the series name.
-			ushort ti_DEVICE_MODEL_ID = _cameraInfoRomulus.GetTIDeviceModelID();
+			ushort ti_DEVICE_MODEL_ID = (ushort)_cameraInfoRomulus.GetTIDeviceModelID();
 			switch (ti_DEVICE_MODEL_ID - 130)
 			{
 			case 0:

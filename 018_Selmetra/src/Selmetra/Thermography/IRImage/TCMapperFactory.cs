@@ -16,8 +16,8 @@ namespace Selmetra.Thermography.IRImage
         }
 
         /// <summary>
-        /// Romulus sensor data gets its own mapper; every other data type, including unknown ones,
-        /// falls back to the Nemesis mapper. Errors are reported through err.
+        /// Romulus sensors get their own mapper; every other sensor falls back to the Nemesis
+        /// mapper. Errors are reported through err.
         /// </summary>
         public static TCMapper New(
           int numDistinctPaletteColors,
@@ -27,19 +27,15 @@ namespace Selmetra.Thermography.IRImage
           IIRColorAlarmScaleSetup caScaleSetup,
           ref int err)
         {
-            var irSensorDataType = irSensor.GetIRSensorDataType();
+            // The Romulus sensor reports the same radiometric data type as the Nemesis one, so
+            // the sensor class decides.
             TCMapper tcMapper;
-            switch (irSensorDataType)
-            {
-                case IR_SENSOR_DATA_TYPE.Romulus:
-                    tcMapper = new TCMapper_Romulus(numDistinctPaletteColors, irSensor, palScaleSetup,
-                      isoScaleSetup, caScaleSetup, ref err);
-                    break;
-                default:
-                    tcMapper = new TCMapper_Nemesis(numDistinctPaletteColors, irSensor, palScaleSetup,
-                      isoScaleSetup, caScaleSetup, ref err);
-                    break;
-            }
+            if (irSensor is IRSensorRomulus)
+                tcMapper = new TCMapper_Romulus(numDistinctPaletteColors, irSensor, palScaleSetup,
+                  isoScaleSetup, caScaleSetup, ref err);
+            else
+                tcMapper = new TCMapper_Nemesis(numDistinctPaletteColors, irSensor, palScaleSetup,
+                  isoScaleSetup, caScaleSetup, ref err);
             return tcMapper;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRData;
 using ClrMarshal;
 
 namespace Selmetra.Thermography.IRImage
@@ -88,6 +89,22 @@ namespace Selmetra.Thermography.IRImage
         ///////////////////////////////////////////////
         //      UC METHODS                         
         ///////////////////////////////////////////////
+
+        /// <summary>
+        /// Constructor; as TCMapper_Romulus's.
+        /// </summary>
+        public TCMapper_Nemesis(int numDistinctPaletteColors,
+            IRSensor irSensor,
+            IIRPaletteScaleSetup palScaleSetup,
+            IIRIsothermScaleSetup isoScaleSetup,
+            IIRColorAlarmScaleSetup caScaleSetup,
+            ref int err)
+            :
+            base(numDistinctPaletteColors, irSensor, palScaleSetup, isoScaleSetup, caScaleSetup, ref err)
+        {
+            _colorHistogram = new ScopedArrayHandle();
+            TCMapper_Nemesis_Init();
+        }
 
         /// <summary>
         /// Initilaization:

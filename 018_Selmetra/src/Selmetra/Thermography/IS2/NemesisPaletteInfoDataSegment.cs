@@ -61,8 +61,8 @@ namespace Selmetra.Thermography.IS2
                 // rejected before either is read.
                 if (deviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && dataSize > 0 && dataSize > 8)
                 {
-                    uint version = serializer.U32FromBuffer((byte*)dataPtr, 0U);
-                    uint sizeBytes = serializer.U32FromBuffer((byte*)dataPtr, 4U);
+                    uint version = serializer.U32FromBuffer((byte*)dataPtr, 0);
+                    uint sizeBytes = serializer.U32FromBuffer((byte*)dataPtr, 4);
 
                     // Only version 1 with a size field of 76 is accepted; anything else keeps err
                     // at 13.

@@ -225,7 +225,7 @@ namespace Selmetra.Thermography.IS2
                     void* dataPtr = ((IS2DataHost)this).GetIS2DataPtr();
 
                     // Now we do the actual serialization.
-                    errorCode = outStream.Write(dataPtr, totalBytesToSerialize, outStreamOffset, true);
+                    errorCode = outStream.Write((byte*)dataPtr, totalBytesToSerialize, outStreamOffset, true);
 
                     err = errorCode;
 

@@ -712,7 +712,7 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
             // The host cache takes ownership of a second block of the same size. Its offset and
             // cookie are reset so that no stale cached position survives.
             obj.m_cachedData.reset(vlDataPayloadBlock.release());
-            obj.m_cachedDataOffset = 0u;
+            obj.m_cachedDataOffset = 0;
             obj.m_cachedDataCookie = 0L;
             flag = true;
         }
@@ -753,7 +753,7 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
             vlDataPayloadBlock = r;
             vlDataPayloadBlock.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
             obj.m_cachedData.reset(vlDataPayloadBlock.release());
-            obj.m_cachedDataOffset = 0u;
+            obj.m_cachedDataOffset = 0;
             obj.m_cachedDataCookie = 0L;
             flag = true;
         }

@@ -833,7 +833,7 @@ namespace Selmetra.Thermography.IS2 {
 
 						ft->fileFrameIndex = frameData->fileFrameIndex;
 						ft->frameType = pHeaderData->compType != 0 ? frameData->frameType : (int)T_VIDEO_FRAME_TYPE.INT16_CT_TDATA;
-						ft->frameTimeDeltaMS = frameData->frameTimeDeltaMS;
+						ft->frameTimeDeltaMS = (int)frameData->frameTimeDeltaMS;
 						ft->filePositionOffset = frameOffsetBase;
 						int nextFrameOffset = frameData->nextFrameOffset;
 						frameOffsetBase += nextFrameOffset;
