@@ -216,14 +216,24 @@ namespace Selmetra.Thermography.SmartView.Components
         /// <summary>All temperatures of the frame row by row, in unit.</summary>
         private static double[,] Field(IRadiometric radiometric, int frameIndex, TemperatureUnit unit, out Size sensorSize)
         {
+            return Field(radiometric, frameIndex, unit, out sensorSize, out Color[,] _);
+        }
+
+        /// <summary>All temperatures of the frame row by row, in unit, and the colours the pixels are shown in.</summary>
+        private static double[,] Field(IRadiometric radiometric, int frameIndex, TemperatureUnit unit, out Size sensorSize, out Color[,] colors)
+        {
             IEnumerable<SensorTemperaturePoint> points = radiometric.GetAllSensorTemperatures(frameIndex, out sensorSize);
             double[,] field = new double[Math.Max(0, sensorSize.Height), Math.Max(0, sensorSize.Width)];
+            colors = new Color[field.GetLength(0), field.GetLength(1)];
             if (points != null)
             {
                 foreach (SensorTemperaturePoint p in points)
                 {
                     if (p.X >= 0 && p.Y >= 0 && p.X < sensorSize.Width && p.Y < sensorSize.Height)
+                    {
                         field[p.Y, p.X] = p.TemperatureValue.GetAs(unit);
+                        colors[p.Y, p.X] = p.PixelColor;
+                    }
                 }
             }
             return field;
@@ -331,7 +341,7 @@ namespace Selmetra.Thermography.SmartView.Components
         /// <summary>The temperatures as a raised grid seen from above at an angle, in the image's colours.</summary>
         private static void DrawSurface(Graphics g, Rectangle area, IRadiometric radiometric, int frameIndex)
         {
-            double[,] field = Field(radiometric, frameIndex, TemperatureUnit.Celsius, out Size size);
+            double[,] field = Field(radiometric, frameIndex, TemperatureUnit.Celsius, out Size size, out Color[,] colors);
             if (size.Width < 2 || size.Height < 2)
                 return;
             int step = Math.Max(1, Math.Max(size.Width, size.Height) / 48);
@@ -347,7 +357,7 @@ namespace Selmetra.Thermography.SmartView.Components
                 for (int x = 0; x + step < size.Width; x += step)
                 {
                     PointF[] quad = { project(x, y), project(x + step, y), project(x + step, y + step), project(x, y + step) };
-                    using (Brush brush = new SolidBrush(radiometric.GetColor(frameIndex, x, y)))
+                    using (Brush brush = new SolidBrush(Color.FromArgb(255, colors[y, x])))
                         g.FillPolygon(brush, quad);
                 }
             }

@@ -87,6 +87,16 @@ namespace Selmetra.Thermography.SmartView.Components
         event EventHandler MarkerRemoved;
         event EventHandler ShowMarkersChanged;
         List<Marker> Markers { get; }
+        /// <summary>The kinds of marker the image can carry (what the mouse may draw on it).</summary>
+        MarkerTypes SupportedMarkerTypes { get; }
+        /// <summary>Whether the markers are drawn (hides or shows them all).</summary>
+        bool ShowMarkers { get; set; }
+        /// <summary>The marker flagged Selected (at most one).</summary>
+        Marker SelectedMarker { get; set; }
+        /// <summary>Adds a marker drawn by the user; the image works out its statistics and raises MarkerAdded.</summary>
+        void AddMarker(Marker marker);
+        /// <summary>Removes a deleteable marker and raises MarkerRemoved.</summary>
+        void RemoveMarker(Marker marker);
         List<IPointMarker> PointMarkersForReport { get; }
         List<IShapeMarker> ShapeMarkersForReport { get; }
         void SetTemperatureUnit(TemperatureUnit unit);
