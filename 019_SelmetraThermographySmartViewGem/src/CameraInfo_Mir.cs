@@ -9,7 +9,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 	public class CameraInfo_Mir
 	{
 		private string engine_serial_number_string = string.Empty;
-		private EncodedSerialNumber_MIR engine_serial_number_number = null;
+		private EncodedSerialNumber_MIR engine_serial_number_number;
 		private uint engine_model_number = 0;
 		private uint engine_hardware_configuration_number = 0;
 		private uint engine_frame_rate = 0;

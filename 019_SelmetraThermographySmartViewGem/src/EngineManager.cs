@@ -256,7 +256,8 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			GeminiCamera camera = new GeminiCamera();
 			camera.Open(device);
 			_engine = camera;
-			_engineState = _engine.EngineState = EngineState.CONNECTED;
+			_engine.EngineState = GeminiCamera.CameraEngineState.connected;
+			_engineState = EngineState.ENGINE_CONNECTED_WINUSB;
         }
 
         public void CloseCameraConnection()

@@ -1,7 +1,6 @@
 #region Using directives
 
 using System.Collections.Generic;
-using Selmetra.SmartView.IO;
 using Ionic.Zip;
 
 #endregion

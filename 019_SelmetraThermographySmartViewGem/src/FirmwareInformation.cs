@@ -285,17 +285,17 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
 		public ushort Major
 		{
-			get { return fileStamp.revision.Major; }
+			get { return (ushort)fileStamp.revision.Major; }
 		}
 
 		public ushort Middle
 		{
-			get { return fileStamp.revision.Middle; }
+			get { return (ushort)fileStamp.revision.Middle; }
 		}
 
 		public ushort Minor
 		{
-			get { return fileStamp.revision.Minor; }
+			get { return (ushort)fileStamp.revision.Minor; }
 		}
 
 		public void SetVersion(ushort major, ushort middle, ushort minor)
@@ -310,9 +310,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
 		public void GetVersion(ref ushort major, ref ushort middle, ref ushort minor)
 		{
-			major = fileStamp.revision.Major;
-			middle = fileStamp.revision.Middle;
-			minor = fileStamp.revision.Minor;
+			major = (ushort)fileStamp.revision.Major;
+			middle = (ushort)fileStamp.revision.Middle;
+			minor = (ushort)fileStamp.revision.Minor;
 		}
 
 		public void GetVersionFromServer(string address, out string serverReleaseNotes)

@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.IRAccess.Messages;
 
 namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 {

@@ -1,4 +1,4 @@
-using GeminiCamera;
+using static Selmetra.Thermography.SmartView.GeminiPlugIn.GeminiCamera;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -66,7 +66,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             }
         }
 
-        public bool UpdateCamera_Rev3(GeminiCamera.GeminiCamera camera, bool forceAllUpdates,
+        public bool UpdateCamera_Rev3(GeminiCamera camera, bool forceAllUpdates,
                                       ProgressIndication indicationInterface)
         {
             if (_firmwareComponents.Count == 0)
@@ -77,8 +77,8 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             bool fResult = true;
             byte[] socData = null;
 
-            GeminiCamera.GeminiCamera.CameraCommunicationMode initialMode = camera.CameraMode;
-            camera.CameraMode = GeminiCamera.GeminiCamera.CameraCommunicationMode.remote;
+            GeminiCamera.CameraCommunicationMode initialMode = camera.CameraMode;
+            camera.CameraMode = GeminiCamera.CameraCommunicationMode.remote;
 
             string dictionaryKeyForUpdatingSOC = "Splash";
             byte[] tempFirmwareData = null;
@@ -168,7 +168,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             return fResult;
         }
 
-        private void UploadFirmwareToCamera(GeminiCamera.GeminiCamera camera,
+        private void UploadFirmwareToCamera(GeminiCamera camera,
                                             FirmwareTarget target, uint startingBlockInTarget,
                                             byte[] binData,
                                             int dataLengthStartingPoint, int dataLengthTotal)

@@ -1,6 +1,5 @@
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.IRAccess.Messages;
 using Selmetra.Thermography.SmartView.GeminiPlugIn;
 using System;
 using System.IO;
@@ -8,7 +7,6 @@ using System.Runtime.Serialization.Json;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
-using WebUpdate;
 using Raylib.IO;
 
 namespace Selmetra.Thermography.SmartView.GeminiPlugIn

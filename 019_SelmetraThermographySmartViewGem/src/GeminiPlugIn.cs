@@ -17,7 +17,6 @@ using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.SmartView.Components;
 using System.Collections.ObjectModel;
 using Newtonsoft.Json.Linq;
-using Native;
 using System.Text.RegularExpressions;
 using System.Linq;
 
@@ -3270,12 +3269,12 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
         ImageTypes IImageLoaderPlugIn.ImageType
         {
-            get { return ImageTypes.UnknownIRImage; }
+            get { return ImageTypes.Camera; }
         }
 
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
-            return ImageLoadingConfidence.CantLoadFile;
+            return ImageLoadingConfidence.None;
         }
 
         IsiImage IImageLoaderPlugIn.LoadImage(object imageReference, IDebuggingLogger log, bool showProgressBar)

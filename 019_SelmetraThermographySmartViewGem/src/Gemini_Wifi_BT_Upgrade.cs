@@ -1,9 +1,7 @@
 using System;
 using System.Windows.Forms;
-using WiFi;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.SmartView.GeminiPlugIn;
-using Selmetra.Thermography.IRAccess.Messages;
 
 namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 {

@@ -7,7 +7,6 @@ using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using System.Runtime.Serialization;
-using Selmetra.Thermography.IRAccess.Messages;
 
 namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 {

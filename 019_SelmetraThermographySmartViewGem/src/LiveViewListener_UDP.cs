@@ -367,7 +367,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 {
                     return;
                 }
-                newFrame.FrameType = (UDPFRAMETYPE)UDPframeType;
+                newFrame.FrameType = UDPframeType;
 
 
                 int indexOfSpan2Sha1 = indexOfStartSha1 + STARTSHA1.Length;
@@ -409,7 +409,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
 					switch (frameToRebuild.FrameType)
 					{
-						case UDPFRAMETYPE.JpegFrame:
+						case (int)UDPFRAMETYPE.JpegFrame:
 							try
 							{
 								DateTime dts = DateTime.Now;
@@ -428,7 +428,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 							}
 
 							break;
-						case UDPFRAMETYPE.GuiOverlay:
+						case (int)UDPFRAMETYPE.GuiOverlay:
 
 							Bitmap guiOverlayImage = null;
 							try
@@ -485,7 +485,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 								GotRGBFrame = true;
 							}
 							break;
-						case UDPFRAMETYPE.RGBUncompressedFrame:
+						case (int)UDPFRAMETYPE.RGBUncompressedFrame:
 
 							// 3 - raw RGB
 							try

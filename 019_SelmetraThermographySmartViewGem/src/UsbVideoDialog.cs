@@ -173,7 +173,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             {
                 if (Engine != null)
                 {
-                    if (Engine.EngineState == GeminiCamera.EngineStatus.closed)
+                    if (Engine.EngineState == GeminiCamera.CameraEngineState.closed)
                     {
                         shutdown = true;
                     }
