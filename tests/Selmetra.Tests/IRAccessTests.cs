@@ -448,5 +448,30 @@ namespace Selmetra.Tests
                 Assert.InRange(img.GetIRSensorTemp(60, 40, TemperatureUnit.Celsius), 79.5, 80.5);
             }
         }
+
+        [Fact]
+        public void NemesisThumbnailSegmentPacksAndWidensRgb565()
+        {
+            var segment = new Selmetra.Thermography.IRAccess.LegacyIS2.ThumbnailDataSegment_Nemesis();
+            Assert.True(segment.Init(1, Selmetra.Thermography.IRAccess.LegacyIS2.TI_FAMILY.NEMESIS));
+            Assert.Equal(new Size(80, 60), segment.Size);
+            using (Bitmap bmp = new Bitmap(80, 60))
+            {
+                for (int y = 0; y < 60; y++)
+                    for (int x = 0; x < 80; x++)
+                        bmp.SetPixel(x, y, x < 40 ? Color.FromArgb(255, 0, 0) : y < 30 ? Color.White : Color.Black);
+                segment.PayloadImage = bmp;
+            }
+            byte[] payload = segment.PayloadData;
+            Assert.Equal(0xF800, BitConverter.ToUInt16(payload, 0));                    // red
+            Assert.Equal(0xFFFF, BitConverter.ToUInt16(payload, 2 * 79));               // white
+            Assert.Equal(0x0080, BitConverter.ToUInt16(payload, 2 * (59 * 80 + 79)));   // black is stored as 0x0080
+            using (Bitmap back = (Bitmap)segment.PayloadImage)
+            {
+                Assert.Equal(Color.FromArgb(255, 255, 0, 0).ToArgb(), back.GetPixel(3, 3).ToArgb());
+                Assert.Equal(Color.White.ToArgb(), back.GetPixel(79, 0).ToArgb());
+                Assert.Equal(Color.FromArgb(255, 0, 16, 0).ToArgb(), back.GetPixel(79, 59).ToArgb());
+            }
+        }
     }
 }

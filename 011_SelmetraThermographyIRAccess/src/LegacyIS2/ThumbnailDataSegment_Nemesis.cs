@@ -171,24 +171,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             get
             {
                 // The size is fixed at 80x60 RGB565, which matches the V1 header that Init builds;
-                // the header's own width and height are not used.
-                Bitmap rval = new Bitmap(80, 60, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-                System.Drawing.Imaging.BitmapData bmpData = null;
-                bmpData = rval.LockBits(new Rectangle(0, 0, 80, 60), System.Drawing.Imaging.ImageLockMode.ReadWrite, rval.PixelFormat);
-                byte[] srcPicture = _imagePayload;
-                // The copy stops at the smaller of the payload and the bitmap buffer, so a short
-                // payload leaves the remaining rows blank. For 80 pixels of 2 bytes each the
-                // stride is 160, so at most 9600 bytes are copied.
-                int thumbnailSize = Math.Min(srcPicture.Length, bmpData.Stride * 60);
-                byte* pDestPicture = (byte*)bmpData.Scan0.ToPointer();
-                // The copy goes byte by byte across the whole stride, so source rows must be
-                // packed at the bitmap stride and not at width times 2.
-                for (int ii = 0; ii < thumbnailSize; ii++)
-                {
-                    *pDestPicture = srcPicture[ii];
-                    pDestPicture++;
-                }
-                rval.UnlockBits(bmpData);
+                // the header's own width and height are not used. Rows are packed at 160 bytes (80
+                // pixels of 2 bytes); a short payload leaves the remaining rows blank. The bitmap
+                // is 32bpp ARGB (16-bit bitmaps are unusable under libgdiplus).
+                Bitmap rval = Utilities.BitmapUtilities.BitmapFromRGB565(_imagePayload, 80, 60, 160);
                 return rval;
             }
             set
@@ -200,10 +186,11 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 {
                     int width = rval.Width;
                     int height = rval.Height;
-                    System.Drawing.Imaging.BitmapData bmpData = null;
                     try
                     {
-                        bmpData = rval.LockBits(new Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.ReadOnly, rval.PixelFormat);
+                        // The pixels are packed to RGB565 whatever the bitmap's own format (16-bit
+                        // bitmaps cannot be locked under libgdiplus).
+                        ushort[] pixels = Utilities.BitmapUtilities.ToRGB565(rval);
                         // The translation has been problematic for quite some time in the historical code.....
                         // Though we may be able to directly unravel what appears to be the algorithm in
                         // CIRITaskOnethreaded::TranslateThumbnail( ... ) I'll switch on the basis of
@@ -217,17 +204,14 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                         writer.LittleEndian = true;
                         switch ((int)NextGenRepresentation.thumbnailOrientation)
                         {
-                            // Orientation 0 copies each row in order, and the row step comes from
-                            // the stride so that any row padding is skipped.
+                            // Orientation 0 copies each row in order.
                             case 0:
                                 for (int jj = 0; jj < height; jj++)
                                 {
-                                    // The source is read as 16-bit values, so the input bitmap has
-                                    // to be a 2-byte-per-pixel format.
-                                    ushort* pByte = (ushort*)((byte*)bmpData.Scan0.ToPointer() + jj * bmpData.Stride);
+                                    int rowStart = jj * width;
                                     for (int ii = 0; ii < width; ii++)
                                     {
-                                        col = *pByte;
+                                        col = pixels[rowStart + ii];
                                         // A zero pixel is written as 128, so black pixels never
                                         // reach the stored payload.
                                         if (0 == col)// defect in existing firmware
@@ -235,7 +219,6 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                             col = 128;  // defect in existing firmware
                                         }
                                         writer.Write((ushort)col);
-                                        pByte++;
                                     }
                                 }
                                 break;
@@ -248,16 +231,12 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                     oldHeight = height;
                                     width = oldHeight;
                                     height = oldWidth;
-                                    ushort* pPixelValue = (ushort*)bmpData.Scan0.ToPointer();
                                     for (int xx = 0; xx < oldWidth; xx++)
                                     {
                                         for (int yy = oldHeight - 1; yy >= 0; yy--)
                                         {
-                                            // The index assumes the rows are packed without
-                                            // padding, which holds only when the stride equals
-                                            // width x 2.
                                             int index = (yy * oldWidth + xx);
-                                            col = *(pPixelValue + index);
+                                            col = pixels[index];
                                             if (0 == col)// defect in existing firmware
                                             {
                                                 col = 128;  // defect in existing firmware
@@ -271,13 +250,6 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     }
                     catch
                     {
-                    }
-                    finally
-                    {
-                        if (null != bmpData)
-                        {
-                            rval.UnlockBits(bmpData);
-                        }
                     }
                 }
             }

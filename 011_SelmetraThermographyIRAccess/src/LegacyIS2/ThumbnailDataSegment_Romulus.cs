@@ -195,10 +195,11 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 {
                     int width = inValue.Width;
                     int height = inValue.Height;
-                    System.Drawing.Imaging.BitmapData bmpData = null;
                     try
                     {
-                        bmpData = inValue.LockBits(new Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.ReadOnly, inValue.PixelFormat);
+                        // The pixels are packed to RGB565 whatever the bitmap's own format (16-bit
+                        // bitmaps cannot be locked under libgdiplus).
+                        ushort[] pixels = Utilities.BitmapUtilities.ToRGB565(inValue);
                         // The translation has been problematic for quite some time in the historical code.....
                         // Though we may be able to directly unravel what appears to be the algorithm in
                         // CIRITaskOnethreaded::TranslateThumbnail( ... ) I'll switch on the basis of
@@ -216,16 +217,15 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                             case 0:
                                 for (int jj = 0; jj < height; jj++)
                                 {
-                                    ushort* pByte = (ushort*)((byte*)bmpData.Scan0.ToPointer() + jj * bmpData.Stride);
+                                    int rowStart = jj * width;
                                     for (int ii = 0; ii < width; ii++)
                                     {
-                                        col = *pByte;
+                                        col = pixels[rowStart + ii];
                                         if (0 == col)// defect in existing firmware
                                         {
                                             col = 128;  // defect in existing firmware
                                         }
                                         writer.Write((ushort)col);
-                                        pByte++;
                                     }
                                 }
                                 break;
@@ -238,15 +238,12 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                     oldHeight = height;
                                     width = oldHeight;
                                     height = oldWidth;
-                                    ushort* pPixelValue = (ushort*)bmpData.Scan0.ToPointer();
                                     for (int xx = 0; xx < oldWidth; xx++)
                                     {
                                         for (int yy = oldHeight - 1; yy >= 0; yy--)
                                         {
-                                            // The index assumes the rows are packed with no
-                                            // padding, so the stride must equal width x 2.
                                             int index = (yy * oldWidth + xx);
-                                            col = *(pPixelValue + index);
+                                            col = pixels[index];
                                             if (0 == col)// defect in existing firmware
                                             {
                                                 col = 128;  // defect in existing firmware
@@ -260,13 +257,6 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     }
                     catch
                     {
-                    }
-                    finally
-                    {
-                        if (null != bmpData)
-                        {
-                            inValue.UnlockBits(bmpData);
-                        }
                     }
                 }
             }

@@ -240,21 +240,11 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                             {
                                 int width = NextGenRepresentation.vlDataWidth;
                                 int height = NextGenRepresentation.vlDataHeight;
-                                Bitmap rval = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-                                System.Drawing.Imaging.BitmapData bmpData = null;
-                                bmpData = rval.LockBits(new Rectangle(0, 0, width, height), System.Drawing.Imaging.ImageLockMode.ReadWrite, rval.PixelFormat);
-                                byte[] imageData = VL_PayloadData;
-                                // The math is done in long so the stride times the height cannot
-                                // overflow. The copy is then clamped to the payload length, so a
-                                // short payload leaves the last rows blank.
-                                int size = (int)Math.Min((long)imageData.Length, (long)bmpData.Stride * height);
-                                byte* pDest = (byte*)bmpData.Scan0.ToPointer();
-                                for (int idx = 0; idx < size; idx++)
-                                {
-                                    *pDest = imageData[idx];
-                                    pDest++;
-                                }
-                                rval.UnlockBits(bmpData);
+                                // Rows are packed at the stride a 16-bit bitmap has (width x 2
+                                // rounded up to 4 bytes); a short payload leaves the last rows
+                                // blank. The bitmap is 32bpp ARGB, as 16-bit bitmaps are unusable
+                                // under libgdiplus.
+                                Bitmap rval = Utilities.BitmapUtilities.BitmapFromRGB565(VL_PayloadData, width, height, (width * 2 + 3) & ~3);
                                 return rval;
                             }
                         // The IRFormat-2 has necessitated that we support the JPEG format as well

@@ -1411,15 +1411,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     // This is normally not part of the library, but removing this causes visible difference.
                     if ((null != img) && (selectedWidth > 0) && (selectedHeight > 0))
                     {
-                        // Graphics.FromImage cannot draw onto indexed pixel formats. Every format
-                        // except the three RGB formats listed is therefore replaced by 32bpp ARGB
-                        // for the target bitmap.
+                        // Graphics.FromImage cannot draw onto indexed pixel formats (nor, under
+                        // libgdiplus, onto 16-bit ones). Every format except the two RGB formats
+                        // listed is therefore replaced by 32bpp ARGB for the target bitmap.
                         System.Drawing.Imaging.PixelFormat format = img.PixelFormat;
 
                         // cause Indexed content to fail - make this hmore generic
                         switch (format)
                         {
-                            case System.Drawing.Imaging.PixelFormat.Format16bppRgb565:
                             case System.Drawing.Imaging.PixelFormat.Format24bppRgb:
                             case System.Drawing.Imaging.PixelFormat.Format32bppRgb:
                                 // accept
@@ -1603,8 +1602,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             // cause Indexed content to fail - make this hmore generic
                             switch (format)
                             {
-                                case System.Drawing.Imaging.PixelFormat.Format16bppRgb565:
-                                case System.Drawing.Imaging.PixelFormat.Format24bppRgb:
+                                    case System.Drawing.Imaging.PixelFormat.Format24bppRgb:
                                 case System.Drawing.Imaging.PixelFormat.Format32bppRgb:
                                     // accept
                                     break;

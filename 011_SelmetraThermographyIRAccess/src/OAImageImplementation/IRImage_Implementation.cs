@@ -838,7 +838,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		{
 			int origThumbWidth = 0;
 			int origThumbHeight = 0;
-			PixelFormat origFormat = System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
+			// The thumbnail segments store RGB565 and pack it themselves; the bitmap is 32bpp
+			// ARGB, as 16-bit bitmaps cannot be drawn on or locked under libgdiplus.
+			PixelFormat origFormat = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
 			origThumbWidth = sz.Width;
 			origThumbHeight = sz.Height;
 
@@ -854,7 +856,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			// and bottom. Example: 640x480 into 320x240 is scaled, while 200x150 into 320x240
 			// leaves white margins.
 			if (origThumbWidth != trueThumbWidth || origThumbHeight != trueThumbHeight ||
-				thumb.PixelFormat != System.Drawing.Imaging.PixelFormat.Format16bppRgb565)
+				thumb.PixelFormat != origFormat)
 			{
 				Bitmap bitmapResize = new Bitmap(origThumbWidth, origThumbHeight, origFormat);
 
@@ -940,7 +942,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			int origThumbWidth = 0;
 			int origThumbHeight = 0;
 			BitmapData thumbBits = null;
-			PixelFormat f = System.Drawing.Imaging.PixelFormat.Format16bppRgb565;
+			// 32bpp ARGB for the same reason as in GetThumbnail_Nemesis.
+			PixelFormat f = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
 			origThumbWidth = sz.Width;
 			origThumbHeight = sz.Height;
 
@@ -952,7 +955,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			int trueThumbWidth = thumb.Width;
 			int trueThumbHeight = thumb.Height;
 			if (origThumbWidth != trueThumbWidth || origThumbHeight != trueThumbHeight ||
-				thumb.PixelFormat != System.Drawing.Imaging.PixelFormat.Format16bppRgb565)
+				thumb.PixelFormat != f)
 			{
 				Bitmap bitmapResize = new Bitmap(origThumbWidth, origThumbHeight, f);
 
@@ -982,21 +985,20 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			trueThumbWidth = thumb.Width;
 			trueThumbHeight = thumb.Height;
 			thumbBits = thumb.LockBits(new Rectangle(0, 0, trueThumbWidth, trueThumbHeight),
-				ImageLockMode.ReadOnly, thumb.PixelFormat);
+				ImageLockMode.ReadWrite, PixelFormat.Format32bppArgb);
 
 
-			// Walks each row from Scan0 using Stride, since rows may be padded beyond Width * 2
-			// bytes.
+			// Walks each row from Scan0 using Stride. A pixel that packs to RGB565 0x0000 (pure
+			// black) never stays in the thumbnail; it becomes what 0x0080 widens to, a very dark
+			// green (green field 4 of 63).
 			for (int iRow = 0; iRow < thumbBits.Height; iRow++) 
 			{
-				ushort* row = (ushort*)((byte*)thumbBits.Scan0.ToPointer() + (iRow * thumbBits.Stride));
+				uint* row = (uint*)((byte*)thumbBits.Scan0.ToPointer() + (iRow * thumbBits.Stride));
 				for (int iCol = 0; iCol < thumbBits.Width; iCol++) 
 				{
-					// Pure black 0x0000 never stays in the thumbnail; it becomes 0x0080, a very
-					// dark green in RGB565 (green field 4 of 63).
-					if ((*row) == 0x0000) 
+					if (((*row) & 0x00F8FCF8u) == 0) 
 					{
-						(*row) = 0x0080;
+						(*row) = 0xFF001000u;
 					}
 
 					row++;

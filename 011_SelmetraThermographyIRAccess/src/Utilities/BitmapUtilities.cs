@@ -186,6 +186,76 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         }
 
         /// <summary>
+        /// A 32bpp ARGB bitmap of RGB565 pixels (two bytes each, low byte first) whose rows lie
+        /// sourceStride bytes apart in data. 16-bit GDI+ bitmaps cannot be locked or drawn on
+        /// under libgdiplus (Mono), so RGB565 payloads are widened here instead. Rows the data
+        /// does not reach stay transparent black.
+        /// </summary>
+        public static unsafe Bitmap BitmapFromRGB565(byte[] data, int width, int height, int sourceStride)
+        {
+            Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
+            BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
+            try
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    uint* row = (uint*)((byte*)bmpData.Scan0.ToPointer() + y * bmpData.Stride);
+                    for (int x = 0; x < width; x++)
+                    {
+                        int i = y * sourceStride + 2 * x;
+                        if (data == null || i + 1 >= data.Length)
+                        {
+                            row[x] = 0;
+                            continue;
+                        }
+                        ushort c = (ushort)(data[i] | (data[i + 1] << 8));
+                        row[x] = 0xFF000000u | ((uint)RGB565Red(c) << 16) | ((uint)RGB565Green(c) << 8) | RGB565Blue(c);
+                    }
+                }
+            }
+            finally
+            {
+                bmp.UnlockBits(bmpData);
+            }
+            return bmp;
+        }
+
+        /// <summary>
+        /// The pixels of an image of any pixel format as RGB565 values, row after row with no
+        /// padding (width x height entries). Counterpart of BitmapFromRGB565: 8-bit channels lose
+        /// their low bits, so a widened pixel packs back to the same value.
+        /// </summary>
+        public static unsafe ushort[] ToRGB565(Image image)
+        {
+            Bitmap bmp = image as Bitmap ?? new Bitmap(image);
+            int width = bmp.Width, height = bmp.Height;
+            ushort[] r = new ushort[width * height];
+            BitmapData bmpData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+            try
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    uint* row = (uint*)((byte*)bmpData.Scan0.ToPointer() + y * bmpData.Stride);
+                    for (int x = 0; x < width; x++)
+                    {
+                        uint p = row[x];
+                        r[y * width + x] = (ushort)((((p >> 16) & 0xF8) << 8) | (((p >> 8) & 0xFC) << 3) | ((p & 0xF8) >> 3));
+                    }
+                }
+            }
+            finally
+            {
+                bmp.UnlockBits(bmpData);
+            }
+            return r;
+        }
+
+        // 5- and 6-bit fields widened to 8 bits with their top bits repeated, so white stays 255.
+        private static byte RGB565Red(ushort c) { int v = (c >> 11) & 0x1F; return (byte)((v << 3) | (v >> 2)); }
+        private static byte RGB565Green(ushort c) { int v = (c >> 5) & 0x3F; return (byte)((v << 2) | (v >> 4)); }
+        private static byte RGB565Blue(ushort c) { int v = c & 0x1F; return (byte)((v << 3) | (v >> 2)); }
+
+        /// <summary>
         /// Convert 16-bit pixel data in RGB565 format, into the .Net internal representation,
         /// ARGB32.
         /// </summary>
