@@ -14,6 +14,17 @@ namespace Selmetra.Thermography.SmartView.Components
         /// <summary>Size of the picture when the caller names none.</summary>
         public static readonly Size DefaultImageSize = new Size(64, 256);
 
+        private static int TextHeight
+        {
+            get { return (int)Math.Ceiling(SystemFonts.DefaultFont.GetHeight()); }
+        }
+
+        /// <summary>Where the colour bar lies in a scale of the size: the left third, between the two end labels.</summary>
+        private static Rectangle BarArea(Size size)
+        {
+            return new Rectangle(0, TextHeight / 2, Math.Max(1, size.Width / 3), Math.Max(1, size.Height - TextHeight));
+        }
+
         public static Image GetImage(IRadiometricPalette image, TemperatureUnit unit)
         {
             return GetImage(image, unit, DefaultImageSize);
@@ -32,8 +43,8 @@ namespace Selmetra.Thermography.SmartView.Components
                 if (image == null)
                     return bmp;
                 Font font = SystemFonts.DefaultFont;
-                int textHeight = (int)Math.Ceiling(g.MeasureString("0", font).Height);
-                Rectangle bar = new Rectangle(0, textHeight / 2, Math.Max(1, bmp.Width / 3), Math.Max(1, bmp.Height - textHeight));
+                int textHeight = TextHeight;
+                Rectangle bar = BarArea(bmp.Size);
 
                 Image colors = image.ColorScheme.paletteColorsImage;
                 if (colors != null)

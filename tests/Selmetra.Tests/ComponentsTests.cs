@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Windows.Forms;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.SmartView.Components;
 using Xunit;
@@ -81,6 +83,62 @@ namespace Selmetra.Tests
                 box.EnumeratedType = typeof(TemperatureUnit_UI_SIOnly);
                 box.SelectedValue = TemperatureUnit_UI_SIOnly.centigrade_UI;
                 Assert.Equal(TemperatureUnit_UI_SIOnly.centigrade_UI, box.SelectedValue);
+            }
+        }
+
+        class PaletteImage : IRadiometricPalette
+        {
+            public Palette Palette { get; } = new Palette();
+            public bool UltraContrastRequired { get { return false; } }
+            public bool IsFixedImage { get; set; }
+            public TemperatureRange AutoScaleRange { get { return null; } }
+            public PaletteColorScheme ColorScheme { get; set; }
+            public Dictionary<int, PaletteColorScheme> AllowedColorSchemes { get { return null; } }
+            public Image GetPaletteScaleImage(TemperatureUnit unit) { return null; }
+            public Image GetPaletteScaleImage(TemperatureUnit unit, Size sz) { return null; }
+        }
+
+        class Scale : PaletteScaleCtrl
+        {
+            public void Drag(int fromY, int toY)
+            {
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, 2, fromY, 0));
+                OnMouseMove(new MouseEventArgs(MouseButtons.Left, 0, 2, toY, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, 2, toY, 0));
+            }
+        }
+
+        [Fact]
+        public void PaletteScaleMapsDragsOnTheBarToTheRange()
+        {
+            PaletteImage image = new PaletteImage();
+            image.Palette.Range.SetMinMaxValues(TemperatureUnit.Celsius, 20, 40);
+            using (Scale scale = new Scale { Size = new Size(60, 200), PaletteInterface = image })
+            {
+                // The bar runs between the end labels: maximum at its top row, minimum at its bottom row.
+                int text = (int)Math.Ceiling(SystemFonts.DefaultFont.GetHeight());
+                int top = text / 2, bottom = top + (200 - text) - 1;
+                double perPixel = 20.0 / (bottom - top);
+
+                scale.Drag(top, top + 10);
+                Assert.Equal(40 - 10 * perPixel, image.Palette.Range.Max.Celsius, 6);
+                Assert.Equal(20, image.Palette.Range.Min.Celsius, 6);
+
+                // Dragging inside the bar moves the level; the span stays.
+                double span = image.Palette.Range.Max.Celsius - image.Palette.Range.Min.Celsius;
+                scale.Drag(100, 80);
+                Assert.Equal(20 + 20 * (span / (bottom - top)), image.Palette.Range.Min.Celsius, 6);
+                Assert.Equal(span, image.Palette.Range.Max.Celsius - image.Palette.Range.Min.Celsius, 6);
+
+                // An end dragged past the other stops short of it.
+                scale.Drag(bottom, top - 5);
+                Assert.True(image.Palette.Range.Min.Celsius < image.Palette.Range.Max.Celsius);
+
+                // Ultra contrast shows no temperatures, so the range cannot be dragged.
+                double max = image.Palette.Range.Max.Celsius;
+                scale.TemperatureUnit = TemperatureUnit.UltraContrast;
+                scale.Drag(top, top + 30);
+                Assert.Equal(max, image.Palette.Range.Max.Celsius);
             }
         }
     }
