@@ -15,7 +15,7 @@ namespace Selmetra.Thermography.IRAccess1
     /// Holds either a control image or a video source. The area methods choose by whichever
     /// reference is non-null. As a struct, copies share the same referenced objects.
     /// </summary>
-    internal struct FusedIRBitmapGenerator
+    internal partial struct FusedIRBitmapGenerator
     {
         private IRBitmapGenerator _irBmpGenerator;
         private ControlImage _controlImage;

@@ -11,7 +11,7 @@ namespace Selmetra.Thermography.IRAccess1
     /// Pairs a colour mapper with a sensor to turn a frame's temperature map into colours. A
     /// default instance has neither and fails every generate call.
     /// </summary>
-    internal struct IRBitmapGenerator
+    internal partial struct IRBitmapGenerator
     {
         private TCMapper _tcMapper;
 

@@ -1735,7 +1735,7 @@ namespace Selmetra.Thermography.IRImage
 								requiredPixelFormat,
 								requiredInterpolation));
 
-				return RotateImage(bmp.release(), rotationAngle);
+				return RotateImageDirect(bmp.release(), rotationAngle);
 			}
 		}
 
@@ -1918,11 +1918,11 @@ namespace Selmetra.Thermography.IRImage
 										);
 			}
 
-			// NaN is not equal to 0.0, so NaN also goes to RotateImage. RotateImageDirect treats
+			// NaN is not equal to 0.0, so NaN also goes to RotateImageDirect, which treats
 			// NaN as no rotation.
 			if (0.0 != rotationAngle)
 			{
-				destBmp = RotateImage(destBmp, rotationAngle);
+				destBmp = RotateImageDirect(destBmp, rotationAngle);
 			}
 
 			return destBmp;
@@ -1933,7 +1933,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			using (BitmapHandle bmp = new BitmapHandle())
 			{
-				// A missing thumbnail yields a null bitmap, which RotateImage is given as is.
+				// A missing thumbnail yields a null bitmap, which RotateImageDirect is given as is.
 				IThumbnailImageData
 					thumbnail = IIRDataServices.GetTIDeviceSideThumbnailData(
 															_loader.GetLoader(),
@@ -1944,7 +1944,7 @@ namespace Selmetra.Thermography.IRImage
 					bmp.reset(thumbnail.GetThumbnailImage());
 				}
 
-				return RotateImage(bmp.release(), rotationAngle);
+				return RotateImageDirect(bmp.release(), rotationAngle);
 			}
 		}
 
@@ -3086,6 +3086,11 @@ namespace Selmetra.Thermography.IRImage
 			return _vlFOVControl.GetHandle();
 		}
 
+
+		public ControlImage GetControlImageObj()
+		{
+			return _controlImage.GetHandle();
+		}
 
 		public IRSensor GetIRSensor()
 		{

@@ -1366,12 +1366,12 @@ namespace Selmetra.Thermography.IRImage
 				// the fused result reflects any settings changed since the file was opened.
 				result = fusedIRBitmapGenerator.GenerateIRBitmapForFusion(frameIndex, flag2, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, -1, num, num2, num3, 0, 0, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, ref num4);
 			}
-			// A NaN angle compares unequal to 0, so it still goes through RotateImage. That is the
+			// A NaN angle compares unequal to 0, so it still goes through RotateImageDirect. That is the
 			// path the overload without an angle takes.
 			bool flag11 = 0.0 != (double)rotationAngle;
 			if (flag11)
 			{
-				result = IRMovieObjectBase.RotateImage(result, rotationAngle);
+				result = IRMovieObjectBase.RotateImageDirect(result, rotationAngle);
 			}
 			return result;
 		}
@@ -1422,10 +1422,10 @@ namespace Selmetra.Thermography.IRImage
 				if (flag)
 				{
 					// An absent thumbnail leaves the handle empty, so null is passed to
-					// RotateImage.
+					// RotateImageDirect.
 					bitmapHandle.reset(tideviceSideThumbnailData.GetThumbnailImage());
 				}
-				result = IRMovieObjectBase.RotateImage(bitmapHandle.release(), rotationAngle);
+				result = IRMovieObjectBase.RotateImageDirect(bitmapHandle.release(), rotationAngle);
 			}
 			return result;
 		}

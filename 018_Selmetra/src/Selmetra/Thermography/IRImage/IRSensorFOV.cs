@@ -11,6 +11,17 @@ namespace Selmetra.Thermography.IRImage
 	{
 		protected Rectangle _irSensorRect;
 
+		// The IR sensor's pixels, at the origin.
+		public IRSensorFOV(IRImageBase image)
+		{
+			_irSensorRect = new Rectangle(Point.Empty, image.GetIRSensor().GetSize());
+		}
+
+		public IRSensorFOV(IRMovieObjectBase movie)
+		{
+			_irSensorRect = new Rectangle(Point.Empty, movie.GetIRSensor().GetSize());
+		}
+
 		public sealed override Rectangle GetSensorLocation()
 		{
 			return _irSensorRect;

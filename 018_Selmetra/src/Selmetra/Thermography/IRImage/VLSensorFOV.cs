@@ -15,6 +15,17 @@ namespace Selmetra.Thermography.IRImage
 
 		protected IRMovieObjectBase _movie;
 
+		public VLSensorFOV(IRImageBase image)
+		{
+			_image = image;
+		}
+
+		// Every member reads the control image of _image, which a movie's FOV does not have.
+		public VLSensorFOV(IRMovieObjectBase movie)
+		{
+			_movie = movie;
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public sealed override bool IsFOVAdjustable()
 		{
