@@ -189,6 +189,26 @@ namespace Selmetra.Thermography.IRAccess
 		public override System.Drawing.Rectangle IRSensorAreaOverlap { get { return _irSensorAreaOverlap; } }
 		public override int RasterLineCount { get { return _irSensorAreaOverlap.Height; } }
 
+		// Takes ownership of the raster.
+		public RasterizedIRMarkerIteratorImpl(MemoryBlock raster, System.Drawing.Rectangle irSensorAreaOverlap)
+		{
+			_raster = new ClrMarshal.MemoryBlockHandle(raster);
+			_irSensorAreaOverlap = irSensorAreaOverlap;
+			Reset();
+		}
+
+		// The X values from coord up to the -1 that ends the raster line.
+		private unsafe int[] GetRasterLine(Int16* coord)
+		{
+			int count = 0;
+			while (coord[count] != -1)
+				count++;
+			int[] line = new int[count];
+			for (int i = 0; i < count; i++)
+				line[i] = coord[i];
+			return line;
+		}
+
 		protected void ThrowIfDisposed()
 		{
 			// Dispose releases the raster memory, so any access after that is refused here instead
