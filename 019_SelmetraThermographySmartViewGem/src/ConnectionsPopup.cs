@@ -483,6 +483,11 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				WriteLine("Error: " + e.Message);
 			}
 
+            // Where the adapter can't be told by its DNS suffix or DHCP server, the setting GEMINI_CAMERA_ADDRESS names the camera.
+            string namedCamera = Environment.GetEnvironmentVariable("GEMINI_CAMERA_ADDRESS"), namedSerial = string.Empty;
+            if (!string.IsNullOrEmpty(namedCamera) && isCameraConnected(namedCamera) && getCameraSerialNumber("http://" + namedCamera, ref namedSerial))
+                ssdpList.Add(new SsdpDevice { CameraSerial = namedSerial, CommChannel = CameraCommChannel.USB, Location = namedCamera });
+
             // Add availiable cameras
             var availableCameras = AvailableWifiCameras.getAvailableWifiCameras();
 			foreach (var ssdp in availableCameras)

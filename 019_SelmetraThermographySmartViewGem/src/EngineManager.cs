@@ -1,5 +1,4 @@
 using System;
-using IRAccess;
 using System.Collections.ObjectModel;
 using System.Threading;
 using System.Windows.Forms;

@@ -18,6 +18,8 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 	{
 		const int multicastPort = 1900;
 		private readonly IPAddress multicastAddress = IPAddress.Parse("239.255.255.250");  // this is a well-known address on LAN
+		// Where the search requests go: the multicast group, or the address the setting GEMINI_SSDP_TARGET names.
+		private readonly IPAddress searchTarget = IPAddress.Parse(Environment.GetEnvironmentVariable("GEMINI_SSDP_TARGET") ?? "239.255.255.250");
 
 		private readonly byte[] broadcastMessage = Encoding.UTF8.GetBytes("M-SEARCH * HTTP/1.1\r\n" +
 					"Host: 239.255.255.250:1900\r\n" +
@@ -343,7 +345,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				{
 					// Without a bound socket nothing is sent; a send failure is dropped so a later
 					// call can try again.
-					Wifi_Socket.SendTo(broadcastMessage, 0, broadcastMessage.Length, SocketFlags.None, new IPEndPoint(multicastAddress, multicastPort));
+					Wifi_Socket.SendTo(broadcastMessage, 0, broadcastMessage.Length, SocketFlags.None, new IPEndPoint(searchTarget, multicastPort));
 
 				}
 				catch (SocketException)
