@@ -165,6 +165,12 @@ namespace Selmetra.Thermography.SmartView.Components
     public interface IFusion2
     {
         bool SupportsParallaxAdjustment { get; }
+        /// <summary>Shift of the visible picture against the infrared one, in visible-light pixels.</summary>
+        Point ImageOffset { get; set; }
+        /// <summary>The shift one step in the direction makes.</summary>
+        Point GetImageOffsetDelta(FusionAdjustmentDirection direction);
+        /// <summary>Back to the shift the camera stored.</summary>
+        void ResetImageOffset();
     }
 
     /// <summary>What the histogram view shows of an image's temperatures, and how.</summary>
