@@ -3909,13 +3909,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 		case IR_CAMERA_FAMILY.TI_NEMESIS:
 		{
-			Rectangle centerBoxRectangle3 = ((IRImageNemesis)_imageObj).GetCenterBoxRectangle();
+			Rectangle centerBoxRectangle3 = ((IRImage.IRImageNemesis)_imageObj).GetCenterBoxRectangle();
 			centerBox.SetRectLocation(centerBoxRectangle3);
 			break;
 		}
 		case IR_CAMERA_FAMILY.TI_ROMULUS:
 		{
-			Rectangle centerBoxRectangle2 = ((IRImageRomulus)_imageObj).GetCenterBoxRectangle();
+			Rectangle centerBoxRectangle2 = ((IRImage.IRImageRomulus)_imageObj).GetCenterBoxRectangle();
 			centerBox.SetRectLocation(centerBoxRectangle2);
 			break;
 		}
@@ -3943,7 +3943,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		for (int m = 0; m < imageObj.GetPolygonMarkersCount(); m++)
 		{
-			IIRPolygonMarkerSetup polygonMarker = imageObj.GetPolygonMarker(m, ref resultCode);
+			IIRPolygonMarkerSetup polygonMarker = (IIRPolygonMarkerSetup)imageObj.GetPolygonMarker(m, ref resultCode);
 			// Polygon markers read from the file that were never initialized are deleted from the
 			// image on load instead of being exposed.
 			if (!polygonMarker.IsInitialized())

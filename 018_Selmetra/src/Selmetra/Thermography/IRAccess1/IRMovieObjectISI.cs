@@ -3249,7 +3249,7 @@ namespace Selmetra.Thermography.IRAccess1
             // assumes that family is always backed by IRMovieObjectRomulus.
             if (IR_CAMERA_FAMILY.TI_ROMULUS == CameraInfo.IRCameraFamily)
             {
-                var irMovieObjectRomulus = (IRMovieObjectRomulus)irImageObj;
+                var irMovieObjectRomulus = (IRImage.IRMovieObjectRomulus)irImageObj;
                 System.Drawing.Rectangle centerBoxRectangle = irMovieObjectRomulus.GetCenterBoxRectangle();
                 centerBox.SetRectLocation(centerBoxRectangle);
             }
@@ -3295,7 +3295,7 @@ namespace Selmetra.Thermography.IRAccess1
                 // being wrapped. The count is re-read on every pass because deleting shrinks it.
                 for (int i2 = 0; i2 < irImageObj.GetPolygonMarkersCount(); i2++)
                 {
-                    IIRPolygonMarkerSetup polyMarkerSetup = irImageObj.GetPolygonMarker(i2, ref markerErr);
+                    IIRPolygonMarkerSetup polyMarkerSetup = (IIRPolygonMarkerSetup)irImageObj.GetPolygonMarker(i2, ref markerErr);
                     if (!polyMarkerSetup.IsInitialized())
                     {
                         irImageObj.DeleteMarker(polyMarkerSetup);
