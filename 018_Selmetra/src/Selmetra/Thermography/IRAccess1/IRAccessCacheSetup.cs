@@ -60,7 +60,8 @@ namespace Selmetra.Thermography.IRAccess1
 					throw new IRAccessLibException();
 			}
 			else
-				throw new ArgumentException(Selmetra.Thermography.Language1.DlpErrorMessages.GetString("BufferCache_2"), "newCacheSizeBytes");
+				// The text of the missing DlpErrorMessages resource "BufferCache_2" is not known.
+				throw new ArgumentException("The cache size is outside the possible range.", "newCacheSizeBytes");
 		}
 
 	  	/// <summary>

@@ -330,7 +330,7 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 				// Advise the IR image object that a save operation is about to take place
 				m_irImage.PrepareForSave(true);
-				int loaderError = m_loader.Save(fileName, ref bReadOnlyMedia, 
+				int loaderError = m_loader.ReSave(fileName, ref bReadOnlyMedia, 
 					ref bIOPermissionError,
 					ref bLossOfFileDueToInternalError);
 				if (0 != loaderError)

@@ -1936,7 +1936,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	public virtual Size GetPIPAreaSize()
 	{
 		Size result = default(Size);
-		Rectangle sensorPixelsRect = _imageObj.GetSensorPixelsRect(getPIPScaledRect: true);
+		Rectangle sensorPixelsRect = _imageObj.GetSensorPixelsRect(expandedData: true);
 		// The size is taken from the PIP-scaled sensor pixel rectangle, not from the bitmap.
 		result = new Size(sensorPixelsRect.Width, sensorPixelsRect.Height);
 		return result;
@@ -4064,7 +4064,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			// release() hands ownership of the native file to the new stream, so disposing the
 			// emptied handle in finally does not close it. If the constructor throws, that same
 			// Dispose frees the handle.
-			result = new GladiatorAudioStream(audioFile.release(), AudioStreamType.Microphone);
+			result = new GladiatorAudioStream(audioFile.release(), AudioStreamType.AudioDataSource);
 		}
 		finally
 		{

@@ -3389,7 +3389,7 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 // release hands ownership of the native handle to the stream. The Dispose in
                 // finally then has nothing left to free.
-                return new GladiatorAudioStream(loadedAudioStreamPtr.release(), AudioStreamType.WAVE);
+                return new GladiatorAudioStream(loadedAudioStreamPtr.release(), AudioStreamType.AudioDataSource);
             }
             finally
             {

@@ -16,6 +16,12 @@ namespace Selmetra.Thermography.IS2
             m_dataBuffer = new MemoryBlockHandle();
         }
 
+        // Keeps the segment type code as delivered, so the segment is written back unchanged.
+        public UnrecognizedDataSegment(DemandLoad_Interface loader, uint asDeliveredSegmentType) : this(loader)
+        {
+            m_asDeliveredSegmentType = asDeliveredSegmentType;
+        }
+
         protected readonly MemoryBlockHandle m_dataBuffer;
         protected uint m_asDeliveredSegmentType;
 

@@ -25,6 +25,18 @@ namespace Selmetra.Thermography.LibSupport1
             return block;
         }
 
+        // Clears count bytes from offset, kept inside the block.
+        unsafe public void ZeroMem(UInt32 offset, UInt32 count)
+        {
+            byte* b = (byte*)GetMemoryPtrDirect();
+            UInt32 size = (UInt32)GetNumAllocatedBytes();
+            if (null == b || offset >= size)
+                return;
+            UInt32 end = Math.Min(size, offset + count);
+            for (UInt32 i = offset; i < end; i++)
+                b[i] = 0;
+        }
+
         // A new block holding a copy of size bytes at src.
         unsafe public static MemoryBlock NewCopyOfMemory(void* src, UInt32 size)
         {
