@@ -27,7 +27,7 @@ namespace Selmetra.Thermography.IRImage
 			return IR_CAMERA_FAMILY.TI_GLADIATOR;
 		}
 
-		public override Rectangle GetCenterPointIRSensorLocation()
+		public override unsafe Rectangle GetCenterPointIRSensorLocation()
 		{
             var center_point_coordinate = _iiGladiator.GetCenterpoint(null);
 			// Returns a zero-size rectangle at the stored centerpoint, unlike the 2x2 box other

@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.IRImage
 			return IR_CAMERA_FAMILY.TI_NEMESIS;
 		}
 
-		public override Rectangle GetCenterPointIRSensorLocation()
+		public override unsafe Rectangle GetCenterPointIRSensorLocation()
 		{
 			Point spot = _imageInfoNemesis.GetCenterpoint( null );
 			return new Rectangle( spot.X, spot.Y, 0, 0 );

@@ -201,6 +201,12 @@ namespace Selmetra.Thermography.LibSupport1
 		{
 			if (disposing)
 			{
+				// Pending writes reach the file before the stream closes.
+				if (null != m_stream)
+				{
+					FlushWriteCache();
+					m_stream.Dispose();
+				}
 				((IDisposable)m_buffer).Dispose();
 			}
 		}
