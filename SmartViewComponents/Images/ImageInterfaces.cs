@@ -137,6 +137,9 @@ namespace Selmetra.Thermography.SmartView.Components
     {
         List<IReferenceImage> InfraredReferenceImages { get; }
         List<IReferenceImage> VisibleReferenceImages { get; }
+        /// <summary>Attaches a reference image (infrared or visible); the image stores it.</summary>
+        void Add(bool isIR, IReferenceImage referenceImage);
+        void Remove(bool isIR, IReferenceImage referenceImage);
     }
 
     /// <summary>What an image can do beyond the base class.</summary>
