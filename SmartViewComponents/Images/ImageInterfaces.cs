@@ -211,12 +211,21 @@ namespace Selmetra.Thermography.SmartView.Components
     public enum YTickCountMode { AUTO }
     public enum HistogramColorMode { DEFAULT }
 
-    /// <summary>
-    /// An image that can carry a voice note. Its members are those the audio-annotation control
-    /// calls (written with that control).
-    /// </summary>
+    /// <summary>An image that can carry a voice note (a WAVE recording), as the audio-annotation control uses it.</summary>
     public interface IAudioAnnotationContainer
     {
+        bool HasAudioAnnotation { get; }
+        /// <summary>Length of the note in milliseconds (-1 without one).</summary>
+        int DurationMs { get; }
+        /// <summary>The note's sound; the caller disposes it.</summary>
+        Selmetra.Thermography.AudioLib.AudioDataStream AudioAnnotationStream { get; }
+        /// <summary>A player that can play the note's format.</summary>
+        Selmetra.Thermography.AudioLib.AudioPlayer CreateAudioAnnotationPlayer();
+        /// <summary>The file name an exported note gets ("image name.wav").</summary>
+        string DefaultAudioAnnotationExportFileName { get; }
+        void ImportFromAudioFile(string fName, bool enforceMaxAudioAnnotationLength);
+        void ExportToAudioFile(string fName);
+        void DropAudioAnnotation();
     }
 
     /// <summary>An infrared image: its picture.</summary>
