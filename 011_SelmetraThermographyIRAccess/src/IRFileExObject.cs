@@ -448,57 +448,66 @@ namespace Selmetra.Thermography.IRAccess
             {
                 if (ZipFileLoader.CanImportIRBFile())
                 {
-                    _loader = new ZipFileLoader(null);
+                    ZipFileLoader importer = new ZipFileLoader(null);
+                    _loader = importer;
                     Dictionary<String, Object> content = 
-                        _loader.ImportIRBFile(sourceFileName, 
+                        importer.ImportIRBFile(sourceFileName, 
                             ref destinationFileName, log, 
                             showProgressBar);
-                    if (content != null)
+                    try
                     {
-                        bool success = false;
-                        // Contents with MovieFrameData are treated as a sequence. Any other
-                        // non-empty contents are treated as a single frame, and empty contents
-                        // return false.
-                        if (content.ContainsKey("MovieFrameData"))
+                        if (content != null)
                         {
-                            // this is an IR sequence
-                            destinationFileName = Path.ChangeExtension(destinationFileName, ".IS3");
-                            success = WriteMovieFromIRBFrames(content, ref destinationFileName);
-                        }
-                        else if (content.Count > 0)
-                        {
-                            // this is a single frame
-                            String tmpFileName = destinationFileName + "-tmp";
-                            ZipFileLoader.SaveToZip(tmpFileName, content, log, showProgressBar);
-                            try
+                            bool success = false;
+                            // Contents with MovieFrameData are treated as a sequence. Any other
+                            // non-empty contents are treated as a single frame, and empty contents
+                            // return false.
+                            if (content.ContainsKey("MovieFrameData"))
                             {
-                                Load(tmpFileName, log, showProgressBar);
-                                SaveAs(destinationFileName, log, showProgressBar);
-                                success = true;
+                                // this is an IR sequence
+                                destinationFileName = Path.ChangeExtension(destinationFileName, ".IS3");
+                                success = WriteMovieFromIRBFrames(content, ref destinationFileName);
                             }
-                            catch
+                            else if (content.Count > 0)
                             {
-                                success = false;
-                            }
-                            finally
-                            {
-                                // The temporary file is removed whether or not the conversion
-                                // succeeded. A failed delete is ignored and does not change the
-                                // result.
+                                // this is a single frame
+                                String tmpFileName = destinationFileName + "-tmp";
+                                ZipFileLoader.SaveToZip(tmpFileName, content, log, showProgressBar);
                                 try
                                 {
-                                    if(File.Exists(tmpFileName))
-                                    {
-                                        File.Delete(tmpFileName);
-                                    }
+                                    Load(tmpFileName, log, showProgressBar);
+                                    SaveAs(destinationFileName, log, showProgressBar);
+                                    success = true;
                                 }
                                 catch
                                 {
-                                    // do nothing
+                                    success = false;
+                                }
+                                finally
+                                {
+                                    // The temporary file is removed whether or not the conversion
+                                    // succeeded. A failed delete is ignored and does not change the
+                                    // result.
+                                    try
+                                    {
+                                        if(File.Exists(tmpFileName))
+                                        {
+                                            File.Delete(tmpFileName);
+                                        }
+                                    }
+                                    catch
+                                    {
+                                        // do nothing
+                                    }
                                 }
                             }
+                            return success;
                         }
-                        return success;
+                    }
+                    finally
+                    {
+                        // the copies of the IRB file the import made are no longer needed
+                        importer.DisposeThis(content);
                     }
                 }
             }
@@ -785,8 +794,7 @@ namespace Selmetra.Thermography.IRAccess
                 try
                 {
                     visibleLightData = File.ReadAllBytes(
-                        Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory) +
-                        "\\TemporaryVisualLightData.BIN");
+                        Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TemporaryVisualLightData.BIN"));
                 }
                 catch
                 {
@@ -836,7 +844,7 @@ namespace Selmetra.Thermography.IRAccess
                     UInt32 missedFrames = 0;
                     // A zero sequence handle means the IRB sequence could not be opened, and no
                     // frames are written.
-                    if (seq.ToInt32() != 0)
+                    if (seq != IntPtr.Zero)
                     {
                         UInt16 tempFrame = 0;
                         UInt16 tempHc = 0;

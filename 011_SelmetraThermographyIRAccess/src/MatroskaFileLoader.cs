@@ -418,10 +418,11 @@ namespace Selmetra.Thermography.IRAccess
                     // (IR frames at e.g. time 01:28:32.917,
                     // but VL frames (and IR frame map) at or about 00:00:00, with the only last frame at 01:28 
                     // according to the frame index at the end)
-                    if (frameMapVL != null && frameMapArray != null)
+                    // A movie without visible frames (an imported IRB sequence) has an empty VL map.
+                    if (frameMapVL != null && frameMapArray != null && frameMapVL.Length > 0 && frameMapArray.Length > 0)
                     {
                         // Runs only when the first IR frame-map time is later than the last VL
-                        // frame-map time, so both maps must hold at least one entry here. Example:
+                        // frame-map time. Example:
                         // VL map 0..5000 ms and IR map starting at 5312917 ms shifts every IR
                         // entry back by the first VL time.
                         if (frameMapArray[0].GetMSReading() > frameMapVL[frameMapVL.Length - 1].GetMSReading())

@@ -267,7 +267,8 @@ namespace Selmetra.Thermography.IRAccess
                             // load and merge the image file
                             PhantomWrapper.IRBW_vc_irb_get_irdata16(tempFileName, out ir_header, out irdata, ir_length);
 
-                            // take note of the temp file (it needs to be explicitly deleted when done)
+                            // take note of the temp file (it needs to be explicitly deleted when done):
+                            // the dictionary keeps a copy of it, which DisposeThis deletes
                             AddIRBSourceFileToDictionary(tempFileName, state);
                         }
                         else
@@ -275,6 +276,7 @@ namespace Selmetra.Thermography.IRAccess
                             // no quick conversion possible, so just load and merge the image file
                             PhantomWrapper.IRBW_vc_irb_get_irdata16(irbfileName, out ir_header, out irdata, ir_length);
                         }
+                        DeleteQuietly(tempFileName);
                     }
 
                     // fill out the remainder of the camera information 
@@ -1062,6 +1064,8 @@ namespace Selmetra.Thermography.IRAccess
                     {
                         if (images.ContainsKey(@"SourceIRBFileName"))
                         {
+                            // the copy made earlier is replaced, so its file goes now
+                            DeleteTemporaryFile(images[@"SourceIRBFileName"] as TemporaryFileProxy);
                             images.Remove(@"SourceIRBFileName");
                         }
                         images.Add(@"SourceIRBFileName", fp);     // note that this is not a copy of the source filename, but rather a file that we made just for this purpose
@@ -1363,6 +1367,40 @@ namespace Selmetra.Thermography.IRAccess
         /// Disposes all of the content of the specified dictionary.
         /// </summary>
         /// <param name="state">FileLoaderInterface state</param>
+        private static void DeleteQuietly(string fileName)
+        {
+            try
+            {
+                if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
+                {
+                    File.Delete(fileName);
+                }
+            }
+            catch (Exception)
+            {
+                // no op
+            }
+        }
+
+        /// <summary>
+        /// Deletes the file of a proxy whatever its reference count (a proxy whose count has
+        /// dropped to zero has already given its file up).
+        /// </summary>
+        private static void DeleteTemporaryFile(TemporaryFileProxy proxy)
+        {
+            try
+            {
+                if (proxy != null)
+                {
+                    DeleteQuietly(proxy.Filename);
+                }
+            }
+            catch (Exception)
+            {
+                // no op
+            }
+        }
+
         public void DisposeThis(Dictionary<string, object> state)
         {
             if (state != null)
@@ -1377,6 +1415,11 @@ namespace Selmetra.Thermography.IRAccess
                     if (value is Dictionary<string, object>)
                     {
                         DisposeThis(value as Dictionary<string, object>);
+                    }
+                    else if (value is TemporaryFileProxy)
+                    {
+                        // the copies of imported IRB files
+                        DeleteTemporaryFile((TemporaryFileProxy)value);
                     }
                     else if (value is string && File.Exists((string)value))
                     {

@@ -450,6 +450,25 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void IrbSequenceIsImportedAsIS3Movie()
+        {
+            string irb = WriteIrb(64, 48, (x, y) => 30, (x, y) => 40, (x, y) => 50);
+            string is3 = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.True(file.ImportIRBFile(irb, ref is3, null, false));
+            _files.Add(is3);
+            Assert.Equal(".IS3", Path.GetExtension(is3));
+            Assert.Equal(MatroskaParser.MatroskaFileTypes.Matroska_V1, new MatroskaParser().MatroskaFileType(is3));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is3);
+                Assert.NotNull(img.MovieObject);
+                Assert.InRange(img.GetIRSensorTemp(0, 5, 5, TemperatureUnit.Celsius), 29.5, 30.5);
+                Assert.InRange(img.GetIRSensorTemp(2, 5, 5, TemperatureUnit.Celsius), 49.5, 50.5);
+            }
+        }
+
+        [Fact]
         public void NemesisThumbnailSegmentPacksAndWidensRgb565()
         {
             var segment = new Selmetra.Thermography.IRAccess.LegacyIS2.ThumbnailDataSegment_Nemesis();

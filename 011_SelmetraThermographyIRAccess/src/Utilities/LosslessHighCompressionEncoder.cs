@@ -94,7 +94,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             header.KeyFrame = isKeyFrame ? (byte)0x01 : (byte)0x00;
             WriteHeader(ref returnData, header);
             System.Buffer.BlockCopy(encodedData, 0, returnData, totalHeaderSize, encodedData.Length);
-            previousData = save;
+            // A copy: callers may refill the same array with the next frame (the IRB sequence
+            // import does), which would otherwise make every later delta zero.
+            previousData = (byte[])save.Clone();
             return returnData;
         }
 

@@ -60,6 +60,12 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         public static TemporaryFileProxy NewWithExtension(string preferredFileExtension)
         {
             string filePath = Path.GetTempFileName();
+            // GetTempFileName creates the file; only its unique name is wanted here.
+            try
+            {
+                File.Delete(filePath);
+            }
+            catch { }
             string dir = Path.GetDirectoryName(filePath);
             var name = Path.GetFileNameWithoutExtension(filePath) + "." + preferredFileExtension;
             name = Path.Combine(dir, name);
