@@ -192,6 +192,25 @@ internal abstract partial class PritaraCameraInfoRoot : IS2DataProxy, IIRCameraI
 		return 0u;
 	}
 
+	// The NUL-terminated ASCII string of up to 64 bytes at byteOffset of the camera info, or ""
+	// when the data ends before it.
+	protected unsafe string ExtractCameraInfoString(int byteOffset)
+	{
+		byte* data = (byte*)GetIS2DataPtr();
+		int available = (int)GetIS2DataSizeBytes() - byteOffset;
+		if (null == data || available <= 0)
+		{
+			return string.Empty;
+		}
+		int length = 0;
+		int max = Math.Min(64, available);
+		while (length < max && 0 != data[byteOffset + length])
+		{
+			length++;
+		}
+		return new string((sbyte*)data, byteOffset, length, System.Text.Encoding.ASCII);
+	}
+
 	/// <summary>
 	/// The serial number string is read from offset 200 and cached after the first call.
 	/// </summary>

@@ -23,6 +23,15 @@ namespace Selmetra.Thermography.IS2
 
         private const int cIR_LENS_MODEL_STRING_SIZE = 32;
         private const uint cMARKER_NAME_MAX_SIZE = 32;
+
+        // The marker's UTF-16 name, up to the first NUL or maxSize characters.
+        private static unsafe string GetMarkerName(USER_DEFINED_MARKER_V1* marker, uint maxSize)
+        {
+            int length = 0;
+            while (length < maxSize && 0 != marker->markerName[length])
+                length++;
+            return new string((char*)marker->markerName, 0, length);
+        }
         private const ushort IR_SENSOR_WIDTH = 120;
         private const ushort IR_SENSOR_HEIGHT = 160;
         private const int AUGMAVISION_VERTICAL_IMAGE_SIZE = 1200;

@@ -101,13 +101,15 @@ namespace Selmetra.Thermography.IS2
             if (0 != (nint)d)
             {   
                 palScheme = d->iPaletteScheme;
-                if (palScheme < (int)PaletteScheme.PaletteFormat_GREY_WHITE_HOT)
+                // The firmware's palette format codes are not known; the field is read as an
+                // IR_PALETTE code and clamped to the standard schemes.
+                if (palScheme < (int)Selmetra.Thermography.IRAccess.IR_PALETTE.GRAYSCALE)
                 {
-                    palScheme = (int)PaletteScheme.PaletteFormat_GREY_WHITE_HOT;
+                    palScheme = (int)Selmetra.Thermography.IRAccess.IR_PALETTE.GRAYSCALE;
                 }
-                else if (palScheme > (int)PaletteScheme.PaletteFormat_RED_INV)
+                else if (palScheme > (int)Selmetra.Thermography.IRAccess.IR_PALETTE.HOT_METAL_VT)
                 {
-                    palScheme = (int)PaletteScheme.PaletteFormat_RED_INV;
+                    palScheme = (int)Selmetra.Thermography.IRAccess.IR_PALETTE.HOT_METAL_VT;
                 }
             }
             return palScheme;
@@ -161,7 +163,7 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual int ReadSaturationColorChoiceField()
         {
             IR_PALETTE_DATA_V2* d = GetDataPtr_V2();
-            return d == null ? (int)SelmetraColourScale.Satn_Color_Red : d->nSatnColorChoice;
+            return d == null ? (int)Selmetra.Thermography.IRData.PaletteSaturationColorChoice.SATURCOLORS_STD_OLD /* red and blue */ : d->nSatnColorChoice;
         }
         
         public unsafe virtual void WriteSaturationColorChoiceField(int saturationColorChoice)
