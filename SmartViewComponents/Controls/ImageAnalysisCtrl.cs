@@ -93,12 +93,16 @@ namespace Selmetra.Thermography.SmartView.Components
 
         private static void Arrange(GroupBox group, params Control[][] rows)
         {
-            TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, Dock = DockStyle.Fill };
+            TableLayoutPanel table = new TableLayoutPanel { ColumnCount = 2, AutoSize = true, AutoSizeMode = AutoSizeMode.GrowAndShrink, Dock = DockStyle.Top };
             foreach (Control[] row in rows)
+            {
+                table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
                 table.Controls.AddRange(row);
+            }
             group.Controls.Add(table);
             group.AutoSize = true;
-            group.Width = 240;
+            group.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            group.MinimumSize = new Size(240, 0);
         }
         #endregion
 
