@@ -157,6 +157,27 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             return retVal;
         }
 
+        /// <summary>
+        /// Deletes the file a file-backed instance reads its frame from (the re-saved archive made
+        /// for the temperature library); the instance delivers no frame afterwards.
+        /// </summary>
+        public void ReleaseTemporaryFile()
+        {
+            TemporaryFileProxy rawData = _rawData;
+            _rawData = null;
+            if (rawData != null)
+            {
+                try
+                {
+                    System.IO.File.Delete(rawData.Filename);
+                }
+                catch (Exception)
+                {
+                    // no op
+                }
+            }
+        }
+
         public EmissivityBGTempTransmission EBTInfo
         {
             get { return _ebtInfo; }

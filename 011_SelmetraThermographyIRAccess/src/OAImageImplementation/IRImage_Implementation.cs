@@ -1297,6 +1297,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				{
 					streamingSource.CloseIS3Reader();
 					this.ImageEnergySource = null;
+					return;
+				}
+
+				ImageEnergySource_Rex rexSource = this.ImageEnergySource as ImageEnergySource_Rex;
+				if (null != rexSource)
+				{
+					rexSource.ReleaseTemporaryFile();
+					this.ImageEnergySource = null;
 				}
 			}
 		}

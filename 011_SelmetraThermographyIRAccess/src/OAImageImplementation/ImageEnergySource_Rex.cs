@@ -65,6 +65,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
+        /// Deletes the temporary archive the frame provider reads from, if it made one.
+        /// </summary>
+        public void ReleaseTemporaryFile()
+        {
+            if (_frameDataProvider != null)
+            {
+                _frameDataProvider.ReleaseTemporaryFile();
+            }
+            _frameDataProvider = null;
+        }
+
+        /// <summary>
         /// The provider is built lazily on the first call and kept afterwards. A later frameIndex
         /// is passed to that provider and never reloads the dataset, so SourceData changes made
         /// after the first call are not seen.
