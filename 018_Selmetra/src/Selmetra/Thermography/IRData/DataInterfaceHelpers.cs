@@ -295,3 +295,25 @@ namespace Selmetra.Thermography.IRData
         }
     }
 }
+
+namespace Selmetra.Thermography.IRData
+{
+    // The static members of the native IIRImageInfoBase interface. A centre point pixel index is
+    // y * width + x; it is valid when the pixel lies at least margin pixels inside every edge.
+    internal static class ImageInfoBaseHelpers
+    {
+        public static int IsValidCenterPointPixelIndex(uint pixelIndex, uint width, uint height, uint margin)
+        {
+            if (0 == width || 0 == height)
+                return 0;
+            uint x = pixelIndex % width;
+            uint y = pixelIndex / width;
+            return (x >= margin && x + margin < width && y >= margin && y + margin < height) ? 1 : 0;
+        }
+
+        public static int GetFirstPossibleCenterPointPixelIndex(uint width, uint height, uint margin)
+        {
+            return (int)(margin * width + margin);
+        }
+    }
+}

@@ -133,9 +133,9 @@ namespace Selmetra.Thermography.IS2
                                         // When the index is invalid for the IR size with a margin
                                         // of 4, it is replaced by the first valid index, and the
                                         // write happens only if bytes 64 to 67 exist.
-                                        if (Selmetra.Thermography.IRData.IIRImageInfoBase.IsValidCenterPointPixelIndex((uint)num3, irdataWidth, irdataHeight, 4) == 0)
+                                        if (Selmetra.Thermography.IRData.ImageInfoBaseHelpers.IsValidCenterPointPixelIndex((uint)num3, irdataWidth, irdataHeight, 4) == 0)
                                         {
-                                            num = (uint)Selmetra.Thermography.IRData.IIRImageInfoBase.GetFirstPossibleCenterPointPixelIndex(irdataWidth, irdataHeight, 4);
+                                            num = (uint)Selmetra.Thermography.IRData.ImageInfoBaseHelpers.GetFirstPossibleCenterPointPixelIndex(irdataWidth, irdataHeight, 4);
                                             if (IsValidIS2DataOffset(68))
                                             {
                                                 *(int*)(GetIS2DataPtr() + 64) = (int)num;

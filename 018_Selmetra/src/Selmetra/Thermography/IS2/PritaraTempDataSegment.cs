@@ -1247,6 +1247,12 @@ namespace Selmetra.Thermography.IS2
             return (tDataPtr);
         }
 
+        // The version 3 header at the start of the data, or null without data.
+        protected unsafe IRData.T_DATA_HEADER_V3* GetHeaderDataPtr_V3()
+        {
+            return (IRData.T_DATA_HEADER_V3*)((IS2DataHost)this).GetIS2DataPtr();
+        }
+
         protected unsafe Int16* GetStoredPixelDataPtr_V3()
         {
             byte* dataPtr = (byte*)((IS2DataHost)this).GetIS2DataPtr();

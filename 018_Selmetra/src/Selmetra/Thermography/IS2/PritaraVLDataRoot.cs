@@ -27,6 +27,12 @@ namespace Selmetra.Thermography.IS2
 		// core functions
 		//
 
+		// The header of the data, of whatever version; null without data.
+		protected void* GetVLDataHeaderPtr()
+		{
+			return GetIS2DataPtr();
+		}
+
 		protected VL_DATA_HEADER_V4* GetVLDataHeaderPtr_V4()
 		{
 			return GetIS2DataEmbeddedVersion() == 4 ? (VL_DATA_HEADER_V4*)GetIS2DataPtr() : null;
