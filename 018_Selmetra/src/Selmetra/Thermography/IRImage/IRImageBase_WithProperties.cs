@@ -254,6 +254,15 @@ namespace Selmetra.Thermography.IRImage
 			return segment;
 		}
 
+		// The named property through the caller's cache: looked up (and made when asked) only
+		// while the cache is empty.
+		protected IStringProperty GetNamedProperty(ref IStringProperty cachedProperty, string name, bool createIfNotExists)
+		{
+			if (null == cachedProperty)
+				cachedProperty = GetNamedPropertySegment(name, createIfNotExists);
+			return cachedProperty;
+		}
+
 		protected string GetNamedProperty(string name)
 		{
 			IStringProperty property = GetNamedPropertySegment(name, false);

@@ -376,8 +376,9 @@ namespace Selmetra.Thermography.IRImage
 				IIRSensorData2 irSensorData2 = this.ReadIRSensorDataSegment(SegmentType.ST_T_DATA, null);
 
 				// instantiate new T (DATA) ReferenceBackup (segment)
-				int segmentIndex = 0;
-				this._loader.GetLoader().AppendSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, ref segmentIndex);
+				// A failed creation is seen below, where the segment is read back.
+				int createErr = 0;
+				this._loader.GetLoader().CreateDataSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, ref createErr);
 				IRData.ICalibratedMeasurementPointBackup tDataCenterBackup =
 					this.ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null)
 					as IRData.ICalibratedMeasurementPointBackup;
