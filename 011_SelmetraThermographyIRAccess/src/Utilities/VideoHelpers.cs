@@ -301,6 +301,12 @@ namespace Selmetra.Thermography.IRAccess.Utilities
          */
         public static string GetMangledFilename(string inputFileName)
         {
+            // Short (8.3) names exist on Windows only; elsewhere the converter is started in the
+            // file's folder (see the callers) and gets the plain file name.
+            if (Environment.OSVersion.Platform == PlatformID.Unix || Environment.OSVersion.Platform == PlatformID.MacOSX)
+            {
+                return Path.GetFileName(inputFileName);
+            }
             string shortFileName = string.Empty;
             string shortFilenameTextFile = Path.GetTempFileName();
             string cmdShell = "/c dir /x \"" + inputFileName + "\" >\"" + shortFilenameTextFile + "\"";
