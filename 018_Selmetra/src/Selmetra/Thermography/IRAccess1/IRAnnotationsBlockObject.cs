@@ -648,6 +648,57 @@ namespace Selmetra.Thermography.IRAccess1
         }
 
         /// <summary>
+        /// Reads the annotations of an XML block in the form ToXml writes: each "anncat" element
+        /// gives an annotation ("name"; "select" 1 for single choice, otherwise user entered) with
+        /// its "it" values, which are selected when treatFoundAnnotationsAsSelected is set.
+        /// Annotations and values already present are kept and not repeated. Returns the number
+        /// of annotations read, or -1 for text that is not such XML.
+        /// </summary>
+        public int InitFromXml(string xml, bool treatFoundAnnotationsAsSelected)
+        {
+            XmlDocument document = new XmlDocument();
+            try
+            {
+                document.LoadXml(xml);
+            }
+            catch (XmlException)
+            {
+                return -1;
+            }
+            if (null == document.DocumentElement || "annotations" != document.DocumentElement.Name)
+            {
+                return -1;
+            }
+            int count = 0;
+            foreach (XmlNode category in document.DocumentElement.SelectNodes("anncat"))
+            {
+                XmlNode nameNode = category.SelectSingleNode("name");
+                if (null == nameNode)
+                {
+                    continue;
+                }
+                XmlNode selectNode = category.SelectSingleNode("select");
+                IRAccess.IR_ANNOTATION_TYPE type = (null != selectNode && "1" == selectNode.InnerText.Trim())
+                    ? IRAccess.IR_ANNOTATION_TYPE.SINGLE_VALUE : IRAccess.IR_ANNOTATION_TYPE.USER_ENTERED;
+                IRAccess.IRAnnotation annotation = GetAnnotationByName(nameNode.InnerText) ?? CreateAnnotation(nameNode.InnerText, type);
+                foreach (XmlNode item in category.SelectNodes("it"))
+                {
+                    IRAccess.IRAnnotationValue value = annotation.GetAnnotationValueByName(item.InnerText);
+                    if (null == value)
+                    {
+                        annotation.CreateAnnotationValue(item.InnerText, item.InnerText, treatFoundAnnotationsAsSelected);
+                    }
+                    else if (treatFoundAnnotationsAsSelected)
+                    {
+                        value.Select(true);
+                    }
+                }
+                count++;
+            }
+            return count;
+        }
+
+        /// <summary>
         /// Returns XML fragment which correspond to all IR annotation blocks present in this IR annotation block.
         /// If 'includeSelectedAnnotationsOnly' is set to FALSE, returns content of all IR annotation blocks in this block
         /// even if some or all of their values are unselected. Otherwise returns XML data body only for selected
