@@ -868,6 +868,11 @@ namespace Selmetra.Thermography.IRAccess1
             return _imageObj.GetIRSensorTemp(frameIndex, sensorCol, sensorRow, irImageObj.GetEmissivity(), irImageObj.GetBackgroundTempC(),
                                              transmissionCorrectionCoeff, desiredTempUnits);
         } // GetIRSensorTemp(int, int, int, TemperatureUnit)
+        // The sensor temperature with one decimal, as the marker labels show it.
+        public virtual string GetIRSensorTempString(int frameIndex, int sensorCol, int sensorRow, TemperatureUnit desiredTempUnits)
+        {
+            return GetIRSensorTemp(frameIndex, sensorCol, sensorRow, desiredTempUnits).ToString("F1");
+        }
         public virtual double GetIRSensorTempEx(int frameIndex, int sensorCol, int sensorRow, double emissivity, double bgTempC, double transmissionCorrection, TemperatureUnit desiredTempUnits)
         {
             return _imageObj.GetIRSensorTemp(frameIndex, sensorCol, sensorRow, (float)emissivity, (float)bgTempC, (float)transmissionCorrection, desiredTempUnits);

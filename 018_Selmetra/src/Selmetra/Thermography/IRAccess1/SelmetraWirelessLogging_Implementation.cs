@@ -60,6 +60,18 @@ namespace Selmetra.Thermography.IRAccess1
 
         public string FullMeasurementString
         { get { return fullMeasurementString; } set { fullMeasurementString = value; } }
+
+        /// <summary>
+        /// The measurement for display: trimmed, with the DEGC/DEGF units written °C/°F.
+        /// </summary>
+        public string PrettifiedMeasurementString
+        {
+            get
+            {
+                if (string.IsNullOrEmpty(fullMeasurementString)) { return string.Empty; }
+                return fullMeasurementString.Trim().Replace("DEGC", "\u00B0C").Replace("DEGF", "\u00B0F");
+            }
+        }
     }
 
 
@@ -114,6 +126,28 @@ namespace Selmetra.Thermography.IRAccess1
 
                 return 0;
             }
+        }
+
+        /// <summary>
+        /// The devices of the meter data, rebuilt on every call like GetMeasurementList.
+        /// </summary>
+        public Selmetra.Thermography.IRAccess.SelmetraWirelessDeviceInfo[] GetDeviceInfoList()
+        {
+            _deviceList = new System.Collections.Generic.List<Selmetra.Thermography.IRAccess.SelmetraWirelessDeviceInfo>();
+            Selmetra.Thermography.IRData.IFWCSData meterData = _meterData;
+            if (null != meterData)
+            {
+                for (int i = 0; i < meterData.GetDeviceCount(); ++i)
+                {
+                    SelmetraWirelessDeviceInfo_Object info = new SelmetraWirelessDeviceInfo_Object();
+                    info.DeviceNumber = meterData.GetDeviceNumber(i);
+                    info.DeviceInfo = meterData.GetDeviceInfo(i);
+                    info.DeviceUserString = meterData.GetDeviceUserString(i);
+                    info.DeviceDisplaySaveMode = meterData.GetDeviceDisplaySaveMode(i);
+                    _deviceList.Add(info);
+                }
+            }
+            return _deviceList.ToArray();
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace Selmetra.Thermography.IRData
         int GetRecordCount();
         int GetDeviceNumber(int deviceID);
         string GetDeviceInfo(int deviceID);
-        string GeviceUserString(int deviceID);
+        string GetDeviceUserString(int deviceID);
         int GetDeviceDisplaySaveMode(int deviceID);
         int GetRecordDeviceNumber(int recordID);
         uint GetRecordOffset_ms(int recordID);

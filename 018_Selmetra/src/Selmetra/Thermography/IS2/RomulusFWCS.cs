@@ -213,7 +213,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 	/// <summary>
 	/// Same layout as GetDeviceInfo, but the text field starts 96 bytes into the entry (4 + 92).
 	/// </summary>
-	public virtual unsafe string GeviceUserString(int deviceID)
+	public virtual unsafe string GetDeviceUserString(int deviceID)
 	{
 		StringHandle gc = null;
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
