@@ -130,6 +130,12 @@ namespace Selmetra.Thermography.SmartView.Components
             }
         }
 
+        /// <summary>The size the control was given: the viewers size it to the zoom (AutoSize must not shrink it).</summary>
+        public override Size GetPreferredSize(Size proposedSize)
+        {
+            return Size;
+        }
+
         /// <summary>Turns the image by degrees (a quarter turn is 90 or -90).</summary>
         public void RotateImage(float degrees)
         {
