@@ -131,6 +131,40 @@ namespace Selmetra.Thermography.IS2
 			return -1;
 		}
 
+		// Reads the key and then the data as SerializeIntoBuffer writes them; returns the bytes
+		// read, or -1 with err set (13 for data that does not hold both strings).
+		public unsafe int InitFromSerializedData(DataSerializer dataSerializer, void* dataBuffer, int bufferSizeBytes, ref int err)
+		{
+			if (dataBuffer == null || dataSerializer == null)
+			{
+				err = 87;
+				return -1;
+			}
+			byte lengthFieldSize = (byte)(m_bigMode ? 4 : 2);
+			bool lsbFirst = dataSerializer.IsLittleEndianSerializer();
+			int keyLen = 0, dataLen = 0;
+			string key = Module1.ReadLengthPrefixedString(dataBuffer, bufferSizeBytes, lengthFieldSize, lsbFirst, ref err, ref keyLen);
+			int keyBytes = lengthFieldSize + 2 * keyLen;
+			if (key == null || keyBytes > bufferSizeBytes)
+			{
+				if (err == 0) err = 13;
+				return -1;
+			}
+			string data = Module1.ReadLengthPrefixedString((byte*)dataBuffer + keyBytes, bufferSizeBytes - keyBytes, lengthFieldSize, lsbFirst, ref err, ref dataLen);
+			int dataBytes = lengthFieldSize + 2 * dataLen;
+			if (data == null || keyBytes + dataBytes > bufferSizeBytes)
+			{
+				if (err == 0) err = 13;
+				return -1;
+			}
+			m_strKey = key;
+			m_KeyLen = keyLen;
+			m_strData = data;
+			m_DataLen = dataLen;
+			err = 0;
+			return keyBytes + dataBytes;
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool CanAssignKey(string key)
 		{

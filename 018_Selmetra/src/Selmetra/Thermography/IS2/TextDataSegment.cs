@@ -50,7 +50,7 @@ internal class TextDataSegment : DataSegment, IStringProperty
 		{
 			// The text is parsed into a local and assigned only on success. A failed load leaves
 			// the previous key and value in place.
-			StringPair keyAndData = default(StringPair);
+			StringPair keyAndData = m_keyAndData;
 			int num2 = keyAndData.InitFromSerializedData(GetImageTypeSpecificSerializer(), pointer, num, ref err);
 			if (num2 < 0)
 			{
