@@ -189,7 +189,9 @@ namespace Selmetra.Thermography.SmartView.Components
                     DrawProfiles(g, area, unit, font, RowOrColumnProfiles(image, radiometric, frameIndex, unit, chartType == ChartTypes.XProfile));
                     break;
                 case ChartTypes.Histogram:
-                    DrawHistogram(g, area, unit, font, Field(radiometric, frameIndex, unit, out Size _), histogram);
+                    // The image's own histogram values (its original sensor pixels) when it has them.
+                    double[] values = histogram != null ? histogram.GetValues(frameIndex, unit) : null;
+                    DrawHistogram(g, area, unit, font, values ?? Field(radiometric, frameIndex, unit, out Size _).Cast<double>().ToArray(), histogram);
                     break;
                 case ChartTypes.Surface:
                     DrawSurface(g, area, radiometric, frameIndex);
@@ -307,23 +309,24 @@ namespace Selmetra.Thermography.SmartView.Components
             }
         }
 
-        private static void DrawHistogram(Graphics g, Rectangle area, TemperatureUnit unit, Font font, double[,] field, IHistogram settings)
+        /// <summary>Bars of how many values fall in each of the bins (the image's bin count when it sets one) between the lowest and highest value.</summary>
+        private static void DrawHistogram(Graphics g, Rectangle area, TemperatureUnit unit, Font font, double[] values, IHistogram settings)
         {
-            if (field.Length == 0)
+            if (values.Length == 0)
                 return;
-            double[] values = field.Cast<double>().ToArray();
+            int bins = settings != null && settings.BinCount > 0 ? settings.BinCount : HistogramBins;
             double min = values.Min(), max = values.Max();
-            int[] counts = new int[HistogramBins];
+            int[] counts = new int[bins];
             foreach (double v in values)
-                counts[max > min ? Math.Min(HistogramBins - 1, (int)((v - min) / (max - min) * HistogramBins)) : 0]++;
+                counts[max > min ? Math.Min(bins - 1, (int)((v - min) / (max - min) * bins)) : 0]++;
             int top = counts.Max();
             int textHeight = font.Height;
             Rectangle plot = new Rectangle(area.X + 4, area.Y + 4, Math.Max(1, area.Width - 8), Math.Max(1, area.Height - textHeight - 8));
             using (Brush bar = new SolidBrush(settings != null ? settings.BarColor : Color.SteelBlue))
             using (Pen border = new Pen(settings != null ? settings.BarBorderColor : Color.Black))
             {
-                float width = plot.Width / (float)HistogramBins;
-                for (int i = 0; i < HistogramBins; i++)
+                float width = plot.Width / (float)bins;
+                for (int i = 0; i < bins; i++)
                 {
                     float height = top == 0 ? 0 : plot.Height * counts[i] / (float)top;
                     RectangleF r = new RectangleF(plot.Left + i * width, plot.Bottom - height, width, height);
