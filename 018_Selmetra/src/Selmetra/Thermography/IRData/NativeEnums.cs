@@ -49,6 +49,19 @@ namespace Selmetra.Thermography.IRData
         }
     }
 
+    // The radiometric computation of the calibration data, in the codes of 011's LegacyIS2
+    // RadiometricComputationType (Gladiator's U-inverse coefficients take 4 and 5); COLD_WARM
+    // is the Romulus method (TI_CAL_METHOD_ROMULUS).
+    public enum TemperatureComputationID
+    {
+        RC_LEIGHTON_20070510 = 4,
+        RC_LEIGHTON_20070808 = 5,
+        COLD_WARM = 6,
+        PRITARA = 16,
+        NEMESIS_THIRD_ORDER = 20090301,
+        NEMESIS_FOURTH_ORDER = 20090601,
+    }
+
     public enum ADDON_IRLENS_TYPE
     {
         ADDON_IRLENS_TYPE_NONE = 0,

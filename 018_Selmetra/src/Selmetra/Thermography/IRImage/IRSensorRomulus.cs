@@ -311,8 +311,8 @@ namespace Selmetra.Thermography.IRImage
         // have to have this stuff in to ensure that the records
         // are updated!
         //***************************************************************
-        err = myself.IdentifyMinAndMaxOfTheSensor_F32(IR_WHICH_SENSOR 
-            .IR_THERMOGRAPHY_SENSOR,
+        // The still image's sensor data is frame 0.
+        err = myself.IdentifyMinAndMaxOfTheSensor_F32(0,
           radiometryInfo.GetColdpointPixelIndex(),
           radiometryInfo.GetHotpointPixelIndex());
         if(err != (int)IR_ERROR.IR_ERROR_SUCCESS)

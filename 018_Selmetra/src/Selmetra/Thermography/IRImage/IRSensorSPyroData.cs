@@ -52,7 +52,8 @@ namespace Selmetra.Thermography.IRImage
         /// </summary>
         public override nfu.InterpolationScheme GetInterpolationScheme()
         {
-            var radiometryInfo = this._radiometryInfo;
+            // Only image infos know the scheme.
+            var radiometryInfo = this._radiometryInfo as Selmetra.Thermography.IRData.IIRImageInfoBase;
             if (null != radiometryInfo)
             {
                 return radiometryInfo.GetInterpolationScheme();
