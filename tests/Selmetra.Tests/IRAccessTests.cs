@@ -492,5 +492,57 @@ namespace Selmetra.Tests
                 Assert.Equal(Color.FromArgb(255, 0, 16, 0).ToArgb(), back.GetPixel(79, 59).ToArgb());
             }
         }
+
+        static string FindOnPath(string program)
+        {
+            foreach (string dir in (Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator))
+            {
+                string candidate = Path.Combine(dir, program);
+                if (File.Exists(candidate))
+                    return candidate;
+            }
+            return null;
+        }
+
+        // Discovery of a GigE Vision camera: aravis' fake camera answers on loopback, and the
+        // discovery setting points the search at this machine.
+        [Fact]
+        public void GigECameraIsDiscoveredOnLoopback()
+        {
+            string fake = FindOnPath("arv-fake-gv-camera-0.8");
+            Assert.True(fake != null, "arv-fake-gv-camera-0.8 (Debian package aravis-tools) is needed");
+            string serial = "T011-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            System.Diagnostics.Process camera = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fake, "-i 127.0.0.1 -s " + serial)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            string variable = Selmetra.Thermography.GigE.GigEVision_DiscoveryAgent.DiscoveryAddressesVariable;
+            string before = Environment.GetEnvironmentVariable(variable);
+            Environment.SetEnvironmentVariable(variable, "127.0.0.1");
+            try
+            {
+                Assert.True(Selmetra.Thermography.GigE.GigEVision_DiscoveryAgent.StartThreads());
+                Selmetra.Thermography.IRAccess.Streaming.StreamingCamera_DiscoveredDevice found = null;
+                DateTime until = DateTime.Now.AddSeconds(15);
+                while (found == null && DateTime.Now < until)
+                {
+                    System.Threading.Thread.Sleep(200);
+                    Selmetra.Thermography.GigE.GigEVision_DiscoveryAgent.AvailableGigEVisionDevices.TryGetValue(serial, out found);
+                }
+                Assert.NotNull(found);
+                Assert.Equal(serial, found.DiscoveryInfo.SerialNumber);
+                Assert.Equal("Aravis", found.DiscoveryInfo.ManufacturerName);
+                Assert.Equal("Fake", found.DiscoveryInfo.ModelName);
+            }
+            finally
+            {
+                Selmetra.Thermography.GigE.GigEVision_DiscoveryAgent.StopThreads();
+                Environment.SetEnvironmentVariable(variable, before);
+                camera.Kill();
+                camera.WaitForExit();
+            }
+        }
     }
 }

@@ -27,6 +27,34 @@ namespace Selmetra.Thermography.GigE
         /// dropped.
         /// </summary>
         private const int ExpiredEntryTime = 6;
+
+        /// <summary>
+        /// Environment variable naming further local addresses to search for cameras on,
+        /// separated by commas or semicolons (e.g. "127.0.0.1" for a fake camera on this
+        /// machine). Search requests go straight to each of these addresses.
+        /// </summary>
+        public const string DiscoveryAddressesVariable = "SELMETRA_GIGE_DISCOVERY_ADDRESSES";
+
+        /// <summary>
+        /// The addresses the DiscoveryAddressesVariable setting names, IPv4 ones only.
+        /// </summary>
+        public static List<IPAddress> GetConfiguredDiscoveryAddresses()
+        {
+            List<IPAddress> r = new List<IPAddress>();
+            string setting = Environment.GetEnvironmentVariable(DiscoveryAddressesVariable);
+            if (!string.IsNullOrEmpty(setting))
+            {
+                foreach (string part in setting.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    IPAddress a;
+                    if (IPAddress.TryParse(part.Trim(), out a) && a.AddressFamily == AddressFamily.InterNetwork)
+                    {
+                        r.Add(a);
+                    }
+                }
+            }
+            return r;
+        }
         private const int TimerInterval = 2000;
 
         public static ConcurrentDictionary<string, StreamingCamera_DiscoveredDevice> AvailableGigEVisionDevices
@@ -173,6 +201,14 @@ namespace Selmetra.Thermography.GigE
         private static void CreateListenerThreads()
         {
             List<IPAddress> networkAddresses = GetListofLocalNetworkAddresses();
+            List<IPAddress> configuredAddresses = GetConfiguredDiscoveryAddresses();
+            foreach (var addr in configuredAddresses)
+            {
+                if (!networkAddresses.Contains(addr))
+                {
+                    networkAddresses.Add(addr);
+                }
+            }
             
             foreach (var addr in networkAddresses)
             {
@@ -198,7 +234,7 @@ namespace Selmetra.Thermography.GigE
                     {
                         // The listener is added to the list before its thread starts, so a later
                         // tick will not create a duplicate even if startup is slow.
-                        var listener = new GigEVision_DiscoveryListener(hostAddr);
+                        var listener = new GigEVision_DiscoveryListener(hostAddr, configuredAddresses.Contains(addr));
 
                         lock (_GigEVision_Discovery_ListenerList)
                         {

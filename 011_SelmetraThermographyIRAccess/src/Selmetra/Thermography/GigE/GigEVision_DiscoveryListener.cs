@@ -45,6 +45,21 @@ namespace Selmetra.Thermography.GigE
             GigEVision_Discovery_CameraIPAddress = hostAddr;
         }
 
+        /// <summary>
+        /// A listener for an address named in the discovery setting (see
+        /// GigEVision_DiscoveryAgent.DiscoveryAddressesVariable): it sends its search requests
+        /// straight to that address, from a port of its own, since a camera on the same machine
+        /// (such as a fake camera on loopback) holds the discovery port there and broadcasts do
+        /// not cross the loopback interface.
+        /// </summary>
+        public GigEVision_DiscoveryListener(string hostAddr, bool unicastToHost)
+            : this(hostAddr)
+        {
+            UnicastToHost = unicastToHost;
+        }
+
+        public bool UnicastToHost { get; private set; }
+
         ~GigEVision_DiscoveryListener()
         {
             StopThread();
@@ -122,7 +137,7 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 // Specify the interface on whic hto pull the dapa
-                IPEndPoint localEp = new IPEndPoint(IPAddress.Parse(GigEVision_Discovery_CameraIPAddress), MulticastPort);  
+                IPEndPoint localEp = new IPEndPoint(IPAddress.Parse(GigEVision_Discovery_CameraIPAddress), UnicastToHost ? 0 : MulticastPort);
 
 
                 // Bind to the socket and specify the interface type
@@ -197,7 +212,8 @@ namespace Selmetra.Thermography.GigE
             // sends are skipped rather than failing.
             if (GigEVision_Discovery_ReceiveSocket != null)
             {
-                GigEVision_Discovery_ReceiveSocket.SendTo(searchRequest, 0, searchRequest.Length, SocketFlags.None, new IPEndPoint(_multicastAddress, MulticastPort));
+                IPAddress target = UnicastToHost ? IPAddress.Parse(GigEVision_Discovery_CameraIPAddress) : _multicastAddress;
+                GigEVision_Discovery_ReceiveSocket.SendTo(searchRequest, 0, searchRequest.Length, SocketFlags.None, new IPEndPoint(target, MulticastPort));
             }
         }
     }
