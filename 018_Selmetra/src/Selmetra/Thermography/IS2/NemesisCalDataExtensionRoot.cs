@@ -46,6 +46,19 @@ namespace Selmetra.Thermography.IS2
 			return result;
 		}
 
+		// Words 6..13 of the block hold the minimum auto-scale spans (Celsius) of the eight
+		// standard palettes GRAYSCALE..AMBER_INVERTED, the ones IRImageNemesis keeps fallback
+		// tables for; other schemes take the grayscale span. 0 while no data is loaded.
+		public virtual unsafe float GetMinAutoSpanForLinearPaletteMode(IR_PALETTE schemeName)
+		{
+			if (!IsInitialized())
+			{
+				return 0f;
+			}
+			int index = (schemeName >= IR_PALETTE.GRAYSCALE && schemeName <= IR_PALETTE.AMBER_INVERTED) ? (int)schemeName : 0;
+			return *(float*)(GetIS2DataPtr() + 24 + 4 * index);
+		}
+
 		public virtual unsafe int GetMaxDistinctPaletteColors()
 		{
 			int result;

@@ -26,10 +26,16 @@ namespace Selmetra.Thermography.IS2
 
 		private readonly MemoryBlockHandle m_fullCalDataSet;
 
+		// The loaded block is the calibration data; m_fullCalDataSet is never filled.
 		[return: MarshalAs(UnmanagedType.U1)]
 		public override bool IsInitialized()
 		{
-			return m_fullCalDataSet.GetBlock() != null;
+			return GetCalDataPtr() != null;
+		}
+
+		protected override unsafe void* GetCalDataPtr()
+		{
+			return GetIS2DataSizeBytes() == CAL_DATA_SIZE ? GetIS2DataPtr() : null;
 		}
 
 		/// <summary>
@@ -39,7 +45,7 @@ namespace Selmetra.Thermography.IS2
 		public override unsafe int SerializeToFile(BufferedIO outStream, int outStreamOffset, ref int err)
 		{
 			int result;
-			if (m_fullCalDataSet.GetBlock() == null)
+			if (!IsInitialized())
 			{
 				err = 5023;
 				result = -1;
