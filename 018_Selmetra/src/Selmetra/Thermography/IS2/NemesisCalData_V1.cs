@@ -28,7 +28,7 @@ namespace Selmetra.Thermography.IS2
 
 		// The loaded block is the calibration data; m_fullCalDataSet is never filled.
 		[return: MarshalAs(UnmanagedType.U1)]
-		public override bool IsInitialized()
+		public override unsafe bool IsInitialized()
 		{
 			return GetCalDataPtr() != null;
 		}
