@@ -111,7 +111,26 @@ namespace Selmetra.Thermography.SmartView.Components
         public ISimplePalette PaletteInterface
         {
             get { return paletteInterface; }
-            set { paletteInterface = value; Fill(); }
+            set
+            {
+                if (RadiometricPalette != null && RadiometricPalette.Palette != null)
+                    RadiometricPalette.Palette.PaletteChanged -= PaletteChanged;
+                paletteInterface = value;
+                // Changes made elsewhere (dragging the palette scale) show here too.
+                if (RadiometricPalette != null && RadiometricPalette.Palette != null)
+                    RadiometricPalette.Palette.PaletteChanged += PaletteChanged;
+                Fill();
+            }
+        }
+
+        private void PaletteChanged(object sender, PaletteChangedHint hint)
+        {
+            if (filling)
+                return;
+            if (InvokeRequired)
+                BeginInvoke((MethodInvoker)Fill);
+            else
+                Fill();
         }
 
         public IEmissivity EmissivityInterface
@@ -293,6 +312,13 @@ namespace Selmetra.Thermography.SmartView.Components
         {
             if (e.ListItem is KeyValuePair<int, PaletteColorScheme>)
                 e.Value = ((KeyValuePair<int, PaletteColorScheme>)e.ListItem).Value.title;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                PaletteInterface = null;
+            base.Dispose(disposing);
         }
 
         private static void SetNumber(NumericUpDown box, double value)
