@@ -15,7 +15,7 @@ namespace Selmetra.Thermography.IS2
 	    /// point, hot point, cold point, centre box, palette scale, isotherm scale) and five lists
 	    /// of user markers, and writes them all into one buffer.
 	    /// </summary>
-	    internal class IRImageInfoDataSegment : DataSegment, IIRImageInfo
+	    internal partial class IRImageInfoDataSegment : DataSegment, IIRImageInfo
 	{
 	    	public IRImageInfoDataSegment(DemandLoad_Interface loader) : base(loader)
 	    	{
