@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.SmartView.Components;
@@ -32,6 +34,15 @@ namespace Selmetra.Tests
             ((IHistory)history).AddItem("old");
             Assert.Equal("old", history.First());
             Assert.DoesNotContain(history.Cast<object>(), o => o is int);
+
+            // The report histories are kept in the settings binary-serialized; the order survives.
+            BinaryFormatter formatter = new BinaryFormatter();
+            using (MemoryStream stream = new MemoryStream())
+            {
+                formatter.Serialize(stream, history);
+                stream.Position = 0;
+                Assert.Equal(history.ToArray(), ((IHistory<string>)formatter.Deserialize(stream)).ToArray());
+            }
         }
 
         [Fact]
