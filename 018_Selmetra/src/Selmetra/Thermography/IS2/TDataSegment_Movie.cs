@@ -527,6 +527,28 @@ namespace Selmetra.Thermography.IS2 {
 		}
 
 
+		// Gives destination (a segment without data yet, such as the backup of the original data) a
+		// copy of this segment's data, then recomputes it with the given parameters.
+		[return: MarshalAs(UnmanagedType.U1)]
+		public virtual unsafe bool CopyToAndCalculate(int frameIndex, IIRTemperatureData destination, float emissivity, float bgTempC, float transmissionFactor)
+		{
+			IS2DataHost target = destination as IS2DataHost;
+			byte* source = (byte*)((IS2DataHost)this).GetIS2DataPtr();
+			if (null == target || null == source)
+			{
+				return false;
+			}
+			int err = 0;
+			using (ClrMarshal.MemoryBlockHandle copy = new ClrMarshal.MemoryBlockHandle(MemoryBlock.NewCopyOfMemory(source, ((IS2DataHost)this).GetIS2DataSizeBytes())))
+			{
+				if (null == copy.GetBlock() || target.LoadFromTopLevelData(copy, false, ref err) < 0)
+				{
+					return false;
+				}
+			}
+			return Recalculate(frameIndex, destination, emissivity, bgTempC, transmissionFactor);
+		}
+
 		[return: MarshalAs(UnmanagedType.U1)]
 		virtual public bool Recalculate(int frameIndex, IIRTemperatureData destination, float emissivity_new, float bgTempC_new, float transmissionFactor_new)
 		{
