@@ -185,12 +185,20 @@ namespace Selmetra.Thermography.SmartView.Components
                 default:
                     y = area.Bottom + 4; break;
             }
+            // The label stays upright on a turned image: its centre is placed as turned, the text is not.
+            PointF[] centre = { new PointF(x + text.Width / 2, y + text.Height / 2) };
+            g.Transform.TransformPoints(centre);
+            GraphicsState state = g.Save();
+            g.ResetTransform();
+            x = centre[0].X - text.Width / 2;
+            y = centre[0].Y - text.Height / 2;
             using (Brush shadow = new SolidBrush(Color.FromArgb(160, Color.Black)))
             using (Brush brush = new SolidBrush(color))
             {
                 g.DrawString(LabelText, font, shadow, x + 1, y + 1);
                 g.DrawString(LabelText, font, brush, x, y);
             }
+            g.Restore(state);
         }
     }
 
