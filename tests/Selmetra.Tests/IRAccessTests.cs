@@ -265,6 +265,53 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void MarkerStatisticsPaletteRangeAndAnnotationsSurviveSaveAs()
+        {
+            string path = WriteGeminiIS2((x, y) => 20 + x / 10.0);
+            string copy = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                IRMarker2 box = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(100, 50, 50, 20), "Box", true, true);
+                Assert.InRange(box.GetMinTemp(TemperatureUnit.Celsius), 29.95, 30.05);
+                Assert.InRange(box.GetMaxTemp(TemperatureUnit.Celsius), 34.85, 35.05);
+                Assert.InRange(box.GetAvgTemp(TemperatureUnit.Celsius), 32.3, 32.6);
+
+                Assert.NotNull(img.Palette.Settings.TempRange);
+                img.Palette.Settings.AutoscaleMode = false;
+                img.Palette.Settings.TempRange.TempUnits = TemperatureUnit.Celsius;
+                img.Palette.Settings.TempRange.SetLowBoundaryTemp(25);
+                img.Palette.Settings.TempRange.SetHighBoundaryTemp(45);
+
+                // Annotations are set from their XML form (CreateAnnotation is not implemented).
+                Assert.Equal(0, ((IRImageInfo)img).Annotations.InitFromXml(
+                    "<annotations><anncat name=\"Inspector\" type=\"single\"><it checked=\"true\">A. Tester</it><it>B. Other</it></anncat></annotations>", false));
+                file.SaveAs(copy, null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, copy);
+                Assert.Equal(1, img.GetUserDefinedMarkerCount());
+                IRMarker box = img.GetUserDefinedMarkerByIndex(0);
+                Assert.Equal("Box", box.Name);
+                Assert.InRange(box.GetAvgTemp(TemperatureUnit.Celsius), 32.3, 32.6);
+
+                Assert.False(img.Palette.Settings.AutoscaleMode);
+                img.Palette.Settings.TempRange.TempUnits = TemperatureUnit.Celsius;
+                Assert.InRange(img.Palette.Settings.TempRange.GetLowBoundaryTemp(), 24.95, 25.05);
+                Assert.InRange(img.Palette.Settings.TempRange.GetHighBoundaryTemp(), 44.95, 45.05);
+
+                IRAnnotationsBlock annotations = ((IRImageInfo)img).Annotations;
+                Assert.Equal(1, annotations.AnnotationsCount);
+                IRAnnotation note = annotations.GetAnnotationByName("Inspector");
+                Assert.NotNull(note);
+                Assert.Equal(2, note.ValuesCount);
+                Assert.NotNull(note.GetAnnotationValueByName("A. Tester"));
+                Assert.Same(note.GetAnnotationValueByName("B. Other"), note.GetAnnotationValueByIndex(1));
+            }
+        }
+
+        [Fact]
         public void RecordedMovieIsParsedBackFrameByFrame()
         {
             string path = TempFile(".is3");

@@ -116,14 +116,37 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 			}
 		}
 
+		/// <summary>
+		/// Values in the order they were added; null outside 0..ValuesCount-1.
+		/// </summary>
 		public IRAnnotationValue GetAnnotationValueByIndex(int idx)
 		{
+			if (_values == null || idx < 0 || idx >= _values.Count)
+			{
+				return null;
+			}
+			int i = 0;
+			foreach (var value in _values.Values)
+			{
+				if (i++ == idx)
+				{
+					return value;
+				}
+			}
 			return null;
 		}
 
+		/// <summary>
+		/// The value of that name (a repeated name is stored as name_1, name_2, ...); null if none.
+		/// </summary>
 		public IRAnnotationValue GetAnnotationValueByName(string valueName)
 		{
-			return null;
+			AnnotationValue_Impl value = null;
+			if (_values != null && valueName != null)
+			{
+				_values.TryGetValue(valueName, out value);
+			}
+			return value;
 		}
 
 		public IRAnnotationValue GetFirstSelectedValue()
