@@ -10,7 +10,7 @@ namespace Selmetra.Thermography.IRData
     /// information about the physical relationship between the DV sensor
     /// and the IR sensor..
     /// </summary>
-    class VLData : IDisposable
+    partial class VLData : IDisposable
     {   
         #region PRIVATE DATA MEMBERS
 
