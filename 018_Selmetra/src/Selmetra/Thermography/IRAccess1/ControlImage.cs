@@ -8,7 +8,7 @@ namespace Selmetra.Thermography.IRAccess1
     /// Base for visible-light images shown with the infrared view; holds its size and the parallax
     /// offsets used to line both up.
     /// </summary>
-    internal abstract class ControlImage : sys1.IDisposable
+    internal abstract partial class ControlImage : sys1.IDisposable
     {
         /// <summary>
         /// Width and height start at 0 until a derived class sets them.

@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IRAccess1
 
 	#region Class ControlImageFlexCam declaration
 
-	internal sealed class ControlImageFlexCam : ControlImage
+	internal sealed partial class ControlImageFlexCam : ControlImage
 	{
 		protected const ushort	FLEXCAM_PHOTO_SENSOR_WIDTH = 1280;
 		protected const ushort	FLEXCAM_PHOTO_SENSOR_HEIGHT = 1024;

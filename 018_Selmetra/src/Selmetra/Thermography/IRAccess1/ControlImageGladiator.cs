@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IRAccess1
 
 	#region Class ControlImageGladiator declaration
 
-	internal sealed class ControlImageGladiator : ControlImage
+	internal sealed partial class ControlImageGladiator : ControlImage
 	{
 		/// <summary>
 		/// Maximum parallax magnitude on X when no fusion parameters are supplied; the constructor
