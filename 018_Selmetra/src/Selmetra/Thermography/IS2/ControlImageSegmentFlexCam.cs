@@ -45,6 +45,22 @@ namespace Selmetra.Thermography.IS2
         public override SegmentType GetSegmentType() { return SegmentType.ST_CONTROL_IMAGE_FLEXCAM; }
         public override ushort GetSegmentVer() { return (ushort) m_segmentVersion; }
 
+        // Switches the cached pixels between storage and display (rgb565) format. Only
+        // uncompressed images are supported (50 otherwise, the decompressor did not come with the
+        // port); their storage format differs in byte order only, when the file's differs from
+        // the platform's.
+        protected int ChangeVLDataFormat(bool storageFormatRequired)
+        {
+            if (m_dataIsInStorageFormat == storageFormatRequired)
+                return 0;
+            if (0 != m_compressionType)
+                return 50;
+            if (GetImageTypeSpecificSerializer().IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform())
+                m_cachedData.op_MemberSelection().SwapUShortsInplaceStartingAtInternalOffset((uint)m_cachedDataOffset);
+            m_dataIsInStorageFormat = storageFormatRequired;
+            return 0;
+        }
+
         // IMPLEMENTATION
 
         /// <summary>
