@@ -311,6 +311,77 @@ namespace Selmetra.Tests
             }
         }
 
+        // A PCM wave file of the given length: 8 kHz, mono, 16 bits.
+        static byte[] Wave(int milliseconds)
+        {
+            int samples = 8 * milliseconds;
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            bw.Write(System.Text.Encoding.ASCII.GetBytes("RIFF")); bw.Write(36 + 2 * samples);
+            bw.Write(System.Text.Encoding.ASCII.GetBytes("WAVEfmt ")); bw.Write(16);
+            bw.Write((short)1); bw.Write((short)1); bw.Write(8000); bw.Write(16000); bw.Write((short)2); bw.Write((short)16);
+            bw.Write(System.Text.Encoding.ASCII.GetBytes("data")); bw.Write(2 * samples);
+            for (int i = 0; i < samples; i++)
+                bw.Write((short)(8000 * Math.Sin(i * 0.3)));
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void VisibleLightFusionAndAudioNoteAreServed()
+        {
+            MemoryStream jpeg = new MemoryStream();
+            using (Bitmap vl = new Bitmap(640, 480))
+            {
+                using (Graphics g = Graphics.FromImage(vl))
+                    g.Clear(Color.FromArgb(0, 0, 255));
+                vl.Save(jpeg, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
+            VL_IMAGE_METADATA_VGPB vlInfo = new VL_IMAGE_METADATA_VGPB
+            {
+                vlDataWidth = 640, vlDataHeight = 480, vlDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG,
+                fovImageWidth = W, fovImageHeight = H, fovDataRequired = 1, fovDataFormat = VL_DATA_FORMAT.VL_DATA_FORMAT_JPEG,
+                vlOrientation = DATA_ORIENT.DATA_ORIENT_NO_CHANGE,
+                pipModeAreaWidth = -1, pipModeAreaHeight = -1, pipModeFOVWindowX = -1, pipModeFOVWindowY = -1, pipModeFOVWindowWidth = -1, pipModeFOVWindowHeight = -1,
+                fsModeFOVWindowX = 0, fsModeFOVWindowY = 0, fsModeFOVWindowWidth = 640, fsModeFOVWindowHeight = 480,
+            };
+            Dictionary<string, object> main = new Dictionary<string, object>
+            {
+                { "IR.data", GeminiIRData((x, y) => 50) }, { "IRImageInfo.gpbenc", GeminiImageInfo() },
+                { StringUtilities.EncodingSizeIntoFilename(new Size(640, 480), ".jpg"), jpeg.ToArray() }, { "VLImageInfo.gpbenc", vlInfo }, { "Audio.wav", Wave(500) },
+            };
+            Dictionary<string, object> state = new Dictionary<string, object>
+            {
+                { "CameraInfo.gpbenc", GeminiCamera() },
+                { "CalibrationData.gpbenc", GeminiCalibration() },
+                { "Images", new Dictionary<string, object> { { "Main", main } } },
+            };
+            string path = TempFile(".is2");
+            Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
+            string copy = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Bitmap visible = img.GetFusedBitmap(W, H, 0, false, System.Drawing.Imaging.PixelFormat.Format32bppArgb,
+                    System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
+                Assert.NotNull(visible);
+                Color c = visible.GetPixel(W / 2, H / 2);
+                Assert.True(c.B > 200 && c.R < 60 && c.G < 60, c.ToString());
+                Bitmap infrared = img.GetFusedBitmap(W, H, 255, false, System.Drawing.Imaging.PixelFormat.Format32bppArgb,
+                    System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
+                Assert.NotEqual(c.ToArgb(), infrared.GetPixel(W / 2, H / 2).ToArgb());
+
+                Assert.NotNull(img.AudioAnnotation);
+                Assert.InRange(img.AudioAnnotation.DurationMs, 450, 550);
+                file.SaveAs(copy, null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, copy);
+                Assert.NotNull(img.AudioAnnotation);
+                Assert.InRange(img.AudioAnnotation.DurationMs, 450, 550);
+            }
+        }
+
         [Fact]
         public void RecordedMovieIsParsedBackFrameByFrame()
         {
