@@ -297,6 +297,47 @@ internal class YDataSegment : DataSegment, IIRSensorData
 		return -1;
 	}
 
+	// Unpacks the stored pixels (after the 12-byte header; version 2 adds two sizes and keeps a
+	// high byte plane and then a low byte plane) into m_decompressedPixelData, in platform byte
+	// order; the stored data is kept, so going back to storage format only clears the flag.
+	// Compressed byte planes (a size below the pixel count) give 50: the decompressor did not
+	// come with the port.
+	protected unsafe int ChangeYDataFormat(bool storageFormatRequired)
+	{
+		if (storageFormatRequired || !m_dataIsInStorageFormat)
+		{
+			m_dataIsInStorageFormat = storageFormatRequired && null != m_cachedData.GetBlock();
+			return 0;
+		}
+		byte* stored = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect();
+		int pixelCount = m_irSensorWidth * m_irSensorHeight;
+		if (null == stored || 0 == pixelCount)
+		{
+			return 5023;
+		}
+		// A high plane size of 0 means the full pixel count.
+		if (GetSegmentVer() == 2 && ((0 != m_highDataSize && m_highDataSize != pixelCount) || m_lowDataSize != pixelCount))
+		{
+			return 50;
+		}
+		MemoryBlock unpacked = MemoryBlock.New((uint)(pixelCount * 2));
+		if (null == unpacked)
+		{
+			return 8;
+		}
+		short* pixels = (short*)unpacked.GetMemoryPtrDirect();
+		DataSerializer serializer = m_loader.GetDataSerializer();
+		for (int i = 0; i < pixelCount; i++)
+		{
+			pixels[i] = GetSegmentVer() == 2
+				? (short)((stored[20 + i] << 8) | stored[20 + pixelCount + i])
+				: serializer.S16FromBuffer(stored, 12 + 2 * i);
+		}
+		m_decompressedPixelData.reset(unpacked);
+		m_dataIsInStorageFormat = false;
+		return 0;
+	}
+
 	public virtual ushort GetIRDataWidth()
 	{
 		return m_irSensorWidth;
