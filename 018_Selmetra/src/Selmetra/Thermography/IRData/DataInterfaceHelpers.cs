@@ -317,3 +317,37 @@ namespace Selmetra.Thermography.IRData
         }
     }
 }
+
+namespace Selmetra.Thermography.IRData
+{
+    // The static members of the native IIRImageInfoV1 interface, which move the settings between
+    // an older image info and the properties image info. Only the settings both layouts hold are
+    // moved (emissivity, background temperature, display units); the user markers, centre box
+    // and camera data of the native migration are not. Returns the first error, else 0.
+    internal static class ImageInfoV1Helpers
+    {
+        public static int PopulatePropertiesTo(Selmetra.Thermography.IS2.IS2Loader loader, IIRImageInfoV1 source, IIRImageInfo imageInfo,
+            ICameraAvailableIRData cameraAvailablePData, IGladiatorCenterbox centerboxData, bool initialPropertiesMigration)
+        {
+            return Copy(source, imageInfo);
+        }
+
+        public static int PopulatePropertiesFrom(Selmetra.Thermography.IS2.IS2Loader loader, IIRImageInfo imageInfo, IIRImageInfoV1 destination,
+            ICameraAvailableIRData cameraAvailablePData, IGladiatorCenterbox centerboxData)
+        {
+            return Copy(imageInfo, destination);
+        }
+
+        private static int Copy(IIRImageInfoBase source, IIRImageInfoBase destination)
+        {
+            if (null == source || null == destination)
+                return 87;
+            int err = destination.SetEmissivity(source.GetEmissivity());
+            if (0 == err)
+                err = destination.SetBgTempC(source.GetBgTempC());
+            if (0 == err)
+                err = destination.SetDisplayTemperatureUnits(source.GetDisplayTemperatureUnits());
+            return err;
+        }
+    }
+}

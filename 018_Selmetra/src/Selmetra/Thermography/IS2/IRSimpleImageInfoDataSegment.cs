@@ -396,12 +396,12 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual int PopulatePropertiesTo(IS2Loader loader, Selmetra.Thermography.IRData.IIRImageInfo imageInfo, Selmetra.Thermography.IRData.ICameraAvailableIRData cameraAvailablePData, Selmetra.Thermography.IRData.IGladiatorCenterbox centerboxData, [MarshalAs(UnmanagedType.U1)] bool initialPropertiesMigration)
 		{
-			return Selmetra.Thermography.IRData.IIRImageInfoV1.PopulatePropertiesTo(loader, this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
+			return Selmetra.Thermography.IRData.ImageInfoV1Helpers.PopulatePropertiesTo(loader, this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
 		}
 
 		public virtual int PopulatePropertiesFrom(IS2Loader loader, Selmetra.Thermography.IRData.IIRImageInfo imageInfo, Selmetra.Thermography.IRData.ICameraAvailableIRData cameraAvailablePData, Selmetra.Thermography.IRData.IGladiatorCenterbox centerboxData)
 		{
-			return Selmetra.Thermography.IRData.IIRImageInfoV1.PopulatePropertiesFrom(loader, imageInfo, this, cameraAvailablePData, centerboxData);
+			return Selmetra.Thermography.IRData.ImageInfoV1Helpers.PopulatePropertiesFrom(loader, imageInfo, this, cameraAvailablePData, centerboxData);
 		}
 
 		public virtual byte GetCenterPointWidth()

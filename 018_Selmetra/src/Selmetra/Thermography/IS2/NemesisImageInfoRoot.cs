@@ -494,7 +494,7 @@ namespace Selmetra.Thermography.IS2
           IGladiatorCenterbox centerboxData,
           [MarshalAs(UnmanagedType.U1)] bool initialPropertiesMigration)
         {
-            return IIRImageInfoV1.PopulatePropertiesTo(loader, (IIRImageInfoV1)this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
+            return ImageInfoV1Helpers.PopulatePropertiesTo(loader, (IIRImageInfoV1)this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
         }
 
         public virtual int PopulatePropertiesFrom(
@@ -503,7 +503,7 @@ namespace Selmetra.Thermography.IS2
           ICameraAvailableIRData cameraAvailablePData,
           IGladiatorCenterbox centerboxData)
         {
-            return IIRImageInfoV1.PopulatePropertiesFrom(loader, imageInfo, (IIRImageInfoV1)this, cameraAvailablePData, centerboxData);
+            return ImageInfoV1Helpers.PopulatePropertiesFrom(loader, imageInfo, (IIRImageInfoV1)this, cameraAvailablePData, centerboxData);
         }
 
         public virtual unsafe uint GetMinimumCenterBoxWidth()

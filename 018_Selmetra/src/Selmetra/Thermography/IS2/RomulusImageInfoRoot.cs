@@ -592,12 +592,12 @@ namespace Selmetra.Thermography.IS2
 
         public virtual int PopulatePropertiesTo(IS2Loader loader, IIRImageInfo imageInfo, ICameraAvailableIRData cameraAvailablePData, IGladiatorCenterbox centerboxData, Boolean initialPropertiesMigration)
         {
-            return IIRImageInfoV1.PopulatePropertiesTo(loader, this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
+            return ImageInfoV1Helpers.PopulatePropertiesTo(loader, this, imageInfo, cameraAvailablePData, centerboxData, initialPropertiesMigration);
         }
 
         public virtual int PopulatePropertiesFrom(IS2Loader loader, IIRImageInfo imageInfo, ICameraAvailableIRData cameraAvailablePData, IGladiatorCenterbox centerboxData)
         {
-            return IIRImageInfoV1.PopulatePropertiesFrom(loader, imageInfo, this, cameraAvailablePData, centerboxData);
+            return ImageInfoV1Helpers.PopulatePropertiesFrom(loader, imageInfo, this, cameraAvailablePData, centerboxData);
         }
 
         public virtual unsafe uint GetMinimumCenterBoxWidth()
