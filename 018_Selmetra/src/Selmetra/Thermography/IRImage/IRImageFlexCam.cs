@@ -327,7 +327,7 @@ namespace Selmetra.Thermography.IRImage
 				return null;
 			}
 
-			return _loader.GetLoader().LoadCtrlImgFlexCam(segmentNumber);
+			return _loader.GetLoader().GetControlImageSegmentFlexCamAt(segmentNumber);
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]

@@ -222,7 +222,7 @@ namespace Selmetra.Thermography.IRImage
                 return null;
             }
 
-            return _loader.GetLoader().LoadCtrlImgGln(segmentNumber);
+            return _loader.GetLoader().GetControlImageSegmentGladiatorAt(segmentNumber);
         }
 		
 		protected override IIRPaletteData GetPaletteData_ImageTypeSpecific()
@@ -306,7 +306,7 @@ namespace Selmetra.Thermography.IRImage
                 return null;
             }
 
-            return _loader.GetLoader().LoadFsnPlxParams(segmentNumber);
+            return _loader.GetLoader().GetIRFusionParallaxParamsAt(segmentNumber);
         }
 
         public void NoOpGladiator()
