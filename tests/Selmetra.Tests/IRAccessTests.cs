@@ -662,5 +662,26 @@ namespace Selmetra.Tests
                 camera.WaitForExit();
             }
         }
+
+        // Visible frames of streaming cameras are converted with OpenCV (its native library beside
+        // the program).
+        [Fact]
+        public void UyvyVisibleFrameIsConvertedWithOpenCV()
+        {
+            byte[] uyvy = new byte[4 * 2 * 2];
+            for (int i = 0; i < uyvy.Length; i += 4)
+            {
+                uyvy[i] = 128; uyvy[i + 1] = 200; uyvy[i + 2] = 128; uyvy[i + 3] = 200;
+            }
+            using (OpenCvSharp.Mat bgra = PixelUtilities.CreateOpenCVBitmap_From_YUVY422(uyvy, 4, 2))
+            {
+                Assert.Equal(4, bgra.Cols);
+                Assert.Equal(2, bgra.Rows);
+                OpenCvSharp.Vec4b p = bgra.Get<OpenCvSharp.Vec4b>(1, 3);
+                Assert.InRange(p.Item0, 190, 215);
+                Assert.InRange(p.Item1, 190, 215);
+                Assert.InRange(p.Item2, 190, 215);
+            }
+        }
     }
 }
