@@ -15,7 +15,7 @@ namespace Selmetra.Thermography.IRImage
     /// Radiometric sensor that reads 16-bit unsigned pixel values and delegates every temperature,
     /// energy and range query to its calibration data object.
     /// </summary>
-    internal class IRSensorNemesis : IRSensorUSPData
+    internal partial class IRSensorNemesis : IRSensorUSPData
     {
         private INemesisCalData _calData;
 

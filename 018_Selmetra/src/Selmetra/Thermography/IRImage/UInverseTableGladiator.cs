@@ -9,7 +9,7 @@ namespace Selmetra.Thermography.IRImage
     /// derived class for storing the uinverse tables as generated in the camware.
     /// On the top level, one table exists, that refers to different temperature ranges.
     /// </summary>
-    internal sealed class UInverseTableGladiator : UInverseTableBase
+    internal sealed partial class UInverseTableGladiator : UInverseTableBase
     {
         #region constants
 

@@ -112,6 +112,14 @@ namespace Selmetra.Thermography.IS2 {
             return this;
         }
 
+        // The wave file of the audio, which the native half wrote from the stored samples; it did
+        // not come with the port: 50, not supported, and an empty handle.
+        public void GetAudioFile(ref AudioFileHandle audioFile, ref int err) {
+            if (audioFile == null)
+                audioFile = new AudioFileHandle();
+            err = 50;
+        }
+
         public bool LoadAudioStream(MemoryBlockHandle data, ref int err) {
             bool retCode = (-1 != LoadFromTopLevelData(data, true, ref err)) ? true : false;
             return retCode;

@@ -223,6 +223,23 @@ namespace Selmetra.Thermography.IS2
             return m_NumUInverseSegments;
         }
 
+        // The temperature band and coefficients of one U-inverse segment; 87 for an index outside
+        // the loaded segments.
+        public virtual int GetUInverseSegmentAttributes(UInt16 segmentIdx, ref short minT, ref short maxT, ref float a0, ref float a1, ref float a2)
+        {
+            GLADIATOR_UINVERSE_SEGMENT_ATTRIBUTES[] segments = m_UInverseSegments.get();
+            if (segments == null || segmentIdx >= m_NumUInverseSegments || segmentIdx >= segments.Length)
+            {
+                return 87;
+            }
+            minT = segments[segmentIdx].minT;
+            maxT = segments[segmentIdx].maxT;
+            a0 = segments[segmentIdx].Coefficient0;
+            a1 = segments[segmentIdx].Coefficient1;
+            a2 = segments[segmentIdx].Coefficient2;
+            return 0;
+        }
+
         #endregion
 
         #region Out of interface members

@@ -286,6 +286,14 @@ namespace Selmetra.Thermography.IS2 {
 		}
 
 
+		// Compressed frames need the Huffman decompressor, whose native half did not come with the
+		// port (see HuffmanDecompressor): 50, not supported.
+		virtual protected float* GetIRSensorDataPtrDirect_compressed(int frameIndex, ref int err)
+		{
+			err = 50;
+			return null;
+		}
+
 		virtual protected float* GetIRSensorDataPtrDirect_uncompressed(int frameIndex, ref int err)
 		{
 			float* retVal = null;

@@ -212,6 +212,14 @@ namespace Selmetra.Thermography.IS2
             return 1.40350878f;
         }
 
+        // Making the display VL segment of a movie frame needs the frame encoder of the native
+        // half, which did not come with the port: not supported.
+        [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+        public virtual bool SetupFrame(RomulusVLDataSegment vlSeg, System.Drawing.Bitmap visibleFrame)
+        {
+            return false;
+        }
+
         public virtual System.Drawing.Bitmap GetVLDataBitmap(
             int requiredWidth, int requiredHeight, ref int err)
         {
