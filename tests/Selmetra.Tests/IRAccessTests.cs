@@ -683,5 +683,60 @@ namespace Selmetra.Tests
                 Assert.InRange(p.Item2, 190, 215);
             }
         }
+
+        // A Huffman-coded IR frame as Gemini movies carry it: header (frame type, singleton flag,
+        // code table length), code table entries (code, length, symbol; the last one the
+        // singleton prefix, followed by a raw 16-bit value), then the codes packed from the low
+        // bit up in little-endian 16-bit words. Codes: 0 -> "0", 1 -> "10" (value 1), others ->
+        // prefix "11" (value 3) + the value.
+        static byte[] HuffmanFrame(byte frameType, ushort[] errors)
+        {
+            MemoryStream ms = new MemoryStream();
+            BinaryWriter bw = new BinaryWriter(ms);
+            bw.Write(frameType); bw.Write((byte)1); bw.Write((ushort)3);
+            foreach (ushort[] e in new[] { new ushort[] { 0, 1, 0 }, new ushort[] { 1, 2, 1 }, new ushort[] { 3, 2, 0 } })
+                foreach (ushort v in e)
+                    bw.Write(v);
+            List<bool> bits = new List<bool>();
+            Action<int, int> put = (code, length) => { for (int b = 0; b < length; b++) bits.Add(((code >> b) & 1) != 0); };
+            foreach (ushort e in errors)
+            {
+                if (e == 0) put(0, 1);
+                else if (e == 1) put(1, 2);
+                else { put(3, 2); put(e, 16); }
+            }
+            while (bits.Count % 16 != 0) bits.Add(false);
+            for (int w = 0; w < bits.Count / 16 + 1; w++)
+            {
+                ushort word = 0;
+                for (int b = 0; b < 16 && 16 * w + b < bits.Count; b++)
+                    if (bits[16 * w + b]) word |= (ushort)(1 << b);
+                bw.Write(word);
+            }
+            return ms.ToArray();
+        }
+
+        [Fact]
+        public void HuffmanIndexAndDeltaFramesDecode()
+        {
+            // 4 x 2 pixels plus one header row: 12 samples.
+            ushort[] raw = { 100, 100, 101, 101, 5000, 5000, 5001, 5002, 5002, 5002, 5003, 60000 };
+            ushort[] errors = new ushort[raw.Length];
+            for (int i = 0; i < raw.Length; i++)
+                errors[i] = (ushort)(raw[i] - (i == 0 ? 0 : raw[i - 1]));
+            using (HuffmanDecoder decoder = new HuffmanDecoder(4, 2))
+            {
+                byte[] output = null;
+                decoder.decodeHuffmanEncodedData(HuffmanFrame((byte)HuffmanDecoder.VideoFrameTypes.FrameIndex, errors), ref output);
+                ushort[] decoded = new ushort[output.Length / 2];
+                Buffer.BlockCopy(output, 0, decoded, 0, output.Length);
+                Assert.Equal(raw, decoded);
+
+                ushort[] delta = { 0, 1, 0, 1, 0, 0, 300, 1, 0, 0, 0, 1 };
+                decoder.decodeHuffmanEncodedData(HuffmanFrame((byte)HuffmanDecoder.VideoFrameTypes.FrameDelta, delta), ref output);
+                Buffer.BlockCopy(output, 0, decoded, 0, output.Length);
+                Assert.Equal(raw.Select((v, i) => (ushort)(v + delta[i])).ToArray(), decoded);
+            }
+        }
     }
 }
