@@ -11,6 +11,15 @@ namespace Selmetra.Thermography.IS2
     // 80 file exists, 29 write fault, 13 the file changed on disk.
     internal partial class IS2FileDescriptor
     {
+        // A private descriptor of no file and no reader (Reset's state).
+        private IS2FileDescriptor()
+        {
+            m_fileFullPath = new ClrMarshal.StringHandle();
+            m_fileHandle = new ClrMarshal.AudioFileHandle();
+            m_ioObject = new ClrMarshal.BufferedIOHandle();
+            Reset();
+        }
+
         private static int ErrorCodeOf(Exception e)
         {
             if (e is FileNotFoundException) return 2;
