@@ -431,6 +431,12 @@ namespace Selmetra.Thermography.IRAccess
             {
                 retVal = true;
             }
+            else if (ImageEnergySource_ComboTool.CanHandleThis(ImageTypes.IRImage, imageFileContents))
+            {
+                // The combo tool's zip IS2 (IR.data with IRImageInfo.json) is served as an IR
+                // image too; split-vector contents have no energy source, so it would not open.
+                retVal = true;
+            }
             return retVal;
         }
 

@@ -382,6 +382,35 @@ namespace Selmetra.Tests
             }
         }
 
+        // The combo tool's IS2: an 8-bit 102 x 77 frame, and its image and camera info as JSON; it
+        // measures at the centre only.
+        [Fact]
+        public void ComboToolIS2ServesItsCentreTemperature()
+        {
+            byte[] ir = new byte[102 * 77];
+            for (int i = 0; i < ir.Length; i++)
+                ir[i] = (byte)(i % 200);
+            Dictionary<string, object> main = new Dictionary<string, object>
+            {
+                { "IR.data", ir },
+                { "IRImageInfo.json", "{\"width\": \"102\", \"height\": \"77\", \"CenterpointTempC\": \"36.6\"}" },
+            };
+            Dictionary<string, object> state = new Dictionary<string, object>
+            {
+                { "CameraInfo.json", "{\"cameraFamily\": \"Muse\", \"Serial #\": \"CT-1\"}" },
+                { "Images", new Dictionary<string, object> { { "Main", main } } },
+            };
+            string path = TempFile(".is2");
+            Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.Equal(new Size(102, 77), img.CameraInfo.IRSensorSize);
+                Assert.Equal(36.6, img.GetIRSensorTemp(51, 38, TemperatureUnit.Celsius), 2);
+                Assert.True(double.IsNaN(img.GetIRSensorTemp(10, 10, TemperatureUnit.Celsius)));
+            }
+        }
+
         [Fact]
         public void RecordedMovieIsParsedBackFrameByFrame()
         {

@@ -212,6 +212,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     #region radiometric equations
     public int ComputePMeasured(int calRangeIndex, double tempC, double em, double bgTempC, double tr)
     {
+      // Without calibration curves (the factory passes none for combo tool files) the energy
+      // values are degrees Celsius, as EnergyToTempTable has them.
+      if (_calibrationData == null || calRangeIndex < 0 || calRangeIndex >= _calibrationData.calRangesInfo.Count)
+      {
+        return (int)Math.Round(tempC);
+      }
       bool isEmissivity1 = false;
       bool isTranmissivity1 = false;
       float graybodyEnergyAmb;
@@ -264,6 +270,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     /// </summary>
     public double ComputeTempC(int calRangeIndex, int Pmeasured, double em, double bgTempC, double tr)
     {
+      if (_calibrationData == null || calRangeIndex < 0 || calRangeIndex >= _calibrationData.calRangesInfo.Count)
+      {
+        return Pmeasured;
+      }
       Selmetra.Thermography.IRAccess.ProtocolBuffers.CALIBRATION_RANGE_INFO_VGPB calRange = _calibrationData.calRangesInfo[calRangeIndex];
 
       bool isEmissivity1 = false;
