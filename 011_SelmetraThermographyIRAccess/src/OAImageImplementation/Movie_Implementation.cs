@@ -2747,13 +2747,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         /// <summary>
         /// Releases only this instance's reference to the shared temporary AVI. The proxy is not
-        /// removed from sourceData.
+        /// removed from sourceData. When that was the last reference the AVI is deleted.
         /// </summary>
         public void Dispose()
         {
-            if (_tmpAVIFile != null)
+            TemporaryFileProxy avi = _tmpAVIFile;
+            _tmpAVIFile = null;
+            if (avi != null && avi.ReleaseReference() == null)
             {
-                _tmpAVIFile.ReleaseReference();
+                avi.Dispose();
             }
         }
 
