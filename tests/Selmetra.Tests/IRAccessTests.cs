@@ -308,6 +308,18 @@ namespace Selmetra.Tests
                 Assert.Equal(2, note.ValuesCount);
                 Assert.NotNull(note.GetAnnotationValueByName("A. Tester"));
                 Assert.Same(note.GetAnnotationValueByName("B. Other"), note.GetAnnotationValueByIndex(1));
+
+                // Save in place.
+                img.SetBackgroundTemp(30, TemperatureUnit.Celsius);
+                img.DeleteMarker(box);
+                file.Save(null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, copy);
+                Assert.Equal(30, img.GetBackgroundTemp(TemperatureUnit.Celsius), 2);
+                Assert.Equal(0, img.GetUserDefinedMarkerCount());
+                Assert.Equal(1, ((IRImageInfo)img).Annotations.AnnotationsCount);
             }
         }
 
