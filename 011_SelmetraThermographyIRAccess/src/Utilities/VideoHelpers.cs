@@ -221,7 +221,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             {
                 var stdError = myStreamErr.ReadLine();
 
-                if (stdError.Contains("Duration"))
+                if (stdError != null && stdError.Contains("Duration"))
                 {
                     var items = stdError.Split(new[] { ' ', ',' });
                     for (int i = 0; i < items.Length; i++)
