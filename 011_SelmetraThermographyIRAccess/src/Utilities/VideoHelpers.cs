@@ -214,7 +214,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             proc.StartInfo.RedirectStandardOutput = true;
             proc.StartInfo.RedirectStandardError = true;
 
-            proc.Start();
+            try
+            {
+                proc.Start();
+            }
+            catch (Exception)
+            {
+                // No converter beside the program: the movie still opens, without an AVI copy.
+                return "error";
+            }
 
             var myStreamErr = proc.StandardError;
             do
