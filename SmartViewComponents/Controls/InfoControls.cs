@@ -214,6 +214,12 @@ namespace Selmetra.Thermography.SmartView.Components
                 Fill();
         }
 
+        /// <summary>Reads the markers' values again (after their statistics were worked out for another movie frame).</summary>
+        public void ResetItems()
+        {
+            Fill();
+        }
+
         private void Fill()
         {
             list.BeginUpdate();
