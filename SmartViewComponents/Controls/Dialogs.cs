@@ -135,61 +135,6 @@ namespace Selmetra.Thermography.SmartView.Components
         }
     }
 
-    /// <summary>
-    /// The question asked before a changed image is closed while several close: save it, save all,
-    /// do not save it, save none, or cancel the closing. Prompt is the state before any answer.
-    /// </summary>
-    public class SaveAllFilesForm : Form
-    {
-        public enum SaveAllResult { Prompt, SaveCurrent, SaveAll, DontSaveCurrent, DontSaveAny, Cancel }
-
-        private SaveAllResult result = SaveAllResult.Cancel;
-
-        private SaveAllFilesForm(string message)
-        {
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            ShowInTaskbar = false;
-            StartPosition = FormStartPosition.CenterParent;
-            Text = Application.ProductName;
-            ClientSize = new Size(520, 130);
-            Label label = new Label { Text = message, AutoEllipsis = true };
-            label.SetBounds(12, 12, 496, 70);
-            FlowLayoutPanel buttons = new FlowLayoutPanel { FlowDirection = FlowDirection.RightToLeft };
-            buttons.SetBounds(12, 90, 496, 32);
-            Button cancel = MakeButton("CANCEL", "Cancel", SaveAllResult.Cancel);
-            cancel.DialogResult = DialogResult.Cancel;
-            CancelButton = cancel;
-            buttons.Controls.Add(cancel);
-            buttons.Controls.Add(MakeButton("NO_TO_ALL", "No to All", SaveAllResult.DontSaveAny));
-            buttons.Controls.Add(MakeButton("NO", "No", SaveAllResult.DontSaveCurrent));
-            buttons.Controls.Add(MakeButton("YES_TO_ALL", "Yes to All", SaveAllResult.SaveAll));
-            Button yes = MakeButton("YES", "Yes", SaveAllResult.SaveCurrent);
-            buttons.Controls.Add(yes);
-            AcceptButton = yes;
-            Controls.Add(label);
-            Controls.Add(buttons);
-        }
-
-        private Button MakeButton(string phrase, string english, SaveAllResult answer)
-        {
-            Button button = new Button { Text = LanguageLookup.GetString(phrase) ?? english, AutoSize = true, DialogResult = DialogResult.OK };
-            button.Click += delegate { result = answer; };
-            return button;
-        }
-
-        /// <summary>Asks the question; closing the box counts as Cancel.</summary>
-        public static SaveAllResult ShowDialog(string message)
-        {
-            using (SaveAllFilesForm form = new SaveAllFilesForm(message))
-            {
-                form.ShowDialog();
-                return form.result;
-            }
-        }
-    }
-
     /// <summary>Lets the user choose a folder (Title over it, starting in InitialDirectory); FileName is the folder chosen.</summary>
     public class FolderSelectDialog
     {
