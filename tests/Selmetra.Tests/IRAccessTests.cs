@@ -627,6 +627,54 @@ namespace Selmetra.Tests
             }
         }
 
+        // A live Phantom camera: the wrapper's simulator serves the sample file beside the program
+        // (read through the TiX stand-in) as a camera, and the camera class streams its frames.
+        [Fact]
+        public void SimulatedPhantomCameraStreamsFrames()
+        {
+            string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TiX660_Sample_1.IRB");
+            File.Copy(WriteIrb(64, 48, (x, y) => x < 32 ? 30 : 60), sample, true);
+            _files.Add(sample);
+            Assert.Equal(1, PhantomWrapper.StartSimulator());
+            Selmetra.Thermography.IRAccess.Streaming.PhantomCamera_impl camera = new Selmetra.Thermography.IRAccess.Streaming.PhantomCamera_impl();
+            try
+            {
+                var device = PhantomWrapper.GetPhantomDeviceList(100).Values.Single();
+                Assert.Equal("Simulated TiX640", device.CameraSerial);
+                Assert.True(camera.Open(new Selmetra.Thermography.IRAccess.Streaming.GEVCamera(device)));
+
+                List<Selmetra.Thermography.IRAccess.OAImageImplementation.IRDataFrame> frames = new List<Selmetra.Thermography.IRAccess.OAImageImplementation.IRDataFrame>();
+                camera.IRImageReceived += (sender, index, mode, frame) => { lock (frames) frames.Add(frame); };
+                camera.CurrentStreamMode = Selmetra.Thermography.IRAccess.Streaming.StreamMode.IrOnly;
+                camera.StartStreaming();
+                DateTime until = DateTime.Now.AddSeconds(10);
+                while (DateTime.Now < until)
+                {
+                    lock (frames)
+                        if (frames.Count >= 3)
+                            break;
+                    System.Threading.Thread.Sleep(20);
+                }
+                camera.StopStreaming();
+                lock (frames)
+                {
+                    Assert.True(frames.Count >= 3, frames.Count + " frames");
+                    Assert.Equal(64, frames[0].IRDataWidth);
+                    Assert.Equal(48, frames[0].IRDataHeight);
+                    Assert.True(frames[1].FrameIndex > frames[0].FrameIndex);
+                    // The simulator adds a slowly changing offset (at most 510 counts) to the sample.
+                    int[,] pixels = frames[0].PixelData;
+                    Assert.InRange(pixels[5, 5], IrbPixel(30) - 520, IrbPixel(30) + 520);
+                    Assert.InRange(pixels[60, 40], IrbPixel(60) - 520, IrbPixel(60) + 520);
+                }
+            }
+            finally
+            {
+                camera.Close();
+                PhantomWrapper.StopSimulator();
+            }
+        }
+
         [Fact]
         public void NemesisThumbnailSegmentPacksAndWidensRgb565()
         {

@@ -1106,7 +1106,7 @@ namespace Selmetra.Thermography.IRAccess.Phantom
 
       _connectedCameraList = new Dictionary<int, uint>();
       try {
-        string assemblyDirectory = System.IO.Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+        string assemblyDirectory = AppDomain.CurrentDomain.BaseDirectory;  // the program folder, with or without a trailing separator
         var sampleFilename = System.IO.Path.Combine(assemblyDirectory, "TiX660_Sample_1.IRB");
 
         _sampleDataFiles = new Dictionary<int, SampleDataFileRecord>();
@@ -1126,6 +1126,15 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       // Set last, so wrapper calls still go to the native SDK until setup has succeeded.
       _simulatorActive = 1;
       return _simulatorActive;
+    }
+
+    /// <summary>
+    /// Sends the wrapper calls to the native SDK again (undoes StartSimulator).
+    /// </summary>
+    public static void StopSimulator()
+    {
+      _simulatorActive = -1;
+      _testingCameraHandle = IntPtr.Zero;
     }
 
     /// <summary>

@@ -23,7 +23,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             /* For progress bar */
             string converterExeArguments = string.Empty;
             string converterExeFullPath = string.Empty;
-            var converterExeDir = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+            var converterExeDir = AppDomain.CurrentDomain.BaseDirectory;
             Int32 totalRunTimeMS = 0;
 
 
@@ -205,7 +205,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         private static string GetDuration(MatroskaParser.MatroskaFileTypes fileType, string file)
         {
             Process proc = new Process();
-            var executingDir = Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory);
+            var executingDir = AppDomain.CurrentDomain.BaseDirectory;
             proc.StartInfo.FileName = Path.Combine(executingDir, "ffmpeg.exe");
             proc.StartInfo.Arguments = "-i \"" + file + "\"";
             proc.EnableRaisingEvents = false;
