@@ -95,6 +95,7 @@ namespace Stubs.GeminiCameraServer
 			}
 			byte[] bytes = Encoding.UTF8.GetBytes(reply);
 			context.Response.ContentType = "application/json";
+			context.Response.ContentLength64 = bytes.Length;
 			context.Response.OutputStream.Write(bytes, 0, bytes.Length);
 		}
 
