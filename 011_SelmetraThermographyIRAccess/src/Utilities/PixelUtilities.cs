@@ -1093,7 +1093,6 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 using (MemoryStream ms = new MemoryStream())
                 {
                     dd.Save(ms, System.Drawing.Imaging.ImageFormat.Jpeg);
-                    dd.Save("C:\\testing\\pic" + added++ + ".jpg", System.Drawing.Imaging.ImageFormat.Jpeg);
                     ms.Close();
                     // MemoryStream.ToArray still returns the data after Close, so reading it on
                     // the next line works.
@@ -1134,7 +1133,6 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
         }
 
-        private static int added = 0;
         private static int[] RGB2YUV_YR = new int[256];
         private static int[] RGB2YUV_YG = new int[256];
         private static int[] RGB2YUV_YB = new int[256];
