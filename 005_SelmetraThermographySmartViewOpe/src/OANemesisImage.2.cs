@@ -9,7 +9,6 @@ using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.OAImageImplementation;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.SmartView.Components;
-using Selmetra.Thermography.SmartView.Interfaces;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn

@@ -4,7 +4,6 @@ using System.Drawing;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.IRAccess.Utilities;
-using Selmetra.Thermography.SmartView;
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 

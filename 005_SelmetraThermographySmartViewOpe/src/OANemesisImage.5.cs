@@ -6,7 +6,6 @@ using System;
 using System.Drawing;
 using System.Xml.Serialization;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.SmartView.Interfaces;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 {

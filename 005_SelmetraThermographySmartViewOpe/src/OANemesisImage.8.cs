@@ -8,7 +8,6 @@ using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.SmartView.Components;
-using Selmetra.Thermography.SmartView.Interfaces;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
@@ -87,7 +86,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     ria.PIPMode,
                     (int)ria.ImageSharpeningMode,
                     ria.ImageSharpeningModeSettings,
-                    PixelFormat.Format32bppArgb);
+                    PixelFormat.Format32bppArgb, InterpolationMode.Default, InterpolationMode.Default, 0f);
             }
 
             // The cache is marked valid only for a 32bpp ARGB bitmap with a nonzero width; any

@@ -10,7 +10,6 @@ using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
-using Selmetra.Thermography.SmartView.Interfaces;
 
 
 namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn

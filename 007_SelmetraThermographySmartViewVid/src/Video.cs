@@ -9,7 +9,6 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
     using System.Windows.Forms;
     using Selmetra.Thermography.IRAccess;
     using Selmetra.Thermography.IRAccess.Language;
-    using Selmetra.Thermography.SmartView;
     using Selmetra.Thermography.SmartView.Components;
     using ImageTypes = Selmetra.Thermography.IRAccess.ImageTypes;
 
