@@ -1226,8 +1226,13 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     {
                         // The frame list is written to a fixed path for diagnostics, and any
                         // failure is swallowed so capture still proceeds.
-                        File.Delete(@"c:\temp\frameList.csv");
-                        File.WriteAllText(@"c:\temp\frameList.csv", sbFrames.ToString());
+                        // Only where that folder exists (elsewhere the name would be a file in the
+                        // working folder).
+                        if (Directory.Exists(@"c:\temp"))
+                        {
+                            File.Delete(@"c:\temp\frameList.csv");
+                            File.WriteAllText(@"c:\temp\frameList.csv", sbFrames.ToString());
+                        }
                     }
                     catch { }
                 }
