@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Security.Cryptography;
 using System.Text;
 using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess1;
 using Selmetra.Thermography.IRImage;
 using Selmetra.Thermography.IS2;
 using Selmetra.Thermography.LibSupport1;
@@ -77,8 +78,26 @@ namespace Selmetra.Tests
             Assert.Equal(new Point(100, 50), sensor[0]);
         }
 
-        // A version 2, little-endian IS2 file of one named text segment: header, one table entry,
-        // the key and value with 16-bit character counts.
+        // A version 2, little-endian IS2 file: header (magic, version, camera family, table
+        // size, signatures), the table (each entry's type and size), then the segments' data.
+        private static byte[] IS2File(TI_FAMILY family, params Tuple<SegmentType, byte[]>[] segments)
+        {
+            var file = new System.IO.MemoryStream();
+            file.Write(new byte[] { 0x00, 0x02, 0x02, 0x00 }, 0, 4);      // magic 2 (little endian), version 2
+            file.Write(BitConverter.GetBytes((int)family), 0, 4);
+            file.Write(BitConverter.GetBytes((uint)segments.Length), 0, 4);
+            file.Write(new byte[32], 0, 32);                              // file and image signatures
+            foreach (var segment in segments)
+            {
+                file.Write(BitConverter.GetBytes((uint)segment.Item1), 0, 4);
+                file.Write(BitConverter.GetBytes((uint)segment.Item2.Length), 0, 4);
+            }
+            foreach (var segment in segments)
+                file.Write(segment.Item2, 0, segment.Item2.Length);
+            return file.ToArray();
+        }
+
+        // One named text segment: the key and value with 16-bit character counts.
         private static byte[] TextOnlyIS2(string name, string value)
         {
             var segment = new System.IO.MemoryStream();
@@ -88,15 +107,70 @@ namespace Selmetra.Tests
                 byte[] chars = Encoding.Unicode.GetBytes(s);
                 segment.Write(chars, 0, chars.Length);
             }
-            var file = new System.IO.MemoryStream();
-            file.Write(new byte[] { 0x00, 0x02, 0x02, 0x00 }, 0, 4);      // magic 2 (little endian), version 2
-            file.Write(BitConverter.GetBytes(3), 0, 4);                   // camera family
-            file.Write(BitConverter.GetBytes(1u), 0, 4);                  // one table entry
-            file.Write(new byte[32], 0, 32);                              // file and image signatures
-            file.Write(BitConverter.GetBytes((uint)SegmentType.ST_TEXT_BLOB), 0, 4);
-            file.Write(BitConverter.GetBytes((uint)segment.Length), 0, 4);
-            segment.WriteTo(file);
-            return file.ToArray();
+            return IS2File((TI_FAMILY)3, Tuple.Create(SegmentType.ST_TEXT_BLOB, segment.ToArray()));
+        }
+
+        private static unsafe byte[] Bytes<T>(T value, int size) where T : unmanaged
+        {
+            byte[] bytes = new byte[size];
+            fixed (byte* b = bytes)
+                *(T*)b = value;
+            return bytes;
+        }
+
+        // A Romulus still image (its fixed 120x160 sensor): image info, temperatures stored as
+        // hundredths of a degree (20 C at the top left, rising 0.1 C per column and per row),
+        // calibration data and palette record, in the layouts their segment classes check.
+        private const int RomulusWidth = 120, RomulusHeight = 160;
+
+        private static float RomulusPixelTempC(int col, int row)
+        {
+            return 20f + (col + row) * 0.1f;
+        }
+
+        private static unsafe byte[] RomulusIS2()
+        {
+            var info = new THERMAL_IMAGE_INFO_DATA_V2
+            {
+                version = 2, structSize = 332, flags = (uint)TemperatureUnit.Celsius << 20,
+                captureWindowsTimestamp = new DateTime(2020, 5, 4, 10, 30, 0, DateTimeKind.Utc).ToFileTimeUtc(),
+            };
+            var header = new Selmetra.Thermography.IRData.T_DATA_HEADER_V2
+            {
+                version = 2, headerSize = 60, width = RomulusWidth, height = RomulusHeight, temperatureDivisor = 100,
+                capturedEmissivity = 0.95f, capturedTransmissionFactor = 1f, capturedBackgroundTempC = 20f,
+            };
+            byte[] tData = Bytes(header, 60 + RomulusWidth * RomulusHeight * 2);
+            for (int row = 0; row < RomulusHeight; row++)
+                for (int col = 0; col < RomulusWidth; col++)
+                    BitConverter.GetBytes((short)Math.Round(RomulusPixelTempC(col, row) * 100)).CopyTo(tData, 60 + (row * RomulusWidth + col) * 2);
+            var cal = new ROMULUS_CALIBRATION_DATA_V3
+            {
+                version = 3, structSize = 568, m_computationID = 6, m_thcisize = 52,
+                m_lowestCalTemp = -20f, m_highestCalTemp = 350f, m_minDisplayableTemp = -20f, m_maxDisplayableTemp = 350f,
+                m_minValidRangeTemp = -20f, m_maxValidRangeTemp = 350f, m_resolution = 0.1f,
+                m_minValidSensorValue = -20, m_maxValidSensorValue = 350,
+            };
+            ((float*)cal.tempTab)[0] = -20f;
+            ((float*)cal.tempTab)[1] = 350f;
+            var palette = new IR_PALETTE_DATA_V2
+            {
+                uVersion = 2, uSizeInBytes = 96, fMinPalSpanManualScale = 2f, fMinPalSpanAutoScale = 2f,
+                iPaletteScheme = (int)IR_PALETTE.GRAYSCALE, uScaleMode = (int)Selmetra.Thermography.IRData.PaletteScaleMode.PALETTE_SCALE_MODE_MANUAL,
+                fRangeMin = 20f, fRangeMax = 50f,
+            };
+            return IS2File(TI_FAMILY.ROMULUS_TI_FAMILY,
+                Tuple.Create(SegmentType.ST_IR_SIMPLE_IMAGE_INFO, Bytes(info, 332)),
+                Tuple.Create(SegmentType.ST_T_DATA, tData),
+                Tuple.Create(SegmentType.ST_CAL_DATA, Bytes(cal, 568)),
+                Tuple.Create(SegmentType.ST_PALETTE_INFO, Bytes(palette, 96)));
+        }
+
+        private static string WriteTempIS2(byte[] bytes)
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".is2");
+            System.IO.File.WriteAllBytes(path, bytes);
+            return path;
         }
 
         private static unsafe BufferedIO_RAM InRam(byte[] bytes)
@@ -128,5 +202,38 @@ namespace Selmetra.Tests
             Assert.Equal(0, err);
             Assert.Equal("Boiler room", ReadText(reloaded, "Title"));
         }
+        [Fact]
+        public void RomulusStillImageOpensWithItsTemperaturesAndBitmap()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                var file = new IRFileExObject_internal();
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    Assert.Equal(new Size(RomulusWidth, RomulusHeight), ((IRImgISI)img).IRSensorSize);
+                    Assert.Equal(RomulusPixelTempC(30, 40), img.GetIRSensorTemp(30, 40, TemperatureUnit.Celsius), 2);
+                    Assert.Equal(RomulusPixelTempC(60, 60) * 1.8 + 32, img.GetIRSensorTemp(60, 60, TemperatureUnit.Fahrenheit), 2);
+
+                    double average;
+                    int minIdx, maxIdx;
+                    double[] temps = img.GetTempMapOfIRSensor(new Rectangle(0, 0, RomulusWidth, RomulusHeight), out average, out minIdx, out maxIdx, TemperatureUnit.Celsius);
+                    Assert.Equal(20.0, temps[minIdx], 2);
+                    Assert.Equal(RomulusPixelTempC(RomulusWidth - 1, RomulusHeight - 1), temps[maxIdx], 2);
+                    Assert.Equal(20.0 + 0.1 * ((RomulusWidth - 1) / 2.0 + (RomulusHeight - 1) / 2.0), average, 2);
+
+                    using (Bitmap bmp = img.GetIRBitmap(RomulusWidth, RomulusHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor))
+                    {
+                        Color cold = bmp.GetPixel(0, 0), hot = bmp.GetPixel(RomulusWidth - 1, RomulusHeight - 1);
+                        Assert.True(cold.R < hot.R);
+                    }
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
     }
 }

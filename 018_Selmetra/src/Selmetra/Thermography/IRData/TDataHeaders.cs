@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 // Temperature data headers of the native IS2 reader (byte-packed, fields in stored order).
 namespace Selmetra.Thermography.IRData
 {
-    // Romulus temperature data: the offsets TDataSegment reads (width 12, height 16, format 20,
+    // Romulus temperature data (011 LegacyIS2 T_DATA_HEADER_V2): the offsets TDataSegment reads (width 12, height 16, format 20,
     // scale factor 28, detector temperature 32, emissivity 36, transmission 40, background 44,
     // compass 48..56); the pixels follow at 60.
     [StructLayout(LayoutKind.Sequential, Pack = 1)]
@@ -16,7 +16,7 @@ namespace Selmetra.Thermography.IRData
         public uint height;
         public uint bytesPerPixel;
         public int rangeIndex;
-        public float temperatureDivisor;
+        public uint temperatureDivisor;
         public float detectorTemperature;
         public float capturedEmissivity;
         public float capturedTransmissionFactor;

@@ -16,6 +16,12 @@ namespace Selmetra.Thermography.IRImage
 	{
 		protected readonly MeterDataHandle _meterData;
 
+		protected IRImageBase_WithProperties(LoaderHandle loader)
+			: base(loader)
+		{
+			_meterData = new MeterDataHandle();
+		}
+
 		/// <summary>
 		/// Reads the meter segment on first access and caches it. If the file has no such segment,
 		/// the result stays null and the read is retried on each access.

@@ -16,7 +16,7 @@ namespace Selmetra.Thermography.IRImage
 	/// Image reader for the FlexCam camera family, built on IRImageBase, with the serial number
 	/// string cached in a handle it owns.
 	/// </summary>
-	internal class IRImageFlexCam : IRImageBase
+	internal partial class IRImageFlexCam : IRImageBase
 	{
 		private readonly StringHandle _tiDeviceSerialNumber_;
 

@@ -16,7 +16,7 @@ namespace Selmetra.Thermography.IRImage
     /// _iiGladiator, and the emissivity and background temperature setters also write them to
     /// _iiFlexCam.
     /// </summary>
-    internal class IRImageGladiator : IRImageBase
+    internal partial class IRImageGladiator : IRImageBase
 	{
         private readonly StringHandle _tiDeviceSerialNumber_;
 

@@ -9,7 +9,7 @@ namespace Selmetra.Thermography.IRImage
 {
 	//  this class is the interface to the image data of a Nemesis image; use this class to
 	//  query an image file for its image data.
-	internal class IRImageNemesis : IRImageBase
+	internal partial class IRImageNemesis : IRImageBase
 	{
 		private IIRCameraInfo3 _cameraInfoNemesis;
 		private IIRImageInfoV1 _imageInfoNemesis;

@@ -20,7 +20,7 @@ namespace Selmetra.Thermography.IRImage
 	/// display and measurement settings from _imageInfoPritara. Radiometric values are read from the
 	/// IR sensor data segment held by the loader.
 	/// </summary>
-	internal class IRImagePritara : Selmetra.Thermography.IRImage.IRImageBase
+	internal partial class IRImagePritara : Selmetra.Thermography.IRImage.IRImageBase
 	{
 		protected IRData.IIRCameraInfo3 _cameraInfoPritara = null;
 

@@ -12,7 +12,7 @@ namespace Selmetra.Thermography.IRImage
     /// Image type for the Romulus camera family, backed by an image-info and a camera-info object
     /// that are disposed with the image.
     /// </summary>
-    internal class IRImageRomulus : IRImageBase
+    internal partial class IRImageRomulus : IRImageBase
     {
         /// <summary>
         /// Palette scale proxy that keeps a reference to its owning image and whether it serves a

@@ -23,6 +23,11 @@ namespace Selmetra.Thermography.IRImage
 		/// </summary>
 		protected readonly LoaderHandle _loader;
 
+		protected IRLoadableBase(LoaderHandle loader)
+		{
+			_loader = loader;
+		}
+
 		public abstract bool ContainsEmbeddedControlImage();
 		public abstract bool ContainsEmbeddedControlMovie();
 

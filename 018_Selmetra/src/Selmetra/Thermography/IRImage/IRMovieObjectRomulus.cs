@@ -13,7 +13,7 @@ namespace Selmetra.Thermography.IRImage
 	/// Movie object for one camera family. Most settings go through _imageInfoRomulus, which many
 	/// members use without a null check, so they need it set.
 	/// </summary>
-	internal class IRMovieObjectRomulus : IRMovieObjectBase
+	internal partial class IRMovieObjectRomulus : IRMovieObjectBase
 	{
 		// A 2x2 box just up and left of the sensor centre, as the FlexCam images mark it.
 		public override Rectangle GetCenterPointIRSensorLocation()

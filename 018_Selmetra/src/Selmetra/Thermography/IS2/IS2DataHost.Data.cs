@@ -12,6 +12,7 @@ namespace Selmetra.Thermography.IS2
             m_cachedData = new MemoryBlockHandle();
             m_dataCopy = new MemoryBlockHandle();
             m_cachedDataOffset = -1;
+            m_dataHost = this;
         }
 
         public override unsafe byte* GetIS2DataPtr()

@@ -12,9 +12,10 @@ namespace Selmetra.Thermography.IS2
 {
 	internal partial class RomulusCalData_V3 : RomulusCalDataRoot
 	{
-		public RomulusCalData_V3(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
+		// The full calibration data set is the loaded block, copied when the host takes it.
+		public unsafe RomulusCalData_V3(IS2DataHost dataHost, TI_FAMILY tiDeviceFamily, MemoryBlockHandle data) : base(dataHost, tiDeviceFamily, data)
 		{
-			m_fullCalDataSet = new MemoryBlockHandle();
+			m_fullCalDataSet = new MemoryBlockHandle(null == GetIS2DataPtr() ? null : MemoryBlock.NewCopyOfMemory(GetIS2DataPtr(), GetIS2DataSizeBytes()));
 		}
 
 		/// <summary>

@@ -663,6 +663,18 @@ namespace Selmetra.Thermography.IS2
             }
         }
 
+        // The record is kept in the file's (little-endian) byte order, as the other Romulus
+        // records are; it is valid when its embedded size is a V2 or V3 one.
+        protected override bool ChangeEndianess(IO_STAGE ioStage)
+        {
+            return true;
+        }
+
+        protected override unsafe bool IsLoadedDataValid()
+        {
+            return null != GetDataPtr_V2();
+        }
+
         /// <summary>
         /// The V2 layout is accepted for both sizes, so V2 fields are assumed to occupy the start
         /// of the 116-byte V3 layout.

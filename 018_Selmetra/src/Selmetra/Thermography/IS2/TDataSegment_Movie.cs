@@ -258,7 +258,7 @@ namespace Selmetra.Thermography.IS2 {
 				header->height = srcHeader->height;
 				header->bytesPerPixel = 1;
 				header->rangeIndex = srcHeader->rangeIndex;
-				header->temperatureDivisor = srcHeader->bestRawDiv;
+				header->temperatureDivisor = (uint)srcHeader->bestRawDiv;
 				header->detectorTemperature = srcFrame->detectorTemperature;
 				header->capturedEmissivity = srcHeader->emissivity;
 				header->capturedTransmissionFactor = srcHeader->transmissionCoeff;
