@@ -235,5 +235,47 @@ namespace Selmetra.Tests
             }
         }
 
+        private static Color MidPixel(IRImg img)
+        {
+            using (Bitmap bmp = img.GetIRBitmap(RomulusWidth, RomulusHeight, System.Drawing.Imaging.PixelFormat.Format32bppArgb, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor))
+                return bmp.GetPixel(60, 80);
+        }
+
+        [Fact]
+        public void RomulusEmissivityBackgroundTransmissionPaletteAndRangeChangeTheImage()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var img = (IRImg)new IRFileExObject_internal().Load(path, null, false))
+                {
+                    double stored = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);   // 40 C, above the 20 C background
+                    Assert.Equal(0.5, img.SetEmissivity(0.5), 3);
+                    double lowEmissivity = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);
+                    Assert.True(lowEmissivity > stored + 5);
+                    img.SetBackgroundTemp(30, TemperatureUnit.Celsius);
+                    Assert.True(img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius) < lowEmissivity);
+                    double beforeTransmission = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);
+                    img.SetTransmissionCorrectionCoefficient(0.8f);
+                    Assert.True(img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius) > beforeTransmission);
+
+                    Color gray = MidPixel(img);
+                    Assert.Equal(gray.R, gray.B);
+                    IRPaletteSettings palette = img.Palette.Settings;
+                    palette.PaletteScheme = IR_PALETTE.IRONBOW;
+                    Color ironbow = MidPixel(img);
+                    Assert.NotEqual(ironbow.R, ironbow.B);
+
+                    palette.TempRange.SetHighBoundaryTemp(200);
+                    palette.TempRange.SetLowBoundaryTemp(150);
+                    Assert.Equal(MidPixel(img), palette.Palette.GetPaletteColorForTemp(100, TemperatureUnit.Celsius));
+                    Assert.NotEqual(ironbow, MidPixel(img));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }
