@@ -25,11 +25,12 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         /// <param name="schemeName"></param>
         private IRPaletteDef(PaletteSchemes schemeName, int numEntries)
         {
-            // If the palette cannot be built, the catch branch still fills the table with a grey
-            // ramp, so an instance always has numEntries colours.
+            // If the palette cannot be built (the IR library has none for the scheme, or building
+            // it fails), the catch branch still fills the table with a grey ramp, so an instance
+            // always has numEntries colours.
             try
             {
-                Palette pal = CommonPalettes.GetPalette((IRAccess.IR_PALETTE)schemeName);
+                Palette pal = CommonPalettes.GetPalette((IRAccess.IR_PALETTE)schemeName) ?? throw new ArgumentOutOfRangeException(nameof(schemeName));
                 if (!(pal == null))
                 {
                     _scheme = schemeName;
@@ -81,7 +82,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             _mostOftenUsed.AddLast(
                 new IRPaletteDef(PaletteSchemes.PALSCHEME_IRONBOW, 255));
             _mostOftenUsed.AddLast(
-                new IRPaletteDef(PaletteSchemes.PALSCHEME_RAINBOW, 255));
+                new IRPaletteDef(PaletteSchemes.PALSCHEME_RAINBOW_VT, 255));
             _mostOftenUsed.AddLast(
                 new IRPaletteDef(PaletteSchemes.PALSCHEME_HIGHCONTRAST, 255));
             _mostOftenUsed.AddLast(

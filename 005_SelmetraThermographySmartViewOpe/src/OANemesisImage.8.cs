@@ -217,7 +217,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_HIGH_CONTRAST_VT, 255)); // High Contrast VT
             // These three definitions are requested with 255 entries, unlike the 1024 used for the
             // others.
-            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_RAINBOW, 255)); // Rainbow
+            paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_RAINBOW_VT, 255)); // Rainbow
             paletteDefs.Add(IRPaletteDef.GetIRPaletteDefinition(PaletteSchemes.PALSCHEME_IRONBOW_VT, 255)); // Ironbow VT
             // The extended rainbow is added for this camera type only; the open-access types get
             // it in the block below instead.
@@ -324,7 +324,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     break;
 
-                case PaletteSchemes.PALSCHEME_RAINBOW:
+                case PaletteSchemes.PALSCHEME_RAINBOW_VT:
                     {
                         strResult = LanguageLookup.GetString("RAINBOW");
                     }
