@@ -381,6 +381,10 @@ namespace Selmetra.Tests
                 Bitmap infrared = img.GetFusedBitmap(W, H, 255, false, System.Drawing.Imaging.PixelFormat.Format32bppArgb,
                     System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
                 Assert.NotEqual(c.ToArgb(), infrared.GetPixel(W / 2, H / 2).ToArgb());
+                // A 16-bit request (which GDI+ under Mono cannot draw on) still gives the image.
+                Bitmap rgb565 = img.GetFusedBitmap(W, H, 0, false, System.Drawing.Imaging.PixelFormat.Format16bppRgb565,
+                    System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
+                Assert.True(rgb565.GetPixel(W / 2, H / 2).B > 200);
 
                 Assert.NotNull(img.AudioAnnotation);
                 Assert.InRange(img.AudioAnnotation.DurationMs, 450, 550);

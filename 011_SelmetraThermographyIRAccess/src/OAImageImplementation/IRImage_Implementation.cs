@@ -3368,7 +3368,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 					width = requiredWidth;
 					height = (int)((double)width * (double)controlImage.Height / controlImage.Width);
 				}
-				controlBitmap = new Bitmap(width, height, requiredPixelFormat);
+				controlBitmap = new Bitmap(width, height, BitmapUtilities.DrawablePixelFormat(requiredPixelFormat));
 				using (Graphics gr = Graphics.FromImage(controlBitmap))
 				{
 					gr.DrawImage(controlImage, new Rectangle(0, 0, width, height));
@@ -3409,7 +3409,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				requiredHeight = controlBitmap.Height;
 			}
 
-			Bitmap fusedBitmap = new Bitmap(requiredWidth, requiredHeight, requiredPixelFormat);
+			Bitmap fusedBitmap = new Bitmap(requiredWidth, requiredHeight, BitmapUtilities.DrawablePixelFormat(requiredPixelFormat));
 			using (Graphics gr = Graphics.FromImage(fusedBitmap))
 			{
 				if (null != controlBitmap)

@@ -250,6 +250,29 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             return r;
         }
 
+        private static readonly bool RunsOnMono = Type.GetType("Mono.Runtime") != null;
+
+        /// <summary>
+        /// The pixel format to draw a requested bitmap in: 16-bit formats cannot be drawn on or
+        /// locked under libgdiplus (Mono), so there 32bpp ARGB stands in for them; elsewhere the
+        /// requested format is kept.
+        /// </summary>
+        public static PixelFormat DrawablePixelFormat(PixelFormat requested)
+        {
+            if (RunsOnMono)
+            {
+                switch (requested)
+                {
+                    case PixelFormat.Format16bppRgb565:
+                    case PixelFormat.Format16bppRgb555:
+                    case PixelFormat.Format16bppArgb1555:
+                    case PixelFormat.Format16bppGrayScale:
+                        return PixelFormat.Format32bppArgb;
+                }
+            }
+            return requested;
+        }
+
         // 5- and 6-bit fields widened to 8 bits with their top bits repeated, so white stays 255.
         private static byte RGB565Red(ushort c) { int v = (c >> 11) & 0x1F; return (byte)((v << 3) | (v >> 2)); }
         private static byte RGB565Green(ushort c) { int v = (c >> 5) & 0x3F; return (byte)((v << 2) | (v >> 4)); }
