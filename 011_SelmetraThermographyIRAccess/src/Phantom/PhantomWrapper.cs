@@ -1111,10 +1111,13 @@ namespace Selmetra.Thermography.IRAccess.Phantom
 
         _sampleDataFiles = new Dictionary<int, SampleDataFileRecord>();
         SampleDataFileRecord sfr = SampleDataFileRecord.Initialize(sampleFilename);
-        // A null record leaves no entry 0. The simulated grab functions index entry 0, so they
-        // need this sample.
+        // The simulated grab functions index entry 0, so without a readable sample the simulator
+        // stays off.
         if (null != sfr) {
           _sampleDataFiles[0] = sfr;
+        }
+        else {
+          rVal = false;
         }
       }
       catch {
@@ -1341,8 +1344,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       private string _filename = string.Empty;
 
       /// <summary>
-      /// Returns null if any step throws. Each step's result is overwritten, so a non-throwing
-      /// error code still produces a record.
+      /// Returns null if the lengths cannot be read or the file holds no IR frame, or if any step
+      /// throws. The later steps' results are overwritten, so their error codes still produce a
+      /// record.
       /// </summary>
       public static SampleDataFileRecord Initialize(string filename)
       {
@@ -1350,6 +1354,10 @@ namespace Selmetra.Thermography.IRAccess.Phantom
         var result = PhantomWrapper.VC_RES_FILE_OPEN_ERROR;
         try {
           result = IRBW_vc3_irb_get_data_length ( filename, ref rVal._lenIRPreview, ref rVal._lenIR, ref rVal._lenVIS, ref rVal._lenAudio, ref rVal._lenDefinitions, ref rVal._irFrameCount);
+          if (result != PhantomWrapper.VC_RES_OK || 0 == rVal._lenIR) {
+            // no such file, or no IR frame in it
+            return null;
+          }
           result = IRBW_vc_irb_get_irdata16(filename, out rVal._irHeader, out rVal._irDataArray, rVal._lenIR);
           result = IRBW_vc_irb_get_vis(filename, out rVal._visHeader, out rVal._visDataArray, rVal._lenVIS);
           rVal._filename = filename;
