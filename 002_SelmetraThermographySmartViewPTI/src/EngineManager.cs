@@ -402,13 +402,14 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 			{
 				if (currentAvailableDevices.Count > 0)
 				{
+					// The engine is made first, so that listeners see the connected state.
+					engineConnect(sender, ceArgs);
 					if (null != ConnectionChanged)
 					{
 						// Listeners receive ConnectEventArgs for a connection but plain EventArgs
 						// (or null) for a loss, so they must check the argument type.
 						ConnectionChanged(sender, ceArgs);
 					}
-					engineConnect(sender, ceArgs);
 				}
 			}
 		}

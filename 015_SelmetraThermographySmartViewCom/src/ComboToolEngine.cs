@@ -1,5 +1,4 @@
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.Utility;
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;

@@ -289,7 +289,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                         }
                         break;
                     }
-                case EngineState.ENGINE_DISCONNECTED:
+                case EngineState.NOT_CONNECTED:
                     {
                         ClearCameraStatusData();
                         HideIcon();
@@ -488,7 +488,11 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
                 if ((action == RecursiveAction.Delete) || (action == RecursiveAction.DownloadThenDelete))
                 {
-                    Manager.Engine.RemoteCommand_DELETE_ALL_IMAGES();
+                    // DELETE_ALL_IMAGES empties the tool, so it is sent once, with the last image, after every image was downloaded.
+                    if (currentEntry == directoryEntries[directoryEntries.Count - 1])
+                    {
+                        Manager.Engine.RemoteCommand_DELETE_ALL_IMAGES();
+                    }
 
                     shouldIncrementActionCounter = true;
                 }
@@ -1139,7 +1143,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
         ImageTypes IImageLoaderPlugIn.ImageType
         {
-            get { return ImageTypes.Infrared; }
+            get { return ImageTypes.IRImage; }
         }
 
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)

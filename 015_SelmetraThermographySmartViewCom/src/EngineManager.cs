@@ -1,5 +1,4 @@
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.Utility;
 using Ionic.Zip;
 using System;
 using System.Collections.Generic;
@@ -16,6 +15,12 @@ using System.Windows.Forms;
 
 namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 {
+    public enum EngineState
+    {
+        NOT_CONNECTED,
+        ENGINE_CONNECTED_WINUSB,
+    }
+
     public class EngineManager
     {
         private string currentConnectedDevice = string.Empty;
@@ -300,11 +305,12 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             }
             if (string.IsNullOrEmpty(this.currentConnectedDevice) && (availableDevices.Count > 0))
             {
+                // The engine is made first, so that listeners see the connected state.
+                this.engineConnect(sender, connectEventArgs);
                 if (ConnectionChanged != null)
                 {
                     ConnectionChanged(sender, connectEventArgs);
                 }
-                this.engineConnect(sender, connectEventArgs);
             }
         }
 
@@ -317,7 +323,21 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                     _spHelper = new SerialPortHelper();
                 }
 
-                string[] serialPortsFound = SerialPortHelper.FindSerialPorts("Selmetra 279FC");
+                string[] serialPortsFound = new string[0];
+                try
+                {
+                    serialPortsFound = SerialPortHelper.FindSerialPorts("Selmetra 279FC");
+                }
+                catch (NotImplementedException)
+                {
+                    // WMI is Windows-only (Mono has none).
+                }
+                // Where WMI finds no tool, the port named by the environment variable COMBOTOOL_SERIAL_PORT is taken while it exists.
+                string settingPort = Environment.GetEnvironmentVariable("COMBOTOOL_SERIAL_PORT");
+                if (serialPortsFound.Length == 0 && !string.IsNullOrEmpty(settingPort) && File.Exists(settingPort))
+                {
+                    serialPortsFound = new[] { settingPort };
+                }
 
                 if (_availableSerialPorts == null)
                 {

@@ -6,6 +6,7 @@ using System.Runtime.InteropServices;
 using System.Security;
 using System.Security.Cryptography;
 using Selmetra.Thermography.IRAccess.Utilities;
+using Selmetra.Thermography.Utils;
 
 namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 {

@@ -2,6 +2,8 @@ using System;
 
 namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 {
+    public delegate void InProgressHandler(object sender, UpdateEventArgs e);
+
     /// <summary>
     /// Carries one progress report for an update run. The percent is stored exactly as passed; no
     /// range check is applied, so values outside 0 to 100 reach handlers unchanged.

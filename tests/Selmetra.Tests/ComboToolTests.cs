@@ -1,0 +1,241 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Selmetra.Thermography.IRAccess.Language;
+using Selmetra.Thermography.SmartView.ComboToolPlugIn;
+using Xunit;
+
+namespace Selmetra.Tests
+{
+    // The combo tool: the responder stand-in (stubs/ComboToolResponder) on one end of a socat pseudo-terminal
+    // pair, the plug-in on the other end, named by COMBOTOOL_SERIAL_PORT (WMI finds no port under Mono).
+    public sealed class ComboToolFixture : IDisposable
+    {
+        public readonly string Folder = Path.Combine(Path.GetTempPath(), "ComboToolTests-" + Guid.NewGuid().ToString("N"));
+        public readonly string Tool;
+        private readonly Process socat, responder;
+
+        public ComboToolFixture()
+        {
+            Assert.True((Environment.GetEnvironmentVariable("LD_PRELOAD") ?? "").Contains("libptymodem.so"),
+                "Mono opens a pseudo-terminal as a serial port only with LD_PRELOAD=<bin>/libptymodem.so (stubs/ComboToolResponder/ptymodem.c)");
+            Tool = Path.Combine(Folder, "tool");
+            Directory.CreateDirectory(Tool);
+            File.WriteAllText(Path.Combine(Tool, "id.txt"), "Selmetra 279FC,1.02,98765432\r\n");
+            string toolPort = Path.Combine(Folder, "ttyTool"), responderPort = Path.Combine(Folder, "ttyResponder");
+            socat = Process.Start(new ProcessStartInfo("socat", "pty,raw,echo=0,link=" + toolPort + " pty,raw,echo=0,link=" + responderPort) { UseShellExecute = false });
+            for (int i = 0; i < 100 && !(File.Exists(toolPort) && File.Exists(responderPort)); i++)
+                System.Threading.Thread.Sleep(50);
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ComboToolResponder.exe");
+            responder = Process.Start(new ProcessStartInfo(exe, "\"" + responderPort + "\" \"" + Tool + "\"") { UseShellExecute = false });
+            for (int i = 0; i < 200 && !Directory.Exists(Path.Combine(Tool, "files")); i++)
+                System.Threading.Thread.Sleep(50);
+            Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", toolPort);
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", null);
+            responder.Kill();
+            responder.WaitForExit();
+            socat.Kill();
+            socat.WaitForExit();
+            Directory.Delete(Folder, true);
+        }
+    }
+
+    public class ComboToolTests : IClassFixture<ComboToolFixture>
+    {
+        private readonly ComboToolFixture tool;
+        private readonly string images;
+
+        public ComboToolTests(ComboToolFixture tool)
+        {
+            this.tool = tool;
+            images = Path.Combine(tool.Tool, "images");
+            foreach (string file in Directory.GetFiles(images))
+                File.Delete(file);
+        }
+
+        static EngineManager Manager
+        {
+            get { return (EngineManager)typeof(ComboToolPlugIn).GetField("Manager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
+        }
+
+        // A plug-in with its toolbar button, as the host sets it up. Its (static) engine manager looks for the tool on
+        // its own thread from the start; the test goes on once that has found it (the host starts the firmware
+        // manager only after its window is shown).
+        static ComboToolPlugIn NewPlugin(ToolBarButton button = null)
+        {
+            ComboToolPlugIn plugin = new ComboToolPlugIn();
+            button = button ?? new ToolBarButton();
+            new ToolBar().Buttons.Add(button);
+            plugin.SetToolBarButton = button;
+            for (int i = 0; i < 200 && Manager.State != EngineState.ENGINE_CONNECTED_WINUSB; i++)
+                System.Threading.Thread.Sleep(50);
+            return plugin;
+        }
+
+        // A plug-in whose engine manager has found the tool.
+        static ComboToolPlugIn ConnectedPlugin()
+        {
+            ComboToolPlugIn plugin = NewPlugin();
+            plugin.StartFirmwareManager();
+            Assert.True(plugin.IsCameraConnected());
+            return plugin;
+        }
+
+        // The worker that the Download all / Download all and delete / Delete all menu items start.
+        static void RunToolJob(string action, string hostFolder)
+        {
+            MethodInfo worker = typeof(ComboToolPlugIn).GetMethod("SDCardWorker", BindingFlags.NonPublic | BindingFlags.Static);
+            object action_ = Enum.Parse(typeof(ComboToolPlugIn).GetNestedType("RecursiveAction", BindingFlags.NonPublic), action);
+            object progress = Activator.CreateInstance(worker.GetParameters()[2].ParameterType);
+            worker.Invoke(null, new[] { action_, hostFolder, progress, new System.Timers.Timer(), false });
+        }
+
+        [Fact]
+        public void ConnectedToolIsIdentified()
+        {
+            ToolBarButton button = new ToolBarButton();
+            ComboToolPlugIn plugin = NewPlugin(button);
+            bool connected = false;
+            plugin.CameraConnected += (s, e) => connected = true;
+
+            plugin.StartFirmwareManager();
+
+            Assert.True(connected);
+            Assert.Equal("279FC", button.DropDownMenu.MenuItems[0].Text);
+            Assert.Equal("98765432", Manager.Engine.DeviceSerialNumber);
+            Assert.Equal("1.02", Manager.Engine.DeviceFWVersion);
+        }
+
+        [Fact]
+        public void DeleteAllEmptiesTheTool()
+        {
+            File.WriteAllBytes(Path.Combine(images, "IR_0001.IS2"), new byte[] { 1 });
+            File.WriteAllBytes(Path.Combine(images, "IR_0002.IS2"), new byte[] { 2 });
+            ConnectedPlugin();
+            Assert.Equal(new[] { "IR_0001.IS2", "IR_0002.IS2" }, Manager.Engine.RemoteCommand_QIMAGELIST());
+
+            RunToolJob("Delete", string.Empty);
+
+            Assert.Empty(Directory.GetFiles(images));
+        }
+
+        [Fact]
+        public void RefusedCommandsAreAnsweredWithoutData()
+        {
+            ConnectedPlugin();
+            // No such image: ACK 7, no bytes follow.
+            Assert.Empty(Manager.Engine.RemoteCommand_GETIMAGE("IR_9999.IS2"));
+            // A manifest the tool cannot parse: ACK 1, so the firmware check finds no update.
+            Manager.Engine.FirmwareManifestFile = "{\"swmodules\":";
+            Assert.False(Manager.Engine.IsFirmwareUpdateNeeded());
+            // The link stays in step.
+            Assert.Equal("98765432", Manager.Engine.RemoteCommand_ID()["DeviceSerialNumber"]);
+        }
+
+        [Fact]
+        public void AckCodesAreTranslated()
+        {
+            SerialPortHelper port = new SerialPortHelper();
+            Assert.StartsWith("ERR_CODE_NONE = 0", port.TranslateErrorCode(0));
+            Assert.StartsWith("ERR_CODE_ACK_NOT_OK = 31", port.TranslateErrorCode(31));
+            Assert.Equal("NO RESPONSE", port.TranslateErrorCode(int.MaxValue));
+            Assert.Equal("10", port.TranslateErrorCode(10));
+        }
+
+        [Fact]
+        public void PutFileIsFramedWithItsByteCount()
+        {
+            byte[] data = new byte[100000];
+            byte[] stream = PutFileCommand.BuildCommandStream("HELLO2", PutFileCommand.WriteMode.Truncate, data.Length, data).ToArray();
+
+            string head = "\f6100028PUTFILE 'HELLO2',T,#6100000";
+            Assert.Equal(head, Encoding.ASCII.GetString(stream, 0, head.Length));
+            Assert.Equal(8 + 100028, stream.Length);
+            Assert.Equal((byte)'\r', stream[stream.Length - 1]);
+            Assert.Equal("PUTFILE 'a',A,#3999", Encoding.ASCII.GetString(PutFileCommand.BuildCommandHeader("a", 999, PutFileCommand.WriteMode.Append).ToArray()));
+            Assert.Equal(new[] { 1, 1, 2, 3, 4 }, new[] { 0, 9, 10, 999, 1000 }.Select(PutFileCommand.NumberOfDigits));
+        }
+
+        const string Installed = "{\"swmodules\":[{\"id\":\"app\",\"version\":\"1.0\",\"installtime\":30,\"files\":[{\"name\":\"app.bin\",\"md5sum\":\"0\",\"targetfilename\":\"/opt/app.bin\"}]}]}";
+
+        static string Offered(string version)
+        {
+            return Installed.Replace("\"1.0\"", "\"" + version + "\"");
+        }
+
+        // The firmware server stand-in on the address of ComboToolFW.net, serving a folder.
+        static Process StartFirmwareServer(string folder)
+        {
+            Uri url = new Uri(File.ReadAllLines("ComboToolFW.net")[0]);
+            Process server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer.exe"), url.Port + " \"" + folder + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.NotNull(server.StandardOutput.ReadLine());
+            return server;
+        }
+
+        [Theory]
+        [InlineData("1.1", true)]
+        [InlineData("1.0", false)]
+        public void FirmwareCheckAsksTheToolForNewModules(string serverVersion, bool found)
+        {
+            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
+            string firmware = Path.Combine(tool.Folder, "firmware-" + serverVersion);
+            Directory.CreateDirectory(firmware);
+            File.WriteAllText(Path.Combine(firmware, "swupdate-manifest.json"), Offered(serverVersion));
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("app.bin", new byte[] { 1, 2, 3 });
+                zip.Save(Path.Combine(firmware, "swupdate-279FC"));
+            }
+            Process server = StartFirmwareServer(firmware);
+            try
+            {
+                ComboToolPlugIn plugin = ConnectedPlugin();
+                bool updateFound = false;
+                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
+
+                plugin.CheckForFirmwareUpdates();
+
+                Assert.Equal(found, updateFound);
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void FirmwareInstallPutsEachFileAndStartsTheUpdate()
+        {
+            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
+            byte[] app = Enumerable.Range(0, 12000).Select(i => (byte)i).ToArray();
+            string zipFile = Path.Combine(tool.Folder, "swupdate-279FC");
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("app.bin", app);
+                zip.Save(zipFile);
+            }
+            ConnectedPlugin();
+            bool? succeeded = null;
+
+            Manager.UpdateFirmware(zipFile, Offered("1.1"), null, (s, e) => succeeded = e.updateSuccessful);
+
+            Assert.True(succeeded);
+            Assert.Equal(app, File.ReadAllBytes(Path.Combine(tool.Tool, "files", "opt", "app.bin")));
+            Assert.Equal(Offered("1.1"), File.ReadAllText(Path.Combine(tool.Tool, "manifest.json")));
+            // STARTUPDATE closed the link; the tool comes back.
+            Manager.Engine.ReopenConnection();
+        }
+    }
+}

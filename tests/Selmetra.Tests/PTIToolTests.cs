@@ -1,0 +1,217 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml;
+using Ionic.Zip;
+using Selmetra.Thermography.IRAccess.Language;
+using Selmetra.Thermography.SmartView.PTIToolPlugin;
+using Xunit;
+
+namespace Selmetra.Tests
+{
+    // The PTI tool plug-in (002) against the MTP stand-in: the folder named by MTP_DEVICE_FOLDER is the camera,
+    // its sub-folder "Internal storage" the camera's storage. Each test makes its own camera folder.
+    public class PTIToolTests : IDisposable
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "PTIToolTests-" + Guid.NewGuid().ToString("N"));
+        readonly string storage, images, update;
+        readonly List<EngineManager> managers = new List<EngineManager>();
+
+        public PTIToolTests()
+        {
+            storage = Path.Combine(root, "camera", "Internal storage");
+            images = Path.Combine(storage, "DCIM", "GCamera", "SourceImage");
+            update = Path.Combine(storage, "GCameraExt", "Update");
+            Directory.CreateDirectory(images);
+            Directory.CreateDirectory(update);
+            File.WriteAllText(Path.Combine(update, "version.conf"), "Model=PTi120\r\nCamera Serial=PTi120-12345\r\nApp=V3.2\r\n");
+            Environment.SetEnvironmentVariable("MTP_DEVICE_FOLDER", Path.Combine(root, "camera"));
+            // The program runs in its install folder (PTIToolFW.net, SDDownloadLogTemplate.xslt).
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
+        }
+
+        public void Dispose()
+        {
+            foreach (EngineManager manager in managers)
+                manager.StopThreads();
+            Environment.SetEnvironmentVariable("MTP_DEVICE_FOLDER", null);
+            Directory.Delete(root, true);
+        }
+
+        EngineManager Connect()
+        {
+            EngineManager manager = new EngineManager();
+            managers.Add(manager);
+            manager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+            return manager;
+        }
+
+        // A plug-in whose (static) engine manager has found this test's camera.
+        static PTIToolPlugin ConnectedPlugin()
+        {
+            PTIToolPlugin plugin = new PTIToolPlugin();
+            plugin.StartFirmwareManager();
+            Assert.True(plugin.IsCameraConnected());
+            return plugin;
+        }
+
+        // The worker that the Download all / Download all and delete / Delete all menu items start.
+        static void RunCameraJob(string action, string hostFolder)
+        {
+            MethodInfo worker = typeof(PTIToolPlugin).GetMethod("SDCardWorker", BindingFlags.NonPublic | BindingFlags.Static);
+            EngineManager manager = (EngineManager)typeof(PTIToolPlugin).GetField("Manager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object action_ = Enum.Parse(typeof(PTIToolPlugin).GetNestedType("RecursiveAction", BindingFlags.NonPublic), action);
+            object progress = Activator.CreateInstance(worker.GetParameters()[3].ParameterType);
+            worker.Invoke(null, new[] { manager.Engine.MediaDeviceID, action_, hostFolder, progress, new System.Timers.Timer(), false });
+        }
+
+        string PutImages()
+        {
+            File.WriteAllBytes(Path.Combine(images, "IR_0001.IS2"), new byte[] { 1, 2, 3 });
+            Directory.CreateDirectory(Path.Combine(images, "0002"));
+            File.WriteAllBytes(Path.Combine(images, "0002", "IR_0002.IS2"), new byte[] { 4, 5 });
+            string host = Path.Combine(root, "host");
+            Directory.CreateDirectory(host);
+            return host + Path.DirectorySeparatorChar;
+        }
+
+        [Fact]
+        public void ConnectedCameraShowsItsSerialInTheToolbarMenu()
+        {
+            PTIToolPlugin plugin = new PTIToolPlugin();
+            ToolBarButton button = new ToolBarButton();
+            new ToolBar().Buttons.Add(button);
+            plugin.SetToolBarButton = button;
+            bool connected = false;
+            plugin.CameraConnected += (s, e) => connected = true;
+
+            plugin.StartFirmwareManager();
+
+            Assert.True(connected);
+            Assert.Equal("PTi120-12345", button.DropDownMenu.MenuItems[0].Text);
+        }
+
+        [Fact]
+        public void CameraWithoutSerialIsNotTaken()
+        {
+            File.WriteAllText(Path.Combine(update, "version.conf"), "Model=PTi120\r\nApp=V3.2\r\n");
+            EngineManager manager = Connect();
+            Assert.Empty(manager.AvailableSerialDevices);
+            Assert.Null(manager.Engine);
+            Assert.Equal(EngineState.NOT_CONNECTED, manager.State);
+        }
+
+        [Fact]
+        public void DownloadAllCopiesEveryImageAndWritesTheLog()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            RunCameraJob("Download", host);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(host + "IR_0001.IS2"));
+            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(host + "IR_0002.IS2"));
+            Assert.True(File.Exists(Path.Combine(images, "IR_0001.IS2")));
+            XmlDocument log = new XmlDocument();
+            log.Load(host + "SDCardDownloadLog.xml");
+            Assert.Equal("PTi120-12345", log.SelectSingleNode("/Downloads/Download/SerialNumber").InnerText);
+            Assert.Equal(2, log.SelectNodes("/Downloads/Download/Files/File").Count);
+            string html = File.ReadAllText(host + "SDDowloadLogReport.html");
+            Assert.Contains(LanguageLookup.GetString("DOWNLOAD_LOG_TITLE"), html);
+            Assert.Contains("IR_0002.IS2", html);
+            Assert.False(File.Exists(host + "SDDownloadLogTranslated.xslt"));
+        }
+
+        [Fact]
+        public void DownloadAndDeleteEmptiesTheCamera()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            RunCameraJob("DownloadThenDelete", host);
+
+            Assert.True(File.Exists(host + "IR_0001.IS2") && File.Exists(host + "IR_0002.IS2"));
+            Assert.Empty(Directory.GetFiles(images, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void DeleteAllDownloadsNothing()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            RunCameraJob("Delete", string.Empty);
+
+            Assert.Empty(Directory.GetFiles(images, "*", SearchOption.AllDirectories));
+            Assert.Empty(Directory.GetFileSystemEntries(host));
+        }
+
+        // The firmware server stand-in on the address of PTIToolFW.net, serving a folder.
+        static Process StartFirmwareServer(string folder)
+        {
+            Uri url = new Uri(File.ReadAllLines("PTIToolFW.net")[0]);
+            Process server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer.exe"), url.Port + " \"" + folder + "\"") { UseShellExecute = false, RedirectStandardOutput = true });
+            Assert.NotNull(server.StandardOutput.ReadLine());
+            return server;
+        }
+
+        [Theory]
+        [InlineData("3.10", true)]
+        [InlineData("3.2", false)]
+        public void FirmwareCheckFetchesANewerVersion(string serverVersion, bool found)
+        {
+            string firmware = Path.Combine(root, "firmware");
+            Directory.CreateDirectory(firmware);
+            File.WriteAllText(Path.Combine(firmware, "PTi120FW.xml"), serverVersion);
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("app.bin", new byte[] { 7, 7, 7 });
+                zip.Save(Path.Combine(firmware, "PTi120Firmware.zip"));
+            }
+            Process server = StartFirmwareServer(firmware);
+            try
+            {
+                PTIToolPlugin plugin = ConnectedPlugin();
+                bool updateFound = false;
+                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
+
+                plugin.CheckForFirmwareUpdates();
+
+                Assert.Equal(found, updateFound);
+                if (found)
+                {
+                    string zipFile = (string)typeof(PTIToolPlugin).GetField("_firmwareZipFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+                    Assert.Equal(File.ReadAllBytes(Path.Combine(firmware, "PTi120Firmware.zip")), File.ReadAllBytes(zipFile));
+                }
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
+        [Fact]
+        public void FirmwareInstallPutsTheZipFilesIntoTheUpdateFolder()
+        {
+            string zipFile = Path.Combine(root, "fw.zip");
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("version.conf", "Model=PTi120\r\nCamera Serial=PTi120-12345\r\nApp=V3.10\r\n");
+                zip.Save(zipFile);
+            }
+            EngineManager manager = Connect();
+            bool? succeeded = null;
+
+            manager.UpdateFirmware(zipFile, null, (s, e) => succeeded = e.updateSuccessful);
+
+            Assert.True(succeeded);
+            Assert.Contains("App=V3.10", File.ReadAllText(Path.Combine(update, "version.conf")));
+        }
+    }
+}
