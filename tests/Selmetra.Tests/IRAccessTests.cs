@@ -637,6 +637,8 @@ namespace Selmetra.Tests
         public void SimulatedPhantomCameraStreamsFrames()
         {
             string sample = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TiX660_Sample_1.IRB");
+            Assert.False(File.Exists(sample));
+            Assert.Equal(-1, PhantomWrapper.StartSimulator());   // no sample, no simulator
             File.Copy(WriteIrb(64, 48, (x, y) => x < 32 ? 30 : 60), sample, true);
             _files.Add(sample);
             Assert.Equal(1, PhantomWrapper.StartSimulator());
