@@ -245,6 +245,8 @@ namespace Selmetra.Tests
                 IRImg img = Open(file, path);
                 Bitmap ir = img.GetIRBitmap(320, 240, System.Drawing.Imaging.PixelFormat.Format32bppArgb, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
                 Assert.Equal(new Size(320, 240), ir.Size);
+                // The BITMAP_OBJECT_TYPE form (for COM and WPF clients) in its GDI+ kind.
+                Assert.IsType<Bitmap>(img.GetIRBitmap(BITMAP_OBJECT_TYPE.NET_BITMAP, 160, 120));
                 Assert.NotEqual(ir.GetPixel(10, 10).ToArgb(), ir.GetPixel(300, 10).ToArgb());
 
                 img.SetEmissivity(0.9);
