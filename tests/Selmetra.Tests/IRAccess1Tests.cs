@@ -208,7 +208,7 @@ namespace Selmetra.Tests
             string path = WriteTempIS2(RomulusIS2());
             try
             {
-                var file = new IRFileExObject_internal();
+                using (var file = new IRFileExObject_internal())
                 using (var img = (IRImg)file.Load(path, null, false))
                 {
                     Assert.Equal(new Size(RomulusWidth, RomulusHeight), ((IRImgISI)img).IRSensorSize);
@@ -247,7 +247,8 @@ namespace Selmetra.Tests
             string path = WriteTempIS2(RomulusIS2());
             try
             {
-                using (var img = (IRImg)new IRFileExObject_internal().Load(path, null, false))
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
                 {
                     double stored = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);   // 40 C, above the 20 C background
                     Assert.Equal(0.5, img.SetEmissivity(0.5), 3);
@@ -275,6 +276,43 @@ namespace Selmetra.Tests
             finally
             {
                 System.IO.File.Delete(path);
+            }
+        }
+        [Fact]
+        public void RomulusImageSavedAndSavedAsReopensWithItsChanges()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            string copy = System.IO.Path.ChangeExtension(path, null) + "-copy.is2";
+            try
+            {
+                double changed;
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    img.SetEmissivity(0.7);
+                    changed = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);
+                    file.Save(null, false);
+                    img.SetBackgroundTemp(30, TemperatureUnit.Celsius);
+                    file.SaveAs(copy, null, false);
+                }
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    Assert.Equal(0.7, img.GetEmissivity(), 3);
+                    Assert.Equal(20.0, img.GetBackgroundTemp(TemperatureUnit.Celsius), 3);
+                    Assert.Equal(changed, img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius), 2);
+                }
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(copy, null, false))
+                {
+                    Assert.Equal(0.7, img.GetEmissivity(), 3);
+                    Assert.Equal(30.0, img.GetBackgroundTemp(TemperatureUnit.Celsius), 3);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+                System.IO.File.Delete(copy);
             }
         }
     }

@@ -47,6 +47,8 @@ namespace Selmetra.Thermography.IS2
         }
 
         // A descriptor of the open stream, with its attributes read; null with err on failure.
+        // The stream owns the file; the descriptor's handle only names it (under Mono, closing
+        // the stream's own handle before the stream keeps the file locked).
         private static IS2FileDescriptor FromStream(FileStream stream, int ioBufferSize, bool isPrivate, ref int err)
         {
             IS2FileDescriptor descriptor = OpenExistingIS2File_Internal(new BufferedIO_File(stream, ioBufferSize), ref err);
@@ -55,7 +57,7 @@ namespace Selmetra.Thermography.IS2
             descriptor.m_private = isPrivate;
             descriptor.m_fileDriveType = 3; // fixed drive
             descriptor.m_fileFullPath.reset(Path.GetFullPath(stream.Name));
-            descriptor.m_fileHandle.reset(stream.SafeFileHandle);
+            descriptor.m_fileHandle.reset(new Microsoft.Win32.SafeHandles.SafeFileHandle(stream.SafeFileHandle.DangerousGetHandle(), false));
             descriptor.RefreshFileAttributes();
             err = 0;
             return descriptor;
@@ -157,7 +159,7 @@ namespace Selmetra.Thermography.IS2
             {
                 FileStream stream = OpenStream(m_fileFullPath.@get(), FileMode.Open, true);
                 m_ioObject.reset(new BufferedIO_File(stream, ioBufferSize));
-                m_fileHandle.reset(stream.SafeFileHandle);
+                m_fileHandle.reset(new Microsoft.Win32.SafeHandles.SafeFileHandle(stream.SafeFileHandle.DangerousGetHandle(), false));
             }
             catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
             {

@@ -1651,13 +1651,28 @@ namespace Selmetra.Thermography.IS2
                         outIS2Descriptor.reset(IS2FileDescriptor.CreateOrOverwriteIS2File(requestedFileName, 131072, true, ref err));
                 }
 
+                string originalPath = null;
                 if (null != outIS2Descriptor.get())
                 {
                     // The descriptor is replaced only when creation succeeded. Otherwise the save
                     // below targets the existing descriptor.
+                    originalPath = requestedFileName == null ? this.m_is2Descriptor.op_MemberSelection().GetFullFilePath() : null;
                     this.m_is2Descriptor.reset(outIS2Descriptor.release());
                 }
-                return this.ReSave_Internal(this.m_is2Descriptor.get(), ref readOnlyMedia, ref readOnlyFile, ref lossOfFile);
+                int result = this.ReSave_Internal(this.m_is2Descriptor.get(), ref readOnlyMedia, ref readOnlyFile, ref lossOfFile);
+                if (0 == result && null != originalPath)
+                {
+                    // Saving in place: the temporary file's contents go over the current file,
+                    // which the loader reads from again.
+                    string tempPath = this.m_is2Descriptor.op_MemberSelection().GetFullFilePath();
+                    result = this.m_is2Descriptor.op_MemberSelection().WriteContentsToFile(originalPath, ref lossOfFile);
+                    if (0 == result)
+                    {
+                        this.m_is2Descriptor.reset(IS2FileDescriptor.OpenExistingIS2File(originalPath, 131072, ref result));
+                        System.IO.File.Delete(tempPath);
+                    }
+                }
+                return result;
             }
             finally
             {
