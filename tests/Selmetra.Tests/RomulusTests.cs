@@ -209,6 +209,23 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void FactorySettingsDropTheSetupAndPowerTheCameraDown()
+        {
+            File.WriteAllText(Path.Combine(camera.Device, "Setup.txt"), "Emissivity=0.5");
+            // The handler ends with a message box; a timer of the same message loop closes it.
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 };
+            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.Close(); };
+            closer.Start();
+
+            typeof(RomulusPlugIn).GetMethod("RestoreFactorySettingsClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new RomulusPlugIn(), new object[] { null, EventArgs.Empty });
+            closer.Stop();
+
+            Assert.False(File.Exists(Path.Combine(camera.Device, "Setup.txt")));
+            string[] log = File.ReadAllLines(Path.Combine(camera.Device, "Device.log"));
+            Assert.Equal(new[] { "RestoreDeviceSetupDefaults", "PowerDown" }, log.Skip(log.Length - 2));
+        }
+
+        [Fact]
         public void AWrongRadioAuthorizationCodeIsRefused()
         {
             EnableRadioForm form = new EnableRadioForm { Engine = Manager.Engine };
