@@ -293,6 +293,8 @@ namespace Selmetra.Tests
                     changed = img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius);
                     file.Save(null, false);
                     img.SetBackgroundTemp(30, TemperatureUnit.Celsius);
+                    img.Title = "Boiler room";
+                    ((IRImageInfo)img).Comments = "valve 3 runs hot";
                     file.SaveAs(copy, null, false);
                 }
                 using (var file = new IRFileExObject_internal())
@@ -307,6 +309,8 @@ namespace Selmetra.Tests
                 {
                     Assert.Equal(0.7, img.GetEmissivity(), 3);
                     Assert.Equal(30.0, img.GetBackgroundTemp(TemperatureUnit.Celsius), 3);
+                    Assert.Equal("Boiler room", img.Title);
+                    Assert.Equal("valve 3 runs hot", ((IRImageInfo)img).Comments);
                 }
             }
             finally
