@@ -85,6 +85,8 @@ namespace Selmetra.Tests
             File.WriteAllBytes(Path.Combine(camera.Camera, "eMMC", "DCIM", "100GEMIN", "IR_0002.IS2"), new byte[] { 4 });
             host = Path.Combine(camera.Folder, "host-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
             Directory.CreateDirectory(host);
+            // The manager's own search (every 2 s) would drop the camera if one answer came late.
+            Manager.StopRefreshingAvailableCamerasList();
             Connect();
         }
 

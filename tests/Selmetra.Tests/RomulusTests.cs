@@ -214,7 +214,7 @@ namespace Selmetra.Tests
             File.WriteAllText(Path.Combine(camera.Device, "Setup.txt"), "Emissivity=0.5");
             // The handler ends with a message box; a timer of the same message loop closes it.
             System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 200 };
-            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().ToArray()) form.Close(); };
+            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToArray()) form.Close(); };
             closer.Start();
 
             typeof(RomulusPlugIn).GetMethod("RestoreFactorySettingsClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new RomulusPlugIn(), new object[] { null, EventArgs.Empty });
