@@ -319,5 +319,25 @@ namespace Selmetra.Tests
                 System.IO.File.Delete(copy);
             }
         }
+        [Fact]
+        public void RomulusRectangleMarkerMeasuresItsArea()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    IRMarker2 marker = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(10, 20, 30, 40), "R1", true, true);
+                    Assert.Equal(RomulusPixelTempC(10, 20), marker.GetMinTemp(TemperatureUnit.Celsius), 2);
+                    Assert.Equal(RomulusPixelTempC(39, 59), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
+                    Assert.Equal(1, img.GetMarkerCount(IR_MARKER_TYPE.RECTANGLE));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }

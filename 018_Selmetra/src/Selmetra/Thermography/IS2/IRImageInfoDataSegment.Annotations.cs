@@ -55,6 +55,11 @@ namespace Selmetra.Thermography.IS2
             m_centerBox.reset(new RectMarkerSegment(m_loader));
             m_palScale.reset(new GladiatorImagePaletteScale(m_loader));
             m_isoScale.reset(new ImageIsothermScale(m_loader));
+            m_pointMarkers.reset(NewMarkersArray(0));
+            m_rectMarkers.reset(NewMarkersArray(0));
+            m_lineMarkers.reset(NewMarkersArray(0));
+            m_ellipseMarkers.reset(NewMarkersArray(0));
+            m_polygonMarkers.reset(NewMarkersArray(0));
             return 0;
         }
 
