@@ -3,7 +3,7 @@
 //   Camera.json   the camera's state: camera_serial_number, engine_serial_number, camera_hardware_config,
 //                 camera_frame_rate, device_type (CoreLibrary_DeviceType name), hw_config, versions {name: a.b.c},
 //                 batteries {index: percent}, radios {wifi|bluetooth|cnxbt|ble: ON/OFF}, engine_model_number,
-//                 engine_serial_number_number, logo_mode, boot_immediate
+//                 engine_serial_number_number, udp_streaming, logo_mode, boot_immediate
 //   SD\ eMMC\ USB\  the camera's file systems
 //   Screen.png, Overlay.png   the camera's display (live view) and its GUI overlay
 //   Flash\        what the camera writes into flash (engine images, OS image, LCD image)
@@ -74,7 +74,8 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		public SsdpDevice CurrentConnectedDevice { get; private set; }
 		public CameraEngineState EngineState { get; set; }
 		public string IpAddress { get; private set; }
-		public bool SupportsUDPStreaming { get { return true; } }
+		/// <summary>Whether the camera sends live view over UDP (Camera.json "udp_streaming"); else it is polled over HTTP.</summary>
+		public bool SupportsUDPStreaming { get { return (bool?)State["udp_streaming"] ?? false; } }
 
 		/// <summary>Local: the camera's own GUI is driven by its keys; remote: by the program. Switching sets the
 		/// engine state (remote or connected).</summary>
@@ -433,9 +434,13 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			return ReadImage("Screen.png");
 		}
 
+		/// <summary>The GUI drawn over the display; a camera showing none sends a transparent image.</summary>
 		public Bitmap GetGUIOverlay(GUIOverlayType type)
 		{
-			return ReadImage("Overlay.png");
+			if (File.Exists(Path.Combine(Folder, "Overlay.png")))
+				return ReadImage("Overlay.png");
+			using (Bitmap screen = ReadImage("Screen.png"))
+				return new Bitmap(screen.Width, screen.Height);
 		}
 	}
 }

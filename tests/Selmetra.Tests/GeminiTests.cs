@@ -214,6 +214,26 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RemoteDisplayPollsTheCamerasScreenWhileInRemoteMode()
+        {
+            using (Bitmap screen = new Bitmap(320, 240))
+                screen.Save(Path.Combine(camera.Camera, "Screen.png"), ImageFormat.Png);
+            Manager.Engine.CameraMode = GeminiCamera.CameraCommunicationMode.remote;
+            LiveViewListener_HTTP listener = new LiveViewListener_HTTP();
+            Size? shown = null;
+            System.Threading.ManualResetEvent received = new System.Threading.ManualResetEvent(false);
+            listener.ImageReceived += (s, index, type, image) => { if (type == 0) { shown = image.Size; received.Set(); } };
+            System.Threading.Thread thread = new System.Threading.Thread(() => listener.StartListening(Manager.Engine));
+            thread.Start();
+
+            Assert.True(received.WaitOne(10000));
+            listener.StopThread();
+            thread.Join();
+            Assert.Equal(new Size(320, 240), shown);
+            Manager.Engine.CameraMode = GeminiCamera.CameraCommunicationMode.local;
+        }
+
+        [Fact]
         public void UdpLiveViewFramesAreReassembledFromTheirDatagrams()
         {
             byte[] jpeg;
