@@ -115,9 +115,9 @@ namespace Stubs.ComboToolResponder
 
         static void Send(string text, byte[] data = null)
         {
-            byte[] bytes = Encoding.ASCII.GetBytes(text);
+            // One write: the plug-in looks for the data as soon as it has read the ACK line.
+            byte[] bytes = Encoding.ASCII.GetBytes(text).Concat(data ?? new byte[0]).ToArray();
             output.Write(bytes, 0, bytes.Length);
-            if (data != null) output.Write(data, 0, data.Length);
             output.Flush();
         }
 

@@ -5,7 +5,9 @@ using System.Linq;
 using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 using Ionic.Zip;
+using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView.ComboToolPlugIn;
 using Xunit;
@@ -115,6 +117,46 @@ namespace Selmetra.Tests
             Assert.Equal("279FC", button.DropDownMenu.MenuItems[0].Text);
             Assert.Equal("98765432", Manager.Engine.DeviceSerialNumber);
             Assert.Equal("1.02", Manager.Engine.DeviceFWVersion);
+        }
+
+        string PutImages()
+        {
+            File.Copy(PTIToolTests.WriteIS2(null), Path.Combine(images, "IR_0001.IS2"));
+            File.Copy(PTIToolTests.WriteIS2("Pump 7"), Path.Combine(images, "IR_0002.IS2"));
+            string host = Path.Combine(tool.Folder, "host-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(host);
+            return host + Path.DirectorySeparatorChar;
+        }
+
+        [Fact]
+        public void DownloadAllResavesEachImageAsIS2AndWritesTheLog()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            RunToolJob("Download", host);
+
+            foreach (string name in new[] { "IR_0000.IS2", "IR_0001.IS2" })
+                using (IRFileExObject file = new IRFileExObject())
+                    Assert.IsAssignableFrom<IRImg>(file.Load(host + name, null, false));
+            XmlDocument log = new XmlDocument();
+            log.Load(host + "SDCardDownloadLog.xml");
+            Assert.Equal("98765432", log.SelectSingleNode("/Downloads/Download/SerialNumber").InnerText);
+            Assert.Equal(new[] { "IR_0001.IS2", "IR_0002.IS2" }, log.SelectNodes("//File/Source").Cast<XmlNode>().Select(n => n.InnerText));
+            Assert.True(File.Exists(host + "SDDowloadLogReport.html"));
+            Assert.Equal(2, Directory.GetFiles(images).Length);
+        }
+
+        [Fact]
+        public void DownloadAndDeleteGetsEveryImageBeforeEmptyingTheTool()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            RunToolJob("DownloadThenDelete", host);
+
+            Assert.True(new FileInfo(host + "IR_0000.IS2").Length > 0 && new FileInfo(host + "IR_0001.IS2").Length > 0);
+            Assert.Empty(Directory.GetFiles(images));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 using Ionic.Zip;
+using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView.PTIToolPlugin;
 using Xunit;
@@ -70,11 +71,36 @@ namespace Selmetra.Tests
             worker.Invoke(null, new[] { manager.Engine.MediaDeviceID, action_, hostFolder, progress, new System.Timers.Timer(), false });
         }
 
+        // An IS2 of the Gemini family, written with the IR library's own writer (IRAccessTests), with an asset tag
+        // in its asset information when one is given.
+        internal static string WriteIS2(string assetID)
+        {
+            string path = (string)typeof(IRAccessTests).GetMethod("WriteGeminiIS2", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(new IRAccessTests(), new object[] { (Func<int, int, double>)((x, y) => 25) });
+            if (assetID == null)
+                return path;
+            string tagged = Path.ChangeExtension(path, ".tagged.is2");
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                ((IRImg)file.Load(path, null, false)).ImageInfo.AssetInformation = "{\"assetInfo\":{\"assetID\":\"" + assetID + "\"}}";
+                file.SaveAs(tagged, null, false);
+            }
+            return tagged;
+        }
+
+        static void AssertOpensAsIRImage(string path)
+        {
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.IsAssignableFrom<IRImg>(file.Load(path, null, false));
+        }
+
+        // The camera's images: one with the asset tag "Pump 7/B", one without, and a file that is no IR image.
         string PutImages()
         {
-            File.WriteAllBytes(Path.Combine(images, "IR_0001.IS2"), new byte[] { 1, 2, 3 });
+            File.Copy(WriteIS2("Pump 7/B"), Path.Combine(images, "IR_0001.IS2"));
             Directory.CreateDirectory(Path.Combine(images, "0002"));
-            File.WriteAllBytes(Path.Combine(images, "0002", "IR_0002.IS2"), new byte[] { 4, 5 });
+            File.Copy(WriteIS2(null), Path.Combine(images, "0002", "IR_0002.IS2"));
+            File.WriteAllBytes(Path.Combine(images, "0002", "NOTE.TXT"), new byte[] { 4, 5 });
             string host = Path.Combine(root, "host");
             Directory.CreateDirectory(host);
             return host + Path.DirectorySeparatorChar;
@@ -107,20 +133,21 @@ namespace Selmetra.Tests
         }
 
         [Fact]
-        public void DownloadAllCopiesEveryImageAndWritesTheLog()
+        public void DownloadAllSortsImagesByAssetTagAndWritesTheLog()
         {
             string host = PutImages();
             ConnectedPlugin();
 
             RunCameraJob("Download", host);
 
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(host + "IR_0001.IS2"));
-            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(host + "IR_0002.IS2"));
+            AssertOpensAsIRImage(Path.Combine(host + "Pump 7_B", "IR_0001.IS2"));
+            AssertOpensAsIRImage(host + "IR_0002.IS2");
+            Assert.Equal(new byte[] { 4, 5 }, File.ReadAllBytes(host + "NOTE.TXT"));
             Assert.True(File.Exists(Path.Combine(images, "IR_0001.IS2")));
             XmlDocument log = new XmlDocument();
             log.Load(host + "SDCardDownloadLog.xml");
             Assert.Equal("PTi120-12345", log.SelectSingleNode("/Downloads/Download/SerialNumber").InnerText);
-            Assert.Equal(2, log.SelectNodes("/Downloads/Download/Files/File").Count);
+            Assert.Equal(3, log.SelectNodes("/Downloads/Download/Files/File").Count);
             string html = File.ReadAllText(host + "SDDowloadLogReport.html");
             Assert.Contains(LanguageLookup.GetString("DOWNLOAD_LOG_TITLE"), html);
             Assert.Contains("IR_0002.IS2", html);
@@ -135,7 +162,7 @@ namespace Selmetra.Tests
 
             RunCameraJob("DownloadThenDelete", host);
 
-            Assert.True(File.Exists(host + "IR_0001.IS2") && File.Exists(host + "IR_0002.IS2"));
+            Assert.True(File.Exists(Path.Combine(host + "Pump 7_B", "IR_0001.IS2")) && File.Exists(host + "IR_0002.IS2"));
             Assert.Empty(Directory.GetFiles(images, "*", SearchOption.AllDirectories));
         }
 
