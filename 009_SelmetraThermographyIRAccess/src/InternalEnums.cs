@@ -82,6 +82,12 @@ namespace Selmetra.Thermography.IRAccess
         TiSeries = 156,
         UltraMax = 157,
         VIS2 = 158,
+        FILTERLESS = 159,
+        TIXXX01 = 160,
+        IRT_AR_LASER = 161,
+        IRT_FIXED = 162,
+        SelmetraRSeries = 163,
+        SelmetraTSeries = 164,
     }
 
     public enum IR_ANNOTATION_TYPE
