@@ -152,5 +152,53 @@ namespace Selmetra.Tests
                 Assert.Equal(max, image.Palette.Range.Max.Celsius);
             }
         }
+
+        /// <summary>A radiometric image of 8x6 pixels whose temperature is its column number.</summary>
+        class RampImage : IsiImage, IRadiometric
+        {
+            public RampImage() { MainImage = new Bitmap(8, 6); }
+            public override IsiImage NewTypeOfThis() { return new RampImage(); }
+            public Rectangle RadiometricArea { get { return new Rectangle(0, 0, 8, 6); } }
+            public Point ColdPoint { get { return Point.Empty; } }
+            public Point HotPoint { get { return Point.Empty; } }
+            public TemperatureRange AccurateRange { get; } = new TemperatureRange(TemperatureUnit.Celsius, -20, 120);
+            public TemperatureRange ApproximateRange { get { return AccurateRange; } }
+            public TemperatureRange CalculationsRange { get { return AccurateRange; } }
+            public Temperature GetSensorTemperature(int f, int x, int y) { return new Temperature(TemperatureUnit.Celsius, x); }
+            public Temperature GetTemperature(int f, int x, int y) { return GetSensorTemperature(f, x, y); }
+            public Color GetColor(int f, int x, int y) { return Color.Gray; }
+            public IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int f, out Size size)
+            {
+                size = new Size(8, 6);
+                return Enumerable.Range(0, 48).Select(i => new SensorTemperaturePoint(i % 8, i / 8, GetTemperature(f, i % 8, 0), Color.Gray)).ToList();
+            }
+            public IEnumerable<SensorTemperaturePoint> GetAllSensorTemperatures(int f, MarkerRadiometric marker, out Size size)
+            {
+                return GetAllSensorTemperatures(f, out size);
+            }
+        }
+
+        [Fact]
+        public void ReportGraphsCountTheProfilesOfTheChosenChart()
+        {
+            RampImage image = new RampImage();
+            // Without a chart type the graph shows the line markers' profiles: none yet, so no graph.
+            Assert.Equal(0, ProfileCtrl.GetNumberOfProfiles(image, false, ProfileCtrl.ChartTypes.XProfile));
+            // A row profile runs through the centre when no point marker names a row.
+            Assert.Equal(1, ProfileCtrl.GetNumberOfProfiles(image, true, ProfileCtrl.ChartTypes.XProfile));
+
+            TemperatureRange r = image.AccurateRange;
+            image.ChildImages.Add(new MarkerLine(r, r, r, TemperatureUnit.Celsius, new RectangleF(0, 0, 8, 0), new RectangleF(0, 0.5f, 1, 0)) { ParentImage = image });
+            image.ChildImages.Add(new MarkerPoint(r, r, r, TemperatureUnit.Celsius, new PointF(1, 1), new PointF(0.1f, 0.1f)) { ParentImage = image });
+            image.ChildImages.Add(new MarkerPoint(r, r, r, TemperatureUnit.Celsius, new PointF(5, 5), new PointF(0.7f, 0.9f)) { ParentImage = image });
+            Assert.Equal(1, ProfileCtrl.GetNumberOfProfiles(image, false, ProfileCtrl.ChartTypes.XProfile));
+            Assert.Equal(2, ProfileCtrl.GetNumberOfProfiles(image, true, ProfileCtrl.ChartTypes.YProfile));
+            Assert.Equal(1, ProfileCtrl.GetNumberOfProfiles(image, true, ProfileCtrl.ChartTypes.Histogram));
+            using (Image graph = ProfileCtrl.GetImage(image, 0, TemperatureUnit.Celsius, new Size(120, 80), false, ProfileCtrl.ChartTypes.XProfile))
+                Assert.Equal(new Size(120, 80), graph.Size);
+
+            // Pictures without temperatures have no graph.
+            Assert.Equal(0, ProfileCtrl.GetNumberOfProfiles(new ReferenceImageFromImage(new Bitmap(4, 4), 0, false).IsiImage, true, ProfileCtrl.ChartTypes.Histogram));
+        }
     }
 }
