@@ -320,7 +320,7 @@ namespace Selmetra.Tests
             }
         }
         [Fact]
-        public void RomulusRectangleMarkerMeasuresItsArea()
+        public void RomulusRectangleMarkerMeasuresItsAreaAndIsSaved()
         {
             string path = WriteTempIS2(RomulusIS2());
             try
@@ -332,6 +332,15 @@ namespace Selmetra.Tests
                     Assert.Equal(RomulusPixelTempC(10, 20), marker.GetMinTemp(TemperatureUnit.Celsius), 2);
                     Assert.Equal(RomulusPixelTempC(39, 59), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
                     Assert.Equal(1, img.GetMarkerCount(IR_MARKER_TYPE.RECTANGLE));
+                    file.Save(null, false);
+                }
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    IRMarker2 marker = img.GetMarkerByIndex(IR_MARKER_TYPE.RECTANGLE, 0);
+                    Assert.Equal("R1", marker.Name);
+                    Assert.Equal(new Rectangle(10, 20, 30, 40), marker.SensorLocation);
+                    Assert.Equal(RomulusPixelTempC(39, 59), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
                 }
             }
             finally

@@ -63,8 +63,7 @@ namespace Selmetra.Thermography.IRImage
         protected abstract int Open();
 
         // The working image info (markers, annotations, emissivity) of the ST_IR_IMAGE_INFO
-        // segment, made fresh when the file has none; a fresh one is not written back, as the
-        // segment's reader (IRImageInfoDataSegment loading its markers) is not ported.
+        // segment, made fresh when the file has none.
         protected IIRImageInfo OpenIRImageInfo()
         {
             IS2Loader loader = _loader.GetLoader();
@@ -78,7 +77,6 @@ namespace Selmetra.Thermography.IRImage
                 if (imageInfo != null)
                 {
                     imageInfo.ReinitFresh();
-                    loader.MarkInMemoryOnly(loader.FindFirstSegmentOfType(SegmentType.ST_IR_IMAGE_INFO), true);
                 }
             }
             _iiFlexCam.reset(imageInfo);

@@ -7,7 +7,7 @@ using ClrMarshal;
 
 namespace Selmetra.Thermography.IS2
 {
-    class LineMarkerSegment : IRMarkerSegment, IIRLineMarkerSetup
+    partial class LineMarkerSegment : IRMarkerSegment, IIRLineMarkerSetup
     {
         protected Int16 m_IRSensorX1;       // Represents the beginning of the LINE X coordinate. Full dynamic range of Int16
         protected Int16 m_IRSensorY1;       // Represents the beginning of the LINE Y coordinate. Full dynamic range of Int16

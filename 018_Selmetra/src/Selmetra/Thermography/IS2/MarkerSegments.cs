@@ -15,7 +15,7 @@ namespace Selmetra.Thermography.IS2
   /// <summary>
   /// Class for managing Rect segments
   /// </summary>
-  internal class RectMarkerSegment : IRMarkerSegment, IIRRectMarkerSetup
+  internal partial class RectMarkerSegment : IRMarkerSegment, IIRRectMarkerSetup
   {
     /// <summary>
     /// Sensor-pixel corners of the rectangle, kept as 16-bit values because they are written to the
@@ -317,7 +317,7 @@ namespace Selmetra.Thermography.IS2
   /// <summary>
   /// Class for managing ellipse segments
   /// </summary>
-  internal class EllipseMarkerSegment
+  internal partial class EllipseMarkerSegment
     : IRMarkerSegment, IIREllipseMarkerSetup
   {
     /// <summary>

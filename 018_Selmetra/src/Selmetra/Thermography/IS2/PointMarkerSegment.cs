@@ -7,7 +7,7 @@ using ClrMarshal;
 
 namespace Selmetra.Thermography.IS2
 {
-    class PointMarkerSegment : IRMarkerSegment, IIRPointMarkerSetup
+    partial class PointMarkerSegment : IRMarkerSegment, IIRPointMarkerSetup
     {
         protected Int16 m_IRSensorX;        // Represents an IR array coordinate. Full dynamic range of Int16.
         protected Int16 m_IRSensorY;        // Represents an IR array coordinate. Full dynamic range of Int16.

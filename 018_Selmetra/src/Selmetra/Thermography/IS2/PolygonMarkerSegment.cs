@@ -18,7 +18,7 @@ namespace Selmetra.Thermography.IS2
   /// <summary>
   /// Class for managing Polygon segments
   /// </summary>
-  internal class PolygonMarkerSegment : IRMarkerSegment,
+  internal partial class PolygonMarkerSegment : IRMarkerSegment,
                                         IIRPolygonMarkerSetup
   {
     /// <summary>
