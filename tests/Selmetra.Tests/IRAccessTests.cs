@@ -389,14 +389,16 @@ namespace Selmetra.Tests
                 Assert.True(rgb565.GetPixel(W / 2, H / 2).B > 200);
 
                 Assert.NotNull(img.AudioAnnotation);
-                Assert.InRange(img.AudioAnnotation.DurationMs, 450, 550);
+                Assert.Equal(500, img.AudioAnnotation.DurationMs); // the samples alone, without the wave header
                 file.SaveAs(copy, null, false);
             }
             using (IRFileExObject file = new IRFileExObject())
             {
                 IRImg img = Open(file, copy);
-                Assert.NotNull(img.AudioAnnotation);
-                Assert.InRange(img.AudioAnnotation.DurationMs, 450, 550);
+                Assert.Equal(500, img.AudioAnnotation.DurationMs);
+                // Dropped as the plug-ins drop it: no note is handed out afterwards.
+                ((Selmetra.Thermography.IRAccess.OAImageImplementation.IRImage_Implementation)img).setAudioAnnotation(null);
+                Assert.Null(img.AudioAnnotation);
             }
         }
 

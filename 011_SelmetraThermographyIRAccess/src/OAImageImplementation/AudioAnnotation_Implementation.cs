@@ -83,8 +83,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             WaveFormatEx outputFormat = WaveFormatPCM.CreateStdPCMFormat(audLibAudioSampleFreq, (short)numChannels, (short)bitSamples);
             WaveFile tempWaveFile = WaveFile.CreateNewWaveFileForOutput(tempWaveFileName, outputFormat, System.IO.FileAccess.ReadWrite, true);
 
-            // write into the temp file the wavedata.
-            tempWaveFile.Write(_waveFileData, 0, _waveFileData.Length);
+            // write into the temp file the wavedata (the samples after the wave file header).
+            int headerSize = Marshal.SizeOf(typeof(IRImage_Implementation.WaveFileHeader));
+            tempWaveFile.Write(_waveFileData, headerSize, _waveFileData.Length - headerSize);
 
             // go back to the beginning of the wave file data
             tempWaveFile.ChangeStreamType(AudioStreamType.AudioDataSource);

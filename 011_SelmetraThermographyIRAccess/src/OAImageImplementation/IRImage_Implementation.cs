@@ -2402,7 +2402,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				}
 				if (null != waveData)
 				{
-					_audioAnnotation = AudioAnnotation_Implementation.New(this, waveData);
+					return AudioAnnotation_Implementation.New(this, waveData);
 				}
 				return _audioAnnotation;
 			}
