@@ -121,8 +121,8 @@ namespace Selmetra.Tests
 
         string PutImages()
         {
-            File.Copy(PTIToolTests.WriteIS2(null), Path.Combine(images, "IR_0001.IS2"));
-            File.Copy(PTIToolTests.WriteIS2("Pump 7"), Path.Combine(images, "IR_0002.IS2"));
+            File.Move(PTIToolTests.WriteIS2(null), Path.Combine(images, "IR_0001.IS2"));
+            File.Move(PTIToolTests.WriteIS2("Pump 7"), Path.Combine(images, "IR_0002.IS2"));
             string host = Path.Combine(tool.Folder, "host-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(host);
             return host + Path.DirectorySeparatorChar;

@@ -85,6 +85,7 @@ namespace Selmetra.Tests
                 ((IRImg)file.Load(path, null, false)).ImageInfo.AssetInformation = "{\"assetInfo\":{\"assetID\":\"" + assetID + "\"}}";
                 file.SaveAs(tagged, null, false);
             }
+            File.Delete(path);
             return tagged;
         }
 
@@ -97,9 +98,9 @@ namespace Selmetra.Tests
         // The camera's images: one with the asset tag "Pump 7/B", one without, and a file that is no IR image.
         string PutImages()
         {
-            File.Copy(WriteIS2("Pump 7/B"), Path.Combine(images, "IR_0001.IS2"));
+            File.Move(WriteIS2("Pump 7/B"), Path.Combine(images, "IR_0001.IS2"));
             Directory.CreateDirectory(Path.Combine(images, "0002"));
-            File.Copy(WriteIS2(null), Path.Combine(images, "0002", "IR_0002.IS2"));
+            File.Move(WriteIS2(null), Path.Combine(images, "0002", "IR_0002.IS2"));
             File.WriteAllBytes(Path.Combine(images, "0002", "NOTE.TXT"), new byte[] { 4, 5 });
             string host = Path.Combine(root, "host");
             Directory.CreateDirectory(host);
@@ -214,6 +215,7 @@ namespace Selmetra.Tests
                 {
                     string zipFile = (string)typeof(PTIToolPlugin).GetField("_firmwareZipFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
                     Assert.Equal(File.ReadAllBytes(Path.Combine(firmware, "PTi120Firmware.zip")), File.ReadAllBytes(zipFile));
+                    File.Delete(zipFile);
                 }
             }
             finally
