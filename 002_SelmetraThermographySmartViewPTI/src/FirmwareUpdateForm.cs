@@ -31,16 +31,24 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
         public FirmwareUpdateForm()
         {
-            Text = LanguageLookup.GetString("CAMERA_FIRMWARE");
-            message.Text = LanguageLookup.GetString("MESSAGE_A_FIRMWARE_UPDATE_IS_AVAILABLE").Replace("\\n", Environment.NewLine);
-            updateButton.Text = LanguageLookup.GetString("UPDATE_FIRMWARE");
-            cancelButton.Text = LanguageLookup.GetString("CANCEL");
+            Text = Phrase("CAMERA_FIRMWARE");
+            message.Text = Phrase("MESSAGE_A_FIRMWARE_UPDATE_IS_AVAILABLE");
+            updateButton.Text = Phrase("UPDATE_FIRMWARE");
+            cancelButton.Text = Phrase("CANCEL");
             updateButton.Click += UpdateButtonClick;
             cancelButton.Click += CancelButtonClick;
             Controls.AddRange(new Control[] { message, progressBar, updateButton, cancelButton });
             ClientSize = new System.Drawing.Size(434, 147);
             ControlBox = false;
             TopMost = true;
+        }
+
+        /// <summary>
+        /// The phrase in the user's language, its literal "\n" as line breaks.
+        /// </summary>
+        private static string Phrase(string id)
+        {
+            return (LanguageLookup.GetString(id) ?? string.Empty).Replace("\\n", Environment.NewLine);
         }
 
         private void SetUpdating(bool updating)
@@ -54,10 +62,10 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
         private void UpdateButtonClick(object sender, EventArgs e)
         {
             SetUpdating(true);
-            updateButton.Text = LanguageLookup.GetString("UPDATING");
+            updateButton.Text = Phrase("UPDATING");
             updateButton.Enabled = false;
             cancelButton.Enabled = false;
-            message.Text = LanguageLookup.GetString("MESSAGE_DO_NOT_DISCONNECT").Replace("\\n", Environment.NewLine);
+            message.Text = Phrase("MESSAGE_DO_NOT_DISCONNECT");
             new Thread(() => Manager.UpdateFirmware(ZipFile, UploaderProgressChanged, UploaderUploadFinished)) { IsBackground = true }.Start();
         }
 
@@ -71,8 +79,8 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
         {
             Invoke(new MethodInvoker(() =>
             {
-                message.Text = LanguageLookup.GetString(e.updateSuccessful ? "MESSAGE_THE_FIRMWARE_UPDATE_FINISHING" : "MESSAGE_FAILED_TO_UPLOAD_FIRMWARE").Replace("\\n", Environment.NewLine);
-                cancelButton.Text = LanguageLookup.GetString("CLOSE");
+                message.Text = Phrase(e.updateSuccessful ? "MESSAGE_THE_FIRMWARE_UPDATE_FINISHING" : "MESSAGE_FAILED_TO_UPLOAD_FIRMWARE");
+                cancelButton.Text = Phrase("CLOSE");
                 cancelButton.Enabled = true;
                 SetUpdating(false);
             }));
