@@ -128,7 +128,7 @@ namespace Selmetra.Tests
             return 20f + (col + row) * 0.1f;
         }
 
-        private static unsafe byte[] RomulusIS2()
+        private static unsafe byte[] RomulusIS2(bool isMovie = false)
         {
             var info = new THERMAL_IMAGE_INFO_DATA_V2
             {
@@ -161,9 +161,34 @@ namespace Selmetra.Tests
             };
             return IS2File(TI_FAMILY.ROMULUS_TI_FAMILY,
                 Tuple.Create(SegmentType.ST_IR_SIMPLE_IMAGE_INFO, Bytes(info, 332)),
-                Tuple.Create(SegmentType.ST_T_DATA, tData),
+                Tuple.Create(isMovie ? SegmentType.ST_MOVIE : SegmentType.ST_T_DATA, isMovie ? RomulusMovieFrames() : tData),
                 Tuple.Create(SegmentType.ST_CAL_DATA, Bytes(cal, 568)),
                 Tuple.Create(SegmentType.ST_PALETTE_INFO, Bytes(palette, 96)));
+        }
+
+        // A movie's temperatures: a T_VIDEO_V1 header, then each frame's header and its 160x120
+        // landscape pixels in rows; the sensor (120x160) reads column y of the stored frame from
+        // its bottom row up. Frame f is 5 C warmer than frame f - 1.
+        private static unsafe byte[] RomulusMovieFrames()
+        {
+            const int frames = 2, frameBytes = 60 + 160 * 120 * 2;
+            var header = new T_VIDEO_V1
+            {
+                version = 1, headerSize = 48, numFrames = frames, width = RomulusWidth, height = RomulusHeight,
+                bestRawDiv = 100f, emissivity = 0.95f, transmissionCoeff = 1f, bkgndTemp = 20f,
+            };
+            byte[] data = new byte[48 + frames * frameBytes];
+            Bytes(header, 48).CopyTo(data, 0);
+            for (int f = 0; f < frames; f++)
+            {
+                var frame = new T_VIDEO_FRAME_V2 { nextFrameOffset = frameBytes, fileFrameIndex = f, frameType = (int)T_VIDEO_FRAME_TYPE.INT16_CT_TDATA, frameTimeDeltaMS = (uint)(f * 100) };
+                int start = 48 + f * frameBytes;
+                Bytes(frame, 60).CopyTo(data, start);
+                for (int row = 0; row < 120; row++)
+                    for (int col = 0; col < 160; col++)
+                        BitConverter.GetBytes((short)Math.Round((RomulusPixelTempC(119 - row, col) + 5 * f) * 100)).CopyTo(data, start + 60 + (row * 160 + col) * 2);
+            }
+            return data;
         }
 
         private static string WriteTempIS2(byte[] bytes)
@@ -341,6 +366,25 @@ namespace Selmetra.Tests
                     Assert.Equal("R1", marker.Name);
                     Assert.Equal(new Rectangle(10, 20, 30, 40), marker.SensorLocation);
                     Assert.Equal(RomulusPixelTempC(39, 59), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+        [Fact]
+        public void RomulusMovieOpensWithTheTemperaturesOfEachFrame()
+        {
+            string path = System.IO.Path.ChangeExtension(WriteTempIS2(RomulusIS2(true)), ".is3");
+            System.IO.File.Move(System.IO.Path.ChangeExtension(path, ".is2"), path);
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var movie = (IRMovieObjectISI)file.Load(path, null, false))
+                {
+                    Assert.Equal(RomulusPixelTempC(30, 40), movie.GetIRSensorTemp(0, 30, 40, TemperatureUnit.Celsius), 2);
+                    Assert.Equal(RomulusPixelTempC(30, 40) + 5, movie.GetIRSensorTemp(1, 30, 40, TemperatureUnit.Celsius), 2);
                 }
             }
             finally

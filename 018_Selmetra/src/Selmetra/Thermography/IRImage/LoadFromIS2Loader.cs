@@ -9,10 +9,10 @@ namespace Selmetra.Thermography.IRImage
     // camera family and opened it. The constructors and that open sequence did not come with the
     // port; they are written here from the classes' fields and their building blocks (the
     // sensors' New factories, LoadUpgradedFeaturesData_V1, CreatePaletteSettings,
-    // CreateIsothermSettings, TCMapperFactory). Romulus images open; the other families
-    // (FlexCam, Gladiator, Nemesis: their temperature conversions are not ported; Pritara) and
-    // movies still give null with err 50 (not supported). The loader is owned by the new object,
-    // else disposed.
+    // CreateIsothermSettings, TCMapperFactory). Romulus images and movies open; the other
+    // families (FlexCam, Gladiator, Nemesis: their temperature conversions are not ported;
+    // Pritara) still give null with err 50 (not supported). The loader is owned by the new
+    // object, else disposed.
     internal abstract partial class IRImageBase
     {
         protected IRImageBase(LoaderHandle loader, uint openFlags)
@@ -64,9 +64,8 @@ namespace Selmetra.Thermography.IRImage
 
         // The working image info (markers, annotations, emissivity) of the ST_IR_IMAGE_INFO
         // segment, made fresh when the file has none.
-        protected IIRImageInfo OpenIRImageInfo()
+        internal static IIRImageInfo OpenIRImageInfo(IS2Loader loader)
         {
-            IS2Loader loader = _loader.GetLoader();
             int idx = 0;
             DataSegment segment = loader.LookupDataSegmentByType(SegmentType.ST_IR_IMAGE_INFO, ref idx);
             IIRImageInfo imageInfo = segment != null ? segment.GetDataInterface() as IIRImageInfo : null;
@@ -79,7 +78,6 @@ namespace Selmetra.Thermography.IRImage
                     imageInfo.ReinitFresh();
                 }
             }
-            _iiFlexCam.reset(imageInfo);
             return imageInfo;
         }
 
@@ -110,7 +108,8 @@ namespace Selmetra.Thermography.IRImage
             _cameraInfo.reset(_cameraInfoRomulus as IIRCameraInfo2);
             IIRTemperatureData td = IIRDataServices.GetIRTSensorData(false, loader);
             IRomulusCalData calData = loader.FindCalDataRoot(SegmentType.ST_CAL_DATA, null) as IRomulusCalData;
-            IIRImageInfo imageInfo = OpenIRImageInfo();
+            IIRImageInfo imageInfo = OpenIRImageInfo(loader);
+            _iiFlexCam.reset(imageInfo);
             if (_imageInfoRomulus == null || td == null || calData == null || imageInfo == null)
             {
                 return 13;
@@ -222,11 +221,25 @@ namespace Selmetra.Thermography.IRImage
 
         protected static IRMovieObjectBase LoadFromIS2Loader(LoaderHandle loader, uint openFlags, ref ImageTypes fileType, ref int err)
         {
-            loader.Dispose();
             fileType = ImageTypes.InvalidImage;
-            err = 50;
-            return null;
+            if (loader.GetLoader().GetDetectedTIDeviceFamily() != TI_FAMILY.ROMULUS_TI_FAMILY)
+            {
+                loader.Dispose();
+                err = 50;
+                return null;
+            }
+            IRMovieObjectBase movie = new IRMovieObjectRomulus(loader, openFlags);
+            err = movie.Open();
+            if (err != 0)
+            {
+                movie.Dispose();
+                return null;
+            }
+            fileType = ImageTypes.IRMovie;
+            return movie;
         }
+
+        protected abstract int Open();
     }
 
     internal partial class IRMovieObjectRomulus
@@ -235,6 +248,52 @@ namespace Selmetra.Thermography.IRImage
             : base(loader, openFlags)
         {
             _internalPaletteScaleSetupView = new HandleHolder4();
+        }
+
+        // As the Romulus still image, over the movie's temperature frames (ST_MOVIE), with the
+        // visible-light video and the frame index when the file has them.
+        protected override int Open()
+        {
+            IS2Loader loader = _loader.GetLoader();
+            _imageInfoRomulus = IIRDataServices.GetThermalImageInfo(TI_FAMILY.ROMULUS_TI_FAMILY, loader) as IIRImageInfoV1;
+            _cameraInfoRomulus = IIRDataServices.GetTIDeviceInfo3(loader);
+            _cameraInfo.reset(_cameraInfoRomulus as IIRCameraInfo2);
+            IIRTemperatureData td = IIRDataServices.GetIRTSensorData_Movie(false, loader);
+            IRomulusCalData calData = loader.FindCalDataRoot(SegmentType.ST_CAL_DATA, null) as IRomulusCalData;
+            IIRImageInfo imageInfo = IRImageBase.OpenIRImageInfo(loader);
+            _iiFlexCam.reset(imageInfo);
+            if (_imageInfoRomulus == null || td == null || calData == null || imageInfo == null)
+            {
+                return 13;
+            }
+            _imageInfoRomulus.SetEmissivity(td.GetEmissivity());
+            _imageInfoRomulus.SetBgTempC(td.GetBgTempC());
+            _imageInfoRomulus.SetTransmissionCorrectionCoefficient(td.GetTransmissionCorrectionCoefficient());
+            imageInfo.SetEmissivity(td.GetEmissivity());
+            imageInfo.SetBgTempC(td.GetBgTempC());
+            _videoSegment.reset(ReadVideoSegment(SegmentType.ST_VL_DATA_VIDEO, null));
+            _frameMapSegment.reset(ReadVideoIRFrameSegment(SegmentType.ST_VIDEO_INDEXES_V3, null));
+
+            int err = 0;
+            _irSensor.reset(IRSensorRomulus.New(_imageInfoRomulus, td, calData, ref err));
+            if (_irSensor.GetHandle() == null)
+            {
+                return err != 0 ? err : 13;
+            }
+            CheckRadiometryCoefficients_ImageTypeSpecific();
+            LoadUpgradedFeaturesData_V1();
+            IIRPaletteData paletteData = GetPaletteData_ImageTypeSpecific();
+            if (paletteData == null)
+            {
+                return 13;
+            }
+            _paletteSettings.reset(new IRPaletteScaleProxyRomulusInternal(this, paletteData, false));
+            CreateIsothermSettings();
+            CreateTemperatureAlarmSettings();
+            IIRPaletteScaleSetup paletteSetup = _paletteSettings.GetHandle();
+            _tcMapper.reset(TCMapperFactory.New((int)paletteSetup.GetIRPaletteData().ReadPaletteSizeField(),
+                _irSensor.GetHandle(), paletteSetup, _isothermSettings.GetHandle(), _colorAlarmSettings.GetHandle(), ref err));
+            return _tcMapper.GetHandle() == null && err == 0 ? 8 : err;
         }
     }
 }

@@ -12,6 +12,13 @@ internal class FrameCacheEntry : IDisposable
 
 	public readonly MemoryBlockHandle packedData;
 
+	// A free slot: no frame (-1) and no data.
+	public FrameCacheEntry()
+	{
+		frameNum = -1;
+		packedData = new MemoryBlockHandle();
+	}
+
 	[HandleProcessCorruptedStateExceptions]
 	protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 	{

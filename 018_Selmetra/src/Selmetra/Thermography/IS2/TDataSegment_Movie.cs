@@ -14,7 +14,7 @@ namespace Selmetra.Thermography.IS2 {
 	internal unsafe partial class TDataSegment_Movie : DataSegment, CompassData, IIRTemperatureData {
 		public TDataSegment_Movie(DemandLoad_Interface loader) : base(loader)
 		{
-			m_frameCache = new ClrMarshal.HandleOwner(null);
+			m_frameCache = new ClrMarshal.HandleOwner(NewFrameCache());
 			m_decompressor = new LibSupport1.HuffmanDecompressor();
 			m_TemperatureTable = new ClrMarshal.OwnedArray();
 			m_EnergyTable = new ClrMarshal.OwnedArray();
@@ -171,6 +171,15 @@ namespace Selmetra.Thermography.IS2 {
 				// We're not a flavor of thermal data segment that we know about.
 				return	-1;
 			}
+		}
+
+
+		// A version 1 header (T_VIDEO_V1) with dimensions the frames can hold.
+		[return: MarshalAs(UnmanagedType.U1)]
+		protected override bool IsLoadedDataValid() {
+			T_VIDEO_V1*	pHeaderData = (T_VIDEO_V1*)(((IS2DataHost)this).GetIS2DataPtr());
+			return null != pHeaderData && ((IS2DataHost)this).GetIS2DataSizeBytes() >= GetTDataHeaderSize_V1()
+				&& GetTDataHeaderSize_V1() == pHeaderData->headerSize && IsValidIRDataDims(pHeaderData->width, pHeaderData->height);
 		}
 
 
@@ -722,6 +731,18 @@ namespace Selmetra.Thermography.IS2 {
 			return retVal;
 		}
 
+
+		// The slots CacheFrame fills and reuses: a few decoded frames (the count is a choice here;
+		// the native one is not known).
+		private static LibSupport1.FrameCacheList NewFrameCache()
+		{
+			const int slots = 4;
+			int err = 0;
+			var cache = new LibSupport1.FrameCacheList(slots, slots, 0);
+			for (int i = 0; i < slots; i++)
+				cache.Add(new FrameCacheEntry(), ref err);
+			return cache;
+		}
 
 		protected int CacheFrame(int frameIndex, MemoryBlock frame)
 		{
