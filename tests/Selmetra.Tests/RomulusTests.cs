@@ -189,6 +189,46 @@ namespace Selmetra.Tests
             }
         }
 
+        // A firmware image stamped the way the firmware tools stamp it (version, note, SHA-1 over the image).
+        string StampedImage(string name, int length)
+        {
+            string path = Path.Combine(camera.Folder, name);
+            File.WriteAllBytes(path, Enumerable.Range(0, length).Select(i => (byte)(i * 7)).ToArray());
+            new FirmwareInformation(path, false).VersionOther = new Selmetra.Thermography.Utils.FirmwareRevUInt16(1, 0, 12);
+            return path;
+        }
+
+        [Fact]
+        public void FirmwareInstallFlashesOnlyImagesWhoseStampHolds()
+        {
+            string app = StampedImage("Romulus App.bin", 70000), spi = StampedImage("SPI_UBL.bin", 3000);
+            byte[][] languages = { new byte[] { 1 }, new byte[] { 2 } };
+            string flash = Path.Combine(camera.Device, "Flash");
+            if (Directory.Exists(flash))
+                Directory.Delete(flash, true);
+            byte[] good = File.ReadAllBytes(app), bad = (byte[])good.Clone();
+            bad[100] ^= 1;
+            File.WriteAllBytes(app, bad);
+            Func<bool?> install = () =>
+            {
+                bool? succeeded = null;
+                FirmwareUploader uploader = new FirmwareUploader(Manager.Engine, app, spi, null, languages,
+                    new Raylib.IO.USB.Romulus.VersionInfo(1, 0, 12), new Raylib.IO.USB.Romulus.VersionInfo(1, 0, 11), false);
+                uploader.UploadFinished += (s, e) => succeeded = e.updateSuccessful;
+                uploader.Start();
+                return succeeded;
+            };
+
+            Assert.True(install());
+            Assert.False(File.Exists(Path.Combine(flash, "App.bin")));
+
+            File.WriteAllBytes(app, good);
+            Assert.True(install());
+            Assert.Equal(good, File.ReadAllBytes(Path.Combine(flash, "App.bin")));
+            Assert.Equal(File.ReadAllBytes(spi), File.ReadAllBytes(Path.Combine(flash, "Spi.bin")));
+            Assert.Equal(new byte[] { 2 }, File.ReadAllBytes(Path.Combine(flash, "Languages", "01.bin")));
+        }
+
         [Fact]
         public void RadioFirmwareIsFlashedAndTheCameraPoweredDown()
         {
