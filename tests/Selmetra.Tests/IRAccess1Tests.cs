@@ -168,14 +168,15 @@ namespace Selmetra.Tests
 
         // A movie's temperatures: a T_VIDEO_V1 header, then each frame's header and its 160x120
         // landscape pixels in rows; the sensor (120x160) reads column y of the stored frame from
-        // its bottom row up. Frame f is 5 C warmer than frame f - 1.
+        // its bottom row up. Frame f is 5 C warmer than frame f - 1. The field at 24 is copied
+        // into an exported frame's T data as its pixel order: 1, the order the export writes.
         private static unsafe byte[] RomulusMovieFrames()
         {
             const int frames = 2, frameBytes = 60 + 160 * 120 * 2;
             var header = new T_VIDEO_V1
             {
                 version = 1, headerSize = 48, numFrames = frames, width = RomulusWidth, height = RomulusHeight,
-                bestRawDiv = 100f, emissivity = 0.95f, transmissionCoeff = 1f, bkgndTemp = 20f,
+                rangeIndex = 1, bestRawDiv = 100f, emissivity = 0.95f, transmissionCoeff = 1f, bkgndTemp = 20f,
             };
             byte[] data = new byte[48 + frames * frameBytes];
             Bytes(header, 48).CopyTo(data, 0);
@@ -374,10 +375,11 @@ namespace Selmetra.Tests
             }
         }
         [Fact]
-        public void RomulusMovieOpensWithTheTemperaturesOfEachFrame()
+        public void RomulusMovieFramesReadAndOneExportsAsAStillImage()
         {
             string path = System.IO.Path.ChangeExtension(WriteTempIS2(RomulusIS2(true)), ".is3");
             System.IO.File.Move(System.IO.Path.ChangeExtension(path, ".is2"), path);
+            string still = System.IO.Path.ChangeExtension(path, null) + "-frame.is2";
             try
             {
                 using (var file = new IRFileExObject_internal())
@@ -385,11 +387,18 @@ namespace Selmetra.Tests
                 {
                     Assert.Equal(RomulusPixelTempC(30, 40), movie.GetIRSensorTemp(0, 30, 40, TemperatureUnit.Celsius), 2);
                     Assert.Equal(RomulusPixelTempC(30, 40) + 5, movie.GetIRSensorTemp(1, 30, 40, TemperatureUnit.Celsius), 2);
+
+                    Assert.True(movie.CleanupIS2(1, null));
+                    file.SaveAs(still, null, false);
                 }
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(still, null, false))
+                    Assert.Equal(RomulusPixelTempC(30, 40) + 5, img.GetIRSensorTemp(30, 40, TemperatureUnit.Celsius), 2);
             }
             finally
             {
                 System.IO.File.Delete(path);
+                System.IO.File.Delete(still);
             }
         }
     }
