@@ -5,22 +5,15 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using Selmetra.Instruments;
 using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using Selmetra.Instruments.USB;
 using Selmetra.Thermography.IRAccess;
-using Selmetra.Thermography.IRAccess.ErrorHandling;
 using Selmetra.Thermography.SmartView.Sources;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.SmartView.SourcesCaptureWizard;
-using Selmetra.Thermography.PRConversion;
+using Selmetra.Thermography.SmartView.Components;
 using System.Threading;
-using WIA;
-using Selmetra.Thermography.SmartView.Import_Export_WIA;
 using System.Globalization;
-using static Selmetra.Thermography.IRAccess.TtaManager.TtaManager;
 
 namespace Selmetra.Thermography.SmartView
 {
@@ -317,7 +310,7 @@ namespace Selmetra.Thermography.SmartView
             MarkersCollection markers = img.Markers;
 
             // Presets / Standard Markers
-            IR_MARKER_TYPE[] markerTypes = { IR_MARKER_TYPE.IR_MARKER_TYPE_SPOT, IR_MARKER_TYPE.IR_MARKER_TYPE_COLD_SPOT, IR_MARKER_TYPE.IR_MARKER_TYPE_HOT_SPOT, IR_MARKER_TYPE.IR_MARKER_TYPE_BOX };
+            IR_MARKER_TYPE[] markerTypes = { IR_MARKER_TYPE.POINT, IR_MARKER_TYPE.STD_COLDEST_POINT, IR_MARKER_TYPE.STD_HOTTEST_POINT, IR_MARKER_TYPE.RECTANGLE };
             foreach (IR_MARKER_TYPE markerType in markerTypes)
             {
                 // Images without a given standard marker leave that key unset, which FlattenData
@@ -329,16 +322,16 @@ namespace Selmetra.Thermography.SmartView
                 double? centerpointTemperature = spot.GetAvgTemp(_unitsToShow);
                 switch (markerType)
                 {
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_SPOT:
+                    case IR_MARKER_TYPE.POINT:
                         measurements["CenterpointTemp"] = FormatTemperatureData(centerpointTemperature);
                         break;
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_COLD_SPOT:
+                    case IR_MARKER_TYPE.STD_COLDEST_POINT:
                         measurements["ColdpointTemp"] = FormatTemperatureData(centerpointTemperature);
                         break;
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_HOT_SPOT:
+                    case IR_MARKER_TYPE.STD_HOTTEST_POINT:
                         measurements["HotpointTemp"] = FormatTemperatureData(centerpointTemperature);
                         break;
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_BOX:
+                    case IR_MARKER_TYPE.RECTANGLE:
                         // Calculate min/max
                         double? minimaTemperature = spot.GetMinTemp(_unitsToShow);
                         double? maximaTemperature = spot.GetMaxTemp(_unitsToShow);
@@ -408,13 +401,12 @@ namespace Selmetra.Thermography.SmartView
                 // columns. Other marker types add nothing.
                 switch (marker.Type)
                 {
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_SINGLE_POINT:
+                    case IR_MARKER_TYPE.POINT:
                         measurements["user_defined_" + tempName + "_Temp"] = FormatTemperatureData(tempUdAvgTemperature);
                         break;
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_UD_BOX:
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_UD_CIRCLE:
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_UD_POLY:
-                    case IR_MARKER_TYPE.IR_MARKER_TYPE_UD_ELLI:
+                    case IR_MARKER_TYPE.RECTANGLE:
+                    case IR_MARKER_TYPE.ELLIPSE:
+                    case IR_MARKER_TYPE.POLYGON:
                         tempMinTemperature = marker.GetMinTemp(_unitsToShow);
                         tempMaxTemperature = marker.GetMaxTemp(_unitsToShow);
 

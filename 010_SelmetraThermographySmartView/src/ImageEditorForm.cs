@@ -9,8 +9,6 @@ using System.Windows.Forms;
 using System.Windows.Forms.Integration;
 using System.Xml;
 
-using Docx.Output;
-
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView.Components;
@@ -18,8 +16,6 @@ using Selmetra.Thermography.SmartView.Interfaces.CameraTypes;
 using Selmetra.Thermography.SmartView.MovieControlLibrary;
 using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
 using Selmetra.Thermography.SmartView.Properties;
-using Selmetra.Thermography.SmartView.Reports;
-using Selmetra.Thermography.SmartView.Utilities;
 
 using System.Windows.Media.Media3D;
 using Selmetra.Thermography.Utils;
@@ -187,7 +183,7 @@ namespace Selmetra.Thermography.SmartView
 				// The reason is that the movie control's Start method will throw an exception
 				// when trying to start a new video while when an old video hasn't been paused.
 				try {
-					if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running)
+					if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
 					{
 						movieControl1.pauseMovie();
 					}
@@ -570,7 +566,7 @@ namespace Selmetra.Thermography.SmartView
 		{
 			// While the movie plays, the WPF frame is shown on its own. On pause or stop, the
 			// image control is placed over the frame and refreshed with that frame's IR data.
-			if (playState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running) {
+			if (playState == MovieControlLibrary.MovieControl.moviePlayState.playing) {
 				imageCtrl.Visible = false;
 				return;
 			}
@@ -620,7 +616,7 @@ namespace Selmetra.Thermography.SmartView
 					Point coldPoint = currentRadiometric.ColdPoint;
 					Point hotPoint = currentRadiometric.HotPoint;
 					// The two sensor readings are not used further.
-					double temp = currentRadiometric.GetSensorTemperature(isiImage.MovieFrameIndex, coldPoint.X, coldPoint.Y);
+					Temperature temp = currentRadiometric.GetSensorTemperature(isiImage.MovieFrameIndex, coldPoint.X, coldPoint.Y);
 					temp = currentRadiometric.GetSensorTemperature(isiImage.MovieFrameIndex, hotPoint.X, hotPoint.Y);
 
 					TemperatureRange calcRange = currentRadiometric.CalculationsRange;
@@ -680,7 +676,7 @@ namespace Selmetra.Thermography.SmartView
 						unit = TemperatureUnit.UltraContrast;
 					}
 
-					IImageFrame[] overlayFrames = movieControl1.Movie.GetOverlays(irFrameNumber, OverlayFrameChoice.All, boundingRect, unit);
+					IImageFrame[] overlayFrames = movieControl1.Movie.GetOverlays(irFrameNumber, OverlayFrameChoice.ALL, boundingRect, unit);
 
 					if (overlayFrames != null && overlayFrames.Length != 0 && overlayFrames[0] != null)
 					{
@@ -879,7 +875,7 @@ namespace Selmetra.Thermography.SmartView
 			if (movieControl1 != null) {
 				// Pausing before closing avoids leaving a running movie, which the setter notes
 				// makes the next Start throw.
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running) {
+				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing) {
 					movieControl1.pauseMovie();
 				}
 			}
@@ -897,7 +893,7 @@ namespace Selmetra.Thermography.SmartView
 			{
 				// The movie is paused before ApplyChanges and stays paused, because the window
 				// closes.
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running)
+				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
 				{
 					movieControl1.pauseMovie();
 				}
@@ -916,7 +912,7 @@ namespace Selmetra.Thermography.SmartView
 				// Apply keeps the window open, so a movie running before the apply is restarted
 				// after it.
 				bool restartMovie = false;
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running)
+				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
 				{
 					restartMovie = true;
 					movieControl1.pauseMovie();
@@ -1012,7 +1008,7 @@ namespace Selmetra.Thermography.SmartView
 				}
 				else
 				{
-					Fusion.DisplayMode = FusionDisplayMode.Fusion;
+					Fusion.DisplayMode = FusionDisplayMode.Standard;
 				}
 
 				// Picture-in-picture changes the visible image crop, so the picture box is redrawn
@@ -1225,7 +1221,7 @@ namespace Selmetra.Thermography.SmartView
 			// Still images and movies rotate the image control. A movie also passes the resulting
 			// angle to the WPF player so the frame and overlay stay aligned. Other image types are
 			// not rotated.
-			if (ImageTypes.IR == image.ImageType || ImageTypes.VL == image.ImageType)
+			if (ImageTypes.IRImage == image.ImageType || ImageTypes.VISIBLE_LIGHT_IMAGE == image.ImageType)
 			{
 				imageCtrl.RotateImage(rotateBy);
 				imagePanels_SizeChanged();
@@ -1420,7 +1416,7 @@ namespace Selmetra.Thermography.SmartView
 				}
 				else
 				{
-					cropSize = CropSize.Scaled;
+					cropSize = CropSize.ViewSettings;
 				}
 
 				// A size of -1 by -1 is passed to get the visible image at its own size.
@@ -1548,7 +1544,7 @@ namespace Selmetra.Thermography.SmartView
 				pictureInPictureCheckBox.Enabled = false;
 				if (Fusion != null)
 				{
-					Fusion.DisplayMode = FusionDisplayMode.Fusion;
+					Fusion.DisplayMode = FusionDisplayMode.Standard;
 				}
 				fullFrame = true;
 				canFullFrame = false;
@@ -1842,7 +1838,7 @@ namespace Selmetra.Thermography.SmartView
 			resources.ApplyResources(this.imageCtrl, "imageCtrl");
 			this.imageCtrl.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
 			this.imageCtrl.Cursor = System.Windows.Forms.Cursors.Default;
-			this.imageCtrl.MarkerMouseMode = Selmetra.Thermography.SmartView.Components.MarkerTypes.MarkerRect;
+			this.imageCtrl.MarkerMouseMode = Selmetra.Thermography.SmartView.Components.MarkerTypes.ShapeMarker;
 			this.imageCtrl.MouseMoveDrawingMarker = false;
 			this.imageCtrl.MovieFrameIndex = 0;
 			this.imageCtrl.Name = "imageCtrl";
@@ -2257,7 +2253,7 @@ namespace Selmetra.Thermography.SmartView
 		/// </summary>
 		private void MovieFrameRequestHandler() {
 			  bool restartMovie = false;
-			  if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.PlayState_Running) {
+			  if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing) {
 	              restartMovie = true;
 				  movieControl1.pauseMovie();
 			  }
@@ -2471,7 +2467,7 @@ namespace Selmetra.Thermography.SmartView
 				}
 				
 				if (isEditableCameraType) {
-					object visibleLightImageData = (this.imageCtrl.IsiImage.LoadableObject as IRImg).GetOriginalControlImageBitmap(IRAccess.BITMAP_OBJECT_TYPE.ANY_BITMAP, -1, -1);
+					object visibleLightImageData = (this.imageCtrl.IsiImage.LoadableObject as IRImg).GetOriginalControlImageBitmap(IRAccess.BITMAP_OBJECT_TYPE.DEFAULT, -1, -1);
 					// With no original control image, the right-click does nothing.
 					if (visibleLightImageData == null) {
 						return;

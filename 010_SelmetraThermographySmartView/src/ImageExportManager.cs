@@ -215,7 +215,7 @@ namespace Selmetra.Thermography.SmartView
 						}
 						break;
 
-					case FusionImageType.Composite:
+					case FusionImageType.BLEND:
 						bitmaps = new Image[1] { image.GetCompositeBitmap(drawingAreaSize) };
 						break;
 
@@ -498,9 +498,9 @@ namespace Selmetra.Thermography.SmartView
 
 			foreach (IsiImage image in images)
 			{
-				if (image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.NonRadiometricImageFile
-					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadiometricImageFile
-					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadIrImageFile)
+				if (image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.VISIBLE_LIGHT_IMAGE
+					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.IRImage
+					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.PIP)
 				{
 					IIsiImageFile imageFile = image as IIsiImageFile;
 					// When two source files share a name, the second export goes to the same path
@@ -691,8 +691,8 @@ namespace Selmetra.Thermography.SmartView
 					}
 				}
 
-				if ((image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadiometricImageFile
-					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadIrImageFile)
+				if ((image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.IRImage
+					|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.PIP)
 					&& (imageForecolorsCompatible == true))
 				{
 					IIsiImageFile imageFile = image as IIsiImageFile;
@@ -779,8 +779,8 @@ namespace Selmetra.Thermography.SmartView
 
 					foreach (IsiImage image in images)
 					{
-						if (image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadiometricImageFile
-							|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.RadIrImageFile)
+						if (image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.IRImage
+							|| image.ImageType == Selmetra.Thermography.IRAccess.ImageTypes.PIP)
 						{
 							foreach (IsiImage curChild in image.ChildImages)
 							{
@@ -992,7 +992,7 @@ namespace Selmetra.Thermography.SmartView
                 if (includePixelData)
                 {
                     Size imageSize = new Size(0, 0);
-                    List<SensorTemperaturePoint> imagePixels = radiometry.GetAllSensorTemperatures(RadiometricConstants.DEFAULT_SINGLE_FRAME_INDEX, ref imageSize) as List<SensorTemperaturePoint>;
+                    List<SensorTemperaturePoint> imagePixels = radiometry.GetAllSensorTemperatures(RadiometricConstants.DEFAULT_SINGLE_FRAME_INDEX, out imageSize) as List<SensorTemperaturePoint>;
 
                     // determine table size from incoming point information
                     foreach (SensorTemperaturePoint point in imagePixels)

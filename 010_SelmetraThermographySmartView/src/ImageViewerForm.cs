@@ -624,7 +624,7 @@ namespace Selmetra.Thermography.SmartView
             this.imageCtrl.Cursor = System.Windows.Forms.Cursors.Default;
             this.imageCtrl.Dock = System.Windows.Forms.DockStyle.Fill;
             this.imageCtrl.Location = new System.Drawing.Point(0, 0);
-            this.imageCtrl.MarkerMouseMode = Selmetra.Thermography.SmartView.Components.MarkerTypes.Spot;
+            this.imageCtrl.MarkerMouseMode = Selmetra.Thermography.SmartView.Components.MarkerTypes.PointMarker;
             this.imageCtrl.MouseMoveDrawingMarker = false;
             this.imageCtrl.MovieFrameIndex = 0;
             this.imageCtrl.Name = "imageCtrl";
@@ -725,7 +725,7 @@ namespace Selmetra.Thermography.SmartView
 		{            
             if (imageCtrl != null && imageCtrl.IsiImage != null)
             {
-                if (imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO || imageCtrl.IsiImage.ImageType == ImageTypes.IR_MOVIE)
+                if (imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO || imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie)
                 {
                     // For videos and movies, a double-click opens the editor only when it lands
                     // inside the movie rectangle. A WinForms double-click on a movie is ignored.
@@ -944,7 +944,7 @@ namespace Selmetra.Thermography.SmartView
 			{
 				if (palette.UltraContrastRequired)
 				{
-					temperatureUnit = TemperatureUnit.TU_ULTRA;
+					temperatureUnit = TemperatureUnit.UltraContrast;
 				}
 			}
 
@@ -1269,7 +1269,7 @@ namespace Selmetra.Thermography.SmartView
                         this.elementHost1.Visible = true;
                         this.imageCtrl.Visible = false;
                     }
-                    else if (IsiImage.ImageType == ImageTypes.VISUAL_IMAGE)
+                    else if (IsiImage.ImageType == ImageTypes.VISIBLE_LIGHT_IMAGE)
                     {
                         imageCtrl.Invalidate();
                         this.movieControl1.Visibility = System.Windows.Visibility.Hidden;
@@ -1281,7 +1281,7 @@ namespace Selmetra.Thermography.SmartView
                 {
                     // Every loadable type except IR_MOVIE is drawn by the image control; movies go
                     // to the hosted WPF movie control.
-                    if (IsiImage.LoadableObject.ImageType != ImageTypes.IR_MOVIE)
+                    if (IsiImage.LoadableObject.ImageType != ImageTypes.IRMovie)
                     {
                         imageCtrl.Invalidate();
                         this.movieControl1.Visibility = System.Windows.Visibility.Hidden;
@@ -1451,7 +1451,7 @@ namespace Selmetra.Thermography.SmartView
 		}
 		public void Export()
 		{
-            if (this.IsiImage.ImageType == ImageTypes.IR_MOVIE)
+            if (this.IsiImage.ImageType == ImageTypes.IRMovie)
             {
                 IRMovieObject movie = this.IsiImage.LoadableObject as IRMovieObject;
                 IIsiImageFile ir = this.IsiImage as IIsiImageFile;
@@ -1727,7 +1727,7 @@ namespace Selmetra.Thermography.SmartView
             bool itemCopied = Clipboard.GetDataObject().GetDataPresent("TreeHandle");
 
             ImageTypes imgType = this.imageCtrl.IsiImage.ImageType;
-            bool isValidImageType = imgType == ImageTypes.IR_IMAGE || imgType == ImageTypes.IR_OVERLAY_IMAGE || imgType == ImageTypes.IR_MOVIE;
+            bool isValidImageType = imgType == ImageTypes.IRImage || imgType == ImageTypes.IR_OVERLAY_IMAGE || imgType == ImageTypes.IRMovie;
             bool hasAnnotations = isValidImageType;
 
             this.editPasteAnnotationsMenuItem.Enabled = (isValidImageType && itemCopied);
@@ -1765,14 +1765,14 @@ namespace Selmetra.Thermography.SmartView
 				Cursor = Cursors.WaitCursor;
 
 				this.imageCtrl.TurnOffToolTip();
-                if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_MOVIE || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
+                if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
 				{
 					if (movieControl1.CurrentPlayState == MovieControl.moviePlayState.playing)
 					{
 						movieControl1.pauseMovie();
 					}
 				}
-                IR_CAMERA_FAMILY cameraFamily = IR_CAMERA_FAMILY.Unknown;
+                IR_CAMERA_FAMILY cameraFamily = IR_CAMERA_FAMILY.TI_UNRECOGNIZED;
                 IRImageCommonAttributes irImage = imageCtrl.IsiImage.LoadableObject as IRImageCommonAttributes;
                 if (irImage != null && irImage.CameraInfo != null)
                 {
@@ -1783,7 +1783,7 @@ namespace Selmetra.Thermography.SmartView
                 // Every other radiometric image uses ImageEditorForm.
                 if (cameraFamily == IR_CAMERA_FAMILY.SelmetraRSeries || cameraFamily == IR_CAMERA_FAMILY.SelmetraTSeries)
                 {
-                    if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_MOVIE || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
+                    if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
                     {
                         IrAnalysisWindow window = null;
                         IrViewModel viewModel = null;
@@ -1939,7 +1939,7 @@ namespace Selmetra.Thermography.SmartView
 			if (this.movieControl1 != null
 				&& this.imageCtrl != null
 				&& this.imageCtrl.IsiImage != null
-				&& (this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_MOVIE))
+				&& (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie))
 			{
 				int frameNumber = this.movieControl1.DisplayedIRFrameNumber;
 
@@ -1958,17 +1958,17 @@ namespace Selmetra.Thermography.SmartView
 						(float)rootRect.Right / (float)origAVISize.Width,
 						(float)rootRect.Bottom / (float)origAVISize.Height);
 
-					TemperatureUnit tempUnit = TemperatureUnit.TU_F;
+					TemperatureUnit tempUnit = TemperatureUnit.Fahrenheit;
 
 					// The unit defaults to Fahrenheit unless the setting is Kelvin or Celsius.
 					switch (Selmetra.Thermography.SmartView.Properties.Settings.Default.TemperatureUnit)
 					{
-						case TemperatureUnit.TU_K:
-							tempUnit = TemperatureUnit.TU_K;
+						case TemperatureUnit.Kelvin:
+							tempUnit = TemperatureUnit.Kelvin;
 							break;
 
-						case TemperatureUnit.TU_C:
-							tempUnit = TemperatureUnit.TU_C;
+						case TemperatureUnit.Celsius:
+							tempUnit = TemperatureUnit.Celsius;
 							break;
 					}
 
@@ -1976,14 +1976,14 @@ namespace Selmetra.Thermography.SmartView
 					IRImageCommonAttributes irCommonAtts = this.imageCtrl.IsiImage as IRImageCommonAttributes;
 					if (((IRImageRenderingInfo)irCommonAtts).Palette.Settings.IsUltraContrastModeRequired)
 					{
-						tempUnit = TemperatureUnit.TU_ULTRA;
+						tempUnit = TemperatureUnit.UltraContrast;
 					}
 
 					// HACK: We need to include the overlay frame marker data.
 					// MovieControl knows nothing about IR markers, so this frame's data will be blank. So we'll burn in
 					// the correct one.
 					IImageFrame[] frames = this.movieControl1.Movie.GetOverlays(frameNumber,
-						OverlayFrameChoice.IR_FRAME_BIT, // Need only the IR
+						OverlayFrameChoice.BackgroundImage, // Need only the IR
 						rootRect, tempUnit);
 
 					if (frames == null || frames.Length == 0 || frames[0] == null)
@@ -2031,7 +2031,7 @@ namespace Selmetra.Thermography.SmartView
                     Clipboard.SetDataObject(movieControl1.ExtractBitmapFrameFromAVIAsBitmap(1.0));
                 }
 			}
-			else if (IsiImage.ImageType == ImageTypes.IR_MOVIE)
+			else if (IsiImage.ImageType == ImageTypes.IRMovie)
 			{
                 if (movieControl1 != null)
                 {
@@ -2125,7 +2125,7 @@ namespace Selmetra.Thermography.SmartView
 
         void ImageViewerForm_FrameChange(int frameIndex)
         {
-            if (movieControl1 != null && imageCtrl != null && imageCtrl.IsiImage != null && imageCtrl.IsiImage.ImageType == ImageTypes.IR_MOVIE)
+            if (movieControl1 != null && imageCtrl != null && imageCtrl.IsiImage != null && imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie)
             {
                 //don't worry about palette or fusion here; that's handled when setting up marker positions, etc
                 imageCtrl.IsiImage.MovieFrameIndex = frameIndex;

@@ -6,7 +6,6 @@ using System.IO;
 
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
-using Selmetra.Thermography.IRAccess.Renderer;
 
 using Selmetra.Thermography.SmartView.Components;
 
@@ -332,7 +331,7 @@ namespace Selmetra.Thermography.SmartView
 			// A palette that requires ultra contrast forces the unit to None, so every control
 			// hides temperatures while that palette is in use.
 			if (irPalette != null  && irPalette.UltraContrastRequired)
-				temperatureUnit = TemperatureUnit.None;
+				temperatureUnit = TemperatureUnit.UltraContrast;
 			imageInfoCtrl.TemperatureUnit = temperatureUnit;
 			profileCtrl.TemperatureUnit = temperatureUnit;
 			markerDataCtrl.TemperatureUnit = temperatureUnit;
@@ -347,7 +346,7 @@ namespace Selmetra.Thermography.SmartView
 				eraseBackground = true;
 			else
 			{
-				CropSize cropSize = CropSize.NoCrop;
+				CropSize cropSize = CropSize.Full;
 				// The visible-light image is fetched only on the first paint that finds none and
 				// is reused by every later paint. A size of (-1, -1) and NoCrop are requested.
 				if (fusionImage == null)
@@ -416,7 +415,7 @@ namespace Selmetra.Thermography.SmartView
 			if (IsiImage.SupportsControlImage)
 			{
 				if (isiImageWithFusion != null)
-					clipboardImage = isiImageWithFusion.GetVisibleLightImage(new Size(-1, -1), CropSize.NoCrop, 0);
+					clipboardImage = isiImageWithFusion.GetVisibleLightImage(new Size(-1, -1), CropSize.Full, 0);
 				else
 					clipboardImage = IsiImage.GetCompositeBitmap();
 			}

@@ -93,7 +93,9 @@ namespace Selmetra.Thermography.SmartView
             NLicenseManager.Instance.SetLicense(v14License);
             NLicenseManager.Instance.LockLicense = true;
             
-            SciChartSurface.SetRuntimeLicenseKey(@"<SCICHART_RUNTIME_LICENSE_KEY>");
+            // SciChart is a WPF library: where WPF's assemblies are absent (Mono) no chart can be shown, and
+            // the key is not set.
+            try { SetSciChartLicense(); } catch (System.IO.FileNotFoundException) { }
             
             Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
 
@@ -126,6 +128,12 @@ namespace Selmetra.Thermography.SmartView
                 installUpdate();
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void SetSciChartLicense()
+        {
+            SciChartSurface.SetRuntimeLicenseKey(@"<SCICHART_RUNTIME_LICENSE_KEY>");
+        }
+
         private void statusBar_Click(object sender, System.EventArgs e)
         {
 
@@ -134,6 +142,8 @@ namespace Selmetra.Thermography.SmartView
         public static void Application_ThreadException(object sender, ThreadExceptionEventArgs tex)
         {
             // Here we at least need the exception caught so we don't just crash.
+            using (frmErrorReport report = new frmErrorReport(tex.Exception.Message, tex.Exception.ToString(), WebUtils.ErrorURL))
+                report.ShowDialog();
         }
 
         /// <summary>
@@ -754,7 +764,7 @@ namespace Selmetra.Thermography.SmartView
                         {
                             // Choosing Yes and then failing to save cancels the close, so unsaved
                             // edits are not lost. Choosing No closes without saving.
-                            if (viewer.OnSave(log) != FileUtilities.ImageSaveIssues.None) e.Cancel = true;
+                            if (viewer.OnSave(log) != ImageSaveIssues.OK) e.Cancel = true;
                         }
                     }
                     else
@@ -781,7 +791,7 @@ namespace Selmetra.Thermography.SmartView
                         case SaveAllFilesForm.SaveAllResult.SaveAll:
                             // When a Save All save fails, the state becomes Cancel, so the
                             // close-all loop stops at this image instead of going on.
-                            if (viewer.OnSave(log) == FileUtilities.ImageSaveIssues.None)
+                            if (viewer.OnSave(log) == ImageSaveIssues.OK)
                             {
                                 return;
                             }
@@ -802,7 +812,7 @@ namespace Selmetra.Thermography.SmartView
                                 case SaveAllFilesForm.SaveAllResult.SaveAll:
                                     // A save that fails with Save Current or Save All cancels this
                                     // close and turns the rest of the close-all into Cancel.
-                                    if (viewer.OnSave(MainFormActivityLog) == FileUtilities.ImageSaveIssues.None)
+                                    if (viewer.OnSave(MainFormActivityLog) == ImageSaveIssues.OK)
                                     {
                                         return;
                                     }
@@ -1596,7 +1606,7 @@ namespace Selmetra.Thermography.SmartView
             if (imageViewerForm != null && imageViewerForm.IsiImage != null)
             {
                 ImageTypes imageType = imageViewerForm.IsiImage.ImageType;
-                if (imageType == ImageTypes.IsiImage || imageType == ImageTypes.IsiImageFile || imageType == ImageTypes.IsiLiveImage)
+                if (imageType == ImageTypes.IRImage || imageType == ImageTypes.PIP || imageType == ImageTypes.Streaming)
                 {
                     imageViewerForm.FileExportEnabled = true;
                     return;
@@ -1627,7 +1637,7 @@ namespace Selmetra.Thermography.SmartView
                         foreach (IsiImage image in images)
                         {
                             ImageTypes imageType = image.ImageType;
-                            if (imageType == ImageTypes.IsiImage || imageType == ImageTypes.IsiImageFile || imageType == ImageTypes.IsiLiveImage)
+                            if (imageType == ImageTypes.IRImage || imageType == ImageTypes.PIP || imageType == ImageTypes.Streaming)
                             {
                                 isSomeImageIr = true;
                                 break;
@@ -1679,7 +1689,7 @@ namespace Selmetra.Thermography.SmartView
 
                 if (viewer != null)
                 {
-                    if (viewer.SaveImage(log) != FileUtilities.ImageSaveIssues.None)
+                    if (viewer.SaveImage(log) != ImageSaveIssues.OK)
                     {
                         IsiImage image = viewer.IsiImage;
 
@@ -2100,8 +2110,8 @@ namespace Selmetra.Thermography.SmartView
 
             if (supportedReports.Count == 0) return;
 
-            ReportConfigManager reportConfigManager = Settings.Default.ReportConfigManager;
-            ReportHistoryManager reportHistoryManager = Settings.Default.ReportHistoryManager;
+            ReportConfigManager reportConfigManager = (ReportConfigManager)Settings.Default.ReportConfigManager;
+            ReportHistoryManager reportHistoryManager = (ReportHistoryManager)Settings.Default.ReportHistoryManager;
 
             string reportTemplateFile = string.Empty;
             bool templateFound = false;
@@ -2154,7 +2164,7 @@ namespace Selmetra.Thermography.SmartView
                 {
                     // Create a Docx Processor for the report generation
                     docxProcessor = new DocxProcessor();
-                    docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.Standard;
+                    docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.Imperial;
                     docxProcessor.DefaultTempUnit = Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
                     docxProcessor.ErrorMessage = "";
                     docxProcessor.ParentLanguage = "";
@@ -2310,7 +2320,7 @@ namespace Selmetra.Thermography.SmartView
                 // If PDF output is requested, convert the report into PDF, keeping the
                 // DOCX report available when both formats are wanted
                 if (Settings.Default.ReportOutputFormat == ReportGenerationOutputFormats.PDF
-                    || Settings.Default.ReportOutputFormat == ReportGenerationOutputFormats.Both)
+                    || Settings.Default.ReportOutputFormat == ReportGenerationOutputFormats.BOTH)
                 {
                     // The PDF is rendered from the final DOCX, which already has its TOC numbers
                     // when that feature is on.
@@ -2321,7 +2331,7 @@ namespace Selmetra.Thermography.SmartView
                     {
                         case ReportGenerationOutputFormats.DOCX:
                             break;
-                        case ReportGenerationOutputFormats.Both:
+                        case ReportGenerationOutputFormats.BOTH:
                             if (pdfCreationOK)
                             {
                                 fileNames[1] = pdfFile;
@@ -2608,11 +2618,10 @@ namespace Selmetra.Thermography.SmartView
         {
             switch (Settings.Default.ImageSortMode)
             {
-                case ImageSortMode.Time:
+                case ImageSortMode.ImageTime:
                     return this.GetTimeSortedChildForms();
                 case ImageSortMode.FileName:
                     return this.GetAlphabeticalSortedChildForms();
-                case ImageSortMode.None:
                 default:
                     return this.MdiChildren;
             }
@@ -2923,7 +2932,7 @@ namespace Selmetra.Thermography.SmartView
                     IsiImage image = viewer.IsiImage;
 
                     bool use = true;
-                    if ((!image.Exportable) || image.ImageType == ImageTypes.IsiLiveImage)
+                    if ((!image.Exportable) || image.ImageType == ImageTypes.Streaming)
                     {
                         use = false;
                     }
@@ -3014,9 +3023,9 @@ namespace Selmetra.Thermography.SmartView
 
             switch (image.ImageType)
             {
-                case ImageTypes.IsiImage:
-                case ImageTypes.IsiImageFile:
-                case ImageTypes.IsiMovieFile:
+                case ImageTypes.IRImage:
+                case ImageTypes.PIP:
+                case ImageTypes.IRMovie:
                     use = true;
                     break;
             }
@@ -3029,8 +3038,8 @@ namespace Selmetra.Thermography.SmartView
 
             switch (image.ImageType)
             {
-                case ImageTypes.IsiImage:
-                case ImageTypes.IsiImageFile:
+                case ImageTypes.IRImage:
+                case ImageTypes.PIP:
                     use = true;
                     break;
             }
@@ -3079,7 +3088,7 @@ namespace Selmetra.Thermography.SmartView
                         {
                             reportable = true;
                         }
-                        if ((viewer.IsiImage.Exportable) && (viewer.IsiImage.ImageType != ImageTypes.IsiLiveImage))
+                        if ((viewer.IsiImage.Exportable) && (viewer.IsiImage.ImageType != ImageTypes.Streaming))
                         {
                             exportable = true;
                         }
@@ -3087,7 +3096,7 @@ namespace Selmetra.Thermography.SmartView
                         {
                             editable = true;
                         }
-                        if (viewer.IsiImage.ImageType == ImageTypes.IsiImage || viewer.IsiImage.ImageType == ImageTypes.IsiImageFile)
+                        if (viewer.IsiImage.ImageType == ImageTypes.IRImage || viewer.IsiImage.ImageType == ImageTypes.PIP)
                         {
                             editableImageType = true;
                         }
@@ -3517,7 +3526,7 @@ namespace Selmetra.Thermography.SmartView
                 {
                     _mainFormActivityLog = new DebuggingLogger();
                     _mainFormActivityLog.LoggingArea = DebugLogArea.Transport;
-                    _mainFormActivityLog.LoggingLevel = DebugLogLevels.Error;
+                    _mainFormActivityLog.LoggingLevel = DebugLogLevels.AppErrors;
                 }
                 return _mainFormActivityLog;
             }
@@ -3554,7 +3563,7 @@ namespace Selmetra.Thermography.SmartView
                             // before the window handling below.
                             process.WaitForInputIdle(-1);
 
-                            while (!process.Responding)
+                            while (!process.HasExited && !process.Responding)
                             {
                                 Thread.Sleep(100);
                             }
@@ -4406,7 +4415,7 @@ namespace Selmetra.Thermography.SmartView
             // 
             // docxProcessor
             // 
-            this.docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.Standard;
+            this.docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.Imperial;
             this.docxProcessor.DefaultTempUnit = Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
             this.docxProcessor.ErrorMessage = "";
             this.docxProcessor.ParentLanguage = "";

@@ -259,7 +259,7 @@ namespace Selmetra.Thermography.SmartView
 
                 switch (this.initialTemperatureUnit)
                 {
-                    case IRAccess.TemperatureUnit.centigrade:
+                    case IRAccess.TemperatureUnit.Celsius:
                         this.temperatureUnitComboBox.SelectedValue = TemperatureUnit_UI_SIOnly.centigrade_UI;
                         break;
                     default:
@@ -584,10 +584,10 @@ namespace Selmetra.Thermography.SmartView
 
                 switch (razorScaleSelection)
                 {
-                    case IRAccess.TemperatureUnit.centigrade:
+                    case IRAccess.TemperatureUnit.Celsius:
                         siDisplaySelection = TemperatureUnit_UI_SIOnly.centigrade_UI;
                         break;
-                    case IRAccess.TemperatureUnit.fahrenheit:
+                    case IRAccess.TemperatureUnit.Fahrenheit:
                         siDisplaySelection = TemperatureUnit_UI_SIOnly.fahrenheit_UI;
                         break;
                     default:
@@ -647,11 +647,11 @@ namespace Selmetra.Thermography.SmartView
 
                     if (selectedUnitEnum == TemperatureUnit_UI_SIOnly.centigrade_UI)
                     {
-                        selectedUnitValue = IRAccess.TemperatureUnit.centigrade;
+                        selectedUnitValue = IRAccess.TemperatureUnit.Celsius;
                     }
                     else
                     {
-                        selectedUnitValue = IRAccess.TemperatureUnit.fahrenheit;
+                        selectedUnitValue = IRAccess.TemperatureUnit.Fahrenheit;
                     }
 
                     Properties.Settings.Default.TemperatureUnit = selectedUnitValue;

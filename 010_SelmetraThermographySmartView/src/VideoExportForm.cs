@@ -871,8 +871,8 @@ namespace Selmetra.Thermography.SmartView
         this._videoTypeComboBox.SelectedValue = FusionImageType.BLEND;
         this._imageTypeComboBox.RemoveValue(FusionImageType.REGISTERED);
         this._videoTypeComboBox.RemoveValue(FusionImageType.REGISTERED);
-        this._imageTypeComboBox.RemoveValue(FusionImageType.IR);
-        this._videoTypeComboBox.RemoveValue(FusionImageType.IR);
+        this._imageTypeComboBox.RemoveValue(FusionImageType.InfraredOnly);
+        this._videoTypeComboBox.RemoveValue(FusionImageType.InfraredOnly);
         this._imageTypeComboBox.SelectedValue = FusionImageType.BLEND;
         this._videoTypeComboBox.SelectedValue = FusionImageType.BLEND;
         this._featuresDisabledLabel.Visible = true;

@@ -435,7 +435,7 @@ public class VideoExportHelper:IDisposable{
         }else{
             _disableVL = true;
         }
-        _ofc = OverlayFrameChoice.Mixed;
+        _ofc = OverlayFrameChoice.ALL;
         Rect r = movieControl1.MovieRootRectangle;
         _width = (int)r.Width;
         _height = (int)r.Height;

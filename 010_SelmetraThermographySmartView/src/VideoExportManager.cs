@@ -56,7 +56,7 @@ namespace Selmetra.Thermography.SmartView
                 {
                     if (_vidHelper.IsRangeOfFramesOption)
                     {
-                        if (_vidHelper.ExportFormat == VideoExportHelper.VidExFormat.AVI)
+                        if (_vidHelper.ExportFormat == VideoExportHelper.VidExFormat.Video)
                             backgroundWorker.DoWork += ExportAsAvi;
                         if (_vidHelper.ExportFormat == VideoExportHelper.VidExFormat.Image)
                             backgroundWorker.DoWork += ExportAsImage;
@@ -114,7 +114,7 @@ namespace Selmetra.Thermography.SmartView
             }
 
             // get temp video files
-            if (_vidHelper.VideoFusionType != FusionImageType.Blend)
+            if (_vidHelper.VideoFusionType != FusionImageType.BLEND)
                 _vidHelper.CreateVLTempFiles();
 
             var counter = 0;
@@ -140,14 +140,14 @@ namespace Selmetra.Thermography.SmartView
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
-                if (_vidHelper.VideoFusionType == FusionImageType.VLIR)
+                if (_vidHelper.VideoFusionType == FusionImageType.VisibleLightOnly)
                 {
                     currentFrame = _vidHelper.GetSyncVLFrame(frameIndex);
                 }
                 else
                 {
                     Image irFrame;
-                    if (_vidHelper.VideoFusionType == FusionImageType.Blend)
+                    if (_vidHelper.VideoFusionType == FusionImageType.BLEND)
                     {
                         if (((IRImageRenderingInfo)_vidHelper.MovieObject).PIPMode)
                         {
@@ -225,7 +225,7 @@ namespace Selmetra.Thermography.SmartView
         {
             var exportFileNoExt = _vidHelper.ExportFolder + @"\" + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
 
-            if (_vidHelper.ImageFusionType != FusionImageType.Blend)
+            if (_vidHelper.ImageFusionType != FusionImageType.BLEND)
                 _vidHelper.CreateVLTempFiles();
 
             for (int i = _vidHelper.StartFrame; i <= _vidHelper.EndFrame; i++)
@@ -242,14 +242,14 @@ namespace Selmetra.Thermography.SmartView
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
-                if (_vidHelper.ImageFusionType == FusionImageType.VLIR)
+                if (_vidHelper.ImageFusionType == FusionImageType.VisibleLightOnly)
                 {
                     currentFrame = _vidHelper.GetSyncVLFrame(i);
                 }
                 else
                 {
                     Image irFrame;
-                    if (_vidHelper.ImageFusionType == FusionImageType.Blend)
+                    if (_vidHelper.ImageFusionType == FusionImageType.BLEND)
                     {
                         if (((IRImageRenderingInfo)_vidHelper.MovieObject).PIPMode)
                         {
@@ -352,10 +352,10 @@ namespace Selmetra.Thermography.SmartView
                     actEBG.GetEmissivity(),
                     actEBG.GetBackgroundTemp(TemperatureUnit.Celsius),
                     _vidHelper.TempUnit,
-                    ref refValue1,
-                    ref refValue2,
-                    ref refValue3,
-                    ref refValue4
+                    out refValue1,
+                    out refValue2,
+                    out refValue3,
+                    out refValue4
                 );
 
                 // The array is indexed [col, row]. GetLength(0) gives the columns and GetLength(1)
@@ -456,7 +456,7 @@ namespace Selmetra.Thermography.SmartView
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
-                if (_vidHelper.ImageFusionType == FusionImageType.VLIR)
+                if (_vidHelper.ImageFusionType == FusionImageType.VisibleLightOnly)
                 {
                     // Single-frame VL creation takes a position relative to StartFrame, plus 1.
                     // Frame index 5 with StartFrame 0 passes 6.
@@ -465,7 +465,7 @@ namespace Selmetra.Thermography.SmartView
                 else
                 {
                     Image irFrame;
-                    if (_vidHelper.ImageFusionType == FusionImageType.Blend)
+                    if (_vidHelper.ImageFusionType == FusionImageType.BLEND)
                     {
                         if (((IRImageRenderingInfo)_vidHelper.MovieObject).PIPMode)
                         {
@@ -563,10 +563,10 @@ namespace Selmetra.Thermography.SmartView
                     actEBG.GetEmissivity(),
                     actEBG.GetBackgroundTemp(TemperatureUnit.Celsius),
                     _vidHelper.TempUnit,
-                    ref refValue1,
-                    ref refValue2,
-                    ref refValue3,
-                    ref refValue4
+                    out refValue1,
+                    out refValue2,
+                    out refValue3,
+                    out refValue4
                 );
 
                 double[,] result2D = MatrixUtilities.ConvertTo2DArray_double(tempData);
@@ -652,10 +652,10 @@ namespace Selmetra.Thermography.SmartView
                 List<IRMarker> marksList = new List<IRMarker>(); 
 
                 // Standard Markers
-                IRMarker m0 = marksC.GetStdMarker(IR_MARKER_TYPE.SPOT);
-                IRMarker m1 = marksC.GetStdMarker(IR_MARKER_TYPE.CROSS_HAIRS);
-                IRMarker m2 = marksC.GetStdMarker(IR_MARKER_TYPE.COLD_SPOT);
-                IRMarker m3 = marksC.GetStdMarker(IR_MARKER_TYPE.HOT_SPOT);
+                IRMarker m0 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
+                IRMarker m1 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
+                IRMarker m2 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
+                IRMarker m3 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
                 // Only add them to the list if any are visible
                 if (m0.Visible) marksList.Add(m0);
                 if (m1.Visible) marksList.Add(m1);
@@ -694,7 +694,7 @@ namespace Selmetra.Thermography.SmartView
                     stream.Write(rm.Name + sep + Math.Round(rm.GetEmissivity(), 2) + sep + Math.Round(rm.GetBackgroundTemp(_vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetAvgTemp(index, _vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetMinTemp(index, _vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetMaxTemp(index, _vidHelper.TempUnit), 2) + sep);
 
                     // Area and spot markers put their average in the points column.
-                    if (rm.Type == IR_MARKER_TYPE.RECTANGLE || rm.Type == IR_MARKER_TYPE.SPOT || rm.Type == IR_MARKER_TYPE.COLD_SPOT || rm.Type == IR_MARKER_TYPE.HOT_SPOT)
+                    if (rm.Type == IR_MARKER_TYPE.RECTANGLE || rm.Type == IR_MARKER_TYPE.STD_CENTER_POINT || rm.Type == IR_MARKER_TYPE.STD_COLDEST_POINT || rm.Type == IR_MARKER_TYPE.STD_HOTTEST_POINT)
                     {
                         stream.Write(Math.Round(rm.GetAvgTemp(index, _vidHelper.TempUnit), 2));
                     }
@@ -713,7 +713,7 @@ namespace Selmetra.Thermography.SmartView
                         }
                     }
 
-                    if (rm.Type == IR_MARKER_TYPE.TRIANGLE)
+                    if (rm.Type == IR_MARKER_TYPE.POLYGON)
                     {
                         var gpArray = GetAllSensorPoints(rm) as List<System.Drawing.Point>;
                         if (gpArray == null) return false;
@@ -771,7 +771,7 @@ namespace Selmetra.Thermography.SmartView
                     // The next line is fetched even when MoveNext fails. Either that failure or a
                     // null line stops the loop.
                     bStop = !rmIterator.MoveNext();
-                    gpList = rmIterator.GetNextRasterLine(ref Y);
+                    gpList = rmIterator.GetNextRasterLine(out Y);
                     if (gpList == null) bStop = true;
                 } while (!bStop);
             }

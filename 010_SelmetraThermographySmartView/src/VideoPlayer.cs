@@ -198,7 +198,7 @@ namespace Selmetra.Thermography.SmartView
         private void editImage_Click(object sender, EventArgs e)
         {
             // For any other file type the menu item does nothing and shows no message.
-            if (this.movieControl1.Movie.GetFileType() == IRAccess.FILE_TYPE.FILE_CFF)
+            if (this.movieControl1.Movie.GetFileType() == IRAccess.FILE_TYPE.VISIBLELIGHT)
             {
                 EditImage();
             }
@@ -210,7 +210,7 @@ namespace Selmetra.Thermography.SmartView
             // object do nothing, and the message appears only when there is no loadable object.
             if (video.LoadableObject !=null)
             {
-                if (Selmetra.Thermography.IRAccess.ImageTypes.BitmapVIS == video.ImageType)
+                if (Selmetra.Thermography.IRAccess.ImageTypes.VISIBLE_LIGHT_IMAGE == video.ImageType)
                 {
                     ImageEditorForm editor = new ImageEditorForm();
                     using (editor)

@@ -131,7 +131,7 @@ namespace Selmetra.Thermography.SmartView
                 String strResponse = "";
                 // Only HTTP 200 counts as success; the response text is not compared with
                 // POST_RESPONSE_OK.
-                if (Http.Post(this.errorReportURL, POST_PARMS, POST_VALUES, out strResponse) == HttpStatusCode.OK)
+                if (Http.Post(this.errorReportURL, POST_PARMS, POST_VALUES, ref strResponse) == HttpStatusCode.OK)
                 {
                     MessageBox.Show(
                         LanguageLookup.GetString("MSG_MESSAGE_SENT_SUCCESSFULLY").Replace("%1", Environment.NewLine),

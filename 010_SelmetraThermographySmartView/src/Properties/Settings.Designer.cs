@@ -1146,7 +1146,7 @@ namespace Selmetra.Thermography.SmartView.Properties {
             {
                 int qpc_val = (int)this["ReportOutputFormat"];
                 if (-1 == qpc_val)
-                    return ReportGenerationOutputFormats.Doc;
+                    return ReportGenerationOutputFormats.DOCX;
 
                 return ((Selmetra.Thermography.SmartView.Base.Settings.ReportGenerationOutputFormats)(this["ReportOutputFormat"]));
             }

@@ -7,7 +7,7 @@ using System.Text;
 
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.SmartView.Base.Settings;
-using Selmetra.Thermography.SmartView.Components.ProfileCtrl;
+using static Selmetra.Thermography.SmartView.Components.ProfileCtrl;
 using Selmetra.Thermography.SmartView.Properties;
 
 namespace Selmetra.Thermography.SmartView.ReportingUI
@@ -77,7 +77,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
         public bool testingSerialization = true;
 
         private ColorScheme colorScheme = new ColorScheme(Color.Transparent, Color.Transparent);
-        private TemperatureUnit tempUnits = TemperatureUnit.Metric;
+        private TemperatureUnit tempUnits = TemperatureUnit.Celsius;
         private IReportSummary reportSummaryTable = new ReportSummary();
 
         public ReportConfiguration()

@@ -13,6 +13,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
   using Selmetra.Thermography.SmartView.Components;
   using Selmetra.Thermography.IRAccess;
   using Selmetra.Thermography.IRAccess.Language;
+  using Language = Selmetra.Thermography.IRAccess.Language;
 
   using Selmetra.Thermography.SmartView.ReportingUI;
 

@@ -35,7 +35,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
             // configuration gets a fresh one instead of a failed lookup. The fetched config is not
             // used further in this method.
             Properties.Settings.Default.ReportConfigManager.CreateIfMissing(reportName);
-            ReportConfig config = Properties.Settings.Default.ReportConfigManager[reportName];
+            IReportConfig config = Properties.Settings.Default.ReportConfigManager[reportName];
 
             // The actual report configuration is stored in an IReportTemplateInfo instance
             // which is returned to the caller

@@ -566,11 +566,11 @@ namespace Selmetra.Thermography.SmartView.ReportingUI {
                     prompts = new string[] { strWord, string.Empty };
 
                     switch (Selmetra.Thermography.SmartView.Properties.Settings.Default.ReportOutputFormat) {
-                        case Base.Settings.ReportGenerationOutputFormats.HTMLOnly:
+                        case Base.Settings.ReportGenerationOutputFormats.DOCX:
                             // Nothing to do here, bail.
                             break;
-                        case Base.Settings.ReportGenerationOutputFormats.PDFOnly:
-                        case Base.Settings.ReportGenerationOutputFormats.HTMLAndPDF: {
+                        case Base.Settings.ReportGenerationOutputFormats.PDF:
+                        case Base.Settings.ReportGenerationOutputFormats.BOTH: {
                                 // GeneratePdf runs synchronously on the UI thread, so Update
                                 // forces the label to paint before the conversion blocks and again
                                 // after it hides.
@@ -586,7 +586,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI {
                                 this.Update();
 
                                 switch (Selmetra.Thermography.SmartView.Properties.Settings.Default.ReportOutputFormat) {
-                                    case Base.Settings.ReportGenerationOutputFormats.PDFOnly:
+                                    case Base.Settings.ReportGenerationOutputFormats.PDF:
                                         //do not open the docx
                                         if (ret) {
                                             files[0] = outPdf;
@@ -594,7 +594,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI {
                                             File.Delete(docxProcessor.OutputFileName);
                                         }
                                         break;
-                                    case Base.Settings.ReportGenerationOutputFormats.HTMLAndPDF:
+                                    case Base.Settings.ReportGenerationOutputFormats.BOTH:
                                         if (ret) {
                                             files[1] = outPdf;
                                             prompts[1] = strPDF;
@@ -1077,7 +1077,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI {
             // 
             // docxProcessor
             // 
-            this.docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.Metric;
+            this.docxProcessor.DefaultDistanceUnit = Selmetra.Thermography.IRAccess.MeasurementUnitSystem.SI;
             this.docxProcessor.DefaultTempUnit = Selmetra.Thermography.IRAccess.TemperatureUnit.Fahrenheit;
             this.docxProcessor.ErrorMessage = "";
             this.docxProcessor.ParentLanguage = "";
