@@ -1348,6 +1348,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 var major = short.Parse(reader.ReadElementString("major"));
                 var mid = short.Parse(reader.ReadElementString("middle"));
                 var minor = short.Parse(reader.ReadElementString("minor"));
+                reader.Close();
                 return new VersionInfo((byte) major, (byte) mid, (byte) minor);
             }
             catch (Exception)
@@ -1374,6 +1375,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                     var major = short.Parse(reader.ReadElementString("major"));
                     var mid = short.Parse(reader.ReadElementString("middle"));
                     var minor = short.Parse(reader.ReadElementString("minor"));
+                    reader.Close();
 
                     return new VersionInfo((byte) major, (byte) mid, (byte) minor);
                 }
