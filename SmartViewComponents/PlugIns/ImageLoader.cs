@@ -85,12 +85,13 @@ namespace Selmetra.Thermography.SmartView.Components
                 }
                 foreach (Type type in types)
                 {
-                    if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || !typeof(IImageLoaderPlugIn).IsAssignableFrom(type))
-                        continue;
-                    if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
-                        continue;
                     try
                     {
+                        // a type whose base class can't be loaded here (a WPF one under Mono) throws on inspection
+                        if (!type.IsClass || type.IsAbstract || type.ContainsGenericParameters || !typeof(IImageLoaderPlugIn).IsAssignableFrom(type))
+                            continue;
+                        if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                            continue;
                         IImageLoaderPlugIn plugIn = (IImageLoaderPlugIn)Activator.CreateInstance(type, true);
                         if (plugIn.PluginSupportedOnThisOS)
                             found.Add(plugIn);
