@@ -310,7 +310,7 @@ namespace Selmetra.Thermography.SmartView
             MarkersCollection markers = img.Markers;
 
             // Presets / Standard Markers
-            IR_MARKER_TYPE[] markerTypes = { IR_MARKER_TYPE.POINT, IR_MARKER_TYPE.STD_COLDEST_POINT, IR_MARKER_TYPE.STD_HOTTEST_POINT, IR_MARKER_TYPE.RECTANGLE };
+            IR_MARKER_TYPE[] markerTypes = { IR_MARKER_TYPE.STD_CENTER_POINT, IR_MARKER_TYPE.STD_COLDEST_POINT, IR_MARKER_TYPE.STD_HOTTEST_POINT, IR_MARKER_TYPE.STD_CENTER_BOX };
             foreach (IR_MARKER_TYPE markerType in markerTypes)
             {
                 // Images without a given standard marker leave that key unset, which FlattenData
@@ -322,7 +322,7 @@ namespace Selmetra.Thermography.SmartView
                 double? centerpointTemperature = spot.GetAvgTemp(_unitsToShow);
                 switch (markerType)
                 {
-                    case IR_MARKER_TYPE.POINT:
+                    case IR_MARKER_TYPE.STD_CENTER_POINT:
                         measurements["CenterpointTemp"] = FormatTemperatureData(centerpointTemperature);
                         break;
                     case IR_MARKER_TYPE.STD_COLDEST_POINT:
@@ -331,7 +331,7 @@ namespace Selmetra.Thermography.SmartView
                     case IR_MARKER_TYPE.STD_HOTTEST_POINT:
                         measurements["HotpointTemp"] = FormatTemperatureData(centerpointTemperature);
                         break;
-                    case IR_MARKER_TYPE.RECTANGLE:
+                    case IR_MARKER_TYPE.STD_CENTER_BOX:
                         // Calculate min/max
                         double? minimaTemperature = spot.GetMinTemp(_unitsToShow);
                         double? maximaTemperature = spot.GetMaxTemp(_unitsToShow);
