@@ -14,7 +14,8 @@ namespace Selmetra.Thermography.IRAccess
 		None				=	0x00000000,
 		AppStartup			=	0x00000001,
 		DataFileLoading		=	0x00000002,
-		DataFileSaving		=	0x00000003
+		DataFileSaving		=	0x00000003,
+		Transport			=	0x00000004
 	}
 
 	//-- Flags indicating logging detail levels
