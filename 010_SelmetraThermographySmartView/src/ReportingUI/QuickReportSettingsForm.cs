@@ -35,10 +35,10 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
             ShowInTaskbar = false;
             ClientSize = new Size(640, 560);
 
-            Panel top = new Panel { Dock = DockStyle.Top, Height = 36 };
+            Panel top = new Panel { Dock = DockStyle.Top, Size = new Size(640, 36) };
             templateComboBox.SetBounds(12, 8, 400, 21);
             top.Controls.Add(templateComboBox);
-            Panel bottom = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+            Panel bottom = new Panel { Dock = DockStyle.Bottom, Size = new Size(640, 40) };
             Button ok = new Button { Text = LanguageLookup.GetString("OK"), DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
             ok.SetBounds(472, 8, 75, 25);
             Button cancel = new Button { Text = LanguageLookup.GetString("CANCEL"), DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Bottom };
