@@ -1228,6 +1228,10 @@ namespace Selmetra.Thermography.SmartView
             {
                 return false;
             }
+            catch (NotImplementedException)
+            {
+                // a runtime without memory gates (Mono) cannot test the reservation
+            }
             finally
             {
                 if (mfp != null)
