@@ -254,9 +254,9 @@ namespace Selmetra.Tests
             finally { File.Delete(path); File.Delete(wav); File.Delete(exported); }
         }
 
-        // A one-frame IRB file of the IRB SDK stand-in (stubs/TiX): its header, then 16-bit pixels on a
-        // scale from -20 C (0) to 249 C (65535).
-        static string WriteIrb(int w, int h, Func<int, int, double> tempC)
+        // An IRB file of the IRB SDK stand-in (stubs/TiX): each frame's header, then its 16-bit pixels on
+        // a scale from -20 C (0) to 249 C (65535).
+        static string WriteIrb(int w, int h, params Func<int, int, double>[] frames)
         {
             Type t = typeof(PhantomWrapper.VC_IRB_IRDATA_HEADER_v2);
             byte[] header = new byte[Marshal.SizeOf(t)];
@@ -274,17 +274,20 @@ namespace Selmetra.Tests
             put("tmin", BitConverter.GetBytes(253.15f));
             put("tmax", BitConverter.GetBytes(522.15f));
             put("imgTime", BitConverter.GetBytes(new DateTime(2024, 1, 2, 3, 4, 5).ToOADate()));
-            put("frameId", BitConverter.GetBytes(1u));
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".irb");
             int visHeader = Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_VIS_HEADER));
             using (BinaryWriter bw = new BinaryWriter(File.Create(path)))
             {
                 bw.Write(new[] { (byte)'T', (byte)'I', (byte)'X', (byte)'S' });
-                bw.Write((uint)header.Length); bw.Write(1u); bw.Write((uint)visHeader); bw.Write(0u); bw.Write(0u);
-                bw.Write(header);
-                for (int y = 0; y < h; y++)
-                    for (int x = 0; x < w; x++)
-                        bw.Write((ushort)Math.Round((tempC(x, y) + 20) * 65535 / 269.0));
+                bw.Write((uint)header.Length); bw.Write((uint)frames.Length); bw.Write((uint)visHeader); bw.Write(0u); bw.Write(0u);
+                for (int n = 0; n < frames.Length; n++)
+                {
+                    put("frameId", BitConverter.GetBytes((uint)(n + 1)));
+                    bw.Write(header);
+                    for (int y = 0; y < h; y++)
+                        for (int x = 0; x < w; x++)
+                            bw.Write((ushort)Math.Round((frames[n](x, y) + 20) * 65535 / 269.0));
+                }
                 bw.Write(new byte[visHeader]);
             }
             return path;
@@ -304,6 +307,24 @@ namespace Selmetra.Tests
                 ImageLoader.UnloadImage(image);
             }
             finally { File.Delete(irb); File.Delete(is2); }
+        }
+
+        [Fact]
+        public void IrbSequenceImportsAsIS3AndOpensAsIRVideo()
+        {
+            // Both the IS2 plug-in and the video plug-in claim a movie of the IR library; the IS2
+            // plug-in is the surer one.
+            string irb = WriteIrb(32, 24, (x, y) => 30, (x, y) => 40, (x, y) => 50);
+            string is3 = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".is2");
+            try
+            {
+                Assert.True(ImageLoader.ImportIRBFile(irb, ref is3, null, false));
+                IrVideo video = Assert.IsType<IrVideo>(ImageLoader.LoadImage(is3));
+                Assert.Equal(is3, video.FileName);
+                Assert.InRange(((IRImg)video.LoadableObject).GetIRSensorTemp(2, 5, 5, TemperatureUnit.Celsius), 49.5, 50.5);
+                ImageLoader.UnloadImage(video);
+            }
+            finally { File.Delete(irb); File.Delete(is3); }
         }
     }
 }

@@ -54,6 +54,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             }
 
 
+            // No converter beside the program: no AVI copy (the progress window would wait for it forever).
+            if (!File.Exists(converterExeFullPath))
+                return false;
+
             ProcessStartInfo procStart = new ProcessStartInfo(converterExeFullPath, converterExeArguments);
             procStart.CreateNoWindow = true;
             procStart.WorkingDirectory = Path.GetDirectoryName(inputFile);
