@@ -22,7 +22,7 @@ namespace Selmetra.Thermography.SmartView
     using Selmetra.Controls.IrAnalysis.Models;
     using System.Windows.Interop;
 
-	public class ImageViewerForm : Form
+	public partial class ImageViewerForm : Form
 	{
 		public enum ZoomMode
 		{
@@ -63,8 +63,7 @@ namespace Selmetra.Thermography.SmartView
 		private MenuItem editImageContextMenuItem;
 		private MenuItem contextMenuSeparator1;
 		private Selmetra.Thermography.SmartView.Components.IsiImageCtrl imageCtrl;
-        private System.Windows.Forms.Integration.ElementHost elementHost1;
-        private MovieControl movieControl1;
+        private IMovieHost movieHost;
         private MenuItem editCopyContextMenuItem;
         private MenuItem exportImageContextMenuItem;
         private MenuItem pasteAnnotationsContextMenuItem;
@@ -99,14 +98,10 @@ namespace Selmetra.Thermography.SmartView
 		public ImageViewerForm()
 		{
 			this.InitializeComponent();
-            this.movieControl1.MouseDoubleClick += new System.Windows.Input.MouseButtonEventHandler(imageCtrl_DoubleClick);
 
 			this.UpdateTranslations();
 
 			Selmetra.Thermography.SmartView.Properties.Settings.Default.PropertyChanged += new System.ComponentModel.PropertyChangedEventHandler(Settings_PropertyChanged);
-
-            this.movieControl1.StateChange += new MovieControl.StateChangeHandler(ImageViewerForm_StateChange);
-            this.movieControl1.FrameChange += new MovieControl.FrameChangeHandler(ImageViewerForm_FrameChange);
 		}
 
 		private void UpdateTranslations()
@@ -161,11 +156,10 @@ namespace Selmetra.Thermography.SmartView
 					imageCtrl = null;
 				}
 
-                if (movieControl1 != null)
+                if (movieHost != null)
                 {
-                    disp = movieControl1.Movie as System.IDisposable;
-                    movieControl1.Movie = null;
-                    movieControl1 = null;
+                    disp = movieHost.DetachMovie();
+                    movieHost = null;
                 }
 
                 if (disp != null) disp.Dispose();
@@ -227,8 +221,6 @@ namespace Selmetra.Thermography.SmartView
             this.viewMenu = new System.Windows.Forms.MenuItem();
             this.mainMenu = new System.Windows.Forms.MainMenu(this.components);
             this.imageCtrl = new Selmetra.Thermography.SmartView.Components.IsiImageCtrl();
-            this.elementHost1 = new System.Windows.Forms.Integration.ElementHost();
-            this.movieControl1 = new MovieControl();
             this.SuspendLayout();
             // 
             // contextMenu
@@ -638,19 +630,6 @@ namespace Selmetra.Thermography.SmartView
             this.imageCtrl.QueryContinueDrag += new System.Windows.Forms.QueryContinueDragEventHandler(this.imageCtrl_QueryContinueDrag);
             this.imageCtrl.DoubleClick += new System.EventHandler(this.imageCtrl_DoubleClick);
             // 
-            // elementHost1
-            // 
-            this.elementHost1.AutoSize = true;
-            this.elementHost1.Dock = System.Windows.Forms.DockStyle.Fill;
-            this.elementHost1.Location = new System.Drawing.Point(0, 0);
-            this.elementHost1.Name = "elementHost1";
-            this.elementHost1.Size = new System.Drawing.Size(368, 42);
-            this.elementHost1.TabIndex = 0;
-            this.elementHost1.Text = "elementHost1";
-            this.elementHost1.DoubleClick += new System.EventHandler(this.imageCtrl_DoubleClick);
-            this.elementHost1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.imageCtrl_DoubleClick);
-            this.elementHost1.Child = this.movieControl1;
-            // 
             // ImageViewerForm
             // 
             this.AllowDrop = true;
@@ -659,7 +638,7 @@ namespace Selmetra.Thermography.SmartView
             this.ClientSize = new System.Drawing.Size(368, 42);
             this.ContextMenu = this.contextMenu;
             this.Controls.Add(this.imageCtrl);
-            this.Controls.Add(this.elementHost1);
+            this.movieHost = NewMovieHost();
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Fixed3D;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
@@ -729,15 +708,9 @@ namespace Selmetra.Thermography.SmartView
                 {
                     // For videos and movies, a double-click opens the editor only when it lands
                     // inside the movie rectangle. A WinForms double-click on a movie is ignored.
-                    System.Windows.Input.MouseButtonEventArgs mbea = e as System.Windows.Input.MouseButtonEventArgs;
-                    if (mbea != null)
+                    if (movieHost != null && movieHost.IsInMovie(e))
                     {
-                        System.Windows.Point p = mbea.GetPosition(movieControl1);
-                        if (movieControl1 != null && movieControl1.MovieOpenedOK && movieControl1.MovieRootRectangle.Contains(p))
-                        {
-                            EditImage();
-                            return;
-                        }
+                        EditImage();
                     }
                     return;
                 }
@@ -949,7 +922,7 @@ namespace Selmetra.Thermography.SmartView
 			}
 
 			imageCtrl.TemperatureUnit = temperatureUnit;
-			movieControl1.DisplayTemperatureUnits = temperatureUnit;
+			if (movieHost != null) movieHost.DisplayTemperatureUnits = temperatureUnit;
             
             IMarkers markers = this.IsiImage as IMarkers;
             if ( markers != null )
@@ -1263,17 +1236,13 @@ namespace Selmetra.Thermography.SmartView
                     // video, or by the image control if it is visual.
                     if (IsiImage.ImageType == ImageTypes.IR_VIDEO)
                     {
-                        movieControl1.Movie = this.IsiImage as IRMovie;
-                        movieControl1.DegreesOfRotation = 0;
-                        this.movieControl1.Visibility = System.Windows.Visibility.Visible;
-                        this.elementHost1.Visible = true;
+                        movieHost.ShowVideo(this.IsiImage as IRMovie);
                         this.imageCtrl.Visible = false;
                     }
                     else if (IsiImage.ImageType == ImageTypes.VISIBLE_LIGHT_IMAGE)
                     {
                         imageCtrl.Invalidate();
-                        this.movieControl1.Visibility = System.Windows.Visibility.Hidden;
-                        this.elementHost1.Visible = false;
+                        if (movieHost != null) movieHost.Hide();
                         this.imageCtrl.Visible = true;
                     }
                 }
@@ -1284,36 +1253,12 @@ namespace Selmetra.Thermography.SmartView
                     if (IsiImage.LoadableObject.ImageType != ImageTypes.IRMovie)
                     {
                         imageCtrl.Invalidate();
-                        this.movieControl1.Visibility = System.Windows.Visibility.Hidden;
-                        this.elementHost1.Visible = false;
+                        if (movieHost != null) movieHost.Hide();
                         this.imageCtrl.Visible = true;
                     }
                     else
                     {
-                        // The handler is removed first so that reopening a movie never subscribes
-                        // it twice.
-                        this.movieControl1.MovieFrameRequest -= MovieFrameRequestHandler;
-
-                        //NOTE: Here's where we set the temp units in the movie control render
-                        movieControl1.DisplayTemperatureUnits = (TemperatureUnit)Selmetra.Thermography.SmartView.Properties.Settings.Default.TemperatureUnit;
-
-                        if (this.movieControl1 != null && this.movieControl1.Movie != null)
-                        {
-                            IRImage_Implementation p = movieControl1.Movie as IRImage_Implementation;
-                            if (p != null)
-                            {
-                                // The reader of the previous movie is closed before the new one is
-                                // attached, releasing its file.
-                                p.CloseIS3Reader();
-                            }
-                            movieControl1.Movie = null;
-                        }
-                        movieControl1.Movie = IsiImage.LoadableObject as IRMovie;
-                        movieControl1.DegreesOfRotation = (int)IsiImage.Angle;
-                        this.movieControl1.Visibility = System.Windows.Visibility.Visible;
-
-                        this.movieControl1.MovieFrameRequest += new MovieControl.MovieFrameRequestHandler(MovieFrameRequestHandler);
-                        this.elementHost1.Visible = true;
+                        movieHost.ShowMovie(IsiImage);
                         this.imageCtrl.Visible = false;
                     }
                 }
@@ -1456,30 +1401,9 @@ namespace Selmetra.Thermography.SmartView
                 IRMovieObject movie = this.IsiImage.LoadableObject as IRMovieObject;
                 IIsiImageFile ir = this.IsiImage as IIsiImageFile;
 
-                if (ir != null && movie != null && movieControl1 != null)
+                if (ir != null && movie != null && movieHost != null)
                 {
-                    bool pausedHere = false; //if we need to pause where we started exporting
-                    if (movieControl1.CurrentPlayState == MovieControl.moviePlayState.playing)
-                    {
-                        // A playing movie is paused for the export and resumed only if this method
-                        // paused it.
-                        movieControl1.pauseMovie();
-                        pausedHere = true;
-                    }
-
-                    VideoExportManager exportManager = new VideoExportManager(ir.FileName, movie, movieControl1);
-
-                    try
-                    {
-                        exportManager.PromptAndExport();
-                    }
-                    catch
-                    {
-                    }
-                    exportManager.Dispose();
-
-                    if (pausedHere)
-                        movieControl1.playMovie();
+                    movieHost.Export(ir.FileName, movie);
                 }
             }
             else
@@ -1767,10 +1691,7 @@ namespace Selmetra.Thermography.SmartView
 				this.imageCtrl.TurnOffToolTip();
                 if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
 				{
-					if (movieControl1.CurrentPlayState == MovieControl.moviePlayState.playing)
-					{
-						movieControl1.pauseMovie();
-					}
+					movieHost.Pause();
 				}
                 IR_CAMERA_FAMILY cameraFamily = IR_CAMERA_FAMILY.TI_UNRECOGNIZED;
                 IRImageCommonAttributes irImage = imageCtrl.IsiImage.LoadableObject as IRImageCommonAttributes;
@@ -1932,110 +1853,20 @@ namespace Selmetra.Thermography.SmartView
             Cursor.Current = OldCursor;
 		}
 
-		private Bitmap GetFusedImageForMovie() 
-		{
-			Bitmap newBmp = null;
-
-			if (this.movieControl1 != null
-				&& this.imageCtrl != null
-				&& this.imageCtrl.IsiImage != null
-				&& (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie))
-			{
-				int frameNumber = this.movieControl1.DisplayedIRFrameNumber;
-
-				// int.MaxValue means no IR frame is currently displayed, so nothing is copied.
-				if (frameNumber != int.MaxValue)
-				{
-					System.Windows.Rect movieRootRect = movieControl1.MovieRootRectangle;
-					Rectangle rootRect = new Rectangle((int) movieRootRect.X, (int) movieRootRect.Y,
-						(int) movieRootRect.Width, (int) movieRootRect.Height);
-
-					SizeF origAVISize = movieControl1.OriginalAVISize;
-					// The movie rectangle is expressed as fractions of the original AVI size. For
-					// example, a left edge of 64 on a width of 640 gives 0.1.
-					RectangleF spotRect = new RectangleF((float) rootRect.Left / (float)origAVISize.Width,
-						(float)rootRect.Top / (float)origAVISize.Height,
-						(float)rootRect.Right / (float)origAVISize.Width,
-						(float)rootRect.Bottom / (float)origAVISize.Height);
-
-					TemperatureUnit tempUnit = TemperatureUnit.Fahrenheit;
-
-					// The unit defaults to Fahrenheit unless the setting is Kelvin or Celsius.
-					switch (Selmetra.Thermography.SmartView.Properties.Settings.Default.TemperatureUnit)
-					{
-						case TemperatureUnit.Kelvin:
-							tempUnit = TemperatureUnit.Kelvin;
-							break;
-
-						case TemperatureUnit.Celsius:
-							tempUnit = TemperatureUnit.Celsius;
-							break;
-					}
-
-					//NOTE: force ultracontrast mode if required
-					IRImageCommonAttributes irCommonAtts = this.imageCtrl.IsiImage as IRImageCommonAttributes;
-					if (((IRImageRenderingInfo)irCommonAtts).Palette.Settings.IsUltraContrastModeRequired)
-					{
-						tempUnit = TemperatureUnit.UltraContrast;
-					}
-
-					// HACK: We need to include the overlay frame marker data.
-					// MovieControl knows nothing about IR markers, so this frame's data will be blank. So we'll burn in
-					// the correct one.
-					IImageFrame[] frames = this.movieControl1.Movie.GetOverlays(frameNumber,
-						OverlayFrameChoice.BackgroundImage, // Need only the IR
-						rootRect, tempUnit);
-
-					if (frames == null || frames.Length == 0 || frames[0] == null)
-					{
-
-						// Unexpected; this shouldn't happen.
-						Debug.Assert(false, "didn't get an IR Frame set for frame number " + frameNumber);
-					}
-					else // Got IR frame.
-					{
-						this.movieControl1.UpdateLayout();
-
-						// Prepare a base image to fuse the frame with; a snapshot of the current displayed frame.
-						Bitmap baseBmp = ImageUtils.UnRotateBitmap(
-							movieControl1.ExtractBitmapFrameFromAVIAsBitmap(1.0),
-							this.imageCtrl.Angle);
-
-						Bitmap overlay = frames[0].OverlayImage as Bitmap;
-
-						// Fuse the two bitmaps.
-						int blend = 255;
-						IFusion irFus = this.IsiImage as IFusion;
-						if (irFus != null)
-						{
-							blend = irFus.Alpha;
-						}
-						
-						newBmp = ImageUtils.FuseImages(baseBmp, overlay, spotRect, blend);
-					}
-
-                    // The frames are released whether or not fusing succeeded.
-                    if (frames != null) MovieControl.DeleteFrames(frames);
-				}
-			}
-
-			return newBmp;
-		}
-
 		public void CopyImage()
 		{
 			if (IsiImage.ImageType == ImageTypes.IR_VIDEO)
 			{
-				if (movieControl1 != null)
+				if (movieHost != null)
 				{
-                    Clipboard.SetDataObject(movieControl1.ExtractBitmapFrameFromAVIAsBitmap(1.0));
+                    Clipboard.SetDataObject(movieHost.ExtractFrame());
                 }
 			}
 			else if (IsiImage.ImageType == ImageTypes.IRMovie)
 			{
-                if (movieControl1 != null)
+                if (movieHost != null)
                 {
-                    Clipboard.SetDataObject(GetFusedImageForMovie());
+                    Clipboard.SetDataObject(movieHost.GetFusedImageForMovie());
                 }
 			}
 			
@@ -2086,27 +1917,6 @@ namespace Selmetra.Thermography.SmartView
         {
         }
 
-        private void MovieFrameRequestHandler()
-        {
-            IRMovieObject image = this.IsiImage.LoadableObject as IRMovieObject;
-            IIsiImageFile ir = this.IsiImage as IIsiImageFile;
-
-            if (ir != null && image != null && movieControl1 != null)
-            {
-                bool pausedHere = false;
-                // The movie is paused only for the duration of the export and resumed only if it
-                // was playing.
-                if (movieControl1.CurrentPlayState == MovieControl.moviePlayState.playing)
-                {
-                    movieControl1.pauseMovie();
-                    pausedHere = true;
-                }
-                MovieUtilities.ExportIS2FromIS3(ir.FileName, image, movieControl1);
-                if (pausedHere)
-                    movieControl1.playMovie();
-            }
-        }
-
        
         private void ImageViewerForm_LocationChanged(object sender, EventArgs e)
         {
@@ -2119,18 +1929,6 @@ namespace Selmetra.Thermography.SmartView
                 this.Refresh();
         }
 
-        void ImageViewerForm_StateChange(MovieControl.moviePlayState playState)
-        {
-        }
-
-        void ImageViewerForm_FrameChange(int frameIndex)
-        {
-            if (movieControl1 != null && imageCtrl != null && imageCtrl.IsiImage != null && imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie)
-            {
-                //don't worry about palette or fusion here; that's handled when setting up marker positions, etc
-                imageCtrl.IsiImage.MovieFrameIndex = frameIndex;
-            }
-        }
     }
 
 

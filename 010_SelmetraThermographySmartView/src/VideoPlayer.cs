@@ -22,8 +22,9 @@ namespace Selmetra.Thermography.SmartView
         /// Required designer variable.
         /// </summary>
         private System.ComponentModel.Container components = null;
-        private System.Windows.Forms.Integration.ElementHost elementHost1;
-        private MovieControl movieControl1;
+        private MovieHost movieHost = new MovieHost();
+        private System.Windows.Forms.Integration.ElementHost elementHost1 { get { return movieHost.elementHost1; } set { movieHost.elementHost1 = value; } }
+        private MovieControl movieControl1 { get { return movieHost.movieControl1; } set { movieHost.movieControl1 = value; } }
         private MainMenu mainMenu;
         private MenuItem editMenu;
         private MenuItem editImageMenuItem;
@@ -307,6 +308,15 @@ namespace Selmetra.Thermography.SmartView
             this.ResumeLayout(false);
             this.PerformLayout();
 
+        }
+
+        // Mono host: Mono has no PresentationFramework/WindowsFormsIntegration and cannot load a class with fields of
+        // their types; MainForm names VideoPlayer whenever it goes over its windows, so the player's WPF fields sit here.
+        // The player shows movies only, through the WPF movie control: it does not open where WPF is absent.
+        private class MovieHost
+        {
+            public System.Windows.Forms.Integration.ElementHost elementHost1;
+            public MovieControl movieControl1;
         }
     }
 }
