@@ -11,9 +11,9 @@ using Xunit;
 
 namespace Selmetra.Tests
 {
-    // 018 IRAccess1, the legacy IS2 reader and writer: the rules its jobs rest on. Opening images
-    // through IRFileExObject waits for the image classes' open sequence (LoadFromIS2Loader
-    // reports 50 until it is ported), so the jobs themselves are not tested yet.
+    // 018 IRAccess1, the legacy IS2 reader and writer: the rules its jobs rest on, and the jobs on
+    // Romulus still images and movies made with the format's own records (the other families'
+    // temperature conversions are not ported, so they don't open).
     public class IRAccess1Tests
     {
         [Fact]
@@ -234,7 +234,8 @@ namespace Selmetra.Tests
             string path = WriteTempIS2(RomulusIS2());
             try
             {
-                using (var file = new IRFileExObject_internal())
+                // 011's file object hands a legacy file to 018.
+                using (var file = new Selmetra.Thermography.IRAccess.IRFileExObject())
                 using (var img = (IRImg)file.Load(path, null, false))
                 {
                     Assert.Equal(new Size(RomulusWidth, RomulusHeight), ((IRImgISI)img).IRSensorSize);
