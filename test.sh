@@ -7,7 +7,8 @@ dotnet build SmartView.slnx -nologo -v q -clp:ErrorsOnly || exit 1
 log=$(mktemp)
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe"
 xvfb=""; [ -z "$DISPLAY" ] && xvfb="xvfb-run -a"
-MONO_IOMAP=all $xvfb mono "$runner" bin/Selmetra.Tests.dll -noshadow -nologo "$@" | tee "$log"
+# libptymodem.so lets Mono open the pseudo-terminal that stands in for the combo tool's serial port.
+LD_PRELOAD="$PWD/bin/libptymodem.so" MONO_IOMAP=all $xvfb mono "$runner" bin/Selmetra.Tests.dll -noshadow -nologo "$@" | tee "$log"
 rc=${PIPESTATUS[0]}
 total=$(grep -oE 'Total: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')
 failed=$(grep -oE 'Failed: [0-9]+' "$log" | tail -1 | grep -oE '[0-9]+')
