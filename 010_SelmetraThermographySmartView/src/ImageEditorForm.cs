@@ -25,7 +25,7 @@ namespace Selmetra.Thermography.SmartView
 	/// <summary>
 	/// Summary description for ImageEditorForm.
 	/// </summary>
-	public class ImageEditorForm : Form
+	public partial class ImageEditorForm : Form
 	{
 		/// <summary>
 		/// Set by the IsiImage setter to the new image's IImageInfo, or null. The severity combo
@@ -102,9 +102,10 @@ namespace Selmetra.Thermography.SmartView
 
 		private ToolTip toolTip1;
 		private System.ComponentModel.IContainer components;
-		private ElementHost elementHost;
+		private IMovieHost movieHost;
+		private ElementHost elementHost { get { return ((MovieHost)movieHost).elementHost; } }
 
-		private MovieControlLibrary.MovieControl movieControl1;
+		private MovieControlLibrary.MovieControl movieControl1 { get { return ((MovieHost)movieHost).movieControl1; } }
 
 		PaletteScaleCtrl paletteScaleCtrl;
 
@@ -183,10 +184,7 @@ namespace Selmetra.Thermography.SmartView
 				// The reason is that the movie control's Start method will throw an exception
 				// when trying to start a new video while when an old video hasn't been paused.
 				try {
-					if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
-					{
-						movieControl1.pauseMovie();
-					}
+					movieHost.Pause();
 				}
 				catch {
 					//silently avoid catching exception when opening non-IR videos.
@@ -254,7 +252,7 @@ namespace Selmetra.Thermography.SmartView
 						units = TemperatureUnit.UltraContrast;
 						analysisCtrl.TemperatureUnit = units;
 						imageInfoCtrl.TemperatureUnit = units;
-						movieControl1.DisplayTemperatureUnits = units;
+						if (movieHost != null) movieHost.DisplayTemperatureUnits = units;
 						markersDataCtrl.TemperatureUnit = units;
 						imageCtrl.TemperatureUnit = units;
 						markersContainer.SetTemperatureUnit(units);
@@ -264,7 +262,7 @@ namespace Selmetra.Thermography.SmartView
 						analysisCtrl.TemperatureUnit = units;
 						imageInfoCtrl.TemperatureUnit = units;
 
-						movieControl1.DisplayTemperatureUnits = units;
+						if (movieHost != null) movieHost.DisplayTemperatureUnits = units;
 
 						markersDataCtrl.TemperatureUnit = units;
 					}
@@ -292,18 +290,13 @@ namespace Selmetra.Thermography.SmartView
 					if (ImageTypes.IRMovie == image.ImageType) {
 						// Removing the handler before adding it keeps one subscription even when
 						// the setter runs again for another movie.
-						movieControl1.MovieFrameRequest -= new MovieControl.MovieFrameRequestHandler(this.MovieFrameRequestHandler);
-						movieControl1.Movie = image.LoadableObject as IRMovie;
-						movieControl1.DegreesOfRotation = (int)image.Angle;
-						movieControl1.Visibility = System.Windows.Visibility.Visible;
-						movieControl1.MovieFrameRequest += new MovieControl.MovieFrameRequestHandler(this.MovieFrameRequestHandler);
-						elementHost.Visible = true;
+						movieHost.ShowMovie(image);
 						// For a movie, the WPF movie host is shown and the image control is
 						// hidden. movieControl1_StateChange shows the image control again over the
 						// paused frame.
 						imageCtrl.Visible = false;					
-					} else {
-						elementHost.Visible = false;
+					} else if (movieHost != null) {
+						movieHost.Hide();
 					}
 
 					imageInfoCtrl.ImageInfo = image as IImageInfo;
@@ -487,9 +480,6 @@ namespace Selmetra.Thermography.SmartView
 
 			InitializeComponent();
 
-			this.movieControl1.StateChange += new Selmetra.Thermography.SmartView.MovieControlLibrary.MovieControl.StateChangeHandler(movieControl1_StateChange);
-			this.movieControl1.FrameChange += new Selmetra.Thermography.SmartView.MovieControlLibrary.MovieControl.FrameChangeHandler(movieControl1_FrameChange);
-
 
 			UpdateTranslations();
 
@@ -504,7 +494,7 @@ namespace Selmetra.Thermography.SmartView
 			imageCtrl.TemperatureUnit = Settings.Default.TemperatureUnit;
 
 			// Set the movie control to display the desired temperature unit and handle the default value.
-			movieControl1.DisplayTemperatureUnits = Settings.Default.TemperatureUnit;
+			if (movieHost != null) movieHost.DisplayTemperatureUnits = Settings.Default.TemperatureUnit;
 
 			// Must run before the first image is assigned, because the setter reads
 			// _lstSeverityInfo.
@@ -872,12 +862,10 @@ namespace Selmetra.Thermography.SmartView
 
 		private void cancelButton_Click(object sender, EventArgs e)
 		{
-			if (movieControl1 != null) {
+			if (movieHost != null) {
 				// Pausing before closing avoids leaving a running movie, which the setter notes
 				// makes the next Start throw.
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing) {
-					movieControl1.pauseMovie();
-				}
+				movieHost.Pause();
 			}
 
 			DialogResult = DialogResult.Cancel;
@@ -893,10 +881,7 @@ namespace Selmetra.Thermography.SmartView
 			{
 				// The movie is paused before ApplyChanges and stays paused, because the window
 				// closes.
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
-				{
-					movieControl1.pauseMovie();
-				}
+				if (movieHost != null) movieHost.Pause();
 
 				ApplyChanges(this, new EventArgs());
 			}
@@ -912,17 +897,16 @@ namespace Selmetra.Thermography.SmartView
 				// Apply keeps the window open, so a movie running before the apply is restarted
 				// after it.
 				bool restartMovie = false;
-				if (movieControl1.CurrentPlayState == MovieControlLibrary.MovieControl.moviePlayState.playing)
+				if (movieHost != null && movieHost.Pause())
 				{
 					restartMovie = true;
-					movieControl1.pauseMovie();
 				}
 
 				ApplyChanges(this, new EventArgs());
 
 				if (restartMovie)
 				{
-					movieControl1.playMovie();
+					movieHost.Play();
 				}
 			}
 
@@ -942,16 +926,16 @@ namespace Selmetra.Thermography.SmartView
 			{
 				// Redraws the paused frame only when the movie is not playing and no marker is
 				// being drawn by mouse, so a drag does not reload the frame on every move.
-				if (movieControl1 != null && movieControl1.AviIsPlaying == false && imageCtrl.MouseMoveDrawingMarker == false)
+				if (movieHost != null && movieHost.AviIsPlaying == false && imageCtrl.MouseMoveDrawingMarker == false)
 				{
-					int irFrameNumber = movieControl1.DisplayedIRFrameNumber;
+					int irFrameNumber = movieHost.DisplayedIRFrameNumber;
 					// int.MaxValue means the frame lookup failed, so frame 0 is redrawn instead.
 					if (irFrameNumber == int.MaxValue)
 					{
 						irFrameNumber = 0;
 					}
 
-					movieControl1.invalidateFrame(irFrameNumber);
+					movieHost.InvalidateFrame(irFrameNumber);
 					updateIRImageforMovie();
 				}
 			}
@@ -1230,7 +1214,7 @@ namespace Selmetra.Thermography.SmartView
 			if (ImageTypes.IRMovie == image.ImageType)
 			{
 				imageCtrl.RotateImage(rotateBy);
-				movieControl1.DegreesOfRotation = (int)image.Angle;
+				movieHost.DegreesOfRotation = (int)image.Angle;
 				imagePanels_SizeChanged();
 			}
 		}
@@ -1339,21 +1323,20 @@ namespace Selmetra.Thermography.SmartView
                     Size elementHostSize = new Size(defaultWidth, elementHostNewHeight);
                     Point elementHostLocation = new Point(imageCtrl.Margin.Left + (panWidth - defaultWidth - paletteScaleCtrl.Width) / 2, imageCtrl.Margin.Top + (panHeight - elementHostNewHeight) / 2);
 
-                    elementHost.Size = elementHostSize; elementHost.Location = elementHostLocation;
+                    movieHost.SetBounds(elementHostSize, elementHostLocation);
                     // The image control takes only the frame part of the host, sharing its
                     // top-left corner, so the buttons below stay clear.
                     imageCtrl.Size = new Size(defaultWidth, defaultHeight); imageCtrl.Location = elementHostLocation;
 
 
-					movieControl1.UpdateLayout();
-					movieControl1.InvalidateVisual();
+					movieHost.UpdateLayout();
 					updateIRImageforMovie();
 				}
 			}
 
 			// Runs with or without an image, so imageCtrl must not be null here.
 			imageCtrl.Invalidate();
-			elementHost.Invalidate();
+			if (movieHost != null) movieHost.Invalidate();
 
 
 			MovePaletteScale();
@@ -1397,9 +1380,9 @@ namespace Selmetra.Thermography.SmartView
 			{
 				img = getSelectedVLReferenceImage();
 			}
-			else if (imageCtrl != null && imageCtrl.IsiImage != null && imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie && movieControl1 != null && movieControl1.MovieOpenedOK)
+			else if (imageCtrl != null && imageCtrl.IsiImage != null && imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie && movieHost != null && movieHost.MovieOpenedOK)
 			{
-				img = movieControl1.ExtractBitmapFrameFromAVIAsBitmap(1);
+				img = movieHost.ExtractFrame();
 			}
 			else if (Fusion != null && Fusion.SupportsFusion)
 			{
@@ -1723,8 +1706,6 @@ namespace Selmetra.Thermography.SmartView
 			this.panelImageMoviePalette = new System.Windows.Forms.Panel();
 			this.paletteScaleCtrl = new Selmetra.Thermography.SmartView.Components.PaletteScaleCtrl();
 			this.imageCtrl = new Selmetra.Thermography.SmartView.Components.IsiImageCtrl();
-			this.elementHost = new System.Windows.Forms.Integration.ElementHost();
-			this.movieControl1 = new Selmetra.Thermography.SmartView.MovieControlLibrary.MovieControl();
 			this.panelFusionSlider = new System.Windows.Forms.Panel();
 			this.alphaCtrl = new Selmetra.Thermography.SmartView.Components.AlphaCtrl();
 			this.panelMarkerRotateParallax = new System.Windows.Forms.Panel();
@@ -1819,7 +1800,7 @@ namespace Selmetra.Thermography.SmartView
 			// 
 			this.panelImageMoviePalette.Controls.Add(this.paletteScaleCtrl);
 			this.panelImageMoviePalette.Controls.Add(this.imageCtrl);
-			this.panelImageMoviePalette.Controls.Add(this.elementHost);
+			this.movieHost = NewMovieHost(resources);
 			resources.ApplyResources(this.panelImageMoviePalette, "panelImageMoviePalette");
 			this.panelImageMoviePalette.Name = "panelImageMoviePalette";
 			// 
@@ -1843,12 +1824,6 @@ namespace Selmetra.Thermography.SmartView
 			this.imageCtrl.MovieFrameIndex = 0;
 			this.imageCtrl.Name = "imageCtrl";
 			this.imageCtrl.MouseDown += new MouseEventHandler(imageCtrl_MouseDown);
-			// 
-			// elementHost
-			// 
-			resources.ApplyResources(this.elementHost, "elementHost");
-			this.elementHost.Name = "elementHost";
-			this.elementHost.Child = this.movieControl1;
 			// 
 			// panelFusionSlider
 			// 
@@ -2439,7 +2414,7 @@ namespace Selmetra.Thermography.SmartView
 				units = TemperatureUnit.UltraContrast;
 			}
 			imageCtrl.TemperatureUnit = units;
-			movieControl1.DisplayTemperatureUnits = units;
+			if (movieHost != null) movieHost.DisplayTemperatureUnits = units;
 
 			Components.IMarkers markersContainer = IsiImage as Components.IMarkers;
 			if (markersContainer != null)

@@ -1706,66 +1706,7 @@ namespace Selmetra.Thermography.SmartView
                 {
                     if (this.imageCtrl.IsiImage.ImageType == ImageTypes.IRMovie || this.imageCtrl.IsiImage.ImageType == ImageTypes.IR_VIDEO)
                     {
-                        IrAnalysisWindow window = null;
-                        IrViewModel viewModel = null;
-                        try
-                        {
-                            window = new IrAnalysisWindow(Properties.Settings.Default, this.IsiImage.Clone);
-                            window.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-                            WindowInteropHelper windowOwner = new WindowInteropHelper(window);
-                            // The main form owns the dialog so that it centers over it. The owner
-                            // is cleared again once the dialog has closed.
-                            windowOwner.Owner = mf.Handle;
-                            window.ShowDialog();
-                            viewModel = (IrViewModel)window.DataContext;
-                            windowOwner.Owner = new IntPtr(0);
-                        }
-                        catch (Exception ex)
-                        {
-                            ex.ToString();
-                        }
-                        finally
-                        {
-                            window?.FreeResources();
-                        }
-
-                        if(viewModel != null)
-                        {
-                            IsiImage source = ((IsiImageSource)viewModel.ImageSource).InitialImage;
-
-                            // Updating gui image stream. There are 2 scenarios:
-                            // - 1: When image is modified, new image should be pushed to UI
-                            // - 2: Otherwise the file (IR_MOVIE have been opened) needs to be released
-
-                            if (viewModel.InitialImageModified == true && source != null)
-                            {
-                                this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
-                                // A clone is shown, so the window's image is not shared with this
-                                // form.
-                                this.IsiImage = source.Clone;
-
-                                if (infoWindow != null)
-                                {
-                                    infoWindow.IsiImage = IsiImage;
-                                }
-
-                                IImageCaching imageCaching = MdiParent as IImageCaching;
-                                if (imageCaching != null)
-                                {
-                                    imageCaching.UpdateImageCache(IsiImage);
-                                }
-                                GC.Collect(0);
-                            }
-                            else
-                            {
-                                IRFileExObject ire = source.LoadableObject.File as IRFileExObject;
-                                if (ire != null)
-                                {
-                                    ire.CloseIS3Reader();
-                                }
-                            }
-
-                        }
+                        EditInAnalysisWindow(mf);
 
                         System.GC.Collect(0);
                         this.Cursor = OldCursor;
