@@ -3,18 +3,21 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Xml;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView;
+using Selmetra.Thermography.SmartView.Components;
+using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
 using Xunit;
 using Settings = Selmetra.Thermography.SmartView.Properties.Settings;
 
 namespace Selmetra.Tests
 {
     /// <summary>
-    /// The main application (010): its workspace files and its settings files.
+    /// The main application (010): its image windows, its workspace files and its settings files.
     /// Runs under Xvfb; files go to a folder of the test's own.
     /// </summary>
     public class MainAppTests : IDisposable
@@ -26,6 +29,8 @@ namespace Selmetra.Tests
             Directory.CreateDirectory(folder);
             // the user's application data folder (settings) of the test's own
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            // the language table gives the windows' texts
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
         }
 
         public void Dispose()
@@ -92,6 +97,93 @@ namespace Selmetra.Tests
             settings.ReloadFromFile(file);
             Assert.Equal(TemperatureUnit.Kelvin, settings.TemperatureUnit);
             Assert.Equal(ImageSortMode.FileName, settings.ImageSortMode);
+        }
+
+        // An IS2 of 30 C everywhere, written with the IR library's writer (FilePlugInTests.WriteIS2).
+        static string WriteIS2()
+        {
+            MethodInfo write = typeof(FilePlugInTests).GetMethod("WriteIS2", BindingFlags.NonPublic | BindingFlags.Static);
+            return (string)write.Invoke(null, new object[] { (Func<int, int, double>)((x, y) => 30) });
+        }
+
+        static object Field(object control, string name)
+        {
+            return control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+        }
+
+        static void Invoke(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        // J1/J2: an IS2 opened as MainForm.OpenImage does (the loader, then an image window) shows in its window where WPF
+        // is absent (the movie control is the form's companion), and View > Info opens the info window on that image.
+        [Fact]
+        public void J1_J2_IS2OpensInAnImageWindowAndViewInfoShowsItsInfo()
+        {
+            string path = WriteIS2();
+            try
+            {
+                using (ImageViewerForm viewer = new ImageViewerForm())
+                {
+                    viewer.IsiImage = ImageLoader.LoadImage(path);
+                    viewer.Show();
+                    Assert.Equal(Path.GetFileNameWithoutExtension(path), viewer.Text);
+
+                    Invoke(viewer, "viewInfo_Click");
+                    InfoWindow info = Application.OpenForms.OfType<InfoWindow>().Single();
+                    Assert.True(info.Visible);
+                    Assert.Equal(InfoWindow.InfoWindowTab.ImageInfo, info.ActiveTab);
+                    Assert.Same(viewer.IsiImage, info.IsiImage);
+                    info.Close();
+                    ImageLoader.UnloadImage(viewer.IsiImage);
+                }
+            }
+            finally { File.Delete(path); }
+        }
+
+        // J4/J8: Edit Image opens the editor on a clone; its OK hands the change (emissivity) back to the image window,
+        // whose Save writes it to the file.
+        [Fact]
+        public void J4_J8_EmissivityEditedInTheEditorIsAppliedAndSaved()
+        {
+            string path = WriteIS2();
+            try
+            {
+                IsiImage opened = ImageLoader.LoadImage(path);
+                using (ImageViewerForm viewer = new ImageViewerForm())
+                {
+                    viewer.IsiImage = opened;
+                    viewer.Show();
+                    // the editor's reference image folder (by default under the install folder of the program, which a
+                    // test host has not)
+                    Settings.Default.InfraredImageFolder = folder;
+                    Timer timer = new Timer { Interval = 200 };
+                    timer.Tick += (s, e) =>
+                    {
+                        ImageEditorForm editor = Application.OpenForms.OfType<ImageEditorForm>().FirstOrDefault();
+                        if (editor == null || !editor.Visible) return;
+                        timer.Stop();
+                        Assert.NotSame(viewer.IsiImage, editor.IsiImage);
+                        // the Analysis tab's emissivity box
+                        object analysis = Field(editor, "analysisCtrl");
+                        ((NumericUpDown)Field(analysis, "emissivityBox")).Value = 0.8m;
+                        Invoke(editor, "okButton_Click");
+                    };
+                    timer.Start();
+                    viewer.EditImage();
+                    timer.Dispose();
+                    Assert.Equal(0.8, (double)((OANemesisImage)viewer.IsiImage).Emissivity.Value, 5);
+
+                    Assert.Equal(ImageSaveIssues.OK, viewer.SaveImage(null));
+                }
+                // the loader's cache lets go of the image as it was opened (MainForm updates its cache on Apply)
+                ImageLoader.UnloadImage(opened);
+                OANemesisImage back = Assert.IsType<OANemesisImage>(ImageLoader.LoadImage(path));
+                Assert.Equal(0.8, (double)back.Emissivity.Value, 5);
+                ImageLoader.UnloadImage(back);
+            }
+            finally { File.Delete(path); }
         }
     }
 }
