@@ -18,13 +18,13 @@ namespace Selmetra.Thermography.SmartView.Components
     /// </summary>
     public class ImageAnalysisCtrl : UserControl
     {
-        private readonly ComboBox schemeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private readonly ComboBox schemeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
         private readonly NumericUpDown maxBox = NewNumber(-1000, 10000, 1), minBox = NewNumber(-1000, 10000, 1);
         private readonly Button rescaleButton = new Button { AutoSize = true };
         private readonly NumericUpDown emissivityBox = NewNumber(0.01m, 1m, 2), transmissionBox = NewNumber(0.01m, 1m, 2);
         private readonly ComboBox materialBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
         private readonly CheckBox showMarkersBox = new CheckBox { AutoSize = true };
-        private readonly ComboBox alarmModeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList };
+        private readonly ComboBox alarmModeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, FormattingEnabled = true };
         private readonly EnumComboBox alarmRangeBox = new EnumComboBox();
         private readonly NumericUpDown alarmLowBox = NewNumber(-1000, 10000, 1), alarmHighBox = NewNumber(-1000, 10000, 1);
         private readonly GroupBox paletteGroup = new GroupBox(), emissivityGroup = new GroupBox(), markersGroup = new GroupBox(), alarmGroup = new GroupBox();
