@@ -634,23 +634,9 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                         }
                         else
                         {
-                            IrAnalysisWindow ia = null;
                             try
                             {
-                                ia = new IrAnalysisWindow(global::Selmetra.Thermography.SmartView.Properties.Settings.Default, StreamingCameraEngine.Instance.Engine)
-                                {
-                                    WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen
-                                };
-                                if (windowToActivate is Form )
-                                {
-                                    // Gives the WPF window the hosting WinForms form as owner so
-                                    // it can centre on it.
-                                    WindowInteropHelper helper = new WindowInteropHelper(ia);
-                                    helper.Owner = windowToActivate.Handle;
-                                    ia.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
-                                }
-                                // Modal; execution stays here until the analysis window closes.
-                                ia.ShowDialog();
+                                ShowAnalysisWindow(windowToActivate);
                             }
                             catch (Exception)
                             {
@@ -658,10 +644,6 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                             }
                             finally
                             {
-                                if (ia != null)
-                                {
-                                    ia.FreeResources();
-                                }
                                 // Restarting these processes after analysis of image
                                 StreamingCameraEngine.Instance.ProcessAvailableCameraTimerEvents = true;
                                 StreamingCameraEngine.Instance.CloseCameraConnection();
@@ -689,6 +671,35 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                             this.CameraRemoteSessionEstablished(this, null);
                     }
 
+                }
+            }
+        }
+        // Mono host: the WPF analysis window (020), in a method of its own, so that the connection runs where WPF is absent.
+        private void ShowAnalysisWindow(Control windowToActivate)
+        {
+            IrAnalysisWindow ia = null;
+            try
+            {
+                ia = new IrAnalysisWindow(global::Selmetra.Thermography.SmartView.Properties.Settings.Default, StreamingCameraEngine.Instance.Engine)
+                {
+                    WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen
+                };
+                if (windowToActivate is Form )
+                {
+                    // Gives the WPF window the hosting WinForms form as owner so
+                    // it can centre on it.
+                    WindowInteropHelper helper = new WindowInteropHelper(ia);
+                    helper.Owner = windowToActivate.Handle;
+                    ia.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                }
+                // Modal; execution stays here until the analysis window closes.
+                ia.ShowDialog();
+            }
+            finally
+            {
+                if (ia != null)
+                {
+                    ia.FreeResources();
                 }
             }
         }

@@ -1,0 +1,142 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Selmetra.Thermography.IRAccess.Language;
+using Selmetra.Thermography.IRAccess.Streaming;
+using Selmetra.Thermography.SmartView.Components;
+using Xunit;
+
+namespace Selmetra.Tests
+{
+    // The streaming plug-in's camera toolbar button against aravis' fake GigE Vision camera on loopback
+    // (arv-fake-gv-camera-0.8, Debian's aravis-tools). The engine lists only the maker's streaming models,
+    // so the test writes a maker and model name into the fake camera's bootstrap registers, as a camera of
+    // that kind reports them; SELMETRA_GIGE_DISCOVERY_ADDRESSES points discovery at this machine.
+    public class StreamingPlugInTests : IDisposable
+    {
+        readonly string serial = Guid.NewGuid().ToString("N").Substring(0, 8);
+        string model;
+        Process camera;
+        readonly Form form = new Form();
+        readonly ToolBarButton button = new ToolBarButton();
+        readonly Selmetra.Thermography.SmartView.StreamingPlugIn.StreamingPlugIn plugin = new Selmetra.Thermography.SmartView.StreamingPlugIn.StreamingPlugIn();
+
+        public StreamingPlugInTests()
+        {
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
+            Environment.SetEnvironmentVariable("SELMETRA_GIGE_DISCOVERY_ADDRESSES", "127.0.0.1");
+            // The host builds the button like this (MainForm.LoadFirmwarePlugIns) and starts the firmware
+            // managers once the window is shown.
+            ToolBar toolBar = new ToolBar();
+            toolBar.Buttons.Add(button);
+            form.Controls.Add(toolBar);
+            Assert.NotNull(((ICameraConnection)plugin).ToolbarImage);
+            plugin.SetToolBarButton = button;
+        }
+
+        public void Dispose()
+        {
+            if (camera != null)
+            {
+                camera.Kill();
+                camera.WaitForExit();
+            }
+            plugin.Unload();
+            form.Dispose();
+            Environment.SetEnvironmentVariable("SELMETRA_GIGE_DISCOVERY_ADDRESSES", null);
+        }
+
+        // These cameras carry their serial in the model name, which is then their identity in the menu.
+        void StartCamera(string modelPrefix)
+        {
+            model = modelPrefix + serial;
+            camera = Process.Start(new ProcessStartInfo("arv-fake-gv-camera-0.8", "-i 127.0.0.1 -s " + serial)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            WriteBootstrapString(0x48, "Selmetra");  // manufacturer name
+            WriteBootstrapString(0x68, model);       // model name
+        }
+
+        // GVCP WRITEMEM to the fake camera (it answers once it is up).
+        void WriteBootstrapString(int address, string text)
+        {
+            byte[] value = new byte[32];
+            Encoding.ASCII.GetBytes(text, 0, text.Length, value, 0);
+            byte[] packet = new byte[8 + 4 + value.Length];
+            packet[0] = 0x42; packet[1] = 0x01; packet[3] = 0x86;
+            packet[5] = (byte)(4 + value.Length); packet[7] = 1;
+            packet[10] = (byte)(address >> 8); packet[11] = (byte)address;
+            value.CopyTo(packet, 12);
+            using (UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                udp.Client.ReceiveTimeout = 200;
+                for (int attempt = 0; attempt < 50; attempt++)
+                {
+                    udp.Send(packet, packet.Length, new IPEndPoint(IPAddress.Loopback, 3956));
+                    try
+                    {
+                        IPEndPoint from = null;
+                        byte[] ack = udp.Receive(ref from);
+                        Assert.Equal(0, ack[0] | ack[1]);
+                        return;
+                    }
+                    catch (SocketException) { }
+                }
+            }
+            Assert.True(false, "the fake camera did not answer");
+        }
+
+        MenuItem Item(string text)
+        {
+            return button.DropDownMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(mi => mi.Text == text);
+        }
+
+        // Job 017-A: the firmware manager starts discovery; the camera found is listed in the toolbar
+        // button's menu, selected as the only one, and the button shows. HasWebUI: RSE and TV models have a web page (Remote Display is offered), the others only the
+        // live analysis.
+        [Theory]
+        [InlineData("RSE600-", true)]
+        [InlineData("T1450-", false)]
+        public void FindsTheCameraAndListsItInTheToolbarMenu(string modelPrefix, bool hasWebPage)
+        {
+            StartCamera(modelPrefix);
+            bool connected = false;
+            plugin.CameraConnected += (s, e) => connected = true;
+            string analysis = LanguageLookup.GetString("PHANTOM_ONLINE_ANALYSIS").Replace("&", "&&");
+            plugin.StartFirmwareManager();
+            // A new engine does not restart the discovery that an earlier engine's stop (an earlier
+            // test's Unload) ended; the host restarts scanning like this when a remote session ends.
+            plugin.CameraScanningActive = false;
+            plugin.CameraScanningActive = true;
+            // The menu is rebuilt on the discovery thread.
+            DateTime until = DateTime.Now.AddSeconds(15);
+            while (!(Item(model) != null && Item(analysis) != null) && DateTime.Now < until)
+                Thread.Sleep(200);
+            MenuItem item = Item(model);
+            Assert.NotNull(item);
+            // The only camera listed is selected by the menu itself; while an earlier test's camera is
+            // still listed (until it has been silent for some seconds), the user chooses it.
+            if (!item.Checked)
+                item.PerformClick();
+            Assert.True(item.Checked);
+            Assert.True(button.Visible);
+            Assert.True(connected);
+            Assert.Equal(model, StreamingCameraEngine.Instance.SelectedDevice.CameraSerial);
+            Assert.Equal(hasWebPage, Item(LanguageLookup.GetString("REMOTE_DISPLAY")).Enabled);
+            Assert.True(Item(analysis).Enabled);
+
+            // Clicking the selected camera closes it and leaves none selected.
+            item.PerformClick();
+            Assert.False(item.Checked);
+            Assert.Null(StreamingCameraEngine.Instance.SelectedDevice);
+        }
+    }
+}
