@@ -96,12 +96,36 @@ namespace Selmetra.Tests
 
         MenuItem Item(string text)
         {
+            if (text == Analysis)
+                text = LanguageLookup.GetString(Analysis).Replace("&", "&&");
             return button.DropDownMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(mi => mi.Text == text);
         }
 
+        const string Analysis = "PHANTOM_ONLINE_ANALYSIS";
+
+        MenuItem FindAndChooseCamera()
+        {
+            plugin.StartFirmwareManager();
+            // A new engine does not restart the discovery that an earlier engine's stop (an earlier
+            // test's Unload) ended; the host restarts scanning like this when a remote session ends.
+            plugin.CameraScanningActive = false;
+            plugin.CameraScanningActive = true;
+            // The menu is rebuilt on the discovery thread.
+            DateTime until = DateTime.Now.AddSeconds(15);
+            while (!(Item(model) != null && Item(Analysis) != null) && DateTime.Now < until)
+                Thread.Sleep(200);
+            MenuItem item = Item(model);
+            Assert.NotNull(item);
+            // The only camera listed is selected by the menu itself; while an earlier test's camera is
+            // still listed (until it has been silent for some seconds), the user chooses it.
+            if (!item.Checked)
+                item.PerformClick();
+            return item;
+        }
+
         // Job 017-A: the firmware manager starts discovery; the camera found is listed in the toolbar
-        // button's menu, selected as the only one, and the button shows. HasWebUI: RSE and TV models have a web page (Remote Display is offered), the others only the
-        // live analysis.
+        // button's menu, selected as the only one, and the button shows. HasWebUI: RSE and TV models
+        // have a web page (Remote Display is offered), the others only the live analysis.
         [Theory]
         [InlineData("RSE600-", true)]
         [InlineData("T1450-", false)]
@@ -110,33 +134,40 @@ namespace Selmetra.Tests
             StartCamera(modelPrefix);
             bool connected = false;
             plugin.CameraConnected += (s, e) => connected = true;
-            string analysis = LanguageLookup.GetString("PHANTOM_ONLINE_ANALYSIS").Replace("&", "&&");
-            plugin.StartFirmwareManager();
-            // A new engine does not restart the discovery that an earlier engine's stop (an earlier
-            // test's Unload) ended; the host restarts scanning like this when a remote session ends.
-            plugin.CameraScanningActive = false;
-            plugin.CameraScanningActive = true;
-            // The menu is rebuilt on the discovery thread.
-            DateTime until = DateTime.Now.AddSeconds(15);
-            while (!(Item(model) != null && Item(analysis) != null) && DateTime.Now < until)
-                Thread.Sleep(200);
-            MenuItem item = Item(model);
-            Assert.NotNull(item);
-            // The only camera listed is selected by the menu itself; while an earlier test's camera is
-            // still listed (until it has been silent for some seconds), the user chooses it.
-            if (!item.Checked)
-                item.PerformClick();
+            MenuItem item = FindAndChooseCamera();
             Assert.True(item.Checked);
             Assert.True(button.Visible);
             Assert.True(connected);
             Assert.Equal(model, StreamingCameraEngine.Instance.SelectedDevice.CameraSerial);
             Assert.Equal(hasWebPage, Item(LanguageLookup.GetString("REMOTE_DISPLAY")).Enabled);
-            Assert.True(Item(analysis).Enabled);
+            Assert.True(Item(Analysis).Enabled);
 
             // Clicking the selected camera closes it and leaves none selected.
             item.PerformClick();
             Assert.False(item.Checked);
             Assert.Null(StreamingCameraEngine.Instance.SelectedDevice);
+        }
+
+        // Job 017-B: Phantom Online Analysis connects to the chosen camera (its GigE Vision control channel)
+        // and opens the analysis window (WPF, absent under Mono: the window's failure is consumed, as the
+        // code does with any failure of it); when the window is gone the connection is closed, scanning
+        // resumes and the session's end is announced. The engine keeps reporting the device it connected.
+        [Fact]
+        public void OnlineAnalysisConnectsToTheCameraAndClosesTheSessionAfterwards()
+        {
+            StartCamera("RSE600-");
+            var sessions = new System.Collections.Generic.List<EventArgs>();
+            plugin.CameraRemoteSessionEstablished += (s, e) => sessions.Add(e);
+            FindAndChooseCamera();
+            Item(Analysis).PerformClick();
+            Assert.Equal(model, StreamingCameraEngine.Instance.ConnectedDevice.CameraSerial);
+            Assert.False(StreamingCameraEngine.Instance.ConnectedDevice.IsConnected);
+            Assert.Null(StreamingCameraEngine.Instance.SelectedDevice);
+            Assert.True(StreamingCameraEngine.Instance.ProcessAvailableCameraTimerEvents);
+            Assert.False(plugin.CameraCommunicationInProgress);
+            Assert.Equal(2, sessions.Count);
+            Assert.NotNull(sessions[0]);
+            Assert.Null(sessions[1]);
         }
     }
 }
