@@ -418,7 +418,7 @@ namespace Selmetra.Thermography.SmartView
 	              if (this.ExportFolder.Length > 0 && this.ExportFolder[this.ExportFolder.Length - 1] == '\\')
 													return this.ExportFolder + this.ExportFileName;
 	              else
-                    return this.ExportFolder + "\\" + this.ExportFileName;
+                    return this.ExportFolder + Path.DirectorySeparatorChar + this.ExportFileName;
               }
               else
                 return this.ExportFolder;

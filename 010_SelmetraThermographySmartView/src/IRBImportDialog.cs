@@ -520,7 +520,7 @@ namespace Selmetra.Thermography.SmartView
             }
             else
             {
-                sourcePath = folder + "\\" + filename;
+                sourcePath = folder + Path.DirectorySeparatorChar + filename;
             }
             return sourcePath;
         }
@@ -534,7 +534,7 @@ namespace Selmetra.Thermography.SmartView
             }
             else
             {
-                destinationPath = folder + "\\" + filename;
+                destinationPath = folder + Path.DirectorySeparatorChar + filename;
             }
             // Change the extension
             destinationPath = destinationPath.Replace(".IRB", ".IS2");
@@ -637,6 +637,11 @@ namespace Selmetra.Thermography.SmartView
                         result = true;
                 }
                 return result;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No access control lists on this platform (Mono): the read-only attribute the caller checks decides.
+                return true;
             }
             catch
             {

@@ -588,7 +588,7 @@ namespace Selmetra.Thermography.SmartView
             if (folder.EndsWith(@"\"))
                 returnString = folder + filename;
             else
-                returnString = folder + @"\" + filename;
+                returnString = folder + Path.DirectorySeparatorChar + filename;
             return returnString;
         }
 
@@ -694,6 +694,11 @@ namespace Selmetra.Thermography.SmartView
                         result = true;
                 }
                 return result;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No access control lists on this platform (Mono): the read-only attribute the caller checks decides.
+                return true;
             }
             catch
             {

@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.SmartView
 					IIsiImageFile imageFile = image as IIsiImageFile;
 					// When two source files share a name, the second export goes to the same path
 					// and brings up the overwrite prompt.
-					string exportPath = exportFolder + "\\" + Path.GetFileName(imageFile.FileName);
+					string exportPath = exportFolder + Path.DirectorySeparatorChar + Path.GetFileName(imageFile.FileName);
 					exportPath = Path.ChangeExtension(exportPath, extension);
 					exportFileCount = ExportAsImage(image, exportPath, exportFormat, fusionImageType, includeDateTime, includeScale);
 					if (exportFileCount >= 0)

@@ -1,0 +1,211 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using System.Windows.Forms;
+using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.IRAccess.Language;
+using Selmetra.Thermography.SmartView;
+using Selmetra.Thermography.SmartView.Components;
+using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
+using Xunit;
+using Settings = Selmetra.Thermography.SmartView.Properties.Settings;
+
+namespace Selmetra.Tests
+{
+    /// <summary>
+    /// The main application's export and import dialogs (010), driven as a user does: the dialog's own controls,
+    /// its OK button, the message boxes it shows afterwards closed. Runs under Xvfb; files go to a folder of the
+    /// test's own.
+    /// </summary>
+    public class ExportTests : IDisposable
+    {
+        private readonly string folder = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
+
+        public ExportTests()
+        {
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
+            Settings.Default.TemperatureUnit = TemperatureUnit.Celsius;
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
+            Directory.Delete(folder, true);
+        }
+
+        // An IS2 written with the IR library's writer (FilePlugInTests.WriteIS2), moved into the test's folder.
+        string WriteIS2(string name, Func<int, int, double> tempC)
+        {
+            MethodInfo write = typeof(FilePlugInTests).GetMethod("WriteIS2", BindingFlags.NonPublic | BindingFlags.Static);
+            string path = Path.Combine(folder, name);
+            File.Move((string)write.Invoke(null, new object[] { tempC }), path);
+            return path;
+        }
+
+        static T Field<T>(object control, string name)
+        {
+            return (T)control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+        }
+
+        static void Click(object form, string handler)
+        {
+            form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
+        }
+
+        // Runs action (which shows a modal dialog) while a timer hands the dialog of type TDialog to fill once, and
+        // closes every other window that opens meanwhile (the message boxes), collecting their texts.
+        static List<string> Drive<TDialog>(Action action, Action<TDialog> fill, int messageCount = 1) where TDialog : Form
+        {
+            List<string> messages = new List<string>();
+            bool filled = false;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (!form.Visible) continue;
+                    if (form is TDialog dialog)
+                    {
+                        if (filled) continue;
+                        filled = true;
+                        fill(dialog);
+                    }
+                    else if (form.Modal)
+                    {
+                        messages.Add(form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(form) as string ?? form.Text);
+                        form.BeginInvoke((Action)form.Close);
+                    }
+                }
+            };
+            timer.Start();
+            try
+            {
+                action();
+                // a message box may come after the dialog closed (from its worker)
+                for (DateTime end = DateTime.Now.AddSeconds(10); messages.Count < messageCount && DateTime.Now < end; )
+                    Application.DoEvents();
+            }
+            finally { timer.Dispose(); }
+            Assert.True(filled);
+            return messages;
+        }
+
+        // J9: File > Export of an image window (ImageExportManager.PromptAndExport): the export form's PNG choice writes
+        // the IR picture (at twice the image's 320 x 240: the export draws at least 480 high); its temperature data
+        // choice (CSV) writes the temperature of each pixel.
+        [Fact]
+        public void J9_ImageExportedAsPngAndAsCsvTemperatures()
+        {
+            string path = WriteIS2("g.is2", (x, y) => 20 + x / 10.0 + y / 20.0);
+            IsiImage image = ImageLoader.LoadImage(path);
+            try
+            {
+                List<string> messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
+                {
+                    form.ExportFolder = folder;
+                    Field<RadioButton>(form, "exportAsImageRadioButton").Checked = true;
+                    Field<ComboBox>(form, "imageFormatComboBox").SelectedIndex = 2;
+                    Field<CheckBox>(form, "includeScaleCheckBox").Checked = false;
+                    Field<CheckBox>(form, "includeDateTimeCheckBox").Checked = false;
+                    Click(form, "okButton_Click");
+                });
+                Assert.Equal(new[] { "1 file(s) exported" }, messages);
+                using (Bitmap png = new Bitmap(Path.Combine(folder, "g.png")))
+                    Assert.Equal(new Size(640, 480), png.Size);
+
+                messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
+                {
+                    form.ExportFolder = folder;
+                    Field<RadioButton>(form, "exportAsDataRadioButton").Checked = true;
+                    Field<ComboBox>(form, "dataFormatComboBox").SelectedIndex = 0;
+                    Field<CheckBox>(form, "includeMarkersCheckBox").Checked = false;
+                    Click(form, "okButton_Click");
+                });
+                Assert.Equal(new[] { "1 file(s) exported" }, messages);
+                string[] lines = File.ReadAllLines(Path.Combine(folder, "g.csv"), Encoding.Unicode);
+                // a note of the unit, the file name, a header row of the column numbers, then one row per image row,
+                // numbered from 1: row 41, column 101 is the pixel (100, 40) at 20 + 10 + 2 C
+                Assert.StartsWith(",1,2,3,", lines[4]);
+                string[] row = lines.Single(l => l.StartsWith("41,")).Split(',');
+                Assert.Equal(32.0, double.Parse(row[101], System.Globalization.CultureInfo.InvariantCulture), 0.15);
+            }
+            finally { ImageLoader.UnloadImage(image); }
+        }
+
+        // J12: File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog lists the folder's IRB files; its Import
+        // converts each through the loader's plug-ins (the IRB SDK stand-in) into an IS2 of the same name in the
+        // destination folder, and hands the converted files on to be opened.
+        [Fact]
+        public void J12_IrbFilesOfAFolderAreImportedAsIS2()
+        {
+            MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
+            string source = Directory.CreateDirectory(Path.Combine(folder, "irb")).FullName;
+            string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => x < 40 ? 25 : 80 } });
+            File.Move(irb, Path.Combine(source, "a.irb"));
+            string[] imported;
+            List<string> messages;
+            using (IRBImportDialog dialog = new IRBImportDialog())
+            {
+                dialog.IrbImageSourceFolder = source;
+                dialog.ConvertedIrbImageDestinationFolder = folder;
+                dialog.OpenConvertedIRBFileFlag = true;
+                DialogResult result = DialogResult.None;
+                messages = Drive<IRBImportDialog>(() => result = dialog.ShowDialog(), form =>
+                {
+                    Assert.Equal(new object[] { "a.irb" }, Field<ListBox>(form, "listIRBFilesToBeImported").Items.Cast<object>());
+                    Click(form, "btnImportIRBFiles_Click");
+                });
+                Assert.Equal(DialogResult.OK, result);
+                imported = dialog.ImportedFileNames;
+            }
+            Assert.Equal(new[] { "1 IRB files imported successfully." }, messages);
+            string is2 = Path.Combine(folder, "a.is2");
+            Assert.Equal(new[] { is2 }, imported.Select(Path.GetFullPath));
+            OANemesisImage image = Assert.IsType<OANemesisImage>(ImageLoader.LoadImage(is2));
+            try
+            {
+                Assert.InRange(image.GetSensorTemperature(0, 5, 5).Celsius, 24.5, 25.5);
+                Assert.InRange(image.GetSensorTemperature(0, 70, 40).Celsius, 79.5, 80.5);
+            }
+            finally { ImageLoader.UnloadImage(image); }
+        }
+
+        // J13: File > Mass Export IS2 File(s) to CSV (MainForm.MassExportIS2Files): the dialog lists the folder's IS2
+        // files; its Process writes one row per file, with its standard markers' temperatures, to output.csv.
+        [Fact]
+        public void J13_IS2FilesOfAFolderExportedToOneCsv()
+        {
+            string source = Directory.CreateDirectory(Path.Combine(folder, "is2")).FullName;
+            File.Move(WriteIS2("a.is2", (x, y) => 30), Path.Combine(source, "a.is2"));
+            File.Move(WriteIS2("b.is2", (x, y) => 40), Path.Combine(source, "b.is2"));
+            List<string> messages;
+            using (IS2ExportDialog dialog = new IS2ExportDialog(TemperatureUnit.Celsius))
+            {
+                dialog.IrbImageSourceFolder = source;
+                dialog.ConvertedImageDestinationFolder = folder;
+                DialogResult result = DialogResult.None;
+                messages = Drive<IS2ExportDialog>(() => result = dialog.ShowDialog(), form =>
+                {
+                    Assert.Equal(2, Field<ListBox>(form, "listIS2FilesToBeProcessed").Items.Count);
+                    Click(form, "btnProcessIS2Files_Click");
+                });
+                Assert.Equal(DialogResult.OK, result);
+            }
+            string[] lines = File.ReadAllLines(Path.Combine(folder, "output.csv"));
+            Assert.Equal(new[] { "Export completed" }, messages.Select(m => m.TrimEnd('.')));
+            // a byte order mark, a header, then a row per file: its path, camera, time, standard markers' temperatures
+            Assert.StartsWith("SourceFilename;CameraSerialNumber;CaptureTimestamp;CenterpointTemp;", lines[0].TrimStart('\uFEFF'));
+            Assert.Equal(2, lines.Length - 1);
+            string[] a = lines.Single(l => l.StartsWith(Path.Combine(source, "a.is2") + ";")).Split(';');
+            string[] b = lines.Single(l => l.StartsWith(Path.Combine(source, "b.is2") + ";")).Split(';');
+            Assert.Equal(new[] { "T-1", "30.0" }, new[] { a[1], a[3] });
+            Assert.Equal("40.0", b[3]);
+        }
+    }
+}
