@@ -9,7 +9,11 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 	/// </summary>
 	public abstract class TablePalette : Palette
 	{
-		protected ColorF GetTableColor(ColorF[] table, double intensity)
+		/// <summary>
+		/// The saturation colour of an intensity outside 0..1 where saturation colours are used; else
+		/// null, with the intensity clamped to 0..1 and inverted where the palette is.
+		/// </summary>
+		private ColorF? Saturate(ref double intensity)
 		{
 			if (UseSaturationColors)
 			{
@@ -28,6 +32,14 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
 			if (Inverted)
 				intensity = 1.0 - intensity;
+			return null;
+		}
+
+		protected ColorF GetTableColor(ColorF[] table, double intensity)
+		{
+			ColorF? saturated = Saturate(ref intensity);
+			if (saturated.HasValue)
+				return saturated.Value;
 
 			double position = (1.0 - intensity) * (table.Length - 1);
 			int index = (int)Math.Floor(position);
@@ -46,23 +58,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 		/// </summary>
 		protected ColorF GetTableColor(ushort[] table565, double intensity)
 		{
-			if (UseSaturationColors)
-			{
-				if (intensity < 0)
-					return SaturateLowColor;
-				else if (intensity > 1.0)
-					return SaturateHighColor;
-			}
-			else
-			{
-				if (intensity < 0)
-					intensity = 0.0;
-				else if (intensity > 1.0)
-					intensity = 1.0;
-			}
-
-			if (Inverted)
-				intensity = 1.0 - intensity;
+			ColorF? saturated = Saturate(ref intensity);
+			if (saturated.HasValue)
+				return saturated.Value;
 
 			int v = table565[(int)Math.Round(intensity * (table565.Length - 1))];
 			return new ColorF(((v >> 11) & 31) / 31.0, ((v >> 5) & 63) / 63.0, (v & 31) / 31.0);
