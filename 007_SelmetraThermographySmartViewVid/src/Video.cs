@@ -74,8 +74,8 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
         {
             get
             {
-                // The setter ignores its value, so the type always reads as MOV.
-                return ImageTypes.MOV;
+                // The setter ignores its value, so the type always reads as IR_VIDEO (a video without IR data).
+                return ImageTypes.IR_VIDEO;
             }
             set
             {

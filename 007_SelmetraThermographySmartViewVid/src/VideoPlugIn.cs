@@ -63,13 +63,14 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
         {
             get
             {
-                return ImageTypes.MOV;
+                return ImageTypes.IR_VIDEO;
             }
         }
 
         /// <summary>
-        /// Returns Probably only when the shared loader finds a movie object in the file. Any
-        /// exception or a null result leaves None, so a file that fails to parse is never claimed.
+        /// Returns Probably for a name Video.OpenFile accepts (the first path of LoadImage), else
+        /// only when the shared loader finds a movie object in the file. Any exception or a null
+        /// result leaves None.
         /// </summary>
         ImageLoadingConfidence IImageLoaderPlugIn.GetConfidenceToLoadImage(object imageReference)
         {
@@ -77,6 +78,12 @@ namespace Selmetra.Thermography.SmartView.VideoPlugIn
             string fileNameToLoad = imageReference as string;
             if (!string.IsNullOrEmpty(fileNameToLoad))
             {
+                Video video = new Video();
+                video.OpenFile(fileNameToLoad, null, false);
+                if (!string.IsNullOrEmpty(video.FileName))
+                {
+                    return ImageLoadingConfidence.Probably;
+                }
                 IRFileExObject extended = new IRFileExObject ();
                 try
                 {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -13,6 +14,7 @@ using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities;
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
+using Selmetra.Thermography.SmartView.VideoPlugIn;
 using Selmetra.Thermography.SmartView.VisibleLightPlugIn;
 using Xunit;
 
@@ -103,6 +105,27 @@ namespace Selmetra.Tests
                 Assert.Same(pasted, wrapped.MainImage);
                 Assert.Empty(((IImageInfo)wrapped).FileName);
             }
+        }
+
+        [Fact]
+        public void AviOpensAsVideo()
+        {
+            // The IR library reads no AVI: the video plug-in claims it by name, and the movie control
+            // plays the file's bytes.
+            string avi = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".avi");
+            using (Process ffmpeg = Process.Start(new ProcessStartInfo("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=1:size=64x48:rate=5 \"" + avi + "\"") { UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            try
+            {
+                Assert.Contains("*.avi", ImageLoader.GetFileFilters(ImageTypes.IsiImageMask, false));
+                Video video = Assert.IsType<Video>(ImageLoader.LoadImage(avi));
+                Assert.Equal(avi, video.FileName);
+                Assert.Equal(ImageTypes.IR_VIDEO, video.ImageType);
+                Size size = Size.Empty;
+                Assert.Equal(File.ReadAllBytes(avi), video.GetMovieBlob(ref size));
+                ImageLoader.UnloadImage(video);
+            }
+            finally { File.Delete(avi); }
         }
 
         [Fact]
