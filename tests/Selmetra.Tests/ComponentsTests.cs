@@ -1,13 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Threading;
 using System.Windows.Forms;
 using Selmetra.Thermography.IRAccess;
+using Selmetra.Thermography.SmartView;
+using Selmetra.Thermography.SmartView.Base.Settings;
 using Selmetra.Thermography.SmartView.Components;
 using Xunit;
+using Settings = Selmetra.Thermography.SmartView.Properties.Settings;
 
 namespace Selmetra.Tests
 {
@@ -199,6 +205,105 @@ namespace Selmetra.Tests
 
             // Pictures without temperatures have no graph.
             Assert.Equal(0, ProfileCtrl.GetNumberOfProfiles(new ReferenceImageFromImage(new Bitmap(4, 4), 0, false).IsiImage, true, ProfileCtrl.ChartTypes.Histogram));
+        }
+
+        // 010's settings keep their user values through SettingsProviderLocalFile in DefaultUserSettings.xml in the user's
+        // application-data folder: a value saved there comes back in a fresh settings object, as at the next start. Once the
+        // user chooses a settings file of their own, the values go there and the default file records which file it is.
+        [Fact]
+        public void SettingsSavedThroughTheProviderComeBackAtTheNextStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            try
+            {
+                // the user's own settings file stays untouched
+                Assert.StartsWith(folder, SettingsProviderLocalFile.DefaultFilePath);
+                Settings settings = new Settings();
+                settings.ImageSortMode = ImageSortMode.FileName;
+                settings.Save();
+                Assert.True(File.Exists(SettingsProviderLocalFile.DefaultFilePath));
+                Assert.Equal(ImageSortMode.FileName, new Settings().ImageSortMode);
+
+                // the program names its files with Windows separators (MONO_IOMAP maps them)
+                string chosen = Path.Combine(folder, "chosen.xml").Replace('/', '\\');
+                settings.userSelectedConfigFilePath = chosen;
+                settings.ImageSortMode = ImageSortMode.ImageTime;
+                settings.Save();
+                Settings next = new Settings();
+                Assert.Equal(ImageSortMode.FileName, next.ImageSortMode);
+                Assert.Equal(chosen, next.userSelectedConfigFilePath);
+                // MainForm.Main loads the chosen file at the start
+                next.ReloadFromFile(next.userSelectedConfigFilePath);
+                Assert.Equal(ImageSortMode.ImageTime, next.ImageSortMode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        // SingleInstanceApplication: a second launch of the program (010's exe) hands its command line to the running one
+        // and ends; the running one opens the file in an image window titled with the file's name.
+        [Fact]
+        public void SecondLaunchHandsItsFileToTheRunningProgram()
+        {
+            MethodInfo write = typeof(FilePlugInTests).GetMethod("WriteIS2", BindingFlags.NonPublic | BindingFlags.Static);
+            string[] images = new[] { 0, 1 }.Select(i => (string)write.Invoke(null, new object[] { (Func<int, int, double>)((x, y) => 30) })).ToArray();
+            string home = Path.Combine(Path.GetTempPath(), "single-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Process first = null, second = null;
+            try
+            {
+                // the first instance shows its own file: then it is running and listens
+                first = Launch(home, images[0]);
+                Assert.True(WaitForWindow(images[0], 40), "the first launch did not show its file");
+                second = Launch(home, images[1]);
+                Assert.True(second.WaitForExit(30000), "the second launch did not end");
+                Assert.Equal(0, second.ExitCode);
+                Assert.True(WaitForWindow(images[1], 20), "the running program did not open the second launch's file");
+                Assert.False(first.HasExited);
+            }
+            finally
+            {
+                foreach (Process process in new[] { second, first })
+                    if (process != null)
+                    {
+                        if (!process.HasExited)
+                            process.Kill();
+                        process.Dispose();
+                    }
+                foreach (string image in images)
+                    File.Delete(image);
+                Directory.Delete(home, true);
+            }
+        }
+
+        static Process Launch(string home, string image)
+        {
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.Thermography.SmartView.exe"), "\"" + image + "\"") { UseShellExecute = false };
+            // the program's settings and last workspace in a folder of the test's own
+            start.EnvironmentVariables["HOME"] = home;
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            return Process.Start(start);
+        }
+
+        // an image window is titled with the image's file name
+        static bool WaitForWindow(string image, int seconds)
+        {
+            string name = "^" + Path.GetFileNameWithoutExtension(image) + "$";
+            for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(250))
+                using (Process search = Process.Start(new ProcessStartInfo("xdotool", "search --name \"" + name + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
+                {
+                    string found = search.StandardOutput.ReadToEnd();
+                    search.WaitForExit();
+                    if (found.Trim().Length > 0)
+                        return true;
+                }
+            return false;
         }
     }
 }
