@@ -616,9 +616,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
         private MenuItem separatorRadios;
         private MenuItem radioEnableWifi_testing;
         private MenuItem radioEnableWifi;
-        private MenuItem radioEnableBluetoothClassic;
-        private MenuItem radioEnableBluetoothLowEnergy;
-        private MenuItem radioEnableCNXWirelessSystem;
+        // Not in the menu (its one radio item enables every radio), but switched off with it, so they must exist.
+        private MenuItem radioEnableBluetoothClassic = new MenuItem();
+        private MenuItem radioEnableBluetoothLowEnergy = new MenuItem();
+        private MenuItem radioEnableCNXWirelessSystem = new MenuItem();
 
 
         private MenuItem remoteDisplay;
@@ -3587,6 +3588,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 contextMenu.Popup += contextMenu_Popup;
 
                 EnableToolMenu();
+
+                // A camera listed (and opened by the menu) before the button was set raises no connection change.
+                if (Manager.AvailableCameras.Count > 0)
+                    ShowIcon();
             }
         }
 

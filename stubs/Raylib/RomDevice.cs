@@ -289,10 +289,12 @@ namespace Raylib.IO.USB.Romulus
 			File.Delete(path);
 		}
 
-		/// <summary>Removes an empty directory (as the card's file system does).</summary>
+		/// <summary>Removes a directory if it is empty (as the card's file system does); a directory that still holds
+		/// entries stays, without an error, like a file that could not be deleted (callers list the folder again).</summary>
 		public void SDcardDeleteDir(string cameraFolder)
 		{
-			Directory.Delete(SDPath(cameraFolder), false);
+			if (!Directory.EnumerateFileSystemEntries(SDPath(cameraFolder)).Any())
+				Directory.Delete(SDPath(cameraFolder), false);
 		}
 
 		public void SDcardCreateDir(string cameraFolder)

@@ -123,6 +123,21 @@ namespace Selmetra.Tests
             Assert.Equal("Hello from camera Ti400-12345678", Manager.Hello());
         }
 
+        // A camera found and opened before the program hands the plug-in its toolbar button (the menu opens a single
+        // camera) raises no connection change afterwards: the button must show at once.
+        [Fact]
+        public void ACameraListedBeforeTheToolbarButtonIsSetShowsTheButton()
+        {
+            Manager.CameraScanningActive = true;
+            Manager.RefreshAvailableCamerasCollection();
+            System.Windows.Forms.ToolBarButton button = new System.Windows.Forms.ToolBarButton();
+            new System.Windows.Forms.ToolBar().Buttons.Add(button);
+
+            new GeminiPlugIn().SetToolBarButton = button;
+
+            Assert.True(button.Visible);
+        }
+
         [Fact]
         public void DownloadAllCopiesTheImagesOfEveryRootAndLogsThem()
         {

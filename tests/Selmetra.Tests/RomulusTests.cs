@@ -79,7 +79,12 @@ namespace Selmetra.Tests
         {
             MethodInfo worker = typeof(RomulusPlugIn).GetMethod("SDCardWorker", BindingFlags.NonPublic | BindingFlags.Static);
             object action_ = Enum.Parse(typeof(RomulusPlugIn).GetNestedType("RecursiveAction", BindingFlags.NonPublic), action);
+            // A failed job ends with a message box; a timer of its message loop closes it.
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 500 };
+            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired && f.Modal).ToArray()) form.Close(); };
+            closer.Start();
             worker.Invoke(null, new object[] { Manager.GetDeviceInfo(), action_, hostFolder, new ProgressDialog(), new System.Timers.Timer(), false });
+            closer.Stop();
         }
 
         [Fact]
@@ -127,10 +132,12 @@ namespace Selmetra.Tests
         [Fact]
         public void DownloadThenDeleteAndDeleteAllEmptyTheCard()
         {
+            // A file that is not an image stays on the card, and so does its folder.
+            File.WriteAllText(Path.Combine(sd, "DCIM", "100ROMUL", "notes.txt"), "not an image");
             RunCardJob("DownloadThenDelete", host);
             Assert.True(File.Exists(Path.Combine(host, "100ROMUL", "IR_0002.IS3")));
-            Assert.False(Directory.Exists(Path.Combine(sd, "DCIM", "100ROMUL")) &&
-                         Directory.GetFiles(Path.Combine(sd, "DCIM", "100ROMUL"), "IR_*").Any());
+            Assert.Equal(new[] { "notes.txt" }, Directory.GetFiles(Path.Combine(sd, "DCIM", "100ROMUL")).Select(Path.GetFileName));
+            Assert.True(File.Exists(host + "SDCardDownloadLog.xml"));
 
             Directory.CreateDirectory(Path.Combine(sd, "DCIM", "101ROMUL"));
             File.WriteAllBytes(Path.Combine(sd, "DCIM", "101ROMUL", "IR_0003.IS2"), new byte[] { 6 });
