@@ -1286,8 +1286,8 @@ namespace Selmetra.Thermography.IRAccess1
         private void UpdatePointRectEllipseIRSensorLocation(Rectangle location)
         {
             switch (_markerType) {
-                case IR_MARKER_TYPE.STD_CENTER_POINT:
-                case IR_MARKER_TYPE.STD_CENTER_BOX:
+                case IR_MARKER_TYPE.STD_HOTTEST_POINT:
+                case IR_MARKER_TYPE.STD_COLDEST_POINT:
                 case IR_MARKER_TYPE.POINT: {
                     IIRPointMarkerSetup pointSetup = (IIRPointMarkerSetup) _markerSetup;
                     // Point-like types keep only the top-left corner of the rectangle.

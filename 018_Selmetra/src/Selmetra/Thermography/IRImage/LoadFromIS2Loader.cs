@@ -98,8 +98,9 @@ namespace Selmetra.Thermography.IRImage
         {
         }
 
-        // Image info, the temperatures (their emissivity, background and transmission are the
-        // image's), the calibration data, the sensor, the settings and the colour mapper.
+        // Image info, camera info (its strings and versions are read without checks), the
+        // temperatures (their emissivity, background and transmission are the image's), the
+        // calibration data, the sensor, the settings and the colour mapper.
         protected override int Open()
         {
             IS2Loader loader = _loader.GetLoader();
@@ -110,7 +111,7 @@ namespace Selmetra.Thermography.IRImage
             IRomulusCalData calData = loader.FindCalDataRoot(SegmentType.ST_CAL_DATA, null) as IRomulusCalData;
             IIRImageInfo imageInfo = OpenIRImageInfo(loader);
             _iiFlexCam.reset(imageInfo);
-            if (_imageInfoRomulus == null || td == null || calData == null || imageInfo == null)
+            if (_imageInfoRomulus == null || _cameraInfoRomulus == null || td == null || calData == null || imageInfo == null)
             {
                 return 13;
             }
@@ -262,7 +263,7 @@ namespace Selmetra.Thermography.IRImage
             IRomulusCalData calData = loader.FindCalDataRoot(SegmentType.ST_CAL_DATA, null) as IRomulusCalData;
             IIRImageInfo imageInfo = IRImageBase.OpenIRImageInfo(loader);
             _iiFlexCam.reset(imageInfo);
-            if (_imageInfoRomulus == null || td == null || calData == null || imageInfo == null)
+            if (_imageInfoRomulus == null || _cameraInfoRomulus == null || td == null || calData == null || imageInfo == null)
             {
                 return 13;
             }

@@ -31,12 +31,13 @@ namespace Selmetra.Thermography.IS2
             return 87;
         }
 
-        // Opens read/write when allowed, else read only.
+        // Opens read/write when allowed, else read only; others may open the file too (the host's
+        // plug-ins each load a file they are asked about and keep it open).
         private static FileStream OpenStream(string fileName, FileMode mode, bool allowReadOnly)
         {
             try
             {
-                return new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.Read);
+                return new FileStream(fileName, mode, FileAccess.ReadWrite, FileShare.ReadWrite);
             }
             catch (UnauthorizedAccessException)
             {
