@@ -118,10 +118,11 @@ namespace Selmetra.Tests
             return bytes;
         }
 
-        // A Romulus still image (its fixed 120x160 sensor): image info, temperatures stored as
-        // hundredths of a degree (20 C at the top left, rising 0.1 C per column and per row),
-        // calibration data and palette record, in the layouts their segment classes check.
+        // A Romulus still image (its fixed 120x160 sensor): camera info, image info, temperatures
+        // stored as hundredths of a degree (20 C at the top left, rising 0.1 C per column and per
+        // row), calibration data and palette record, in the layouts their segment classes check.
         private const int RomulusWidth = 120, RomulusHeight = 160;
+        private const string RomulusModel = "R-120";
 
         private static float RomulusPixelTempC(int col, int row)
         {
@@ -159,7 +160,15 @@ namespace Selmetra.Tests
                 iPaletteScheme = (int)IR_PALETTE.GRAYSCALE, uScaleMode = (int)Selmetra.Thermography.IRData.PaletteScaleMode.PALETTE_SCALE_MODE_MANUAL,
                 fRangeMin = 20f, fRangeMax = 50f,
             };
+            var camera = new THERMAL_IMAGER_INFO_DATA_V2
+            {
+                version = 2, structSize = 372, cameraFamily = (int)TI_FAMILY.ROMULUS_TI_FAMILY,
+                irSensorWidth = RomulusWidth, irSensorHeight = RomulusHeight, numCenterPointPixels = 1,
+            };
+            byte[] cameraInfo = Bytes(camera, 372);
+            Encoding.Unicode.GetBytes(RomulusModel).CopyTo(cameraInfo, 180);     // company, model, serial: 32 UTF-16 units each from 116
             return IS2File(TI_FAMILY.ROMULUS_TI_FAMILY,
+                Tuple.Create(SegmentType.ST_GLADIATOR_CAMERA_INFO_PACKET, cameraInfo),
                 Tuple.Create(SegmentType.ST_IR_SIMPLE_IMAGE_INFO, Bytes(info, 332)),
                 Tuple.Create(isMovie ? SegmentType.ST_MOVIE : SegmentType.ST_T_DATA, isMovie ? RomulusMovieFrames() : tData),
                 Tuple.Create(SegmentType.ST_CAL_DATA, Bytes(cal, 568)),
@@ -373,6 +382,60 @@ namespace Selmetra.Tests
             finally
             {
                 System.IO.File.Delete(path);
+            }
+        }
+        [Fact]
+        public void RomulusImageOpensThroughTheFilePlugIns()
+        {
+            // The host's Open: ImageLoader asks each plug-in (each loads the file and keeps it open),
+            // then the IS2 plug-in loads it again.
+            Selmetra.Thermography.IRAccess.Language.LanguageLookup.CurrentUICulture = Selmetra.Thermography.IRAccess.Language.LanguageLookup.EN;
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                var image = Assert.IsType<Selmetra.Thermography.SmartView.OpenAccessPlugIn.OANemesisImage>(Selmetra.Thermography.SmartView.Components.ImageLoader.LoadImage(path));
+                Assert.Equal(RomulusPixelTempC(30, 40), image.GetSensorTemperature(0, 30, 40).Celsius, 2);
+                Assert.Equal(RomulusModel, image.Model);
+                Selmetra.Thermography.SmartView.Components.ImageLoader.UnloadImage(image);
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+        [Fact]
+        public void RomulusAudioNoteIsSavedAndReadBack()
+        {
+            // A note in the sound camera's format (16 kHz, 8 bits), as a wave file.
+            System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
+            byte[] samples = new byte[1600];
+            for (int i = 0; i < samples.Length; i++)
+                samples[i] = (byte)(128 + 100 * Math.Sin(i / 5.0));
+            string wav = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid() + ".wav");
+            using (var w = Selmetra.Thermography.AudioLib.WaveFile.CreateNewWaveFileForOutput(wav, Selmetra.Thermography.AudioLib.GladiatorAudioStream.RomulusAudioFormat, System.IO.FileAccess.ReadWrite, false))
+                w.Write(samples, 0, samples.Length);
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImgISI)file.Load(path, null, false))
+                using (var note = new Selmetra.Thermography.AudioLib.GladiatorAudioStream(wav))
+                {
+                    img.AudioAnnotation = note;
+                    file.Save(null, false);
+                }
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImgISI)file.Load(path, null, false))
+                using (var note = (Selmetra.Thermography.AudioLib.GladiatorAudioStream)img.AudioAnnotation)
+                {
+                    Assert.True(note.AudioDataFormat == Selmetra.Thermography.AudioLib.GladiatorAudioStream.RomulusAudioFormat);
+                    Assert.Equal(samples, (byte[])note.GetHardwareCompatibleAudioData(0, typeof(byte)));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+                System.IO.File.Delete(wav);
             }
         }
         [Fact]

@@ -112,12 +112,76 @@ namespace Selmetra.Thermography.IS2 {
             return this;
         }
 
-        // The wave file of the audio, which the native half wrote from the stored samples; it did
-        // not come with the port: 50, not supported, and an empty handle.
-        public void GetAudioFile(ref AudioFileHandle audioFile, ref int err) {
+        // The segment holds the samples, in the camera family's audio format (its audio header,
+        // Init...AudioDataHeader): from the file as read, from the program (reload) as given.
+        public override unsafe int LoadFromTopLevelData(MemoryBlockHandle data, bool reload, ref int err) {
+            if (data.GetBlock() == null) {
+                err = 87;
+                return -1;
+            }
+            int size = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+            void* samples = AllocateIS2DataBlock((uint)size);
+            if (samples == null) {
+                err = 8;
+                return -1;
+            }
+            Buffer.MemoryCopy(data.op_MemberSelection().GetMemoryPtrDirect(), samples, size, size);
+            m_initializedFromPersistedData = !reload;
+            err = 0;
+            return size;
+        }
+
+        public override bool IsInitialized() {
+            return GetIS2DataSizeBytes() > 0;
+        }
+
+        // The wave file of the samples: the RIFF header of the family's audio format, then the
+        // samples, in a temporary file that goes when the handle handed out is closed. err 13 for
+        // a format with no wave description, else the I/O error and an empty handle.
+        public unsafe void GetAudioFile(ref AudioFileHandle audioFile, ref int err) {
             if (audioFile == null)
                 audioFile = new AudioFileHandle();
-            err = 50;
+            if (m_audioDataHeader.GetBlock() == null) {
+                m_audioDataHeader.reset(MemoryBlock.New(32));
+                void* header = m_audioDataHeader.op_MemberSelection().GetMemoryPtrDirect();
+                switch (m_loader.GetDetectedTIDeviceFamily()) {
+                    case TI_FAMILY.ROMULUS_TI_FAMILY: InitRomulusAudioDataHeader(header); break;
+                    case TI_FAMILY.NEMESIS_TI_FAMILY: InitNemesisAudioDataHeader(header); break;
+                    default: InitGladiatorAudioDataHeader(header); break;
+                }
+            }
+            int* fields = (int*)m_audioDataHeader.op_MemberSelection().GetMemoryPtrDirect();
+            AUDIO_DATA_FORMAT format = (AUDIO_DATA_FORMAT)fields[6];
+            short tag = 0, channels = 0, blockAlignment = 0, bitsPerSample = 0;
+            int avgBytesPerSec = 0;
+            if (!GetAudioFormatTag(format, ref tag) || !GetAudioFormatChannelCount(format, ref channels) || !GetAudioFormatAvgBytesPerSeconds(format, ref avgBytesPerSec)
+                || !GetAudioFormatBlockAlignment(format, ref blockAlignment) || !GetAudioFormatBitsPerSample(format, ref bitsPerSample)) {
+                err = 13;
+                return;
+            }
+            int size = (int)GetIS2DataSizeBytes();
+            byte[] samples = new byte[size];
+            if (size > 0)
+                System.Runtime.InteropServices.Marshal.Copy((IntPtr)GetIS2DataPtr(), samples, 0, size);
+            try {
+                string path = System.IO.Path.GetTempFileName();
+                var file = new System.IO.FileStream(path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite, System.IO.FileShare.ReadWrite | System.IO.FileShare.Delete);
+                var writer = new System.IO.BinaryWriter(file);
+                writer.Write(RIFF_SIGNATURE); writer.Write(GetRIFFHeaderSize() - 8 + size); writer.Write(WAVE_SIGNATURE);
+                writer.Write(FMT_SIGNATURE); writer.Write(16); writer.Write(tag); writer.Write(channels);
+                writer.Write(fields[5]); writer.Write(avgBytesPerSec); writer.Write(blockAlignment); writer.Write(bitsPerSample);
+                writer.Write(DATA_SIGNATURE); writer.Write(size); writer.Write(samples);
+                writer.Flush();
+                file.Position = 0;
+                // The handle outlives the stream: whoever takes it closes it.
+                GC.SuppressFinalize(file);
+                audioFile.reset(file.SafeFileHandle);
+                System.IO.File.Delete(path);
+                err = 0;
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException) {
+                err = 29;
+            }
         }
 
         public bool LoadAudioStream(MemoryBlockHandle data, ref int err) {

@@ -78,12 +78,14 @@ namespace Selmetra.Thermography.IS2
         IO_STAGE_AFTER_SERIALIZE_OUT,
     }
 
+    // In the order of AudioDataSegment's format tables: 1 is the 8 kHz 16-bit format of the
+    // Gladiator and Nemesis audio headers, 4 the 16 kHz 8-bit one of Romulus.
     public enum AUDIO_DATA_FORMAT
     {
-        AUDIO_FORMAT_LINEAR_16 = 1,
-        AUDIO_FORMAT_LINEAR_8 = 2,
-        AUDIO_FORMAT_U_ALAW = 3,
-        AUDIO_FORMAT_ADPCM = 4,
+        AUDIO_FORMAT_ADPCM = 1,
+        AUDIO_FORMAT_U_ALAW = 2,
+        AUDIO_FORMAT_LINEAR_8 = 3,
+        AUDIO_FORMAT_LINEAR_16 = 4,
     }
 
     public enum IR_DATA_FORMAT
