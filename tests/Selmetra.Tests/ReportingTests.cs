@@ -6,20 +6,29 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.IO.Packaging;
+using System.Linq;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml;
+using Selmetra.Thermography.IRAccess.Language;
+using Selmetra.Thermography.SmartView;
 using Selmetra.Thermography.SmartView.Base.RenderingEngine;
 using Selmetra.Thermography.SmartView.Base.Settings;
 using Selmetra.Thermography.SmartView.Components;
+using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
 using Selmetra.Thermography.SmartView.Reporting.Docx;
+using Selmetra.Thermography.SmartView.ReportingUI;
 using Xunit;
+using AppSettings = Selmetra.Thermography.SmartView.Properties.Settings;
 
 namespace Selmetra.Tests
 {
     /// <summary>
     /// Reports (003, 021): template conversion, the template list's properties, the rendering
-    /// engine's requests, and a quick report from images the test makes, as DOCX and as PDF.
+    /// engine's requests, a quick report from images the test makes, as DOCX and as PDF, and the
+    /// report wizard; the global editor (Edit All Images) on such images.
     /// </summary>
     public class ReportingTests : IDisposable
     {
@@ -272,6 +281,107 @@ namespace Selmetra.Tests
             string final = Path.ChangeExtension(numbered, ".pdf");
             Assert.True(Tools.GeneratePdf(numbered, final));
             Assert.Equal("%PDF", Encoding.ASCII.GetString(File.ReadAllBytes(final), 0, 4));
+        }
+
+        /// <summary>An IS2 of one temperature everywhere, in the test's folder (FilePlugInTests.WriteIS2).</summary>
+        private string WriteIS2(string name, double tempC)
+        {
+            MethodInfo write = typeof(FilePlugInTests).GetMethod("WriteIS2", BindingFlags.NonPublic | BindingFlags.Static);
+            string path = Path.Combine(dir, name);
+            File.Move((string)write.Invoke(null, new object[] { (Func<int, int, double>)((x, y) => tempC) }), path);
+            return path;
+        }
+
+        private static object Field(object form, string name)
+        {
+            return form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+        }
+
+        /// <summary>
+        /// J16: the wizard's Finish fills the chosen template for the checked images only, with its own
+        /// report configuration's settings, and offers the renamed report for saving (declined here,
+        /// which removes it).
+        /// </summary>
+        [Fact]
+        public void Wizard_ReportsTheCheckedImagesWithItsConfiguration_AndOffersTheReportForSaving()
+        {
+            List<IsiImage> images = new List<IsiImage> { LoadImage(WriteIS2("a.is2", 30)), LoadImage(WriteIS2("b.is2", 40)) };
+            string templates = Directory.CreateDirectory(Path.Combine(dir, "templates")).FullName;
+            string output = Directory.CreateDirectory(Path.Combine(dir, "out")).FullName;
+            WriteDocx(Path.Combine("templates", "Site.docx"),
+                "<w:p>" + Control("IMAGE_NAME", "<w:r><w:t>name</w:t></w:r>") + Control("COMPANY_NAME", "<w:r><w:t>company</w:t></w:r>") + "</w:p>",
+                "<dc:title>Site</dc:title>");
+            AppSettings.Default.reportTemplateFolder = templates;
+            AppSettings.Default.ReportExportFolder = output;
+            AppSettings.Default.ReportOutputFormat = ReportGenerationOutputFormats.DOCX;
+            AppSettings.Default.LaunchReportOnCompletion = false;
+            IReportConfig config = ReportConfigManager.CreateReportConfig();
+            config.CompanyName = "Acme Surveys";
+            // the windows' texts come from the language table
+            LanguageLookup.CurrentUICulture = LanguageLookup.EN;
+            string report = Path.Combine(dir, "wizard.docx");
+            try
+            {
+                using (ReportWizard wizard = new ReportWizard())
+                {
+                    wizard.RenderingEngine = new RenderingEngine();
+                    wizard.AvailableImages = images;
+                    wizard.ReportConfig = config;
+                    wizard.ImageCache = ImageLoader.Cache;
+                    List<Form> before = null;
+                    System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 200 };
+                    timer.Tick += (s, e) =>
+                    {
+                        if (before == null)
+                        {
+                            before = Application.OpenForms.Cast<Form>().ToList();
+                            ((ListView)Field(wizard, "availableImagesListCtrl")).Items[1].Checked = false;
+                            wizard.GetType().GetMethod("finishButton_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, EventArgs.Empty });
+                            return;
+                        }
+                        // the save dialog (or a message) the wizard opens
+                        Form over = Application.OpenForms.Cast<Form>().FirstOrDefault(f => !before.Contains(f) && f.Visible);
+                        if (over == null) return;
+                        timer.Stop();
+                        string[] made = Directory.GetFiles(output, "*.docx");
+                        if (made.Length == 1) File.Copy(made[0], report);
+                        over.Close();
+                    };
+                    timer.Start();
+                    Assert.Equal(DialogResult.OK, wizard.ShowDialog());
+                    timer.Dispose();
+                }
+            }
+            finally
+            {
+                images.ForEach(i => ImageLoader.UnloadImage(i));
+            }
+
+            Assert.Empty(Directory.GetFiles(output));
+            XmlNamespaceManager ns = Namespaces.NamespaceManager;
+            XmlDocument document = ReadDocument(report);
+            Assert.Equal(new[] { "a.is2" }, document.SelectNodes("//w:sdt[w:sdtPr/w:tag/@w:val='IMAGE_NAME']/w:sdtContent", ns).Cast<XmlNode>().Select(n => n.InnerText).ToArray());
+            Assert.Equal("Acme Surveys", document.SelectSingleNode("//w:sdt[w:sdtPr/w:tag/@w:val='COMPANY_NAME']/w:sdtContent", ns).InnerText);
+        }
+
+        /// <summary>J6: an emissivity typed once in the global editor (Edit All Images) goes to every open image.</summary>
+        [Fact]
+        public void GlobalEditor_EmissivityTypedOnceGoesToEveryImage()
+        {
+            List<IsiImage> images = new List<IsiImage> { LoadImage(WriteIS2("a.is2", 30)), LoadImage(WriteIS2("b.is2", 40)) };
+            try
+            {
+                using (GlobalEditorForm editor = new GlobalEditorForm())
+                {
+                    editor.Images = images;
+                    ((NumericUpDown)Field(Field(editor, "analysisCtrl"), "emissivityBox")).Value = 0.8m;
+                }
+                Assert.All(images, i => Assert.Equal(0.8, (double)((OANemesisImage)i).Emissivity.Value, 5));
+            }
+            finally
+            {
+                images.ForEach(i => ImageLoader.UnloadImage(i));
+            }
         }
     }
 }

@@ -369,7 +369,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
         /// <summary>
         /// Any matching Deny rule carrying a Write bit returns false at once. Otherwise the result
         /// is true only if a matching Allow rule exists. With no matching rule, or on any
-        /// exception, it returns false.
+        /// exception, it returns false; where the platform has no access control lists, true.
         /// </summary>
         private bool HasWritePermission(string FilePath)
         {
@@ -423,6 +423,11 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                         result = true;
                 }
                 return result;
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // No access control lists on this platform (Mono): the read-only attribute the caller checks decides.
+                return true;
             }
             catch
             {
