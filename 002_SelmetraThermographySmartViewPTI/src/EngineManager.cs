@@ -385,6 +385,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 				{
 					engine = null;
 					engineState = EngineState.NOT_CONNECTED;
+					currentConnectedDevice = string.Empty;
 
 					if (previousEngineState != engineState)
 					{
@@ -404,6 +405,10 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 				{
 					// The engine is made first, so that listeners see the connected state.
 					engineConnect(sender, ceArgs);
+					if (engine != null)
+					{
+						currentConnectedDevice = ceArgs.DevicePath;
+					}
 					if (null != ConnectionChanged)
 					{
 						// Listeners receive ConnectEventArgs for a connection but plain EventArgs

@@ -606,7 +606,13 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
         public void StartFirmwareManager()
         {
             Manager.ConnectionChanged += ManagerConnectionChanged;
+            bool connected = IsCameraConnected();
             Manager.RefreshAvailableCamerasTimerEventProcessor(this, new EventArgs());
+            // The manager announces changes only: a camera it found before this call is announced here.
+            if (connected && IsCameraConnected())
+            {
+                ManagerConnectionChanged(this, EventArgs.Empty);
+            }
         }
 
         private void ManagerConnectionChanged(object sender, EventArgs e)
@@ -1479,7 +1485,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                             string logDownloadStatus;
 
                             string resultFilename = DownloadFileFromDevice(device, currentEntryFile, hostFolder, fileName);
-                            DirectoryInfo DI = new DirectoryInfo(Path.Combine(hostFolder, fileName));
+                            DirectoryInfo DI = new DirectoryInfo(resultFilename);
                             FileInfo FI = new FileInfo(resultFilename);
                             logDownloadStatus = LanguageLookup.GetString("DOWNLOAD_STATUS_SUCCESS");
                             AppendFileInfoToLog(xmlDoc, filesNode, Manager.Engine.DeviceSerialNumber, DI.CreationTime.ToString(), currentEntryFile.Name, resultFilename, FI.Length.ToString(), logDownloadStatus);

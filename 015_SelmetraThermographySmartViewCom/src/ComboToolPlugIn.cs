@@ -950,7 +950,13 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
         public void StartFirmwareManager()
         {
             Manager.ConnectionChanged += ManagerConnectionChanged;
+            bool connected = IsCameraConnected();
             Manager.RefreshAvailableCamerasTimerEventProcessor(this, new EventArgs());
+            // The manager announces changes only: a camera it found before this call is announced here.
+            if (connected && IsCameraConnected())
+            {
+                ManagerConnectionChanged(this, EventArgs.Empty);
+            }
         }
 
         public bool Unload()

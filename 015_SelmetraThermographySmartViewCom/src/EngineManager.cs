@@ -298,6 +298,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             {
                 this.engine = null;
                 engineState = EngineState.NOT_CONNECTED;
+                this.currentConnectedDevice = string.Empty;
                 if ((eState != this.engineState) && (ConnectionChanged != null))
                 {
                     ConnectionChanged(sender, e);
@@ -307,6 +308,10 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             {
                 // The engine is made first, so that listeners see the connected state.
                 this.engineConnect(sender, connectEventArgs);
+                if (this.engine != null)
+                {
+                    this.currentConnectedDevice = connectEventArgs.DevicePath;
+                }
                 if (ConnectionChanged != null)
                 {
                     ConnectionChanged(sender, connectEventArgs);

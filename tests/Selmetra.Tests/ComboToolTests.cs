@@ -117,6 +117,11 @@ namespace Selmetra.Tests
             Assert.Equal("279FC", button.DropDownMenu.MenuItems[0].Text);
             Assert.Equal("98765432", Manager.Engine.DeviceSerialNumber);
             Assert.Equal("1.02", Manager.Engine.DeviceFWVersion);
+            // The next poll finds the same tool: it is not announced again (each announcement made the host fetch
+            // the firmware anew and took an offered update off the toolbar menu).
+            connected = false;
+            Manager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+            Assert.False(connected);
         }
 
         string PutImages()

@@ -42,6 +42,13 @@ namespace Selmetra.Tests
                 manager.StopThreads();
             Environment.SetEnvironmentVariable("MTP_DEVICE_FOLDER", null);
             Directory.Delete(root, true);
+            // The plug-in's next poll: the camera is gone.
+            PluginManager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+        }
+
+        static EngineManager PluginManager
+        {
+            get { return (EngineManager)typeof(PTIToolPlugin).GetField("Manager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null); }
         }
 
         EngineManager Connect()
@@ -65,7 +72,7 @@ namespace Selmetra.Tests
         static void RunCameraJob(string action, string hostFolder)
         {
             MethodInfo worker = typeof(PTIToolPlugin).GetMethod("SDCardWorker", BindingFlags.NonPublic | BindingFlags.Static);
-            EngineManager manager = (EngineManager)typeof(PTIToolPlugin).GetField("Manager", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            EngineManager manager = PluginManager;
             object action_ = Enum.Parse(typeof(PTIToolPlugin).GetNestedType("RecursiveAction", BindingFlags.NonPublic), action);
             object progress = Activator.CreateInstance(worker.GetParameters()[3].ParameterType);
             worker.Invoke(null, new[] { manager.Engine.MediaDeviceID, action_, hostFolder, progress, new System.Timers.Timer(), false });
@@ -121,6 +128,11 @@ namespace Selmetra.Tests
 
             Assert.True(connected);
             Assert.Equal("PTi120-12345", button.DropDownMenu.MenuItems[0].Text);
+            // The next poll finds the same camera: it is not announced again (each announcement made the host
+            // fetch the firmware anew and took an offered update off the toolbar menu).
+            connected = false;
+            PluginManager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+            Assert.False(connected);
         }
 
         [Fact]
@@ -149,6 +161,8 @@ namespace Selmetra.Tests
             log.Load(host + "SDCardDownloadLog.xml");
             Assert.Equal("PTi120-12345", log.SelectSingleNode("/Downloads/Download/SerialNumber").InnerText);
             Assert.Equal(3, log.SelectNodes("/Downloads/Download/Files/File").Count);
+            foreach (XmlNode fileDate in log.SelectNodes("//File/FileDate"))
+                Assert.True(DateTime.Parse(fileDate.InnerText) > DateTime.Now.AddDays(-1), fileDate.InnerText);
             string html = File.ReadAllText(host + "SDDowloadLogReport.html");
             Assert.Contains(LanguageLookup.GetString("DOWNLOAD_LOG_TITLE"), html);
             Assert.Contains("IR_0002.IS2", html);
