@@ -762,6 +762,49 @@ namespace Selmetra.Tests
             }
         }
 
+        // The stream channel of a GigE Vision camera (GVSP, as a camera sends it to the port the
+        // listener reports): a block's payload packets are put together in packet-id order whatever
+        // order they arrive in, and the block is handed on when its trailer (packet id = last + 1)
+        // comes with every payload there. Datagrams from another port than the camera's are not
+        // taken. (aravis' fake camera streams from another port than it reports, see 011's notes.)
+        [Fact]
+        public void GvspBlocksAreReassembledInPacketOrder()
+        {
+            using (System.Net.Sockets.UdpClient camera = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+            using (System.Net.Sockets.UdpClient stranger = new System.Net.Sockets.UdpClient(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 0)))
+            using (var listener = new Selmetra.Thermography.GigE.GigEVision_StreamChannelListener("127.0.0.1", "127.0.0.1", ((System.Net.IPEndPoint)camera.Client.LocalEndPoint).Port))
+            {
+                var frames = new System.Collections.Concurrent.ConcurrentQueue<Selmetra.Thermography.GigE.GigEVision_Utils.CompleteFrame>();
+                listener.ImageReceived += (sender, index, frame) => frames.Enqueue(frame);
+                DateTime until = DateTime.Now.AddSeconds(5);
+                while (listener.ClientPort == 0 && DateTime.Now < until)
+                    System.Threading.Thread.Sleep(20);
+                System.Net.IPEndPoint to = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, listener.ClientPort);
+                // header: status, block id, packet format (1 leader, 2 trailer, 3 payload), 24-bit packet id
+                Action<System.Net.Sockets.UdpClient, int, byte, int, byte[]> send = (from, block, format, packetId, data) =>
+                {
+                    byte[] packet = new byte[] { 0, 0, (byte)(block >> 8), (byte)block, format, (byte)(packetId >> 16), (byte)(packetId >> 8), (byte)packetId }.Concat(data).ToArray();
+                    from.Send(packet, packet.Length, to);
+                    System.Threading.Thread.Sleep(5);
+                };
+                send(camera, 7, 1, 0, new byte[36]);
+                send(camera, 7, 3, 3, new byte[] { 7 });
+                send(camera, 7, 3, 1, new byte[] { 1, 2, 3 });
+                send(camera, 7, 3, 2, new byte[] { 4, 5, 6 });
+                send(stranger, 7, 3, 2, new byte[] { 9, 9, 9 });
+                send(camera, 7, 2, 4, new byte[8]);
+                send(camera, 8, 1, 0, new byte[36]);
+                send(camera, 8, 3, 1, new byte[] { 10 });
+                send(camera, 8, 2, 2, new byte[8]);
+                until = DateTime.Now.AddSeconds(5);
+                while (frames.Count < 2 && DateTime.Now < until)
+                    System.Threading.Thread.Sleep(20);
+                Assert.Equal(new uint[] { 7, 8 }, frames.Select(f => f.BlockId));
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7 }, frames.First().Frame);
+                Assert.Equal(new byte[] { 10 }, frames.Last().Frame);
+            }
+        }
+
         // Visible frames of streaming cameras are converted with OpenCV (its native library beside
         // the program).
         [Fact]

@@ -103,9 +103,16 @@ namespace Selmetra.Tests
 
         const string Analysis = "PHANTOM_ONLINE_ANALYSIS";
 
+        // The engines of the tests stay referenced: when a dropped engine's discovery agent is
+        // finalized, it stops the discovery that all engines share (GigEVision_DiscoveryAgent is
+        // static; the program starts one engine only), so a garbage collection during a later test
+        // ended the search for that test's camera.
+        static readonly System.Collections.Generic.List<EngineManager> startedEngines = new System.Collections.Generic.List<EngineManager>();
+
         MenuItem FindAndChooseCamera()
         {
             plugin.StartFirmwareManager();
+            startedEngines.Add(StreamingCameraEngine.Instance);
             // A new engine does not restart the discovery that an earlier engine's stop (an earlier
             // test's Unload) ended; the host restarts scanning like this when a remote session ends.
             plugin.CameraScanningActive = false;
