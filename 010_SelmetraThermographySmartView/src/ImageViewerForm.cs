@@ -1036,13 +1036,9 @@ namespace Selmetra.Thermography.SmartView
                 }
                 else
                 {
-                    // The frame and 3D border sizes are each added twice, once per side, and the
-                    // caption height is added once. This makes the client area match the image
-                    // control exactly.
-                    this.Size = desiredImageCtrlSize +
-                     SystemInformation.FixedFrameBorderSize + SystemInformation.FixedFrameBorderSize +
-                     SystemInformation.Border3DSize + SystemInformation.Border3DSize +
-                     new Size(0, SystemInformation.CaptionHeight); 
+                    // The frame, 3D border and caption the form has now are added, so that the client
+                    // area matches the image control exactly.
+                    this.Size = desiredImageCtrlSize + (this.Size - this.ClientSize);
                 }
 
                 imageCtrl.Size = desiredImageCtrlSize;

@@ -3262,7 +3262,8 @@ namespace Selmetra.Thermography.SmartView
                 }
                 else if (e.Data.GetDataPresent("FileName"))
                 {
-                    effect = DragDropEffects.Link;
+                    // A drop source that offers no link (X11's drag and drop offers copy only) gets a copy.
+                    effect = (e.AllowedEffect & DragDropEffects.Link) != 0 ? DragDropEffects.Link : DragDropEffects.Copy;
                 }
             }
             catch

@@ -147,7 +147,7 @@ namespace Selmetra.Thermography.SmartView
         {
           if (this._vidHelper.ExportFormat == VideoExportHelper.VidExFormat.Video)
           {
-            this._fullPathTextBox.Text = this.ExportFolder + "\\" + this.ExportFileName + this._vidHelper.Extension;
+            this._fullPathTextBox.Text = this.ExportFolder + System.IO.Path.DirectorySeparatorChar + this.ExportFileName + this._vidHelper.Extension;
           }
           else
           {

@@ -23,7 +23,9 @@ using Math = System.Math;
 public class VideoExportHelper:IDisposable{
     private IRMovieObject _movieObject;
     private IRMovie _movie;
-    private MovieControlLibrary.MovieControl _movieControl1;
+    // Mono host: the WPF movie control is held untyped, so that the class loads where WPF is absent (the movie
+    // and its display values are handed to the constructor apart).
+    private object _movieControl1;
     private string _originalFilename;
     private FrameMapEntry[] _frameMap;
     private OverlayFrameChoice _ofc;
@@ -64,7 +66,7 @@ public class VideoExportHelper:IDisposable{
     public int PipWidth{get{ return _pipWidth;}}
     public int PipHeight{get{ return _pipHeight;}}
 
-    public float Opacity{get{ return (float)_movieControl1.IROpacity;}}
+    public float Opacity{get{ return (float)((MovieControlLibrary.MovieControl)_movieControl1).IROpacity;}}
     public string BaseFileName{get{ return Path.GetFileNameWithoutExtension(ExportFullPath);}}
 
     public string Extension{ get{ return _extension; }set{ _extension=value; }}
@@ -351,7 +353,7 @@ public class VideoExportHelper:IDisposable{
     }
     public MovieControlLibrary.MovieControl MovieControl
     {
-        get { return _movieControl1; }
+        get { return (MovieControlLibrary.MovieControl)_movieControl1; }
         set { _movieControl1 = value; }
     }
 
@@ -399,12 +401,13 @@ public class VideoExportHelper:IDisposable{
     private string _tempDirectory;
     private bool _disableVL;
 
-    public VideoExportHelper( IRMovieObject movieObject, MovieControlLibrary.MovieControl movieControl1,
+    // Mono host: the movie, the rectangle it is shown in and its temperature unit, as the movie control gives them.
+    // (Declared before the constructor that names the control, so that Mono finds it without loading the WPF types.)
+    public VideoExportHelper( IRMovieObject movieObject, IRMovie movie, Rectangle displayRect, TemperatureUnit displayTemperatureUnits,
         string originalFileName ){
         _cameraFamily=((IRImageRenderingInfo)movieObject).ImageInfo.IRCameraFamily;
         _movieObject=movieObject;
-        _movieControl1 = movieControl1;
-        _movie = movieControl1.Movie;
+        _movie = movie;
         _frameMap = _movie.GetFrameMap();
         _originalFilename = originalFileName;
         SavedFileName = originalFileName;
@@ -436,11 +439,10 @@ public class VideoExportHelper:IDisposable{
             _disableVL = true;
         }
         _ofc = OverlayFrameChoice.ALL;
-        Rect r = movieControl1.MovieRootRectangle;
-        _width = (int)r.Width;
-        _height = (int)r.Height;
-        _displayRect = new Rectangle( (int)r.X, (int)r.Y, (int)r.Width, (int)r.Height );
-        _irAccessTemperatureUnits = movieControl1.DisplayTemperatureUnits;
+        _width = displayRect.Width;
+        _height = displayRect.Height;
+        _displayRect = displayRect;
+        _irAccessTemperatureUnits = displayTemperatureUnits;
 
         // The size of the first overlay image, when there is one, replaces the control's rectangle
         // as the export size. _imgVl is then created at that size.
@@ -459,7 +461,7 @@ public class VideoExportHelper:IDisposable{
         var fileTemp = Path.GetTempFileName();
         var tempSubDirName= Path.GetDirectoryName(fileTemp);
         File.Delete(fileTemp);
-        _tempDirectory = Path.GetDirectoryName(tempSubDirName) + @"\Selmetra_SmartView";
+        _tempDirectory = Path.GetDirectoryName(tempSubDirName) + Path.DirectorySeparatorChar + "Selmetra_SmartView";
         if(!Directory.Exists(_tempDirectory)){
             Directory.CreateDirectory(_tempDirectory);
         }else{
@@ -500,6 +502,16 @@ public class VideoExportHelper:IDisposable{
         InitFormatRecords();
         SetRowCol();
         SetTempUnit();
+    }
+
+    public VideoExportHelper( IRMovieObject movieObject, MovieControlLibrary.MovieControl movieControl1,
+        string originalFileName ) : this( movieObject, movieControl1.Movie, DisplayRectangle( movieControl1.MovieRootRectangle ),
+        movieControl1.DisplayTemperatureUnits, originalFileName ){
+        _movieControl1 = movieControl1;
+    }
+
+    static Rectangle DisplayRectangle( Rect r ){
+        return new Rectangle( (int)r.X, (int)r.Y, (int)r.Width, (int)r.Height );
     }
 
     private void SetRowCol(){
@@ -584,7 +596,7 @@ public class VideoExportHelper:IDisposable{
     public void MakeAvi(){  // Use FFMPEG to assemble and compress the frame images
         Process myProcess = new Process();
 
-        var strExeFilePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+        var strExeFilePath = AppDomain.CurrentDomain.BaseDirectory;
         myProcess.StartInfo.FileName = Path.Combine(strExeFilePath, "ffmpeg.exe");
         double frameRate = 20.0;
         // Only the en-US culture keeps three decimals. The AVI argument below is rounded to one
@@ -602,17 +614,17 @@ public class VideoExportHelper:IDisposable{
 
         switch(VCodec){
             case "AVI":
-                myProcess.StartInfo.Arguments = "-r " + frameRateArgument + " -f image2 -i \"" + _tempDirectory + "\\MIX_%d.jpg\" -vcodec mpeg4 -q:v 5 -s " + VideoWidth.ToString() +
+                myProcess.StartInfo.Arguments = "-r " + frameRateArgument + " -f image2 -i \"" + _tempDirectory + Path.DirectorySeparatorChar + "MIX_%d.jpg\" -vcodec mpeg4 -q:v 5 -s " + VideoWidth.ToString() +
                     "x" + Height.ToString() + " \"" + ExportFullPath + "\"";
                 break;
             case "MKV":
                 // The MKV and default cases concatenate the double directly, so its text follows
                 // the current culture.
-                myProcess.StartInfo.Arguments = "-r " + frameRate + " -f image2 -i \"" + _tempDirectory + "\\MIX_%d.jpg\" -vcodec copy -s " + VideoWidth.ToString() +
+                myProcess.StartInfo.Arguments = "-r " + frameRate + " -f image2 -i \"" + _tempDirectory + Path.DirectorySeparatorChar + "MIX_%d.jpg\" -vcodec copy -s " + VideoWidth.ToString() +
                     "x" + Height.ToString() + " \"" + ExportFullPath + "\"";
                 break;
             default:
-                myProcess.StartInfo.Arguments = "-f image2 -i \"" + _tempDirectory + "\\MIX_%d.jpg\" -r " + frameRate + " -s " + VideoWidth.ToString() +
+                myProcess.StartInfo.Arguments = "-f image2 -i \"" + _tempDirectory + Path.DirectorySeparatorChar + "MIX_%d.jpg\" -r " + frameRate + " -s " + VideoWidth.ToString() +
                     "x" + Height.ToString() + " \"" + ExportFullPath + "\"";
                 break;
         }
@@ -687,7 +699,7 @@ public class VideoExportHelper:IDisposable{
     private double GetFrameRate(string file){  // Used when frame locking with processed video
         Process myProcess = new Process();
 
-        var strExeFilePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+        var strExeFilePath = AppDomain.CurrentDomain.BaseDirectory;
         myProcess.StartInfo.FileName = Path.Combine(strExeFilePath, "ffmpeg.exe");
         myProcess.StartInfo.Arguments = "-i \"" + file + "\"";
         myProcess.EnableRaisingEvents = false;
@@ -727,7 +739,7 @@ public class VideoExportHelper:IDisposable{
     public void CreateVLTempFiles(){
         Process syncProcess = new Process();
 
-        var strExeFilePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+        var strExeFilePath = AppDomain.CurrentDomain.BaseDirectory;
         syncProcess.StartInfo.FileName = Path.Combine(strExeFilePath, "ffmpeg.exe");
         // The number of visible-light frames to extract is the chosen range scaled by the sync
         // rate. At least one frame is always requested. Example: 100 movie frames at a sync rate
@@ -755,7 +767,7 @@ public class VideoExportHelper:IDisposable{
     public Bitmap CreateSingleFrameVLTempFiles(int frame){
         Process syncProcess = new Process();
 
-        var strExeFilePath = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+        var strExeFilePath = AppDomain.CurrentDomain.BaseDirectory;
         syncProcess.StartInfo.FileName = Path.Combine(strExeFilePath, "ffmpeg.exe");
         syncProcess.EnableRaisingEvents = false;
         syncProcess.StartInfo.UseShellExecute = false;
@@ -816,7 +828,7 @@ public class VideoExportHelper:IDisposable{
     }
 
     public void WriteFrame(Bitmap img, int frameCount){
-        var imageFilename = _tempDirectory + "\\MIX_" + frameCount.ToString() +".jpg";
+        var imageFilename = _tempDirectory + Path.DirectorySeparatorChar + "MIX_" + frameCount.ToString() +".jpg";
         img.Save(imageFilename,ImageFormat.Jpeg); // Save to disk
     }
 
@@ -835,10 +847,10 @@ public class VideoExportHelper:IDisposable{
         TemperatureUnit displayTempUnit = _irAccessTemperatureUnits;
         // In ultra-contrast mode the unit is set to -1, so no temperature unit is drawn on the
         // overlays.
-        if(((IRImageRenderingInfo)(MovieControl.Movie as IRImageCommonAttributes)).Palette.Settings.IsUltraContrastModeRequired){
+        if(((IRImageRenderingInfo)(_movie as IRImageCommonAttributes)).Palette.Settings.IsUltraContrastModeRequired){
             displayTempUnit = (TemperatureUnit)(-1); // No temperature unit is displayed
         }
-        return MovieControl.Movie.GetOverlays( frame, _ofc, _displayRect, displayTempUnit );
+        return _movie.GetOverlays( frame, _ofc, _displayRect, displayTempUnit );
     }
 
     /// <summary>

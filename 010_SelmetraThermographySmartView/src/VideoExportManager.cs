@@ -27,6 +27,14 @@ namespace Selmetra.Thermography.SmartView
         private PopUpFormProgressBar _pBar;
         private bool _success = true;
 
+        // Mono host: a helper made without the WPF movie control. (Declared before the constructor that names the
+        // control, so that Mono finds it without loading the WPF types.)
+        public VideoExportManager(VideoExportHelper vidHelper)
+        {
+            _vidHelper = vidHelper;
+            _pBar = null;
+        }
+
         /// <summary>
         /// Constructor
         /// </summary>
@@ -34,9 +42,8 @@ namespace Selmetra.Thermography.SmartView
         /// <param name="movie"></param>
         /// <param name="movieControl"></param>
         public VideoExportManager(string originalFilename, IRMovieObject movie, MovieControl movieControl)
+            : this(new VideoExportHelper(movie, movieControl, originalFilename))
         {
-            _vidHelper = new VideoExportHelper(movie, movieControl, originalFilename);
-            _pBar = null;
         }
 
         /// <summary>
@@ -85,7 +92,7 @@ namespace Selmetra.Thermography.SmartView
                     // This catch only covers setup and starting the worker. Exceptions raised in
                     // DoWork go to the completed event instead.
                     _vidHelper.Dispose();
-                    System.Windows.MessageBox.Show("Error Exporting, Aborted!");
+                    MessageBox.Show("Error Exporting, Aborted!");
                 }
             }
         }
@@ -223,7 +230,7 @@ namespace Selmetra.Thermography.SmartView
 
         private void ExportAsImage(object sender, DoWorkEventArgs e)
         {
-            var exportFileNoExt = _vidHelper.ExportFolder + @"\" + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
+            var exportFileNoExt = _vidHelper.ExportFolder + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
 
             if (_vidHelper.ImageFusionType != FusionImageType.BLEND)
                 _vidHelper.CreateVLTempFiles();
@@ -437,7 +444,7 @@ namespace Selmetra.Thermography.SmartView
             _vidHelper.SortIndividualFrameNumbers();
             var counter = 0;
 
-            var exportFileNoExt = _vidHelper.ExportFolder + "\\" + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
+            var exportFileNoExt = _vidHelper.ExportFolder + Path.DirectorySeparatorChar + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
 
             foreach (var frame in _vidHelper.IndividualFrameNumbers)
             {

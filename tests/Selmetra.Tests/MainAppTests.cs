@@ -185,5 +185,54 @@ namespace Selmetra.Tests
             }
             finally { File.Delete(path); }
         }
+
+        // J8: closing with two changed images (exit, Close All) asks once per image through SaveAllFilesForm
+        // (MainForm.PromptToSaveOneChildOfMany); Yes to All on the first saves it and the second without asking again.
+        // MainForm is taken uninitialized: its constructor needs the program's entry assembly, absent under the runner,
+        // and the prompt uses only its close-all answer and activity log.
+        [Fact]
+        public void J8_YesToAllOnClosingSavesEveryChangedImage()
+        {
+            string[] paths = { WriteIS2(), WriteIS2() };
+            ImageViewerForm[] viewers = paths.Select(p => new ImageViewerForm { IsiImage = ImageLoader.LoadImage(p) }).ToArray();
+            MainForm main = (MainForm)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MainForm));
+            MethodInfo prompt = typeof(MainForm).GetMethod("PromptToSaveOneChildOfMany", BindingFlags.NonPublic | BindingFlags.Instance);
+            int asked = 0;
+            Timer timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                SaveAllFilesForm question = Application.OpenForms.OfType<SaveAllFilesForm>().FirstOrDefault();
+                if (question == null || !question.Visible) return;
+                asked++;
+                question.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>()
+                    .Single(b => b.Text == LanguageLookup.GetString("YES_TO_ALL")).PerformClick();
+            };
+            timer.Start();
+            try
+            {
+                foreach (ImageViewerForm viewer in viewers)
+                {
+                    ((OANemesisImage)viewer.IsiImage).Emissivity.Value = 0.9m;
+                    Assert.True(((IIsiImageFile)viewer.IsiImage).Dirty);
+                    FormClosingEventArgs closing = new FormClosingEventArgs(CloseReason.UserClosing, false);
+                    prompt.Invoke(main, new object[] { viewer, closing, null });
+                    Assert.False(closing.Cancel);
+                    ImageLoader.UnloadImage(viewer.IsiImage);
+                    viewer.Dispose();
+                }
+                Assert.Equal(1, asked);
+                foreach (string path in paths)
+                {
+                    OANemesisImage back = Assert.IsType<OANemesisImage>(ImageLoader.LoadImage(path));
+                    Assert.Equal(0.9, (double)back.Emissivity.Value, 5);
+                    ImageLoader.UnloadImage(back);
+                }
+            }
+            finally
+            {
+                timer.Dispose();
+                foreach (string path in paths) File.Delete(path);
+            }
+        }
     }
 }
