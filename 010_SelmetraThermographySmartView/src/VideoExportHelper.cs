@@ -461,7 +461,7 @@ public class VideoExportHelper:IDisposable{
         var fileTemp = Path.GetTempFileName();
         var tempSubDirName= Path.GetDirectoryName(fileTemp);
         File.Delete(fileTemp);
-        _tempDirectory = Path.GetDirectoryName(tempSubDirName) + Path.DirectorySeparatorChar + "Selmetra_SmartView";
+        _tempDirectory = Path.Combine(Path.GetDirectoryName(tempSubDirName), "Selmetra_SmartView");
         if(!Directory.Exists(_tempDirectory)){
             Directory.CreateDirectory(_tempDirectory);
         }else{

@@ -852,14 +852,13 @@ namespace Selmetra.Thermography.SmartView
             var m_firstFrame = (Bitmap)bottom;  //It will be overlaid at the bottom.
             var m_secondFrame = (Bitmap)top;    //It will be overlaid on top.
 
-            // The top image takes on the bottom's DPI, so DrawImage at a point does not scale it
-            // by resolution.
-            m_secondFrame.SetResolution(bottom.HorizontalResolution, bottom.VerticalResolution);
             using (Graphics g = Graphics.FromImage(m_firstFrame))
             {
                 // Drawing modifies the bottom bitmap and returns that same object. Callers rely on
-                // this, and the original bottom image is changed.
-                g.DrawImage(m_secondFrame, new System.Drawing.Point(0, 0));
+                // this, and the original bottom image is changed. The top image is drawn at its
+                // size in pixels, whatever either image's DPI (bitmaps made from raw pixels have
+                // none under libgdiplus, where setting the bottom's on the top fails).
+                g.DrawImage(m_secondFrame, new Rectangle(0, 0, m_secondFrame.Width, m_secondFrame.Height));
             }
 
             return m_firstFrame;
