@@ -882,7 +882,9 @@ namespace Selmetra.Thermography.SmartView
       this._vidHelper.IsRangeOfFramesOption = true;
       this._rangeFrameRadioButton.Select();
 
-      // set up video as the default export type
+      // set up video as the default export type (after the format boxes took their first entries: Mono binds
+      // their data sources only once the form has a binding context, which is given here)
+      this.BindingContext = new BindingContext();
       this._vidHelper.Extension = ".avi";
       this._vidHelper.ExportFormat = VideoExportHelper.VidExFormat.Video;
       this._videoRadioButton.Select();
