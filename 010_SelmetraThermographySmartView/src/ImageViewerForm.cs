@@ -1232,7 +1232,7 @@ namespace Selmetra.Thermography.SmartView
                     // video, or by the image control if it is visual.
                     if (IsiImage.ImageType == ImageTypes.IR_VIDEO)
                     {
-                        movieHost.ShowVideo(this.IsiImage as IRMovie);
+                        if (movieHost != null) movieHost.ShowVideo(this.IsiImage as IRMovie);
                         this.imageCtrl.Visible = false;
                     }
                     else if (IsiImage.ImageType == ImageTypes.VISIBLE_LIGHT_IMAGE)
@@ -1254,7 +1254,7 @@ namespace Selmetra.Thermography.SmartView
                     }
                     else
                     {
-                        movieHost.ShowMovie(IsiImage);
+                        if (movieHost != null) movieHost.ShowMovie(IsiImage);
                         this.imageCtrl.Visible = false;
                     }
                 }
