@@ -202,12 +202,14 @@ namespace Selmetra.Tests
                     paletteSaturationColorsChoice = PaletteSaturationColorChoice.PSCC_STANDARD, paletteRangeMinTempC = 20, paletteRangeMaxTempC = 52,
                 },
             };
+            var centre = GProtoHelpers.CreateStockPoint();
+            centre.markerPixelIndex.X = w / 2; centre.markerPixelIndex.Y = h / 2; // placed, as a camera's file has it
             Dictionary<string, object> state = new Dictionary<string, object>
             {
                 { "CameraInfo.gpbenc", camera },
                 { "CalibrationData.gpbenc", calibration },
                 { "Images", new Dictionary<string, object> { { "Main", new Dictionary<string, object> { { "IR.data", ir }, { "IRImageInfo.gpbenc", imageInfo } } } } },
-                { "Markers", new Dictionary<string, object> { { "Standard", new Dictionary<string, object> { { "Centerpoint.gpbenc", GProtoHelpers.CreateStockPoint() } } } } },
+                { "Markers", new Dictionary<string, object> { { "Standard", new Dictionary<string, object> { { "Centerpoint.gpbenc", centre } } } } },
             };
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".is2");
             Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
@@ -296,7 +298,6 @@ namespace Selmetra.Tests
             put("tempVals", Enumerable.Range(0, 270).SelectMany(i => BitConverter.GetBytes(253.15f + i)).ToArray());
             put("tmin", BitConverter.GetBytes(253.15f));
             put("tmax", BitConverter.GetBytes(522.15f));
-            put("imgTime", BitConverter.GetBytes(new DateTime(2024, 1, 2, 3, 4, 5).ToOADate()));
             string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".irb");
             int visHeader = Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_VIS_HEADER));
             using (BinaryWriter bw = new BinaryWriter(File.Create(path)))
@@ -306,6 +307,7 @@ namespace Selmetra.Tests
                 for (int n = 0; n < frames.Length; n++)
                 {
                     put("frameId", BitConverter.GetBytes((uint)(n + 1)));
+                    put("imgTime", BitConverter.GetBytes(new DateTime(2024, 1, 2, 3, 4, 5).AddMilliseconds(100 * n).ToOADate())); // 10 frames a second
                     bw.Write(header);
                     for (int y = 0; y < h; y++)
                         for (int x = 0; x < w; x++)

@@ -697,7 +697,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 						// The visible bitmap's size is the default; the stored VL metadata size
 						// overrides it when present.
 						Size szVLImage = new Size(visibleFrame.Width, visibleFrame.Height);
-						VL_IMAGE_METADATA_VGPB segVLImageInfo = mainImages["VLImageInfo.gpbenc"] as VL_IMAGE_METADATA_VGPB;
+						mainImages.TryGetValue("VLImageInfo.gpbenc", out object vlImageInfo);
+						VL_IMAGE_METADATA_VGPB segVLImageInfo = vlImageInfo as VL_IMAGE_METADATA_VGPB;
 						if (null != segVLImageInfo)
 						{
 							szVLImage = new Size(segVLImageInfo.vlDataWidth, segVLImageInfo.vlDataHeight);

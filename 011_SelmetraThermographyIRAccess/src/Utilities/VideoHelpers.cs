@@ -164,12 +164,12 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     {
                         var stdError = myStreamErr.ReadLine();
 
-                        if (stdError.Contains("time"))
+                        if (stdError != null && stdError.Contains("time=") && !stdError.Contains("time=N/A"))
                         {
                             var items = stdError.Split(new[] { ' ', ',', '=' });
                             for (int i = 0; i < items.Length; i++)
                             {
-                                if (items[i].Contains("time"))
+                                if (items[i] == "time")
                                 {
                                     sourceRuntimeMS = convertToMS(items[i + 1]);
                                 }
@@ -190,9 +190,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 }
 
                 converterProcess.Close();
-                ((BackgroundWorker)sender).ReportProgress(100);
             }
             catch { }
+            ((BackgroundWorker)sender).ReportProgress(100);
         }
 
 
