@@ -82,6 +82,9 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
                     continue;
                 SettingsPropertyValue value = new SettingsPropertyValue(property);
                 SetSerializedValue(value, stored);
+                // an empty element that reads back as the default holds no value
+                if (value.PropertyValue != null && value.UsingDefaultValue)
+                    continue;
                 value.IsDirty = false;
                 values.Add(value);
             }
@@ -104,8 +107,9 @@ namespace Selmetra.Thermography.SmartView.Base.Settings
             XmlDocument doc = Load(target);
             foreach (SettingsPropertyValue value in collection)
             {
-                // Values still at their defaults are not written (reading them back gives the default).
-                if (!IsUserScoped(value.Property) || value.UsingDefaultValue)
+                // Values still at their defaults are not written (reading them back gives the default); a
+                // value never loaded nor set takes its default when read here (before its serialized form).
+                if (!IsUserScoped(value.Property) || value.UsingDefaultValue || value.PropertyValue != null && value.UsingDefaultValue)
                     continue;
                 Store(doc, EntryName(context, value.Name), value);
             }

@@ -246,6 +246,38 @@ namespace Selmetra.Tests
             }
         }
 
+        // J18: a setting no run has read is not written: at the next start (MainForm.Main reloads the file) it keeps its
+        // default, and Preferences > OK saves again (ReportOutputFormat's default -1 names no format; a file an earlier
+        // save left holds it as an empty element).
+        [Fact]
+        public void SettingsNeverReadKeepTheirDefaultsAndSaveAgainAtTheNextStart()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            try
+            {
+                string file = SettingsProviderLocalFile.DefaultFilePath;
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, "<settings><setting name=\"ReportOutputFormat\"></setting></settings>");
+                Settings settings = new Settings();
+                settings.ImageSortMode = ImageSortMode.FileName;
+                settings.Save();
+
+                Settings next = new Settings();
+                next.ReloadFromFile(file.Replace('/', '\\'));
+                Assert.Equal("SmartViewSequence", next.SequenceFilePrefix);
+                next.Save();
+                Assert.Equal(ImageSortMode.FileName, new Settings().ImageSortMode);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+                Directory.Delete(folder, true);
+            }
+        }
+
         // SingleInstanceApplication: a second launch of the program (010's exe) hands its command line to the running one
         // and ends; the running one opens the file in an image window titled with the file's name.
         [Fact]
