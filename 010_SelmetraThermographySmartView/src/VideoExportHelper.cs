@@ -712,12 +712,13 @@ public class VideoExportHelper:IDisposable{
         do{
             var line = errorReader.ReadLine();
             // ffmpeg prints stream details on standard error. The number is taken from the word
-            // just before "fps,", and "tbr," is used as a fallback. A "1k" tbr is read as 1000.
+            // just before "fps,", and "tbr," is used as a fallback. A "1k" rate (fps or tbr) is read as 1000.
             // The result is 0 if neither word appears.
             if(line.Contains( "fps" )){
                 string[] words = line.Split(' ');
                 for(int cnt =0;cnt<words.Length;cnt++){
                     if(words[cnt].CompareTo("fps,")==0){
+                            if(words[cnt-1].EndsWith("k")) return 1000 * Convert.ToDouble( words[cnt - 1].TrimEnd('k'), CultureInfo.InvariantCulture );
                             return Convert.ToDouble( words[cnt - 1], CultureInfo.InvariantCulture );
                     }                               
                 }

@@ -59,7 +59,7 @@ namespace Selmetra.Tests
         }
 
         // Runs action (which shows a modal dialog) while a timer hands the dialog of type TDialog to fill once, and
-        // closes every other window that opens meanwhile (the message boxes), collecting their texts.
+        // closes every other window that opens meanwhile (the message boxes, not the progress bars), collecting their texts.
         static List<string> Drive<TDialog>(Action action, Action<TDialog> fill, int messageCount = 1) where TDialog : Form
         {
             List<string> messages = new List<string>();
@@ -69,7 +69,7 @@ namespace Selmetra.Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToArray())
                 {
-                    if (!form.Visible) continue;
+                    if (!form.Visible || form is Selmetra.Thermography.IRAccess.Utilities.PopUpFormProgressBar) continue; // closes itself
                     if (form is TDialog dialog)
                     {
                         if (filled) continue;
@@ -174,6 +174,56 @@ namespace Selmetra.Tests
                 Assert.InRange(image.GetSensorTemperature(0, 70, 40).Celsius, 79.5, 80.5);
             }
             finally { ImageLoader.UnloadImage(image); }
+        }
+
+        // J10/J11: File > Export of a movie window (VideoExportManager.PromptAndExport, here with the movie and its display
+        // values handed in, as the WPF movie control, which Mono cannot show, would hand them): the export form's video
+        // choice makes an AVI of every frame through ffmpeg beside the program; its data choice (CSV) writes each frame's
+        // temperatures; its IS2 choice saves each frame through IRMovieObject.ExportIS2, the call Save Frame as IS2
+        // (MovieUtilities.ExportIS2FromIS3) makes for the frame shown: each IS2 opens with that frame's temperatures.
+        [Fact]
+        public void J10_J11_MovieExportedAsAviAsCsvTemperaturesAndAsIS2Frames()
+        {
+            MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
+            string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 30 + x, (x, y) => 40 + y, (x, y) => 50 } });
+            string movie = Path.Combine(folder, "m.is3");
+            Assert.True(ImageLoader.ImportIRBFile(irb, ref movie, null, false));
+            File.Delete(irb);
+            IsiImage video = ImageLoader.LoadImage(movie);
+            IRMovieObject frames = (IRMovieObject)video.LoadableObject;
+            try
+            {
+                foreach (string choice in new[] { "_videoRadioButton", "_dataRadioButton", "_is2RadioButton" })
+                {
+                    VideoExportHelper helper = new VideoExportHelper(frames, (IRMovie)frames, new Rectangle(0, 0, 320, 240), TemperatureUnit.Celsius, movie);
+                    List<string> messages = Drive<VideoExportForm>(() => new VideoExportManager(helper).PromptAndExport(), form =>
+                    {
+                        Field<RadioButton>(form, choice).Checked = true;
+                        Field<CheckBox>(form, "_dataMarkersCheckBox").Checked = false;
+                        Click(form, "OkButton_Click");
+                    });
+                    Assert.Equal(new[] { "Export completed" }, messages.Select(m => m.TrimEnd('.')));
+                }
+                System.Diagnostics.ProcessStartInfo probe = new System.Diagnostics.ProcessStartInfo("ffprobe",
+                    "-v error -count_frames -select_streams v:0 -show_entries stream=nb_read_frames -of csv=p=0 \"" + Directory.GetFiles(folder, "*.avi").Single() + "\"")
+                    { UseShellExecute = false, RedirectStandardOutput = true };
+                using (System.Diagnostics.Process ffprobe = System.Diagnostics.Process.Start(probe))
+                    Assert.Equal("3", ffprobe.StandardOutput.ReadToEnd().Trim());
+
+                // one CSV per frame: a note of the unit, a blank line, a header row of the column numbers, then one row
+                // per image row: row 6, column 11 of the second frame is the pixel (10, 5) at 40 + 5 C
+                string[] csv = Directory.GetFiles(folder, "*.csv");
+                Assert.Equal(3, csv.Length);
+                string[] row = File.ReadAllLines(csv.Single(f => f.EndsWith("_2.csv"))).Single(l => l.StartsWith("6,")).Split(',');
+                Assert.Equal(45.0, double.Parse(row[11], System.Globalization.CultureInfo.InvariantCulture), 0.6);
+
+                string[] is2 = Directory.GetFiles(folder, "*.is2");
+                Assert.Equal(3, is2.Length);
+                IsiImage first = ImageLoader.LoadImage(is2.Single(f => f.EndsWith("_1.is2")));
+                try { Assert.InRange(((OANemesisImage)first).GetSensorTemperature(0, 10, 5).Celsius, 39.5, 40.5); }
+                finally { ImageLoader.UnloadImage(first); }
+            }
+            finally { ImageLoader.UnloadImage(video); }
         }
 
         // J13: File > Mass Export IS2 File(s) to CSV (MainForm.MassExportIS2Files): the dialog lists the folder's IS2
