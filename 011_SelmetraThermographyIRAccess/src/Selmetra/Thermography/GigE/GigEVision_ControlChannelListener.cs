@@ -365,7 +365,9 @@ namespace Selmetra.Thermography.GigE
                     }
                 }
 
-                if (r != null)
+                // A request sent without waiting for its result has no critical section (as in ConcludeRequest): its
+                // acknowledgement can arrive before ResendRequest lets go of it.
+                if (r != null && r.CritSection != null)
                 {
                     r.CritSection.Release();
                 }
