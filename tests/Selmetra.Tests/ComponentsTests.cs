@@ -213,11 +213,7 @@ namespace Selmetra.Tests
         [Fact]
         public void SettingsSavedThroughTheProviderComeBackAtTheNextStart()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            try
+            WithOwnSettingsFolder(folder =>
             {
                 // the user's own settings file stays untouched
                 Assert.StartsWith(folder, SettingsProviderLocalFile.DefaultFilePath);
@@ -238,12 +234,7 @@ namespace Selmetra.Tests
                 // MainForm.Main loads the chosen file at the start
                 next.ReloadFromFile(next.userSelectedConfigFilePath);
                 Assert.Equal(ImageSortMode.ImageTime, next.ImageSortMode);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
-                Directory.Delete(folder, true);
-            }
+            });
         }
 
         // J18: a setting no run has read is not written: at the next start (MainForm.Main reloads the file) it keeps its
@@ -252,11 +243,7 @@ namespace Selmetra.Tests
         [Fact]
         public void SettingsNeverReadKeepTheirDefaultsAndSaveAgainAtTheNextStart()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
-            Directory.CreateDirectory(folder);
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
-            try
+            WithOwnSettingsFolder(folder =>
             {
                 string file = SettingsProviderLocalFile.DefaultFilePath;
                 Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -270,6 +257,20 @@ namespace Selmetra.Tests
                 Assert.Equal("SmartViewSequence", next.SequenceFilePrefix);
                 next.Save();
                 Assert.Equal(ImageSortMode.FileName, new Settings().ImageSortMode);
+            });
+        }
+
+        // Runs the body with the user's application-data folder (XDG_CONFIG_HOME, where SettingsProviderLocalFile keeps
+        // DefaultUserSettings.xml) pointed at a folder of the test's own, so the user's settings file stays untouched.
+        private static void WithOwnSettingsFolder(Action<string> body)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
+            string config = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            Directory.CreateDirectory(folder);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
+            try
+            {
+                body(folder);
             }
             finally
             {
