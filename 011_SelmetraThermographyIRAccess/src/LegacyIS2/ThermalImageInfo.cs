@@ -486,6 +486,20 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         public uint vlDataHeight;               //U_INT_32
 
         /// <summary>
+        /// The stored 8-byte date (as in V1_0's encodedImageDateTime64: milliseconds since midnight,
+        /// day, month, four-digit year); the protocol-buffer class of this name cannot be marshalled.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        [Serializable]
+        public struct THERMAL_IMAGE_DATE_TIME
+        {
+            public uint millisecondsSinceStartOfTheDay;
+            public byte day;
+            public byte month;
+            public ushort year4Digits;
+        }
+
+        /// <summary>
         /// Occupies 8 bytes in the packed layout, per the field's own width note.
         /// </summary>
         public THERMAL_IMAGE_DATE_TIME imageDateTime;   //BYTE[8]
