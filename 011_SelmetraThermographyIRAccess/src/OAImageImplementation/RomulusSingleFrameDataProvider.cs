@@ -61,7 +61,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                         short pix = data[srcIndex];
                                         _dataFrame._pixelData[ix, iy] = pix;
                                         ix++;
-                                        if (ix > imageWidth)
+                                        if (ix >= imageWidth)
                                         {
                                             ix = 0;
                                             iy++;
@@ -99,7 +99,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                         short pix = data[srcIndex];
                                         _dataFrame._pixelData[ix, iy] = pix;
                                         ix++;
-                                        if (ix > imageWidth)
+                                        if (ix >= imageWidth)
                                         {
                                             ix = 0;
                                             iy++;
