@@ -176,7 +176,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             if (_energyToTempTable == null)
             {
-                GetEnergyToCelsiusTemperatureTable(irScaleFactor, ebtInfo,
+                GetEnergyToCelsiusTemperatureTable(0, irScaleFactor, ebtInfo,
                     out _minEnergy, out _maxEnergy);
 
             }
