@@ -11,6 +11,7 @@ using Selmetra.Thermography.IRAccess.ProtocolBuffers;
 using Selmetra.Thermography.IRAccess.Utilities.ImageProcessing;
 using Xunit;
 using TI_FAMILY = Selmetra.Thermography.IRAccess.ProtocolBuffers.TI_FAMILY;
+using Legacy = Selmetra.Thermography.IRAccess.LegacyIS2;
 
 namespace Selmetra.Tests
 {
@@ -878,6 +879,71 @@ namespace Selmetra.Tests
                 decoder.decodeHuffmanEncodedData(HuffmanFrame((byte)HuffmanDecoder.VideoFrameTypes.FrameDelta, delta), ref output);
                 Buffer.BlockCopy(output, 0, decoded, 0, output.Length);
                 Assert.Equal(raw.Select((v, i) => (ushort)(v + delta[i])).ToArray(), decoded);
+            }
+        }
+
+        // A zeroed legacy record (its fixed arrays allocated), as the legacy segment classes read it.
+        static T Blank<T>()
+        {
+            return (T)Legacy.DataSegment.RawDeserialize(new byte[Marshal.SizeOf(typeof(T))], 0, typeof(T));
+        }
+
+        // A legacy Romulus IS2 with a version 2 table of contents: the magic (big-endian, its low byte
+        // picking little-endian), version, camera family, segment count, two 16-byte signatures, a
+        // (type, size) entry per segment, then the segments' records in table order.
+        static void WriteLegacyIS2(string path, params (Legacy.SegmentTypes type, object record)[] segments)
+        {
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write((byte)0);
+                w.Write((byte)Legacy.IS2V2FileTableOfContents.LITTLE_ENDIAN_IS2_MAGIC);
+                w.Write(Legacy.IS2V2FileTableOfContents.IS2_FILE_VER2);
+                w.Write((int)Legacy.TI_FAMILY.ROMULUS);
+                w.Write((uint)segments.Length);
+                w.Write(new byte[32]);
+                byte[][] records = segments.Select(s => Legacy.DataSegment.RawSerialize(s.record)).ToArray();
+                for (int i = 0; i < segments.Length; i++)
+                {
+                    w.Write((uint)segments[i].type);
+                    w.Write((uint)records[i].Length);
+                }
+                foreach (byte[] record in records)
+                    w.Write(record);
+            }
+        }
+
+        [Fact]
+        public void LegacyRomulusIS2OpensWithTemperatures()
+        {
+            var camera = Blank<Legacy.THERMAL_IMAGER_INFO_DATA_V2>();
+            camera.cameraFamily = (int)Legacy.TI_FAMILY.ROMULUS;
+            camera.irSensorWidth = 80; camera.irSensorHeight = 80;
+            var calibration = Blank<Legacy.ROMULUS_CALIBRATION_DATA_V3>();
+            calibration.overallCalData.minDisplayableTempC = -20; calibration.overallCalData.maxDisplayableTempC = 150;
+            calibration.overallCalData.lowestCalTempC = -20; calibration.overallCalData.highestCalTempC = 150;
+            var palette = Blank<Legacy.IR_PALETTE_DATA_V3>();
+            palette.paletteSize = 256; palette.paletteRangeMinTempC = 20; palette.paletteRangeMaxTempC = 70;
+            // Temperatures in tenths of a degree: 20 C + 0.5 C per column + 0.1 C per row.
+            var data = Blank<Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80>();
+            data.irDataWidth = 80; data.irDataHeight = 80; data.irScaleFactor = 10;
+            data.capturedEmissivity = 1; data.capturedTransmissionFactor = 1; data.capturedBackgroundTempC = 20;
+            for (int y = 0; y < 80; y++)
+                for (int x = 0; x < 80; x++)
+                    data.pixels[y * 80 + x] = (short)(200 + 5 * x + y);
+            string path = TempFile(".IS2");
+            WriteLegacyIS2(path,
+                (Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, camera),
+                (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>()),
+                (Legacy.SegmentTypes.ST_PALETTEDATA, palette),
+                (Legacy.SegmentTypes.ST_CALIBRATION_DATA, calibration),
+                (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data));
+            Assert.True(Legacy.IS2V2FileLoader.CanHandleThisFile(path));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.Equal(new Size(80, 80), img.CameraInfo.IRSensorSize);
+                Assert.Equal(56.0, img.GetIRSensorTemp(70, 10, TemperatureUnit.Celsius), 2);
+                Assert.Equal(32.0, img.GetIRSensorTemp(10, 70, TemperatureUnit.Celsius), 2);
             }
         }
     }
