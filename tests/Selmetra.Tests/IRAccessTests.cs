@@ -930,10 +930,13 @@ namespace Selmetra.Tests
             for (int y = 0; y < 80; y++)
                 for (int x = 0; x < 80; x++)
                     data.pixels[y * 80 + x] = (short)(200 + 5 * x + y);
+            var info = Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>();
+            info.imageDateTime.year4Digits = 2009; info.imageDateTime.month = 12; info.imageDateTime.day = 31;
+            info.imageDateTime.millisecondsSinceStartOfTheDay = 3723004;
             string path = TempFile(".IS2");
             WriteLegacyIS2(path,
                 (Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, camera),
-                (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>()),
+                (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, info),
                 (Legacy.SegmentTypes.ST_PALETTEDATA, palette),
                 (Legacy.SegmentTypes.ST_CALIBRATION_DATA, calibration),
                 (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data));
@@ -942,6 +945,7 @@ namespace Selmetra.Tests
             {
                 IRImg img = Open(file, path);
                 Assert.Equal(new Size(80, 80), img.CameraInfo.IRSensorSize);
+                Assert.Equal(new DateTime(2009, 12, 31, 1, 2, 3, 4), img.Timestamp);
                 Assert.Equal(56.0, img.GetIRSensorTemp(70, 10, TemperatureUnit.Celsius), 2);
                 Assert.Equal(32.0, img.GetIRSensorTemp(10, 70, TemperatureUnit.Celsius), 2);
             }
