@@ -1582,7 +1582,7 @@ namespace Selmetra.Thermography.SmartView
 
                             tci.Annotations.Categories.RemoveAt(copyIndex);
 
-							if ((--copyIndex) >= 0)
+							if (copyIndex >= 0)
 							{
                                 tci.Annotations.Categories.Insert(copyIndex, catPaste.Clone);
 							}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -184,6 +185,63 @@ namespace Selmetra.Tests
                 ImageLoader.UnloadImage(back);
             }
             finally { File.Delete(path); }
+        }
+
+        // J5: the visible-light dialog (the image editor's right click offers it for the camera types that have a
+        // visible-light control image) previews the brightness set on its slider; its menu restores the default.
+        [Fact]
+        public void J5_VisibleLightPreviewFollowsTheBrightnessSlider()
+        {
+            using (Bitmap picture = new Bitmap(64, 48))
+            {
+                using (Graphics g = Graphics.FromImage(picture)) g.Clear(Color.FromArgb(80, 80, 80));
+                using (VisualLightEditDialog dialog = new VisualLightEditDialog(picture, 1.0, 0))
+                {
+                    Func<float> centre = () => ((Bitmap)dialog.AdjustedImage).GetPixel(dialog.AdjustedImage.Width / 2, dialog.AdjustedImage.Height / 2).GetBrightness();
+                    float before = centre();
+                    ((TrackBar)Field(dialog, "trackBarBrightness")).Value = 20;
+                    Invoke(dialog, "trackBarBrightness_Scroll");
+                    Assert.Equal(2.0, dialog.BrightnessLevel);
+                    Assert.True(centre() > before + 0.1f);
+                    Invoke(dialog, "restoreDefaultBrightnessToolStripMenuItem_Click");
+                    Assert.Equal(1.0, dialog.BrightnessLevel);
+                    Assert.Equal(before, centre(), 2);
+                }
+            }
+        }
+
+        // J7: a category copied in the annotations tree (the editor's Annotations tab) goes onto another image window by
+        // its Edit > Paste Annotations; a single-choice category replaces the one of its name, in its place.
+        [Fact]
+        public void J7_AnnotationCategoryCopiedFromOneImageIsPastedOntoAnother()
+        {
+            string[] paths = { WriteIS2(), WriteIS2() };
+            IsiImage[] images = paths.Select(p => ImageLoader.LoadImage(p)).ToArray();
+            try
+            {
+                Annotations from = ((IAnnotationsContainer)images[0]).Annotations, to = ((IAnnotationsContainer)images[1]).Annotations;
+                AnnotationCategory condition = new AnnotationCategory("Condition", "one");
+                condition.AnnotationItems.Add(new AnnotationItem("Poor", true));
+                from.Categories.Add(condition);
+                to.Categories.Add(new AnnotationCategory("Condition", "one"));
+                to.Categories.Add(new AnnotationCategory("Roof", "many"));
+                using (AnnotationsCtrl tree = new AnnotationsCtrl { Annotations = from })
+                using (ImageViewerForm viewer = new ImageViewerForm { IsiImage = images[1] })
+                {
+                    TreeView nodes = (TreeView)Field(tree, "tree");
+                    nodes.SelectedNode = nodes.Nodes[0];
+                    ((ContextMenuStrip)Field(tree, "menu")).Items[0].PerformClick(); // Copy
+                    Invoke(viewer, "PasteAnnotations_Click");
+                }
+                Assert.Equal(new[] { "Condition", "Roof" }, to.Categories.Select(c => c.Name));
+                AnnotationItem pasted = to.Categories.Item(0).AnnotationItems.Single();
+                Assert.True(pasted.Text == "Poor" && pasted.IsChecked);
+            }
+            finally
+            {
+                foreach (IsiImage image in images) ImageLoader.UnloadImage(image);
+                foreach (string path in paths) File.Delete(path);
+            }
         }
 
         // J8: closing with two changed images (exit, Close All) asks once per image through SaveAllFilesForm
