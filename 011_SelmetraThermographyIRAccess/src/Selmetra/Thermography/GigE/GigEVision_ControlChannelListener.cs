@@ -252,15 +252,15 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 // Use a semaphore to wait for the listener to bind to the port
-                var sem = new Semaphore(1, 1);
+                var sem = new Semaphore(0, 1);
 
                 // Create and start thread
                 var t = new Thread(() => StartListening_Async(sem));
                 t.Name = "GigEVision.GigEVision_ControlChannelListener.ListenerThread(" + GigEVision_ConnectedCamera_IPAddress + ")";
                 t.Start();
 
-                // Wait for thread to actually start
-                while (!t.IsAlive)
+                // Wait for thread to actually start (it binds and starts receiving, so it may have ended already)
+                while (t.ThreadState == ThreadState.Unstarted)
                 {
                     Thread.Sleep(2);
                 }
