@@ -98,7 +98,10 @@ namespace Selmetra.Tests
         {
             if (text == Analysis)
                 text = LanguageLookup.GetString(Analysis).Replace("&", "&&");
-            return button.DropDownMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(mi => mi.Text == text);
+            // the discovery thread may be rebuilding the menu meanwhile: then look again
+            for (;;)
+                try { return button.DropDownMenu.MenuItems.Cast<MenuItem>().FirstOrDefault(mi => mi.Text == text); }
+                catch (InvalidOperationException) { Thread.Sleep(50); }
         }
 
         const string Analysis = "PHANTOM_ONLINE_ANALYSIS";
