@@ -1497,6 +1497,9 @@ namespace Selmetra.Thermography.SmartView
 			AnnotationItem item = new AnnotationItem();
 
             DataObject dtoc = (DataObject)Clipboard.GetDataObject();
+            // Mono: an empty clipboard gives no data object, and the merged Edit menu keeps this item enabled
+            if (dtoc == null || !dtoc.GetDataPresent("TreeHandle"))
+                return;
 
             if (dtoc.GetDataPresent("Annotations"))
             {
@@ -1644,7 +1647,7 @@ namespace Selmetra.Thermography.SmartView
             Debug.Assert(Clipboard.GetDataObject() != null);
 
             // Annotation Copy and Paste Menu Items
-            bool itemCopied = Clipboard.GetDataObject().GetDataPresent("TreeHandle");
+            bool itemCopied = Clipboard.ContainsData("TreeHandle");
 
             ImageTypes imgType = this.imageCtrl.IsiImage.ImageType;
             bool isValidImageType = imgType == ImageTypes.IRImage || imgType == ImageTypes.IR_OVERLAY_IMAGE || imgType == ImageTypes.IRMovie;

@@ -211,7 +211,8 @@ namespace Selmetra.Tests
         }
 
         // J7: a category copied in the annotations tree (the editor's Annotations tab) goes onto another image window by
-        // its Edit > Paste Annotations; a single-choice category replaces the one of its name, in its place.
+        // its Edit > Paste Annotations; a single-choice category replaces the one of its name, in its place. With nothing
+        // copied, the window's right-click menu opens and Paste Annotations leaves the image alone.
         [Fact]
         public void J7_AnnotationCategoryCopiedFromOneImageIsPastedOntoAnother()
         {
@@ -228,6 +229,11 @@ namespace Selmetra.Tests
                 using (AnnotationsCtrl tree = new AnnotationsCtrl { Annotations = from })
                 using (ImageViewerForm viewer = new ImageViewerForm { IsiImage = images[1] })
                 {
+                    Clipboard.Clear();
+                    Invoke(viewer, "contextMenu_Popup");
+                    Invoke(viewer, "PasteAnnotations_Click");
+                    Assert.Empty(to.Categories.Item(0).AnnotationItems);
+
                     TreeView nodes = (TreeView)Field(tree, "tree");
                     nodes.SelectedNode = nodes.Nodes[0];
                     ((ContextMenuStrip)Field(tree, "menu")).Items[0].PerformClick(); // Copy
