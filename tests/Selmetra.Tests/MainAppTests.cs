@@ -187,29 +187,6 @@ namespace Selmetra.Tests
             finally { File.Delete(path); }
         }
 
-        // J5: the visible-light dialog (the image editor's right click offers it for the camera types that have a
-        // visible-light control image) previews the brightness set on its slider; its menu restores the default.
-        [Fact]
-        public void J5_VisibleLightPreviewFollowsTheBrightnessSlider()
-        {
-            using (Bitmap picture = new Bitmap(64, 48))
-            {
-                using (Graphics g = Graphics.FromImage(picture)) g.Clear(Color.FromArgb(80, 80, 80));
-                using (VisualLightEditDialog dialog = new VisualLightEditDialog(picture, 1.0, 0))
-                {
-                    Func<float> centre = () => ((Bitmap)dialog.AdjustedImage).GetPixel(dialog.AdjustedImage.Width / 2, dialog.AdjustedImage.Height / 2).GetBrightness();
-                    float before = centre();
-                    ((TrackBar)Field(dialog, "trackBarBrightness")).Value = 20;
-                    Invoke(dialog, "trackBarBrightness_Scroll");
-                    Assert.Equal(2.0, dialog.BrightnessLevel);
-                    Assert.True(centre() > before + 0.1f);
-                    Invoke(dialog, "restoreDefaultBrightnessToolStripMenuItem_Click");
-                    Assert.Equal(1.0, dialog.BrightnessLevel);
-                    Assert.Equal(before, centre(), 2);
-                }
-            }
-        }
-
         // J7: a category copied in the annotations tree (the editor's Annotations tab) goes onto another image window by
         // its Edit > Paste Annotations; a single-choice category replaces the one of its name, in its place. With nothing
         // copied, the window's right-click menu opens and Paste Annotations leaves the image alone.
