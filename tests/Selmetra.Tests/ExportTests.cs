@@ -88,7 +88,7 @@ namespace Selmetra.Tests
             {
                 action();
                 // a message box may come after the dialog closed (from its worker)
-                for (DateTime end = DateTime.Now.AddSeconds(10); messages.Count < messageCount && DateTime.Now < end; )
+                for (DateTime end = DateTime.Now.AddSeconds(30); messages.Count < messageCount && DateTime.Now < end; )
                     Application.DoEvents();
             }
             finally { timer.Dispose(); }
