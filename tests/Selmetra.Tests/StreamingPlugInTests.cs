@@ -17,6 +17,8 @@ namespace Selmetra.Tests
     // (arv-fake-gv-camera-0.8, Debian's aravis-tools). The engine lists only the maker's streaming models,
     // so the test writes a maker and model name into the fake camera's bootstrap registers, as a camera of
     // that kind reports them; SELMETRA_GIGE_DISCOVERY_ADDRESSES points discovery at this machine.
+    // Frames are taken from the GigE camera stand-in (stubs/GigECamera), which speaks the maker's registers,
+    // calibration block and frame layout that the fake camera lacks.
     public class StreamingPlugInTests : IDisposable
     {
         readonly string serial = Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -178,6 +180,48 @@ namespace Selmetra.Tests
             Assert.Equal(2, sessions.Count);
             Assert.NotNull(sessions[0]);
             Assert.Null(sessions[1]);
+        }
+
+        // Job 011-G: the engine finds the camera, connects to it as the analysis (017) asks for its engine,
+        // and streams as the analysis window's image source (020 StreamingImageSource.StartListener) starts
+        // it; a frame arrives whole, and its energies give the stand-in's scene temperatures (30 C, 40 C in a
+        // rectangle) through the calibration read from the camera.
+        [Fact]
+        public void StreamsFramesWithTheCalibratedTemperatures()
+        {
+            model = "RSE300-" + serial;
+            camera = Process.Start(new ProcessStartInfo(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GigECamera.exe"), model + " " + serial)
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            Assert.True(camera.StandardOutput.ReadLineAsync().Wait(10000));
+            FindAndChooseCamera();
+            var engine = (StreamingCamera_Interface)StreamingCameraEngine.Instance.Engine;
+            try
+            {
+                Assert.NotNull(engine);
+                Assert.Equal(new System.Drawing.Size(320, 240), engine.Subwindow);
+                var frames = new System.Collections.Concurrent.BlockingCollection<IRDataFrame_Streaming>();
+                engine.IRImageReceived += (s, index, mode, frame) => frames.Add((IRDataFrame_Streaming)frame);
+                engine.StartStreaming();
+                IRDataFrame_Streaming received;
+                Assert.True(frames.TryTake(out received, 10000));
+                engine.StopStreaming();
+
+                Assert.Equal(320, received.IRDataWidth);
+                Assert.Equal(240, received.IRDataHeight);
+                var converter = new Selmetra.Thermography.IRAccess.Utilities.IRTemperatureConverter();
+                converter.AddRange(received.IrHeader.CalibrationRangeInfo);
+                float[][] celsius = converter.GetTemperatureValuesCelsius(received, null);
+                Assert.Equal(30f, celsius[200][40], 2);
+                Assert.Equal(40f, celsius[100][200], 2);
+            }
+            finally
+            {
+                StreamingCameraEngine.Instance.CloseCameraConnection();
+            }
         }
     }
 }
