@@ -1496,10 +1496,10 @@ namespace Selmetra.Thermography.SmartView
 			AnnotationCategory category = new AnnotationCategory();
 			AnnotationItem item = new AnnotationItem();
 
-            DataObject dtoc = (DataObject)Clipboard.GetDataObject();
             // Mono: an empty clipboard gives no data object, and the merged Edit menu keeps this item enabled
-            if (dtoc == null || !dtoc.GetDataPresent("TreeHandle"))
+            if (!Clipboard.ContainsData("TreeHandle"))
                 return;
+            DataObject dtoc = (DataObject)Clipboard.GetDataObject();
 
             if (dtoc.GetDataPresent("Annotations"))
             {
