@@ -47,7 +47,7 @@ namespace Stubs.GigECamera
 			return 0;
 		}
 
-		static uint Get(uint a) { return (uint)(memory[a] << 24 | memory[a + 1] << 16 | memory[a + 2] << 8 | memory[a + 3]); }
+		static uint Get(uint a) { return Get(memory, (int)a); }
 		static void Put(uint a, uint v) { memory[a] = (byte)(v >> 24); memory[a + 1] = (byte)(v >> 16); memory[a + 2] = (byte)(v >> 8); memory[a + 3] = (byte)v; }
 
 		static void Bootstrap(string model, string serial, IPAddress address)
