@@ -279,7 +279,8 @@ namespace Selmetra.Tests
             }
         }
 
-        // SingleInstanceApplication: a second launch of the program (010's exe) hands its command line to the running one
+        // J0: the program (010's exe) started from bin/ as the README says shows its file and no critical-error form.
+        // SingleInstanceApplication: a second launch hands its command line to the running one
         // and ends; the running one opens the file in an image window titled with the file's name.
         [Fact]
         public void SecondLaunchHandsItsFileToTheRunningProgram()
@@ -293,11 +294,12 @@ namespace Selmetra.Tests
             {
                 // the first instance shows its own file: then it is running and listens
                 first = Launch(home, images[0]);
-                Assert.True(WaitForWindow(images[0], 40), "the first launch did not show its file");
+                Assert.True(WaitForWindow(Path.GetFileNameWithoutExtension(images[0]), 40), "the first launch did not show its file");
                 second = Launch(home, images[1]);
                 Assert.True(second.WaitForExit(30000), "the second launch did not end");
                 Assert.Equal(0, second.ExitCode);
-                Assert.True(WaitForWindow(images[1], 20), "the running program did not open the second launch's file");
+                Assert.True(WaitForWindow(Path.GetFileNameWithoutExtension(images[1]), 20), "the running program did not open the second launch's file");
+                Assert.False(WaitForWindow("Critical Error", 1), "the program showed its critical-error form");
                 Assert.False(first.HasExited);
             }
             finally
@@ -317,7 +319,9 @@ namespace Selmetra.Tests
 
         static Process Launch(string home, string image)
         {
-            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.Thermography.SmartView.exe"), "\"" + image + "\"") { UseShellExecute = false };
+            ProcessStartInfo start = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Selmetra.Thermography.SmartView.exe"), "\"" + image + "\"")
+                { UseShellExecute = false, WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory };
+            start.EnvironmentVariables["LANG"] = "en_US.UTF-8";
             // the program's settings and last workspace in a folder of the test's own
             start.EnvironmentVariables["HOME"] = home;
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
@@ -325,9 +329,9 @@ namespace Selmetra.Tests
         }
 
         // an image window is titled with the image's file name
-        static bool WaitForWindow(string image, int seconds)
+        static bool WaitForWindow(string title, int seconds)
         {
-            string name = "^" + Path.GetFileNameWithoutExtension(image) + "$";
+            string name = "^" + title + "$";
             for (DateTime end = DateTime.Now.AddSeconds(seconds); DateTime.Now < end; Thread.Sleep(250))
                 using (Process search = Process.Start(new ProcessStartInfo("xdotool", "search --name \"" + name + "\"") { UseShellExecute = false, RedirectStandardOutput = true }))
                 {
