@@ -1928,7 +1928,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                                             downloadStatus = LanguageLookup.GetString("DOWNLOAD_STATUS_SUCCESS");
                                         }
 
-                                        AppendFileInfoToLog(xmlDoc, filesNode, "TestGemini_SN", dirEntry.ModDate.ToString(), filePath, hostFolder + uniqueFileName, dirEntry.Size.ToString(), downloadStatus);
+                                        AppendFileInfoToLog(xmlDoc, filesNode, Manager.GetCurrentConnectedDevice().CameraSerial, dirEntry.ModDate.ToString(), filePath, hostFolder + uniqueFileName, dirEntry.Size.ToString(), downloadStatus);
                                     }
                                 }
                                 catch (Exception)

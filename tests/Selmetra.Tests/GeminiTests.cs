@@ -149,6 +149,7 @@ namespace Selmetra.Tests
             log.Load(host + "SDCardDownloadLog.xml");
             Assert.Equal(new[] { "eMMC/DCIM/100GEMIN/IR_0002.IS2", "SD/DCIM/100GEMIN/IR_0001.IS2" },
                          log.SelectNodes("/Downloads/Download/Files/File/Source").Cast<XmlNode>().Select(n => n.InnerText).OrderBy(s => s));
+            Assert.All(log.SelectNodes("/Downloads/Download/Files/File/SerialNumber").Cast<XmlNode>(), n => Assert.Equal("Ti400-12345678", n.InnerText));
             Assert.True(File.Exists(Path.Combine(camera.Camera, "SD", "DCIM", "100GEMIN", "IR_0001.IS2")));
         }
 
