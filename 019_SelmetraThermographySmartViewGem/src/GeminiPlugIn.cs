@@ -934,7 +934,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             {
                 if (_calCertFileExistenceIsKnown)
                 {
-                    return _sourceCodeFileExistsInCamera;
+                    return _calCertFileExistsInCamera;
                 }
 
                 Dictionary<string, GeminiCamera.CameraDirEntry> directoryEntries =
