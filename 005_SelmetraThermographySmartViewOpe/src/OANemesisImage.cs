@@ -799,6 +799,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_GFW_1DETECTOR:
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_GFW_2DETECTORS:
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_TP640x480_SERIES:
+                    case IR_CAMERA_FAMILY.TI_GEMINI:
                         return 255;
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_P_SERIES:
                         {
@@ -823,6 +824,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_GFW_1DETECTOR:
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_GFW_2DETECTORS:
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_TP640x480_SERIES:
+                    case IR_CAMERA_FAMILY.TI_GEMINI:
                         return 0;
                     case IR_CAMERA_FAMILY.CAMERA_FAMILY_P_SERIES:
                         {

@@ -97,8 +97,8 @@ namespace Selmetra.Tests
         }
 
         // J9: File > Export of an image window (ImageExportManager.PromptAndExport): the export form's PNG choice writes
-        // the IR picture (at twice the image's 320 x 240: the export draws at least 480 high); its temperature data
-        // choice (CSV) writes the temperature of each pixel.
+        // the IR picture, opaque in the palette's colours (at twice the image's 320 x 240: the export draws at least 480
+        // high); its temperature data choice (CSV) writes the temperature of each pixel.
         [Fact]
         public void J9_ImageExportedAsPngAndAsCsvTemperatures()
         {
@@ -117,7 +117,15 @@ namespace Selmetra.Tests
                 });
                 Assert.Equal(new[] { "1 file(s) exported" }, messages);
                 using (Bitmap png = new Bitmap(Path.Combine(folder, "g.png")))
+                {
                     Assert.Equal(new Size(640, 480), png.Size);
+                    // an IR pixel (the image's pixel 200, 50, away from the markers) in its temperature's palette colour
+                    OANemesisImage is2 = (OANemesisImage)image;
+                    Color pixel = png.GetPixel(400, 100);
+                    Color colour = is2.Attributes.Palette.GetPaletteColorForTemp(is2.GetSensorTemperature(0, 200, 50).Celsius, TemperatureUnit.Celsius);
+                    Assert.Equal(255, pixel.A);
+                    Assert.True(Math.Abs(pixel.R - colour.R) + Math.Abs(pixel.G - colour.G) + Math.Abs(pixel.B - colour.B) < 12, pixel + " " + colour);
+                }
 
                 messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
                 {
