@@ -505,7 +505,8 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                 UploadFinished(null, new UpdateCompleteEventArgs(flashSucceeded));
             }
 
-            this.StartRefreshingAvailableCamerasList();
+            _stopRequested = false;
+            RegisterEngines();
         }
 
         private static byte[] GetFileContentsFromZip(ZipFile package, string absoluteAddressWithinZip)

@@ -284,5 +284,27 @@ namespace Selmetra.Tests
             // STARTUPDATE closed the link; the tool comes back.
             Manager.Engine.ReopenConnection();
         }
+
+        [Fact]
+        public void ToolRemovedAfterAFirmwareUpdateIsNoticed()
+        {
+            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
+            ToolBarButton button = new ToolBarButton();
+            NewPlugin(button).StartFirmwareManager();
+            Manager.UpdateFirmware(null, Installed, null, null);
+            string port = Environment.GetEnvironmentVariable("COMBOTOOL_SERIAL_PORT");
+            Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port + "-unplugged");
+            try
+            {
+                for (int i = 0; i < 100 && button.Visible; i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.False(button.Visible);
+                Assert.Equal(EngineState.NOT_CONNECTED, Manager.State);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port);
+            }
+        }
     }
 }
