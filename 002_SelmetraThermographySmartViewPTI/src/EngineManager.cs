@@ -719,9 +719,6 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
 				//Stop connection polling while we're updating
 				this.StopRefreshingAvailableCamerasList();
-				// StopThreads ends the polling thread for good, and nothing shown restarts it, so
-				// after an update polling stays off even though the pause flag is cleared below.
-				this.StopThreads();
 
 				_totalBytesToTransfer = 0;
 				_totalBytesTransferred = 0;

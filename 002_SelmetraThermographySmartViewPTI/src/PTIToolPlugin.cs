@@ -1538,7 +1538,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                 sbTestName.Length = 0;
 
                 sbFile.AppendFormat("{0}({1}).{2}", testBase, uFileNumber, testExt);
-                sbTestName.AppendFormat("{0}{1}", hostFolder, sbFile);
+                sbTestName.Append(Path.Combine(hostFolder, sbFile.ToString()));
             }
 
             return sbFile.ToString();
@@ -1577,7 +1577,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                 {
                     string tempfileName = System.IO.Path.GetTempFileName();
 
-                    GetUniqueFileName(hostFolder, baseFileName);
+                    string targetFileName = GetUniqueFileName(hostFolder, baseFileName);
 
                     File.Delete(tempfileName);
 
@@ -1612,7 +1612,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                                         Directory.CreateDirectory(newHostFolder);
                                     }
 
-                                    GetUniqueFileName(newHostFolder, baseFileName);
+                                    targetFileName = GetUniqueFileName(newHostFolder, baseFileName);
 
                                     // Save the file in the newly created directory to divide the results into directory by asset tag
                                     hostFolder = newHostFolder;
@@ -1624,7 +1624,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                             incomingIRFileExObject = null;
                         }
 
-                        string saveTargetPath = Path.Combine(hostFolder, baseFileName);
+                        string saveTargetPath = Path.Combine(hostFolder, targetFileName);
 
                         if (incomingIRFileExObject != null)
                         {

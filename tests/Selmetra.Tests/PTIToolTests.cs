@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -170,6 +171,23 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void DownloadAllAgainIntoTheSameFolderKeepsTheFilesThere()
+        {
+            string host = PutImages();
+            ConnectedPlugin();
+
+            for (int i = 0; i < 3; i++)
+                RunCameraJob("Download", host);
+
+            Assert.Equal(3, Directory.GetFiles(host + "Pump 7_B").Length);
+            XmlDocument log = new XmlDocument();
+            log.Load(host + "SDCardDownloadLog.xml");
+            Assert.Equal(new[] { "IR_0002.IS2", "IR_0002(2).IS2", "IR_0002(3).IS2" },
+                log.SelectNodes("//File[Source='IR_0002.IS2']/Target").Cast<XmlNode>().Select(t => Path.GetFileName(t.InnerText)));
+            AssertOpensAsIRImage(host + "IR_0002(3).IS2");
+        }
+
+        [Fact]
         public void DownloadAndDeleteEmptiesTheCamera()
         {
             string host = PutImages();
@@ -239,8 +257,9 @@ namespace Selmetra.Tests
             }
         }
 
+        // Polling goes on after the update: a camera taken away then is noticed.
         [Fact]
-        public void FirmwareInstallPutsTheZipFilesIntoTheUpdateFolder()
+        public void FirmwareInstallPutsTheZipFilesIntoTheUpdateFolderAndPollingGoesOn()
         {
             string zipFile = Path.Combine(root, "fw.zip");
             using (ZipFile zip = new ZipFile())
@@ -255,6 +274,8 @@ namespace Selmetra.Tests
 
             Assert.True(succeeded);
             Assert.Contains("App=V3.10", File.ReadAllText(Path.Combine(update, "version.conf")));
+            Directory.Delete(Path.Combine(root, "camera"), true);
+            Assert.True(SpinWait.SpinUntil(() => manager.State == EngineState.NOT_CONNECTED, 10000));
         }
     }
 }
