@@ -719,6 +719,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
 				//Stop connection polling while we're updating
 				this.StopRefreshingAvailableCamerasList();
+				this.StopThreads();
 
 				_totalBytesToTransfer = 0;
 				_totalBytesTransferred = 0;
@@ -771,7 +772,8 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 			}
 
 			//Start connection polling.
-			this.StartRefreshingAvailableCamerasList();
+			_stopRequested = false;
+			RegisterEngines();
 		}
 		#endregion legacy interface
 
