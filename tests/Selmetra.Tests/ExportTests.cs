@@ -138,9 +138,10 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(image); }
         }
 
-        // J12: File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog lists the folder's IRB files; its Import
-        // converts each through the loader's plug-ins (the IRB SDK stand-in) into an IS2 of the same name in the
-        // destination folder, and hands the converted files on to be opened.
+        // J12: File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog starts from the saved folders and choice; it
+        // lists the source folder's IRB files; its Import converts each through the loader's plug-ins (the IRB SDK stand-in)
+        // into an IS2 of the same name in the destination folder; on OK the choices are saved and, as chosen, the
+        // converted files open in image windows.
         [Fact]
         public void J12_IrbFilesOfAFolderAreImportedAsIS2()
         {
@@ -148,32 +149,30 @@ namespace Selmetra.Tests
             string source = Directory.CreateDirectory(Path.Combine(folder, "irb")).FullName;
             string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => x < 40 ? 25 : 80 } });
             File.Move(irb, Path.Combine(source, "a.irb"));
-            string[] imported;
-            List<string> messages;
-            using (IRBImportDialog dialog = new IRBImportDialog())
+            Settings.Default.IrbImageSourceFolder = source;
+            Settings.Default.ConvertedIrbImageDestinationFolder = folder;
+            MainForm main = MainAppTests.NewMainForm();
+            List<string> messages = Drive<IRBImportDialog>(Field<MenuItem>(main, "fileImportIRBFilesMenuItem").PerformClick, form =>
             {
-                dialog.IrbImageSourceFolder = source;
-                dialog.ConvertedIrbImageDestinationFolder = folder;
-                dialog.OpenConvertedIRBFileFlag = true;
-                DialogResult result = DialogResult.None;
-                messages = Drive<IRBImportDialog>(() => result = dialog.ShowDialog(), form =>
-                {
-                    Assert.Equal(new object[] { "a.irb" }, Field<ListBox>(form, "listIRBFilesToBeImported").Items.Cast<object>());
-                    Click(form, "btnImportIRBFiles_Click");
-                });
-                Assert.Equal(DialogResult.OK, result);
-                imported = dialog.ImportedFileNames;
-            }
+                Assert.Equal(new object[] { "a.irb" }, Field<ListBox>(form, "listIRBFilesToBeImported").Items.Cast<object>());
+                form.OpenConvertedIRBFileFlag = true;
+                Click(form, "btnImportIRBFiles_Click");
+            });
             Assert.Equal(new[] { "1 IRB files imported successfully." }, messages);
-            string is2 = Path.Combine(folder, "a.is2");
-            Assert.Equal(new[] { is2 }, imported.Select(Path.GetFullPath));
-            OANemesisImage image = Assert.IsType<OANemesisImage>(ImageLoader.LoadImage(is2));
+            Assert.True(Settings.Default.OpenConvertedIRBFileFlag);
+            ImageViewerForm viewer = Assert.IsType<ImageViewerForm>(main.MdiChildren.Single());
+            OANemesisImage image = Assert.IsType<OANemesisImage>(viewer.IsiImage);
             try
             {
+                Assert.Equal(Path.Combine(folder, "a.is2"), Path.GetFullPath(image.FileName));
                 Assert.InRange(image.GetSensorTemperature(0, 5, 5).Celsius, 24.5, 25.5);
                 Assert.InRange(image.GetSensorTemperature(0, 70, 40).Celsius, 79.5, 80.5);
             }
-            finally { ImageLoader.UnloadImage(image); }
+            finally
+            {
+                viewer.Close();
+                ImageLoader.UnloadImage(image);
+            }
         }
 
         // J10/J11: File > Export of a movie window (VideoExportManager.PromptAndExport, here with the movie and its display

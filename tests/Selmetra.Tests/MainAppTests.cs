@@ -106,6 +106,18 @@ namespace Selmetra.Tests
             return (string)write.Invoke(null, new object[] { (Func<int, int, double>)((x, y) => 30) });
         }
 
+        // The main window as its constructor builds it (menus, MDI client, texts), less its language, help file and window
+        // placement set-up (the help file's path needs the program's entry assembly, absent under the runner); not shown
+        // (its Load opens the files named on the runner's command line).
+        internal static MainForm NewMainForm()
+        {
+            MainForm main = (MainForm)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MainForm));
+            typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(main, null);
+            foreach (string step in new[] { "InitializeComponent", "UpdateTranslations" })
+                typeof(MainForm).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+            return main;
+        }
+
         static object Field(object control, string name)
         {
             return control.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);

@@ -528,11 +528,11 @@ namespace Selmetra.Thermography.SmartView.Properties {
         {
             get
             {
-                return ((bool)(this["openConvertedIRBFileFlag"]));
+                return ((bool)(this["OpenConvertedIRBFileFlag"]));
             }
             set
             {
-                this["openConvertedIRBFileFlag"] = value;
+                this["OpenConvertedIRBFileFlag"] = value;
             }
         }
 
