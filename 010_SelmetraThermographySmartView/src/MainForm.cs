@@ -3115,6 +3115,18 @@ namespace Selmetra.Thermography.SmartView
         }
 
         /// <summary>
+        /// Under Mono the menu shown with an image window open is a copy (merged with that window's menu,
+        /// made once per window) that later changes of these items do not reach: it takes their states as it opens.
+        /// </summary>
+        private void menuWithImageCommands_Popup(object sender, EventArgs e)
+        {
+            foreach (MenuItem item in ((MenuItem)sender).MenuItems)
+                foreach (MenuItem own in new MenuItem[] { reportWizardMenuItem, reportQuickMenuItem, reportQuickReportSettingsMenuItem, fileExportAllMenuItem, editAllImagesMenuItem })
+                    if (item.Text == own.Text)
+                        item.Enabled = own.Enabled;
+        }
+
+        /// <summary>
         /// OpenFilesFromCommandLine - Open any files on the command line in separate MDI forms
         /// </summary>
 
@@ -3833,6 +3845,7 @@ namespace Selmetra.Thermography.SmartView
             this.fileMenu.Text = "&File";
             this.fileMenu.Click += new System.EventHandler(this.fileMenu_Popup);
             this.fileMenu.Popup += new System.EventHandler(this.fileMenu_Popup);
+            this.fileMenu.Popup += new System.EventHandler(this.menuWithImageCommands_Popup);
             // 
             // fileSearchMenuItem
             // 
@@ -3987,6 +4000,7 @@ namespace Selmetra.Thermography.SmartView
             this.editMenu.MergeType = System.Windows.Forms.MenuMerge.MergeItems;
             this.editMenu.Text = "&Edit";
             this.editMenu.Popup += new System.EventHandler(this.OnEditMenuPopup);
+            this.editMenu.Popup += new System.EventHandler(this.menuWithImageCommands_Popup);
             // 
             // editAllImagesMenuItem
             // 
@@ -4132,6 +4146,7 @@ namespace Selmetra.Thermography.SmartView
             this.reportMenu.MergeOrder = 400;
             this.reportMenu.MergeType = System.Windows.Forms.MenuMerge.MergeItems;
             this.reportMenu.Text = "&Report";
+            this.reportMenu.Popup += new System.EventHandler(this.menuWithImageCommands_Popup);
             // 
             // reportQuickReportSettingsMenuItem
             // 

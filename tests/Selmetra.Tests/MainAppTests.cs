@@ -106,15 +106,13 @@ namespace Selmetra.Tests
             return (string)write.Invoke(null, new object[] { (Func<int, int, double>)((x, y) => 30) });
         }
 
-        // The main window as its constructor builds it (menus, MDI client, texts), less its language, help file and window
-        // placement set-up (the help file's path needs the program's entry assembly, absent under the runner); not shown
-        // (its Load opens the files named on the runner's command line).
+        // The main window as its constructor builds it: under the runner the constructor stops at the help file's path, which
+        // needs the program's entry assembly, once the menus (with their names and texts) and the MDI client are made.
         internal static MainForm NewMainForm()
         {
             MainForm main = (MainForm)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MainForm));
-            typeof(Form).GetConstructor(Type.EmptyTypes).Invoke(main, null);
-            foreach (string step in new[] { "InitializeComponent", "UpdateTranslations" })
-                typeof(MainForm).GetMethod(step, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+            try { typeof(MainForm).GetConstructor(Type.EmptyTypes).Invoke(main, null); }
+            catch (TargetInvocationException e) when (e.InnerException is NullReferenceException) { }
             return main;
         }
 
@@ -235,6 +233,43 @@ namespace Selmetra.Tests
             {
                 foreach (IsiImage image in images) ImageLoader.UnloadImage(image);
                 foreach (string path in paths) File.Delete(path);
+            }
+        }
+
+        // J6/J15/J16: once an IS2 is opened (MainForm.OpenImages, as from File > Open, the command line or a second launch),
+        // File > Export All, Edit > All Images and Report > Quick Report Settings, Quick Report and Wizard open enabled in
+        // the menu shown: under Mono a copy merged with the image window's menu, made as the window is shown.
+        [Fact]
+        public void J6_J15_J16_ImageJobsAreOfferedInTheMenuShownOnceAnImageIsOpen()
+        {
+            string path = WriteIS2();
+            MainForm main = NewMainForm();
+            // shown without its Load and Shown handlers (the runner's command line, plug-ins, update check); with no image
+            // open the menu is set as Load sets it
+            main.Load -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "MainForm_Load");
+            main.Shown -= (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), main, "MainForm_Shown");
+            main.Show();
+            typeof(MainForm).GetMethod("UpdateMenuOptionsForAllOpenImages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(main, null);
+            try
+            {
+                main.OpenImages(new[] { path }, main.MainFormActivityLog);
+                Form viewer = main.MdiChildren.Single();
+                MethodInfo popup = typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance);
+                List<MenuItem> shown = new List<MenuItem>();
+                foreach (MenuItem menu in viewer.MergedMenu.MenuItems)
+                {
+                    popup.Invoke(menu, new object[] { EventArgs.Empty });
+                    shown.AddRange(menu.MenuItems.Cast<MenuItem>());
+                }
+                foreach (string job in new[] { "MENU_ITEM_EXPORT_ALL_ELL", "MENU_ITEM_ALL_IMAGES_ELL", "MENU_ITEM_QUICK_REPORT_SETTINGS_ELL", "MENU_ITEM_QUICK_REPORT", "MENU_ITEM_WIZARD_ELL" })
+                    Assert.True(shown.Single(item => item.Text == LanguageLookup.GetString(job)).Enabled, job);
+                viewer.Close();
+            }
+            finally
+            {
+                main.Hide();
+                ImageLoader.Cache.Clear();
+                File.Delete(path);
             }
         }
 
