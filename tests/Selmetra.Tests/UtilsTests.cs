@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Selmetra.Thermography.Utils;
 using UglyToad.PdfPig.Content;
@@ -85,6 +86,18 @@ namespace Selmetra.Tests
 			PDFHelp.ShowHelp(null, pdf, HelpNavigator.Topic, "4 ");
 			string address = "file://" + pdf.Replace('\\', '/');
 			Assert.Equal(new[] { address + "#page=3", address + "#page=2" }, File.ReadAllLines(log));
+		}
+
+		// The help file the build ships (Settings.HelpFileName) has a page, named in its outline, for each topic that the
+		// forms' Help buttons and Help > Index ask for.
+		[Fact]
+		public void ShippedHelpFileGivesThePageOfEveryTopicAskedFor()
+		{
+			string pdf = Path.Combine(Environment.CurrentDirectory, "Help", "SmartView.en.pdf");
+			string[] topics = { "2.7 ", "4 ", "4.5 ", "4.13 ", "6.2 ", "8 ", "10 " };
+			foreach (string topic in topics)
+				PDFHelp.ShowHelp(null, pdf, HelpNavigator.Topic, topic);
+			Assert.Equal(topics.Select((topic, i) => "file://" + pdf + "#page=" + (i + 3)), File.ReadAllLines(log));
 		}
 
 		[Fact]
