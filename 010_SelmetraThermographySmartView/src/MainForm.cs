@@ -3120,8 +3120,9 @@ namespace Selmetra.Thermography.SmartView
         /// </summary>
         private void menuWithImageCommands_Popup(object sender, EventArgs e)
         {
+            MenuItem[] imageCommands = { reportWizardMenuItem, reportQuickMenuItem, reportQuickReportSettingsMenuItem, fileExportAllMenuItem, editAllImagesMenuItem };
             foreach (MenuItem item in ((MenuItem)sender).MenuItems)
-                foreach (MenuItem own in new MenuItem[] { reportWizardMenuItem, reportQuickMenuItem, reportQuickReportSettingsMenuItem, fileExportAllMenuItem, editAllImagesMenuItem })
+                foreach (MenuItem own in imageCommands)
                     if (item.Text == own.Text)
                         item.Enabled = own.Enabled;
         }
