@@ -572,6 +572,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                 }
             }
             ComboTool_SerialPort.CloseConnection();
+            _sph = null;
             return rc;
         }
 

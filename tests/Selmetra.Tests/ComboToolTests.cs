@@ -281,8 +281,10 @@ namespace Selmetra.Tests
             Assert.True(succeeded);
             Assert.Equal(app, File.ReadAllBytes(Path.Combine(tool.Tool, "files", "opt", "app.bin")));
             Assert.Equal(Offered("1.1"), File.ReadAllText(Path.Combine(tool.Tool, "manifest.json")));
-            // STARTUPDATE closed the link; the tool comes back.
-            Manager.Engine.ReopenConnection();
+            // STARTUPDATE closed the link; Download All reaches the tool again.
+            string host = PutImages();
+            RunToolJob("Download", host);
+            Assert.True(File.Exists(host + "IR_0001.IS2"));
         }
 
         [Fact]
