@@ -189,7 +189,8 @@ namespace Selmetra.Thermography.SmartView
 
                             settings.ExportAsImage      = exportForm.ExportAsImage;
                             settings.ImageFormat        = exportForm.ImageFormat;
-                            settings.FusionImageType    = exportForm.FusionImageType;
+                            if (exportForm.AllowFusionOptions)
+                                settings.FusionImageType    = exportForm.FusionImageType;
                             settings.IncludeDateTime    = exportForm.IncludeDateTime;
                             settings.IncludeScale       = exportForm.IncludeScale;
                             settings.DataFormat         = exportForm.DataFormat;
@@ -332,11 +333,14 @@ namespace Selmetra.Thermography.SmartView
         {
             get
             {
-                return (Components.FusionImageType) imageTypeComboBox.SelectedValue;
+                // Without a type box to choose from, the infrared picture is exported.
+                return AllowFusionOptions ? (Components.FusionImageType) imageTypeComboBox.SelectedValue : Components.FusionImageType.InfraredOnly;
             }
             internal set
             {
                 imageTypeComboBox.SelectedValue = value;
+                if (imageTypeComboBox.SelectedIndex < 0)
+                    imageTypeComboBox.SelectedValue = Components.FusionImageType.InfraredOnly;
             }
         }
 
@@ -686,6 +690,9 @@ namespace Selmetra.Thermography.SmartView
         private void ExportForm_Load(object sender, System.EventArgs e)
         {
             imageTypeComboBox.EnumeratedType = typeof( Components.FusionImageType );
+            // ImageExportManager.ExportAsImage makes no picture for these types.
+            imageTypeComboBox.RemoveValue( Components.FusionImageType.REGISTERED );
+            imageTypeComboBox.RemoveValue( Components.FusionImageType.Multi );
 
             foreach( object imageType in this.imageTypes )
             {

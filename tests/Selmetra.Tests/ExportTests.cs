@@ -98,7 +98,9 @@ namespace Selmetra.Tests
 
         // J9: File > Export of an image window (ImageExportManager.PromptAndExport): the export form's PNG choice writes
         // the IR picture, opaque in the palette's colours (at twice the image's 320 x 240: the export draws at least 480
-        // high); its temperature data choice (CSV) writes the temperature of each pixel.
+        // high); its temperature data choice (CSV) writes the temperature of each pixel. Its Type box offers only the types
+        // the image export makes; this image has no visible light, so a saved type (Registered from an earlier version,
+        // or Visible Light Only) is not used: its IR picture is exported.
         [Fact]
         public void J9_ImageExportedAsPngAndAsCsvTemperatures()
         {
@@ -106,25 +108,35 @@ namespace Selmetra.Tests
             IsiImage image = ImageLoader.LoadImage(path);
             try
             {
-                List<string> messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
+                List<string> messages;
+                foreach (FusionImageType saved in new[] { FusionImageType.REGISTERED, FusionImageType.VisibleLightOnly })
                 {
-                    form.ExportFolder = folder;
-                    Field<RadioButton>(form, "exportAsImageRadioButton").Checked = true;
-                    Field<ComboBox>(form, "imageFormatComboBox").SelectedIndex = 2;
-                    Field<CheckBox>(form, "includeScaleCheckBox").Checked = false;
-                    Field<CheckBox>(form, "includeDateTimeCheckBox").Checked = false;
-                    Click(form, "okButton_Click");
-                });
-                Assert.Equal(new[] { "1 file(s) exported" }, messages);
-                using (Bitmap png = new Bitmap(Path.Combine(folder, "g.png")))
-                {
-                    Assert.Equal(new Size(640, 480), png.Size);
-                    // an IR pixel (the image's pixel 200, 50, away from the markers) in its temperature's palette colour
-                    OANemesisImage is2 = (OANemesisImage)image;
-                    Color pixel = png.GetPixel(400, 100);
-                    Color colour = is2.Attributes.Palette.GetPaletteColorForTemp(is2.GetSensorTemperature(0, 200, 50).Celsius, TemperatureUnit.Celsius);
-                    Assert.Equal(255, pixel.A);
-                    Assert.True(Math.Abs(pixel.R - colour.R) + Math.Abs(pixel.G - colour.G) + Math.Abs(pixel.B - colour.B) < 12, pixel + " " + colour);
+                    ExportForm.ExportFormSettings settings = new ExportForm.ExportFormSettings { SettingsKey = typeof(ExportForm).FullName };
+                    settings.Context["SettingsKey"] = settings.SettingsKey;
+                    settings.FusionImageType = saved;
+                    settings.Save();
+                    messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
+                    {
+                        Assert.Equal(new[] { "Infrared Only", "Visible Light Only", "Blend" }, Field<ComboBox>(form, "imageTypeComboBox").Items.Cast<object>().Select(i => i.ToString()));
+                        form.ExportFolder = folder;
+                        Field<RadioButton>(form, "exportAsImageRadioButton").Checked = true;
+                        Field<ComboBox>(form, "imageFormatComboBox").SelectedIndex = 2;
+                        Field<CheckBox>(form, "includeScaleCheckBox").Checked = false;
+                        Field<CheckBox>(form, "includeDateTimeCheckBox").Checked = false;
+                        Click(form, "okButton_Click");
+                    });
+                    Assert.Equal(new[] { "1 file(s) exported" }, messages);
+                    using (Bitmap png = new Bitmap(Path.Combine(folder, "g.png")))
+                    {
+                        Assert.Equal(new Size(640, 480), png.Size);
+                        // an IR pixel (the image's pixel 200, 50, away from the markers) in its temperature's palette colour
+                        OANemesisImage is2 = (OANemesisImage)image;
+                        Color pixel = png.GetPixel(400, 100);
+                        Color colour = is2.Attributes.Palette.GetPaletteColorForTemp(is2.GetSensorTemperature(0, 200, 50).Celsius, TemperatureUnit.Celsius);
+                        Assert.Equal(255, pixel.A);
+                        Assert.True(Math.Abs(pixel.R - colour.R) + Math.Abs(pixel.G - colour.G) + Math.Abs(pixel.B - colour.B) < 12, pixel + " " + colour);
+                    }
+                    File.Delete(Path.Combine(folder, "g.png"));
                 }
 
                 messages = Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
