@@ -901,10 +901,13 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
         private bool SourceCodeFileExistsInCamera()
         {
+            if (!_sourceCodeFileExistenceIsKnown)
+                _sourceCodeFileExistsInCamera = false;
+
             if (Manager.Engine != null)
             {
-                // A cached answer is used only when the existence flag is set. A false result is
-                // not cached, so it is looked up again next time.
+                // A cached answer is used only when the existence flag is set. Otherwise the answer
+                // was cleared above and the file is looked up again, for the camera as it is now.
                 if (_sourceCodeFileExistenceIsKnown)
                 {
                     return _sourceCodeFileExistsInCamera;
@@ -930,6 +933,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
         private bool CalCertFileExistsInCamera()
         {
+            if (!_calCertFileExistenceIsKnown)
+                _calCertFileExistsInCamera = false;
+
             if (Manager.Engine != null)
             {
                 if (_calCertFileExistenceIsKnown)

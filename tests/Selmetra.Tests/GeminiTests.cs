@@ -138,6 +138,27 @@ namespace Selmetra.Tests
             Assert.True(button.Visible);
         }
 
+        // The camera menu offers the Calibration Certificate while the camera holds it, and no longer once it is removed.
+        [Fact]
+        public void TheCalibrationCertificateIsOfferedOnlyWhileTheCameraHoldsIt()
+        {
+            string certificate = Path.Combine(camera.Camera, "eMMC", "CalibrationCertificate.pdf");
+            File.WriteAllBytes(certificate, new byte[] { 1 });
+            System.Windows.Forms.ToolBarButton button = new System.Windows.Forms.ToolBarButton();
+            new System.Windows.Forms.ToolBar().Buttons.Add(button);
+            new GeminiPlugIn().SetToolBarButton = button;
+            Func<bool> offered = () =>
+            {
+                typeof(System.Windows.Forms.ContextMenu).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(button.DropDownMenu, new object[] { EventArgs.Empty });
+                return button.DropDownMenu.MenuItems.Cast<System.Windows.Forms.MenuItem>().Any(item => item.Text == "Download Calibration Certificate from Camera");
+            };
+
+            Assert.True(offered());
+            File.Delete(certificate);
+            Assert.False(offered());
+        }
+
         [Fact]
         public void DownloadAllCopiesTheImagesOfEveryRootAndLogsThem()
         {
