@@ -43,13 +43,20 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                     {
                         if (mediaDevice != null)
                         {
-                            mediaDevice.Connect();
-                            // Comparison is case-insensitive, so "usb#abc" matches "USB#ABC".
-                            var match = mediaDeviceID.ToUpper().CompareTo(mediaDevice.DeviceId.ToUpper()) == 0;
-                            mediaDevice.Disconnect();
+                            var match = false;
+                            try
+                            {
+                                mediaDevice.Connect();
+                                // Comparison is case-insensitive, so "usb#abc" matches "USB#ABC".
+                                match = mediaDeviceID.ToUpper().CompareTo(mediaDevice.DeviceId.ToUpper()) == 0;
+                                mediaDevice.Disconnect();
+                            }
+                            catch (System.Exception)
+                            {
+                            }
 
-                            // Any exception while enumerating or connecting leaves ret null, the
-                            // same result as no match.
+                            // Any exception while enumerating leaves ret null, the same result as
+                            // no match; a device that fails to connect counts as no match.
                             if (match )
                             {
                                 ret = mediaDevice;
