@@ -362,6 +362,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 							device.DeleteFile(thisFilename);
 						}
 					}
+					returnVal = true;
 				}catch(Exception)
 				{
 					//This should only happen if the folder wasn't there.
@@ -371,7 +372,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 					device.Disconnect();
 				}
 			}
-			// Always returns false, whether or not files were deleted.
+			// Returns true once every file found has been deleted.
 			return returnVal;
 		}
 		public bool RemoteCommand_DELETE_FILE(string filename)
