@@ -68,7 +68,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
         /// <summary>
         /// Unlike the media variant, srcFolder must not be null, and it is returned when it matches
-        /// parts[0] even if deeper parts remain but it has no subfolders. Deeper folder names are
+        /// parts[0] and no deeper parts remain. Deeper folder names are
         /// upper-cased before matching.
         /// </summary>
         public static PortableDeviceFolder FindFolder(PortableDeviceFolder srcFolder, string[] subFolderName)
@@ -90,6 +90,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
                 if (subFolderName.Length > 1)
                 {
+                    ret = null;
                     foreach (var folder in folders)
                     {
                         if (Thermography.IRAccess.Utilities.StringUtilities.StringMatchesRegularExpression(folder.Name.ToUpperInvariant(), subFolderName[1]))
