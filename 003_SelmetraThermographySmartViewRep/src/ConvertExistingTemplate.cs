@@ -42,7 +42,8 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
         {
             try
             {
-                PackageHelper package = new PackageHelper(strExistingTemplatePath);
+                using (PackageHelper package = new PackageHelper(strExistingTemplatePath))
+                {
                 XmlDocument simpDoc = package.GetDocPart(PackageHelper.Contextex.Document);
                 XmlNode rootNodeCustomXml = simpDoc.SelectSingleNode("/");
                 XmlNodeList allCustomXmlNodes = rootNodeCustomXml.SelectNodes(Constants.SELECT_CUSTOM_XML_ELEMENT_CUSTOM_XML, Namespaces.NamespaceManager);
@@ -54,6 +55,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 else
                 {
                     return false;
+                }
                 }
             }
             catch (Exception)
@@ -268,7 +270,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 // This selects existing w:sdt elements and rewraps only those carrying a w:element
                 // attribute, unlike the body, which converts w:customXml.
                 XmlNodeList xmlNodeList = simpDoc.SelectNodes(Constants.SELECT_CUSTOM_XML_ELEMENT_STARTING_AT_ROOT_NODE, Namespaces.NamespaceManager);
-                foreach (XmlNode node in xmlNodeList)
+                foreach (XmlNode node in xmlNodeList.Cast<XmlNode>().Reverse())
                 {
                     foreach (XmlAttribute attr in node.Attributes)
                     {
@@ -276,6 +278,8 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                         {
                             XmlNode target = node;
                             string strTag = attr.Value;
+                            XmlNode customPr = node.SelectSingleNode("w:customXmlPr", Namespaces.NamespaceManager);
+                            if (customPr != null) node.RemoveChild(customPr);
                             // The header/footer control is marked temporary and gets no docPart
                             // placeholder, unlike body controls.
                             XmlTextReader xTextReader = new XmlTextReader(new StringReader("<w:sdt xmlns:w=\"http://schemas.openxmlformats.org/wordprocessingml/2006/main\" ><w:sdtPr><w:alias w:val='" + strTag + "' /><w:tag w:val='" + strTag + "' /><w:id w:val='" + ConvertExistingTemplate.rdmNumber.Next() + "' /><w:placeholder/><w:showingPlcHdr /><w:temporary /></w:sdtPr><w:sdtContent>" + node.InnerXml + "</w:sdtContent></w:sdt>"));
