@@ -135,7 +135,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                     // Any run text wrapped in "!~" and "~!" is removed before saving, so such
                     // marker text never reaches the output file.
                     XmlNodeList contentTextNodes = root.SelectNodes(".//w:t", Namespaces.NamespaceManager);
-                    foreach (XmlNode contentText in contentTextNodes)
+                    foreach (XmlNode contentText in contentTextNodes.Cast<XmlNode>().ToList())
                     {
                         if (!string.IsNullOrEmpty(contentText.InnerText) && contentText.InnerText.StartsWith("!~") && contentText.InnerText.EndsWith("~!"))
                         {
