@@ -69,9 +69,9 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                     }
                     System.Threading.Thread.Sleep(2000);
                 }
-                // Success means only that the process exited; the exit code and the output file
-                // are not checked. On timeout the process is left running and false is returned.
-                if (process.HasExited)
+                // Success means the process exited with code zero and the output file exists.
+                // On timeout the process is left running and false is returned.
+                if (process.HasExited && process.ExitCode == 0 && File.Exists(outputFile))
                 {
                     success = true;
                 }
