@@ -264,6 +264,7 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
                     return;
                 }
                 state = UpdateState.Close;
+                busy = false;
                 Text = this.text;
                 ReturnFromTray();
                 lbStatus.Text = Msg.Replace("%1", Environment.NewLine);
@@ -462,6 +463,10 @@ namespace Selmetra.Thermography.SmartView.WebUpdate
             {
 
                 updateLog.WriteLine(DateTime.Now.ToString("MM/dd/yy hh:mm:ss") + " Not connected to the internet.");
+                if (statusFeedBack)
+                    CloseMessage(LanguageLookup.GetString("CONNECTION_ERROR_STR"));
+                else
+                    CloseUpdate();
                 return;
             }
 
