@@ -47,6 +47,10 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     pal = null;
                 }
+                else
+                {
+                    throw new InvalidOperationException();
+                }
             }
             catch
             {
