@@ -374,6 +374,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             }
 
             switch (cameraFamily) {
+                case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_P:
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_E_OR_P_SERIES:
                 case IR_CAMERA_FAMILY.FLEXCAM:
                 case IR_CAMERA_FAMILY.IR_CAMERA_FAMILY_TS:
