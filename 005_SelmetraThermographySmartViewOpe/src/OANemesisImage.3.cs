@@ -90,7 +90,11 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 		}
 		private void OnNewSeverity()
 		{   
-			(_loadableObject as IRAccess.IRImageInfo).Severity =severity;
+			IRAccess.IRImageInfo info = _loadableObject as IRAccess.IRImageInfo;
+			if (info != null)
+			{
+				info.Severity = severity;
+			}
 			Dirty = true;
 			InvalidateImageInfo( ImageInfoTypes.Severity );
 		}
