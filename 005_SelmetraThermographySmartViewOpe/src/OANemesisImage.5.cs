@@ -198,10 +198,10 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             }
             else
             {
-                // Here false is passed to the relative conversion, while the point and polygon
-                // helpers pass true.
-                p1a = MarkerPointToRelativePoint(new Point(x1, y1), false);
-                p2a = MarkerPointToRelativePoint(new Point(x2, y2), false);
+                // Here true is passed to the relative conversion, as in the point and polygon
+                // helpers.
+                p1a = MarkerPointToRelativePoint(new Point(x1, y1), true);
+                p2a = MarkerPointToRelativePoint(new Point(x2, y2), true);
             }
 
             // Width and height are the difference of the two converted corners, so both corners
