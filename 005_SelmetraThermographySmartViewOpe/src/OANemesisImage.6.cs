@@ -452,7 +452,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     retvals[j] = new float[sensorSize.Width];
                     for (int i = 0; i < sensorSize.Width; i++)
                     {
-                        if (sensorPointsMap[j][i] == true)
+                        if (sensorPointsMap != null && sensorPointsMap[j][i] == true)
                         {
                             Temperature t = GetSensorTemperature(frameIndex, i, j, (double)marker.Emissivity.Value, (double)marker.BackgroundTemp.Celsius);
                             retvals[j][i] = (float)t.GetAs(units);
