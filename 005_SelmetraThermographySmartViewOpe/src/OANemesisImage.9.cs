@@ -68,6 +68,8 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 					UpdateColorScheme(); 
 					break;
                 case PaletteChangedHint.IsothermThresholdsChanged:
+					UpdateIsotherm();
+					goto case PaletteChangedHint.PaletteRangeChanged;
                 case PaletteChangedHint.PaletteRangeChanged:
 					// A range outside the display range is not applied; it is constrained instead,
 					// and the resulting change is expected to arrive here again as an in-range
