@@ -1703,7 +1703,8 @@ namespace Selmetra.Thermography.IRAccess.Language {
         public System.Collections.Generic.List<string> GetMatchingLanguages(string english, string unknownTranslatedWord) {
             System.Collections.Generic.List<string> matches = new System.Collections.Generic.List<string>();
             foreach (string language in Languages) {
-                if (GetTranslation(english, language).CompareTo(unknownTranslatedWord) == 0) {
+                string translation = GetTranslation(english, language);
+                if (translation != null && translation.CompareTo(unknownTranslatedWord) == 0) {
                     matches.Add(language);
                 }
             }
