@@ -48,6 +48,9 @@ namespace Selmetra.Thermography.IRAccess.Language
 			// leading comment or a missing declaration shifts this index.
 			foreach (XmlNode node in doc.ChildNodes[1].ChildNodes)
 			{
+				if (node as XmlComment != null)
+					continue;
+
 				if (firstRow)
 				{
 					// Only the first row defines the language set; a language element appearing
