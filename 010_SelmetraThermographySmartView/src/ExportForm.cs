@@ -533,7 +533,7 @@ namespace Selmetra.Thermography.SmartView
             get { return exportAsDataRadioButton.Enabled; }
             // Turning data export on selects Image, and turning it off clears Data. Turning it on
             // therefore also resets the choice back to Image.
-            set { exportAsDataRadioButton.Enabled = value; exportAsDataRadioButton.Checked &= value; exportAsImageRadioButton.Checked = !value; }
+            set { exportAsDataRadioButton.Enabled = value; exportAsDataRadioButton.Checked &= value; exportAsImageRadioButton.Checked = true; }
         }
 
         bool _markerOnlyDataExport = false;
@@ -746,14 +746,12 @@ namespace Selmetra.Thermography.SmartView
         {
             this.dataFormatLabel.Enabled        = this.exportAsDataRadioButton.Checked;
             this.dataFormatComboBox.Enabled     = this.exportAsDataRadioButton.Checked;
-            // Markers Only is enabled here only while _markerOnlyDataExport is set. In that case
-            // Include Markers is disabled, so the && chain comes out false. Single File follows
-            // Markers Only.
+            // Markers Only is enabled here only while Include Markers is enabled and checked.
+            // Single File follows Markers Only.
             this.includeMarkersCheckBox.Enabled = this.exportAsDataRadioButton.Checked &&
                                                   !this._markerOnlyDataExport;
             this.markersOnlyCheckBox.Enabled    = this.includeMarkersCheckBox.Enabled &&
-                                                  this.includeMarkersCheckBox.Checked &&
-                                                  this._markerOnlyDataExport;
+                                                  this.includeMarkersCheckBox.Checked;
             this.singleFileCheckBox.Enabled     = this.markersOnlyCheckBox.Enabled && this.markersOnlyCheckBox.Checked;
             this.ExportFileName = this.ExportFileName;
             SetFileTextBoxEnable();
