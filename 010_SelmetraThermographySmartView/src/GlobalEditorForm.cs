@@ -51,8 +51,9 @@ namespace Selmetra.Thermography.SmartView
 				paletteProxy.FinalizeBuilding();
 				// Setting SelectedIndex raises SelectedIndexChanged, which loads the matching
 				// image into imageCtrl and lays out the view. If no image had a file name, the
-				// list is empty and this throws.
-				selectImageComboBox.SelectedIndex = 0;				
+				// list is empty and no image is selected.
+				if (selectImageComboBox.Items.Count > 0)
+					selectImageComboBox.SelectedIndex = 0;				
 				
 				analysisCtrl.PaletteInterface = paletteProxy.Proxy;
 				analysisCtrl.EmissivityInterface = emissivityProxy.Proxy;
@@ -186,9 +187,10 @@ namespace Selmetra.Thermography.SmartView
 				- paletteScaleCtrl.Width - 2
 				;
 
-			// imageCtrl must already hold an image here, or this dereference fails. The
-			// constructor's call to this handler therefore relies on a sample image having been
-			// chosen first.
+			// With no image chosen (no image had a file name) there is nothing to lay out.
+			if (imageCtrl.IsiImage == null)
+				return;
+
 			double requestedAspectRatio = (double) imageCtrl.IsiImage.MainImage.Size.Width / (double) imageCtrl.IsiImage.MainImage.Size.Height;
 			double actualAspectRatio = (double) maxWidth / (double) maxHeight;
 
