@@ -383,9 +383,9 @@ namespace Selmetra.Thermography.SmartView
         //*****************************************************************
         private void btnImportIRBFiles_Click(object sender, EventArgs e)
         {
-            // A new worker is built on every click, so IsBusy below is always false for it; a
-            // second click while a run is going starts another worker and replaces the progress
-            // dialog field.
+            // A click while a run is going is ignored; otherwise a new worker is built, so IsBusy
+            // below is always false for it.
+            if (_backgroundWorker != null && _backgroundWorker.IsBusy) { return; }
             _backgroundWorker = new System.ComponentModel.BackgroundWorker();
             _backgroundWorker.WorkerReportsProgress = true;
             _backgroundWorker.WorkerSupportsCancellation = true;
@@ -399,27 +399,33 @@ namespace Selmetra.Thermography.SmartView
                 // it once per file, after that file is converted.
                 _dlgProgress.Canceled += buttonCancel_Click;
                 _dlgProgress.Show();
+                _sourceFolder = txtSourceFolder.Text;
+                _destinationFolder = txtDestinationFolder.Text;
+                _openConvertedFiles = checkBoxOpenConvertedIS2Files.Checked;
                 _backgroundWorker.RunWorkerAsync();
             }
          }
 
         private BackgroundWorker _backgroundWorker;
         private IRBImportProgressDialog _dlgProgress;
+        private string _sourceFolder;
+        private string _destinationFolder;
+        private bool _openConvertedFiles;
 
         /// <summary>
-        /// Runs on a worker thread yet reads the text boxes and checkbox and shows message boxes.
+        /// Runs on a worker thread; uses the folder and checkbox values taken at the click and shows message boxes.
         /// Validation failures return quietly after their message, leaving DialogResult unchanged.
         /// </summary>
         private void backgroundWorker_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             BackgroundWorker worker = sender as BackgroundWorker;
-            if (!validateSourceFolder(txtSourceFolder.Text)) { return; }
-            if (!validateDestinationFolder(txtDestinationFolder.Text)) { return; }
+            if (!validateSourceFolder(_sourceFolder)) { return; }
+            if (!validateDestinationFolder(_destinationFolder)) { return; }
             if (!validateDestinationFiles()) { return; }
 
             // The file list is read again from disk rather than from the list box, so files added
             // or removed since the list was shown are picked up.
-            List<string> IRBFileNameList = getReportTemplateFilenameList(txtSourceFolder.Text);
+            List<string> IRBFileNameList = getReportTemplateFilenameList(_sourceFolder);
             _importedFileNamesList.Clear();
             try
             {
@@ -427,8 +433,8 @@ namespace Selmetra.Thermography.SmartView
                 int progressCount = 0;
                 foreach (string fileName in IRBFileNameList)
                 {
-                    string fullSourcePath = buildFullSourcePath(txtSourceFolder.Text, fileName);
-                    string fullDestinationPath = buildFullDestinationPath(txtDestinationFolder.Text, fileName);
+                    string fullSourcePath = buildFullSourcePath(_sourceFolder, fileName);
+                    string fullDestinationPath = buildFullDestinationPath(_destinationFolder, fileName);
                     // fullDestinationPath is passed by ref, so the converter may change it; the
                     // possibly changed path is what gets stored for opening.
                     if (ImageLoader.ImportIRBFile(fullSourcePath, ref fullDestinationPath, null, true))
@@ -438,7 +444,7 @@ namespace Selmetra.Thermography.SmartView
                         // a large batch of images.
                         GC.Collect();
                     }
-                    if (checkBoxOpenConvertedIS2Files.Checked)
+                    if (_openConvertedFiles)
                     {
                         // The path is added even when the import returned false, so the list can
                         // name files that were not written.
@@ -472,7 +478,7 @@ namespace Selmetra.Thermography.SmartView
             {
                 System.Windows.Forms.MessageBox.Show(LanguageLookup.GetString("UNABLE_TO_IMPORT_IRB_FILE"));
                 // After a failure the list is refilled from disk so it matches the folder again.
-                populateFilenameList(txtSourceFolder.Text);
+                populateFilenameList(_sourceFolder);
             }
         }
 
@@ -539,8 +545,12 @@ namespace Selmetra.Thermography.SmartView
             // Change the extension
             destinationPath = destinationPath.Replace(".IRB", ".IS2");
             // Plain text replacement over the whole path, so ".IRB" or ".irb" in a folder name is
-            // changed too, and mixed case such as ".Irb" is left as is.
+            // changed too; a mixed-case extension such as ".Irb" is changed below.
             destinationPath = destinationPath.Replace(".irb", ".is2");
+            if (destinationPath.ToUpperInvariant().EndsWith(".IRB"))
+            {
+                destinationPath = destinationPath.Substring(0, destinationPath.Length - 4) + ".is2";
+            }
             return destinationPath;
         }
 
@@ -655,10 +665,10 @@ namespace Selmetra.Thermography.SmartView
         /// </summary>
         private bool validateDestinationFiles()
         {
-            List<string> IRBFileNameList = getReportTemplateFilenameList(txtSourceFolder.Text);
+            List<string> IRBFileNameList = getReportTemplateFilenameList(_sourceFolder);
             foreach (string fileName in IRBFileNameList)
             {
-                string fullDestinationPath = buildFullDestinationPath(txtDestinationFolder.Text, fileName);
+                string fullDestinationPath = buildFullDestinationPath(_destinationFolder, fileName);
                 if (!validateDestinationFileAccess(fullDestinationPath))
                 {
                     System.Windows.Forms.MessageBox.Show(LanguageLookup.GetString("DESTINATION_FILE_IS_READ_ONLY"));
