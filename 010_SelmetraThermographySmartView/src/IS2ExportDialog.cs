@@ -109,7 +109,7 @@ namespace Selmetra.Thermography.SmartView
                             // GetFiles pattern matching can also return names whose extension only
                             // starts with ".is2", so the extension is checked again
                             // case-insensitively.
-                            if (fi.Name.ToUpper().EndsWith(".IS2"))
+                            if (fi.Name.ToUpperInvariant().EndsWith(".IS2"))
                                 newFilenameList.Add(fi.Name);
                         }
                     }
@@ -200,7 +200,7 @@ namespace Selmetra.Thermography.SmartView
                 // string, e.g. "__meter_Clamp1" becomes "Clamp1". The row lookups still use the
                 // full prefixed key.
                 string[] temp = item.Split(new string[] { "__meter_" }, StringSplitOptions.RemoveEmptyEntries);
-                sb.Append(temp[0] + _delimiter);
+                sb.Append((temp.Length >= 1 ? temp[0] : "") + _delimiter);
             }
             foreach (string item in userDefinedKeys)
             {
@@ -363,7 +363,7 @@ namespace Selmetra.Thermography.SmartView
                     deviceIndex = 0;
                 }
 
-                foreach (SelmetraWirelessMeterMeasurement measurement in measurements0)
+                foreach (SelmetraWirelessMeterMeasurement measurement in measurements0 ?? new SelmetraWirelessMeterMeasurement[0])
                 {
                     // This bounds check guards only the upper end of deviceInfo.
                     if (deviceInfo.Length > measurement.DeviceNumber + deviceIndex)
@@ -653,9 +653,11 @@ namespace Selmetra.Thermography.SmartView
                 }
                 else
                 {
-                    // For a path that is not an existing file, the ACL read is that of its parent
-                    // directory, so a folder path is judged by its containing folder's rules.
-                    security = Directory.GetAccessControl(Path.GetDirectoryName(FilePath));
+                    // An existing folder is judged by its own rules; any other path by the rules
+                    // of its parent directory.
+                    security = Directory.Exists(FilePath)
+                        ? Directory.GetAccessControl(FilePath)
+                        : Directory.GetAccessControl(Path.GetDirectoryName(FilePath));
                 }
                 var rules = security.GetAccessRules(true, true, typeof(NTAccount));
 
