@@ -219,10 +219,13 @@ namespace Selmetra.Thermography.SmartView
 						}
 						SeverityValueComboBox.SelectedIndex = _lstSeverityInfo.IndexOf(_objImageInfo.Severity.ToString());
 					}
+					else if (_objImageInfo != null && _lstSeverityInfo != null)
+					{
+						SeverityValueComboBox.SelectedIndex = _lstSeverityInfo.IndexOf("None");
+					}
 
 					// Writes the combo's selection back to the image. If the image had no
-					// severity, this stores the current selection (for example "None", the first
-					// entry) as its severity.
+					// severity, this stores "None", selected above, as its severity.
 					if (_objImageInfo != null && SeverityValueComboBox.SelectedValue != null)
 					{
 						_objImageInfo.Severity = SeverityValueComboBox.SelectedValue.ToString();
@@ -336,6 +339,10 @@ namespace Selmetra.Thermography.SmartView
 						{
 							viewsTabCtrl.Controls.Remove(graphTab);
 						}
+					}
+					else if (viewsTabCtrl.Controls.IndexOf(graphTab) < 0)
+					{
+						viewsTabCtrl.Controls.Add(this.graphTab);
 					}
 					if (!image.PhotoNotesAvailable)
 					{
