@@ -46,6 +46,8 @@ namespace Selmetra.Thermography.SmartView
 			set
 			{
 				isiImage = value;
+				fusionImage = null;
+				visibleLightPictureBox.Invalidate();
 				if (IsiImage != null)
 				{
 					imageInfoCtrl.ImageInfo = IsiImage as IImageInfo;
