@@ -731,11 +731,11 @@ namespace Selmetra.Thermography.SmartView
             {
                 if (sender is VideoPlayer)
                 {
-                    VideoPlayer player = MdiChildren[0] as VideoPlayer;
+                    VideoPlayer player = sender as VideoPlayer;
+                    IIsiImageFile file = player.IsiImage as IIsiImageFile;
                     player.Dispose();
                     player.Close();
 
-                    IIsiImageFile file = player.IsiImage as IIsiImageFile;
                     if (file != null)
                     {
                         ImageLoader.UnloadImage(file.FileName);
@@ -3469,6 +3469,7 @@ namespace Selmetra.Thermography.SmartView
                 ICameraConnection camera = plugIn as ICameraConnection;
                 if (camera != null)
                 {
+                    camera.FirmwareUpdateFound -= new EventHandler(FirmwareUpdateFound);
                     camera.FirmwareUpdateFound += new EventHandler(FirmwareUpdateFound);
                     camera.PreventFirmwareUpdates = SmartViewUpdateReady;
                     camera.CheckForFirmwareUpdates();
