@@ -22,7 +22,7 @@ namespace Selmetra.Thermography.SmartView
         const char separatorChar        = '.';
         const string backupExtension    = ".bak";
         const string matchAll           = ".*";
-        const string matchDigits        = "[0-9]";
+        const string matchDigits        = "^[0-9]+$";
         const string matchNoDigits      = "[^0-9]";
 
         const string changePrimaryColorKey      = "changePrimaryColor";
@@ -254,9 +254,9 @@ namespace Selmetra.Thermography.SmartView
             return reportHistoryTable;
         }
         /// <summary>
-        /// Keys are expected as "itemName.itemVersion"; only string keys are considered. Both
-        /// patterns are unanchored, so a part matches if any part of it matches, e.g. "[0-9]"
-        /// accepts "12" and "[^0-9]" accepts "Wizard".
+        /// Keys are expected as "itemName.itemVersion"; only string keys are considered. An
+        /// unanchored pattern matches a part if any part of it matches, e.g. "[^0-9]" accepts
+        /// "Wizard"; the anchored digit pattern accepts only whole numbers such as "12".
         /// </summary>
         private static System.Collections.Hashtable GetHistorySubtable(System.Collections.Hashtable reportHistoryTable, string itemVersionMatch, params string[] itemNameMatches)
         {
