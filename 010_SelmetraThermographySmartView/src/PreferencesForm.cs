@@ -525,6 +525,8 @@ namespace Selmetra.Thermography.SmartView
             Properties.Settings.Default.LaunchReportOnCompletion = this.initialLaunchReport;
             Properties.Settings.Default.ReportOutputFormat = this.initialGenerationFormat;
             Properties.Settings.Default.CheckForUpdatesOnStartup = this.initialCheckWebUpdates;
+            Properties.Settings.Default.reportTemplateFolder = this.reportDirectory;
+            Properties.Settings.Default.userSelectedConfigFilePath = this.settingsFile;
 
             this.DialogResult = DialogResult.Cancel;
             this.Close();
