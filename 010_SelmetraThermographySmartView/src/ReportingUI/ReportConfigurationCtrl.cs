@@ -436,12 +436,16 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
         if (!handlingPrimaryColorChange
             && (overridePrimaryColorCheckBox.Checked || TemplateInfo != null))
         {
-          // Setting the colour raises ColorChanged. That handler stores the colour in the config
-          // and sets primaryColorHasChanged even though the user only toggled the box.
+          // Setting the colour raises ColorChanged. The guard keeps that handler from storing the
+          // shown colour in the config or marking it for the history, since the user only toggled
+          // the box.
+          bool origInitializingControls = initializingControls;
+          initializingControls = true;
           this.primaryColorSelector.Color =
               (overridePrimaryColorCheckBox.Checked)
               ? reportConfig_reallyPrivate.PrimaryColor
               : TemplateInfo.Primary;
+          initializingControls = origInitializingControls;
         }
         handlingPrimaryColorOverrideChange = false;
       }
@@ -485,9 +489,12 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
         {
           // Shows the config's colour when the override is on, or the template's default when it
           // is off.
+          bool origInitializingControls = initializingControls;
+          initializingControls = true;
           this.secondaryColorSelector.Color = (overrideSecondaryColorCheckBox.Checked)
               ? reportConfig_reallyPrivate.SecondaryColor
               : TemplateInfo.Secondary;
+          initializingControls = origInitializingControls;
         }
         handlingSecondaryColorOverrideChange = false;
       }
