@@ -283,9 +283,9 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
             {
                 string field = fields[i];
                 info.AddValue(FIELD + i.ToString(), field);
-                // A null or empty summary or include flag is not written, so after restore that
-                // field has no dictionary entry at all rather than an empty string.
-                if (summarys.ContainsKey(field) && !String.IsNullOrEmpty(summarys[field]))
+                // A null or empty include flag is not written, so after restore that field has
+                // no include entry at all rather than an empty string.
+                if (summarys.ContainsKey(field))
                 {
                     info.AddValue(SUMMARY + FIELD + i.ToString(), summarys[field]);
                 }
