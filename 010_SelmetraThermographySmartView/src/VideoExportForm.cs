@@ -986,8 +986,6 @@ namespace Selmetra.Thermography.SmartView
       {
         string saveFileName = this.ExportFileName;
         // Individual frames are checked by the one-based numbers stored in IndividualFrameNumbers.
-        // The range check uses zero-based track bar values, so the same frame gets a different
-        // suffix in the two modes.
         string checkFileName = this._vidHelper.ExportFolder + "\\" + saveFileName + "_" + frame.ToString();
         checkFileName = checkFileName + this._vidHelper.Extension;
 
@@ -1050,16 +1048,15 @@ namespace Selmetra.Thermography.SmartView
       else // images, data, IS2's
       {
         // Range export checks one file per frame: folder + "\" + base name + "_" + frame number +
-        // extension. For StartFrame 0, EndFrame 2, name "run" and ".bmp" it checks run_0.bmp,
-        // run_1.bmp and run_2.bmp. The loop runs inclusive of EndFrame and uses the zero-based
-        // frame value.
+        // extension. For StartFrame 0, EndFrame 2, name "run" and ".bmp" it checks run_1.bmp,
+        // run_2.bmp and run_3.bmp. The loop runs inclusive of EndFrame and, like the export, uses
+        // the one-based frame number.
         for (int i = this._vidHelper.StartFrame; i <= this._vidHelper.EndFrame; i++)
         {
-          // The base name comes from the full path, which ends in "_###" for every non-video
-          // format. GetFileNameWithoutExtension strips only the extension, so "_###" stays in the
-          // checked names (e.g. "run_###_0.bmp").
-          string saveFileName = Path.GetFileNameWithoutExtension(this._vidHelper.ExportFullPath);
-          string checkFileName = this._vidHelper.ExportFolder + "\\" + saveFileName + "_" + i.ToString();
+          // The base name is the export file name, so the "_###" placeholder shown in the full
+          // path is not part of the checked names (e.g. "run_1.bmp").
+          string saveFileName = this.ExportFileName;
+          string checkFileName = this._vidHelper.ExportFolder + "\\" + saveFileName + "_" + (i + 1).ToString();
           checkFileName = checkFileName + this._vidHelper.Extension;
 
           if (File.Exists(checkFileName))
@@ -1404,6 +1401,7 @@ namespace Selmetra.Thermography.SmartView
 
     private void ExportLocationTextBox_TextChanged(object sender, EventArgs e)
     {
+      this._vidHelper.ExportFolder = this._exportLocationTextBox.Text;
       this.ExportFullPath = this.ExportFullPath;
     }
 
@@ -1442,6 +1440,7 @@ namespace Selmetra.Thermography.SmartView
           // full again when range mode returns.
           this._endFrameTrackBar.Value = this._vidHelper.LastFrame;
           this._endFrameTextBox.Text = (this._vidHelper.LastFrame + 1).ToString();
+          this._vidHelper.EndFrame = this._vidHelper.LastFrame;
           this._firstFrameLabel.Text = LanguageLookup.GetString("VIDEO_EXPORT_SELECT_FRAME");
           this._firstFramePreviewLabel.Text = LanguageLookup.GetString("VIDEO_EXPORT_FRAME_PREVIEW");
           this._lastPreviewOutline.Visible = false;
