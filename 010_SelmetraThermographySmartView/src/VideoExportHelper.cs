@@ -446,7 +446,7 @@ public class VideoExportHelper:IDisposable{
 
         // The size of the first overlay image, when there is one, replaces the control's rectangle
         // as the export size. _imgVl is then created at that size.
-        Image img = (GetOverlays(0))[0].OverlayImage as Image;
+        Image img = (GetOverlays(0))?[0].OverlayImage as Image;
         if(img!=null){
             _displayRect = new Rectangle( 0, 0, img.Width, img.Height );
             _width=img.Width;_height=img.Height;
