@@ -259,7 +259,6 @@ namespace Selmetra.Thermography.SmartView
             this.elementHost1.Size = new System.Drawing.Size(240, 320);
             this.elementHost1.TabIndex = 0;
             this.elementHost1.Text = "elementHost1";
-            this.elementHost1.DoubleClick += new System.EventHandler(this.VideoPlayer_DoubleClick);
             this.elementHost1.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.VideoPlayer_DoubleClick);
             this.elementHost1.Child = this.movieControl1;
             // 
@@ -301,7 +300,6 @@ namespace Selmetra.Thermography.SmartView
             this.SizeGripStyle = System.Windows.Forms.SizeGripStyle.Show;
             this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.VideoPlayer_FormClosed);
             this.Load += new System.EventHandler(this.VideoPlayer_Load);
-            this.DoubleClick += new System.EventHandler(this.VideoPlayer_DoubleClick);
             this.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.VideoPlayer_DoubleClick);
             this.Move += new System.EventHandler(this.VideoPlayer_Move);
             this.Resize += new System.EventHandler(this.VideoPlayer_Resize);
