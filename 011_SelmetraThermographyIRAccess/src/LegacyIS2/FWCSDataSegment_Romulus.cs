@@ -106,7 +106,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         }
         #endregion
 
-        public virtual object NextGenRepresentation
+        public override object NextGenRepresentation
         {
 
             get
