@@ -655,13 +655,24 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         public bool Serialize(EndianBinaryWriter writer, List<Object> segmentDescriptors)
         {
             int validSegmentsCount = 0;
+            List<byte[]> savedSegments = new List<byte[]>();
             foreach (var sd in segmentDescriptors)
             {
                 SegmentDescriptor descr = (SegmentDescriptor)sd;
-                if ((descr != null) && (SegmentTypes.ST_NONE != descr.SegmentType) && (descr.SegmentObj != null))
+                byte[] savedBytes = null;
+                if ((descr != null) && (descr.SegmentObj != null))
                 {
-                    validSegmentsCount++;
+                    MemoryStream ms = new MemoryStream();
+                    EndianBinaryWriter segWriter = new EndianBinaryWriter(ms);
+                    ErrorCodes saveErr = ErrorCodes.LIB_NO_ERR;
+                    descr.SegmentObj.Save(segWriter, ref saveErr);
+                    savedBytes = ms.ToArray();
+                    if ((savedBytes.Length != 0) && (SegmentTypes.ST_PADDING != descr.SegmentType) && (SegmentTypes.ST_NONE != descr.SegmentType))
+                    {
+                        validSegmentsCount++;
+                    }
                 }
+                savedSegments.Add(savedBytes);
             }
 
             // Only the low byte of the magic is tested. Value 1 keeps big-endian, value 2 switches
@@ -687,13 +698,20 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     writer.Write(new byte[4]);                          // 4 RFU bytes
                     writer.Write((UInt16)validSegmentsCount);           // segment count
                     break;
-                // This writes no separate V2 layout for family 4. Only Deserialize reads that
-                // shorter form.
+                // Camera family 4 uses the shorter V2 layout that Deserialize reads.
                 case IS2_FILE_VER2:
                     writer.Write((UInt32)this.CameraFamily);
-                    writer.Write((UInt32)validSegmentsCount);    // segment count
-                    writer.Write(this.IS2FileSignature);
-                    writer.Write(this.IRImageSignature);
+                    if (4 == this.CameraFamily)
+                    {
+                        writer.Write((UInt16)validSegmentsCount);    // segment count
+                        writer.Write((UInt16)0);                     // was segment type offset
+                    }
+                    else
+                    {
+                        writer.Write((UInt32)validSegmentsCount);    // segment count
+                        writer.Write(this.IS2FileSignature);
+                        writer.Write(this.IRImageSignature);
+                    }
                     break;
                 default:
                     break;
@@ -707,11 +725,8 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 {
                     // Each segment is saved to memory first so its length is known before its
                     // table entry is written.
-                    MemoryStream ms = new MemoryStream();
-                    EndianBinaryWriter segWriter = new EndianBinaryWriter(ms);
                     ErrorCodes dummyErr = ErrorCodes.LIB_NO_ERR;
-                    segDescr.SegmentObj.Save(segWriter, ref dummyErr);
-                    var segBytes = ms.ToArray();
+                    var segBytes = savedSegments[i];
                     // Empty payloads and padding are left out of both the table and the data. This
                     // keeps the table entries and the payloads in matching order.
                     if ((segBytes.Length != 0) && (SegmentTypes.ST_PADDING != segDescr.SegmentType) && (SegmentTypes.ST_NONE != segDescr.SegmentType))
@@ -770,7 +785,9 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     dest._fileVersion = reader.ReadUInt16();
                     break;
                 default:
-                    break;
+                    err = ErrorCodes.LIB_ERR_INVALID_DATA;
+                    segmentDescriptors = new List<Object>();
+                    return null;
             }
 
             // Only the low byte of the version is compared.
@@ -810,7 +827,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             // The first payload begins right after the table. For example, a V1 file with 20
             // entries: the 10-byte header plus 20 × 6 = 130.
             calculatedOffset = (UInt32)reader.BaseStream.Position;
-            calculatedOffset += (UInt32)dest.GetSegmentTableSize(dest.FileVersion, (UInt16)dest.SegmentCount);
+            calculatedOffset += (UInt32)dest.GetSegmentTableSize((UInt16)(dest.FileVersion & 0xFF), (UInt16)dest.SegmentCount);
             for (int i = 0; i < dest.SegmentCount; i++)
             {
                 // Read segment type and Size from temp value;
