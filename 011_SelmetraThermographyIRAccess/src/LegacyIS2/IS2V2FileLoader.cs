@@ -273,8 +273,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
         public bool Serialize(string fileName, IRLoadable loadable, IDebuggingLogger log, bool showProgressBar)
         {
-            // success is never set to true, so callers cannot use this return value to tell a good
-            // save from a failed one.
+            // success is set to true only after the new file has been moved into place.
             bool success = false;
             if (null != log && 2 == ((int)log.LoggingArea & (2 | 1)))
             {
@@ -319,6 +318,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     }
                     catch { }
                     File.Move(tmpFilename, fileName);
+                    success = true;
                 }
                 catch
                 {
@@ -329,15 +329,16 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     catch { }
                     try
                     {
-                        File.Delete(tmpFilename);
+                        File.Move(svFilename, fileName);
                     }
                     catch { }
                 }
 
-                // The "-sv" copy is removed whether or not the swap succeeded.
+                // The "-sv" copy is removed only after the swap succeeded.
                 try
                 {
-                    File.Delete(svFilename);
+                    if (success)
+                        File.Delete(svFilename);
                 }
                 catch { }
             }
@@ -1075,7 +1076,14 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                             newLevel0Child.AppendChild(newLevel1KeyChild);
                                             XmlNode newLevel1ValueChild;
                                             newLevel1ValueChild = propertiesList.CreateNode(XmlNodeType.Element, propertyValueNode, string.Empty/*Namespace*/);
-                                            newLevel1ValueChild.InnerXml = textDataSeg.Text;
+                                            try
+                                            {
+                                                newLevel1ValueChild.InnerXml = textDataSeg.Text;
+                                            }
+                                            catch (XmlException)
+                                            {
+                                                newLevel1ValueChild.InnerText = textDataSeg.Text;
+                                            }
                                             newLevel0Child.AppendChild(newLevel1ValueChild);
                                         }
                                     }
@@ -2142,7 +2150,14 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                             newLevel0Child.AppendChild(newLevel1KeyChild);
                                             XmlNode newLevel1ValueChild;
                                             newLevel1ValueChild = propertiesList.CreateNode(XmlNodeType.Element, propertyValueNode, string.Empty/*Namespace*/);
-                                            newLevel1ValueChild.InnerXml = textDataSeg.Text;
+                                            try
+                                            {
+                                                newLevel1ValueChild.InnerXml = textDataSeg.Text;
+                                            }
+                                            catch (XmlException)
+                                            {
+                                                newLevel1ValueChild.InnerText = textDataSeg.Text;
+                                            }
                                             newLevel0Child.AppendChild(newLevel1ValueChild);
                                         }
                                     }
