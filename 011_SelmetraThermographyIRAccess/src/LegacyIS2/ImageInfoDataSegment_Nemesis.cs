@@ -28,13 +28,13 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
         protected override int Load(byte[] segmentData, ref ErrorCodes err)
         {
-            // The V1_0 layout is tried first; V1_1 is only tried when the data is too short for
-            // V1_0, so if V1_0 is no longer than V1_1, a V1_1 segment never reaches that layout.
-            object deserializedUnknown = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGE_INFO_DATA_V1_0));
+            // The longer V1_1 layout is tried first; V1_0 is only tried when the data is too short for
+            // V1_1, so a V1_1 segment is not taken as V1_0.
+            object deserializedUnknown = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGE_INFO_DATA_V1_1));
 
             if (null == deserializedUnknown)
             {
-                deserializedUnknown = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGE_INFO_DATA_V1_1));
+                deserializedUnknown = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGE_INFO_DATA_V1_0));
                 if (null == deserializedUnknown)
                 {
                     return -1;
