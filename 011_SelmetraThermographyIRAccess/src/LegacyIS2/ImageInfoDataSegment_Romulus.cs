@@ -75,10 +75,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         }
 
         /// <summary>
-        /// This property is declared virtual, not override, so calls made through a DataSegment
-        /// reference reach the base member and get null.
+        /// This property overrides the base member, so calls made through a DataSegment
+        /// reference reach this implementation.
         /// </summary>
-        public virtual object NextGenRepresentation
+        public override object NextGenRepresentation
         {
 
             get
