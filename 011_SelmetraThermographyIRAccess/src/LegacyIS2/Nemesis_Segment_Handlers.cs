@@ -600,9 +600,8 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 ir.paletteRangeMaxTempC = ipg.paletteRangeMaxTempC;
 				float rangeMin = ipg.tempAlarmRangeMinTempC;
 				float rangeMax = ipg.tempAlarmRangeMaxTempC;
-                // Only TempAlarmEnabled is reset up front. Min/max enabled and inverted flags left
-                // over from the loaded record stay set unless the chosen mode overwrites them, so
-                // a later mode change can carry old flags along.
+                // Only TempAlarmEnabled is reset up front. Each enabled mode below sets the min/max
+                // enabled and inverted flags; a disabled alarm keeps the old ones.
                 ir.tempAlarmFlags.TempAlarmEnabled = false;
                 // A mode value not listed here leaves the alarm disabled and keeps the old
                 // thresholds.
@@ -613,6 +612,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                         break;
                     case Selmetra.Thermography.IRAccess.ProtocolBuffers.TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD:
                         ir.tempAlarmFlags.TempAlarmEnabled = true;
+                        ir.tempAlarmFlags.TempAlarmRangeMinEnabled = false;
                         ir.tempAlarmFlags.TempAlarmRangeMaxEnabled = true;
                         ir.tempAlarmFlags.TempAlarmRangeInverted = true;
                         ir.tempAlarmRangeMinTempC = rangeMin;
@@ -620,6 +620,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                         break;
                     case Selmetra.Thermography.IRAccess.ProtocolBuffers.TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD:
                         ir.tempAlarmFlags.TempAlarmEnabled = true;
+                        ir.tempAlarmFlags.TempAlarmRangeMaxEnabled = false;
                         ir.tempAlarmFlags.TempAlarmRangeMinEnabled = true;
                         ir.tempAlarmFlags.TempAlarmRangeInverted = true;
                         ir.tempAlarmRangeMinTempC = rangeMin;
