@@ -330,21 +330,21 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2 {
                     case TEMP_ALARM_MODE_NG.TEMP_ALARM_DISABLED:
                         r.tempAlarmFlags.TempAlarmEnabled = false;
                         break;
-                    // Only the max bound is set here, so a min bound left enabled from before
-                    // stays enabled.
+                    // Only the max bound is enabled here, and the min bound is cleared.
                     case TEMP_ALARM_MODE_NG.TEMP_ALARM_ENABLED_ABOVE_MAX_THRESHOLD:
                         r.tempAlarmFlags.TempAlarmEnabled = true;
+                        r.tempAlarmFlags.TempAlarmRangeMinEnabled = false;
                         r.tempAlarmFlags.TempAlarmRangeMaxEnabled = true;
                         r.tempAlarmFlags.TempAlarmRangeInverted = true;
 
                         r.tempAlarmRangeMinTempC = minTempC;
                         r.tempAlarmRangeMaxTempC = maxTempC;
                         break;
-                    // Only the min bound is set here, so a max bound left enabled from before
-                    // stays enabled.
+                    // Only the min bound is enabled here, and the max bound is cleared.
                     case TEMP_ALARM_MODE_NG.TEMP_ALARM_ENABLED_BELOW_MIN_THRESHOLD:
                         r.tempAlarmFlags.TempAlarmEnabled = true;
                         r.tempAlarmFlags.TempAlarmRangeMinEnabled = true;
+                        r.tempAlarmFlags.TempAlarmRangeMaxEnabled = false;
                         r.tempAlarmFlags.TempAlarmRangeInverted = true;
 
                         r.tempAlarmRangeMinTempC = minTempC;
