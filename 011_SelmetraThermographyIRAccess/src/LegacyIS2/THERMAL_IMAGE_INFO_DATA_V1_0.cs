@@ -251,7 +251,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
           this.PIPMode = false;
         this.ShowRadiometricAnnotations = value.showRadiometricAnnotations;
         this.PresentationTempUnits = value.presentationTempUnits;
-        this.CompassMode = value.showCompass ? 0U : 1U;
+        this.CompassMode = value.showCompass ? 1U : 0U;
         this.zoomFactor = (int) value.digitalZoom;
       }
     }
