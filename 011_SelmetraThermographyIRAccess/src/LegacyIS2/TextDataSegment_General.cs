@@ -97,16 +97,18 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2 {
                 writer.WriteLengthPrefixedUnicodeString(_key, length, false);
                 writer.WriteLengthPrefixedUnicodeString(_text, length, false);
 
-                // The caller's byte order is restored, but only on the re-encode path.
+                // The caller's byte order is restored.
                 writer.BigEndian = priorBigEndian;
             } else {
-				// On the cached-bytes path, the NEBULA switch to big-endian is left on the writer
-				// after return.
+				// On the cached-bytes path, the NEBULA switch to big-endian lasts until the
+				// caller's byte order is restored.
 				if (CameraFamily == TI_FAMILY.NEBULA) {
                     writer.BigEndian = true;
                 }
 
                 writer.Write(_cachedData);
+
+                writer.BigEndian = priorBigEndian;
             }
 
             return (int)(writer.BaseStream.Position - startPos);
