@@ -630,9 +630,9 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                 // a different ID each time it is read.
                                 point.characteristics.uniqueIDString = Guid.NewGuid().ToString();
                                 point.characteristics.markerName = StringUtilities.FixedBufferToString(this.markerData[x].markerName);
-                                // Converts with _sensorWidth rather than irSensorColumnCount, so
-                                // the parameter has no effect on marker positions.
-                                point.markerPixelIndex = PixelUtilities.ConvertIndexToPoint(ulPixel, _sensorWidth);
+                                // Converts with irSensorColumnCount, so the parameter sets the row
+                                // width used for marker positions.
+                                point.markerPixelIndex = PixelUtilities.ConvertIndexToPoint(ulPixel, irSensorColumnCount);
                                 point.characteristics.annotationsXML = string.Empty;
                                 point.characteristics.markerEmissivity = this.markerData[x].markerEmissivity;
                                 point.characteristics.markerBackgroundTempC = this.markerData[x].markerBackgroundTemp;
@@ -657,8 +657,8 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                 rect.characteristics.markerEnabledFlag = true;
                                 rect.characteristics.uniqueIDString = Guid.NewGuid().ToString();
                                 rect.characteristics.markerName = StringUtilities.FixedBufferToString(this.markerData[x].markerName);
-                                rect.markerPixelIndexUL = PixelUtilities.ConvertIndexToPoint(ulPixel, _sensorWidth);
-                                rect.markerPixelIndexLR = PixelUtilities.ConvertIndexToPoint(lrPixel, _sensorWidth);
+                                rect.markerPixelIndexUL = PixelUtilities.ConvertIndexToPoint(ulPixel, irSensorColumnCount);
+                                rect.markerPixelIndexLR = PixelUtilities.ConvertIndexToPoint(lrPixel, irSensorColumnCount);
                                 rect.characteristics.annotationsXML = string.Empty;
                                 rect.characteristics.markerEmissivity = this.markerData[x].markerEmissivity;
                                 rect.characteristics.markerBackgroundTempC = this.markerData[x].markerBackgroundTemp;
