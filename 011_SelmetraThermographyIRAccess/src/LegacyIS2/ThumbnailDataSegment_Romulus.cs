@@ -54,10 +54,9 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             /// There are many versions of the THUMBNAIL_DATA_HEADER.... We'll update the in memory representation
             /// to have major version V, minor version N as we find them
             int structSize = 0;
-            // V3 is tried before V2, and only the fact that the read did not return null decides
-            // which one is taken; the version field is not compared.
+            // V3 is tried before V2; the V3 read is taken unless it fails or its version field is 2.
             object consensusCheck = DataSegment.RawDeserialize(segmentData, 0, typeof(THUMBNAIL_DATA_HEADER_V3));
-            if (null != consensusCheck)
+            if (null != consensusCheck && ((THUMBNAIL_DATA_HEADER_V3)consensusCheck).version != 2)
             {
                 structSize = System.Runtime.InteropServices.Marshal.SizeOf(typeof(THUMBNAIL_DATA_HEADER_V3));
             }
