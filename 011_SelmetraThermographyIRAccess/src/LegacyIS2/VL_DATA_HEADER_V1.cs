@@ -83,11 +83,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 vlDataWidth = (UInt32)value.vlDataWidth;
                 vlDataHeight = (UInt32)value.vlDataHeight;
                 vlDataFormat = (Int32)value.vlDataFormat;
-                // The full-screen origin is written back as the parallax, so a get followed by a
-                // set does not return the original offsets; the getter treats them as the PIP
-                // origin.
-                xParallaxOffset = value.fsModeFOVWindowX;
-                yParallaxOffset = value.fsModeFOVWindowY;
+                // The PIP origin is written back as the parallax, matching the getter, which
+                // reads the parallax offsets as the PIP origin.
+                xParallaxOffset = value.pipModeFOVWindowX;
+                yParallaxOffset = value.pipModeFOVWindowY;
                 pipModeAreaWidth = value.pipModeAreaWidth;
                 pipModeAreaHeight = value.pipModeAreaHeight;
                 pipModeFOVWindowWidth = value.pipModeFOVWindowWidth;
