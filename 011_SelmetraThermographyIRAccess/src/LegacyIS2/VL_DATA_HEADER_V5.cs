@@ -77,7 +77,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         vlImageMetadataVgpb.fsModeFOVWindowHeight = this.fsModeFOVWindowHeight * 240 / 320;
         vlImageMetadataVgpb.pipModeFOVWindowHeight = this.pipModeFOVWindowHeight * 240 / 320;
         vlImageMetadataVgpb.fsModeFOVWindowX = this.xParallaxOffset;
-        vlImageMetadataVgpb.fsModeFOVWindowY = (int) this.vlDataHeight - this.fsModeFOVWindowHeight - this.yParallaxOffset / 2;
+        vlImageMetadataVgpb.fsModeFOVWindowY = (int) this.vlDataHeight - vlImageMetadataVgpb.fsModeFOVWindowHeight - this.yParallaxOffset / 2;
         double num = (double) this.pipModeFOVWindowWidth / (double) this.fsModeFOVWindowWidth;
         vlImageMetadataVgpb.pipModeFOVWindowX = vlImageMetadataVgpb.fsModeFOVWindowX - (int) Math.Round((double) this.fsModeFOVWindowWidth * (num - 1.0) / 2.0);
         double num3 = (double) this.pipModeFOVWindowHeight / (double) this.fsModeFOVWindowHeight;
