@@ -517,6 +517,11 @@ namespace Selmetra.Thermography.IRAccess
             {
 
                 long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
+                if (segmentElementPos < 0)
+                {   // no seek entry... search the segment for the tracks element
+                    EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
+                    segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
+                }
                 EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
                 if (segmentElement == null)
@@ -1117,7 +1122,7 @@ namespace Selmetra.Thermography.IRAccess
                         TransferData(reader, writer, bytesToCopy, _MAXIMUM_DATA_READ_CHUNK_LENGTH);
 
                         // then copy the segment element and update the size of the segment
-                        sizeField = EBMLElement.buildSizeField((uint)(segmentElement.Size - (attachmentsElement.Size) + attachmentsSection.Length));
+                        sizeField = EBMLElement.buildSizeField((uint)(segmentElement.Size - (attachmentsElement.DataPosition + attachmentsElement.Size - attachmentsElement.IdPosition) + attachmentsSection.Length));
                         writer.Write(sizeField);
 
                         reader.BaseStream.Seek(segmentElement.DataPosition, SeekOrigin.Begin);
@@ -1146,6 +1151,10 @@ namespace Selmetra.Thermography.IRAccess
                             result = CopyNewFileToOriginal(tempFileName, newFileName);
                         }
                         catch { result = false; }
+                    }
+                    else
+                    {
+                        result = true;
                     }
                 }
             }
@@ -1253,6 +1262,10 @@ namespace Selmetra.Thermography.IRAccess
                     {
                         startPosition = attachedFileElement.DataPosition + attachedFileElement.Size;
                     }
+                }
+                else
+                {
+                    startPosition = attachedFileElement.DataPosition + attachedFileElement.Size;
                 }
             }
             return false;
