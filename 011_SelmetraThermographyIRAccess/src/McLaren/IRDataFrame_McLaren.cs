@@ -82,8 +82,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
         }
 
         /// <summary>
-        /// Reuses a pooled buffer when one is available, otherwise builds a width-by-height jagged
-        /// array. Always returns true.
+        /// Reuses a pooled buffer when one is available, otherwise builds a jagged array of height
+        /// rows by width columns. Always returns true.
         /// </summary>
         private bool AllocatePixelFrame(int width, int height) {
             bool result = false;
@@ -98,7 +98,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
 
             // TryPop overwrites _pixelData whether or not the pop succeeds, so the size check
             // above affects nothing that follows.
-            result = _heap_pixelDataFrame.TryPop(out _pixelData);
+            var heap = _heap_pixelDataFrame;
+            result = (heap != null) && heap.TryPop(out _pixelData);
             if (result && (_pixelData != null) && (_pixelData.Length != dataSize)) {
                 result = false; // bad data size track it and get out
                 _pixelData = null;
@@ -106,9 +107,9 @@ namespace Selmetra.Thermography.IRAccess.McLaren
 
             if (!result)     // we need memory so create something new
             {
-                _pixelData = new int[width][];
-                for (int i = 0; i < width; i++)
-                    _pixelData[i] = new int[height];
+                _pixelData = new int[height][];
+                for (int i = 0; i < height; i++)
+                    _pixelData[i] = new int[width];
             }
             return true;
         }
@@ -335,8 +336,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
 
                 pixelStats.Hotpoint_Index = hotPoint;
                 // The centre uses the lower-left middle index: for a 4x4 region it reads [1][1]. A
-                // region one pixel wide or high makes the index -1 and throws.
-                pixelStats.CenterpointValue_Energy = pData[(height / 2) - 1][(width / 2) - 1];
+                // region one pixel wide or high uses index 0 in that direction.
+                pixelStats.CenterpointValue_Energy = pData[Math.Max(0, (height / 2) - 1)][Math.Max(0, (width / 2) - 1)];
             }
             return pixelStats;
         }
