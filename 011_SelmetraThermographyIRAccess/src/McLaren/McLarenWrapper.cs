@@ -304,9 +304,9 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 bool success = wrapper.ReadMessage("RSTS 5", ref data);
                 if (success)
                 {
-                    // Single.Parse uses the current culture, so a comma-decimal locale misreads
-                    // "0.95"; the same applies to the other Single.Parse calls.
-                    emissivity = Single.Parse(Encoding.ASCII.GetString(data));
+                    // Parsed with the invariant culture; the other Single.Parse calls still use
+                    // the current culture.
+                    emissivity = Single.Parse(Encoding.ASCII.GetString(data), CultureInfo.InvariantCulture);
                 }
 
                 return success;
@@ -408,9 +408,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 powerInfo = null;
                 byte[] data = null;
                 bool success = wrapper.ReadMessage("RCNJ", ref data);
-                // The ReadMessage result is overwritten, so Parse runs even on failure; a null or
-                // short reply throws there.
-                success = true;
+                // A failed read or a reply too short for PowerInfo.Parse returns false without parsing.
+                success = success && data != null && data.Length >= 158;
 
                 if (success)
                 {
