@@ -75,7 +75,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
             if ((_pixelData != null) && ((_pixelData.GetLength(0) * _pixelData.GetLength(1)) != pixelCount))
                 _pixelData = null;
 
-            result = _heap_pixelDataFrame.TryPop(out _pixelData);
+            var heap = _heap_pixelDataFrame;
+            result = (heap != null) && heap.TryPop(out _pixelData);
 
             if (result && (_pixelData != null) && (_pixelData.Length != dataSize)) {
                 result = false; // bad data size track it and get out
