@@ -104,9 +104,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     configDataNode.AppendChild(itemNode);
 
                     XmlNode kNode = xml.CreateNode(XmlNodeType.Element, this.configDataItemKeyNodeName, string.Empty);
-                    // The key is set as inner XML, so a key containing markup characters throws
-                    // here.
-                    kNode.InnerXml = key;
+                    // The key is set as text, matching how Load reads it back.
+                    kNode.InnerText = key;
                     itemNode.AppendChild(kNode);
 
                     XmlNode vNode = xml.CreateNode(XmlNodeType.Element, this.configDataItemValueNodeName, string.Empty);
