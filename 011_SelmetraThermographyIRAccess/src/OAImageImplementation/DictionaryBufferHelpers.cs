@@ -141,7 +141,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         string strMin = string.Empty;
                         imageInfoJSON.TryGetValue("MinCalTempC", out strMin);
-                        float minCalTempC = float.Parse(strMin);
+                        float minCalTempC = float.Parse(strMin, System.Globalization.CultureInfo.InvariantCulture);
                         calRange.calRangeMinTempC = minCalTempC;
                     }
                     catch
@@ -150,7 +150,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         string strMax = string.Empty;
                         imageInfoJSON.TryGetValue("MaxCalTempC", out strMax);
-                        float maxCalTempC = float.Parse(strMax);
+                        float maxCalTempC = float.Parse(strMax, System.Globalization.CultureInfo.InvariantCulture);
                         calRange.calRangeMaxTempC = maxCalTempC;
                     }
                     catch
@@ -160,7 +160,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         string strMin = string.Empty;
                         imageInfoJSON.TryGetValue("MinCalTempC", out strMin);
-                        float displayableMinTempC = float.Parse(strMin);
+                        float displayableMinTempC = float.Parse(strMin, System.Globalization.CultureInfo.InvariantCulture);
                         calRange.minDisplayableTempC = displayableMinTempC;
                     }
                     catch
@@ -169,7 +169,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         string strMax = string.Empty;
                         imageInfoJSON.TryGetValue("MaxCalTempC", out strMax);
-                        float displayableMaxTempC = float.Parse(strMax);
+                        float displayableMaxTempC = float.Parse(strMax, System.Globalization.CultureInfo.InvariantCulture);
                         calRange.maxDisplayableTempC = displayableMaxTempC;
                     }
                     catch
@@ -802,7 +802,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 bool keepGoing = jsonReader.Read();
                 while (keepGoing)
                 {
-                    if (jsonReader.Value == null)
+                    if (jsonReader.Value == null || string.IsNullOrEmpty(jsonReader.Value as string))
                     {
                         keepGoing = jsonReader.Read();
                     }
@@ -1359,7 +1359,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             {
                                 using (MemoryStream ms = new MemoryStream(arr))
                                 {
-                                    img = new System.Drawing.Bitmap(ms);
+                                    using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                                    {
+                                        img = new System.Drawing.Bitmap(decoded);
+                                    }
                                 }
                             }
                             catch
@@ -1658,9 +1661,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     int width = gpbData.vlDataWidth;
                     int height = gpbData.vlDataHeight;
                     string jpegFilenameKey = Selmetra.Thermography.IRAccess.Utilities.StringUtilities.EncodingSizeIntoFilename(new System.Drawing.Size(width, height), ".jpg");
-                    // Here width and height are the full VL size, so the 400x300 test can only be
-                    // true if the VL size itself is 400x300.
-                    if (640 == gpbData.vlDataWidth && 481 == gpbData.vlDataHeight && 400 == width && 300 == height)
+                    // Files that report a 640x481 VL frame store their JPEG under 640x480.
+                    if (640 == gpbData.vlDataWidth && 481 == gpbData.vlDataHeight)
                     {
                         const int extraEnergy = 480; // rather than 481, which is what it lists.
                         jpegFilenameKey = Selmetra.Thermography.IRAccess.Utilities.StringUtilities.EncodingSizeIntoFilename(new System.Drawing.Size(gpbData.vlDataWidth, extraEnergy), ".jpg");
@@ -1733,10 +1735,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     float x1, x2, y1, y2;
                     // A missing fusion key throws KeyNotFoundException from the indexer. A value
                     // that fails to parse leaves that coordinate at 0.
-                    float.TryParse(jsonDict["VLFusionXStart"], out x1);
-                    float.TryParse(jsonDict["VLFusionYStart"], out y1);
-                    float.TryParse(jsonDict["VLFusionXStop"], out x2);
-                    float.TryParse(jsonDict["VLFusionYStop"], out y2);
+                    float.TryParse(jsonDict["VLFusionXStart"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x1);
+                    float.TryParse(jsonDict["VLFusionYStart"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y1);
+                    float.TryParse(jsonDict["VLFusionXStop"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out x2);
+                    float.TryParse(jsonDict["VLFusionYStop"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out y2);
 
                     // JSON is 0-based, but image data is 1-based, so fix that issue.
                     x1 += 1;
@@ -1783,7 +1785,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         string gyro_board = string.Empty;
                         if (jsonDict.TryGetValue("VLIRTilt", out gyro_board))
                         {
-                            float.TryParse(gyro_board, out tilt);
+                            float.TryParse(gyro_board, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out tilt);
                             // The stored tilt is negated before rotating, so a stored value of 2.5
                             // rotates by -2.5.
                             tilt *= -1.0f;
