@@ -52,7 +52,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             bool doubleResIRDataExists = false;
 
             // Get the EBT data
-            object images = sourceData[ZipFileLoader.GetKeyFor("Images")];
+            object images = null;
+            sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Images"), out images);
             if (images != null)
             {
                 Dictionary<string, object> imagesDict = images as Dictionary<string, object>;
