@@ -142,7 +142,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         /// <summary>
         /// Reads nothing here. It keeps the proxy so GetPixelData can open the file later, and
-        /// sizes _pixels so its dimensions can be reported on the converted frame.
+        /// sizes _pixels to the default frame dimensions.
         /// </summary>
         private bool Load(int width, int height, TemporaryFileProxy rawData, int rotateAngleOnLoad)
         {
@@ -190,7 +190,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// </summary>
         public IRDataFrame GetIRDataFrameForSingleFrame(int frameIndex)
         {
-            IRDataFrame dataFrame = null;
+            IRDataFrame dataFrame = _dataFrame;
 
             if (null == _dataFrame)
             {
@@ -439,8 +439,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     frame.irScaleFactor = 10;
 
                     frame._pixelData = PixelUtilities.ConvertToInt32Array(temperatureData, width, height);
-                    frame.irDataWidth = _pixels.GetLength(0);
-                    frame.irDataHeight = _pixels.GetLength(1);
+                    frame.irDataWidth = width;
+                    frame.irDataHeight = height;
                     frame._cameraPaletteScaling = null;
 
                     // Only reached when no step threw. A failed conversion is therefore not cached
@@ -449,6 +449,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 }
                 catch (Exception)
                 {
+                    frame = null;
                 }
                 finally
                 {
