@@ -156,9 +156,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 EndianBinaryReader rdr = new EndianBinaryReader(rawData);
                 rdr.LittleEndian = true;
 
-                // Reading the header row here also advances the reader, so pixels start right
-                // after it; the buffer must hold width * 2 + width * height * 2 bytes.
-                _frameHeader = rdr.ReadBytes(width * 2);
+                // When the buffer holds the extra header row of width * 2 bytes, reading it here
+                // also advances the reader, so pixels start right after it.
+                if (rawData.Length >= width * 2 + width * height * 2)
+                {
+                    _frameHeader = rdr.ReadBytes(width * 2);
+                }
 
                 fRetNew = rdr.ReadUInt16Array(width, height);
             }
@@ -229,9 +232,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     // 1x or 2x the sensor size.
                     _dataFrame.irDataWidth = _dataFrame._pixelData_UInt16.GetLength(0);
                     _dataFrame.irDataHeight = _dataFrame._pixelData_UInt16.GetLength(1);
-                    _dataFrame.CalRangeIndex = _headerAsAttachment.imageInfo.calRangeIndex;
-                    _dataFrame._distanceReading = _headerAsAttachment.imageInfo.distanceReading;
-                    _dataFrame._cameraPaletteScaling = _headerAsAttachment.imageInfo.cameraPaletteScaling;
+                    if (_headerAsAttachment != null)
+                    {
+                        _dataFrame.CalRangeIndex = _headerAsAttachment.imageInfo.calRangeIndex;
+                        _dataFrame._distanceReading = _headerAsAttachment.imageInfo.distanceReading;
+                        _dataFrame._cameraPaletteScaling = _headerAsAttachment.imageInfo.cameraPaletteScaling;
+                    }
+                    else
+                    {
+                        _dataFrame.CalRangeIndex = 0;
+                        _dataFrame._distanceReading = null;
+                        _dataFrame._cameraPaletteScaling = null;
+                    }
                 }
                 else
                 {
