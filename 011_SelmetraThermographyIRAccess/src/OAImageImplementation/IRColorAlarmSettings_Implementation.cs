@@ -58,7 +58,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             set
             {
-                PaletteData.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ISOTHERM;
+                if (value)
+                {
+                    PaletteData.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ISOTHERM;
+                }
+                else if (PaletteData.tempAlarmMode == TEMP_ALARM_MODE.TEMP_ALARM_ISOTHERM)
+                {
+                    PaletteData.tempAlarmMode = TEMP_ALARM_MODE.TEMP_ALARM_ENABLED_BETWEEN_MIN_MAX_THRESHOLDS;
+                }
             }
         }
 
