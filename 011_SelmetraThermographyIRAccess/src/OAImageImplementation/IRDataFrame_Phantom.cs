@@ -170,6 +170,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 _pixelDataInBytes = null; //set null to force allocation from memory stack or new memory 
             }
             // A pooled buffer of a different size is discarded rather than pushed back.
+            allocateFrameStacks();
             hasPoppedOk = _heap_pixelDataBytes.TryPop(out _pixelDataInBytes);
             if (hasPoppedOk && (_pixelDataInBytes != null && _pixelDataInBytes.Length != cb))
             {
@@ -286,6 +287,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     if (_pixelData16 == null)
                     {
                         ParseDataFrame();
+                        if (_pixelData16 == null)
+                            return null;
                     }
                     AllocatePixelFrame(_pixelData16.GetLength(0), _pixelData16.GetLength(1));
                     PixelUtilities.ConvertToInt32Array(_pixelData16, ref _pixelData);
@@ -545,7 +548,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             int vcReturnResolt;
             // A negative native result means failure; zero and positive results count as success.
-            vcReturnResolt = PhantomWrapper.vc_irbonline_write_irb_file(filename, _irbIRHeader.InternalStructure, pixels, cbIrData, new PhantomWrapper.VC_IRB_VIS_HEADER(), whiteVisibleFrameData, cbVisData);
+            vcReturnResolt = PhantomWrapper.vc_irbonline_write_irb_file(filename, _irbIRHeader.InternalStructure, pixels, cbIrData, vih, whiteVisibleFrameData, cbVisData);
             if (vcReturnResolt < 0)
             {
                 ret = false;
