@@ -511,7 +511,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             PaletteData.paletteRangeMaxTempC = (float)maxC;
             if (change && this.PropertyChanged != null)
             {
-                this.PropertyChanged.Invoke(this, new PropertyChangedEventArgs("Palette.LowBoundaryTemp"));
+                this.PropertyChanged.Invoke(this, new PropertyChangedEventArgs("Palette.HighBoundaryTemp"));
             }
             return TemperatureMath.ConvertTemperatureUnits(PaletteData.paletteRangeMaxTempC, TemperatureUnit.Celsius, _tempUnits);
         }
