@@ -185,7 +185,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             int colorMapIndex = 0;
             int paletteEntryCount = 256;
-            _operatingColorEngine.GetColorMap(colorMapIndex);
+            if (_operatingColorEngine != null)
+                _operatingColorEngine.GetColorMap(colorMapIndex);
             // The image comes from the stored scheme at 256 entries. Only requiredWidth and
             // requiredHeight are taken from the arguments.
             return IRPaletteDef.GetIRPaletteDefinition(PaletteData.paletteScheme, paletteEntryCount).GetPaletteImage(false, requiredWidth, requiredHeight);
