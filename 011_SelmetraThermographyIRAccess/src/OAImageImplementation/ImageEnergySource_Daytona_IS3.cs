@@ -324,7 +324,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// <summary>
         /// Starts a measurement session with the calibration data, feeds in the frame's readings,
         /// reads back the converted values, and maps each to temperature times the scale factor.
-        /// After a failed start or an exception, the returned frame has no pixel data.
+        /// After a failed start, the returned frame has no pixel data. After an exception, null is returned.
         /// </summary>
         private IRDataFrame ConvertPixelDataToDataFrame(int frameIndex, byte[] fileDataBuffer)
         {
@@ -453,9 +453,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 }
                 catch (Exception)
                 {
+                    if (result == 0)
+                    {
+                        GuideApiImport.stopMeasureIs3Data();
+                    }
+                    dataFrame = null;
                 }
                 finally
                 {
+                    if (guideCalGcHandle.IsAllocated)
+                    {
+                        guideCalGcHandle.Free();
+                    }
+
                     if (_LockAccessToTemperatureSDK.ContainsKey(System.Threading.Thread.CurrentThread.ManagedThreadId))
                     {
                         _LockAccessToTemperatureSDK.Remove(System.Threading.Thread.CurrentThread.ManagedThreadId);
