@@ -158,6 +158,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     _bufferThread = null;
                 }
             }
+            CloseIS3Reader();
         }
 
         /// <summary>
@@ -436,7 +437,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if (data != null)
             {
                 // Here the correction runs on the whole frame before the region is taken.
-                AdjustForEBT(calRangeIndex, ref data, _ebtInfo);
+                AdjustForEBT(calRangeIndex, ref data, ebtInfo);
                 int[,] tempResults;
                 // If both sizes are negative or both equal the frame size, the whole frame is
                 // returned. If both are larger, the whole frame is rescaled to the region size and
@@ -608,12 +609,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 if (blockPosition > 0)
                                 {
                                     mkvBlock = mkvParser.getIRData(_is3Reader, blockPosition);
+                                    _huffDecoder.decodeHuffmanEncodedData(mkvBlock, ref result);
                                 }
-                                _huffDecoder.decodeHuffmanEncodedData(mkvBlock, ref result);
                                 if (result != null && result.Length > 0)
                                 {
                                     // Add current results to cache if successful...
-                                    IRDataInstance cachedData = new IRDataInstance(i, result);
+                                    IRDataInstance cachedData = new IRDataInstance(i, (byte[])result.Clone());
                                     _irDataCache.Enqueue_Override(cachedData);
                                 }
                             }
