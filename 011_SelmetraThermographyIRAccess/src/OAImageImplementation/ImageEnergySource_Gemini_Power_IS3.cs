@@ -253,9 +253,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             int[,] energyFrame = GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);
             if (energyFrame != null) {
-                // EBT is applied to the full frame before selecting or rescaling the region, so
-                // the ebtInfo argument is ignored here.
-                AdjustForEBT(calRangeIndex, ref energyFrame, _ebtInfo);
+                // EBT is applied to the full frame before selecting or rescaling the region.
+                AdjustForEBT(calRangeIndex, ref energyFrame, ebtInfo);
                 int[,] nextPixelData;
                 // Width and height both negative means the whole frame; a single negative side
                 // falls through to SelectRegion.
@@ -325,7 +324,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // returned and the open is retried on the next call.
             if (_is3Reader == null) {
                 try {
-                    FileStream fs = File.Open((string)_fileName, FileMode.Open);
+                    FileStream fs = File.Open((string)_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     _is3Reader = new BinaryReader((Stream)fs);
                 } catch (Exception) { 
                     // Ignore for now
@@ -379,7 +378,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                             // Every decoded frame is cached, not only the target.
                             if (pixelData != null && pixelData.Length > 0) {
-                                IRDataInstance iri = new IRDataInstance(i, pixelData);
+                                IRDataInstance iri = new IRDataInstance(i, (byte[])pixelData.Clone());
                                 _irDataCache.Enqueue_Override(iri);
                             }
                         }
@@ -409,8 +408,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if ((irFrameMap != null) && frameNumber < irFrameMap.Length) {
                 while (frameNumber >= 0) {
                     FrameMapEntry_Implementation irFrame = irFrameMap[frameNumber] as FrameMapEntry_Implementation;
-                    // A null entry does not decrement frameNumber, so the loop never ends on such
-                    // an entry.
+                    // A null or other-type entry is skipped.
                     if (irFrame != null) {
                         if (irFrame.GetFrameType() == 1
                                 || irFrame.GetFrameType() == 2) {
@@ -419,6 +417,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         } else {
                             --frameNumber;
                         }
+                    } else {
+                        --frameNumber;
                     }
                 }
             }
