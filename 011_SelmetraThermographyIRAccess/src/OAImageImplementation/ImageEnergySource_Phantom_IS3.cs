@@ -386,6 +386,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     else
                     {
                         startLoop = cachedItem.FrameNumber + 1;
+                        _previousData = (byte[])cachedItem.IRData.Clone();
                     }
                 }
 
