@@ -182,16 +182,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
-        /// Reads without taking the lock that AddFrame holds; returns null for frames that were
+        /// Reads under the same lock that AddFrame holds; returns null for frames that were
         /// never added or have been pruned.
         /// </summary>
         public override IRDataFrame GetIRDataFrameForSingleFrame(int frameIndex)
         {
             IRDataFrame_Phantom frame = null;
 
-            if (_frameList_Phantom.TryGetValue(frameIndex, out frame))
+            lock (_frameList_Phantom)
             {
-                return frame;
+                if (_frameList_Phantom.TryGetValue(frameIndex, out frame))
+                {
+                    return frame;
+                }
             }
 
             return null;
