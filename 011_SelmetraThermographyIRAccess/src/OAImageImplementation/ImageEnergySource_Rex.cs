@@ -185,10 +185,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             int[,] result = null;
 
-            // Uses _frameDataProvider before any frame has been loaded, so a
-            // GetIRDataFrameForSingleFrame call must have come first.
-            EmissivityBGTempTransmission prevEBT = _frameDataProvider.EBTInfo;
-            _frameDataProvider.EBTInfo = ebtInfo;
+            // Loads the frame provider first when no frame has been loaded yet.
+            if (_frameDataProvider == null) this.GetIRDataFrameForSingleFrame(frameIndex);
+            EmissivityBGTempTransmission prevEBT = (_frameDataProvider != null) ? _frameDataProvider.EBTInfo : default(EmissivityBGTempTransmission);
+            if (_frameDataProvider != null) _frameDataProvider.EBTInfo = ebtInfo;
 
             int[,] data = this.GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);
             if (data != null)
@@ -228,8 +228,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             int result = int.MaxValue;
 
-            EmissivityBGTempTransmission prevEBT = this._frameDataProvider.EBTInfo;
-            _frameDataProvider.EBTInfo = ebtInfo;
+            if (this._frameDataProvider == null) this.GetIRDataFrameForSingleFrame(frameIndex);
+            EmissivityBGTempTransmission prevEBT = (this._frameDataProvider != null) ? this._frameDataProvider.EBTInfo : default(EmissivityBGTempTransmission);
+            if (_frameDataProvider != null) _frameDataProvider.EBTInfo = ebtInfo;
 
             int[,] data = this.GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);
             if (data != null)
