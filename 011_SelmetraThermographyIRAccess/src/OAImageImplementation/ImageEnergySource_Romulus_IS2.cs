@@ -108,7 +108,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           if (dataSrc_Current != null)
           {
             // A current entry that is still raw bytes is parsed once into a header and cached
-            // under the original key. If parsing throws, null is passed on to the provider
+            // under the current key. If parsing throws, null is passed on to the provider
             // factory.
             if (dataSrc_Current is byte[])
             {
@@ -119,7 +119,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
               try
               {
                 parse = DataSegment.RawDeserialize((byte[])dataSrc_Current, 0, typeof(T_DATA_HEADER_V2));
-                singleFrame[romKey_OriginalFrame] = parse;
+                singleFrame[romKey_CurrentFrame] = parse;
               }
               catch
               { }
@@ -178,17 +178,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
       //Get original from current
       bool doRecompute = false;
-      // Defaults (emissivity 1, background 0 C, transmission 1) hold only when ebtInfo is null,
-      // and in that case no recompute happens.
+      // Defaults (emissivity 1, background 0 C, transmission 1) hold only when ebtInfo is null or
+      // either header is unavailable, and in that case no recompute happens.
       double e = 1, t = 0, r = 1, curr_e=1, curr_t = 0, curr_r =1;
       double opts_e = 1, opts_t = 0, opts_r = 1;
       double origscale=1, orig_fpatemp = 0;
       int[,] retraw = null;
-      if (ebtInfo != null)
+      Dictionary<string, object> singleFrame = DictionaryBufferHelpers.GetDatasetForSingleFrame(frameIndex, this.SourceData);
+      object dataSrc_Original = GetIRDataFrameSourceStruct(frameIndex, romKey_OriginalFrame, singleFrame);
+      object dataSrc_CurrentSrc = GetIRDataFrameSourceStruct(frameIndex, romKey_CurrentFrame, singleFrame);
+      if (ebtInfo != null && dataSrc_Original is T_DATA_HEADER_V2 && dataSrc_CurrentSrc is T_DATA_HEADER_V2)
       {
-        Dictionary<string, object> singleFrame = DictionaryBufferHelpers.GetDatasetForSingleFrame(frameIndex, this.SourceData);
-        object dataSrc_Original = GetIRDataFrameSourceStruct(frameIndex, romKey_OriginalFrame, singleFrame);
-        T_DATA_HEADER_V2 dataSrc_Current = (T_DATA_HEADER_V2)GetIRDataFrameSourceStruct(frameIndex, romKey_CurrentFrame, singleFrame);
+        T_DATA_HEADER_V2 dataSrc_Current = (T_DATA_HEADER_V2)dataSrc_CurrentSrc;
         T_DATA_HEADER_V2 dataSrc_Original2 = (T_DATA_HEADER_V2)dataSrc_Original;
 
         // The original-frame provider is built once and never reset, because the original header
