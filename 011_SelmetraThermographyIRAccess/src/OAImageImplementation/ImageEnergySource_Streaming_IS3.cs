@@ -374,8 +374,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             var pixels = GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);
             if (pixels != null)
             {
-                // The ebtInfo argument is not used here. The correction always uses _ebtInfo.
-                AdjustForEBT(calRangeIndex, ref pixels, _ebtInfo);
+                // The ebtInfo argument is used for the correction. A null ebtInfo falls back to
+                // the instance EBTInfo.
+                AdjustForEBT(calRangeIndex, ref pixels, ebtInfo);
 
                 int[,] energyFrame;
 
@@ -476,10 +477,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         bCacheFrameFound = true;
                     }
-                    else
+                    else if (irDataItem.FrameNumber == _lastDecodedFrameNumber)
                     {
-                        // Resuming assumes _previousData still holds the state from this cached
-                        // frame.
+                        // Resuming needs _previousData to still hold the state from this cached
+                        // frame, so it is only done when that frame was the last one decoded.
                         ilookup = irDataItem.FrameNumber + 1;
                     }
                 }
@@ -488,12 +489,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     for (int i = ilookup; i <= movieFrameNumber; i++)
                     {
                         long lBlock = getIRDataBlockPosition(i);
-                        // A block position of 0 means none was found. IRFrame then keeps its
-                        // previous value, which is null on the first pass, and MemoryStream(null)
-                        // throws.
+                        // A block position of 0 means none was found. That frame is not
+                        // decoded, and the previous frame's data is kept.
                         if (lBlock > 0)
                         {
                             IRFrame = mp.getIRData(_is3Reader, lBlock);
+                        }
+                        else
+                        {
+                            continue;
                         }
 
                         using (var ms = new MemoryStream(IRFrame))
@@ -536,6 +540,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                         break;
                                     }
                             }
+
+                            _lastDecodedFrameNumber = i;
 
                             if ((FrameDataOut != null) && (FrameDataOut.Length > 0))
                             {
@@ -656,6 +662,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         #region streaming IR Data
         private HuffmanDecoder _huffDecoder;
         private byte[] _previousData = null; 
+        private int _lastDecodedFrameNumber = -1;
         private StreamingSingleFrameDataProvider _frameDataProvider;
         #endregion // streaming IR Data
 
