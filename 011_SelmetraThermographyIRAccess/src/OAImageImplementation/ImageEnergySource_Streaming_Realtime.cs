@@ -172,9 +172,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         public override IRDataFrame GetIRDataFrameForSingleFrame(int frameIndex)
         {
             IRDataFrame_Streaming rc = null;
-            if (_frameList.TryGetValue(frameIndex, out rc))
+            lock (_frameList)
             {
-                return rc;
+                if (_frameList.TryGetValue(frameIndex, out rc))
+                {
+                    return rc;
+                }
             }
             return null; 
         }
@@ -233,21 +236,24 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// </summary>
         public StreamingHeader GetIRHeader(int frameIndex)
         {
-            if (-1 == frameIndex)
+            lock (_frameList)
             {
-                int[] keys = this._frameList.Keys.ToArray();
-                if (keys.Length > 0)
+                if (-1 == frameIndex)
                 {
-                    // Keys are a snapshot, but the lookup below runs without the lock that
-                    // AddFrame takes.
-                    frameIndex = keys.Min(); 
+                    int[] keys = this._frameList.Keys.ToArray();
+                    if (keys.Length > 0)
+                    {
+                        // Keys and the lookup below are taken under the lock that
+                        // AddFrame takes.
+                        frameIndex = keys.Min(); 
+                    }
                 }
-            }
 
-            IRDataFrame_Streaming frame = null;
-            if (_frameList.TryGetValue(frameIndex, out frame))
-            {
-                return frame.IrHeader;
+                IRDataFrame_Streaming frame = null;
+                if (_frameList.TryGetValue(frameIndex, out frame))
+                {
+                    return frame.IrHeader;
+                }
             }
             return null;
         }
@@ -287,8 +293,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             var pixels = GetEnergyFrame(frameIndex, out irScaleFactor, out calRangeIndex);
             if (pixels != null)
             {
-                // The ebtInfo parameter is not used. The correction always uses _ebtInfo.
-                AdjustForEBT(calRangeIndex, ref pixels, _ebtInfo);
+                // The correction uses the ebtInfo parameter; null falls back to the instance settings.
+                AdjustForEBT(calRangeIndex, ref pixels, ebtInfo);
 
                 int[,] energyFrame;
 
