@@ -226,9 +226,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // Z = U0 + U1 * T + U2 * T^2
                 // T = {(-U1 +sqrt (U1^2 - 4 * U2 * (U0 - Z)))} / (2 * U2)
 
-                int firstEnergy = 0;
-                // Negative energies are offset as if from zero. A write with a negative index is
-                // then swallowed by the catch.
+                int firstEnergy = (int)minEnergy;
+                // Entries are offset from minEnergy, the same offset the lookups use, including
+                // when minEnergy is negative.
                 if (minEnergy > 0)
                 {
                     firstEnergy = (int)minEnergy;
