@@ -80,8 +80,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 int energyDataPixelSize = 0; // size in bytes per pixel
                 // compute temperature for each pixel
                 int[,] energyValues = _energyDataSource.GetEnergyValues(frameIndex, scaledToPIPDimensions, out fileCalRangeIndex, out energyDataPixelSize); // measured energy
-                // The first argument is the bytes-per-pixel value, which is used here as the range
-                // index for the table key and range lookup.
+                // The energy source's last out argument, named energyDataPixelSize here, is the
+                // calibration range index; it is used for the table key and range lookup.
                 temperatures = LookupTemperatureValues(energyDataPixelSize, energyValues, ebtInfo);
             }
             return temperatures;
@@ -100,8 +100,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 int energyDataPixelSize = 0; // size in bytes per pixel
                                              // compute temperature for each pixel
                 int[,] energyValues = _energyDataSource.GetEnergyValues(frameIndex, region, ebtInfo, out fileCalRangeIndex, out energyDataPixelSize); // measured energy
-                // The first argument is the bytes-per-pixel value, which is used here as the range
-                // index for the table key and range lookup.
+                // The energy source's last out argument, named energyDataPixelSize here, is the
+                // calibration range index; it is used for the table key and range lookup.
                 temperatures = LookupTemperatureValues(energyDataPixelSize, energyValues, ebtInfo);
             }
             return temperatures;
@@ -121,8 +121,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 int energyDataPixelSize = 0; // size in bytes per pixel
                                              // compute temperature for each pixel
                 int energyValue = _energyDataSource.GetEnergyValue(frameIndex, p, ebtInfo, out fileCalRangeIndex, out energyDataPixelSize); // measured energy
-                // The first argument is the bytes-per-pixel value, which is used here as the range
-                // index for the table key and range lookup.
+                // The energy source's last out argument, named energyDataPixelSize here, is the
+                // calibration range index; it is used for the table key and range lookup.
                 temperature = LookupTemperatureValue(energyDataPixelSize, energyValue, ebtInfo);
             }
             return temperature;
@@ -431,10 +431,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             TerrainSurfTempDegC = (float)CurrCurveStartTempC;
                         }
 
-                        // Entries are placed at offset CurrEnergy minus the clamped non-negative
-                        // start, which matches CurrEnergy - minEnergy whenever minEnergy is
-                        // positive.
-                        energyToTempTable[CurrEnergy - LimitedMinEnergyValue] = (float)TerrainSurfTempDegC;
+                        // Entries are placed at offset CurrEnergy - minEnergy, the same base the
+                        // lookups use.
+                        energyToTempTable[CurrEnergy - minEnergy] = (float)TerrainSurfTempDegC;
                     }
                     catch (Exception)
                     {
