@@ -313,7 +313,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 retval = new float[maxEnergy - minEnergy + 1];
 
                 // account for the fact that there are negative zero Kelvin energy values
-                int zerokelvinenergy = 0;
+                int zerokelvinenergy = minEnergy;
                 if (minEnergy > 0)
                 {
                     zerokelvinenergy = minEnergy;
@@ -382,9 +382,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             t = fseg_mintempc;
                         }
 
-                        // Slots are offset by minEnergy only when it is positive; a zero or
-                        // negative minEnergy writes at i itself, and a negative i throws and is
-                        // swallowed by the catch, leaving that slot at 0.
+                        // Slots are offset by minEnergy, matching the lookups, which subtract
+                        // minEnergy from the pixel energy.
                         retval[i - zerokelvinenergy] = (float)t;
 
                     }
