@@ -177,9 +177,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 fTemps = new float[refPixels.Length];
                 for (int i = 0; i < refPixels.Length; i++)
                 {
-                    // Streaming values are taken as sixteenths of a kelvin. Example: 4800 / 16 =
-                    // 300 K. The header passed in is not read here.
-                    fTemps[i] = refPixels[i] / 16.0f;
+                    // Streaming values are taken as hundredths of a kelvin, matching the
+                    // energy-to-temperature table. Example: 30000 / 100 = 300 K. The header passed
+                    // in is not read here.
+                    fTemps[i] = refPixels[i] / 100.0f;
                 }
                 return 1;
             }
