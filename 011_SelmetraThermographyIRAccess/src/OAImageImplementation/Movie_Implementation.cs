@@ -251,6 +251,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 frameArray[0] = new ImageFrame(irImageBitmap, boundaryTopLeftPoint, boundarySize);
                 status = true;
             }
+            else
+            {
+                irImageBitmap.Dispose();
+            }
 
             if ((frameChoice & OverlayFrameChoice.MarkerOverlay) != 0)
             {
@@ -288,7 +292,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             IR_PALETTE_DATA_VGPB palData;
             DictionaryBufferHelpers.GetPaletteData(frameIndex, ref _sourceData, out palData);
             if (palData == null)
+            {
+                overlayImage.Dispose();
                 return null;
+            }
 
             using (Graphics g = Graphics.FromImage(overlayImage))
             {
@@ -326,6 +333,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 g2.FillRectangle(brushZero, new Rectangle(new Point(0, 0), new Size(overlayBitmap.Width,overlayBitmap.Height)));
                 g2.DrawImage(overlayImage, overlaySize.Width + 8, 0, overlayImage.Width, overlayImage.Height);
             }
+            overlayImage.Dispose();
             return overlayBitmap;
         }
 
@@ -1573,8 +1581,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             Rectangle boundingRectangle = new Rectangle(
                 0 - markerCenter.X,
                 0 - markerCenter.Y,
-                topLevelDrawingSurfaceSizeHeight,
-                topLevelDrawingSurfaceSizeWidth);
+                topLevelDrawingSurfaceSizeWidth,
+                topLevelDrawingSurfaceSizeHeight);
 
             Rectangle boundingRectangle90 = new Rectangle(
                     0 - markerCenter.X,
@@ -1595,10 +1603,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             else if (rotationAngle == 180)
             {
                 boundingRectangle = new Rectangle(
-                    0 - boundingRectangle90.Right,
-                    0 - boundingRectangle90.Bottom,
-                    topLevelDrawingSurfaceSizeHeight,
-                    topLevelDrawingSurfaceSizeWidth);
+                    0 - boundingRectangle.Right,
+                    0 - boundingRectangle.Bottom,
+                    topLevelDrawingSurfaceSizeWidth,
+                    topLevelDrawingSurfaceSizeHeight);
             }
             else if (rotationAngle == 270)
             {
