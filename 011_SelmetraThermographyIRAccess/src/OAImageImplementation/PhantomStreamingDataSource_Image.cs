@@ -1692,6 +1692,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 			wrapper.markerPolygon.characteristics.markerName = markerName;
 			wrapper.markerPolygon.characteristics.markerEnabledFlag = visible;
+			wrapper.markerPolygon.markerPixelXIndices.Clear();
 			for (int i = 0; i < polygonPoints.Length; i++)
 			{
 				PointStructure point = new PointStructure();
@@ -1718,9 +1719,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			// state unchanged and returns false.
 			if (marker is ProtoBuf.IExtensible)
 			{
-				// The indexer throws KeyNotFoundException when the image has no "Markers" entry.
-				// This differs from the TryGetValue calls used elsewhere in this class.
-				obj = _sourceData[ZipFileLoader.GetKeyFor("Markers")];
+				// When the image has no "Markers" entry, obj is null, nothing is stored and false is returned.
+				// This matches the TryGetValue calls used elsewhere in this class.
+				_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
 
 				Dictionary<String, Object> markerData = obj as Dictionary<String, Object>;
 				if (markerData != null)
@@ -1864,8 +1865,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			USER_DEFINED_MARKER_WRAPPER wrapper = new USER_DEFINED_MARKER_WRAPPER();
 			wrapper.markerPolygon = new USER_DEFINED_MARKER_POINT_POLYGON();
 			// Every new polygon starts with six placeholder points along a diagonal: (0,0),
-			// (10,10) and so on up to (50,50). CreatePolygonMarker adds its own points after
-			// these, so they remain in the marker.
+			// (10,10) and so on up to (50,50). CreatePolygonMarker clears them before adding
+			// its own points, so they do not remain in the marker.
 			for (int i = 0; i < 6; i++)
 			{
 				PointStructure pt = new PointStructure();
