@@ -107,8 +107,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         public ReferenceImage GetReferenceImageByIndex(Size requestedSize, int type, int index)
         {
             ReferenceImage instance = GetReferenceImageByIndex(type, index);
-            Image img = instance.GetImage();
-            img.Size.Equals(requestedSize);
+            if (instance != null)
+            {
+                Image img = instance.GetImage();
+                img.Size.Equals(requestedSize);
+            }
             return instance;
         }
         public void DeleteReferenceImageByIndex(int type, int index)
@@ -137,6 +140,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         }
                     }
                 }
+                _internalPhotoNotes = null;
             }
 
             if (isSadacca)
@@ -187,7 +191,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 {
                     using (MemoryStream stream = new MemoryStream(buffer))
                     {
-                        image = new Bitmap(stream);
+                        using (Bitmap streamBitmap = new Bitmap(stream))
+                        {
+                            image = new Bitmap(streamBitmap);
+                        }
                     }
                 }
                 else
