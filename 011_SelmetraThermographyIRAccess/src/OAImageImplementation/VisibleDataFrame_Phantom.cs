@@ -65,14 +65,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             allocateFrameStacks();
         }
         /// <summary>
-        /// Returns null when src is null. The clone shares the source's byte buffer.
+        /// Returns null when src is null. The clone gets its own copy of the source's byte buffer.
         /// </summary>
         public static VisibleDataFrame_Phantom Clone(VisibleDataFrame_Phantom src)
         {
             VisibleDataFrame_Phantom newFrame = null;
             if (src != null)
             {
-                newFrame = New(src._frameIndex, src._frameReceivedTime, src._visibleHeader, src._pixelDataInBytes);
+                newFrame = New(src._frameIndex, src._frameReceivedTime, src._visibleHeader, src._pixelDataInBytes == null ? null : (byte[])src._pixelDataInBytes.Clone());
             }
             return newFrame;
         }
