@@ -103,8 +103,8 @@ namespace Selmetra.Thermography.IRAccess.OpenAccessImplementation
                 // the FSM will NOT adjust the region of the PIP at the library level.
                 _vlImageInfo.fsModeFOVWindowX -= deltaX;
                 _vlImageInfo.fsModeFOVWindowY -= deltaY;
-                _vlImageInfo.pipModeFOVWindowX += deltaX;
-                _vlImageInfo.pipModeFOVWindowY += deltaY;
+                _vlImageInfo.pipModeFOVWindowX -= deltaX;
+                _vlImageInfo.pipModeFOVWindowY -= deltaY;
             }
 
             // Always returns 1.
