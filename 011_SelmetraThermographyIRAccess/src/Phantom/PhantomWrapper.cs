@@ -311,7 +311,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           catch (BadImageFormatException) {
 
           }
-          _cmdControl.Release();
+          finally {
+            _cmdControl.Release();
+          }
         }
       }
       catch { }
@@ -728,10 +730,12 @@ namespace Selmetra.Thermography.IRAccess.Phantom
                 // The native call returns a pointer to SDK-owned image memory in ImgDataPtr. That
                 // memory must be handed back through vc_release_image after copying.
                 res = PhantomWrapper.INTERNAL_vc_irbonline_image_grab_latest_ir(CamNr, ref ImgDataPtr, irHeaderBufferPtr, (OnlyNew ? 1 : 0));
-                _cmdControl.Release();
               }
               catch (BadImageFormatException) {
 
+              }
+              finally {
+                _cmdControl.Release();
               }
 
               if (res == PhantomWrapper.VC_RES_OK) {
@@ -1588,7 +1592,7 @@ namespace Selmetra.Thermography.IRAccess.Phantom
 
     public unsafe static int vc_irb_get_audio_data(string fileName, out VC_IRB_WAVE_FMT_HDR audioHeader, out byte[] audioData, uint audioDataLen)
     {
-      byte[] resultArray = new byte[audioDataLen / 2];
+      byte[] resultArray = new byte[audioDataLen];
       IntPtr audioHeaderPtr;
       PhantomWrapper.GetDataBuffer(Marshal.SizeOf(typeof(VC_IRB_WAVE_FMT_HDR)), out audioHeaderPtr);
       fixed (byte* dataInPtr = &resultArray[0])
