@@ -108,7 +108,7 @@ namespace Selmetra.Thermography.IRAccess
 			{
                 // Because both sides are int, a change of 1 already passes this test; only an
                 // identical value is ignored and raises no event.
-                if (System.Math.Abs(_power - value) > 0.005)
+                if (_power != value)
 				{
                     _power = value;
                     // A new value of Int32.MinValue equals the starting value and leaves the
