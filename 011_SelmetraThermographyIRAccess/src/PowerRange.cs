@@ -371,8 +371,19 @@ namespace Selmetra.Thermography.IRAccess
 			// The hold merges the two clamp changes into at most one event.
 			HoldAndCombineEvents = true;
 
+			int oldMinValue = Min.PowerValue;
+			int oldMaxValue = Max.PowerValue;
+
 			Min.Constrain(constraint);
 			Max.Constrain(constraint);
+
+			// The guard keeps the span update from resetting the ends around the old level.
+			if (Min.PowerValue != oldMinValue || Max.PowerValue != oldMaxValue)
+			{
+				handlingMinChanged = true;
+				OnMinOrMaxChanged();
+				handlingMinChanged = false;
+			}
 
 			HoldAndCombineEvents = false;
 		}
