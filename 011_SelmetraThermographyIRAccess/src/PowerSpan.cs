@@ -26,9 +26,9 @@ namespace Selmetra.Thermography.IRAccess
             get{return _powerDelta;}
 			set
 			{ 
-                // PowerDelta is an int, so a change of exactly 1 is ignored with no event; only
-                // changes of 2 or more are stored.
-                if (Math.Abs(_powerDelta - value) > 1)
+                // PowerDelta is an int, so any change of 1 or more is stored and raises the
+                // event.
+                if (_powerDelta != value)
 				{
                     _powerDelta = value;
 
@@ -56,7 +56,7 @@ namespace Selmetra.Thermography.IRAccess
         public PowerSpan(PowerSpan ts) : this() { _powerDelta = ts.PowerDelta; }
 
 		/// <summary>
-		/// Goes through the setter, so a delta that differs by only 1 is not copied.
+		/// Goes through the setter, so a delta that differs is copied and raises the event.
 		/// </summary>
 		public void CopyFrom(PowerSpan ts) { PowerDelta = ts.PowerDelta; }
 		#endregion
@@ -64,8 +64,8 @@ namespace Selmetra.Thermography.IRAccess
 		#region Operator overloads.
 		public static PowerSpan operator +(PowerSpan ts1, PowerSpan ts2) 
 		{ 
-            // An object initializer uses the setter on a zero delta, so a result of 1 or -1 ends
-            // up as 0.
+            // An object initializer uses the setter on a zero delta, so a result of 1 or -1 is
+            // kept.
             return new PowerSpan{ PowerDelta = ts1.PowerDelta + ts2.PowerDelta }; 
 		}
 		
