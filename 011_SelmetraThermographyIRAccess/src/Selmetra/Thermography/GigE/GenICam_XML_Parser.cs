@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.GigE
         {
             foreach (XmlNode node in _xml.DocumentElement.ChildNodes)
             {
-                string name = node.Attributes["Name"]?.InnerText;
+                string name = node.Attributes?["Name"]?.InnerText;
                 if (name != null && name.Equals("Root"))
                 {
                     // The Root element is built as a Category whatever its element name is.
@@ -731,7 +731,7 @@ namespace Selmetra.Thermography.GigE
                 {
                     foreach (XmlNode subNode in node.ChildNodes)
                     {
-                        string name = subNode.Attributes["Name"]?.InnerText;
+                        string name = subNode.Attributes?["Name"]?.InnerText;
                         if (name != null && name.Equals(featureName))
                         {
                             return subNode;
@@ -743,7 +743,7 @@ namespace Selmetra.Thermography.GigE
                         return node;
                     }
                 }
-                string subName = node.Attributes["Name"]?.InnerText;
+                string subName = node.Attributes?["Name"]?.InnerText;
                 if (subName != null && subName.Equals(featureName))
                 {
                     return node;
