@@ -21,7 +21,8 @@ namespace Selmetra.Thermography.GigE
  
         ~GigEVision_ControlChannelAgent()
         {
-            StopThreads();
+            // Listeners are shared by the whole process; they are closed through StopThreads
+            // or CloseCameraConnection, not when a single agent instance is collected.
         }
 
         public static void StopThreads()
@@ -60,10 +61,15 @@ namespace Selmetra.Thermography.GigE
 
         public static string CreateCameraConnection (string hostAddr, string cameraAddr)
         {
+            GigEVision_ControlChannelListener previous;
+            if (_GigEVision_ControlChannel_ListenerList.TryRemove(hostAddr, out previous) && previous != null)
+            {
+                previous.CloseConnection();
+            }
+
             GigEVision_ControlChannelListener listener = new GigEVision_ControlChannelListener(hostAddr, cameraAddr);
 
-            // A second connection for the same host replaces the entry without closing the old
-            // listener.
+            // A second connection for the same host closes the old listener and replaces the entry.
             _GigEVision_ControlChannel_ListenerList[hostAddr] = listener;
 
             return hostAddr;
