@@ -181,6 +181,13 @@ namespace Selmetra.Thermography.GigE
             }
             catch (Exception)
             {
+                _stopThread = true;
+                Socket socket = GigEVision_Discovery_ReceiveSocket;
+                GigEVision_Discovery_ReceiveSocket = null;
+                if (socket != null)
+                {
+                    socket.Close();
+                }
             }
         }
         
