@@ -116,11 +116,8 @@ namespace Selmetra.Thermography.GigE
                         // A fresh dictionary is filled completely before the getter returns it.
                         _gigEVision_BootstrapRegisters_dictionary = new Dictionary<GigEVision_StandardRegister_IDs, RegisterDefinition>();
                         // Walks the rows in array order, so for a repeated ID the lowest-address
-                        // row wins. For example, the interface #0 MAC rows at 0x0008 and 0x000C
-                        // are kept, and the later rows at 0x0680 and 0x0684 that reuse those IDs
-                        // are skipped. In the same way, the row at 0x8CC0 holds SCPS511 and the
-                        // rows at 0x8CC4 and 0x8CC8 are skipped. The ContainsKey check is what
-                        // stops Add from throwing on these repeats. The default-value check leaves
+                        // row wins and later rows that reuse that ID are skipped. The ContainsKey
+                        // check is what stops Add from throwing on such repeats. The default-value check leaves
                         // out every row whose ID is the enum's zero value.
                         foreach (RegisterDefinition gigEVision_BootstrapRegister in _gigEVision_BootstrapRegisters)
                         { if (gigEVision_BootstrapRegister.ID != default(GigEVision_StandardRegister_IDs)
@@ -384,7 +381,7 @@ namespace Selmetra.Thermography.GigE
                     0x0000, 
                     ""),
                 new RegisterDefinition (
-                    GigEVision_StandardRegister_IDs.Device_MAC_Address_High_NetInt_0, 
+                    GigEVision_StandardRegister_IDs.Device_MAC_Address_High_NetInt_1, 
                     0x0680, 
                     "Device MAC Address – High (Network interface #1)", 
                     GigEVision_SupportLevel.Optional, 
@@ -392,7 +389,7 @@ namespace Selmetra.Thermography.GigE
                     0x0004, 
                     "The two most-significant bytes of this area are reserved and will return 0. Upper 2 bytes of the MAC address are stored in the lower 2 significant bytes of this register."),
                 new RegisterDefinition (
-                    GigEVision_StandardRegister_IDs.Device_MAC_Address_Low_NetInt_0, 
+                    GigEVision_StandardRegister_IDs.Device_MAC_Address_Low_NetInt_1, 
                     0x0684, 
                     "Device MAC Address – Low (Network interface #1)", 
                     GigEVision_SupportLevel.Optional, 
@@ -1296,7 +1293,7 @@ namespace Selmetra.Thermography.GigE
                     0x0000, 
                     "Each stream channel is allocated a section of 64 bytes (0x40). Only supported channels are available."),
                 new RegisterDefinition (
-                    GigEVision_StandardRegister_IDs.SCPS511, 
+                    GigEVision_StandardRegister_IDs.SCP511, 
                     0x8CC0, 
                     "Stream Channel Port 511 (SCP511)", 
                     GigEVision_SupportLevel.Optional, 
@@ -1312,7 +1309,7 @@ namespace Selmetra.Thermography.GigE
                     0x0004, 
                     "512th stream channel, if supported."),
                 new RegisterDefinition (
-                    GigEVision_StandardRegister_IDs.SCPS511, 
+                    GigEVision_StandardRegister_IDs.SCPD511, 
                     0x8CC8, 
                     "Stream Channel Packet Delay 511 (SCPD511)", 
                     GigEVision_SupportLevel.Optional, 
