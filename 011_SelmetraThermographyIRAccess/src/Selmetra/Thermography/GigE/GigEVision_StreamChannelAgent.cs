@@ -14,12 +14,10 @@ namespace Selmetra.Thermography.GigE
         public GigEVision_StreamChannelAgent() { }
 
         /// <summary>
-        /// A finalizer on any instance stops the shared listeners for the whole process, not just
-        /// this object's.
+        /// The shared listeners outlive any single instance; they are stopped only by StopThreads.
         /// </summary>
         ~GigEVision_StreamChannelAgent()
         {
-            StopThreads();
         }
 
         public static void StopThreads()
@@ -76,9 +74,14 @@ namespace Selmetra.Thermography.GigE
             {
                 return null;
             }
+            GigEVision_StreamChannelListener oldListener;
+            if (GigEVisionStreamChannelListenerList.TryRemove(hostAddr, out oldListener) && oldListener != null)
+            {
+                oldListener.CloseConnection();
+            }
             GigEVision_StreamChannelListener newListner = new GigEVision_StreamChannelListener(hostAddr, cameraAddr, cameraPort);
-            // Indexer assignment replaces any listener already on this adapter without closing it;
-            // only one listener per host address is kept.
+            // Any listener already on this adapter is closed above; only one listener per host
+            // address is kept.
             GigEVisionStreamChannelListenerList[hostAddr] = newListner;
 
             return hostAddr;
