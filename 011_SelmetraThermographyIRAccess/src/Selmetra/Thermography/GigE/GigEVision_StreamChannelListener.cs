@@ -341,6 +341,13 @@ namespace Selmetra.Thermography.GigE
             catch (Exception)
             {
             }
+            finally
+            {
+                if (GigEVision_StreamChannel_ReceiveSocket != null)
+                {
+                    GigEVision_StreamChannel_ReceiveSocket.Close();
+                }
+            }
         }
 
 
@@ -356,12 +363,13 @@ namespace Selmetra.Thermography.GigE
 
                 // With no subscriber the frame just taken is discarded, and the 1 ms sleep keeps
                 // this loop from spinning.
-                if (this.ImageReceived != null)
+                FrameReceivedEventHandler handler = this.ImageReceived;
+                if (handler != null)
                 {
                     // Take with a timeout can yield null when no frame arrived in time.
                     if (block != null && block.Frame != null)
                     {
-                        this.ImageReceived(this, block.BlockId, block);
+                        handler(this, block.BlockId, block);
                     }
                 }
                 else
