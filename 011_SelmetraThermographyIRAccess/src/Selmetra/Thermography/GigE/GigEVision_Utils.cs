@@ -80,8 +80,8 @@ namespace Selmetra.Thermography.GigE
                 return null;
             }
             IntPtr buffer = Marshal.AllocHGlobal(rawSize);
-            // Marshal.Copy starts at position, but FromBytes below is always handed the whole
-            // array from index 0, so a nonzero position only affects the marshalled copy.
+            // Marshal.Copy starts at position, and FromBytes below is handed the bytes from
+            // position onward, so both parse the same struct.
             Marshal.Copy(rawData, position, buffer, rawSize);
             // PtrToStructure lays the bytes out in host order; for big-endian wire data the
             // multi-byte fields stay byte-swapped unless FromBytes overwrites them.
@@ -95,7 +95,7 @@ namespace Selmetra.Thermography.GigE
             {
                 // The value from FromBytes is kept only when it succeeds; on false the marshalled
                 // copy is returned unchanged.
-                if (structureObj.FromBytes(rawData, bigEndian))//only cast obj if and only if true, otherwise not
+                if (structureObj.FromBytes(position == 0 ? rawData : rawData.Skip(position).ToArray(), bigEndian))//only cast obj if and only if true, otherwise not
                 {
                     obj = structureObj;
                 }
@@ -295,9 +295,9 @@ namespace Selmetra.Thermography.GigE
             {
                 get
                 {
-                    // Bit 0 of the combined word is tested here; when it is clear Flag reports 0
+                    // The top bit of the format byte is tested here; when it is clear Flag reports 0
                     // instead of the block id.
-                    if (1u == (packet_flags_and_packet_id & 1u))
+                    if (0x80000000u == (packet_flags_and_packet_id & 0x80000000u))
                     {
                         return true;
                     }
