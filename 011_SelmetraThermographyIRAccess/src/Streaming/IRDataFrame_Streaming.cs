@@ -361,7 +361,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
                 // For even sizes this takes the upper-left of the central pixels: a 4x4 region
                 // gives [1][1], a 640x480 region [239][319].
-                stats.CenterpointValue_Energy = pdata[(rectHeight / 2) - 1][(rectWidth / 2) - 1];
+                stats.CenterpointValue_Energy = pdata[(rectHeight - 1) / 2][(rectWidth - 1) / 2];
             }
 
             return stats;
@@ -393,7 +393,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             }
 
             // Try to get one from the heap
-            shouldAlloc = _heap_pixelDataFrame.TryPop(out _pixelData);
+            var heap = _heap_pixelDataFrame;
+            shouldAlloc = heap != null && heap.TryPop(out _pixelData);
 
             // Check for an allocated Frame with the wrong size parameters
             if (shouldAlloc)
@@ -571,7 +572,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 stats.Hotpoint_Index = imax;
 
                 // Same centre rule as the region version, applied to the whole frame.
-                stats.CenterpointValue_Energy = _pixelData16[(rectHeight / 2) - 1][(rectWidth / 2) - 1];
+                stats.CenterpointValue_Energy = _pixelData16[(rectHeight - 1) / 2][(rectWidth - 1) / 2];
             }
             _markerStats = stats;
         }
