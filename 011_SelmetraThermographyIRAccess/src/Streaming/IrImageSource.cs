@@ -496,10 +496,11 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 if (_currentStreamingMode != value)
                 {
                     _currentStreamingMode = value;
-                    // The notification uses the name "StreamingMode", not the property name
-                    // CurrentStreamingMode. IsFusion is raised too because it is derived from this
-                    // field.
+                    // "StreamingMode" is what StreamingImageSource listens for to pass the mode to
+                    // the engine; the property name CurrentStreamingMode refreshes bound views.
+                    // IsFusion is raised too because it is derived from this field.
                     RaisePropertyChanged("StreamingMode");
+                    RaisePropertyChanged("CurrentStreamingMode");
                     RaisePropertyChanged("IsFusion");
                 }
             }
