@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
     public bool SetRange( ushort rangeIndex )
     {
       // Range indices are taken as 1-based and run up to the number of range limits.
-      if ( rangeIndex < 1 || rangeIndex > _rangeLimits.Count)
+      if ( _rangeLimits == null || CurrentRangeInfo == null || rangeIndex < 1 || rangeIndex > _rangeLimits.Count)
       {
         return false;
       }
@@ -546,8 +546,11 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         McLarenWrapper.Helper.ResetStream( _wrapper );
 
         CurrentRangeInfo = result;
-        _persistedHeaderInfo.RangeInfo = CurrentRangeInfo;
-        _persistedHeaderInfo.CurrentRange = (ushort)CurrentRangeInfo.CalibRangeIndex;
+        if( _persistedHeaderInfo != null )
+        {
+          _persistedHeaderInfo.RangeInfo = CurrentRangeInfo;
+          _persistedHeaderInfo.CurrentRange = (ushort)CurrentRangeInfo.CalibRangeIndex;
+        }
         StartStreaming( );
       }
 
