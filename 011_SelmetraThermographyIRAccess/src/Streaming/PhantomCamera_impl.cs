@@ -130,12 +130,12 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         }
 
         /// <summary>
-        /// Only one listener thread is ever created. A second call while it is running just sets
+        /// A listener thread is created when none is running. A second call while it runs just sets
         /// IsStreaming again.
         /// </summary>
         public void StartStreaming()
         {
-            if (_listenerThread == null)
+            if (_listenerThread == null || !_listenerThread.IsAlive)
             {
                 _listenerThread = new Thread(() => this.StartListening());
                 _listenerThread.Name = "Phantom Listening Thread";
@@ -144,7 +144,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
             // This waits until the thread has started, so IsStreaming is not reported before
             // listening begins.
-            while (!_listenerThread.IsAlive)
+            while ((_listenerThread.ThreadState & ThreadState.Unstarted) != 0)
             {
                 Thread.Sleep(50);
             }
@@ -204,7 +204,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         {
             StopThread();
 
-            if (_camInfo.IsConnected && _gevCamera != null)
+            if (_camInfo != null && _camInfo.IsConnected && _gevCamera != null)
             {
                 // _camInfo is set only by a successful Open, so this needs Open to have run first.
                 var retVal = PhantomWrapper.vc_irbonline_disconnect(CurrentConnectedDevice.CameraHandle);
@@ -465,6 +465,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             {
                 List<StreamMode> retVal = new List<StreamMode>();
 
+                if (CameraInfo != null)
                 switch (CameraInfo.IRCameraFamily)
                 {
                     case IR_CAMERA_FAMILY.IRC_UGC_2:
