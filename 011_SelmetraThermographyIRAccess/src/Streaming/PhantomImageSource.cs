@@ -410,10 +410,10 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 						_frameStorage.AddFrame(frame);
 					}
 
-					// frame is read here even when the IR dequeue failed; only frames received at
+					// frame is read here only when the IR dequeue succeeded; only frames received at
 					// or after the movie start time are written, which lets a continuous rollover
 					// file begin exactly at the previous file's last frame time.
-					if (_videoRecorder != null && _videoRecorder.IsRecording && _videoRecorder.MovieStartTime <= frame.FrameReceivedTime)
+					if (frameDequeueSuccess && _videoRecorder != null && _videoRecorder.IsRecording && _videoRecorder.MovieStartTime <= frame.FrameReceivedTime)
 					{
 						// Recording start time is fixed once per file, from the recorder's movie
 						// start time when it has one, else from now; IsRecording and the auto-stop
