@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 
 using Selmetra.Thermography.IRAccess.Utilities;
 
@@ -43,9 +44,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     if (i != 0)
                     {
                         // A line needs at least five comma-separated fields to become a range;
-                        // shorter lines are dropped silently. int.Parse and double.Parse use the
-                        // current culture and throw on malformed fields, which aborts the whole
-                        // load.
+                        // shorter lines are dropped silently. int.Parse uses the current culture
+                        // and double.Parse the invariant culture; both throw on malformed fields,
+                        // which aborts the whole load.
                         string[] fields = lines[i].Split(new char[] { ',' });
                         Phantom_CalibrationRangeInfo parsedCalibRange = null;
 
@@ -64,9 +65,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                                 // Whole-kelvin limits are nudged by 0.15, e.g. 773 K becomes
                                 // 773.15 K, so the Celsius form comes out as 500 rather than
                                 // 499.85.
-                                parsedCalibRange._TminKelvin = AdjustKelvinTemperature(double.Parse(fields[1]));
-                                parsedCalibRange._TmaxKelvin = AdjustKelvinTemperature(double.Parse(fields[2]));
-                                parsedCalibRange._apertureIndex = double.Parse(fields[3]);
+                                parsedCalibRange._TminKelvin = AdjustKelvinTemperature(double.Parse(fields[1], CultureInfo.InvariantCulture));
+                                parsedCalibRange._TmaxKelvin = AdjustKelvinTemperature(double.Parse(fields[2], CultureInfo.InvariantCulture));
+                                parsedCalibRange._apertureIndex = double.Parse(fields[3], CultureInfo.InvariantCulture);
 
                                 string apertureState = fields[4];
 
