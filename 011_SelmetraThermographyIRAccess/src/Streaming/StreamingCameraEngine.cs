@@ -907,8 +907,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         }
 
         /// <summary>
-        /// The engine is cleared before ConnectedDevice is set to null. Since that setter needs a
-        /// non-null engine, the previous connected device remains reported.
+        /// The engine is cleared before the connected device is set to null. Since the setter needs a
+        /// non-null engine, the backing field is cleared directly.
         /// </summary>
         public void CloseCameraConnection()
         {
@@ -919,7 +919,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 _engine = null;
             }
 
-            ConnectedDevice = null;
+            _connectedDevice = null;
             SelectedDevice = null;
         }
 
