@@ -130,7 +130,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         {
             // Any previous connection is torn down first, so calling Connect again replaces the
             // old listeners rather than leaking them.
+            StreamMode requestedStreamMode = _currentStreamMode;
             Disconnect();
+            _currentStreamMode = requestedStreamMode;
 
             if (device == null)
                 return false;
@@ -152,7 +154,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
                 EngineState = EngineState.CONNECTED;
                 // This re-sends the cached stream mode to the device now that a control listener
-                // exists. Disconnect resets the cached mode to IrOnly.
+                // exists. The mode cached before the Disconnect above is kept for this.
                 CurrentStreamMode = _currentStreamMode;
 
                 // This makes up to three attempts in total: the first call plus two retries.
@@ -1301,7 +1303,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                         net.Method = "GET";
                         net.KeepAlive = true;
                         net.Timeout = 5000;
-                        net.BeginGetResponse(new AsyncCallback(FinishWebRequest), null);
+                        net.BeginGetResponse(new AsyncCallback(FinishWebRequest), net);
                     }
                     catch (Exception e) { }
 
@@ -1314,6 +1316,13 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
         private void FinishWebRequest(IAsyncResult result)
         {
+            try
+            {
+                HttpWebRequest net = (HttpWebRequest)result.AsyncState;
+                if (net != null)
+                    using (var web = net.EndGetResponse(result)) { }
+            }
+            catch (Exception) { }
         }
 
         #region Stream Mode Setup
@@ -1680,11 +1689,12 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             {
                 CameraCommand cmdDelegate;
                 // Commands run one at a time on this thread in queue order. An exception from a
-                // command ends the thread, and later commands then never run.
+                // command is swallowed, so later commands still run.
                 if (_cameraCommandQueue.TryDequeue(out cmdDelegate))
                 {
                     DateTime start = DateTime.Now;
-                    cmdDelegate.cmdToRun();
+                    try { cmdDelegate.cmdToRun(); }
+                    catch (Exception) { }
                     TimeSpan ts = DateTime.Now - start;
                 }
                 else
@@ -1773,14 +1783,18 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     net.Method = "GET";
                     net.Timeout = 5000;
                     _cameraCommandStringResult = String.Empty;
-                    IAsyncResult res = net.BeginGetResponse(new AsyncCallback(FinishCameraRequest), net);
+                    IAsyncResult res = net.BeginGetResponse(null, net);
                     // Polls every 5 ms for up to 10,000 tries, which is about 50 seconds. This is
-                    // longer than the request timeout, and it ends early once the callback stores
-                    // a result.
-                    for (int retries = 10000; retries > 0 && res.IsCompleted == false && String.IsNullOrEmpty(_cameraCommandStringResult); retries--)
+                    // longer than the request timeout, and it ends early once the request
+                    // completes. The reply is then read on this thread.
+                    for (int retries = 10000; retries > 0 && res.IsCompleted == false; retries--)
                     {
                         System.Threading.Thread.Sleep(5);
                     }
+                    if (res.IsCompleted)
+                        FinishCameraRequest(res);
+                    else
+                        net.Abort();
                     // If no reply arrived, an empty result makes JSON parsing throw, and the
                     // method returns an empty string.
                     if (getValueResponse)
@@ -1813,8 +1827,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     {
                         using (System.IO.StreamReader reader = new System.IO.StreamReader(web.GetResponseStream()))
                         {
-                            // This runs on a thread-pool thread. Its write to the shared field is
-                            // what ends the polling loop in SendCameraCommand.
+                            // This runs on the thread of SendCameraCommand, under its lock, once
+                            // the request has completed.
                             _cameraCommandStringResult = reader.ReadToEnd().Trim();
                             web.Close();
                             reader.Close();
@@ -2040,6 +2054,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             // Raw mode is enabled with "0" and disabled with "1".
             string offOn = value ? "0" : "1"; // We have to call the SET AUTORANGE with "0" to enable raw, with "1" to disable raw...
             uint regVal = this.ReadEngineRegisterUInt32(0xF8);
+            if (regVal == UInt32.MaxValue)
+                return false;
             // When enabling, autorange and autofine are turned off before bit 31 of register 0xF8
             // is set. Disabling clears the bit first and then restores them in reverse order. The
             // method always returns false.
@@ -2315,6 +2331,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 uint distort = 0x10000000; // GENERIC_CAL_DISTORTION_BIT 0x10000000
                 // This is a read-modify-write, so the other bits of register 4 are preserved.
                 uint lastvalue = this.ReadEngineRegisterUInt32(0x4); // GENERIC_CAL_CORRECTIONS_REG_IDX 4
+                if (lastvalue == UInt32.MaxValue)
+                    return;
                 if (value == true)
                 {
                     uint val = lastvalue | distort;
@@ -2427,7 +2445,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 net.Method = "GET";
                 net.KeepAlive = true;
                 net.Timeout = 2000;
-                net.BeginGetResponse(new AsyncCallback(this.FinishWebRequest), null);
+                net.BeginGetResponse(new AsyncCallback(this.FinishWebRequest), net);
                 return true;
             }
             catch (Exception e) { }
