@@ -1639,9 +1639,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             this._extraInformation = new STREAMING_FRAMEDATA_EXTRAINFORMATION()
                                                {
                                                };
-                            // The mask keeps bit 8 but the shift is by 12, so this expression is
-                            // always 0.
-                            if (((configWord2 & 0x00000100) >> 12) == 0)
+                            // Bit 8 of the status word sets NUCInProgress.
+                            if ((configWord2 & 0x00000100) == 0)
                                 _extraInformation.NUCInProgress =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
                             else
@@ -1656,9 +1655,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                                 _extraInformation.FineOffsetPending =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_TRUE;
 
-							// The mask keeps bits 7..6 and the shift is by 8, so this expression
-							// is always 0.
-							if(((configWord2 & 0x000000C0) >> 8)==0)
+							// Bits 7..6 of the status word set ShutterOpen.
+							if((configWord2 & 0x000000C0)==0)
 								_extraInformation.ShutterOpen = 
 								STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
 							else
@@ -1704,7 +1702,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             // Only this engine takes the timestamp from the caller. The others
                             // keep timestamp1 until FromBytes reads a persisted one.
                             this.timestamp1 = frameTimestamp;
-                            if (((configWord0 & 0x00000100) >> 12) == 0)
+                            if ((configWord0 & 0x00000100) == 0)
                                 _extraInformation.NUCInProgress =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
                             else
@@ -1718,7 +1716,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                                 _extraInformation.FineOffsetPending =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_TRUE;
 
-							if(((configWord0 & 0x000000C0) >> 8)==0)
+							if((configWord0 & 0x000000C0)==0)
 								_extraInformation.ShutterOpen =
 								STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
 							else
@@ -1832,8 +1830,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             /// <summary>
             /// Fallback decoder. Each 16-bit pixel carries one header bit in its least significant
             /// bit. The first 8 pixels give a length byte L, most significant bit first, and the
-            /// next L+1 pixels are the command bits. frameHeaderBytes, if present, holds only an
-            /// 8-byte timestamp.
+            /// next L+1 pixels are the command bits. frameHeaderBytes, if present, holds an
+            /// 8-byte timestamp, after the two-byte length prefix when timestamp is
+            /// DateTime.MinValue.
             /// </summary>
             public bool ParseHeader_prov(byte[] fullFrameBytes, byte[] frameHeaderBytes, DateTime timestamp, out int bytesConsumed)
             {
@@ -1849,6 +1848,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                         using (MemoryStream ms = new MemoryStream(frameHeaderBytes))
                         using (BinaryReader reader = new BinaryReader(ms))
                         {
+                            if (DateTime.MinValue == timestamp)
+                                reader.ReadBytes(2);
                             long timestamp2 = reader.ReadInt64();
                             this.timestamp1 = DateTime.FromBinary(timestamp2);
                             bytesConsumed = (int)reader.BaseStream.Position;
@@ -2019,13 +2020,13 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             }
 
             /// <summary>
-            /// Size is taken from the interface type, not from StreamingHeader_phantom. 196
+            /// Size is taken from StreamingHeader_phantom. 196
             /// calibration bytes must follow that block in srcData.
             /// </summary>
             public static StreamingHeader FromBytes(byte[] srcData, out int bytesConsumed)
             {
                 bytesConsumed = 0;
-                int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(StreamingHeader));
+                int size = System.Runtime.InteropServices.Marshal.SizeOf(typeof(StreamingHeader_phantom));
 
                 IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
                 System.Runtime.InteropServices.Marshal.Copy(srcData, 0, buffer, size);
@@ -2075,8 +2076,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 set
                 {
                     // The marshalled length is fixed: camera_name 22, lens_name and lens_spec 32,
-                    // lens_sn 16. An array of a different length breaks ToBytes.
-                    camera_name = value.ToCharArray();
+                    // lens_sn 16. The value is padded with NULs or cut to that length.
+                    camera_name = ToFixedChars(value, 22);
                 }
             }
 
@@ -2094,7 +2095,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 }
                 set
                 {
-                    lens_name = value.ToCharArray();
+                    lens_name = ToFixedChars(value, 32);
                 }
             }
 
@@ -2112,7 +2113,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 }
                 set
                 {
-                    lens_spec = value.ToCharArray();
+                    lens_spec = ToFixedChars(value, 32);
                 }
             }
 
@@ -2130,7 +2131,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 }
                 set
                 {
-                    lens_sn = value.ToCharArray();
+                    lens_sn = ToFixedChars(value, 16);
                 }
             }
             public byte Palette { get { return palette; } set { palette = value; } }
@@ -2503,6 +2504,13 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             {
                 get { return null; }
                 set { }
+            }
+
+            private static char[] ToFixedChars(string value, int size)
+            {
+                char[] chars = new char[size];
+                value.CopyTo(0, chars, 0, Math.Min(value.Length, size));
+                return chars;
             }
 
         }
