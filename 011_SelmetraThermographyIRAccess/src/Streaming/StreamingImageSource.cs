@@ -85,12 +85,12 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         public event EventHandler StopSequencingEvent;
 
         /// <summary>
-        /// Nothing is raised in continuous mode, because the recording immediately continues in a
-        /// new file.
+        /// In continuous mode nothing is raised unless the user stopped, because otherwise the
+        /// recording immediately continues in a new file.
         /// </summary>
         protected virtual void OnStopRecording()
         {
-            if (StopRecordingEvent != null && !_recordingSettings.RecordContinuously)
+            if (StopRecordingEvent != null && (_shouldStop || !_recordingSettings.RecordContinuously))
             {
                 StopRecordingEvent(this, EventArgs.Empty);
             }
@@ -565,6 +565,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 _isGeminiOrion = EngineManager.IsGeminiOrion(cameraSerial);
                 _isProvCreed = EngineManager.IsProvCreed(cameraSerial);
 
+                engine.IRImageReceived -= _listener_IRImageReceived;
+                engine.VisibleImageReceived -= _listener_VisibleImageReceived;
                 engine.IRImageReceived += _listener_IRImageReceived;                engine.VisibleImageReceived += _listener_VisibleImageReceived;
                 engine.StartStreaming();
                 if (_frameProcessingThread == null)
@@ -686,7 +688,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             // Each written visible sample carries the current IR frame's
                             // timestamp, so both tracks share one time base.
                             if (bDequeuedVis)
-                                _videoRecorder.WriteVLFrameOfData(0, currentFrame.FrameReceivedTime, _temporaryVLData);
+                                _videoRecorder.WriteVLFrameOfData(0, currentFrame.FrameReceivedTime, currentVisFrame.PixelDataInBytes);
                             else
                             {
                                 // In IR-only mode no visible frames arrive, so stored visible data
@@ -1812,6 +1814,10 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         public override void Dispose()
         {
             _processingHaltRequested = true;
+            if (_frameProcessingThread != null && _frameProcessingThread != Thread.CurrentThread)
+            {
+                _frameProcessingThread.Join();
+            }
             if (_engine != null)
             {
                 _engine.Close();
