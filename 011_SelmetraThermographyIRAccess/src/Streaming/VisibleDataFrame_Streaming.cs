@@ -59,9 +59,10 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
         public static VisibleDataFrame_Streaming Clone(VisibleDataFrame_Streaming src)
         {
-            // The clone shares the header and the raw byte array with the source rather than
-            // copying them, and drops any 16-bit pixels held without raw bytes.
-            return New(src._frameIndex, src._frameReceivedTime, src._visibleHeader, src._pixelDataInBytes);
+            // The clone shares the header with the source but copies the raw byte array, and
+            // drops any 16-bit pixels held without raw bytes.
+            byte[] bytesCopy = src._pixelDataInBytes == null ? null : (byte[])src._pixelDataInBytes.Clone();
+            return New(src._frameIndex, src._frameReceivedTime, src._visibleHeader, bytesCopy);
         }
 
         /// <summary>
@@ -85,26 +86,25 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
         /// <summary>
         /// Empties both shared pools for every instance; later allocations through
-        /// AllocatePixelData then find no pool.
+        /// AllocatePixelData then start from empty pools.
         /// </summary>
         public static void FreeAllocatedMemory()
         {
             if (_heap_pixelDataBytes != null)
             {
                 _heap_pixelDataBytes.Clear();
-                _heap_pixelDataBytes = null;
+                _heap_pixelDataBytes = new ConcurrentStack<byte[]>();
             }
             if (_heap_pixelDataFrame != null)
             {
                 _heap_pixelDataFrame.Clear();
-                _heap_pixelDataFrame = null;
+                _heap_pixelDataFrame = new ConcurrentStack<int[,]>();
             }
         }
 
         public void Dispose()
         {
-            // After FreeAllocatedMemory the pools are null, and disposing only clears the fields
-            // without pooling.
+            // If the pools are null, disposing only clears the fields without pooling.
             if (_heap_pixelDataFrame != null)
             {
                 // At most ten arrays are pooled; extra ones are left for the garbage collector.
