@@ -188,8 +188,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 			_annotations = new Dictionary<string, Annotation_Impl>();
 			var searchAnnotCatXPath = "/annotations/anncat";
 
-			// Legacy input is rewritten into the attribute layout, but only _originalData is set,
-			// so _annotations stays empty and ToXml emits no categories for it.
+			// Legacy input is rewritten into the attribute layout and then loaded as the standard
+			// layout.
 			if (IsOldSchoolFlexCamType(doc))
 			{
 				var newDoc = new XmlDocument();
@@ -233,8 +233,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 						tmpAnnotNode.AppendChild(newChildNode);
 					}
 				}
-				this._originalData = newDoc;
-				return 0;
+				return InitFromXml(newDoc, treatFoundAnnotationsAsSelected);
 			}
 			else  // this is more of a standard case...
 			{
@@ -262,9 +261,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Annotations
 						var annotationValues = anncat.SelectNodes(annotationValuesXPath);
 						foreach (XmlNode annotVal in annotationValues)
 						{
-							// InnerXml is kept, so entities stay escaped. ToXml writes the value
-							// back through InnerText, which escapes it again on each round trip.
-							var val = annotVal.InnerXml;
+							// InnerText is kept, so entities are unescaped. ToXml writes the value
+							// back through InnerText, which escapes it once.
+							var val = annotVal.InnerText;
 							var check = "false";
 							foreach (XmlAttribute attrib in annotVal.Attributes)
 							{
