@@ -711,6 +711,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 {
                     // The second chroma byte of the first group is read ahead so the first pixel
                     // of every row has both chroma values before the loop reads it.
+                    tPtrS = (byte*)bmpData.Scan0.ToPointer() + aj * bmpData.Stride;
                     vy = yuv[i + 2] - 128;
                     for (uint ai = 0; ai < colCount / 2; ++ai)
                     {
