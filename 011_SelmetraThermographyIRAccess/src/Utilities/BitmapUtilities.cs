@@ -333,7 +333,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// <returns>converted object</returns>
         public static object ConvertBitmap2SpecifiedType(Bitmap bmp, BITMAP_OBJECT_TYPE requiredType, BITMAP_OBJECT_TYPE defaultType)
         {
-            BITMAP_OBJECT_TYPE actual = requiredType == BITMAP_OBJECT_TYPE.DEFAULT ? defaultType : requiredType;
+            BITMAP_OBJECT_TYPE actual = (requiredType == BITMAP_OBJECT_TYPE.DEFAULT || !Enum.IsDefined(typeof(BITMAP_OBJECT_TYPE), requiredType)) ? defaultType : requiredType;
             object retBmp = null;
             try
             {
