@@ -58,7 +58,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 			else
 			{
 				if (intensity < 0)
-					intensity = 1.0;
+					intensity = 0.0;
 				else if (intensity > 1.0)
 					intensity = 1.0;
 			}
