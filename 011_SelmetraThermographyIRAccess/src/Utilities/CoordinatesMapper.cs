@@ -519,8 +519,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 			if (points.Length == 0) return 0;
 
 			long bitMask = 0;
+			// The far sensor edges count as inside, since a point on them is clamped below.
 			Rectangle irSensorRect = new Rectangle(0, 0,
-										this._irSensorGeometry.Width, this._irSensorGeometry.Height);
+										this._irSensorGeometry.Width + 1, this._irSensorGeometry.Height + 1);
 			int[] pointValidities = new int[points.Length];
 			for (int i = 0; i < points.Length; i++)
 				pointValidities[i] = irSensorRect.Contains(points[i]) ? 1 : 0;
@@ -536,6 +537,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
 			for (int i = 0; i < points.Length; i++)
 			{
+				if (pointValidities[i] == 0) continue;
+
 				// Only exact equality is clamped; points further out of range pass through
 				// unchanged.
 				if (points[i].X == right) points[i].X = rightM1;
