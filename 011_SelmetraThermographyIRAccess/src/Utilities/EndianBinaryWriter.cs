@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
    // A char is written as two raw bytes in the chosen order; the base writer would instead encode
    // it with the stream's Encoding.
    if(!flipBytes) {
-        base.Write(value);
+        base.Write(BitConverter.GetBytes(value));
         return; 
     }
 		
