@@ -25,11 +25,14 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Exporting
 				{
 					return false;
 				}
+			}
 
-				writer = new EndianBinaryWriter(new MemoryStream());
-				// GetUpperBound gives length-1, so w and h are one less than the dimensions.
-				int w = data.GetUpperBound(0);
-				int h = data.GetUpperBound(1);
+			using (FileStream stream = File.Create(outputFilename))
+			{
+				writer = new EndianBinaryWriter(stream);
+				// GetLength gives the full size of each dimension.
+				int w = data.GetLength(0);
+				int h = data.GetLength(1);
 				writer.Write(w);
 				writer.Write(h);
 				for (int y = 0; y < h; y++)
