@@ -93,7 +93,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             // Used to store full string combining latitude and longitude in decimal format (ex. "28.3885916666667,-81.5718416666667")
             string GPSReading = string.Empty;
 
-            new System.Globalization.CultureInfo("en-US");
+            System.Globalization.CultureInfo USCulture = new System.Globalization.CultureInfo("en-US");
 
             string recordLatitude = string.Empty;
             dataFields.TryGetValue("Latitude", out recordLatitude);
@@ -127,17 +127,14 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             double latitudeDegreesMinutes = 0.0;
             // An absent or unparsable value leaves 0 here, which prints as "0,N," or "0,W,".
-            double.TryParse(recordLatitude, out latitudeDegreesMinutes);
-            // Divides by 60 and multiplies by 100, so 28.5 gives 47.5. The integer part is not
-            // kept separate from the minutes, so this is not the ddmm.mmmm layout that
-            // ConvertDegreesAndMinutesToDecimal reads back.
-            latitudeDegreesMinutes /= 60;
-            latitudeDegreesMinutes *= 100;
+            double.TryParse(recordLatitude, NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out latitudeDegreesMinutes);
+            // Keeps whole degrees times 100 and adds the fraction as minutes, so 28.5 gives 2830,
+            // the ddmm.mmmm layout that ConvertDegreesAndMinutesToDecimal reads back.
+            latitudeDegreesMinutes = (int)latitudeDegreesMinutes * 100 + (latitudeDegreesMinutes - (int)latitudeDegreesMinutes) * 60;
 
             double longitudeDegreesMinutes = 0.0;
-            double.TryParse(recordLongitude, out longitudeDegreesMinutes);
-            longitudeDegreesMinutes /= 60;
-            longitudeDegreesMinutes *= 100;
+            double.TryParse(recordLongitude, NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out longitudeDegreesMinutes);
+            longitudeDegreesMinutes = (int)longitudeDegreesMinutes * 100 + (longitudeDegreesMinutes - (int)longitudeDegreesMinutes) * 60;
 
 
             StringBuilder recordBuilder = new StringBuilder();
@@ -146,15 +143,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             // A negative value is written as its magnitude, with the hemisphere letter carrying
             // the sign.
             if (latitudeDegreesMinutes < 0)
-                recordBuilder.Append((-latitudeDegreesMinutes).ToString() + ",S,");  // Latitude: either N or S
+                recordBuilder.Append((-latitudeDegreesMinutes).ToString(USCulture) + ",S,");  // Latitude: either N or S
             else
-                recordBuilder.Append(latitudeDegreesMinutes.ToString() + ",N,");  // Latitude: either N or S
+                recordBuilder.Append(latitudeDegreesMinutes.ToString(USCulture) + ",N,");  // Latitude: either N or S
             // Longitude follows the convention used in FormatGPS here: a non-negative value is
             // labelled W and a negative one E.
             if (longitudeDegreesMinutes < 0)
-                recordBuilder.Append((-longitudeDegreesMinutes).ToString() + ",E,");  // Longitude: either E or W
+                recordBuilder.Append((-longitudeDegreesMinutes).ToString(USCulture) + ",E,");  // Longitude: either E or W
             else
-                recordBuilder.Append(longitudeDegreesMinutes.ToString() + ",W,"); // Longitude: either E or W
+                recordBuilder.Append(longitudeDegreesMinutes.ToString(USCulture) + ",W,"); // Longitude: either E or W
             // This field and the geoid height, DGPS fields and checksum below are fixed values,
             // not taken from the record.
             recordBuilder.Append("1,");                                                 // Indicates we're using a GPS, not a DGPS
