@@ -244,7 +244,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             // A rectangle ending before the container's left edge is squeezed to a one-pixel
             // column at its clamped left edge.
-            if (rc.Right < normContainingRect.Left)
+            if (rc.Right <= normContainingRect.Left)
             {
                 // Create pixel-wide rect
                 bottomRight.X = topLeft.X + 1;
@@ -256,7 +256,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             // A rectangle ending above the container's top edge becomes a one-pixel row in the
             // same way.
-            if (rc.Bottom < normContainingRect.Top)
+            if (rc.Bottom <= normContainingRect.Top)
             {
                 // Create pixel-tall bottom edge
                 bottomRight.Y = topLeft.Y + 1;
