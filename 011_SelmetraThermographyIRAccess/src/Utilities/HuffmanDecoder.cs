@@ -165,7 +165,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                             {
                                 outputData = new byte[_rawData.Length * sizeof(ushort)];
                             }
-                            Buffer.BlockCopy(_rawData, 0, outputData, 0, outputData.Length);
+                            Buffer.BlockCopy(_rawData, 0, outputData, 0, Math.Min(outputData.Length, _rawData.Length * sizeof(ushort)));
 
                             break;
 
