@@ -340,10 +340,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 // maxEnergy 5000 give 4001 entries.
                 results = new float[(maxEnergy - minEnergy) + 1];
 
-                // The write offset is minEnergy when it is positive. For minEnergy of 0 or less, i
-                // stays 0, the writes go to energyValue - 0, and the slots no longer line up with
-                // minEnergy.
-                int i = 0;
+                // The write offset is minEnergy, so slot 0 lines up with minEnergy even when it is 0
+                // or less.
+                int i = minEnergy;
                 if (minEnergy > 0)
                     i = minEnergy;
 
@@ -410,8 +409,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                             TemperatureC = startTemp;
                         }
 
-                        // A failure here, such as an out-of-range index when minEnergy is 0 or
-                        // less, is swallowed and leaves that entry at 0.
+                        // A failure here is swallowed and leaves that entry at 0.
                         results[energyValue - i] = (float)TemperatureC;
                     }
                     catch (Exception exc)
