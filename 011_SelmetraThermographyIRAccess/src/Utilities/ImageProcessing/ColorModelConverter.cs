@@ -27,8 +27,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities.ImageProcessing
         {
             // Reads a 24- or 32-bit bitmap whose bytes are stored blue, green, red per pixel, and
             // returns one triple per pixel in row order with red in value1, green in value2 and
-            // blue in value3, each scaled to [0..1]. Any pixel format other than Format32bppArgb
-            // is stepped as 3 bytes per pixel.
+            // blue in value3, each scaled to [0..1]. Any pixel format that is not 32 bits per
+            // pixel is stepped as 3 bytes per pixel.
             ColorTriple[] pixels = new ColorTriple[bmp.Width * bmp.Height];
 
             int nWidth = bmp.Width;
@@ -40,7 +40,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.ImageProcessing
             Rectangle rect = new Rectangle(0, 0, stride, bmp.Height);
             BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
             bool is32BitPerPixel = false;
-            if (bmpData.PixelFormat == PixelFormat.Format32bppArgb)
+            if (System.Drawing.Image.GetPixelFormatSize(bmpData.PixelFormat) == 32)
             {
                 is32BitPerPixel = true;
             }
