@@ -13,7 +13,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.ImageProcessing
 		private int _height;
 		private double[,] _filterMatrix;
 		private double _factor = 1.0;
-		private double _bias = 1.0;
+		private double _bias = 0.0;
 		private string _filterName = string.Empty;
 
 		/// <summary>
