@@ -56,7 +56,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.LanguageHandling
 		}
 
 		/// <summary>
-		/// The hash also mixes in cultureCode, so two handlers can be Equal yet hash differently.
+		/// The hash uses only uiCultureCode, matching Equals.
 		/// </summary>
 		public override int GetHashCode()
 		{
@@ -68,7 +68,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities.LanguageHandling
 			}
 			else
 			{
-				hash = cultureCode.GetHashCode() ^ uiCultureCode.GetHashCode();
+				hash = uiCultureCode.GetHashCode();
 			}
 
 			return hash;
