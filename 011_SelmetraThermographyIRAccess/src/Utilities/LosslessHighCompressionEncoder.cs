@@ -119,7 +119,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
                     // The last chunk also takes the remainder. With 2000 pixel bytes and 3 chunks,
                     // the chunks are 666, 666 and 668 bytes long.
-                    var chunkSize = (current.Length - lenSkipHeader) / header.NumOfChunks;
+                    var chunkSize = ((current.Length - lenSkipHeader) / header.NumOfChunks) & ~1;
                     var inList = new List<byte[]>(header.NumOfChunks);
                     var prevList = new List<byte[]>(header.NumOfChunks);
                     var doneEvents = new ManualResetEvent[header.NumOfChunks];
