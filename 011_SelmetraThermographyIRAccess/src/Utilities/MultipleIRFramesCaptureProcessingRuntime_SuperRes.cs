@@ -389,7 +389,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
 
                     // Span is max minus min plus 1; e.g. values 1000..1060 give 61. Frames whose
                     // scene is flatter than sceneValuesSpanThreshold are not correlated and end
-                    // with a result of 1, so they are never added to the average.
+                    // with a result of 0, so they are never added to the average.
                     int irSourceFrameValueSpan = (((int)frameAreaMax - (int)frameAreaMin) + 1);
 
                     if (irSourceFrameValueSpan > correlationParams.sceneValuesSpanThreshold) {
@@ -399,7 +399,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
 
                 int correlatedXShift = 0;
                 int correlatedYShift = 0;
-                int captureResultValue = 1;
+                int captureResultValue = isReferenceFrame ? 1 : 0;
                 if (newFrameRequiresProcessing) {
                     captureResultValue = correlateIRFrameWithReferenceFrame(frameIndex, out correlatedXShift, out correlatedYShift);
                 }
@@ -412,7 +412,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                         return captureResultValue;
                     }
 
-                    if (this._framesCaptured < correlationParams.framesCountSpan) {
+                    if ((this._framesCaptured < correlationParams.framesCountSpan) && (frameIndex < (this._sourceFrames.Length - 1))) {
                         // Capture a new frame first
                         return captureResultValue; // Try to recapture
                     }
@@ -454,6 +454,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                     // though the frame is still counted as correlated.
                     ushort pixelDataDeltaThreshold = (ushort)Math.Max(0, Math.Min(ushort.MaxValue, correlationParams.pixelValueDeltaThreshold));
                     if (pixelDataDeltaThreshold > 0) {
+                        kernelRegionOffset0 = new RegionDescription(irFrameDataRegionAtOffset_1);
                         if (RegionDescription.UShortRectDataAbsDiff(DO_NOT_VALIDATE_PARAMS, processRegion, this._diffRegionMem,
                             refSourceRawFrameData, irSourceRawFrameData, kernelRegionOffset0, irFrameDataRegionAtOffset_1, irFrameDataRegionAtOffset_2) == null) {
                             // Falure
@@ -480,17 +481,17 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                     this._correlatedIRFramesCount++;
                 }
 
-                // Final averaging is deferred until frameIndex reaches framesCountSpan. Later
-                // frames redo the division over the growing accumulators, so the reference frame
-                // holds the latest average.
-                if (frameIndex < correlationParams.framesCountSpan) {
+                // Final averaging is deferred until frameIndex reaches framesCountSpan or the last
+                // frame. Later frames redo the division over the growing accumulators, so the
+                // reference frame holds the latest average.
+                if ((frameIndex < correlationParams.framesCountSpan) && (frameIndex < (this._sourceFrames.Length - 1))) {
                     return 1;
                 }
 
                 frameRegion = new RegionDescription(this._irFrameDesc);
                 // The result is written back over frame 0's buffer, which ComputedImage
-                // serialises. With at most one correlated frame, frame 0 stays as it was.
-                if (this._correlatedIRFramesCount > 1) {
+                // serialises. With no correlated frame, frame 0 stays as it was.
+                if (this._correlatedIRFramesCount > 0) {
                     if (RegionDescription.UIntRectDataDivConvertUShort(DO_NOT_VALIDATE_PARAMS, PROCESS_FRAME, refSourceRawFrameData,
                         this._finalIRImageNumerator, this._finalIRImageDenumerator, ref scratchRegion, frameRegion, frameRegion) == null) {
                         return (Math.Min(-successReturnVal, successReturnVal));
@@ -968,7 +969,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                         // _sourceFrames is filled only when super-resolution processing is on.
                         // When it is off, its entries stay null.
                         if (this._superResProcessing) {
-                            ushort[] scaledFrame = this.generateSuperIRFrame(_originalFrames[i], irFrameWidth, irFrameHeight, false);
+                            ushort[] scaledFrame = this.generateSuperIRFrame(_originalFrames[i], irFrameWidth, irFrameHeight, this.isIRFrameDataProcessedAtNativeResolution());
                             _sourceFrames[i] = scaledFrame;
                         }
                     }
