@@ -13,6 +13,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             _filepath = Path.GetTempFileName();
             string dir = Path.GetDirectoryName(_filepath);
             var name = Path.GetFileNameWithoutExtension(_filepath) + "." + preferredFileExtension;
+            File.Delete(_filepath);
             _filepath = Path.Combine(dir, name);
             _refCount = 1;
         }
