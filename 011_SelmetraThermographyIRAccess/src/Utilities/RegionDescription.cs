@@ -141,8 +141,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 float[] dst, ushort[] src, ref RegionDescription dstDesc, RegionDescription srcDesc)
         {
             // With the region flag dstDesc keeps the source origin, so the loop below walks the
-            // source rectangle; without it the whole source image is copied, but the loop still
-            // starts at dstDesc's existing regionX and regionY.
+            // source rectangle; without it the whole source image is copied from the origin.
             if (doRegionFlag)
             {
                 dstDesc.regionX = srcDesc.regionX;
@@ -152,6 +151,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             }
             else
             {
+                dstDesc.regionX = dstDesc.regionY = 0;
                 dstDesc.width = dstDesc.regionWidth = dstDesc.stride = srcDesc.width;
                 dstDesc.height = dstDesc.regionHeight = srcDesc.height;
             }
@@ -201,10 +201,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 dstDesc.height = dstDesc.regionHeight = srcDesc.height;
             }
 
-            int startRow = dstDesc.regionY;
-            int endRow = dstDesc.regionY + dstDesc.regionHeight;
-            int startCol = dstDesc.regionX;
-            int endCol = dstDesc.regionX + dstDesc.regionWidth;
+            int startRow = doRegionFlag ? srcDesc.regionY : dstDesc.regionY;
+            int endRow = startRow + dstDesc.regionHeight;
+            int startCol = doRegionFlag ? srcDesc.regionX : dstDesc.regionX;
+            int endCol = startCol + dstDesc.regionWidth;
             int dstStride = dstDesc.stride;
 
             for (int r = startRow; r < endRow; ++r)
@@ -212,9 +212,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 // Destination rows are laid out with dstDesc's own stride and origin, offset from
                 // the row being read.
                 int dstIndex = (r - startRow + dstDesc.regionY) * dstDesc.stride + dstDesc.regionX;
-                // The source row is addressed with the destination's stride, so source and
-                // destination strides have to agree for rows after the first to line up.
-                int srcIndex = r * dstStride + startCol;
+                // The source row is addressed with the source's own stride.
+                int srcIndex = r * srcDesc.stride + startCol;
 
                 for (int c = startCol; c < endCol; ++c)
                 {
@@ -244,10 +243,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             int endCol = dataDesc.regionX + dataDesc.regionWidth;
             int stride = dataDesc.stride;
 
-            // Here the region flag selects the flat run of regionHeight*regionWidth values from
-            // index 0, the reverse of the other methods in this class; stride is left as is but
+            // Without the region flag the count covers the flat run of regionHeight*regionWidth
+            // values from index 0, as in the other methods in this class; stride is left as is but
             // only row 0 is visited.
-            if (true == doRegionFlag)
+            if (false == doRegionFlag)
             {
                 startRow = 0;
                 endRow = 1;
@@ -629,9 +628,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     return method_result_failure;
                 }
 
-                // Validation also rejects filters of half or more, and calls whose incoming min
-                // and max are already equal.
-                if ((percentFilter >= 0.5F) || (filteredMin == filteredMax))
+                // Validation also rejects filters of half or more.
+                if (percentFilter >= 0.5F)
                 {
                     return method_result_failure;
                 }
@@ -793,9 +791,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             for (int r = startRow; r < endRow; ++r)
             {
                 int accumulatedIndex = (r - startRow + accDataDesc.regionY) * accDataDesc.stride + accDataDesc.regionX;
-                // The conditional column starts at the add region's startCol, not at
-                // conditionalDataDesc.regionX.
-                int conditionalIndex = (r - startRow + conditionalDataDesc.regionY) * conditionalDataDesc.stride + startCol;
+                // The conditional column starts at conditionalDataDesc.regionX.
+                int conditionalIndex = (r - startRow + conditionalDataDesc.regionY) * conditionalDataDesc.stride + conditionalDataDesc.regionX;
                 int addIndex = (r - startRow + addDataDesc.regionY) * addDataDesc.stride + addDataDesc.regionX;
 
                 for (int c = startCol; c < endCol; ++c)
@@ -850,7 +847,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             for (int r = startRow; r < endRow; ++r)
             {
                 int accumulatedIndex = (r - startRow + accDataDesc.regionY) * accDataDesc.stride + accDataDesc.regionX;
-                int conditionalIndex = (r - startRow + conditionalDataDesc.regionY) * conditionalDataDesc.stride + startCol;
+                int conditionalIndex = (r - startRow + conditionalDataDesc.regionY) * conditionalDataDesc.stride + conditionalDataDesc.regionX;
 
                 for (int c = startCol; c < endCol; ++c)
                 {
