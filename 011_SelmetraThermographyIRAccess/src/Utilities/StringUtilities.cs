@@ -153,13 +153,13 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             for (i = 0; i < len; i++)
             {
                 c = s[i];
-                d = s[i + 1];
+                d = (i + 1 < len) ? s[i + 1] : '\0';
 
                 if (c == '\\')
                 {
-                    if (d == '\b' || d == '\t' || d == '\n' || d == '\f' || d == '\r')
+                    if (d == 'b' || d == 't' || d == 'n' || d == 'f' || d == 'r')
                     {
-                        sb.Append(d);
+                        sb.Append(d == 'b' ? '\b' : d == 't' ? '\t' : d == 'n' ? '\n' : d == 'f' ? '\f' : '\r');
                         i++;                  
                     }
                     /* If the next characters are a double escaped \\ convert to single as single escaped, extract the following four hex characters, translate to int, write a unicode character 
@@ -180,6 +180,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     else
                         sb.Append(c);
                 }
+                else
+                    sb.Append(c);
             }
             sb.Append('"');
 
