@@ -93,7 +93,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             lock (this)
             {
                 --_referenceCount;
-                if (1 == _referenceCount)
+                if (0 == _referenceCount)
                 {
                     try
                     {
