@@ -320,7 +320,7 @@ namespace Selmetra.Thermography.IRAccess
                                                     /* Skip CompressionType */
                                                     irFrameData = irFrame.ReadBytes(irFrameData.Length - 1);
 
-                                                    byte[] prevDecoded = (byte[])decodedIRData.Clone();
+                                                    byte[] prevDecoded = decodedIRData != null ? (byte[])decodedIRData.Clone() : null;
                                                     decodedIRData = LosslessHighCompressionDecoder.Decode(irFrameData, ref prevDecoded, _decoderTree);
                                                     break;
                                                 case CompressionAlgorithm.HuffmanDecoderFrameDelta:
@@ -432,9 +432,9 @@ namespace Selmetra.Thermography.IRAccess
                                 result = frameNumber;
                                 break;
                             }
-
-                            frameNumber--;
                         }
+
+                        frameNumber--;
                     }
                 }
             }
