@@ -2464,9 +2464,10 @@ namespace Selmetra.Thermography.IRAccess
             }
             catch (Exception)
             {
-                // An exception escaping the loop stops the remaining keys without changing retVal,
-                // so the result can still be true after a partial write.
+                // An exception escaping the loop stops the remaining keys and marks the save as
+                // incomplete.
                 ms = null;
+                retVal = false;
             }
             return retVal;
         }
