@@ -174,7 +174,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 for (int x = 0; x < batteryNumStatusReadTries; x++)
                 {
                     Engine.GetBatteryData(ref battery);
-                    if (battery.Status == 0xDEAD)
+                    if (battery.Status == 0xDEAD && x < batteryNumStatusReadTries - 1)
                     {
                         Thread.Sleep(batteryStatusReadDelay_ms);
                         continue;
