@@ -22,7 +22,7 @@ public class FirmwareInformation {
 
     #region Static fields
 
-	private static FileSection[] fileSection = new FileSection [25];
+	private FileSection[] fileSection = new FileSection [25];
 
     #endregion
 
@@ -185,7 +185,10 @@ public class FirmwareInformation {
 		public FirmwareRevUInt16 Version { get { return fileStamp.revision; }
 			set {
 				fileStamp.revision = value;
-				this.WriteFile();
+				if( this.headerSectionsRead )
+					this.WriteFile();
+				else if( this.Recognized )
+					this.WriteFileNoStampInfo();
 				this.AppendStamp(this.pathToFirmwareFile, this.fileStamp);
 				this.AppendNote(this.pathToFirmwareFile);
 				this.AppendCheckSum(this.pathToFirmwareFile);
@@ -299,7 +302,7 @@ public class FirmwareInformation {
 		} // end init
 
 		public int GetVersionDifference(FirmwareInformation other) {
-			return this.fileStamp.revision.CompareTo( other );
+			return this.fileStamp.revision.CompareTo( other.fileStamp.revision );
 		} // end GetVersionDifference
 
 	#endregion
@@ -339,6 +342,7 @@ public class FirmwareInformation {
 			try {
 				this.fileHeader.entryPoint = br.ReadUInt32();
 				this.fileHeader.numberOfSections = br.ReadUInt32();
+				fileSection = new FileSection[this.fileHeader.numberOfSections];
 				for (int i=0; i < this.fileHeader.numberOfSections; i++) {
 					fileSection[i].loadAddress = br.ReadUInt32();
 					fileSection[i].byteLength = br.ReadUInt32();
@@ -410,7 +414,7 @@ public class FirmwareInformation {
 			FileInfo fi = new FileInfo(this.pathToFirmwareFile);
 			long fileLength = fi.Length;
 			BinaryReader br = new BinaryReader(
-				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open));
+				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read));
 			try {
 				long fileStampLocation = Marshal.SizeOf(fileStamp);
 				br.BaseStream.Seek(- (int) (fileStampLocation + 20 + NotesSizeinBytes),
@@ -433,7 +437,7 @@ public class FirmwareInformation {
 			FileInfo fi = new FileInfo(this.pathToFirmwareFile);
 			long fileLength = fi.Length;
 			BinaryReader br = new BinaryReader(
-				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open));
+				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read));
 			try {
 				br.BaseStream.Seek(- ( 20 + NotesSizeinBytes), System.IO.SeekOrigin.End);
 				for(int i = 0; i < NotesSizeinBytes; i++){
@@ -477,7 +481,7 @@ public class FirmwareInformation {
 			byte[] fileBytes = null;
 			FileInfo fi = new FileInfo(this.pathToFirmwareFile);
 			BinaryReader br = new BinaryReader(
-				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open));
+				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read));
 			try {
 				fileBytes = ReadFile( (int) fi.Length, br, subtractStampLength,
 					subtractNoteLength, subtractCheckSumLength );
@@ -556,7 +560,7 @@ public class FirmwareInformation {
 			Boolean success = false;
 			FileInfo fi = new FileInfo(this.pathToFirmwareFile);
 			BinaryReader br = new BinaryReader(
-				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open));
+				File.Open(this.pathToFirmwareFile, System.IO.FileMode.Open, FileAccess.Read, FileShare.Read));
 			try {
 				success = ReadCheckSumHash(br, out ReadHash);
 			} // end try
