@@ -101,6 +101,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
         public void Start()
         {
             Boolean success = true;
+            Boolean inUpdateMode = false;
             try
             {
                 ProgressPercent = 0;
@@ -169,9 +170,9 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                             newSize += radioData.Length;
                         }
 
-                        // True when the available version is newer than the camera's, which
-                        // decides whether boot, main and language images are written at all.
-                        if (Compare(_availableFirmwareVersion, _cameraFirmwareVersion) < 0)
+                        // True when the main set is usable and the available version is newer than
+                        // the camera's, which decides whether boot, main and language images are written at all.
+                        if ((spiData != null) && (appData != null) && (validLanguageFiles == true) && (Compare(_availableFirmwareVersion, _cameraFirmwareVersion) < 0))
                         {
                             isUploadMainFirmware = true;
                             newSize += spiData.Length;
@@ -203,6 +204,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                         // turned back on here.
                         engine.SetAutoTouchup(false);
                         EnterFirmwareUpdateMode();
+                        inUpdateMode = true;
                         ofsetSize += percentForErasing / 2; 
                         DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", ofsetSize, newSize));
                         if (radioData != null)
@@ -227,6 +229,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                             ofsetSize += appData.Length;
                         }
                         ExitFirmwareUpdateMode();
+                        inUpdateMode = false;
                         // Pause after leaving update mode before the power-down below.
                         System.Threading.Thread.Sleep(500);
                     }
@@ -245,6 +248,17 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
             }
             catch (Exception ex)
             {
+                if (inUpdateMode)
+                {
+                    try
+                    {
+                        ExitFirmwareUpdateMode();
+                        engine.PowerDown();
+                    }
+                    catch
+                    {
+                    }
+                }
                 MessageBox.Show(LanguageLookup.GetString("MESSAGE_FAILED_TO_UPLOAD_FIRMWARE"), LanguageLookup.GetString("CAMERA_FIRMWARE"), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                 success = false;
             }
