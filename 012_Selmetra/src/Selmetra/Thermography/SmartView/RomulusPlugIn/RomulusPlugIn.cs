@@ -1281,8 +1281,8 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
 
 
             // In the event that the zip file isn't available, we proceed to try and
-            // retrieve the individual files from the download site.
-            if (firmwareDownloadFailed)
+            // retrieve the individual files from the download site (the Romulus files only).
+            if (firmwareDownloadFailed && romulusCameraFamily)
             {
                 appFile = GetFirmwareFilesFromServer(
                     romulusUpdateLocations[0] + @"Ti125FW\" + "Romulus App.bin");
@@ -1578,8 +1578,23 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 // in the dialog box confirmation and also in the progress dialog box
                 // used to show the progress of the entire export / deletion process.
                 var entryCounter = 0;
-                TraverseSDFoldersRecursively(DeviceInfo, RecursiveAction.Enumerate, @"\", string.Empty,
-                                             ref entryCounter, false, progressDialog, timeoutTimer, null, null);
+
+                try
+                {
+                    TraverseSDFoldersRecursively(DeviceInfo, RecursiveAction.Enumerate, @"\", string.Empty,
+                                                 ref entryCounter, false, progressDialog, timeoutTimer, null, null);
+                }
+                catch (Exception)
+                {
+                    MessageBox.Show(LanguageLookup.GetString("MESSAGE_THERE_IS_A_PROBLEM_COMMUNICATING_WITH_THE_CAMERA") +
+                                    Environment.NewLine +
+                                    LanguageLookup.GetString("MESSAGE_PLEASE_RESTART_CAMERA"),
+                                    LanguageLookup.GetString("STR_ERROR"), MessageBoxButtons.OK,
+                                    MessageBoxIcon.Asterisk);
+
+                    CameraCommunicationInProgress = false;
+                    return;
+                }
 
                 if (entryCounter <= 0)
                 {
