@@ -279,6 +279,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
                 dispatcherTimer = new DispatcherTimer();
             }
 
+            dispatcherTimer.Tick -= dispatcherTimer_Tick;
             dispatcherTimer.Tick += dispatcherTimer_Tick;
             // 5 ms tick. Starting then stopping leaves the timer idle until playAVI starts it.
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 5);
@@ -559,6 +560,11 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
             {
                 originalAVIWidth = aviSize.Width;
                 originalAVIHeight = aviSize.Height;
+            }
+            else
+            {
+                originalAVIWidth = 0.0;
+                originalAVIHeight = 0.0;
             }
 
             IRsize.Width = 0;
@@ -1353,6 +1359,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
                     setInfraredFileSource(currentIRFrameNumber, true);
 
                 initializeDispatcherTimer();
+                dispatcherTimer.Tick -= dispatcherTimer_Tick;
                 dispatcherTimer.Tick += dispatcherTimer_Tick;
                 dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 5);
                 dispatcherTimer.Start();
@@ -2283,7 +2290,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
                     int i;
                     // Walks back from the end past every frame that starts after the media's
                     // duration, so the overlays never point beyond the playable video. The walk
-                    // stops at index 0, so at least one entry is always kept.
+                    // stops at index 0, so at least one entry is kept unless the map is empty.
                     for (i = frameMap.Length - 1; (i > 0) && (frameMap[i].GetMSReading() > totalDurationInMilleseconds); i--)
                     { }
 
@@ -2294,9 +2301,10 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
                         shortenedFrameMap[j] = frameMap[j];
                     frameMap = shortenedFrameMap;
                     // The "last frame" time sits lastFrameRewind - 1 entries before the final kept
-                    // entry. Example: with i = 100 it is the reading of entry 96. Seeking to the
-                    // very end is avoided this way.
-                    lastFrameTimeMS = frameMap[i - (lastFrameRewind - 1)].GetMSReading();
+                    // entry, but not before the first (an empty map takes the time-based rewind).
+                    // Example: with i = 100 it is the reading of entry 96. Seeking to the very end
+                    // is avoided this way.
+                    lastFrameTimeMS = (frameMap.Length > 0) ? frameMap[Math.Max(0, i - (lastFrameRewind - 1))].GetMSReading() : totalDurationInMilleseconds - lastTimeBasedRewind;
                 }
                 else
                 {
