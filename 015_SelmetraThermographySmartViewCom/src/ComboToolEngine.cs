@@ -502,6 +502,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             {
                 ComboTool_SerialPort.SendString(commandStr);
                 int response = ComboTool_SerialPort.ReadAck(2000);
+                rc = (response == 0);
                 bool receivingAComms = false;
                 while (!receivingAComms)
                 {
@@ -553,6 +554,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             {
                 ComboTool_SerialPort.SendString(commandStr);
                 int response = ComboTool_SerialPort.ReadAck(2000);
+                rc = (response == 0);
                 bool receivingAComms = false;
                 while (!receivingAComms)
                 {
