@@ -182,8 +182,8 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
         private static CancellationTokenSource _cts;
 
         /// <summary>
-        /// Waits up to 500 one-second polls, about 8 minutes, then returns whether or not the
-        /// upload finished; 5119 is passed through to UploadAsync unchanged.
+        /// Waits up to 500 one-second polls, about 8 minutes, then cancels an unfinished upload
+        /// and waits for it to stop; 5119 is passed through to UploadAsync unchanged.
         /// </summary>
         private static void ExecutePutFile(byte[] sourceData, string destPath, SerialPortHelper serialIO)
         {
@@ -212,6 +212,15 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 			{
                 Thread.Sleep(1000);
                 timeout--;
+            }
+            if (!tokenTask.IsCompleted)
+            {
+                _cts.Cancel();
+                // the upload stops after the chunk it is sending; the next file waits for that
+                while (!tokenTask.IsCompleted)
+                {
+                    Thread.Sleep(100);
+                }
             }
         }
 	}
