@@ -61,7 +61,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                        remainingBytes -= transmitSize;
                        if(receiveBytes != 0)
                            {
-                           break;
+                           return -1;
                            }
                        progress?.Invoke(this, new UpdateEventArgs(true, offset));
                        if(firstMessage)
