@@ -194,9 +194,9 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 						Buffer.BlockCopy(dataBuffer, 0, received, 0, actualLength);
 						result.AddRange(received);
 					}
-					catch (IOException exc)
+					catch (System.IO.IOException)
 					{
-						handleAppSerialError(exc);
+						handleAppSerialError(new IOException());
 					}
 				}, null);
 			};
