@@ -210,8 +210,8 @@ namespace Selmetra.Thermography.AudioLib
             public UInt16 wPid;                         /* product ID */
             public UInt32 vDriverVersion;               /* version of the driver */
             /// <summary>
-            /// The name is a fixed inline array of MAXPNAMELEN signed bytes. The Unicode CharSet on
-            /// waveOutGetDevCaps does not change how this array is laid out.
+            /// The name is a fixed inline array of MAXPNAMELEN signed bytes. The Ansi CharSet on
+            /// waveOutGetDevCaps binds to the entry point that uses this single-byte layout.
             /// </summary>
             [MarshalAs(UnmanagedType.ByValArray, SizeConst=MAXPNAMELEN)]
             public SByte[] szPname;                    /* product name (NULL terminated string) */
@@ -387,7 +387,7 @@ namespace Selmetra.Thermography.AudioLib
         [DllImport("winmm.dll")]
         public static extern Int32 waveOutGetNumDevs();
 
-        [DllImport("winmm.dll", CharSet=CharSet.Unicode)]
+        [DllImport("winmm.dll", CharSet=CharSet.Ansi)]
         public static extern Int32 waveOutGetDevCaps                    
 		(
             [In] IntPtr deviceHandle, 
