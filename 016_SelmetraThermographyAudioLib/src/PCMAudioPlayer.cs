@@ -450,8 +450,12 @@ namespace Selmetra.Thermography.AudioLib
 					{
 						// In synchronous mode the caller blocks until the whole run ends, and the
 						// result is cleared so IsPlaying turns false.
-						_playbackResult.AsyncWaitHandle.WaitOne();
-						_playbackResult = null;
+						IAsyncResult result = _playbackResult;
+						Monitor.Exit(_posControl);
+						result.AsyncWaitHandle.WaitOne();
+						Monitor.Enter(_posControl);
+						if (_playbackResult == result)
+							_playbackResult = null;
 					}
 
 					// The lock is re-taken so the single Monitor.Exit(this) in finally stays
