@@ -171,7 +171,7 @@ namespace Selmetra.Thermography.AudioLib
 			byte[] fileHeader = new byte[totalHeaderLength];
 
 			Array.Copy(BitConverter.GetBytes(RIFF_SIGNATURE), 0, fileHeader, 0, RIFF_SIGNATURE_SIZE);
-			Array.Copy(BitConverter.GetBytes((uint)(dataLength + totalHeaderLength - RIFF_SIGNATURE_SIZE)), 0, fileHeader, RIFF_SIGNATURE_SIZE, RIFF_SIGNATURE_SIZE);
+			Array.Copy(BitConverter.GetBytes((uint)(dataLength + totalHeaderLength - RIFF_SIGNATURE_SIZE - RIFF_SIGNATURE_SIZE)), 0, fileHeader, RIFF_SIGNATURE_SIZE, RIFF_SIGNATURE_SIZE);
 			Array.Copy(BitConverter.GetBytes(WAVE_SIGNATURE), 0, fileHeader, RIFF_SIGNATURE_SIZE + RIFF_SIGNATURE_SIZE, RIFF_SIGNATURE_SIZE);
 			Array.Copy(BitConverter.GetBytes(FMT_SIGNATURE), 0, fileHeader, RIFF_SIGNATURE_SIZE + RIFF_SIGNATURE_SIZE + RIFF_SIGNATURE_SIZE, RIFF_SIGNATURE_SIZE);
 
