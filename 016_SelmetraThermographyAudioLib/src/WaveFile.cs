@@ -202,7 +202,7 @@ namespace  Selmetra.Thermography.AudioLib
 					{
 						// then the file got shorter and might need resetting
 						long streamOfs = realStreamStart + value;
-						if (realStreamPos != streamOfs)
+						if (realStreamPos > streamOfs)
 						{
 							realStreamPos = streamOfs;
 							_stream.Seek(realStreamPos, SeekOrigin.Begin);
