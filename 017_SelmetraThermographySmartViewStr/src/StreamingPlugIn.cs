@@ -350,7 +350,17 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                         // When the count drops to zero the menu is left as it was; HideIcon has
                         // already hidden the button.
                         if (cameras.Count > 0)
-                            populateToolBarButtonContextMenu(ref _toolBarButton);
+                        {
+                            if (_toolBarButton != null && _toolBarButton.Parent != null && _toolBarButton.Parent.InvokeRequired)
+                            {
+                                _toolBarButton.Parent.Invoke(new MethodInvoker(delegate
+                                {
+                                    populateToolBarButtonContextMenu(ref _toolBarButton);
+                                }));
+                            }
+                            else
+                                populateToolBarButtonContextMenu(ref _toolBarButton);
+                        }
                     }
                 }
 
