@@ -102,11 +102,10 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				// The defaults are index 0 rather than the rectangle origin, so if every value
-				// equals the first one, both outputs stay 0 even when the rectangle does not start
-				// at 0.
-				int num = 0;
-				int num2 = 0;
+				// The defaults are the rectangle origin, so if every value equals the first one,
+				// both outputs report that cell.
+				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int num2 = num;
 				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
 				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
@@ -1009,8 +1008,8 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// The scan limit is half the byte count, as in the UTF-16 reader, so only the first half of
-	/// the buffer is searched for the terminating zero byte.
+	/// The scan limit is the full byte count, so the whole buffer is searched for the terminating
+	/// zero byte.
 	/// </summary>
 	internal unsafe static string ReadAnsiString(void* buffer, int bufferLengthBytes, ref int errorCode, ref int strLength)
 	{
@@ -1019,7 +1018,7 @@ internal partial class Module1
 		string result;
 		if (flag)
 		{
-			int num = bufferLengthBytes >> 1;
+			int num = bufferLengthBytes;
 			int i = 0;
 			byte* bytes = (byte*)buffer;
 			while (i < num)
