@@ -113,7 +113,13 @@ namespace Selmetra.Thermography.IRAccess
 				// no yCoord
 				if (y2 == -1)
 					return false;
+
+				// after a line end the row value comes first, then the first x of that row
+				_y = x1;
+				_x = y2;
 			}
+			else
+				_x = y1;
 			_coord = p;
 
 			return true;
