@@ -93,8 +93,14 @@ namespace Selmetra.Thermography.IRAccess1
 			System.Windows.Media.PixelFormat wpfPixFormat;
 			Rectangle rectBmp = new Rectangle(0, 0, bmp.Width, bmp.Height);
 			System.Drawing.Imaging.PixelFormat gdiPixFormat = bmp.PixelFormat;
-			// Locks in the bitmap's own format, so no conversion occurs and the stride matches the
-			// mapped WPF format.
+			if (gdiPixFormat == System.Drawing.Imaging.PixelFormat.Format48bppRgb ||
+				gdiPixFormat == System.Drawing.Imaging.PixelFormat.Format64bppArgb ||
+				gdiPixFormat == System.Drawing.Imaging.PixelFormat.Format64bppPArgb) {
+				gdiPixFormat = System.Drawing.Imaging.PixelFormat.Format32bppArgb;
+			}
+			// GDI stores 48/64 bpp data blue-first with a 13-bit range, so those are locked as
+			// 32bpp ARGB; other formats lock in the bitmap's own format, so no conversion occurs
+			// and the stride matches the mapped WPF format.
 			BitmapData bmData = bmp.LockBits(rectBmp, ImageLockMode.ReadOnly, gdiPixFormat);
 			bsrc = null;
 			try {
