@@ -457,8 +457,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 if (_currentStreamingMode != value)
                 {
                     _currentStreamingMode = value;
-                    // Raises "StreamingMode", not the property's own name.
+                    // "StreamingMode" is what StreamingImageSource listens for to pass the mode to
+                    // the engine; the property's own name refreshes bound views.
                     RaisePropertyChanged($"StreamingMode");
+                    RaisePropertyChanged($"CurrentStreamingMode");
                     RaisePropertyChanged($"IsFusion");
                 }
             }
