@@ -43,6 +43,8 @@ namespace Selmetra.Thermography.IRAccess.Language
 			//The first row of this file is special: it contains a list of languages that will be supported by this class.
 			foreach (XmlNode row in xmlDocument.ChildNodes[1].ChildNodes) //this gives the child nodes of the document
 			{
+				if (row is XmlComment) //ignore comments
+					continue;
 				if (firstRow)
 				{
 					foreach (XmlNode language in row.ChildNodes)
