@@ -563,7 +563,15 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 							{
 								string versionFileContentsStr = string.Empty;
 								numDevices++;
-								dev.Connect(MediaDeviceAccess.Default, MediaDeviceShare.Default);
+								try
+								{
+									dev.Connect(MediaDeviceAccess.Default, MediaDeviceShare.Default);
+								}
+								catch (Exception)
+								{
+									// A device that fails to connect is skipped, not the whole scan.
+									continue;
+								}
 
 								List<MediaDirectoryInfo> matchingFolders = MediaDevicesUtilities.FindFolderRecursive(dev, matchingPathRegExp);
 								foreach (MediaDirectoryInfo thisMatchedPath in matchingFolders)
