@@ -44,5 +44,22 @@ namespace Selmetra.Tests
             Assert.Equal("en", LanguageLookup.GetLanguageFromLanguageName("English"));
             Assert.Equal("English", new OSLanguageHandler("", "en").NativeName);
         }
+
+        [Fact]
+        public void PhraseFileWithACommentBetweenRowsIsRead()
+        {
+            string file = System.IO.Path.GetTempFileName();
+            try
+            {
+                System.IO.File.WriteAllText(file, "<?xml version=\"1.0\" encoding=\"utf-8\"?>\n<LanguageLookup>\n"
+                    + "  <Phrase ID=\"LANGUAGE_NAME_TAG\"><en>English</en></Phrase>\n  <!-- dialogs -->\n"
+                    + "  <Phrase ID=\"CANCEL\"><en>Cancel</en></Phrase>\n</LanguageLookup>\n");
+                Assert.Equal("Cancel", new LanguageLookupInternal(file).translator["en"]["CANCEL"]);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
     }
 }
