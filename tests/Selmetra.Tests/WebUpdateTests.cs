@@ -171,6 +171,40 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void NoConnectionIsReportedAsAConnectionError()
+        {
+            WriteReleaseList(UpdateServerFixture.InstalledVersion, "SmartViewSetup.exe");
+            string checkUrl = WebUtils.ConnectionCheckURL;
+            WebUtils.ConnectionCheckURL = "http://127.0.0.1:1/";
+            try
+            {
+                bool updateAvailable;
+                using (WebUpdateForm form = Check(out updateAvailable))
+                {
+                    Assert.Equal(LanguageLookup.GetString("CONNECTION_ERROR_STR").Replace("%1", Environment.NewLine), Find(form, "lbStatus").Text);
+                }
+            }
+            finally
+            {
+                WebUtils.ConnectionCheckURL = checkUrl;
+            }
+        }
+
+        [Fact]
+        public void FormClosesAfterTheReleaseListFailedToDownload()
+        {
+            File.Delete(Path.Combine(server.Folder, "updates.xml"));
+
+            bool updateAvailable;
+            using (WebUpdateForm form = Check(out updateAvailable))
+            {
+                Assert.Equal(LanguageLookup.GetString("CONNECTION_ERROR_STR").Replace("%1", Environment.NewLine), Find(form, "lbStatus").Text);
+                form.Close();
+                Assert.True(form.IsDisposed);
+            }
+        }
+
+        [Fact]
         public void ErrorReportFieldsReachTheServer()
         {
             // The names and values frmErrorReport posts; the text holds what the form encoding must escape.
