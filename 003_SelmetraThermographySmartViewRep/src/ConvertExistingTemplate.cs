@@ -252,7 +252,7 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
             //Find all customXmlPr nodes
             XmlNodeList xmlNodeList = rootNode.SelectNodes(Constants.SELECT_CUSTOM_XML_ELEMENT_CUSTOM_XML_PR, Namespaces.NamespaceManager);
             //Remove all the nodes customPr and its child nodes
-            foreach (XmlNode attrNode in xmlNodeList)
+            foreach (XmlNode attrNode in xmlNodeList.Cast<XmlNode>().ToList())
             {
                 attrNode.RemoveAll();
                 attrNode.ParentNode.RemoveChild(attrNode);
