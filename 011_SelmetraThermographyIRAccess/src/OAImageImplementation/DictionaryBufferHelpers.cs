@@ -1394,7 +1394,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                     {
                                         using (MemoryStream ms = new MemoryStream(arr))
                                         {
-                                            img = new System.Drawing.Bitmap(ms);
+                                            using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                                            {
+                                                img = new System.Drawing.Bitmap(decoded);
+                                            }
                                         }
                                     }
                                     catch
@@ -1547,7 +1550,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                     {
                                         using (MemoryStream ms = new MemoryStream(arr))
                                         {
-                                            img = new System.Drawing.Bitmap(ms);
+                                            using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                                            {
+                                                img = new System.Drawing.Bitmap(decoded);
+                                            }
                                         }
                                     }
                                     catch
@@ -1581,7 +1587,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                         {
                                             using (MemoryStream ms = new MemoryStream(arr))
                                             {
-                                                img = new System.Drawing.Bitmap(ms);
+                                                using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                                                {
+                                                    img = new System.Drawing.Bitmap(decoded);
+                                                }
                                             }
                                         }
                                         catch
@@ -1803,7 +1812,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                             {
                                                 using (MemoryStream ms = new MemoryStream(arr))
                                                 {
-                                                    bmp = new System.Drawing.Bitmap(ms);
+                                                    using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
+                                                    {
+                                                        bmp = new System.Drawing.Bitmap(decoded);
+                                                    }
                                                 }
                                                 break;
                                             }
