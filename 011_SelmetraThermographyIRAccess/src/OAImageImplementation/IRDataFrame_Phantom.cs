@@ -194,6 +194,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
             // The length comparison uses twice the pixel count, while Length of an int grid is the
             // pixel count itself, so a popped grid fails the check and a new array is allocated.
+            allocateFrameStacks();
             hasPoppedOk = _heap_pixelDataFrame.TryPop(out _pixelData);
             if (hasPoppedOk && (_pixelData != null && _pixelData.Length != cb))
             {
