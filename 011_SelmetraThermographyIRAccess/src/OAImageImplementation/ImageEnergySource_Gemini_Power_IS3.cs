@@ -368,12 +368,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         // since each one is decoded on top of the previous frame's pixels.
                         for (int i = startFromIRFrameNumber; i <= movieFrameNumber; i++) {
                             long irDataBlockPosition = getIRDataBlockPosition(i);
-                            // With no block position, the previous block's bytes are decoded
-                            // again.
+                            // With no block position, the previous frame's pixels are kept.
                             if (irDataBlockPosition > 0) {
                                 decompressedPixelDataBytes = parser.getIRData(_is3Reader, irDataBlockPosition);
+                                _huffDecoder.decodeHuffmanEncodedData(decompressedPixelDataBytes, ref pixelData);
                             }
-                            _huffDecoder.decodeHuffmanEncodedData(decompressedPixelDataBytes, ref pixelData);
 
 
                             // Every decoded frame is cached, not only the target.
