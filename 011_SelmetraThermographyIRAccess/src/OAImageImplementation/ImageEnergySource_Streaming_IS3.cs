@@ -486,6 +486,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 }
                 if (!bCacheFrameFound)
                 {
+                    // The Huffman decoder writes into FrameDataOut, so the cached array is copied.
+                    if (FrameDataOut != null) FrameDataOut = (byte[])FrameDataOut.Clone();
                     for (int i = ilookup; i <= movieFrameNumber; i++)
                     {
                         long lBlock = getIRDataBlockPosition(i);
@@ -547,7 +549,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             {
                                 // Every frame decoded along the way is cached, not only the
                                 // requested one, so later nearby requests can resume from it.
-                                IRDataInstance fc = new IRDataInstance(i, FrameDataOut);
+                                IRDataInstance fc = new IRDataInstance(i, (byte[])FrameDataOut.Clone());
                                 _irDataCache.Enqueue_Override(fc);
                             }
                         }
