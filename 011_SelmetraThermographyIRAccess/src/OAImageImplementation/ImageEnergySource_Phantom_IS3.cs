@@ -392,15 +392,22 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                 if (frameFound == false)
                 {
+                    // The Huffman decoder writes into originalIRData, so the cached array is copied.
+                    if (originalIRData != null) originalIRData = (byte[])originalIRData.Clone();
                     // Each decoded intermediate frame is cached too, so the next frame in sequence
                     // can continue from one step back instead of from the index frame.
                     for (int i = startLoop; i <= movieFrameNumber; i++)
                     {
                         long blockPosition = getIRDataBlockPosition(i);
 
+                        // A frame without a block is not decoded; the previous frame's data is kept.
                         if (blockPosition > 0)
                         {
                             irData = parser.getIRData(_is3Reader, blockPosition);
+                        }
+                        else
+                        {
+                            continue;
                         }
 
                         using (MemoryStream ms = new MemoryStream(irData))
@@ -447,7 +454,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                         if (originalIRData != null && originalIRData.Length > 0)
                         {
-                            var cacheItem = new IRDataInstance(i, originalIRData);
+                            var cacheItem = new IRDataInstance(i, (byte[])originalIRData.Clone());
                             _irDataCache.Enqueue_Override(cacheItem);
                         }
                     }
