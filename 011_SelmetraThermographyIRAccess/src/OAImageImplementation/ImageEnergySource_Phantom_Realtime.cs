@@ -206,19 +206,22 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// </summary>
         public Phantom.PhantomWrapper.VC_IRB_IRDATA_HEADER GetIrbIRHeader(int frameIndex)
         {
-            if (-1 == frameIndex)
+            lock (_frameList_Phantom)
             {
-                int[] indexList = _frameList_Phantom.Keys.ToArray();
-                if (indexList.Length > 0)
+                if (-1 == frameIndex)
                 {
-                    frameIndex = indexList.Min();
+                    int[] indexList = _frameList_Phantom.Keys.ToArray();
+                    if (indexList.Length > 0)
+                    {
+                        frameIndex = indexList.Min();
+                    }
                 }
-            }
 
-            IRDataFrame_Phantom frame = null;
-            if (_frameList_Phantom.TryGetValue(frameIndex, out frame))
-            {
-                return frame.IrbIRHeader;
+                IRDataFrame_Phantom frame = null;
+                if (_frameList_Phantom.TryGetValue(frameIndex, out frame))
+                {
+                    return frame.IrbIRHeader;
+                }
             }
 
 
