@@ -1442,9 +1442,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           ProtoBuf.IExtensible? marker2result = marker as ProtoBuf.IExtensible;
           if(marker2result != null)
           {
-              // The indexer throws KeyNotFoundException when the data set has no Markers entry,
-              // unlike the TryGetValue lookups used elsewhere.
-              oil = _sourceData[ZipFileLoader.GetKeyFor("Markers")];
+              // Without a Markers entry, oil is null, nothing is stored and false is returned.
+              _sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out oil);
               Dictionary<string, object>? mil = oil as Dictionary<string, object>;
               if(mil != null)
               {
