@@ -4464,8 +4464,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		}
 
 		/// <summary>
-		/// Files the marker under its group and ID in the state. This requires the "Markers" entry
-		/// to exist, since the indexer throws otherwise.
+		/// Files the marker under its group and ID in the state. Without a "Markers" entry nothing
+		/// is stored and false is returned.
 		/// </summary>
 		private bool AddUserDefinedMarkerToImageState(string idString, object marker)
 		{
@@ -4473,7 +4473,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			ProtoBuf.IExtensible extensibleMarker = marker as ProtoBuf.IExtensible;
 			if (null != extensibleMarker)
 			{
-				object markersObject = _sourceData[ZipFileLoader.GetKeyFor("Markers")];
+				object markersObject;
+				_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out markersObject);
 				Dictionary<string, object> markers = markersObject as Dictionary<string, object>;
 				if (null != markers)
 				{
