@@ -86,12 +86,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             allocateFrameStacks();
         }
         /// <summary>
-        /// Shares the source's byte buffer rather than copying it. A source that holds only the
+        /// The clone gets its own copy of the source's byte buffer. A source that holds only the
         /// 16-bit grid gives a clone with no pixels.
         /// </summary>
         public static IRDataFrame_Phantom Clone(IRDataFrame_Phantom src)
         {
-            return New(src._frameIndex, src._frameReceivedTime, src._irbIRHeader, src._pixelDataInBytes);
+            return New(src._frameIndex, src._frameReceivedTime, src._irbIRHeader, src._pixelDataInBytes == null ? null : (byte[])src._pixelDataInBytes.Clone());
         }
 
         /// <summary>
