@@ -432,6 +432,30 @@ namespace Selmetra.Tests
             }
         }
 
+        // A camera JSON that also holds numbers (not only strings) opens too, without hanging.
+        [Fact]
+        public void ComboToolIS2WithNumbersInItsCameraInfoOpens()
+        {
+            Dictionary<string, object> main = new Dictionary<string, object>
+            {
+                { "IR.data", new byte[102 * 77] },
+                { "IRImageInfo.json", "{\"width\": \"102\", \"height\": \"77\", \"CenterpointTempC\": \"36.6\"}" },
+            };
+            Dictionary<string, object> state = new Dictionary<string, object>
+            {
+                { "CameraInfo.json", "{\"cameraFamily\": \"Muse\", \"Firmware\": [2, 1], \"Serial #\": \"CT-1\"}" },
+                { "Images", new Dictionary<string, object> { { "Main", main } } },
+            };
+            string path = TempFile(".is2");
+            Assert.True(ZipFileLoader.SaveToZip(path, state, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                var read = System.Threading.Tasks.Task.Run(() => Open(file, path).GetIRSensorTemp(51, 38, TemperatureUnit.Celsius));
+                Assert.True(read.Wait(30000), "opening the image does not end");
+                Assert.Equal(36.6, read.Result, 2);
+            }
+        }
+
         [Fact]
         public void RecordedMovieIsParsedBackFrameByFrame()
         {
