@@ -552,7 +552,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 try
                 {
 
-                    FileStream reader = File.Open(_fileName, FileMode.Open);
+                    FileStream reader = File.Open(_fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     _is3Reader = new BinaryReader(reader);
                     // Called for its side effect of loading _frameMap.
                     FrameMapEntry[] map = GetFrameMap();
