@@ -403,6 +403,23 @@ namespace Selmetra.Tests
             }
         }
 
+        // A deleted photo note is no longer handed out: the next one takes its place.
+        [Fact]
+        public void DeletedPhotoNoteIsNoLongerServed()
+        {
+            Dictionary<string, object> notes = new Dictionary<string, object>
+            {
+                { "0", new Dictionary<string, object> { { "10x10.jpg", new Bitmap(10, 10) } } },
+                { "1", new Dictionary<string, object> { { "20x10.jpg", new Bitmap(20, 10) } } },
+            };
+            ReferenceImages images = Selmetra.Thermography.IRAccess.OAImageImplementation.ReferenceImages_Implementation.New(
+                new Dictionary<string, object> { { ZipFileLoader.GetKeyFor("PhotoNotes"), notes } });
+            Assert.Equal(10, images.GetReferenceImageByIndex(0, 1).GetImage().Width);
+            images.DeleteReferenceImageByIndex(0, 1);
+            Assert.Equal(2, images.GetReferenceImageCount(0));
+            Assert.Equal(20, images.GetReferenceImageByIndex(0, 1).GetImage().Width);
+        }
+
         // The combo tool's IS2: an 8-bit 102 x 77 frame, and its image and camera info as JSON; it
         // measures at the centre only.
         [Fact]
