@@ -1772,7 +1772,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             this._extraInformation = new STREAMING_FRAMEDATA_EXTRAINFORMATION()
                                                {
                                                };
-                            if (((configWord1 & 0x00000100) >> 12) == 0)
+                            if ((configWord1 & 0x00000100) == 0)
                                 _extraInformation.NUCInProgress =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
                             else
@@ -1786,7 +1786,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                                 _extraInformation.FineOffsetPending =
                                     STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_TRUE;
 
-							if(((configWord1 & 0x000000C0) >> 8)==0)
+							if((configWord1 & 0x000000C0)==0)
 								_extraInformation.ShutterOpen =
 								STREAMING_FRAMEDATA_BOOLEANSTATEFLAG.BOOLEANSTATEFLAG_FALSE;
 							else
