@@ -335,8 +335,12 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           }
         }
         _cmdControl.WaitOne();
-        rVal = INTERNAL_vc_irbonline_exit();
-        _cmdControl.Release();
+        try {
+          rVal = INTERNAL_vc_irbonline_exit();
+        }
+        finally {
+          _cmdControl.Release();
+        }
       }
       catch { }
       return rVal;
@@ -501,7 +505,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
         catch (BadImageFormatException) {
 
         }
-        _cmdControl.Release();
+        finally {
+          _cmdControl.Release();
+        }
         CamInf = (CAMERA_INFO)PhantomWrapper.ConvertBufferToObject(ref CamInfBuffer, typeof(CAMERA_INFO), false);
         rVal = VC_RES_OK;
       }
@@ -570,7 +576,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           catch (BadImageFormatException) {
 
           }
-          _cmdControl.Release();
+          finally {
+            _cmdControl.Release();
+          }
         }
         catch (Exception) {
         }
@@ -591,8 +599,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       catch (BadImageFormatException) {
 
       }
-
-      _cmdControl.Release();
+      finally {
+        _cmdControl.Release();
+      }
       return res;
     }
 
@@ -620,8 +629,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
         catch (BadImageFormatException) {
 
         }
-
-        _cmdControl.Release();
+        finally {
+          _cmdControl.Release();
+        }
       }
       answ = PhantomWrapper.MakeString(buffer);
       return res;
@@ -641,8 +651,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       catch (BadImageFormatException) {
 
       }
-
-      _cmdControl.Release();
+      finally {
+        _cmdControl.Release();
+      }
 
       return res;
     }
@@ -661,8 +672,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       catch (BadImageFormatException) {
 
       }
-
-      _cmdControl.Release();
+      finally {
+        _cmdControl.Release();
+      }
 
       return res;
     }
@@ -680,8 +692,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       catch (BadImageFormatException) {
 
       }
-
-      _cmdControl.Release();
+      finally {
+        _cmdControl.Release();
+      }
       return res;
     }
 
@@ -821,7 +834,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
               catch (BadImageFormatException) {
 
               }
-              _cmdControl.Release();
+              finally {
+                _cmdControl.Release();
+              }
               if (res == PhantomWrapper.VC_RES_OK) {
                 break;
               }
@@ -890,7 +905,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           catch (BadImageFormatException) {
 
           }
-          _cmdControl.Release();
+          finally {
+            _cmdControl.Release();
+          }
           if (res == PhantomWrapper.VC_RES_OK) {
             break;
           }
@@ -953,7 +970,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           catch (BadImageFormatException) {
 
           }
-          _cmdControl.Release();
+          finally {
+            _cmdControl.Release();
+          }
           if (res == PhantomWrapper.VC_RES_OK) {
             break;
           }
@@ -1008,8 +1027,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       catch (BadImageFormatException) {
 
       }
-
-      _cmdControl.Release();
+      finally {
+        _cmdControl.Release();
+      }
 
       return res;
     }
@@ -1043,7 +1063,9 @@ namespace Selmetra.Thermography.IRAccess.Phantom
           catch (BadImageFormatException) {
 
           }
-          _cmdControl.Release();
+          finally {
+            _cmdControl.Release();
+          }
         }
       }
       Marshal.FreeHGlobal(IRDataHeaderPtr);
