@@ -223,5 +223,27 @@ namespace Selmetra.Tests
                 StreamingCameraEngine.Instance.CloseCameraConnection();
             }
         }
+
+        // Job 011-G: a frame of this camera kept with its header (a snapshot of the live image stores the
+        // header's persistent form beside the frame's energies) is read back from the two.
+        [Fact]
+        public void KeptFrameHeaderIsReadBack()
+        {
+            // 320x240 energies; the status bits ride in the pixels' lowest bits: a length byte of 14
+            // (15 bits follow: emission mode, range, ...), here all 0, as the camera sends them.
+            byte[] frame = new byte[320 * 240 * 2];
+            for (int i = 0; i < 8; i++)
+                frame[2 * i] = (byte)((14 >> (7 - i)) & 1);
+            StreamingHeaderHandler.StreamingHeader header;
+            int consumed;
+            Assert.True(StreamingHeaderHandler.GigEFrameBlobToHeader(new Selmetra.Thermography.GigE.GigEVision_Utils.CompleteFrame { Frame = frame, TimeStamp = DateTime.Now }, out header, out consumed));
+            byte[] kept;
+            Assert.True(StreamingHeaderHandler.HeaderToPersistentForm(header, out kept));
+
+            StreamingHeaderHandler.StreamingHeader back;
+            Assert.True(StreamingHeaderHandler.HeaderFromPersistentForm(frame, kept, out back));
+            Assert.Equal(320, back.IrWidth);
+            Assert.Equal(240, back.IrHeight);
+        }
     }
 }
