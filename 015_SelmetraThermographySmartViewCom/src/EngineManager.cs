@@ -598,6 +598,15 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             {
                 System.Threading.Thread.Sleep(1000);
             }
+            if (!putOperation.IsCompleted)
+            {
+                _cts.Cancel();
+                // the upload stops after the chunk it is sending; the next file waits for that
+                while (!putOperation.IsCompleted)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
+            }
         }
 
         private static CancellationTokenSource _cts;
