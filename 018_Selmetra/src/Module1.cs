@@ -180,8 +180,8 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				int num = 0;
-				int num2 = 0;
+				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int num2 = num;
 				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
 				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
@@ -438,8 +438,8 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				int num = 0;
-				int num2 = 0;
+				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int num2 = num;
 				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
 				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
