@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Selmetra.Thermography.AudioLib;
 using Xunit;
 
@@ -64,6 +65,25 @@ namespace Selmetra.Tests
                     fs.Write(BitConverter.GetBytes(dataSize), 0, 4);
                 }
                 Assert.Throws<InvalidDataException>(() => new WaveFile(path));
+            }
+            finally { File.Delete(path); }
+        }
+
+        [Fact]
+        public void WaveCutShorterKeepsItsPosition()
+        {
+            string path = TempWave();
+            try
+            {
+                using (WaveFile w = WaveFile.CreateNewWaveFileForOutput(path, WaveFormatPCM.CreateStdPCMFormat(AudioSamplingFrequency._22_05KHz, 2, 16), FileAccess.ReadWrite, false))
+                {
+                    w.Write(new byte[400], 0, 400);
+                    w.Seek(100, SeekOrigin.Begin);
+                    w.SetLength(200);
+                    Assert.Equal(100, w.Position);
+                    w.Write(new byte[4], 0, 4);
+                    Assert.Equal(104, w.Length);
+                }
             }
             finally { File.Delete(path); }
         }
@@ -171,6 +191,21 @@ namespace Selmetra.Tests
                 Assert.Null(done.Error);
                 Assert.False(player.IsPlaying);
             }
+        }
+
+        [Fact]
+        public void PlaybackHandlerMayAskThePlayerWhilePlayWaits()
+        {
+            PCMAudioPlayer player = new PCMAudioPlayer(0);
+            GladiatorAudioStream gas = new GladiatorAudioStream(new short[2400], 0); // 300 ms
+            bool asked = false;
+            player.AudioPlaybackCompleted += (s, e) => asked = !player.IsPaused;
+            Thread play = new Thread(() => player.Play(gas, 1)) { IsBackground = true };
+            play.Start();
+            Assert.True(play.Join(5000)); // left undisposed if it hangs
+            Assert.True(asked);
+            player.Dispose();
+            gas.Dispose();
         }
     }
 }
