@@ -114,8 +114,8 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
         /// <summary>
         /// Reads battery data up to three times, 330 ms apart, skipping reads whose Status is
         /// 0xDEAD. Refuses only when the charge is below 34 and the current is below -0.050 A,
-        /// taken here as running on battery without AC. If all three reads are 0xDEAD the check
-        /// passes.
+        /// taken here as running on battery without AC. If all three reads are 0xDEAD the third
+        /// read's charge is checked.
         /// </summary>
         Boolean IsPowerOkForUpdate()
         {
@@ -127,7 +127,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 {
                     Engine.GetBatteryData(ref status);
 
-                    if (status.Status != 0xDEAD)
+                    if (status.Status != 0xDEAD || x == batteryNumStatusReadTries - 1)
                     {
                         if ((status.ChargeLevel < batteryMinimumCharge) &&
                             (status.Current < batteryChargingCurrentThreshold_amps))
