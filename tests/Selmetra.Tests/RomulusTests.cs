@@ -255,6 +255,46 @@ namespace Selmetra.Tests
             Assert.Equal("PowerDown", File.ReadAllLines(Path.Combine(camera.Device, "Device.log")).Last());
         }
 
+        // A main image whose stamp fails is left out; the radio image beside it is still flashed.
+        [Fact]
+        public void RadioFirmwareIsFlashedBesideAMainImageWhoseStampFails()
+        {
+            string app = StampedImage("Romulus App.bin", 70000), spi = StampedImage("SPI_UBL.bin", 3000);
+            byte[] bad = File.ReadAllBytes(app);
+            bad[100] ^= 1;
+            File.WriteAllBytes(app, bad);
+            string radioFile = Path.Combine(camera.Folder, "FWCS.bin");
+            File.WriteAllBytes(radioFile, new byte[] { 9, 8, 7 });
+            bool? succeeded = null;
+            FirmwareUploader uploader = new FirmwareUploader(Manager.Engine, app, spi, radioFile, new[] { new byte[] { 1 } },
+                new Raylib.IO.USB.Romulus.VersionInfo(1, 0, 12), new Raylib.IO.USB.Romulus.VersionInfo(1, 0, 11), false);
+            uploader.UploadFinished += (s, e) => succeeded = e.updateSuccessful;
+            // A failed upload ends with a message box; a timer of its message loop closes it.
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 500 };
+            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired && f.Modal).ToArray()) form.Close(); };
+            closer.Start();
+
+            uploader.Start();
+            closer.Stop();
+
+            Assert.True(succeeded);
+            Assert.Equal(new byte[] { 9, 8, 7 }, File.ReadAllBytes(Path.Combine(camera.Device, "Flash", "Radio.bin")));
+        }
+
+        // On a low battery without AC whose reads all stay cached (status 0xDEAD), both forms refuse to flash.
+        [Fact]
+        public void PowerCheckRefusesALowBatteryWhoseReadsStayCached()
+        {
+            string info = Path.Combine(camera.Device, "DeviceInfo.txt");
+            File.WriteAllLines(info, File.ReadAllLines(info).Select(l => l == "BatteryStatus=0" ? "BatteryStatus=0xDEAD"
+                : l == "BatteryChargeLevel=80" ? "BatteryChargeLevel=10" : l == "BatteryCurrent=0.2" ? "BatteryCurrent=-0.5" : l).ToArray());
+            BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Instance;
+            using (EnableRadioForm radio = new EnableRadioForm { Engine = Manager.Engine })
+                Assert.False((bool)typeof(EnableRadioForm).GetMethod("IsPowerOkForUpdate", flags).Invoke(radio, null));
+            using (FirmwareUpdateForm update = new FirmwareUpdateForm { Engine = Manager.Engine })
+                Assert.False((bool)typeof(FirmwareUpdateForm).GetMethod("IsPowerOkForUpdate", flags).Invoke(update, null));
+        }
+
         [Fact]
         public void FactorySettingsDropTheSetupAndPowerTheCameraDown()
         {
