@@ -163,7 +163,7 @@ namespace Selmetra.Tests
         // Job 017-B: Phantom Online Analysis connects to the chosen camera (its GigE Vision control channel)
         // and opens the analysis window (WPF, absent under Mono: the window's failure is consumed, as the
         // code does with any failure of it); when the window is gone the connection is closed, scanning
-        // resumes and the session's end is announced. The engine keeps reporting the device it connected.
+        // resumes and the session's end is announced. The engine no longer reports a connected device.
         [Fact]
         public void OnlineAnalysisConnectsToTheCameraAndClosesTheSessionAfterwards()
         {
@@ -172,8 +172,7 @@ namespace Selmetra.Tests
             plugin.CameraRemoteSessionEstablished += (s, e) => sessions.Add(e);
             FindAndChooseCamera();
             Item(Analysis).PerformClick();
-            Assert.Equal(model, StreamingCameraEngine.Instance.ConnectedDevice.CameraSerial);
-            Assert.False(StreamingCameraEngine.Instance.ConnectedDevice.IsConnected);
+            Assert.Null(StreamingCameraEngine.Instance.ConnectedDevice);
             Assert.Null(StreamingCameraEngine.Instance.SelectedDevice);
             Assert.True(StreamingCameraEngine.Instance.ProcessAvailableCameraTimerEvents);
             Assert.False(plugin.CameraCommunicationInProgress);
