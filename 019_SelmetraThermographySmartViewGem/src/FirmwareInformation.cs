@@ -38,7 +38,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		private const ushort LAST_KNOWN_MINOR	= 81;
 
 		private const int MAX_SECTIONS					= 25;
-		private static FileSection[] fileSection		= new FileSection[MAX_SECTIONS];
+		private FileSection[] fileSection				= new FileSection[MAX_SECTIONS];
 		private const int NotesSizeinBytes				= 255;
 
 		private byte[] ReadHash;
@@ -357,7 +357,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
 		public int GetVersionDifference(FirmwareInformation other)
 		{
-			return fileStamp.revision.CompareTo(other);
+			return fileStamp.revision.CompareTo(other.fileStamp.revision);
 		}
 
 		private void initStamp()
@@ -487,7 +487,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		{
 			bool read				= false;
 
-			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open));
+			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
 			try 
 			{
 				long sizeOfStamp = Marshal.SizeOf(fileStamp);
@@ -510,7 +510,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		{
 			bool read				= false;
 
-			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open));
+			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
 			try 
 			{
 				readFirmwareFile.BaseStream.Seek(-(20 + NotesSizeinBytes), SeekOrigin.End);
@@ -559,7 +559,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			System.IO.FileInfo fileInfo = new System.IO.FileInfo(pathToFirmwareFile);
 			long length = fileInfo.Length;
 
-			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open));
+			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
 			try 
 			{
 				raw = ReadFile((int)length, readFirmwareFile, subtractStampLength, subtractNoteLength, subtractCheckSumLength);
@@ -649,7 +649,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		{
 			bool read				= false;
 
-			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open));
+			System.IO.BinaryReader readFirmwareFile = new System.IO.BinaryReader(System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read));
 			try 
 			{
 				read = ReadCheckSumHash(readFirmwareFile, out ReadHash);
