@@ -16,7 +16,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
         public const bool EXPECT_WITHOUT_SECTIONS = !EXPECT_SECTIONS;
 
         private FileHeader fileHeader;
-        private static FileSection [] fileSection = new FileSection[MAX_SECTIONS];
+        private FileSection [] fileSection = new FileSection[MAX_SECTIONS];
         private RomulusFirmwareFileStamp fileStamp;
         private byte[] ReadHash;
         private byte[] note;	//  End of image delineator and note. 255 chars for a note.
@@ -480,7 +480,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 			bool retVal = false;
 			// Create the reader for datas.
 			System.IO.BinaryReader br;
-			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open);
+			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read);
 			br = new System.IO.BinaryReader(stream);
 			try
 			{										   //text at the end of the file.
@@ -506,7 +506,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             bool retVal = false;
 
             System.IO.BinaryReader br;
-            System.IO.Stream stream = System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open);
+            System.IO.Stream stream = System.IO.File.Open(pathToFirmwareFile, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
             br = new System.IO.BinaryReader(stream);
             try
             {                                         //text at the end of the file.
@@ -561,7 +561,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 			// Create the reader for datas.
 			System.IO.FileInfo FI = new System.IO.FileInfo(pathToFirmwareFile);
 			System.IO.BinaryReader br;
-			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open);
+			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read);
 			br = new System.IO.BinaryReader(stream);
 			try
 			{										   
@@ -671,7 +671,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 		{			 
 			bool retVal=false;			 
 			System.IO.BinaryReader br;			
-			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open);
+			System.IO.Stream stream =  System.IO.File.Open(pathToFirmwareFile,System.IO.FileMode.Open,System.IO.FileAccess.Read,System.IO.FileShare.Read);
 			br = new System.IO.BinaryReader(stream);
 			try
 			{
