@@ -144,6 +144,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 _pixelDataInBytes = null; //set null to force allocation from memory stack or new memory 
             }
+            allocateFrameStacks();
             hasPoppedOk = _heap_pixelDataBytes.TryPop(out _pixelDataInBytes);
             if (hasPoppedOk && (_pixelDataInBytes != null && _pixelDataInBytes.Length != cb) )
             {
@@ -165,6 +166,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
             // The size check compares against three times the pixel count, so a popped grid is
             // always discarded in favour of a new array.
+            allocateFrameStacks();
             hasPoppedOk = _heap_pixelDataFrame.TryPop(out _pixelData);
             if (hasPoppedOk && (_pixelData != null && _pixelData.Length != cb))
             {
