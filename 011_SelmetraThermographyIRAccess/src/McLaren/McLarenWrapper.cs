@@ -304,8 +304,7 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 bool success = wrapper.ReadMessage("RSTS 5", ref data);
                 if (success)
                 {
-                    // Parsed with the invariant culture; the other Single.Parse calls still use
-                    // the current culture.
+                    // Parsed with the invariant culture, as are the other replies.
                     emissivity = Single.Parse(Encoding.ASCII.GetString(data), CultureInfo.InvariantCulture);
                 }
 
@@ -322,7 +321,7 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 bool success = wrapper.ReadMessage("RTTA", ref data);
                 if (success)
                 {
-                    temperature = Single.Parse(Encoding.ASCII.GetString(data));
+                    temperature = Single.Parse(Encoding.ASCII.GetString(data), CultureInfo.InvariantCulture);
                 }
 
                 return success;
@@ -337,7 +336,7 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 {
                     string[] split = Encoding.ASCII.GetString(data).Trim().Split(',');
                     // Distance is the sixth comma-separated field of the RACM reply.
-                    distance = float.Parse(split[5]);
+                    distance = float.Parse(split[5], CultureInfo.InvariantCulture);
                 }
                 return success;
             }
@@ -522,7 +521,7 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 bool success = wrapper.ReadMessage("RSTS 3", ref data);
                 if (success)
                 {
-                    level = Single.Parse(Encoding.ASCII.GetString(data));
+                    level = Single.Parse(Encoding.ASCII.GetString(data), CultureInfo.InvariantCulture);
                 }
                 return success;
             }
@@ -585,10 +584,10 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                         string[] stringData = Encoding.ASCII.GetString(data).Trim().Split(',');
                         return new InternalTempData()
                         {
-                            Shutter = Single.Parse(stringData[0]),
-                            Lens = Single.Parse(stringData[1]),
-                            RadiationShield = Single.Parse(stringData[2]),
-                            Sensor = Single.Parse(stringData[3]),
+                            Shutter = Single.Parse(stringData[0], CultureInfo.InvariantCulture),
+                            Lens = Single.Parse(stringData[1], CultureInfo.InvariantCulture),
+                            RadiationShield = Single.Parse(stringData[2], CultureInfo.InvariantCulture),
+                            Sensor = Single.Parse(stringData[3], CultureInfo.InvariantCulture),
 
                         };
                     }
