@@ -692,7 +692,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 default:
                     break;
             }
-            switch (FileVersion)
+            switch (FileVersion & 0xFF)
             {
                 case IS2_FILE_VER1:
                     writer.Write(new byte[4]);                          // 4 RFU bytes
@@ -732,7 +732,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     if ((segBytes.Length != 0) && (SegmentTypes.ST_PADDING != segDescr.SegmentType) && (SegmentTypes.ST_NONE != segDescr.SegmentType))
                     {
                         serializedSegments.Add(segBytes);
-                        switch (FileVersion)
+                        switch (FileVersion & 0xFF)
                         {
                             case IS2_FILE_VER1:
                                 writer.Write((UInt16)segDescr.SegmentType_Raw);
