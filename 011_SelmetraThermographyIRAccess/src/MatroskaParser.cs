@@ -731,6 +731,11 @@ namespace Selmetra.Thermography.IRAccess
         {
             Dictionary<int, string> trackNumberHash = new Dictionary<int, string>();
             long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
+            if (segmentElementPos < 0)
+            {   // no seek entry... search the segment for the tracks element
+                EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
+                segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
+            }
             EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
             if (segmentElement == null)
@@ -787,6 +792,11 @@ namespace Selmetra.Thermography.IRAccess
         {
             int trackNum = -1;
             long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
+            if (segmentElementPos < 0)
+            {   // no seek entry... search the segment for the tracks element
+                EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
+                segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
+            }
             EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
             if (segmentElement == null)
