@@ -991,5 +991,64 @@ namespace Selmetra.Tests
                 Assert.Equal(32.0, img.GetIRSensorTemp(10, 70, TemperatureUnit.Celsius), 2);
             }
         }
+
+        [Fact]
+        public void LegacyRomulusIS2WithCommentAndMarkerOpens()
+        {
+            var camera = Blank<Legacy.THERMAL_IMAGER_INFO_DATA_V2>();
+            camera.cameraFamily = (int)Legacy.TI_FAMILY.ROMULUS;
+            camera.irSensorWidth = 80; camera.irSensorHeight = 80;
+            var calibration = Blank<Legacy.ROMULUS_CALIBRATION_DATA_V3>();
+            calibration.overallCalData.minDisplayableTempC = -20; calibration.overallCalData.maxDisplayableTempC = 150;
+            calibration.overallCalData.lowestCalTempC = -20; calibration.overallCalData.highestCalTempC = 150;
+            var palette = Blank<Legacy.IR_PALETTE_DATA_V3>();
+            palette.paletteSize = 256; palette.paletteRangeMinTempC = 20; palette.paletteRangeMaxTempC = 70;
+            var data = Blank<Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80>();
+            data.irDataWidth = 80; data.irDataHeight = 80; data.irScaleFactor = 10;
+            data.capturedEmissivity = 1; data.capturedTransmissionFactor = 1; data.capturedBackgroundTempC = 20;
+            // A box marker from column 20, row 10 to column 40, row 30 of the 80-column sensor.
+            var info = Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>();
+            info.markerCount = 1;
+            info.markerData[0].markerEnabledFlag = 1;
+            info.markerData[0].markerType = (uint)Legacy.USER_DEFINED_MARKER_TYPE.MARKER_RECT;
+            info.markerData[0].markerPixelIndexUL = 10 * 80 + 20;
+            info.markerData[0].markerPixelIndexLR = 30 * 80 + 40;
+            // A comments text segment: key and text, each a 16-bit length and UTF-16 characters.
+            MemoryStream comment = new MemoryStream();
+            BinaryWriter cw = new BinaryWriter(comment);
+            foreach (string s in new[] { "Comments", "Pump A & B" })
+            {
+                cw.Write((ushort)s.Length);
+                cw.Write(System.Text.Encoding.Unicode.GetBytes(s));
+            }
+            Legacy.SegmentTypes[] types = { Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO,
+                Legacy.SegmentTypes.ST_PALETTEDATA, Legacy.SegmentTypes.ST_CALIBRATION_DATA, Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS,
+                Legacy.SegmentTypes.ST_TEXTDATA };
+            byte[][] records = new object[] { camera, info, palette, calibration, data }.Select(Legacy.DataSegment.RawSerialize)
+                .Concat(new[] { comment.ToArray() }).ToArray();
+            string path = TempFile(".IS2");
+            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            {
+                w.Write((byte)0);
+                w.Write((byte)Legacy.IS2V2FileTableOfContents.LITTLE_ENDIAN_IS2_MAGIC);
+                w.Write(Legacy.IS2V2FileTableOfContents.IS2_FILE_VER2);
+                w.Write((int)Legacy.TI_FAMILY.ROMULUS);
+                w.Write((uint)records.Length);
+                w.Write(new byte[32]);
+                for (int i = 0; i < records.Length; i++)
+                {
+                    w.Write((uint)types[i]);
+                    w.Write((uint)records[i].Length);
+                }
+                foreach (byte[] record in records)
+                    w.Write(record);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.Equal(1, img.GetUserDefinedMarkerCount());
+                Assert.Equal(new Point(20, 10), img.GetUserDefinedMarkerByIndex(0).GetSensorLocation(0).Location);
+            }
+        }
     }
 }
