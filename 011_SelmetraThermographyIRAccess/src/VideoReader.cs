@@ -301,10 +301,11 @@ namespace Selmetra.Thermography.IRAccess
                                 {
 
                                     long blockPos = getIRDataBlockPosition(trackIndex, i);
-                                    if (blockPos > 0)
+                                    if (blockPos <= 0)
                                     {
-                                        irFrameData = _matroskaParser.GetFrameData(_is3Reader, blockPos);
+                                        continue; // a frame with no block keeps the previous frame's data
                                     }
+                                    irFrameData = _matroskaParser.GetFrameData(_is3Reader, blockPos);
 
                                     /* Check for Compression Type first byte of IR packet */
                                     using (MemoryStream irMemStr = new System.IO.MemoryStream(irFrameData))
