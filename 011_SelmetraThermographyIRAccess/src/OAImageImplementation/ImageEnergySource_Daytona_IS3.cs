@@ -493,11 +493,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             retVal = frameNumber;
                             break;
                         }
-                        else
-                        {
-                            frameNumber--;
-                        }
                     }
+                    frameNumber--;
                 }
             }
 
