@@ -335,9 +335,9 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 pixelStats.Hotpoint_Energy = hotVal;
 
                 pixelStats.Hotpoint_Index = hotPoint;
-                // The centre uses the lower-left middle index: for a 4x4 region it reads [1][1]. A
-                // region one pixel wide or high uses index 0 in that direction.
-                pixelStats.CenterpointValue_Energy = pData[Math.Max(0, (height / 2) - 1)][Math.Max(0, (width / 2) - 1)];
+                // The centre uses the lower-left middle index: for a 4x4 region it reads [1][1], for a
+                // 3x3 region [1][1]. A region one pixel wide or high uses index 0 in that direction.
+                pixelStats.CenterpointValue_Energy = pData[(height - 1) / 2][(width - 1) / 2];
             }
             return pixelStats;
         }
