@@ -71,9 +71,7 @@ namespace Selmetra.Thermography.IRAccess.Language
 				OSLanguageHandler rhs = obj as OSLanguageHandler;
 				if (rhs != null)
 				{
-					// Equality uses only the UI culture code, yet GetHashCode also mixes in
-					// cultureCode. Two handlers with the same UI code but different culture codes
-					// are equal but hash differently.
+					// Equality uses only the UI culture code, as GetHashCode does.
 					rv = uiCultureCode.Equals(rhs.uiCultureCode);
 				}
 			}
@@ -83,10 +81,7 @@ namespace Selmetra.Thermography.IRAccess.Language
 
 		public override int GetHashCode()
 		{
-			if (cultureCode == null)
-				return uiCultureCode.GetHashCode();
-
-			return cultureCode.GetHashCode() ^ uiCultureCode.GetHashCode();
+			return uiCultureCode.GetHashCode();
 		}
 
 		/// <summary>
