@@ -90,7 +90,7 @@ namespace Selmetra.Thermography.IRAccess.Language
 				return cultureCode.GetHashCode();
 
 			// Both codes null throws NullReferenceException here.
-			return cultureCode.GetHashCode() ^ uiCultureCode.GetHashCode();
+			return uiCultureCode.GetHashCode();
 		}
 
 		#endregion
