@@ -67,6 +67,25 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void LosslessDeltaFrameWithOddChunkLengthRoundTrips()
+        {
+            // 31 x 21 pixels in 2 chunks: 1302 pixel bytes give 651 bytes a chunk, which must not
+            // split a pixel. The delta is decoded against the first frame itself.
+            byte[] first = PhantomFrame(31, 21, (x, y) => (ushort)(20000 + 37 * x + 11 * y));
+            byte[] second = PhantomFrame(31, 21, (x, y) => (ushort)(20000 + 37 * x + 11 * y + ((x + y) % 7) - 3));
+            using (EncodeStaticTree encodeTree = new EncodeStaticTree())
+            using (DecodeStaticTree decodeTree = new DecodeStaticTree())
+            {
+                byte[] previousIn = null, previousOut = (byte[])first.Clone();
+                bool isKey = false;
+                LosslessHighCompressionEncoder.EncodeData(first, ref previousIn, true, ref isKey, encodeTree.GetTree(), StaticHuffmanTree.StandardTree, DataFormatType.Phantom_IR_U16, 2);
+                byte[] delta = LosslessHighCompressionEncoder.EncodeData(second, ref previousIn, false, ref isKey, encodeTree.GetTree(), StaticHuffmanTree.StandardTree, DataFormatType.Phantom_IR_U16, 2);
+                Assert.False(isKey);
+                Assert.Equal(second, LosslessHighCompressionDecoder.Decode(delta.Skip(1).ToArray(), ref previousOut, decodeTree));
+            }
+        }
+
+        [Fact]
         public void TemperatureUnitsConvert()
         {
             Assert.Equal(373.15, TemperatureMath.ConvertTemperatureUnits(100, TemperatureUnit.Celsius, TemperatureUnit.Kelvin), 6);
@@ -91,6 +110,15 @@ namespace Selmetra.Tests
             // RGB565 tables (the _VT palettes) start at black.
             Assert.Equal(ColorF.Black.ToARGB(), new IronBowPalette_VT(false, false).GetColor(0).ToARGB());
             Assert.Equal(Color.FromArgb(255, 255, 255, 255).ToArgb(), new IronBowPalette(true, false).GetColor(0).ToARGB());
+        }
+
+        [Fact]
+        public void FormulaPalettesShowBelowRangeValuesInTheColdColour()
+        {
+            Palette amber = new AmberPalette(false, false);
+            Assert.Equal(amber.GetColor(0).ToARGB(), amber.GetColor(-0.5).ToARGB());
+            Palette blueRed = new BlueRedPalette(false, false);
+            Assert.Equal(blueRed.GetColor(0).ToARGB(), blueRed.GetColor(-0.5).ToARGB());
         }
 
         [Fact]
@@ -324,6 +352,15 @@ namespace Selmetra.Tests
                 Assert.Equal(0, img.GetUserDefinedMarkerCount());
                 Assert.Equal(1, ((IRImageInfo)img).Annotations.AnnotationsCount);
             }
+        }
+
+        [Fact]
+        public void LegacyAnnotationLayoutIsLoadedWithPlainValues()
+        {
+            IRAnnotationsBlock annotations = new Selmetra.Thermography.IRAccess.Utilities.Annotations.AnnotationsBlock_Impl(null, IR_OBJECT_TYPE.IR_IMAGE,
+                "<annotations><anncat><name>Inspector</name><select>single</select><it>A &amp; B</it></anncat></annotations>");
+            Assert.Equal(1, annotations.AnnotationsCount);
+            Assert.NotNull(annotations.GetAnnotationByName("Inspector").GetAnnotationValueByName("A & B"));
         }
 
         // A PCM wave file of the given length: 8 kHz, mono, 16 bits.
@@ -656,6 +693,13 @@ namespace Selmetra.Tests
                 Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 24.5, 25.5);
                 Assert.InRange(img.GetIRSensorTemp(60, 40, TemperatureUnit.Celsius), 79.5, 80.5);
             }
+        }
+
+        [Fact]
+        public void ImportedGpsPositionBecomesAnNmeaSentence()
+        {
+            string nmea = GPSUtilities.GetGPSReadingNMEAString(new Dictionary<string, string> { { "Latitude", "28.5" }, { "Longitude", "-81.25" }, { "Satellites", "7" } });
+            Assert.StartsWith("$GPGGA,,2830,N,8115,E,", nmea);
         }
 
         [Fact]
