@@ -312,9 +312,9 @@ namespace Selmetra.Thermography.SmartView
                         foreach (FileInfo templateFileInfo in templateFileInfoArray)
                         {
                             // GetFiles("*.irb") can also match longer extensions such as ".irbx"
-                            // through 8.3 short names, so the suffix is checked again; ToUpper
+                            // through 8.3 short names, so the suffix is checked again; ToUpperInvariant
                             // makes the check case-insensitive.
-                            if (templateFileInfo.Name.ToUpper().EndsWith(".IRB"))
+                            if (templateFileInfo.Name.ToUpperInvariant().EndsWith(".IRB"))
                             {
                                 reportTemplateFilenameList.Add(templateFileInfo.Name);
                             }
