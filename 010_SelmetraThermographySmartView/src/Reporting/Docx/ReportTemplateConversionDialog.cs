@@ -382,9 +382,11 @@ namespace Selmetra.Thermography.SmartView.Reporting.Docx
                 }
                 else
                 {
-                    // A folder path is not a file, so this branch reads the ACL of the path's
-                    // parent directory.
-                    security = Directory.GetAccessControl(Path.GetDirectoryName(FilePath));
+                    // An existing folder is judged by its own rules; any other path by the rules
+                    // of its parent directory.
+                    security = Directory.Exists(FilePath)
+                        ? Directory.GetAccessControl(FilePath)
+                        : Directory.GetAccessControl(Path.GetDirectoryName(FilePath));
                 }
                 var rules = security.GetAccessRules(true, true, typeof(NTAccount));
 
