@@ -158,6 +158,67 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(image); }
         }
 
+        // J9: in the export form, with Include Markers ticked, a switch from Data to Image and back to Data leaves Markers
+        // Only free to tick.
+        [Fact]
+        public void J9_MarkersOnlyCanBeTickedAfterSwitchingBackToData()
+        {
+            MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
+            string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 25 } });
+            string path = Path.Combine(folder, "d.is2");
+            Assert.True(ImageLoader.ImportIRBFile(irb, ref path, null, true));
+            File.Delete(irb);
+            IsiImage image = ImageLoader.LoadImage(path);
+            try
+            {
+                bool markersOnlyEnabled = false;
+                Drive<ExportForm>(() => ImageExportManager.PromptAndExport(image), form =>
+                {
+                    Field<RadioButton>(form, "exportAsDataRadioButton").Checked = true;
+                    Field<CheckBox>(form, "includeMarkersCheckBox").Checked = true;
+                    Field<RadioButton>(form, "exportAsImageRadioButton").Checked = true;
+                    Field<RadioButton>(form, "exportAsDataRadioButton").Checked = true;
+                    markersOnlyEnabled = Field<CheckBox>(form, "markersOnlyCheckBox").Enabled;
+                    Click(form, "cancelButton_Click");
+                }, 0);
+                Assert.True(markersOnlyEnabled);
+            }
+            finally { ImageLoader.UnloadImage(image); }
+        }
+
+        // J10: a range of movie frames exported where a file of the last frame's name is already asks before replacing it;
+        // the answer Cancel (the box closed) leaves the file alone and the export form open.
+        [Fact]
+        public void J10_MovieFramesExportAsksBeforeReplacingAFile()
+        {
+            MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
+            string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 30, (x, y) => 40, (x, y) => 50 } });
+            string movie = Path.Combine(folder, "m.is3");
+            Assert.True(ImageLoader.ImportIRBFile(irb, ref movie, null, false));
+            File.Delete(irb);
+            File.WriteAllText(Path.Combine(folder, "m_3.csv"), "kept");
+            IsiImage video = ImageLoader.LoadImage(movie);
+            IRMovieObject frames = (IRMovieObject)video.LoadableObject;
+            try
+            {
+                VideoExportHelper helper = new VideoExportHelper(frames, (IRMovie)frames, new Rectangle(0, 0, 320, 240), TemperatureUnit.Celsius, movie);
+                List<string> messages = Drive<VideoExportForm>(() => new VideoExportManager(helper).PromptAndExport(), form =>
+                {
+                    Field<RadioButton>(form, "_dataRadioButton").Checked = true;
+                    // OK outside the timer's tick, so that the tick closes the question it asks
+                    form.BeginInvoke((Action)(() =>
+                    {
+                        Click(form, "OkButton_Click");
+                        if (form.DialogResult == DialogResult.None)
+                            Click(form, "CancelButton_Click");
+                    }));
+                });
+                Assert.Single(messages);
+                Assert.Equal("kept", File.ReadAllText(Path.Combine(folder, "m_3.csv")));
+            }
+            finally { ImageLoader.UnloadImage(video); }
+        }
+
         // J12: File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog starts from the saved folders and choice; it
         // lists the source folder's IRB files; its Import converts each through the loader's plug-ins (the IRB SDK stand-in)
         // into an IS2 of the same name in the destination folder; on OK the choices are saved and, as chosen, the
