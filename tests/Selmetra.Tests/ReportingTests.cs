@@ -154,6 +154,21 @@ namespace Selmetra.Tests
             Assert.Equal("name", document.SelectSingleNode("//w:sdt[w:sdtPr/w:tag/@w:val='IMAGE_NAME']/w:sdtContent", ns).InnerText);
         }
 
+        // The report summary table is kept in the settings in binary form (ReportSummaryFields): a field ticked with its
+        // summary left empty is still included once read back.
+        [Fact]
+        public void ReportSummary_FieldTickedWithAnEmptySummaryIsIncludedAfterItIsReadBack()
+        {
+            ReportSummary summary = new ReportSummary();
+            summary.Add(true.ToString(), "Location", "");
+            System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            MemoryStream stored = new MemoryStream();
+            formatter.Serialize(stored, summary);
+            stored.Position = 0;
+            ReportSummary back = (ReportSummary)formatter.Deserialize(stored);
+            Assert.Equal(new[] { "Location" }, back.Included.Keys);
+        }
+
         [Fact]
         public void TemplateProperties_GiveTitleAndDescription_OrNullWhenAbsent()
         {
