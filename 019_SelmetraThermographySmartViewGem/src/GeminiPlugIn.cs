@@ -1674,7 +1674,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             foreach (string ext in _fileExtensions)
             {
                 // Extensions are compared upper-cased against the list, so ".jpg" matches ".JPG".
-                if (filename.ToUpper().EndsWith(ext))
+                if (filename.ToUpperInvariant().EndsWith(ext))
                 {
                     result = true;
                     break;
