@@ -1404,7 +1404,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
             foreach (string filter in _fileExtensions)
             {
-                if (filename.ToUpper().EndsWith(filter))
+                if (filename.ToUpperInvariant().EndsWith(filter))
                 {
                     found = true;
                     break;
