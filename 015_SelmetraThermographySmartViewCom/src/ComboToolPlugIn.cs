@@ -402,7 +402,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
             foreach (string extension in _fileExtensions)
             {
-                if (filename.ToUpper().EndsWith(extension))
+                if (filename.ToUpperInvariant().EndsWith(extension))
                 {
                     isIRFile = true;
                     break;
