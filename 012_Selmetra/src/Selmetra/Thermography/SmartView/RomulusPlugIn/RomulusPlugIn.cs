@@ -672,7 +672,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
 
             foreach (var fileExtension in _fileExtensions)
             {
-                if (filename.ToUpper().EndsWith(fileExtension))
+                if (filename.ToUpperInvariant().EndsWith(fileExtension))
                 {
                     retVal = true;
                     break;
