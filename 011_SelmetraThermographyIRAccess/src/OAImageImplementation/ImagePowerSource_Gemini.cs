@@ -229,10 +229,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 int firstEnergy = (int)minEnergy;
                 // Entries are offset from minEnergy, the same offset the lookups use, including
                 // when minEnergy is negative.
-                if (minEnergy > 0)
-                {
-                    firstEnergy = (int)minEnergy;
-                }
 
                 int curves = range.geminiUInverseCurves.Count;
                 int whichCurve = 0;

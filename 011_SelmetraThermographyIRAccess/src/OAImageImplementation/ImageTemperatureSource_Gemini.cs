@@ -362,12 +362,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 // example, minEnergy 1000 and maxEnergy 1500 give 501 entries.
                 energyToTempTable = new float[(maxEnergy - minEnergy) + 1];
 
-                int LimitedMinEnergyValue = 0;
-                if (minEnergy > 0)
-                {
-                    LimitedMinEnergyValue = minEnergy;
-                }
-
                 int GeminiUInverseCurveCount = CalCurrRange.geminiUInverseCurves.Count;
                 int GeminiUInverseCurveIndex = 0;
                 double CurrCurveStartTempC = CalCurrRange.geminiUInverseCurves[GeminiUInverseCurveIndex].startTempC;

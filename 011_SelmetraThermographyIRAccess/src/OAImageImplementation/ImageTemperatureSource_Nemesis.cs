@@ -314,10 +314,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                 // account for the fact that there are negative zero Kelvin energy values
                 int zerokelvinenergy = minEnergy;
-                if (minEnergy > 0)
-                {
-                    zerokelvinenergy = minEnergy;
-                }
 
                 int curveSegmentMaxSub = _calibrationData.calRangeData.UInverseCurve.UInverseCurveSegments.Length;
                 int currentSegment = 0;

@@ -343,8 +343,6 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 // The write offset is minEnergy, so slot 0 lines up with minEnergy even when it is 0
                 // or less.
                 int i = minEnergy;
-                if (minEnergy > 0)
-                    i = minEnergy;
 
                 // Needs at least one curve; curve 0 is read without a check.
                 int cCurves = info.geminiUInverseCurves.Count();
