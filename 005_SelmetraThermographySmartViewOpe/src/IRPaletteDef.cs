@@ -47,10 +47,6 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     }
                     pal = null;
                 }
-                else
-                {
-                    throw new InvalidOperationException();
-                }
             }
             catch
             {
