@@ -232,18 +232,6 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     // 1x or 2x the sensor size.
                     _dataFrame.irDataWidth = _dataFrame._pixelData_UInt16.GetLength(0);
                     _dataFrame.irDataHeight = _dataFrame._pixelData_UInt16.GetLength(1);
-                    if (_headerAsAttachment != null)
-                    {
-                        _dataFrame.CalRangeIndex = _headerAsAttachment.imageInfo.calRangeIndex;
-                        _dataFrame._distanceReading = _headerAsAttachment.imageInfo.distanceReading;
-                        _dataFrame._cameraPaletteScaling = _headerAsAttachment.imageInfo.cameraPaletteScaling;
-                    }
-                    else
-                    {
-                        _dataFrame.CalRangeIndex = 0;
-                        _dataFrame._distanceReading = null;
-                        _dataFrame._cameraPaletteScaling = null;
-                    }
                 }
                 else
                 {
@@ -256,19 +244,22 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         _dataFrame.frameIndex = frameIndex;
                         _dataFrame.irDataWidth = _frameWidth;
                         _dataFrame.irDataHeight = _frameHeight;
+                    }
+                }
 
-                        if (_headerAsAttachment != null)
-                        {
-                            _dataFrame.CalRangeIndex = _headerAsAttachment.imageInfo.calRangeIndex;
-                            _dataFrame._distanceReading = _headerAsAttachment.imageInfo.distanceReading;
-                            _dataFrame._cameraPaletteScaling = _headerAsAttachment.imageInfo.cameraPaletteScaling;
-                        }
-                        else
-                        {
-                            _dataFrame.CalRangeIndex = 0;
-                            _dataFrame._distanceReading = null;
-                            _dataFrame._cameraPaletteScaling = null;
-                        }
+                if (_dataFrame != null)
+                {
+                    if (_headerAsAttachment != null)
+                    {
+                        _dataFrame.CalRangeIndex = _headerAsAttachment.imageInfo.calRangeIndex;
+                        _dataFrame._distanceReading = _headerAsAttachment.imageInfo.distanceReading;
+                        _dataFrame._cameraPaletteScaling = _headerAsAttachment.imageInfo.cameraPaletteScaling;
+                    }
+                    else
+                    {
+                        _dataFrame.CalRangeIndex = 0;
+                        _dataFrame._distanceReading = null;
+                        _dataFrame._cameraPaletteScaling = null;
                     }
                 }
             }
