@@ -516,12 +516,7 @@ namespace Selmetra.Thermography.IRAccess
             try
             {
 
-                long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
-                if (segmentElementPos < 0)
-                {   // no seek entry... search the segment for the tracks element
-                    EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
-                    segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
-                }
+                long segmentElementPos = getTracksSearchPosition(reader);
                 EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
                 if (segmentElement == null)
@@ -723,6 +718,20 @@ namespace Selmetra.Thermography.IRAccess
         }
 
         /// <summary>
+        ///  Where to look for the tracks element: its seek entry, or, with none, the start of the segment.
+        /// </summary>
+        private long getTracksSearchPosition(BinaryReader reader)
+        {
+            long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
+            if (segmentElementPos < 0)
+            {   // no seek entry... search the segment for the tracks element
+                EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
+                segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
+            }
+            return segmentElementPos;
+        }
+
+        /// <summary>
         ///  Gets the track numbers that identify tracks in the 'specified' BinaryReader which have the given CodecID.
         /// </summary>
         /// <param name="reader"></param>
@@ -730,12 +739,7 @@ namespace Selmetra.Thermography.IRAccess
         private int[] getTrackNumbers(BinaryReader reader, string searchCodecID)
         {
             Dictionary<int, string> trackNumberHash = new Dictionary<int, string>();
-            long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
-            if (segmentElementPos < 0)
-            {   // no seek entry... search the segment for the tracks element
-                EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
-                segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
-            }
+            long segmentElementPos = getTracksSearchPosition(reader);
             EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
             if (segmentElement == null)
@@ -791,12 +795,7 @@ namespace Selmetra.Thermography.IRAccess
         private int getFirstTrackNumber(BinaryReader reader, string searchCodecID)
         {
             int trackNum = -1;
-            long segmentElementPos = getSegmentSeekPosition(reader, 374648427);
-            if (segmentElementPos < 0)
-            {   // no seek entry... search the segment for the tracks element
-                EBMLElement rootSegment = get_ChildElementIDandSize(reader, 408125543, 0, reader.BaseStream.Length);
-                segmentElementPos = (rootSegment == null) ? reader.BaseStream.Length : rootSegment.DataPosition;
-            }
+            long segmentElementPos = getTracksSearchPosition(reader);
             EBMLElement segmentElement = get_ChildElementIDandSize(reader, 374648427, segmentElementPos, reader.BaseStream.Length);
 
             if (segmentElement == null)
