@@ -179,6 +179,21 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             return result;
         }
 
+        /// <summary>
+        /// A legacy property holds markup or plain text; text that does not parse as markup is kept as text.
+        /// </summary>
+        private static void SetMarkupOrText(XmlNode node, string text)
+        {
+            try
+            {
+                node.InnerXml = text;
+            }
+            catch (XmlException)
+            {
+                node.InnerText = text;
+            }
+        }
+
         private Dictionary<string, object> ConvertSegmentsToGPB()
         {
             Dictionary<string, object> result = null;
@@ -1076,14 +1091,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                             newLevel0Child.AppendChild(newLevel1KeyChild);
                                             XmlNode newLevel1ValueChild;
                                             newLevel1ValueChild = propertiesList.CreateNode(XmlNodeType.Element, propertyValueNode, string.Empty/*Namespace*/);
-                                            try
-                                            {
-                                                newLevel1ValueChild.InnerXml = textDataSeg.Text;
-                                            }
-                                            catch (XmlException)
-                                            {
-                                                newLevel1ValueChild.InnerText = textDataSeg.Text;
-                                            }
+                                            SetMarkupOrText(newLevel1ValueChild, textDataSeg.Text);
                                             newLevel0Child.AppendChild(newLevel1ValueChild);
                                         }
                                     }
@@ -2150,14 +2158,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                                             newLevel0Child.AppendChild(newLevel1KeyChild);
                                             XmlNode newLevel1ValueChild;
                                             newLevel1ValueChild = propertiesList.CreateNode(XmlNodeType.Element, propertyValueNode, string.Empty/*Namespace*/);
-                                            try
-                                            {
-                                                newLevel1ValueChild.InnerXml = textDataSeg.Text;
-                                            }
-                                            catch (XmlException)
-                                            {
-                                                newLevel1ValueChild.InnerText = textDataSeg.Text;
-                                            }
+                                            SetMarkupOrText(newLevel1ValueChild, textDataSeg.Text);
                                             newLevel0Child.AppendChild(newLevel1ValueChild);
                                         }
                                     }
