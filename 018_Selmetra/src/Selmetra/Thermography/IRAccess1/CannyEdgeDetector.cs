@@ -214,6 +214,31 @@ namespace Selmetra.Thermography.IRAccess1
             Marshal.FreeHGlobal(new IntPtr(buffer));
         }
 
+        private static unsafe void ClearBuffer(void* buffer, int count)
+        {
+            int* p = (int*) buffer;
+            for (int i = 0; i < count; i++)
+            {
+                p[i] = 0;
+            }
+        }
+
+        private unsafe void releaseArrays()
+        {
+            FreeBuffer(this.data);
+            FreeBuffer(this._edgeData);
+            FreeBuffer(this.magnitude);
+            FreeBuffer(this.xConv);
+            FreeBuffer(this.yConv);
+            FreeBuffer(this.xGradient);
+            FreeBuffer(this.yGradient);
+        }
+
+        ~CannyEdgeDetector()
+        {
+            this.releaseArrays();
+        }
+
         /// <summary>
         /// Buffers are allocated only on first use or when the pixel count changes, so same-sized
         /// windows reuse them.
@@ -222,6 +247,7 @@ namespace Selmetra.Thermography.IRAccess1
         {
             if ((this.data == null) || (this.picsize != this.dataLength))
             {
+                this.releaseArrays();
                 this.dataLength = this.picsize;
                 this.data = (int*) AllocateBuffer(this.picsize);
                 this._edgeData = (int*) AllocateBuffer(this.picsize);
@@ -230,6 +256,11 @@ namespace Selmetra.Thermography.IRAccess1
                 this.yConv = (float*) AllocateBuffer(this.picsize);
                 this.xGradient = (float*) AllocateBuffer(this.picsize);
                 this.yGradient = (float*) AllocateBuffer(this.picsize);
+                ClearBuffer(this.magnitude, this.picsize);
+                ClearBuffer(this.xConv, this.picsize);
+                ClearBuffer(this.yConv, this.picsize);
+                ClearBuffer(this.xGradient, this.picsize);
+                ClearBuffer(this.yGradient, this.picsize);
             }
             GC.KeepAlive(this);
         }
@@ -503,13 +534,14 @@ namespace Selmetra.Thermography.IRAccess1
         }
 
         /// <summary>
-        /// Only Format32bppArgb is read; any other format returns without touching data. Each pixel
+        /// Only Format32bppArgb is read; any other format clears data and returns. Each pixel
         /// is four bytes, and offset runs on across rows so data ends up row-major at window width.
         /// </summary>
         protected unsafe void readLuminance()
         {
             if (this.sourceImage.PixelFormat != PixelFormat.Format32bppArgb)
             {
+                ClearBuffer(this.data, this.picsize);
                 return;
             }
             // Locking just the window makes row 0 the window's top row. Stride can exceed 4 *
@@ -521,14 +553,14 @@ namespace Selmetra.Thermography.IRAccess1
                 byte* pixel = (byte*) bitmapData.Scan0.ToPointer() + (bitmapData.Stride * row);
                 for (int column = 0; column < this.sourceImageWindow.Width; column++)
                 {
-                    pixel++;
                     byte first = *pixel;
                     pixel++;
                     byte second = *pixel;
                     pixel++;
                     int third = *pixel;
                     pixel++;
-                    this.data[offset] = this.luminance_2(first, second, third, second);
+                    pixel++;
+                    this.data[offset] = this.luminance(third, second, first);
                     offset++;
                 }
             }
