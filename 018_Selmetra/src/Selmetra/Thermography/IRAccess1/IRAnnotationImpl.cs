@@ -127,12 +127,13 @@ namespace Selmetra.Thermography.IRAccess1
 
 			int iIt;
 
-			// Stepping past the last element throws rather than returning null. For example, with
-			// 3 values and the cursor at 2, the next index 3 is not below Count 3, so the call
-			// fails.
+			// Stepping past the last element ends the iteration and returns null. For example, with
+			// 3 values and the cursor at 2, the next index 3 is not below Count 3, so the cursor
+			// is marked exhausted.
 			if ((iIt = (arIdx = _valueIterators)[idxIterator] + 1) >= valuesObjectList.Count)
 			{
-				throw new InvalidOperationException("Invalid IRAnnotation object state: Either 'GetFirst...' method wasn't called first or IR annotation values were deleted/renamed/added during the iteration.");
+				_valueIterators[idxIterator] = -1;
+				return null;
 			}
 			arIdx[idxIterator] = iIt;
 
