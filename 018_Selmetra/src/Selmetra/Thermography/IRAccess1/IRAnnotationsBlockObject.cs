@@ -182,6 +182,11 @@ namespace Selmetra.Thermography.IRAccess1
                 // The scan resumes one past the last returned position. For example, if GetFirst
                 // matched index 2, the scan starts at index 3.
                 int idxAnnotationCopy = _nextAnnotationsIterators[idxValueToCheck] + 1;
+                if (idxAnnotationCopy == annotationsIterationObj.Count)
+                {
+                    _annotationsIterators[idxValueToCheck] = -1;
+                    return null;
+                }
                 if (idxAnnotationCopy < annotationsIterationObj.Count)
                 {
                     _nextAnnotationsIterators[idxValueToCheck] = idxAnnotationCopy;
@@ -479,7 +484,7 @@ namespace Selmetra.Thermography.IRAccess1
             }
 
             // ensure that annotation has this block in its parent diag obj ref
-            if ((irAnnotation.IsOrphan) && (irAnnotation.AnnotationsBlock == this))
+            if ((!irAnnotation.IsOrphan) && (irAnnotation.AnnotationsBlock == this))
             {
                 // delete reference by the annotation name, subsequent 'irAnnotation' references are to become invalid
                 if (!DeleteAnnotationByName(irAnnotation.Name))
