@@ -189,7 +189,7 @@ namespace Selmetra.Thermography.IRAccess1
                                 // 2 = 20.
                                 if (newWidth == w)
                                 {
-                                    newHeight = (int)(newWidth * thumbAspect);
+                                    newHeight = (int)(newWidth / thumbAspect);
                                     newY = (int)((h - newHeight) / 2);
                                 }
                                 else
@@ -474,7 +474,7 @@ namespace Selmetra.Thermography.IRAccess1
                             {
                                 // Each pixel is read as 16 bits, so this loop assumes a 2-byte
                                 // pixel format. Afterwards no pixel in the stored blob is 0.
-                                ushort* scanCursor = (ushort*)((uint)bitmapScanDescriptor.Scan0.ToPointer() + (uint)(bitmapScanDescriptor.Stride * j));
+                                ushort* scanCursor = (ushort*)((byte*)bitmapScanDescriptor.Scan0.ToPointer() + (bitmapScanDescriptor.Stride * j));
                                 for (int i = 0; i < bitmapScanDescriptor.Width; i++)
                                 {
                                     if (0 == *scanCursor)
