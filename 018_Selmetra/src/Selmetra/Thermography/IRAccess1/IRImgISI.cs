@@ -3139,9 +3139,9 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 
 	internal virtual void HandlePropertyChange(object sender, System.ComponentModel.PropertyChangedEventArgs args)
 	{
-		// Only events from an exact IRBitmapGenerationSettings sender are handled, and only while
-		// someone is subscribed. With no subscribers the setting is not applied to the image here.
-		if (sender == null || _handlers == null || !(sender.GetType() == typeof(IRBitmapGenerationSettings)))
+		// Only events from an exact IRBitmapGenerationSettings sender are handled. The setting is
+		// applied to the image whether or not anyone is subscribed.
+		if (sender == null || !(sender.GetType() == typeof(IRBitmapGenerationSettings)))
 		{
 			return;
 		}
