@@ -168,8 +168,8 @@ namespace Selmetra.Thermography.IRAccess1
                 if (null != movieObject) { return movieObject.GetEmissivity(); }
             }
 
-            // The comparison uses the normalized value, while the value stored below is the raw
-            // newEmissivity cast to float.
+            // The comparison uses the normalized value, and the value stored below is that
+            // normalized value cast to float.
             double emissivity = Validators.GetNormalizedEmissivity(true, newEmissivity);
             if (GetEmissivity() != emissivity) {
                 // The background temperature is copied before storing a nonzero emissivity. Once
@@ -184,7 +184,7 @@ namespace Selmetra.Thermography.IRAccess1
                     if (null != irMovieObject) { _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius)); }
                 }
 
-                _markerSetup.SetEmissivity((float) newEmissivity);
+                _markerSetup.SetEmissivity((float) emissivity);
                 // The value is read back so the caller sees what was actually stored as a float,
                 // not the double that was passed in.
                 emissivity = _markerSetup.GetEmissivity();
