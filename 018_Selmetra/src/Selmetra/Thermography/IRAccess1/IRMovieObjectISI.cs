@@ -396,8 +396,8 @@ namespace Selmetra.Thermography.IRAccess1
 
                 Int64 iw32FCreationTime = irImageObj.GetCaptureDateTimeInWindowsFormat();
 
-                // The capture time is a Windows file-time tick count and is taken as UTC. No
-                // local-time conversion happens here.
+                // The capture time comes as DateTime ticks (the image info converts its stored
+                // Windows file time) and is taken as UTC. No local-time conversion happens here.
                 DateTime ret = new DateTime(iw32FCreationTime, DateTimeKind.Utc);
                 return ret;
             } // Timestamp/get
@@ -3304,6 +3304,7 @@ namespace Selmetra.Thermography.IRAccess1
                     if (!polyMarkerSetup.IsInitialized())
                     {
                         irImageObj.DeleteMarker(polyMarkerSetup);
+                        i2--;
                         continue;
                     }
 
