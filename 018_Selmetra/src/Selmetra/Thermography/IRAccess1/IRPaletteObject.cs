@@ -243,9 +243,8 @@ namespace Selmetra.Thermography.IRAccess1
                 }
                 else
                 {
-                    // When the parent forbids both overlays at once, these branches enable
-                    // isotherms and return the requested state. Color alarms are left as they are;
-                    // only EnableColorAlarms turns off the other overlay.
+                    // When the parent forbids both overlays at once, these branches turn color
+                    // alarms off, enable isotherms and return the requested state.
                     if ((null != _img) && (false == _img.IsIsothermsAllowedWithColorAlarms()))
                     {
                         // Bug 2170 - [16261] - Isotherm and color alarms
@@ -257,6 +256,11 @@ namespace Selmetra.Thermography.IRAccess1
                         }
                         else
                         {
+                            if ((null != _internalColorAlarmSettings) && _internalColorAlarmSettings.IsEnabled())
+                            {
+                                _internalColorAlarmSettings.Enable(false);
+                                _tcMapper.GetHandle().Invalidate();
+                            }
                             if (false == _internalIsothermSettings.IsEnabled())
                             {
                                 _internalIsothermSettings.Enable(enable);
@@ -273,6 +277,11 @@ namespace Selmetra.Thermography.IRAccess1
                         }
                         else
                         {
+                            if ((null != _internalColorAlarmSettings) && _internalColorAlarmSettings.IsEnabled())
+                            {
+                                _internalColorAlarmSettings.Enable(false);
+                                _tcMapper.GetHandle().Invalidate();
+                            }
                             if (false == _internalIsothermSettings.IsEnabled())
                             {
                                 _internalIsothermSettings.Enable(enable);
@@ -752,14 +761,15 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 // Create a transient palette with the requested palette size.
                 //
-                IRPaletteObject transientPalette = new IRPaletteObject(numEntries, this);
-                
-                // We are now able to create the same set of TCMappers that the this instance
-                // would have if asked to do so.
-                //
-                int useAlarmsColors = useColorAlarmsSettings ? ~0 : 0;
-                int useIsothermsColors = useIsothermSettings ? ~0 : 0;
-                return transientPalette._tcMapper.GetHandle().GetPaletteARGBEntries(0, 0, useIsothermsColors, useAlarmsColors, ref numPaletteEntriesInstalled);
+                using (IRPaletteObject transientPalette = new IRPaletteObject(numEntries, this))
+                {
+                    // We are now able to create the same set of TCMappers that the this instance
+                    // would have if asked to do so.
+                    //
+                    int useAlarmsColors = useColorAlarmsSettings ? ~0 : 0;
+                    int useIsothermsColors = useIsothermSettings ? ~0 : 0;
+                    return transientPalette._tcMapper.GetHandle().GetPaletteARGBEntries(0, 0, useIsothermsColors, useAlarmsColors, ref numPaletteEntriesInstalled);
+                }
             }
             else
             {
@@ -792,9 +802,11 @@ namespace Selmetra.Thermography.IRAccess1
                 // Create a transient palette with a physical and sampled palette having the
                 // requested size.
                 //
-                IRPaletteObject transientPalette = new IRPaletteObject(numEntries, this);
-                GC.KeepAlive(this);
-                return transientPalette._tcMapper.GetHandle().GetPaletteBucketsSetup(frameIndex, 0, desiredTempUnits, ref numPaletteEntriesInstalled);
+                using (IRPaletteObject transientPalette = new IRPaletteObject(numEntries, this))
+                {
+                    GC.KeepAlive(this);
+                    return transientPalette._tcMapper.GetHandle().GetPaletteBucketsSetup(frameIndex, 0, desiredTempUnits, ref numPaletteEntriesInstalled);
+                }
             }
             else
             {
@@ -927,11 +939,11 @@ namespace Selmetra.Thermography.IRAccess1
                 {
                     if ((null != _img) && (false == _img.IsIsothermsAllowedWithColorAlarms()))
                     {
-                        EnableIsotherms(false);
+                        _internalIsothermSettings.Enable(false);
                     }
                     else if ((null != _movie) && (false == _movie.IsIsothermsAllowedWithColorAlarms()))
                     {
-                        EnableIsotherms(false);
+                        _internalIsothermSettings.Enable(false);
                     }
                 }
             }
