@@ -343,7 +343,7 @@ namespace Selmetra.Thermography.IRAccess1
 			{
 				// Mixed case: saturation colors in use, but no standard settings.
 				status = this._palScaleSetup.SetSaturationColors(IRData.PaletteSaturationColorChoice.SATURCOLORS_USER, 
-					(uint)lowSaturationColor.ToArgb(), (uint)highSaturationColor.ToArgb(), true, false, true);
+					(uint)lowSaturationColor.ToArgb(), (uint)highSaturationColor.ToArgb(), true, true, true);
 			}
 			// Unlike the single-colour setters, this path always invalidates, even when the
 			// colours were already set.
