@@ -175,7 +175,7 @@ namespace Selmetra.Thermography.IRData
             {
                 return false;
             }
-            if (0 != (flags & (UInt32)flag_bits.VLDI_BIT2))
+            if (0 == (flags & (UInt32)flag_bits.VLDI_BIT2))
             {
                 return false;
             }
@@ -258,7 +258,7 @@ namespace Selmetra.Thermography.IRData
             if (((_flags & (UInt32)flag_bits.VLDI_BIT0) != 0) && ((_flags & (UInt32)flag_bits.VLDI_BIT1) != 0))
             {
                 Rectangle fovRect = Rectangle.Empty;
-                Int32 result = GetFOV(0 != (_flags & (UInt32)flag_bits.VLDI_BIT2),
+                Int32 result = GetFOV(pipMode,
                     _vlData.ReadXParallaxOffsetField(pipMode),
                     _vlData.ReadYParallaxOffsetField(pipMode),
                     ref fovRect);
