@@ -148,7 +148,10 @@ namespace Selmetra.Thermography.IRImage
 				switch (scaledLevel)
 				{
 				case 0:
+					scaledLevel = 255;
+					break;
 				case 255:
+					scaledLevel = 0;
 					break;
 				default:
 					scaledLevel = 256 / (Math.Abs(255 - 0) + 1) * scaledLevel;
