@@ -817,7 +817,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// PIP can be turned on only when allowed, and turned off only when PIP is not
 				// required.
-				bool flag2 = this.IsPIPModeRequired() || pipModeOn;
+				bool flag2 = !this.IsPIPModeRequired() || pipModeOn;
 				if (flag2)
 				{
 					// The mapper is switched only when PIP is being turned off, or when
