@@ -225,7 +225,7 @@ namespace Selmetra.Thermography.IRImage
         {
             int numBytes = 0;
             short* sensorPtr = sensorData.GetIRSensorDataPtrDirect(0, ref numBytes);
-            return sensorPtr[pixelIndex];
+            return ((ushort*)sensorPtr)[pixelIndex];
         }
 
         protected override unsafe int ComputeTempConversionTableForSensorDataRange(
