@@ -142,8 +142,8 @@ namespace Selmetra.Thermography.IRImage
             int frameIndex,
             float tempC,
             float em,
-            float transmissionCoeff,
             float bgTempC,
+            float transmissionCoeff,
             ref float sensorValue)
         {
 
@@ -159,7 +159,7 @@ namespace Selmetra.Thermography.IRImage
                 return 87;
             }
 
-            // emissivity holds the normalised value, but the call below passes the caller's em.
+            // emissivity holds the normalised value, which the call below passes.
             float emissivity = em;
             TempHelpers.NormalizeEmissivity(ref emissivity);
 
@@ -167,7 +167,7 @@ namespace Selmetra.Thermography.IRImage
             float pValue = _calData.ComputeEnergyFromTemperature(tempC);
             _calData.ComputeEnergyFromTemperature(bgTempC);
 
-            sensorValue = (float)ComputeModifiedPValue((uint)pValue, em, GetTransmissionCorrectionCoeff(), bgTempC);
+            sensorValue = (float)ComputeModifiedPValue((uint)pValue, emissivity, transmissionCoeff, bgTempC);
 
             // The result is clamped into the calibration's valid sensor range, so out-of-range
             // temperatures map to its lower or upper bound instead of failing.
