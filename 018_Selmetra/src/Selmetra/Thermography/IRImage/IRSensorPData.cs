@@ -228,7 +228,14 @@ namespace Selmetra.Thermography.IRImage
                         pSensorDataValuesU16 = (UInt16*)_sensorData.GetIRSensorDataPtrDirect(frameIndex, ref err);
                     }
 
-                    if(valueByteAlignment == 4)
+                    if(0 == err && null == pSensorDataValues && null == pSensorDataValuesU16)
+                        err = 13;
+
+                    if(0 != err)
+                    {
+                        // Nothing is copied when the frame data is unavailable.
+                    }
+                    else if(valueByteAlignment == 4)
                     {
                         int* int_buff = (Int32*)buff.GetBlock().GetMemoryPtrDirect();
 
@@ -609,6 +616,9 @@ namespace Selmetra.Thermography.IRImage
                 
             if(Math.Abs(bgTempC - _tempConversionTableBgTempC) >= 0.001f)
                 return true;
+
+            if(Math.Abs(transmissionCoeff - _tempConversionTableTransmissionCoefficient) >= 0.001f)
+                return true;
                 
             return false;
         }
@@ -631,9 +641,8 @@ namespace Selmetra.Thermography.IRImage
             _tempConversionTableTransmissionCoefficient = transmissionCoeff;
             _tempConversionTableBgTempC = bgTempC;
 
-            // The computed range is bounded by the sensor values at frame 0's min and max
-            // temperature pixels, not by the full possible range.
-            rc = ComputeTempConversionTableForSensorDataRange(GetSensorValue_Energy(0, GetMinTempIndex(0)), GetSensorValue_Energy(0, GetMaxTempIndex(0)), 
+            // The computed range covers the full possible range of sensor values.
+            rc = ComputeTempConversionTableForSensorDataRange(GetLowestPossibleSensorValue(-1), GetHighestPossibleSensorValue(-1), 
                 tempConversionTable.GetMemoryPtrDirect(),
                 em, transmissionCoeff, bgTempC);
             if(0 != rc)
@@ -848,7 +857,9 @@ namespace Selmetra.Thermography.IRImage
                 return 13;
             }
 
-            return MapExtremaIndicesInt(pixelValues, sensorArea, ref minValueIdx, ref maxValueIdx);
+            if(IR_SENSOR_DATA_TYPE.SENSOR_DATA_VALUE_SHORT == GetIRSensorDataType())
+                return MapExtremaIndicesShort((Int16*)pixelValues, sensorArea, ref minValueIdx, ref maxValueIdx);
+            return MapExtremaIndicesUShort((UInt16*)pixelValues, sensorArea, ref minValueIdx, ref maxValueIdx);
         }
 
 		protected override int MIN_SENSOR_VALUE()
