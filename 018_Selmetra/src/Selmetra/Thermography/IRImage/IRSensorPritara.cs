@@ -411,8 +411,8 @@ namespace Selmetra.Thermography.IRImage
                                     if (areaOfInterest.Width > 0)
                                     {
                                         // Byte address = index * 2 because each sample is 2 bytes.
-                                        sourceIndexPtr = (short*)((sourceIndex * 2) +
-                                            (int)(ptrToSensorData));
+                                        sourceIndexPtr = (short*)((sourceIndex * 2L) +
+                                            (long)(ptrToSensorData));
                                         for (widthCounter = areaOfInterest.Width; widthCounter > 0; --widthCounter)
                                         {
                                             *(destinationInt32Ptr + destinationIndex) = *(sourceIndexPtr);
@@ -436,8 +436,8 @@ namespace Selmetra.Thermography.IRImage
                                                    areaOfInterestLeft);
                                     if (areaOfInterest.Width > 0)
                                     {
-                                        sourceIndexPtr = (short*)((sourceIndex * 2) +
-                                            (int)(ptrToSensorData));
+                                        sourceIndexPtr = (short*)((sourceIndex * 2L) +
+                                            (long)(ptrToSensorData));
                                         for (widthCounter = areaOfInterest.Width; widthCounter > 0; --widthCounter)
                                         {
                                             *(destinationInt64Ptr + destinationIndex) = *(sourceIndexPtr);
