@@ -127,8 +127,8 @@ namespace Selmetra.Thermography.IRImage
     public override int ConvertTempC2SensorValue(int        frameIndex,
                                                  float      tempC, 
                                                  float      em,
-                                                 float      transmissionCoeff, 
                                                  float      bgTempC, 
+                                                 float      transmissionCoeff, 
                                                  ref float  sensorValue)
     {
       sensorValue = 0.0F;
@@ -136,9 +136,9 @@ namespace Selmetra.Thermography.IRImage
       {
         return 87;  // invalid temperature
       }
-      if( !TempHelpers.IsValidTempC(transmissionCoeff))
+      if( !TempHelpers.IsValidTempC(bgTempC))
       {
-        return 87;  // invalid transmission correction coefficient
+        return 87;  // invalid background temperature
       }
       if( ! TempHelpers.IsValidEmissivity(em))
       {
@@ -148,7 +148,7 @@ namespace Selmetra.Thermography.IRImage
 
       var ignored = TempHelpers.NormalizeEmissivity(ref emissivity);
 
-      sensorValue = _sensorData.EnergyFromTempC(frameIndex,tempC,em,transmissionCoeff,bgTempC); 
+      sensorValue = _sensorData.EnergyFromTempC(frameIndex,tempC,em,bgTempC,transmissionCoeff); 
       return (int)IR_ERROR.IR_ERROR_SUCCESS;
     }  //  ConvertTempC2SensorValue(int frameIndex,  float tempC, ...
 
@@ -218,6 +218,7 @@ namespace Selmetra.Thermography.IRImage
           }
 
           // re-apply the requested emissivity, background temperature and transmission
+          if(hResult.GetBlock() == null) { return hResult.release(); }
           uint numBytes = hResult.op_MemberSelection().GetNumAllocatedBytes();
           if(valueByteAlignment == 4)
           {
