@@ -106,11 +106,10 @@ namespace Selmetra.Thermography.IRImage
                             // re-reads them as short so negative readings survive.
                             sensorValue = (ushort)(int)(*dst_Ptr_AsInt64);
                             diff = (sensorDataType == IR_SENSOR_DATA_TYPE.SPYRO_DATA_TYPE ? (int)(short)sensorValue : (int)sensorValue) - firstSensorValueInConversionTable;
-                            // Only the double path clamps negative offsets to 0 before the range
-                            // folding; the float path folds them directly.
+                            // Negative offsets are kept and folded directly, as in the float path.
                             if (diff < 0)
                             {
-                                index = 0;
+                                index = diff;
                             }
                             else
                             {
