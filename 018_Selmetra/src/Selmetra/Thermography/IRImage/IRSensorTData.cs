@@ -44,6 +44,11 @@ namespace Selmetra.Thermography.IRImage
             float* sensorData = default;
             int errRef = default;
             sensorData = this._sensorData.GetIRSensorDataPtrDirect(frameIndex, ref errRef);
+            if (0 != errRef || null == sensorData)
+            {
+                return float.NaN;
+            }
+
             float* ptr = default;
             // Pixels are 4-byte floats, so pixel n starts at byte offset n*4.
             ptr = (float*)((byte*)sensorData + pixelIndex * 4);
@@ -122,7 +127,11 @@ namespace Selmetra.Thermography.IRImage
                     int l;
                     int m;
                     int n;
-                    if (4 == valueByteAlignment)
+                    if (0 != err)
+                    {
+                        // Nothing is copied when the frame data cannot be fetched.
+                    }
+                    else if (4 == valueByteAlignment)
                     {
                         var dst_Ptr_AsTempCx10_AsInt = (int*)tempMapTemp_ts0.op_MemberSelection().GetMemoryPtrDirect();
                         i = 0;
