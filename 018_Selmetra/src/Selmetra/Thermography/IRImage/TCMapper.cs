@@ -61,13 +61,13 @@ namespace Selmetra.Thermography.IRImage
     public unsafe int InplaceConvertTempsIntoARGBColorsOrColorIndexes(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, [MarshalAs(UnmanagedType.U1)] bool convertIntoColorIndexes, [MarshalAs(UnmanagedType.U1)] bool inputTempsRepresentIRSensorTemperatureMap, [MarshalAs(UnmanagedType.U1)] bool trustGivenTemperatures, double* temps, int numTemps, TemperatureUnit tempUnits, float em, float bgTempC, float transmissionCorrectionCoeff, int useUltraContrastMode, int useIsotherms, int useTemperatureAlarms, byte irAlphaValue)
     {
       uint* numPtr1 = (uint*) null;
-      if (convertIntoColorIndexes)
+      if (!convertIntoColorIndexes)
       {
         uint paletteEntriesTotalCount = this._numPaletteEntries;
         // Each palette entry is a 32-bit ARGB value, so the byte size is entries times 4. Counts
         // above 1073741823 would overflow the shift, so they saturate to uint.MaxValue instead.
         uint num = paletteEntriesTotalCount > 1073741823U ? uint.MaxValue : paletteEntriesTotalCount << 2;
-        // The table is only needed when indexes are requested; otherwise it stays null and
+        // The table is only needed when ARGB colors are requested; otherwise it stays null and
         // PreparePaletteColors gets no table.
         numPtr1 = (uint*) Module1.pe(num);
       }
