@@ -185,9 +185,9 @@ namespace Selmetra.Thermography.IRImage
             else
             {
                 float inverseWeightSum = 0.0f;
-                // The sum runs up to but not including the last populated bin, while the loop
-                // below covers binCount bins.
-                for (UInt32 bin = firstNotEmptyBinInTemperatureWeightsTable; bin < lastNotEmptyBinInTemperatureWeightsTable; ++bin)
+                // The sum runs through the last populated bin, matching the binCount bins covered
+                // by the loop below.
+                for (UInt32 bin = firstNotEmptyBinInTemperatureWeightsTable; bin <= lastNotEmptyBinInTemperatureWeightsTable; ++bin)
                 {
                     inverseWeightSum = (float)(accumulatedTemperatureWeight - (double)temperatureWeightsTable[bin] + inverseWeightSum);
                 }
@@ -202,11 +202,10 @@ namespace Selmetra.Thermography.IRImage
                     {
                         float weight = (float)(temperatureWeightsTable[n] / (double)inverseWeightSum);
                         // In this branch the weights are read from n and written to the mirrored
-                        // bin, but the running total adds colorWeightsTable[n] and the zeroing
-                        // also uses n. When the read and write indexes differ, the two can
-                        // disagree.
+                        // bin, and the running total adds that mirrored bin, while the zeroing
+                        // uses n.
                         colorWeightsTable[lastNotEmptyBinInTemperatureWeightsTable - n] = Math.Min(NUM_NON_SATURATED_COLOR_ENTRIES, (UInt32)(weight * (double)colorEntries));
-                        assignedColors += colorWeightsTable[n];
+                        assignedColors += colorWeightsTable[lastNotEmptyBinInTemperatureWeightsTable - n];
                     }
                 }
             }
