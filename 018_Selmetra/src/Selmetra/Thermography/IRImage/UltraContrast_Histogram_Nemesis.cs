@@ -46,7 +46,7 @@ namespace Selmetra.Thermography.IRImage
             }
 
             // Create buckets.
-            Int32 valueIndex = 0;
+            Int32 valueIndex = minValue;
             // Each bucket spans an equal share of the sensor range, rounded down by integer
             // division. With minValue 0, maxValue 65535 and 256 buckets the span is 65536 / 256 =
             // 256 values. A bucket count larger than the range gives a span of 0, and the bucket
@@ -98,11 +98,11 @@ namespace Selmetra.Thermography.IRImage
                 {
                     // Compute bucket index.
                     UInt16 val = originalData[i];
-                    // The index assumes every sample lies within minValue..maxValue. A sample
-                    // below minValue gives a negative index, and one past the last full bucket
-                    // runs beyond the array. When the range does not divide evenly, the remainder
-                    // values at the top of the range have no bucket of their own.
-                    bucketsInUnmanagedHeap[(val - minValue) / bucketSize].Update(val);
+                    // The index is kept within the array. A sample below minValue goes to the
+                    // first bucket, and one past the last full bucket goes to the last bucket.
+                    // When the range does not divide evenly, the remainder values at the top of
+                    // the range fall into the last bucket.
+                    bucketsInUnmanagedHeap[Math.Min(Math.Max((val - minValue) / bucketSize, 0), (Int32)this.bucketsLength - 1)].Update(val);
                 }
             }
 
@@ -312,6 +312,7 @@ namespace Selmetra.Thermography.IRImage
                     {
                         if (bucketFromTemperatureValue >= tempValue)
                         {
+                            result = (i > 0) ? i - 1 : 0;
                             break;
                         }
                     }
