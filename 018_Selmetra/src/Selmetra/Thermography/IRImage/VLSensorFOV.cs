@@ -50,7 +50,11 @@ namespace Selmetra.Thermography.IRImage
 				xOffset = controlImageObj.GetXParallaxOffset(pIPMode);
 				yOffset = controlImageObj.GetYParallaxOffset(pIPMode);
 			}
-			// Unlike IsFOVAdjustable, this does not null-check controlImageObj before calling it.
+			// Like IsFOVAdjustable, this null-checks controlImageObj before calling it.
+			if (null == controlImageObj)
+			{
+				return Rectangle.Empty;
+			}
 			return controlImageObj.GetSensorFOVRectForDesktop(pIPMode, xOffset, yOffset);
 		}
 
