@@ -109,7 +109,7 @@ namespace Selmetra.Thermography.IS2
         public unsafe int PushByte(byte value)
         {
             uint num = this.m_dwNextBitPos;
-            if (num + 8u >= this.m_dwMaxBitPos)
+            if (num + 8u > this.m_dwMaxBitPos)
             {
                 return -1;
             }
@@ -165,7 +165,7 @@ namespace Selmetra.Thermography.IS2
             uint num = this.m_dwNextBitPos;
             uint num2 = num + 8u;
             int result;
-            if (num2 >= this.m_dwMaxBitPos)
+            if (num2 > this.m_dwMaxBitPos)
             {
                 result = -1;
             }
