@@ -376,9 +376,11 @@ namespace Selmetra.Thermography.IS2
             }
 
             // Converts the cache to rgb565 so the returned pointer always sees display-format
-            // pixels. The result of the conversion is ignored and err is always 0 here.
-            ChangeVLDataFormat(false);
-            err = 0;
+            // pixels. A failed conversion is reported through err and yields no pointer.
+            int errCVLDF = ChangeVLDataFormat(false);
+            err = errCVLDF;
+            if (errCVLDF != 0)
+                return null;
             // The pointer goes straight into the cached block and stays valid only until the next
             // format change or reload.
             return (ushort*) ((byte*) m_cachedData.op_MemberSelection().GetMemoryPtrDirect() + m_cachedDataOffset);
