@@ -199,9 +199,9 @@ namespace Selmetra.Thermography.IS2
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool SetRectangle(System.Drawing.Rectangle newArea)
         {
-            // SetRectangle stores the edges without subtracting one. A rectangle read with
-            // GetRectangle and set back therefore grows by one pixel in each direction.
-            Rectangle r = Rectangle.FromLTRB( newArea.Left, newArea.Top, newArea.Right, newArea.Bottom);
+            // SetRectangle subtracts one from right and bottom. A rectangle read with
+            // GetRectangle and set back therefore keeps its size.
+            Rectangle r = Rectangle.FromLTRB( newArea.Left, newArea.Top, newArea.Right - 1, newArea.Bottom - 1);
             m_centerboxCoordinates = r;
             return true;
         }
