@@ -825,27 +825,27 @@ namespace Selmetra.Thermography.IS2
 				{
 				case (int)SegmentType.POINT_MARK_DATA:
 					{
-						m_pointMarkers.reset(null);
+						ClearMarkersArray(m_pointMarkers.op_MemberSelection());
 					}
 					break;
 				case (int)SegmentType.LINE_MARK_DATA:
 					{
-						m_lineMarkers.reset(null);
+						ClearMarkersArray(m_lineMarkers.op_MemberSelection());
 					}
 					break;
 				case (int)SegmentType.RECT_MARK_DATA:
 					{
-						m_rectMarkers.reset(null);
+						ClearMarkersArray(m_rectMarkers.op_MemberSelection());
 					}
 					break;
 				case (int)SegmentType.ELLIPSE_MARK_DATA:
 					{
-						m_ellipseMarkers.reset(null);
+						ClearMarkersArray(m_ellipseMarkers.op_MemberSelection());
 					}
 					break;
 				case (int)SegmentType.POLYGON_MARK_DATA:
 					{
-						m_polygonMarkers.reset(null);
+						ClearMarkersArray(m_polygonMarkers.op_MemberSelection());
 					}
 					break;
 				default:
@@ -1263,6 +1263,18 @@ namespace Selmetra.Thermography.IS2
 					return 87;
 				}
 				return markersArray.DeleteAt(markerIdx);
+			}
+
+			private static void ClearMarkersArray(MarkerSegmentList markersArray)
+			{
+				if (markersArray == null)
+				{
+					return;
+				}
+				for (int idx = markersArray.GetLength() - 1; idx >= 0; idx--)
+				{
+					markersArray.DeleteAt(idx);
+				}
 			}
 
 			protected new static int GetMinSegmentSize()
