@@ -611,12 +611,14 @@ namespace Selmetra.Thermography.IS2
 			uint num = default(uint);
 			num &= 4294950911u;
 			bool result;
-			if (IsPIPModeSupported() && GetDataPtr_Common() != null)
+			THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
+			if (!IsPIPModeSupported() || dataPtr_Common == null)
 			{
 				result = false;
 			}
 			else
 			{
+				num = (uint)(*(int*)((byte*)dataPtr_Common + 24));
 				result = (num >> 14 & 1) != 0;
 			}
 			return result;
