@@ -115,7 +115,7 @@ namespace Selmetra.Thermography.IS2
 		}
 
 		/// <summary>
-		/// Hashes the whole cached block from the cached offset; returns 5023 when nothing is
+		/// Hashes the cached block from the cached offset to its end; returns 5023 when nothing is
 		/// loaded.
 		/// </summary>
 		public override unsafe int FeedIdentityData(UUIDGenerator uuidGenerator)
@@ -125,7 +125,7 @@ namespace Selmetra.Thermography.IS2
 				return 5023;
 			}
 			byte* ptr = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect() + m_cachedDataOffset;
-			uint numAllocatedBytes = m_cachedData.op_MemberSelection().GetNumAllocatedBytes();
+			uint numAllocatedBytes = m_cachedData.op_MemberSelection().GetNumAllocatedBytes() - (uint)m_cachedDataOffset;
 			return uuidGenerator.StartContinueGeneration(ptr, numAllocatedBytes);
 		}
 
