@@ -95,6 +95,9 @@ namespace Selmetra.Thermography.IS2
             else
             {
                 err = (Int32)IS2_StatusCode.IS2_E_ENTRY_COUNT;
+                // The camera info already held stays loaded.
+                GC.KeepAlive(this);
+                return -1;
             }
 
             // Any failure drops the partly loaded object, so the segment never keeps invalid data.
