@@ -84,9 +84,9 @@ namespace Selmetra.Thermography.IS2
             {
                 if (GetIS2DataEmbeddedSize() == 356U || GetIS2DataEmbeddedSize() == 376U)
                 {
-                    // This check passes when either dimension matches, so 320 by 100 is accepted
-                    // here, while the visible-light size below must match exactly, 640 by 480.
-                    if (irdataWidth == 320 || irdataHeight == 240)
+                    // The IR size must match exactly, 320 by 240, here, and the visible-light
+                    // size below must match exactly, 640 by 480.
+                    if (irdataWidth == 320 && irdataHeight == 240)
                     {
                         if (GetVLDataWidth() == 640 && GetVLDataHeight() == 480 && GetIRLensType() == Selmetra.Thermography.IRData.IRLENS_TYPE.IRLENS_TYPE_SOFD)
                         {
