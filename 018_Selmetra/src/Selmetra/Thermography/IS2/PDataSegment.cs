@@ -29,8 +29,8 @@ namespace Selmetra.Thermography.IS2
 			uint irSensorHeight;
 			uint segmentVersion;
 			
-			irSensorHeight = GetIRDataHeight();
-			irSensorWidth = GetIRDataWidth();
+			irSensorHeight = m_irSensorHeight;
+			irSensorWidth = m_irSensorWidth;
 			
 			if(irSensorWidth == 0 || irSensorHeight == 0)
 				return false;
@@ -216,7 +216,7 @@ namespace Selmetra.Thermography.IS2
 			else
 			{
 				// The cropped copy is built once and reused on later calls; replacing the sub-area
-				// definition does not rebuild it.
+				// definition or loading new data discards it so it is rebuilt.
 				if(m_availableDataBlock.GetBlock() == null)
 				{
 					int upperLeftX = m_availableIRData.GetUpperLeft_X();
@@ -275,6 +275,7 @@ namespace Selmetra.Thermography.IS2
 		public virtual void SetAreaSubsetDefinition(ICameraAvailableIRData subsetSegment)
 		{
 			m_availableIRData = subsetSegment;
+			m_availableDataBlock.reset(null);
 		}
 
 		//Extra Protected Methods (Not Part of New IIRSensorData Interface)
@@ -375,6 +376,7 @@ namespace Selmetra.Thermography.IS2
 			// Takes ownership of the caller's block; the handle passed in is released and no
 			// longer owns the memory.
 			m_cachedData.reset(data.release());
+			m_availableDataBlock.reset(null);
 			m_cachedDataOffset = pDataSectionOffset;
 			m_cachedDataCookie = 0;
 			
@@ -489,6 +491,7 @@ namespace Selmetra.Thermography.IS2
 			m_irSensorHeight = (ushort)irDataHeight;
 			
 			m_cachedData.reset(data.release());
+			m_availableDataBlock.reset(null);
 			m_cachedDataOffset = pDataSectionOffset;
 			m_cachedDataCookie = 0;
 			
