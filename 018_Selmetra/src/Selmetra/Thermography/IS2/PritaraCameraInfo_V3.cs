@@ -67,7 +67,7 @@ internal class PritaraCameraInfo_V3 : PritaraCameraInfoRoot
 			flag = true;
 		}
 		bool flag2 = false;
-		if ((iRSensorWidth == 15 && iRSensorHeight == 15) || (iRSensorWidth == 16 && iRSensorHeight == 16) || (iRSensorWidth == 30 && iRSensorHeight == 30) || (iRSensorWidth == 60 && iRSensorHeight == 68))
+		if ((iRSensorWidth == 15 && iRSensorHeight == 15) || (iRSensorWidth == 16 && iRSensorHeight == 16) || (iRSensorWidth == 30 && iRSensorHeight == 30) || (iRSensorWidth == 60 && iRSensorHeight == 60))
 		{
 			flag2 = true;
 		}
