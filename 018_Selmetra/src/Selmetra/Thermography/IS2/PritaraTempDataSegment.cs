@@ -254,7 +254,7 @@ namespace Selmetra.Thermography.IS2
             int value;
             uint version;
 
-            version = (uint)tDataPtr->version;
+            version = (null == tDataPtr) ? 0 : (uint)tDataPtr->version;
 
             if ((3 != version) && (4 != version) && (5 != version))
             {
@@ -305,7 +305,7 @@ namespace Selmetra.Thermography.IS2
 
                 calculatedSize = (uint)(((tDataPtr->irDataWidth + 1) * (tDataPtr->irDataHeight + 1) * bytesPerPixelCount) + 60);
 
-                if ((((IS2DataHost)this).GetIS2DataSizeBytes()) == calculatedSize)
+                if (((((IS2DataHost)this).GetIS2DataSizeBytes()) == calculatedSize) || ((((IS2DataHost)this).GetIS2DataSizeBytes()) == (calculatedSize + 4)))
                 {
                     value = value + 1;
                 }
@@ -324,7 +324,7 @@ namespace Selmetra.Thermography.IS2
             int value;
             uint version;
 
-            version = (uint)tDataPtr->version;
+            version = (null == tDataPtr) ? 0 : (uint)tDataPtr->version;
 
             if ((3 != version) && (4 != version) && (5 != version))
             {
