@@ -210,6 +210,11 @@ namespace Selmetra.Thermography.IS2
 			if(ptr != null)
 			{
 				result = ptr->xParallaxOffset;
+				if(pipMode == true && ptr->payloadWidth == 1200)
+				{
+					double fsFovW = ptr->fsFOVWidth;
+					result = result - (int)( ((ptr->pipFOVWidth/fsFovW) - 1.0) * fsFovW * 0.5);
+				}
 			}
 			return result;
 		}
@@ -367,7 +372,7 @@ namespace Selmetra.Thermography.IS2
 			byte *result = null;
 			VL_DATA_HEADER_V4 *ptr = this.GetVLDataHeaderPtr_V4();
 			if(ptr != null)
-				result = (byte *)ptr + 4;
+				result = (byte *)ptr + 60;
 			return result;
 		}
 	}
