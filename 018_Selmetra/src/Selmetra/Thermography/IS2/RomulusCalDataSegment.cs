@@ -127,7 +127,7 @@ namespace Selmetra.Thermography.IS2
 			}
 			uint numAllocatedBytes;
 			byte* memoryPtrDirect = (byte*)((long)this.m_cachedData.op_MemberSelection().GetMemoryPtrDirect() + (long)((ulong)this.m_cachedDataOffset));
-			numAllocatedBytes = this.m_cachedData.op_MemberSelection().GetNumAllocatedBytes();
+			numAllocatedBytes = (uint)(this.m_cachedData.op_MemberSelection().GetNumAllocatedBytes() - this.m_cachedDataOffset);
 			return uuidGenerator.StartContinueGeneration(memoryPtrDirect, numAllocatedBytes);
 		}
 
