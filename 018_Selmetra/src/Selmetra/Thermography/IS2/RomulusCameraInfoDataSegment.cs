@@ -92,12 +92,16 @@ namespace Selmetra.Thermography.IS2
                 }
             }
 
-            // Every non-zero err, whether an early rejection or a failure inside the nested load,
-            // discards the camera info, so a failed load never leaves a partly loaded segment.
+            // Every non-zero err except the err 50 refusal, whether an early rejection or a failure
+            // inside the nested load, discards the camera info, so a failed load never leaves a
+            // partly loaded segment.
             if (err != 0)
             {
                 result = -1;
-                m_cameraInfo.reset(null);
+                if (err != 50)
+                {
+                    m_cameraInfo.reset(null);
+                }
             }
             return result;
         }
