@@ -47,8 +47,8 @@ namespace Selmetra.Thermography.IS2
         }
 
         /// <summary>
-        /// Returns -1 and leaves no image info whenever err is not success, including a rejected
-        /// family, version or size, which leave err as the failure code.
+        /// Returns -1 whenever err is not success; a rejected family, version or size leaves err as
+        /// the failure code and no image info, while an already loaded block is kept.
         /// </summary>
         public override unsafe int LoadFromTopLevelData(MemoryBlockHandle data, bool reload, ref int err)
         {
@@ -109,8 +109,12 @@ namespace Selmetra.Thermography.IS2
 
             if (err != ERR_SUCCESS)
             {
-                // Drops any partly built block so IsInitialized stays false after a failed load.
-                m_imageInfo.reset(null);
+                // Drops any partly built block so IsInitialized stays false after a failed load;
+                // an already loaded block is kept.
+                if (err != ERR_ALREADY_LOADED)
+                {
+                    m_imageInfo.reset(null);
+                }
                 // Keeps this segment reachable until the native data pointer read above is no
                 // longer needed.
                 GC.KeepAlive(this);
