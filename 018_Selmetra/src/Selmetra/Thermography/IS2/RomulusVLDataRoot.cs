@@ -665,23 +665,23 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
         VL_DATA_HEADER_V2* headerV2 = GetVLDataHeaderPtr_V2();
         if (0 != (nint)headerV2)
         {
-            // The payload pointer is 4 bytes past the header start in every layout, which is the
-            // size field written by the Create methods.
-            result = (byte*)((nint)headerV2 + 4);
+            // The payload pointer is just past the header in every layout, after the fields
+            // written by the Create methods.
+            result = (byte*)(headerV2 + 1);
         }
         else
         {
             VL_DATA_HEADER_V3* headerV3 = GetVLDataHeaderPtr_V3();
             if (0 != (nint)headerV3)
             {
-                result = (byte*)((nint)headerV3 + 4);
+                result = (byte*)(headerV3 + 1);
             }
             else
             {
                 VL_DATA_HEADER_V5* headerV5 = GetVLDataHeaderPtr_V5();
                 if (0 != (nint)headerV5)
                 {
-                    result = (byte*)((nint)headerV5 + 4);
+                    result = (byte*)(headerV5 + 1);
                 }
             }
         }
