@@ -268,8 +268,14 @@ namespace Selmetra.Thermography.IS2
 
             if (blobSizeBytes != 0)
             {
-                // A new block is allocated only when no data exists yet; existing data is written
-                // into in place.
+                // A new block is allocated when no data exists yet or the stored block is too small
+                // for the pixels; otherwise existing data is written into in place.
+                if ((null != GetIS2DataPtr()) &&
+                    ((long)GetIS2DataSizeBytes() < (long)m_thumbnailDataBlobOffset + (long)GetThumbnailImageWidth() * GetThumbnailImageHeight() * 2))
+                {
+                    ReleaseIS2Data();
+                    m_thumbnailDataBlobOffset = 0;
+                }
                 if ((null == GetIS2DataPtr()) && (null == AllocateIS2DataBlock(blobSizeBytes)))
                 {
                     return ERROR_NOT_ENOUGH_MEMORY;
@@ -334,6 +340,7 @@ namespace Selmetra.Thermography.IS2
             }
 
             int* thumbnailDataHeader;
+            int setErr = ERROR_SUCCESS;
 
             // A fresh header block replaces any earlier one, so from here on
             // GetThumbnailDataHeader_b returns this block rather than the stored data.
@@ -382,9 +389,9 @@ namespace Selmetra.Thermography.IS2
                     Rectangle rimage = new Rectangle(0, 0, tnSink.op_MemberSelection().Width, tnSink.op_MemberSelection().Height);
                     BitmapData bmpData = tnSink.op_MemberSelection().LockBits(rimage, ImageLockMode.ReadOnly, tnSink.op_MemberSelection().PixelFormat);
 
-                    // The version word is written as 3, while the getters and
-                    // SetThumbnailImageBlobPtr require 4.
-                    thumbnailDataHeader[0] = 3;
+                    // The version word is written as the version the getters and
+                    // SetThumbnailImageBlobPtr require.
+                    thumbnailDataHeader[0] = THUMBNAIL_DATA_HEADER_VERSION;
                     thumbnailDataHeader[1] = THUMBNAIL_DATA_HEADER_SIZE;
                     thumbnailDataHeader[2] = 0;
                     thumbnailDataHeader[3] = 2;
@@ -407,7 +414,7 @@ namespace Selmetra.Thermography.IS2
 
                         {
                             byte* bPtr = (byte*)scan0_Ptr.ToPointer();
-                            SetThumbnailImageBlobPtr(
+                            setErr = SetThumbnailImageBlobPtr(
                                 (void*)bPtr,
                                 (UInt32)(Math.Abs(bmpData.Stride)),
                                 (UInt32)(Math.Abs(bmpData.Stride) * bmpData.Height));
@@ -428,7 +435,7 @@ namespace Selmetra.Thermography.IS2
                     }
                 }
             }
-            return ERROR_SUCCESS;
+            return setErr;
         }
 
         /// <summary>
