@@ -253,7 +253,7 @@ namespace Selmetra.Thermography.IS2
 			int totalLength = keyLen + dataLen;
 			// Big mode only requires that the total byte size, (key+data)*2+4, does not overflow
 			// int.
-			if (totalLength >= 0 && totalLength << 1 > 0 && totalLength * 2 + 4 > 0)
+			if (totalLength >= 0 && totalLength << 1 >= 0 && totalLength * 2 + 4 > 0)
 			{
 				return true;
 			}
