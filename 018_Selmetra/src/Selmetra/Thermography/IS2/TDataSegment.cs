@@ -307,10 +307,10 @@ internal partial class TDataSegment : DataSegment, CompassData, IIRTemperatureDa
 					}
 					break;
 				default:
-					for (uint col = 0; col < width; col++)
+					for (uint row = 0; row < height; row++)
 					{
-						short* source = pixels + col;
-						for (uint row = 0; row < height; row++)
+						short* source = pixels + row;
+						for (uint col = 0; col < width; col++)
 						{
 							*destination = (float)(*source / (double)irTempScaleFactor);
 							destination++;
