@@ -290,8 +290,9 @@ namespace Selmetra.Thermography.IS2 {
 					}
 					st++;
 				}
+				return true;
 			}
-			return true;
+			return false;
 		}
 
 
@@ -875,7 +876,7 @@ namespace Selmetra.Thermography.IS2 {
 							T_VIDEO_FRAME_TYPE.INT16_CT_TDATA != frameType &&
 							T_VIDEO_FRAME_TYPE.INT16_CT_AUDIO != frameType)
 						{
-							pHeaderData->numFrames = (uint)(numFrames - 1);
+							pHeaderData->numFrames = numFrames;
 							Marshal.FreeHGlobal(new IntPtr(m_frameLookupTable));
 							m_frameLookupTable = null;
 							ExtractFrameLookupTable(pHeaderData);
