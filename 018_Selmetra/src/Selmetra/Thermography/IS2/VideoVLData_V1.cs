@@ -79,7 +79,7 @@ namespace Selmetra.Thermography.IS2
             Selmetra.Thermography.IS2.VL_VIDEO_V2* V2VLVideo = GetVLVideoHeaderPtr_V2();
             if ((null == V1VLVideo) && (null == V2VLVideo))
                 return false;
-            if ((null != V1VLVideo) && (V1VLVideo->numFrames != 0))
+            if ((null != V1VLVideo) && (V1VLVideo->numFrames == 0))
                 return false;
             if ((null != V2VLVideo) && (V2VLVideo->videoFormat != 0))
                 return false;
