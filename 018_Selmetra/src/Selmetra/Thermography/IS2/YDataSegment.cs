@@ -94,7 +94,11 @@ internal class YDataSegment : DataSegment, IIRSensorData
 		// out of storage format so the hash covers the decompressed pixel values.
 		if (IsInitialized() && m_dataIsInStorageFormat)
 		{
-			ChangeYDataFormat(false);
+			int num = ChangeYDataFormat(false);
+			if (num != 0)
+			{
+				return num;
+			}
 			byte* ptr = (byte*)m_decompressedPixelData.op_MemberSelection().GetMemoryPtrDirect();
 			uint numAllocatedBytes = m_decompressedPixelData.op_MemberSelection().GetNumAllocatedBytes();
 			return uuidGenerator.StartContinueGeneration(ptr, numAllocatedBytes);
@@ -178,7 +182,7 @@ internal class YDataSegment : DataSegment, IIRSensorData
 						GC.KeepAlive(this);
 						return -1;
 					}
-					highDataSize = num3;
+					highDataSize = num6;
 					int num9 = num6 + 20;
 					int num10 = num9 + ((num4 != 0) ? num4 : num5);
 					if (num10 > num || num10 <= num9)
