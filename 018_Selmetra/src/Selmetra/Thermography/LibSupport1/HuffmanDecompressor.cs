@@ -49,27 +49,30 @@ namespace Selmetra.Thermography.LibSupport1
 			ushort* sort;
 			huffNode_t* tree;
 			codeTableEntry_t* codeTable;
-			// Each table is freed only if allocated. The pointers are not reset to null, so
-			// calling this a second time would free them again.
+			// Each table is freed only if allocated, and its pointer is then reset to null.
 			ushort* histogram = Histogram;
 			if (histogram != null)
 			{
 				Module1.pf(histogram);
+				Histogram = null;
 			}
 			codeTable = CodeTable;
 			if (codeTable != null)
 			{
 				Module1.pf(codeTable);
+				CodeTable = null;
 			}
 			tree = HuffTree;
 			if (tree != null)
 			{
 				Module1.pf(tree);
+				HuffTree = null;
 			}
 			sort = HuffSort;
 			if (sort != null)
 			{
 				Module1.pf(sort);
+				HuffSort = null;
 			}
 			GC.KeepAlive(this);
 		}
