@@ -135,7 +135,8 @@ namespace Selmetra.Thermography.LibSupport1
 
 		/// <summary>
 		/// Returns the new index, or -1 with err set. When full, the list grows by m_grow, or by 10
-		/// if m_grow is not positive. A positive maximum that has already been reached gives err 8.
+		/// if m_grow is not positive, but not beyond a positive maximum. A positive maximum that has
+		/// already been reached gives err 8.
 		/// </summary>
 		public int Add(Selmetra.Thermography.IS2.IRMarkerSegment obj_ptr, ref int err)
 		{
@@ -159,6 +160,8 @@ namespace Selmetra.Thermography.LibSupport1
 			int grow = m_grow;
 			grow = grow > 0 ? grow : DEFAULT_GROW_CONSTANT;
 			int minCapacity = size + grow;
+			if (maxCapacityExceeded > 0 && minCapacity > maxCapacityExceeded)
+				minCapacity = maxCapacityExceeded;
 			int minCapacityResult = SetCapacity(minCapacity);
 			err = minCapacityResult;
 			if (minCapacityResult != 0)
