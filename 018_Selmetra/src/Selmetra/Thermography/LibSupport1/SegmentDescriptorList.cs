@@ -165,6 +165,10 @@ namespace Selmetra.Thermography.LibSupport1
 					}
 					int growConstant = num2;
 					int newCapacity = size + growConstant;
+					if (maxCapacity > 0 && newCapacity > maxCapacity)
+					{
+						newCapacity = maxCapacity;
+					}
 					int num3 = err = this.SetCapacity(newCapacity);
 					if (num3 != 0)
 					{
