@@ -424,9 +424,9 @@ namespace Selmetra.Thermography.LibSupport1
             double sourceProportions = ((double)sourceDimensions.Width) / ((double)sourceDimensions.Height);
             if (sourceProportions != ((double)envelopeWidth) / ((double)envelopeHeight))
             {
-                // Both branches act the same: height is set to the smaller envelope side and width
-                // scaled from it. Example: envelope 640x480, source 4:3 is kept as is; source 16:9
-                // gives 853x480, wider than the envelope.
+                // Height is set to the smaller envelope side and width scaled from it; for wide
+                // sources the height is also capped so the width fits. Example: envelope 640x480,
+                // source 4:3 is kept as is; source 16:9 gives about 640x360.
                 if (sourceProportions < 1f)
                 {
                     double minval = Math.Min(envelopeWidth, envelopeHeight);
@@ -435,7 +435,7 @@ namespace Selmetra.Thermography.LibSupport1
                 }
                 else
                 {
-                    double minval = Math.Min(envelopeWidth, envelopeHeight);
+                    double minval = Math.Min(envelopeHeight, envelopeWidth / sourceProportions);
                     envelopeHeight = (int)minval;
                     envelopeWidth = (int)(minval * sourceProportions);
                 }
