@@ -485,7 +485,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				sb.Append(System.IO.Path.DirectorySeparatorChar);
 
 				string[] months = { "01-Jan", "02-Feb", "03-Mar", "04-Apr", "05-May", "06-Jun", "07-Jul", "08-Aug", "09-Sep", "10-Oct", "11-Nov", "12-Dec" };
-				// Month must be 1..12, otherwise the index throws. No parser checks this range.
+				// Month must be 1..12; other values are filed under "badsn". No parser checks this range.
+				if (month < 1 || month > 12)
+					return "badsn" + System.IO.Path.DirectorySeparatorChar + original;
 				sb.Append(months[month-1]);
 				sb.Append(System.IO.Path.DirectorySeparatorChar);
 					
