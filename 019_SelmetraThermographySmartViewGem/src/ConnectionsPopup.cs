@@ -165,6 +165,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		/// </summary>
 		private const int _timerInterval = 2000; // Timer fires every 2 seconds.
 		private bool _stopRequested = false;
+		private static int _probeInProgress = 0;
 
 		private static List<SSDPListener> _ssdpListenerList = new List<SSDPListener>();
 
@@ -509,12 +510,12 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				return;
 			}
 
-			// The timer stays stopped while this handler runs, because each HTTP probe can block
-			// for seconds. Without this, ticks would queue up behind one another.
+			// The timer stays stopped while this handler runs. The HTTP probes, which can block for
+			// seconds, run on a pool thread, one pass at a time.
 			_checkAvailableCamerasTimer.Stop();
 
 			// The priority of the current thread, the UI thread that raised the Tick, is lowered
-			// for the duration of the probes and put back afterwards.
+			// for the duration of this handler and put back afterwards.
 			var threadPriority = Thread.CurrentThread.Priority;
 			Thread.CurrentThread.Priority = ThreadPriority.Lowest;
 
@@ -526,23 +527,39 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				createListenerThreads();
 
 				// Update the integrity of our data.
-				var now = DateTime.Now;
-				foreach (var ssdpDevice in AvailableWifiCameras.getAvailableWifiCameras())
+				if (Interlocked.CompareExchange(ref _probeInProgress, 1, 0) == 0)
 				{
-					// An entry older than 10 seconds is probed again over HTTP. A camera that
-					// still answers gets a fresh timestamp, and one that doesn't answer is dropped
-					// from the cache.
-					if ((now-ssdpDevice.TimeStamp).TotalSeconds > _expiredEntryTime)
-                    {
-						if (!isCameraConnected(ssdpDevice.Location))
+					ThreadPool.QueueUserWorkItem(state =>
+					{
+						try
 						{
-							AvailableWifiCameras.Remove(ssdpDevice);
+							var now = DateTime.Now;
+							foreach (var ssdpDevice in AvailableWifiCameras.getAvailableWifiCameras())
+							{
+								// An entry older than 10 seconds is probed again over HTTP. A camera that
+								// still answers gets a fresh timestamp, and one that doesn't answer is dropped
+								// from the cache.
+								if ((now-ssdpDevice.TimeStamp).TotalSeconds > _expiredEntryTime)
+								{
+									if (!isCameraConnected(ssdpDevice.Location))
+									{
+										AvailableWifiCameras.Remove(ssdpDevice);
+									}
+									else
+									{
+										AvailableWifiCameras.UpdateTimeStamp(ssdpDevice.CameraSerial, DateTime.Now);
+									}
+								}
+							}
 						}
-                        else
-                        {
-							AvailableWifiCameras.UpdateTimeStamp(ssdpDevice.CameraSerial, DateTime.Now);
+						catch (Exception)
+						{
 						}
-					}
+						finally
+						{
+							Interlocked.Exchange(ref _probeInProgress, 0);
+						}
+					});
 				}
 
 
