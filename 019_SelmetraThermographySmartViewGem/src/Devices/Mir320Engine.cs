@@ -203,7 +203,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn.Devices
                         //Delay= 50 / 00
                         if (line.StartsWith("Delay= ") || line.StartsWith("Delay = "))
                         {
-                            string str_delay = line.Substring(line.IndexOf('=') + 2).Trim();
+                            string str_delay = line.Substring(line.IndexOf('=') + 2).Split('/')[0].Trim();
                             // Delay words carry the 0xDEAD tag in the high half, so the delay must
                             // stay below 0x10000 or it corrupts the tag.
                             script[mode_ix, 4 + line_ix++] = 0xDEAD0000 | UInt32.Parse(str_delay);
@@ -211,7 +211,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn.Devices
                         //[I2CSlaveAddress=  0x78]
                         if (line.StartsWith("I2CSlaveAddress=") || line.StartsWith("I2CSlaveAddress = "))
                         {
-                            string str_slave_address = line.Substring(line.IndexOf('=') + 1).Trim();
+                            string str_slave_address = Remove0xPrefix(line.Substring(line.IndexOf('=') + 1).Trim());
                             // This affects only commands that come after it, and the value is
                             // truncated to one byte.
                             default_IC2_Slave_Address = (byte)UInt32.Parse(str_slave_address, System.Globalization.NumberStyles.HexNumber);
