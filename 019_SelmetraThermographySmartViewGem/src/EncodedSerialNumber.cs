@@ -77,7 +77,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			// Groups 2 and 3 are always two digits and group 4 takes all remaining digits, so
 			// "0610005214" gives number 5214, not a revision; numbers above 32767 are rejected by
 			// the constructor.
-			Regex serialParser = new System.Text.RegularExpressions.Regex(@"^(\.*-)?(\d\d)(\d\d)(\d+)$", RegexOptions.IgnoreCase);
+			Regex serialParser = new System.Text.RegularExpressions.Regex(@"^(.*-)?(\d\d)(\d\d)(\d+)$", RegexOptions.IgnoreCase);
 			Match match = serialParser.Match(serialString);
 			if (!match.Success)
 			{
