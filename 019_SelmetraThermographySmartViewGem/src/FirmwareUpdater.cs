@@ -253,9 +253,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             bool fFoundLower = true;
             for (int i = 0; i < parts1.Length; i++)
             {
-                if (parts1[i] >= parts2[i])
+                if (parts1[i] != parts2[i])
                 {
-                    fFoundLower = false;
+                    fFoundLower = parts1[i] < parts2[i];
                     break;
                 }
             }
@@ -268,9 +268,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             bool fFoundHigher = true;
             for (int i = 0; i < parts1.Length; i++)
             {
-                if (parts1[i] <= parts2[i])
+                if (parts1[i] != parts2[i])
                 {
-                    fFoundHigher = false;
+                    fFoundHigher = parts1[i] > parts2[i];
                     break;
                 }
             }
@@ -449,6 +449,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                                 {
                                     // it's a possible match so increment the match count and get the corresponding HW config it's valid for
                                     numFoundMatches += 1;
+                                    fBoostMatchCount = string.IsNullOrEmpty(hwConfig);
                                     if (!string.IsNullOrEmpty(hwConfig))
                                     {
                                         if (subNode.Attributes.Count == 0)
