@@ -94,11 +94,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 try
                 {
                     Thread.CurrentThread.Priority = ThreadPriority.AboveNormal;
-                    // Errors from the upload itself are swallowed, so UploadFinished fires whether
-                    // or not it succeeded.
+                    // Errors from the upload itself are passed on, so the failure message is shown
+                    // before UploadFinished fires.
                     updater.UpdateCamera_Rev3(manager.Engine, true, this);
                 }
-                catch { }
                 finally
                 {
                     updater = null;
