@@ -84,7 +84,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             if (path.ToUpper().StartsWith("HTTP://"))
             {
                 string[] paths = path.Split(':');
-                if (paths.Length > 2)
+                if (paths.Length > 1)
                 {
                     IP = paths[1].TrimStart('/');
                 }
