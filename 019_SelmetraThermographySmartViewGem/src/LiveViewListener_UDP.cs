@@ -100,7 +100,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             if (driverStationAddress.ToUpper().StartsWith("HTTP://"))
             {
                 string[] addressParts = driverStationAddress.Split(':');
-                if( addressParts.Length > 2 )
+                if( addressParts.Length > 1 )
                 {
                     driverStationIpAddress = addressParts[1].TrimStart('/');
                 }
@@ -144,6 +144,22 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                                 break;
                             }
                         }
+                    }
+                }
+
+                if (localAddressToConnectTo == null)
+                {
+                    // no local address on the same subnet - use the one the system routes to the camera through
+                    try
+                    {
+                        using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+                        {
+                            probe.Connect(driverStationAddr, driverStationPort);
+                            localAddressToConnectTo = ((IPEndPoint)probe.LocalEndPoint).Address;
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
 
