@@ -227,10 +227,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				Wifi_Socket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
 				byte[] byteData = new byte[8000];
 
-				// The client is first bound to port 1900 and then given the adapter-bound socket,
+				// The client's own socket is closed and replaced by the adapter-bound socket,
 				// so receives run on the socket that sent the search.
-				_receivingUdpClient = new UdpClient(multicastPort);
-				
+				_receivingUdpClient = new UdpClient();
+				_receivingUdpClient.Client.Close();
 				_receivingUdpClient.Client = Wifi_Socket;
 
 				_receivingUdpClient.Client.ReceiveTimeout = 5000;
@@ -324,9 +324,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				if(!string.IsNullOrEmpty(ssdpCamera))
 				{
 					var ssdpUrlLine = oLines.Where(lin => lin.ToLower().StartsWith("location:")).FirstOrDefault();
-					// A reply whose location line is already in the shared list yields null, so a
-					// known camera's timestamp is refreshed only when the location line is new.
-					if (!string.IsNullOrEmpty(ssdpUrlLine) && AvailableWifiCameras.locationExists(ssdpUrlLine) == false) // return the first matching system
+					// Any camera reply with a location line yields a device, so a known camera's
+					// timestamp is refreshed by the caller.
+					if (!string.IsNullOrEmpty(ssdpUrlLine)) // return the first matching system
 					{
 						// Upper-casing first means the URL is stored in upper case, and the prefix
 						// is removed only when it is followed by exactly one space.
