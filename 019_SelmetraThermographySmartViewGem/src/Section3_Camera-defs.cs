@@ -772,7 +772,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 
             System.IFormatProvider invariantCulture = new System.Globalization.CultureInfo("en-US", true);
 
-            SendCommand(":sd ls /");
+            SendCommand(":sd ls");
             while(true) {
                 string s = ReadLine(SD_OPERATION_TIMEOUT);
                 if(s.Length == 0) continue; // ignore blank lines
