@@ -619,16 +619,18 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             setButtonEnabledStatus(radioButtonSmartView.Checked);
             if (radioButtonSmartView.Checked)
             {
-                // This requires a listener to exist. The remote flag on the listener and the
-                // engine mode are switched together.
-                _listener.InRemoteMode = true;
+                // The remote flag on the listener, when one exists, and the engine mode are
+                // switched together.
+                if (_listener != null)
+                    _listener.InRemoteMode = true;
 
                 Engine.CameraMode = GeminiCamera.CameraCommunicationMode.remote;
                 button_HideShowControls.Visible = true;
             }
             else
             {
-                _listener.InRemoteMode = false;
+                if (_listener != null)
+                    _listener.InRemoteMode = false;
 
                 Engine.CameraMode = GeminiCamera.CameraCommunicationMode.local;
                 button_HideShowControls.Visible = false;
