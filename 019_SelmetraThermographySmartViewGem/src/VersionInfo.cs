@@ -88,7 +88,8 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
     /// </summary>
     public static int Compare(VersionInfo v1, VersionInfo v2)
     {
-      // 1 is also returned when only one side is numeric, or when either string is empty.
+      // A numeric version sorts before a text-only one. 1 is also returned when either string is
+      // empty.
       int result = 1;
       if (v1._verionNumbersKnown && v2._verionNumbersKnown)
       {
@@ -114,6 +115,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             }
           }
         }
+      }
+      else if (v1._verionNumbersKnown != v2._verionNumbersKnown)
+      {
+        result = v1._verionNumbersKnown ? -1 : 1;
       }
       else if (v1._versionString != String.Empty && v2._versionString != String.Empty)
       {
