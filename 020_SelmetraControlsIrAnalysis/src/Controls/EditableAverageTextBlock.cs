@@ -188,13 +188,14 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             if(double.TryParse(m_TextBoxEditText.Text, out TypedValue) &&
                 TypedValue < this.MaxRange && TypedValue > this.MinRange)
             {
-                var currentValue = Convert.ToDouble(m_TextBlockDisplayText.Text);
+                var currentValue = this.Average;
                 // Delta is the typed midpoint minus the shown one, and it is added to both ends.
                 // For example, 20–30 is shown as 25; typing 28 gives a Delta of 3 and a range of
                 // 23–33.
                 var Delta = Convert.ToDouble(m_TextBoxEditText.Text) - currentValue;
                 this.LowRange = this.LowRange + Delta;
                 this.HighRange = this.HighRange + Delta;
+                this.Average = (this.HighRange + this.LowRange) / 2;
             }
         }
         
