@@ -66,6 +66,8 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             markerCanvas.CaptureMouse();
             _startPoint = e.GetPosition(markerCanvas);
 
+            Canvas.SetLeft(_shapeOverlay, _startPoint.X);
+            Canvas.SetTop(_shapeOverlay, _startPoint.Y);
             _shapeOverlay.Width = 0;
             _shapeOverlay.Height = 0;
             _shapeOverlay.Visibility = Visibility.Visible;
@@ -73,8 +75,13 @@ namespace Selmetra.Controls.IrAnalysis.Controls
 
             // The overlay is parented to this canvas only until the button is released. It must be
             // removed before it can be added to another canvas.
+            var previousParent = _shapeOverlay.Parent as Panel;
+            if (previousParent != null)
+                previousParent.Children.Remove(_shapeOverlay);
             markerCanvas.OverlayCanvas.Children.Add(_shapeOverlay);
 
+            markerCanvas.MouseMove -= MarkerCanvas_MouseMove;
+            markerCanvas.MouseLeftButtonUp -= MarkerCanvas_MouseLeftButtonUp;
             markerCanvas.MouseMove += MarkerCanvas_MouseMove;
             markerCanvas.MouseLeftButtonUp += MarkerCanvas_MouseLeftButtonUp;
         }
