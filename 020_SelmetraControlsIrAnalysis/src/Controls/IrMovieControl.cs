@@ -98,7 +98,7 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             }
 
             // Initialize reads ImageSource.AviFilePath, so a control whose template is applied
-            // before ImageSource is set will fail here.
+            // before ImageSource is set is initialised once ImageSource is assigned.
             Initialize();
         }
 
@@ -116,6 +116,12 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             var obj = d as IrMovieControl;
             if (obj == null)
                 return;
+
+            var oldSource = e.OldValue as IsiImageSource;
+            if (oldSource != null)
+            {
+                oldSource.PropertyChanged -= obj.OnImageSourcePropertyChanged;
+            }
 
             // Always reset the IRMovieImage when the image source has changed.
             obj.Reset();
@@ -371,12 +377,14 @@ namespace Selmetra.Controls.IrAnalysis.Controls
 
         private void Initialize()
         {
-            if (_mediaElement != null)
+            if (_mediaElement != null && ImageSource != null)
             {
                 // Manual states are needed so Play, Pause and Stop from code control the element;
                 // the other states ignore those calls.
                 _mediaElement.LoadedBehavior = MediaState.Manual;
                 _mediaElement.UnloadedBehavior = MediaState.Manual;
+                _mediaElement.MediaOpened -= MediaElement_MediaOpened;
+                _mediaElement.MediaEnded -= MediaElement_MediaEnded;
                 _mediaElement.MediaOpened += MediaElement_MediaOpened;
                 _mediaElement.MediaEnded += MediaElement_MediaEnded;
 
@@ -394,6 +402,7 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                 _mediaElement.Stop();
 
                 // Subscribe to IsiImageSource changed events
+                ImageSource.PropertyChanged -= OnImageSourcePropertyChanged;
                 ImageSource.PropertyChanged += OnImageSourcePropertyChanged;
 
                 RenderFrame();
@@ -419,6 +428,11 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                 //or being processed by another thread
                 //or does not exist (has already been processed)
                 return true;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                //the file cannot be opened for writing; let the media element read it
+                return false;
             }
             finally
             {
