@@ -73,7 +73,12 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             _shapeOverlay.Y1 = _shapeOverlay.Y2 = _position[0].Y;
             _shapeOverlay.Visibility = Visibility.Visible;
             _shapeOverlay.Stroke = new SolidColorBrush(MarkerManager.NextColor());
+            var overlayParent = _shapeOverlay.Parent as Panel;
+            if (overlayParent != null)
+                overlayParent.Children.Remove(_shapeOverlay);
             canvas.OverlayCanvas.Children.Add(_shapeOverlay);
+            canvas.MouseMove -= MarkerCanvas_MouseMove;
+            canvas.MouseLeftButtonUp -= MarkerCanvas_MouseLeftButtonUp;
             canvas.MouseMove += MarkerCanvas_MouseMove;
             canvas.MouseLeftButtonUp += MarkerCanvas_MouseLeftButtonUp;
         }
@@ -231,11 +236,11 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                 // When one end hits an edge, the other end is set from the saved end-to-end
                 // distance, so the line does not shrink against the border. E.g. ends at X 10 and
                 // 50, dragged left past 0: X1 = 0 and X2 = 40.
-                if (point1X == 0) point2X = Math.Abs(_pointBegin.X - _pointEnd.X);
-                if (point1Y == 0) point2Y = Math.Abs(_pointBegin.Y - _pointEnd.Y);
-                if (point1X == markerCanvas.ActualWidth - 1)
+                if (point1X == 0 && _pointBegin.X <= _pointEnd.X) point2X = Math.Abs(_pointBegin.X - _pointEnd.X);
+                if (point1Y == 0 && _pointBegin.Y <= _pointEnd.Y) point2Y = Math.Abs(_pointBegin.Y - _pointEnd.Y);
+                if (point1X == markerCanvas.ActualWidth - 1 && _pointBegin.X >= _pointEnd.X)
                     point2X = markerCanvas.ActualWidth - 1 - Math.Abs(_pointBegin.X - _pointEnd.X);
-                if (point1Y == markerCanvas.ActualHeight - 1)
+                if (point1Y == markerCanvas.ActualHeight - 1 && _pointBegin.Y >= _pointEnd.Y)
                     point2Y = markerCanvas.ActualHeight - 1 - Math.Abs(_pointBegin.Y - _pointEnd.Y);
                 // These run after the point1 checks, so if both ends touch edges, the point2
                 // result wins.
