@@ -222,10 +222,10 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                 points.Add(new Point(currentX, currentY));
             }
 
-            // Finally, repeat the last point at the end of the list.
+            // Finally, repeat the first point at the end of the list.
             if (points.Count > 1)
             {
-                points.Add(points[points.Count - 1]);
+                points.Add(points[0]);
             }
 
             GetDataContext().Modify(points.ToArray());
