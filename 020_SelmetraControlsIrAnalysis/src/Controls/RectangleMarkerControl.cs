@@ -81,7 +81,7 @@ namespace Selmetra.Controls.IrAnalysis.Controls
         {
             var markerCanvas = (MarkerCanvasControl)sender;
             // Capture keeps move and up events arriving while the cursor is outside the canvas, so
-            // the gesture always ends with a button-up.
+            // the gesture normally ends with a button-up.
             markerCanvas.CaptureMouse();
 
             _startPoint = e.GetPosition(markerCanvas);
@@ -91,8 +91,13 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             _shapeOverlay.Visibility = Visibility.Visible;
             // Each new rectangle takes the next colour from MarkerManager when its drawing starts.
             _shapeOverlay.Stroke = new System.Windows.Media.SolidColorBrush(MarkerManager.NextColor());
+            var previousParent = _shapeOverlay.Parent as Panel;
+            if (previousParent != null)
+                previousParent.Children.Remove(_shapeOverlay);
             markerCanvas.OverlayCanvas.Children.Add(_shapeOverlay);
 
+            markerCanvas.MouseMove -= MarkerCanvas_MouseMove;
+            markerCanvas.MouseLeftButtonUp -= MarkerCanvas_MouseLeftButtonUp;
             markerCanvas.MouseMove += MarkerCanvas_MouseMove;
             markerCanvas.MouseLeftButtonUp += MarkerCanvas_MouseLeftButtonUp;
         }
