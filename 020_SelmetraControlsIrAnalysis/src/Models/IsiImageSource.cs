@@ -749,8 +749,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
             // update high/low range
             if (IsAutoScale)
             {
-                _attributes.Palette.Settings.TempRange.SetLowBoundaryTemp(coldTemp);
-                _attributes.Palette.Settings.TempRange.SetHighBoundaryTemp(avgTemp);
+                _attributes.Palette.Settings.TempRange.SetLowBoundaryTemp(
+                    new Temperature(TempUnit, coldTemp).GetAs(TemperatureUnit.Celsius));
+                _attributes.Palette.Settings.TempRange.SetHighBoundaryTemp(
+                    new Temperature(TempUnit, avgTemp).GetAs(TemperatureUnit.Celsius));
                 this.LowRange = coldTemp;
                 this.HighRange = avgTemp;
             }
@@ -825,7 +827,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 if (correspondingMarkerOnGraph != null)
                 {
                     correspondingMarkerOnGraph.IrMarker = userDefinedMarker;
-                    if (frameIndex > 0 && correspondingMarkerOnGraph.AvgTemperaturesData.XValues.Contains(frameTime))
+                    if (frameIndex > 0 && !correspondingMarkerOnGraph.AvgTemperaturesData.XValues.Contains(frameTime))
                     {
                         double avgTempUserDefined = marker.GetAvgTemp(frameIndex, TempUnit);
                         correspondingMarkerOnGraph.AvgTemperaturesData.Append(frameTime, avgTempUserDefined);
