@@ -298,11 +298,12 @@ namespace Selmetra.Controls.IrAnalysis.Models.Markers
             }
             set
             {
+                var source = new List<PointStructure>(value);
                 ((USER_DEFINED_MARKER_POINT_POLYGON)this.Instance).markerPixelXIndices.Clear();
                 // Fills the instance list and a second list of drawing points for IrMarker in one
                 // pass over the input.
-                List<System.Drawing.Point> pixels = new List<System.Drawing.Point>(value.Count);
-                foreach (var p in value)
+                List<System.Drawing.Point> pixels = new List<System.Drawing.Point>(source.Count);
+                foreach (var p in source)
                 {
                     ((USER_DEFINED_MARKER_POINT_POLYGON)this.Instance).markerPixelXIndices.Add(p);
                     pixels.Add(new System.Drawing.Point(p.X, p.Y));
