@@ -1042,10 +1042,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 this.GetFocus();
             }
 
-            // This request runs before ip is assigned below.
-            this.TurnOffAutoRange();
-
             ip = engine.CurrentConnectedDevice.Device.DiscoveryInfo.DeviceIP;
+
+            // This request runs after ip is assigned above.
+            this.TurnOffAutoRange();
 
             this.SetCalibration();
 
@@ -1094,7 +1094,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     break;
 
                 case nameof(CalibrationRange):
-                    this.Calibrate();
+                    if (_engine.CurrentRangeInfo?.GetDisplayLabel(TempUnit) != _calibrationRange)
+                    {
+                        this.Calibrate();
+                    }
                     break;
 
                 default:
@@ -1264,7 +1267,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 req.Method = "GET";
                 req.KeepAlive = true;
                 req.Timeout = 2000;
-                req.BeginGetResponse(new AsyncCallback(FinishWebRequest), null);
+                req.BeginGetResponse(new AsyncCallback(FinishWebRequest), req);
                 return true;
             }
             // Exception subclasses:
@@ -1285,7 +1288,7 @@ namespace Selmetra.Controls.IrAnalysis.Models
                 req.Method = "GET";
                 req.KeepAlive = true;
                 req.Timeout = 2000;
-                req.BeginGetResponse(new AsyncCallback(FinishWebRequest), null);
+                req.BeginGetResponse(new AsyncCallback(FinishWebRequest), req);
                 return true;
             }
             // Exception subclasses:
@@ -1299,7 +1302,24 @@ namespace Selmetra.Controls.IrAnalysis.Models
 
         private void FinishWebRequest(IAsyncResult result)
         {
-            return;
+            try
+            {
+                var requester = result.AsyncState as HttpWebRequest;
+                if (requester != null)
+                {
+                    using (var response = requester.EndGetResponse(result))
+                    {
+                        response.Close();
+                    }
+                }
+            }
+            catch (WebException ex)
+            {
+                ex.Response?.Close();
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
 
@@ -3114,6 +3134,11 @@ namespace Selmetra.Controls.IrAnalysis.Models
         public override void Dispose()
         {
             _processingHaltRequested = true;
+            if (_frameProcessingThread != null && !_frameProcessingThread.Join(2000))
+            {
+                _frameProcessingThread.Abort();
+                _frameProcessingThread.Join();
+            }
             this.StopListener();
             this.StopPolling();
 
