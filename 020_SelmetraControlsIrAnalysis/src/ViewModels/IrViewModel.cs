@@ -537,8 +537,9 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
 				switch (result)
 				{
 					case MessageBoxResult.Yes:
-						SelectedMarker.IsDisplayed = false;
-						Markers.Remove(SelectedMarker);
+						var markerToDelete = SelectedMarker;
+						markerToDelete.IsDisplayed = false;
+						Markers.Remove(markerToDelete);
 						break;
 
 					case MessageBoxResult.No:
@@ -1190,6 +1191,15 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
 		private void ImageSource_StopRecordingEvent(object sender, EventArgs e)
 		{
 			IsRecording = false;
+			if (_imageSource is PhantomImageSource phantomImageSource)
+			{
+				phantomImageSource.StopRecordingEvent -= ImageSource_StopRecordingEvent;
+			}
+			if (_imageSource is StreamingImageSource streamingImageSource)
+			{
+				streamingImageSource.StopRecordingEvent -= ImageSource_StopRecordingEvent;
+			}
+			CurrentPlayState = moviePlayState.streaming;
 		}
 
 		private void ImageSource_StopSequencingEvent(object sender, EventArgs e)
