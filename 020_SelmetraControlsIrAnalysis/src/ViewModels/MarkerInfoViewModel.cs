@@ -26,6 +26,8 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
         private MarkerDataInterval _dataInterval;
         private double _maxCalibrationRange;
         private double _minCalibrationRange;
+        private readonly object _collectionLock = new object();
+        private int _loadVersion;
         public CollectionViewSource ViewSource { get; set; }
         public IList<DataRow> Collection { get; set; }
 
@@ -143,14 +145,24 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
             // The source is detached before the list is cleared and refilled on a worker thread,
             // so the view does not read the list while it changes.
             ViewSource.Source = null;
-            Collection.Clear();
+            int version = ++_loadVersion;
 
             // The continuation runs on the caller's synchronization context so rebinding and
             // IsLoading change on the UI thread.
-            System.Threading.Tasks.Task.Factory.StartNew(() => SetData()).ContinueWith((t) => 
+            System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                ViewSource.Source = Collection;
-                IsLoading = false;
+                lock (_collectionLock)
+                {
+                    Collection.Clear();
+                    SetData();
+                }
+            }).ContinueWith((t) => 
+            {
+                if (version == _loadVersion)
+                {
+                    ViewSource.Source = Collection;
+                    IsLoading = false;
+                }
             }, 
             System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -309,8 +321,8 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
         }
 
         /// <summary>
-        /// Export runs on a worker thread while IsLoading shows progress; any exception stays in
-        /// the task unobserved.
+        /// Export runs on a worker thread while IsLoading shows progress; any exception is shown
+        /// to the user.
         /// </summary>
         private void ExecuteExportCSVAsync(string filePath)
         {
@@ -318,6 +330,10 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
             System.Threading.Tasks.Task.Factory.StartNew(() => ExecuteExportCSV(filePath)).ContinueWith((t) =>
             {
                 IsLoading = false;
+                if (t.IsFaulted)
+                {
+                    MessageBox.Show(t.Exception.GetBaseException().Message);
+                }
             },
             System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
         }
@@ -326,8 +342,11 @@ namespace Selmetra.Controls.IrAnalysis.ViewModels
         {
             // Semicolon is the delimiter; the calibration range decides which values get the
             // out-of-range mark.
-            CSVExporter temperaturesFileCreator = new CSVExporter(Collection, ";", MaxCalibrationRange, MinCalibrationRange);
-            temperaturesFileCreator.WriteCSVFile(filePath);
+            lock (_collectionLock)
+            {
+                CSVExporter temperaturesFileCreator = new CSVExporter(Collection, ";", MaxCalibrationRange, MinCalibrationRange);
+                temperaturesFileCreator.WriteCSVFile(filePath);
+            }
         }
     }
 
