@@ -316,15 +316,14 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
             {
                 string palette = args["Palette"].ToString();
 
-                // This cast assumes the image supports IRadiometricPalette whenever a named
-                // palette other than "Default" is asked for. A null interface would throw at the
-                // first title comparison below.
+                // This cast gives null when the image does not support IRadiometricPalette. The
+                // palette is then left alone, as for "Default".
                 IRadiometricPalette toolInterface = (args[RenderingEngine.REQUEST_IS2] as IsiImage) as IRadiometricPalette;
 
                 // Request names use underscores, but they are matched against scheme titles that
                 // use spaces. For example, "Blue_Red" selects the scheme titled "Blue Red", and
                 // "Grayscale_Inverted" selects "Grayscale Inverted".
-                if (palette == "Default")
+                if (palette == "Default" || null == toolInterface)
                 {
                 }
                 else if (palette == "Grayscale")
