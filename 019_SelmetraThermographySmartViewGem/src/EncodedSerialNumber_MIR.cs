@@ -69,7 +69,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		/// </summary>
 		public static EncodedSerialNumber_MIR Parse(string serialString)
 		{
-			Regex serialParser = new System.Text.RegularExpressions.Regex(@"^(\.*-)?(\d\d)(\d\d)(\d+)$", RegexOptions.IgnoreCase);
+			Regex serialParser = new System.Text.RegularExpressions.Regex(@"^(.*-)?(\d\d)(\d\d)(\d+)$", RegexOptions.IgnoreCase);
 			Match match = serialParser.Match(serialString);
 			if (!match.Success)
 			{
