@@ -298,5 +298,26 @@ namespace Selmetra.Tests
 
             Assert.Equal(new[] { Tuple.Create(7, (int)UDPFRAMETYPE.JpegFrame, new Size(64, 48)) }, received);
         }
+
+        // A camera's address carries no port number (the camera search stores the bare IP): the remote display still starts.
+        [Fact]
+        public void RemoteDisplayStartsForACameraAddressWithoutAPort()
+        {
+            using (Bitmap screen = new Bitmap(320, 240))
+                screen.Save(Path.Combine(camera.Camera, "Screen.png"), ImageFormat.Png);
+            GeminiCamera engine = new GeminiCamera();
+            engine.Open(new SsdpDevice { Location = "127.0.0.1", CameraSerial = "Ti400-12345678" });
+            engine.CameraMode = GeminiCamera.CameraCommunicationMode.remote;
+            LiveViewListener_HTTP listener = new LiveViewListener_HTTP();
+            System.Threading.ManualResetEvent received = new System.Threading.ManualResetEvent(false);
+            listener.ImageReceived += (s, index, type, image) => received.Set();
+            System.Threading.Thread thread = new System.Threading.Thread(() => { try { listener.StartListening(engine); } catch (FormatException) { } });
+            thread.Start();
+
+            bool shown = received.WaitOne(10000);
+            listener.StopThread();
+            thread.Join();
+            Assert.True(shown);
+        }
     }
 }
