@@ -465,5 +465,26 @@ namespace Selmetra.Tests
                 System.IO.File.Delete(still);
             }
         }
+        [Fact]
+        public void RomulusMarkerCanBeCreatedAfterAllOfItsTypeAreDeleted()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImgISI)file.Load(path, null, false))
+                {
+                    img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(10, 20, 30, 40), "R1", true, true);
+                    Assert.Equal(1, img.DeleteSpecifiedMarkers(IR_MARKER_TYPE.RECTANGLE));
+                    IRMarker2 marker = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(5, 5, 10, 10), "R2", true, true);
+                    Assert.Equal(RomulusPixelTempC(14, 14), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
+                    Assert.Equal(1, img.GetMarkerCount(IR_MARKER_TYPE.RECTANGLE));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
     }
 }
