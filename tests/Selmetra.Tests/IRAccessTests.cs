@@ -1094,5 +1094,66 @@ namespace Selmetra.Tests
                 Assert.Equal(new Point(20, 10), img.GetUserDefinedMarkerByIndex(0).GetSensorLocation(0).Location);
             }
         }
+
+        // A Romulus IS2 (little-endian, version 2) holding one segment, read by 018's loader.
+        static Selmetra.Thermography.IS2.IS2Loader RomulusSegmentIS2(Selmetra.Thermography.IS2.SegmentType type, byte[] data)
+        {
+            MemoryStream file = new MemoryStream();
+            BinaryWriter w = new BinaryWriter(file);
+            w.Write(new byte[] { 0x00, 0x02, 0x02, 0x00 });
+            w.Write((int)Selmetra.Thermography.IS2.TI_FAMILY.ROMULUS_TI_FAMILY);
+            w.Write(1u);
+            w.Write(new byte[32]);
+            w.Write((uint)type);
+            w.Write((uint)data.Length);
+            w.Write(data);
+            byte[] bytes = file.ToArray();
+            var io = new Selmetra.Thermography.LibSupport1.BufferedIO_RAM(false);
+            unsafe
+            {
+                fixed (byte* b = bytes)
+                    Assert.Equal(0, io.Write(b, bytes.Length, 0, true));
+            }
+            int err = -1;
+            var loader = Selmetra.Thermography.IS2.IS2Loader.LoadIS2(io, 0, ref err);
+            Assert.Equal(0, err);
+            return loader;
+        }
+
+        [Fact]
+        public unsafe void RomulusTemperaturesStoredColumnByColumnLandInRows()
+        {
+            // 160x120 pixels in hundredths of a degree, stored column by column (orientation 2).
+            byte[] data = new byte[60 + 160 * 120 * 2];
+            int[] header = { 2, 60, 0, 160, 120, 1, 2, 100 };
+            Buffer.BlockCopy(header, 0, data, 0, header.Length * 4);
+            for (int col = 0; col < 160; col++)
+                for (int row = 0; row < 120; row++)
+                    BitConverter.GetBytes((short)(2000 + 10 * col + row)).CopyTo(data, 60 + (col * 120 + row) * 2);
+            var loader = RomulusSegmentIS2(Selmetra.Thermography.IS2.SegmentType.ST_T_DATA, data);
+            var segment = loader.GetTDataSegmentAt(loader.FindFirstSegmentOfType(Selmetra.Thermography.IS2.SegmentType.ST_T_DATA));
+            int err = -1;
+            float* temps = segment.GetIRSensorDataPtrDirect(0, ref err);
+            Assert.Equal(0, err);
+            Assert.Equal(23.4f, temps[40 * 160 + 30], 2);     // column 30, row 40
+        }
+
+        [Fact]
+        public void RomulusMovieKeepsTheFramesBeforeAFrameOfUnknownType()
+        {
+            // A movie header (3 frames of 160x120), then three frame headers 100 ms apart; the
+            // third frame's type is one the reader does not know.
+            byte[] data = new byte[48 + 3 * 60];
+            int[] header = { 1, 48, 0, 3, 160, 120 };
+            Buffer.BlockCopy(header, 0, data, 0, header.Length * 4);
+            for (int f = 0; f < 3; f++)
+            {
+                int[] frame = { 60, f, f == 2 ? 7 : 0, 100 * f };
+                Buffer.BlockCopy(frame, 0, data, 48 + 60 * f, frame.Length * 4);
+            }
+            var loader = RomulusSegmentIS2(Selmetra.Thermography.IS2.SegmentType.ST_MOVIE, data);
+            var movie = loader.GetTDataSegmentMovieAt(loader.FindFirstSegmentOfType(Selmetra.Thermography.IS2.SegmentType.ST_MOVIE));
+            Assert.Equal(100, movie.GetMovieTimeOffsetInMilliseconds(1));
+        }
     }
 }
