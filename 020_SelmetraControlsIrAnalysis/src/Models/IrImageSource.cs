@@ -425,10 +425,11 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     RaisePropertyChanged($"TemperatureAlarm");
 
                     // The first nudge makes sure a change event fires; the alarm band is then
-                    // reset to 10% inside the low/high span, e.g. 20..100 gives 22..90.
+                    // reset to 10% inside the low/high span, e.g. 20..100 gives 28..92.
                     AlarmHighRange = AlarmHighRange + 0.01;
-                    AlarmLowRange = LowRange * 1.1;
-                    AlarmHighRange = HighRange * 0.9;
+                    var span = HighRange - LowRange;
+                    AlarmLowRange = LowRange + span * 0.1;
+                    AlarmHighRange = HighRange - span * 0.1;
                 }
             }
         }
