@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using Selmetra.Thermography.IRAccess;
 using Selmetra.Thermography.IRAccess.Language;
 using Selmetra.Thermography.SmartView;
+using Selmetra.Thermography.SmartView.Base.RenderingEngine;
 using Selmetra.Thermography.SmartView.Components;
 using Selmetra.Thermography.SmartView.OpenAccessPlugIn;
 using Xunit;
@@ -336,6 +337,22 @@ namespace Selmetra.Tests
             string[] b = lines.Single(l => l.StartsWith(Path.Combine(source, "b.is2") + ";")).Split(';');
             Assert.Equal(new[] { "T-1", "30.0" }, new[] { a[1], a[3] });
             Assert.Equal("40.0", b[3]);
+        }
+
+        // A report's main image of a photo (no radiometric palette) whose template names a palette and a display mode.
+        [Fact]
+        public void ReportMainImageOfAPhotoIgnoresTheNamedPalette()
+        {
+            string path = Path.Combine(folder, "photo.jpg");
+            using (Bitmap bitmap = new Bitmap(64, 48)) bitmap.Save(path, System.Drawing.Imaging.ImageFormat.Jpeg);
+            IsiImage photo = ImageLoader.LoadImage(path);
+            try
+            {
+                Result result = (Result)new RenderingEngine().Request(new Dictionary<string, object> { { RenderingEngine.REQUEST_NAME, "MAIN_IMAGE" },
+                    { RenderingEngine.REQUEST_IS2, photo }, { "IMAGE_DISPLAY_SETTING", "PICTURE_IN_PICTURE" }, { "Palette", "Ironbow" } });
+                Assert.IsType<Bitmap>(result.Contents);
+            }
+            finally { ImageLoader.UnloadImage(photo); }
         }
     }
 }
