@@ -86,6 +86,8 @@ namespace Selmetra.Controls.IrAnalysis.Controls
 
             _startPoint = e.GetPosition(markerCanvas);
 
+            Canvas.SetLeft(_shapeOverlay, _startPoint.X);
+            Canvas.SetTop(_shapeOverlay, _startPoint.Y);
             _shapeOverlay.Width = 0;
             _shapeOverlay.Height = 0;
             _shapeOverlay.Visibility = Visibility.Visible;
