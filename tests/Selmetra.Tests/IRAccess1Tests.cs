@@ -465,6 +465,7 @@ namespace Selmetra.Tests
                 System.IO.File.Delete(still);
             }
         }
+
         [Fact]
         public void RomulusMarkerCanBeCreatedAfterAllOfItsTypeAreDeleted()
         {
@@ -479,6 +480,31 @@ namespace Selmetra.Tests
                     IRMarker2 marker = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(5, 5, 10, 10), "R2", true, true);
                     Assert.Equal(RomulusPixelTempC(14, 14), marker.GetMaxTemp(TemperatureUnit.Celsius), 2);
                     Assert.Equal(1, img.GetMarkerCount(IR_MARKER_TYPE.RECTANGLE));
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void RomulusTempMapWithOtherEmissivityAndBackgroundMatchesTheImageSetToThem()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    // A map asked for with other values than the stored ones converts each
+                    // temperature back to energy with the stored values and forth with the new.
+                    double average;
+                    int minIdx, maxIdx;
+                    double[] temps = img.GetTempMapOfIRSensorEx(new Rectangle(0, 0, RomulusWidth, RomulusHeight), 0.5, 30, out average, out minIdx, out maxIdx, TemperatureUnit.Celsius);
+                    img.SetEmissivity(0.5);
+                    img.SetBackgroundTemp(30, TemperatureUnit.Celsius);
+                    Assert.Equal(img.GetIRSensorTemp(100, 100, TemperatureUnit.Celsius), temps[100 * RomulusWidth + 100], 1);
                 }
             }
             finally
