@@ -455,11 +455,11 @@ namespace Selmetra.Thermography.IRImage
         uint color = this._isoScaleSetup.GetColor(true);
         float scaleMin1 = this._isoScaleSetup.GetScaleMin();
         float scaleMax1 = this._isoScaleSetup.GetScaleMax();
-        this._irSensor.ConvertTempC2SensorValue(0, scaleMin1, em, 1f, bgTempC, ref sensorValue);
+        this._irSensor.ConvertTempC2SensorValue(0, scaleMin1, em, bgTempC, 1f, ref sensorValue);
         // The sensor power values are truncated to uint and are always computed from the Celsius
         // limits, whatever the native unit.
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = (uint) sensorValue;
-        this._irSensor.ConvertTempC2SensorValue(0, scaleMax1, em, 1f, bgTempC, ref sensorValue);
+        this._irSensor.ConvertTempC2SensorValue(0, scaleMax1, em, bgTempC, 1f, ref sensorValue);
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = (uint) sensorValue;
         this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = color;
         float valCelsius1 = scaleMin1;
@@ -492,9 +492,9 @@ namespace Selmetra.Thermography.IRImage
             case 0:
               if (this._caScaleSetup.IsScaleMinEnabled() && this._caScaleSetup.IsScaleMaxEnabled())
               {
-                this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, 1f, bgTempC, ref sensorValue);
+                this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, bgTempC, 1f, ref sensorValue);
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = (uint) sensorValue;
-                this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, 1f, bgTempC, ref sensorValue);
+                this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, bgTempC, 1f, ref sensorValue);
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = (uint) sensorValue;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = 16777215U;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = valCelsius1;
@@ -505,7 +505,7 @@ namespace Selmetra.Thermography.IRImage
               if (this._caScaleSetup.IsScaleMaxEnabled())
               {
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = 0U;
-                this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, 1f, bgTempC, ref sensorValue);
+                this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, bgTempC, 1f, ref sensorValue);
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = (uint) sensorValue;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = 16777215U;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = -1E+03f;
@@ -515,7 +515,7 @@ namespace Selmetra.Thermography.IRImage
               }
               if (this._caScaleSetup.IsScaleMinEnabled())
               {
-                this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, 1f, bgTempC, ref sensorValue);
+                this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, bgTempC, 1f, ref sensorValue);
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = (uint) sensorValue;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = 65536U;
                 this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = 16777215U;
@@ -528,14 +528,14 @@ namespace Selmetra.Thermography.IRImage
             // An inside-range alarm adds two bands, one below min and one above max. This needs
             // room for two entries in _specialRangeTemperatures.
             case 1:
-              this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, 1f, bgTempC, ref sensorValue);
+              this._irSensor.ConvertTempC2SensorValue(0, scaleMin, em, bgTempC, 1f, ref sensorValue);
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = 0U;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = (uint) sensorValue;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = -1E+03f;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxTemp = valCelsius1;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = 16777215U;
               ++this._specialRangeTemperatureCount;
-              this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, 1f, bgTempC, ref sensorValue);
+              this._irSensor.ConvertTempC2SensorValue(0, scaleMax, em, bgTempC, 1f, ref sensorValue);
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minPowerValue = (uint) sensorValue;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = 65536U;
               // Max is truncated to two decimals. For example, 35.678 becomes 35.67, so a value
