@@ -120,7 +120,7 @@ namespace Selmetra.Thermography.IRImage
         /// <summary>
         /// Returns an ErrorCode value. sensorValue is 0 whenever validation fails.
         /// </summary>
-        public override int ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float transmissionCoeff, float bgTempC, ref float sensorValue)
+        public override int ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff, ref float sensorValue)
         {
             sensorValue = 0;
             if (!TempHelpers.IsValidTempC(tempC))
