@@ -105,7 +105,7 @@ namespace Selmetra.Thermography.IRImage
         /// Returns an ErrorCode value. sensorValue is zeroed first, so on any validation failure
         /// the caller still sees 0 rather than a stale value.
         /// </summary>
-        public override int ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float transmissionCoeff, float bgTempC, ref float sensorValue)
+        public override int ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff, ref float sensorValue)
         {
             sensorValue = 0;
             if (!TempHelpers.IsValidTempC(tempC))
