@@ -72,6 +72,10 @@ namespace Selmetra.Thermography.IRImage
 		{
 			ControlImage controlImageObj = _image.GetControlImageObj();
 			bool pIPMode = _image.GetPIPMode();
+			if (null == controlImageObj)
+			{
+				return new Point(0, 0);
+			}
 			return new Point(controlImageObj.GetXParallaxOffset(pIPMode), controlImageObj.GetYParallaxOffset(pIPMode));
 		}
 
@@ -79,6 +83,10 @@ namespace Selmetra.Thermography.IRImage
 		{
 			ControlImage controlImageObj = _image.GetControlImageObj();
 			bool pIPMode = _image.GetPIPMode();
+			if (null == controlImageObj)
+			{
+				return;
+			}
 			// The offsets are stored as short, so the cast keeps only the low 16 bits of each
 			// coordinate.
 			controlImageObj.SetXParallaxOffset(pIPMode, (short)value.X);
