@@ -488,10 +488,6 @@ namespace Selmetra.Thermography.IRImage
                     for(x_ = 0; x_ < capacity; ++x_)
                     {
                         conversionTblIdx = MakeS32((UInt32)pixVals64[x_], sensorDataType) - firstSensorValueInConversionTable;
-                        // Only the double path clamps indices below the first table entry to 0
-                        // before wrapping.
-                        if(conversionTblIdx < 0)
-                            conversionTblIdx = 0;
 
                         if(globalMin > conversionTblIdx)
                             conversionTblIdx = (int)((uint)(globalMin - conversionTblIdx - 1) / 32767u) * 32767 + conversionTblIdx + 32767;
