@@ -3949,6 +3949,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			if (!polygonMarker.IsInitialized())
 			{
 				imageObj.DeleteMarker(polygonMarker);
+				m--;
 			}
 			else
 			{
