@@ -2513,13 +2513,13 @@ namespace Selmetra.Thermography.IRAccess1
         } // ReferenceImagesList property
 
         /// <summary>
-        /// Reacts only to changes from an IRBitmapGenerationSettings, and only while someone is
+        /// Reacts only to changes from an IRBitmapGenerationSettings, whether or not anyone is
         /// subscribed. Property names are matched as strings, so renaming a settings property
         /// breaks this routing.
         /// </summary>
         internal virtual void HandlePropertyChange(object sender, PropertyChangedEventArgs args)
         {
-            if (null != sender && null != _handlers)
+            if (null != sender)
             {
                 if (sender.GetType() == typeof(IRBitmapGenerationSettings))
                 {
