@@ -115,15 +115,15 @@ namespace Selmetra.Thermography.IRAccess1
         }
 
         /// <summary>
-        /// Reports the orphan state of the parent IR annotation; FALSE when this value has no parent IR annotation
+        /// Reports the orphan state of the parent IR annotation; TRUE when this value has no parent IR annotation
         /// </summary>
         public virtual bool IsOrphan
         {
             get
             {
-                // Without a parent this is false. Because CheckValidity requires true here, a
-                // detached value fails every other member.
-                return (_annotation != null) && _annotation.IsOrphan;
+                // Without a parent this is true, and CheckValidity then fails every other member
+                // of a detached value.
+                return (_annotation == null) || _annotation.IsOrphan;
             }
         }
 
@@ -255,9 +255,9 @@ namespace Selmetra.Thermography.IRAccess1
         /// </summary>
         void CheckValidity()
         {
-            // This throws unless IsOrphan reports true, which needs a parent annotation that
-            // itself reports IsOrphan as true.
-            if (!IsOrphan)
+            // This throws when IsOrphan reports true: the value or its parent annotation was
+            // deleted.
+            if (IsOrphan)
             {
                 throw new InvalidOperationException("Invalid IRAnnotationValue state: Either IR annotation value or IR annotation object itself was deleted");
             }
