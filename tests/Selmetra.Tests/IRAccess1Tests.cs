@@ -512,5 +512,22 @@ namespace Selmetra.Tests
                 System.IO.File.Delete(path);
             }
         }
+
+        [Fact]
+        public void AnnotationsIterateToTheirEndAndDelete()
+        {
+            var block = new IRAnnotationsBlockObject();
+            foreach (string name in new[] { "Area", "Asset" })
+                block.CreateAnnotation(name, IR_ANNOTATION_TYPE.SINGLE_VALUE).CreateAnnotationValue("Boiler", "Boiler", true);
+            int count = 0;
+            for (IRAnnotation a = block.GetFirstSelectedAnnotation(); a != null; a = block.GetNextSelectedAnnotation())
+                count++;
+            Assert.Equal(2, count);
+            IRAnnotation area = block.GetAnnotationByName("Area");
+            Assert.NotNull(area.GetFirstSelectedValue());
+            Assert.Null(area.GetNextSelectedValue());
+            block.DeleteAnnotation(area);
+            Assert.Equal(1, block.AnnotationsCount);
+        }
     }
 }
