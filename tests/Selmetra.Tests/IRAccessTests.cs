@@ -975,10 +975,12 @@ namespace Selmetra.Tests
 
         // A legacy Romulus IS2 with a version 2 table of contents: the magic (big-endian, its low byte
         // picking little-endian), version, camera family, segment count, two 16-byte signatures, a
-        // (type, size) entry per segment, then the segments' records in table order.
-        static void WriteLegacyIS2(string path, params (Legacy.SegmentTypes type, object record)[] segments)
+        // (type, size) entry per segment, then the segments' records in table order. A record is a
+        // legacy struct or its bytes as they stand.
+        static byte[] LegacyIS2(params (Legacy.SegmentTypes type, object record)[] segments)
         {
-            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+            MemoryStream file = new MemoryStream();
+            using (BinaryWriter w = new BinaryWriter(file))
             {
                 w.Write((byte)0);
                 w.Write((byte)Legacy.IS2V2FileTableOfContents.LITTLE_ENDIAN_IS2_MAGIC);
@@ -986,7 +988,7 @@ namespace Selmetra.Tests
                 w.Write((int)Legacy.TI_FAMILY.ROMULUS);
                 w.Write((uint)segments.Length);
                 w.Write(new byte[32]);
-                byte[][] records = segments.Select(s => Legacy.DataSegment.RawSerialize(s.record)).ToArray();
+                byte[][] records = segments.Select(s => s.record as byte[] ?? Legacy.DataSegment.RawSerialize(s.record)).ToArray();
                 for (int i = 0; i < segments.Length; i++)
                 {
                     w.Write((uint)segments[i].type);
@@ -995,10 +997,13 @@ namespace Selmetra.Tests
                 foreach (byte[] record in records)
                     w.Write(record);
             }
+            return file.ToArray();
         }
 
-        [Fact]
-        public void LegacyRomulusIS2OpensWithTemperatures()
+        // The camera, calibration, palette and temperature records of an 80x80 Romulus image (its
+        // pixels left at zero), with the captured values that leave temperatures as stored.
+        static (Legacy.THERMAL_IMAGER_INFO_DATA_V2 camera, Legacy.ROMULUS_CALIBRATION_DATA_V3 calibration,
+            Legacy.IR_PALETTE_DATA_V3 palette, Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80 data) LegacyRomulusRecords()
         {
             var camera = Blank<Legacy.THERMAL_IMAGER_INFO_DATA_V2>();
             camera.cameraFamily = (int)Legacy.TI_FAMILY.ROMULUS;
@@ -1008,10 +1013,17 @@ namespace Selmetra.Tests
             calibration.overallCalData.lowestCalTempC = -20; calibration.overallCalData.highestCalTempC = 150;
             var palette = Blank<Legacy.IR_PALETTE_DATA_V3>();
             palette.paletteSize = 256; palette.paletteRangeMinTempC = 20; palette.paletteRangeMaxTempC = 70;
-            // Temperatures in tenths of a degree: 20 C + 0.5 C per column + 0.1 C per row.
             var data = Blank<Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80>();
             data.irDataWidth = 80; data.irDataHeight = 80; data.irScaleFactor = 10;
             data.capturedEmissivity = 1; data.capturedTransmissionFactor = 1; data.capturedBackgroundTempC = 20;
+            return (camera, calibration, palette, data);
+        }
+
+        [Fact]
+        public void LegacyRomulusIS2OpensWithTemperatures()
+        {
+            var (camera, calibration, palette, data) = LegacyRomulusRecords();
+            // Temperatures in tenths of a degree: 20 C + 0.5 C per column + 0.1 C per row.
             for (int y = 0; y < 80; y++)
                 for (int x = 0; x < 80; x++)
                     data.pixels[y * 80 + x] = (short)(200 + 5 * x + y);
@@ -1019,12 +1031,12 @@ namespace Selmetra.Tests
             info.imageDateTime.year4Digits = 2009; info.imageDateTime.month = 12; info.imageDateTime.day = 31;
             info.imageDateTime.millisecondsSinceStartOfTheDay = 3723004;
             string path = TempFile(".IS2");
-            WriteLegacyIS2(path,
+            File.WriteAllBytes(path, LegacyIS2(
                 (Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, camera),
                 (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, info),
                 (Legacy.SegmentTypes.ST_PALETTEDATA, palette),
                 (Legacy.SegmentTypes.ST_CALIBRATION_DATA, calibration),
-                (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data));
+                (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data)));
             Assert.True(Legacy.IS2V2FileLoader.CanHandleThisFile(path));
             using (IRFileExObject file = new IRFileExObject())
             {
@@ -1039,17 +1051,7 @@ namespace Selmetra.Tests
         [Fact]
         public void LegacyRomulusIS2WithCommentAndMarkerOpens()
         {
-            var camera = Blank<Legacy.THERMAL_IMAGER_INFO_DATA_V2>();
-            camera.cameraFamily = (int)Legacy.TI_FAMILY.ROMULUS;
-            camera.irSensorWidth = 80; camera.irSensorHeight = 80;
-            var calibration = Blank<Legacy.ROMULUS_CALIBRATION_DATA_V3>();
-            calibration.overallCalData.minDisplayableTempC = -20; calibration.overallCalData.maxDisplayableTempC = 150;
-            calibration.overallCalData.lowestCalTempC = -20; calibration.overallCalData.highestCalTempC = 150;
-            var palette = Blank<Legacy.IR_PALETTE_DATA_V3>();
-            palette.paletteSize = 256; palette.paletteRangeMinTempC = 20; palette.paletteRangeMaxTempC = 70;
-            var data = Blank<Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80>();
-            data.irDataWidth = 80; data.irDataHeight = 80; data.irScaleFactor = 10;
-            data.capturedEmissivity = 1; data.capturedTransmissionFactor = 1; data.capturedBackgroundTempC = 20;
+            var (camera, calibration, palette, data) = LegacyRomulusRecords();
             // A box marker from column 20, row 10 to column 40, row 30 of the 80-column sensor.
             var info = Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>();
             info.markerCount = 1;
@@ -1065,28 +1067,14 @@ namespace Selmetra.Tests
                 cw.Write((ushort)s.Length);
                 cw.Write(System.Text.Encoding.Unicode.GetBytes(s));
             }
-            Legacy.SegmentTypes[] types = { Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO,
-                Legacy.SegmentTypes.ST_PALETTEDATA, Legacy.SegmentTypes.ST_CALIBRATION_DATA, Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS,
-                Legacy.SegmentTypes.ST_TEXTDATA };
-            byte[][] records = new object[] { camera, info, palette, calibration, data }.Select(Legacy.DataSegment.RawSerialize)
-                .Concat(new[] { comment.ToArray() }).ToArray();
             string path = TempFile(".IS2");
-            using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-            {
-                w.Write((byte)0);
-                w.Write((byte)Legacy.IS2V2FileTableOfContents.LITTLE_ENDIAN_IS2_MAGIC);
-                w.Write(Legacy.IS2V2FileTableOfContents.IS2_FILE_VER2);
-                w.Write((int)Legacy.TI_FAMILY.ROMULUS);
-                w.Write((uint)records.Length);
-                w.Write(new byte[32]);
-                for (int i = 0; i < records.Length; i++)
-                {
-                    w.Write((uint)types[i]);
-                    w.Write((uint)records[i].Length);
-                }
-                foreach (byte[] record in records)
-                    w.Write(record);
-            }
+            File.WriteAllBytes(path, LegacyIS2(
+                (Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, camera),
+                (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, info),
+                (Legacy.SegmentTypes.ST_PALETTEDATA, palette),
+                (Legacy.SegmentTypes.ST_CALIBRATION_DATA, calibration),
+                (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data),
+                (Legacy.SegmentTypes.ST_TEXTDATA, comment.ToArray())));
             using (IRFileExObject file = new IRFileExObject())
             {
                 IRImg img = Open(file, path);
@@ -1098,16 +1086,7 @@ namespace Selmetra.Tests
         // A Romulus IS2 (little-endian, version 2) holding one segment, read by 018's loader.
         static Selmetra.Thermography.IS2.IS2Loader RomulusSegmentIS2(Selmetra.Thermography.IS2.SegmentType type, byte[] data)
         {
-            MemoryStream file = new MemoryStream();
-            BinaryWriter w = new BinaryWriter(file);
-            w.Write(new byte[] { 0x00, 0x02, 0x02, 0x00 });
-            w.Write((int)Selmetra.Thermography.IS2.TI_FAMILY.ROMULUS_TI_FAMILY);
-            w.Write(1u);
-            w.Write(new byte[32]);
-            w.Write((uint)type);
-            w.Write((uint)data.Length);
-            w.Write(data);
-            byte[] bytes = file.ToArray();
+            byte[] bytes = LegacyIS2(((Legacy.SegmentTypes)(uint)type, data));
             var io = new Selmetra.Thermography.LibSupport1.BufferedIO_RAM(false);
             unsafe
             {
