@@ -237,7 +237,7 @@ namespace Selmetra.Tests
             });
         }
 
-        // J18: a setting no run has read is not written: at the next start (MainForm.Main reloads the file) it keeps its
+        // A setting no run has read is not written: at the next start (MainForm.Main reloads the file) it keeps its
         // default, and Preferences > OK saves again (ReportOutputFormat's default -1 names no format; a file an earlier
         // save left holds it as an empty element).
         [Fact]
@@ -279,7 +279,7 @@ namespace Selmetra.Tests
             }
         }
 
-        // J0: the program (010's exe) started from bin/ as the README says shows its file and no critical-error form.
+        // The program (010's exe) started from bin/ as the README says shows its file and no critical-error form.
         // SingleInstanceApplication: a second launch hands its command line to the running one
         // and ends; the running one opens the file in an image window titled with the file's name.
         [Fact]

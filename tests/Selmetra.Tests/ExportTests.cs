@@ -97,13 +97,13 @@ namespace Selmetra.Tests
             return messages;
         }
 
-        // J9: File > Export of an image window (ImageExportManager.PromptAndExport): the export form's PNG choice writes
+        // File > Export of an image window (ImageExportManager.PromptAndExport): the export form's PNG choice writes
         // the IR picture, opaque in the palette's colours (at twice the image's 320 x 240: the export draws at least 480
         // high); its temperature data choice (CSV) writes the temperature of each pixel. Its Type box offers only the types
         // the image export makes; this image has no visible light, so a saved type (Registered from an earlier version,
         // or Visible Light Only) is not used: its IR picture is exported.
         [Fact]
-        public void J9_ImageExportedAsPngAndAsCsvTemperatures()
+        public void ImageExportedAsPngAndAsCsvTemperatures()
         {
             string path = WriteIS2("g.is2", (x, y) => 20 + x / 10.0 + y / 20.0);
             IsiImage image = ImageLoader.LoadImage(path);
@@ -159,10 +159,10 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(image); }
         }
 
-        // J9: in the export form, with Include Markers ticked, a switch from Data to Image and back to Data leaves Markers
+        // In the export form, with Include Markers ticked, a switch from Data to Image and back to Data leaves Markers
         // Only free to tick.
         [Fact]
-        public void J9_MarkersOnlyCanBeTickedAfterSwitchingBackToData()
+        public void MarkersOnlyCanBeTickedAfterSwitchingBackToData()
         {
             MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
             string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 25 } });
@@ -187,10 +187,10 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(image); }
         }
 
-        // J10: a range of movie frames exported where a file of the last frame's name is already asks before replacing it;
+        // A range of movie frames exported where a file of the last frame's name is already asks before replacing it;
         // the answer Cancel (the box closed) leaves the file alone and the export form open.
         [Fact]
-        public void J10_MovieFramesExportAsksBeforeReplacingAFile()
+        public void MovieFramesExportAsksBeforeReplacingAFile()
         {
             MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
             string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 30, (x, y) => 40, (x, y) => 50 } });
@@ -220,12 +220,12 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(video); }
         }
 
-        // J12: File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog starts from the saved folders and choice; it
+        // File > Import IRB File(s) (MainForm.ImportIRBFiles): the dialog starts from the saved folders and choice; it
         // lists the source folder's IRB files; its Import converts each through the loader's plug-ins (the IRB SDK stand-in)
         // into an IS2 of the same name in the destination folder; on OK the choices are saved and, as chosen, the
         // converted files open in image windows.
         [Fact]
-        public void J12_IrbFilesOfAFolderAreImportedAsIS2()
+        public void IrbFilesOfAFolderAreImportedAsIS2()
         {
             MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
             string source = Directory.CreateDirectory(Path.Combine(folder, "irb")).FullName;
@@ -257,13 +257,13 @@ namespace Selmetra.Tests
             }
         }
 
-        // J10/J11: File > Export of a movie window (VideoExportManager.PromptAndExport, here with the movie and its display
+        // File > Export of a movie window (VideoExportManager.PromptAndExport, here with the movie and its display
         // values handed in, as the WPF movie control, which Mono cannot show, would hand them): the export form's video
         // choice makes an AVI of every frame through ffmpeg beside the program; its data choice (CSV) writes each frame's
         // temperatures; its IS2 choice saves each frame through IRMovieObject.ExportIS2, the call Save Frame as IS2
         // (MovieUtilities.ExportIS2FromIS3) makes for the frame shown: each IS2 opens with that frame's temperatures.
         [Fact]
-        public void J10_J11_MovieExportedAsAviAsCsvTemperaturesAndAsIS2Frames()
+        public void MovieExportedAsAviAsCsvTemperaturesAndAsIS2Frames()
         {
             MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
             string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 30 + x, (x, y) => 40 + y, (x, y) => 50 } });
@@ -307,10 +307,10 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(video); }
         }
 
-        // J13: File > Mass Export IS2 File(s) to CSV (MainForm.MassExportIS2Files): the dialog lists the folder's IS2
+        // File > Mass Export IS2 File(s) to CSV (MainForm.MassExportIS2Files): the dialog lists the folder's IS2
         // files; its Process writes one row per file, with its standard markers' temperatures, to output.csv.
         [Fact]
-        public void J13_IS2FilesOfAFolderExportedToOneCsv()
+        public void IS2FilesOfAFolderExportedToOneCsv()
         {
             string source = Directory.CreateDirectory(Path.Combine(folder, "is2")).FullName;
             File.Move(WriteIS2("a.is2", (x, y) => 30), Path.Combine(source, "a.is2"));

@@ -40,7 +40,7 @@ namespace Selmetra.Tests
         }
 
         [Fact]
-        public void J14_WorkspaceSavedWithItsImagesReopensThemInOrderAndTiles()
+        public void WorkspaceSavedWithItsImagesReopensThemInOrderAndTiles()
         {
             WorkspaceManager workspace = WorkspaceManager.Workspace;
             string file = Path.Combine(folder, "two.isw");
@@ -81,7 +81,7 @@ namespace Selmetra.Tests
         }
 
         [Fact]
-        public void J18_SettingsFileSavedAndLoadedBringsBackUnitsAndSortOrder()
+        public void SettingsFileSavedAndLoadedBringsBackUnitsAndSortOrder()
         {
             // the program names its files with Windows separators (MONO_IOMAP maps them)
             string file = Path.Combine(folder, "settings.xml").Replace('/', '\\');
@@ -126,10 +126,10 @@ namespace Selmetra.Tests
             form.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, EventArgs.Empty });
         }
 
-        // J1/J2: an IS2 opened as MainForm.OpenImage does (the loader, then an image window) shows in its window where WPF
+        // An IS2 opened as MainForm.OpenImage does (the loader, then an image window) shows in its window where WPF
         // is absent (the movie control is the form's companion), and View > Info opens the info window on that image.
         [Fact]
-        public void J1_J2_IS2OpensInAnImageWindowAndViewInfoShowsItsInfo()
+        public void IS2OpensInAnImageWindowAndViewInfoShowsItsInfo()
         {
             string path = WriteIS2();
             try
@@ -152,10 +152,10 @@ namespace Selmetra.Tests
             finally { File.Delete(path); }
         }
 
-        // J4/J8: Edit Image opens the editor on a clone; its OK hands the change (emissivity) back to the image window,
+        // Edit Image opens the editor on a clone; its OK hands the change (emissivity) back to the image window,
         // whose Save writes it to the file.
         [Fact]
-        public void J4_J8_EmissivityEditedInTheEditorIsAppliedAndSaved()
+        public void EmissivityEditedInTheEditorIsAppliedAndSaved()
         {
             string path = WriteIS2();
             try
@@ -196,11 +196,11 @@ namespace Selmetra.Tests
             finally { File.Delete(path); }
         }
 
-        // J7: a category copied in the annotations tree (the editor's Annotations tab) goes onto another image window by
+        // A category copied in the annotations tree (the editor's Annotations tab) goes onto another image window by
         // its Edit > Paste Annotations; a single-choice category replaces the one of its name, in its place. With nothing
         // copied, the window's right-click menu opens and Paste Annotations leaves the image alone.
         [Fact]
-        public void J7_AnnotationCategoryCopiedFromOneImageIsPastedOntoAnother()
+        public void AnnotationCategoryCopiedFromOneImageIsPastedOntoAnother()
         {
             string[] paths = { WriteIS2(), WriteIS2() };
             IsiImage[] images = paths.Select(p => ImageLoader.LoadImage(p)).ToArray();
@@ -236,11 +236,11 @@ namespace Selmetra.Tests
             }
         }
 
-        // J6/J15/J16: once an IS2 is opened (MainForm.OpenImages, as from File > Open, the command line or a second launch),
+        // Once an IS2 is opened (MainForm.OpenImages, as from File > Open, the command line or a second launch),
         // File > Export All, Edit > All Images and Report > Quick Report Settings, Quick Report and Wizard open enabled in
         // the menu shown: under Mono a copy merged with the image window's menu, made as the window is shown.
         [Fact]
-        public void J6_J15_J16_ImageJobsAreOfferedInTheMenuShownOnceAnImageIsOpen()
+        public void ImageJobsAreOfferedInTheMenuShownOnceAnImageIsOpen()
         {
             string path = WriteIS2();
             MainForm main = NewMainForm();
@@ -273,12 +273,12 @@ namespace Selmetra.Tests
             }
         }
 
-        // J8: closing with two changed images (exit, Close All) asks once per image through SaveAllFilesForm
+        // Closing with two changed images (exit, Close All) asks once per image through SaveAllFilesForm
         // (MainForm.PromptToSaveOneChildOfMany); Yes to All on the first saves it and the second without asking again.
         // MainForm is taken uninitialized: its constructor needs the program's entry assembly, absent under the runner,
         // and the prompt uses only its close-all answer and activity log.
         [Fact]
-        public void J8_YesToAllOnClosingSavesEveryChangedImage()
+        public void YesToAllOnClosingSavesEveryChangedImage()
         {
             string[] paths = { WriteIS2(), WriteIS2() };
             ImageViewerForm[] viewers = paths.Select(p => new ImageViewerForm { IsiImage = ImageLoader.LoadImage(p) }).ToArray();

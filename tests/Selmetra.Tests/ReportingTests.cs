@@ -313,7 +313,7 @@ namespace Selmetra.Tests
         }
 
         /// <summary>
-        /// J16: the wizard's Finish fills the chosen template for the checked images only, with its own
+        /// The wizard's Finish fills the chosen template for the checked images only, with its own
         /// report configuration's settings, and offers the renamed report for saving (declined here,
         /// which removes it).
         /// </summary>
@@ -379,7 +379,7 @@ namespace Selmetra.Tests
             Assert.Equal("Acme Surveys", document.SelectSingleNode("//w:sdt[w:sdtPr/w:tag/@w:val='COMPANY_NAME']/w:sdtContent", ns).InnerText);
         }
 
-        /// <summary>J6: an emissivity typed once in the global editor (Edit All Images) goes to every open image.</summary>
+        /// <summary>An emissivity typed once in the global editor (Edit All Images) goes to every open image.</summary>
         [Fact]
         public void GlobalEditor_EmissivityTypedOnceGoesToEveryImage()
         {

@@ -135,7 +135,7 @@ namespace Selmetra.Tests
             return item;
         }
 
-        // Job 017-A: the firmware manager starts discovery; the camera found is listed in the toolbar
+        // The firmware manager starts discovery; the camera found is listed in the toolbar
         // button's menu, selected as the only one, and the button shows. HasWebUI: RSE and TV models
         // have a web page (Remote Display is offered), the others only the live analysis.
         [Theory]
@@ -160,7 +160,7 @@ namespace Selmetra.Tests
             Assert.Null(StreamingCameraEngine.Instance.SelectedDevice);
         }
 
-        // Job 017-B: Phantom Online Analysis connects to the chosen camera (its GigE Vision control channel)
+        // Phantom Online Analysis connects to the chosen camera (its GigE Vision control channel)
         // and opens the analysis window (WPF, absent under Mono: the window's failure is consumed, as the
         // code does with any failure of it); when the window is gone the connection is closed, scanning
         // resumes and the session's end is announced. The engine no longer reports a connected device.
@@ -181,7 +181,7 @@ namespace Selmetra.Tests
             Assert.Null(sessions[1]);
         }
 
-        // Job 011-G: the engine finds the camera, connects to it as the analysis (017) asks for its engine,
+        // The engine finds the camera, connects to it as the analysis (017) asks for its engine,
         // and streams as the analysis window's image source (020 StreamingImageSource.StartListener) starts
         // it; a frame arrives whole, and its energies give the stand-in's scene temperatures (30 C, 40 C in a
         // rectangle) through the calibration read from the camera.
@@ -223,7 +223,7 @@ namespace Selmetra.Tests
             }
         }
 
-        // Job 011-G: a frame of this camera kept with its header (a snapshot of the live image stores the
+        // A frame of this camera kept with its header (a snapshot of the live image stores the
         // header's persistent form beside the frame's energies) is read back from the two.
         [Fact]
         public void KeptFrameHeaderIsReadBack()
