@@ -89,12 +89,12 @@ namespace Stubs.GigECamera
 			for (;;)
 			{
 				IPEndPoint from = null;
-				byte[] q;
-				try { q = control.Receive(ref from); }
+				byte[] request;
+				try { request = control.Receive(ref from); }
 				catch (SocketException) { continue; }
-				if (q.Length < 8 || q[0] != 0x42)
+				if (request.Length < 8 || request[0] != 0x42)
 					continue;
-				int command = q[2] << 8 | q[3];
+				int command = request[2] << 8 | request[3];
 				var ack = new MemoryStream();
 				ushort status = 0;
 				try
@@ -105,31 +105,31 @@ namespace Stubs.GigECamera
 							ack.Write(memory, 0, 0xF8);
 							break;
 						case 0x0080:                              // READREG
-							for (int i = 8; i + 4 <= q.Length; i += 4)
+							for (int i = 8; i + 4 <= request.Length; i += 4)
 							{
-								uint a = Get(q, i), v = a == SCP ? (uint)((IPEndPoint)stream.Client.LocalEndPoint).Port : Get(a);
+								uint a = Get(request, i), v = a == SCP ? (uint)((IPEndPoint)stream.Client.LocalEndPoint).Port : Get(a);
 								ack.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v }, 0, 4);
 							}
 							break;
 						case 0x0082:                              // WRITEREG
 							int written = 0;
-							for (int i = 8; i + 8 <= q.Length; i += 8, written++)
-								Write(Get(q, i), Get(q, i + 4), from.Address);
+							for (int i = 8; i + 8 <= request.Length; i += 8, written++)
+								Write(Get(request, i), Get(request, i + 4), from.Address);
 							ack.Write(new byte[] { 0, 0, (byte)(written >> 8), (byte)written }, 0, 4);
 							break;
 						case 0x0084:                              // READMEM
 							{
-								uint a = Get(q, 8);
-								int count = q[14] << 8 | q[15];
-								ack.Write(q, 8, 4);
+								uint a = Get(request, 8);
+								int count = request[14] << 8 | request[15];
+								ack.Write(request, 8, 4);
 								ack.Write(memory, (int)a, Math.Min(count, memory.Length - (int)a));
 							}
 							break;
 						case 0x0086:                              // WRITEMEM
 							{
-								uint a = Get(q, 8);
-								Array.Copy(q, 12, memory, a, q.Length - 12);
-								ack.Write(new byte[] { 0, 0, (byte)((q.Length - 12) >> 8), (byte)(q.Length - 12) }, 0, 4);
+								uint a = Get(request, 8);
+								Array.Copy(request, 12, memory, a, request.Length - 12);
+								ack.Write(new byte[] { 0, 0, (byte)((request.Length - 12) >> 8), (byte)(request.Length - 12) }, 0, 4);
 							}
 							break;
 						default:
@@ -142,14 +142,14 @@ namespace Stubs.GigECamera
 					status = 0x8003;                          // invalid address
 					ack.SetLength(0);
 				}
-				if ((q[1] & 0x01) == 0 && command != 0x0002)
+				if ((request[1] & 0x01) == 0 && command != 0x0002)
 					continue;                                 // no acknowledge asked
 				byte[] body = ack.ToArray();
 				byte[] reply = new byte[8 + body.Length];
 				reply[0] = (byte)(status >> 8); reply[1] = (byte)status;
 				reply[2] = 0; reply[3] = (byte)(command + 1);
 				reply[4] = (byte)(body.Length >> 8); reply[5] = (byte)body.Length;
-				reply[6] = q[6]; reply[7] = q[7];
+				reply[6] = request[6]; reply[7] = request[7];
 				body.CopyTo(reply, 8);
 				control.Send(reply, reply.Length, from);
 			}
