@@ -142,9 +142,9 @@ namespace Selmetra.Thermography.AudioLib
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected sealed override void Dispose(bool A_0)
+        protected sealed override void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
