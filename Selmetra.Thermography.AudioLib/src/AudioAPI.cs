@@ -85,7 +85,7 @@ namespace Selmetra.Thermography.AudioLib
                 {
                     // Shifting right by one turns the WHDR_PREPARED bit into 0 or 1, so the result
                     // is true exactly when that bit is set.
-                    return (((dwFlags & 0x00000002 /*WHDR_PREPARED*/) >> 1) != 0);
+                    return (((dwFlags & WHDR_PREPARED) >> 1) != 0);
                 }
             }
 
@@ -95,8 +95,8 @@ namespace Selmetra.Thermography.AudioLib
                 {
                     // Casting to byte is exact here, because the prepared value is 0 or 1 and the
                     // queued mask value is 0x10. Both fit in a byte.
-                    byte isPrepared = (byte)((dwFlags & 0x00000002 /*WHDR_PREPARED*/) >> 1);
-                    byte isQueued = (byte)(dwFlags & 0x00000010 /*WHDR_INQUEUE*/);
+                    byte isPrepared = (byte)((dwFlags & WHDR_PREPARED) >> 1);
+                    byte isQueued = (byte)(dwFlags & WHDR_INQUEUE);
 
                     // A header that has never been prepared always reports not queued, whatever
                     // the driver left in the queued bit.
@@ -108,8 +108,8 @@ namespace Selmetra.Thermography.AudioLib
             {
                 get
                 {
-                    byte isPrepared = (byte)((dwFlags & 0x00000002 /*WHDR_PREPARED*/) >> 1);
-                    byte isDone = (byte)(dwFlags & 0x00000001 /*WHDR_DONE*/);
+                    byte isPrepared = (byte)((dwFlags & WHDR_PREPARED) >> 1);
+                    byte isDone = (byte)(dwFlags & WHDR_DONE);
 
                     // As with IsQueued, the done bit only counts when the prepared bit is also
                     // set.
@@ -124,8 +124,8 @@ namespace Selmetra.Thermography.AudioLib
             /// </summary>
             public void ClearQueuedAndSetDoneFlags()
             {
-                dwFlags &= ~((UInt32)0x00000010u) /*"IsQueued" == 0*/;
-                dwFlags |= (UInt32)0x00000001u /*"IsDone" == 1*/;
+                dwFlags &= ~WHDR_INQUEUE /*"IsQueued" == 0*/;
+                dwFlags |= WHDR_DONE /*"IsDone" == 1*/;
             }
 
             /// <summary>
