@@ -579,7 +579,7 @@ namespace Selmetra.Thermography.AudioLib
 			{
 				// The cast to ulong makes a negative remainder, with position past length, exceed
 				// Int32.MaxValue, so it is rejected as well.
-				remainingBytes = (long)(audioStream.Length - audioStream.Position);
+				remainingBytes = audioStream.Length - audioStream.Position;
 				if ((ulong)remainingBytes > Int32.MaxValue)
 					throw new InvalidDataException();
 				return (int)remainingBytes;
@@ -748,7 +748,7 @@ namespace Selmetra.Thermography.AudioLib
 		{
 			int? absBytePos = null;
 			int? absTimePos = null;
-			bool completed = false;
+			bool alreadyPaused = false;
 			try
 			{
 				Monitor.Enter(_posControl);
@@ -772,7 +772,7 @@ namespace Selmetra.Thermography.AudioLib
 					}
 				}
 				else
-					completed = true;
+					alreadyPaused = true;
 
 				int bytePos = 0;//缓存区现在正在读取的字节偏移
 				int ntimeMs = 0;//当前播放时间
@@ -847,7 +847,7 @@ namespace Selmetra.Thermography.AudioLib
 
 				// Resume only if this method did the pausing; the return value is ignored, so a
 				// failed resume does not fail the seek.
-				if (completed == false)
+				if (alreadyPaused == false)
 					ResumeInternal(false);
 
 			}
