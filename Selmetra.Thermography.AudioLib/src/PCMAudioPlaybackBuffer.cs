@@ -43,10 +43,8 @@ namespace Selmetra.Thermography.AudioLib
 			AudioAPI.WaveHdr wH = new AudioAPI.WaveHdr();
             // The header is pinned because waveOut keeps its address between prepare, write and
             // unprepare.
-            GCHandle hdrHandle = GCHandle.Alloc(wH, GCHandleType.Pinned);
-			_hdrHandle = hdrHandle;
-			GCHandle bufferHandle = GCHandle.Alloc(new byte[bufferSize], GCHandleType.Pinned);
-			_bufferHandle = bufferHandle;
+            _hdrHandle = GCHandle.Alloc(wH, GCHandleType.Pinned);
+			_bufferHandle = GCHandle.Alloc(new byte[bufferSize], GCHandleType.Pinned);
 			_buffer = (byte[])_bufferHandle.Target;
             _hdr = (AudioAPI.WaveHdr)_hdrHandle.Target;
 		}
@@ -111,8 +109,7 @@ namespace Selmetra.Thermography.AudioLib
 			if (bytesRead > 0)
 			{
 				_hdr.dwBufferLength = (uint)bytesRead;
-				IntPtr addrOfPinnedObject = _bufferHandle.AddrOfPinnedObject();
-				_hdr.lpData = addrOfPinnedObject;
+				_hdr.lpData = _bufferHandle.AddrOfPinnedObject();
 				int error = AudioAPI.waveOutPrepareHeader(waveHandle, _hdr, (uint)AudioAPI.WaveHdr.MarshalSize);
 				if (error != 0)
 				{
