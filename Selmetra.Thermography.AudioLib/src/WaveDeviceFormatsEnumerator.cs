@@ -17,58 +17,58 @@ namespace Selmetra.Thermography.AudioLib
 
 		internal WaveDeviceFormatsEnumerator(int waveDeviceId)
 		{
-			WaveFormatEx		ef;
-			int					nf;
+			WaveFormatEx		format;
+			int					numFmts;
 			int					index;
-			WaveFormatEx[]		fa;
-			int					nw;
+			WaveFormatEx[]		formats;
+			int					nextIndex;
 
-			fa = WaveFormatPCM.GeneratePossibleFormats();
-			nf = fa.Length;
+			formats = WaveFormatPCM.GeneratePossibleFormats();
+			numFmts = formats.Length;
 			index = 0;
-			nw = 1;
-			if (index < nf)
+			nextIndex = 1;
+			if (index < numFmts)
 			{
 				do
 				{
-					ef = fa[index];
-					if (ef == null)
+					format = formats[index];
+					if (format == null)
 					{
 						index++;
-						nw++;
+						nextIndex++;
 						continue;
 					}
 					// Relies on an implicit conversion from WaveFormatEx to the native
 					// WAVEFORMATEX struct.
-					AudioAPI.WAVEFORMATEX wvfmtex = fa[index];
-					IntPtr intr	= IntPtr.Zero;
+					AudioAPI.WAVEFORMATEX wvfmtex = formats[index];
+					IntPtr waveHandle	= IntPtr.Zero;
 					// 1 = WAVE_FORMAT_QUERY
-					if (AudioAPI.waveOutOpen(ref intr, new IntPtr(waveDeviceId), ref wvfmtex, IntPtr.Zero, IntPtr.Zero, 1u) == 0)
+					if (AudioAPI.waveOutOpen(ref waveHandle, new IntPtr(waveDeviceId), ref wvfmtex, IntPtr.Zero, IntPtr.Zero, AudioAPI.WAVE_FORMAT_QUERY) == 0)
 					{
 						index++;
-						nw++;
+						nextIndex++;
 						continue;
 					}
-					if (nw < nf)
+					if (nextIndex < numFmts)
 					{
 						// A rejected format is dropped by shifting the tail one slot left over it,
 						// so index is not advanced and the shifted-in entry is tested next.
-						Array.ConstrainedCopy(fa, nw, fa, index, nf - index - 1);
+						Array.ConstrainedCopy(formats, nextIndex, formats, index, numFmts - index - 1);
 					}
-					nf--;
+					numFmts--;
 				}
-				while(index < nf);
+				while(index < numFmts);
 			}
-			int nd = fa.Length;
-			if (nf < nd)
+			int numAllFmts = formats.Length;
+			if (numFmts < numAllFmts)
 			{
-				// Clears the stale tail left by the shifts so no entry past nf still refers to a
+				// Clears the stale tail left by the shifts so no entry past numFmts still refers to a
 				// format.
-				Array.Clear(fa, nf, nd - nf);
+				Array.Clear(formats, numFmts, numAllFmts - numFmts);
 			}
-			_numFmts = nf;
+			_numFmts = numFmts;
 			_pos = -1;
-			_formats = fa;
+			_formats = formats;
 			return;
 		}
 
