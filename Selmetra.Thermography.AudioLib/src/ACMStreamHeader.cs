@@ -47,15 +47,13 @@ namespace Selmetra.Thermography.AudioLib
             _hdr.dwUser = IntPtr.Zero;
 
             // Set the source buffer
-            IntPtr pSrcBuffer = srcBufferHandle.AddrOfPinnedObject();
-            _hdr.pbSrc = pSrcBuffer;
+            _hdr.pbSrc = srcBufferHandle.AddrOfPinnedObject();
             _hdr.cbSrcLength = (uint)srcBufferSize;
             _hdr.cbSrcLengthUsed = 0;
             _hdr.dwSrcUser = IntPtr.Zero;
 
             // Set the destination buffer
-            IntPtr pDstBuffer = dstBufferHandle.AddrOfPinnedObject();
-            _hdr.pbDst = pDstBuffer;
+            _hdr.pbDst = dstBufferHandle.AddrOfPinnedObject();
             _hdr.cbDstLength = (uint)dstBufferSize;
             _hdr.cbDstLengthUsed = 0;
             _hdr.dwDstUser = IntPtr.Zero;

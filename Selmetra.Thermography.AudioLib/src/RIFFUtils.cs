@@ -41,7 +41,7 @@ namespace Selmetra.Thermography.AudioLib
 				{
 					if (BitConverter.ToUInt32(buffer, index) == riffSignature)
 					{
-						int result = (int)index + (int)streamStart;
+						int result = index + (int)streamStart;
 						strm.Seek(result, SeekOrigin.Begin);
 						return result;
 					}
