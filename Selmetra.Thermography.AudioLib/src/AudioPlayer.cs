@@ -39,7 +39,7 @@ namespace Selmetra.Thermography.AudioLib
 		public abstract bool Stop();
 		public abstract void Play(AudioDataStream audio, int bufferSizeSecs);
 		public abstract AudioPlaybackControl PlayAsync(AudioDataStream audio, int bufferSizeSecs);
-        private AudioPlaybackCompletedEventHandler fr;
+        private AudioPlaybackCompletedEventHandler _audioPlaybackCompleted;
         /// <summary>
         /// Add and remove are synchronized on the instance so concurrent subscribers cannot lose
         /// each other's handlers during the combine.
@@ -49,46 +49,46 @@ namespace Selmetra.Thermography.AudioLib
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				fr = (AudioPlaybackCompletedEventHandler)System.Delegate.Combine(fr, value);
+				_audioPlaybackCompleted = (AudioPlaybackCompletedEventHandler)System.Delegate.Combine(_audioPlaybackCompleted, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				fr = (AudioPlaybackCompletedEventHandler)System.Delegate.Remove(fr, value);
+				_audioPlaybackCompleted = (AudioPlaybackCompletedEventHandler)System.Delegate.Remove(_audioPlaybackCompleted, value);
 			}
 		}
 		[SpecialName]
-		protected virtual void raise_AudioPlaybackCompleted(object value0, AsyncCompletedEventArgs value1)
+		protected virtual void raise_AudioPlaybackCompleted(object sender, AsyncCompletedEventArgs e)
 		{
 			// Copying the delegate to a local first means a handler removed on another thread
 			// after the null check cannot cause a null invocation.
-			AudioPlaybackCompletedEventHandler audioPlaybackCompletedEvent = this.fr;
+			AudioPlaybackCompletedEventHandler audioPlaybackCompletedEvent = this._audioPlaybackCompleted;
 			if (!(audioPlaybackCompletedEvent == null))
 			{
-				audioPlaybackCompletedEvent(value0, value1);
+				audioPlaybackCompletedEvent(sender, e);
 			}
 		}
-        private ProgressChangedEventHandler ft;
+        private ProgressChangedEventHandler _progressChanged;
         public virtual event ProgressChangedEventHandler ProgressChanged
 		{
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			add
 			{
-				ft = (ProgressChangedEventHandler)System.Delegate.Combine(ft, value);
+				_progressChanged = (ProgressChangedEventHandler)System.Delegate.Combine(_progressChanged, value);
 			}
 			[MethodImpl(MethodImplOptions.Synchronized)]
 			remove
 			{
-				ft = (ProgressChangedEventHandler)System.Delegate.Remove(ft, value);
+				_progressChanged = (ProgressChangedEventHandler)System.Delegate.Remove(_progressChanged, value);
 			}
 		}
 		[SpecialName]
-		protected virtual void raise_ProgressChanged(object value0, ProgressChangedEventArgs value1)
+		protected virtual void raise_ProgressChanged(object sender, ProgressChangedEventArgs e)
 		{
-			ProgressChangedEventHandler progressChangedEvent = this.ft;
+			ProgressChangedEventHandler progressChangedEvent = this._progressChanged;
 			if (!(progressChangedEvent == null))
 			{
-				progressChangedEvent(value0, value1);
+				progressChangedEvent(sender, e);
 			}
 		}
 		/// <summary>
