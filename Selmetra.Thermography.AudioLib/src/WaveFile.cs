@@ -250,8 +250,7 @@ namespace  Selmetra.Thermography.AudioLib
 
             long resultOffset;
             int realStreamStart = _realStreamStart;
-            long realStreamStartL = realStreamStart;
-            resultOffset = realStreamStartL;
+            resultOffset = realStreamStart;
 
             switch (origin)
             {
@@ -265,7 +264,7 @@ namespace  Selmetra.Thermography.AudioLib
                     break;
             }
             resultOffset += offset;
-            if (resultOffset < realStreamStartL)
+            if (resultOffset < realStreamStart)
                 throw new ArgumentException();
             // Only a writable stream may seek past the end; doing so grows the audio length to the
             // new position.
