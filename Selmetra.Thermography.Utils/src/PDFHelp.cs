@@ -154,7 +154,7 @@ namespace Selmetra.Thermography.Utils
 
 					// Walks the top-level outline items. GetDestinations recurses into their
 					// children, so every bookmark level is indexed.
-					for (PDOutlineItem child = (PDOutlineItem)(cat.getDocumentOutline().getFirstChild()); (object)child != null; child = (PDOutlineItem)child.getNextSibling())
+					for (PDOutlineItem child = (PDOutlineItem)(cat.getDocumentOutline().getFirstChild()); child != null; child = (PDOutlineItem)child.getNextSibling())
 					{
 						GetDestinations(doc, pageList, ref topicPageDictionary, child);
 					}
@@ -193,7 +193,7 @@ namespace Selmetra.Thermography.Utils
 			if (outlineItem != null)
 			{
 				// get the topic title.  I think is is always searchable text.
-				String t = outlineItem.getTitle();
+				String title = outlineItem.getTitle();
 
 				// get the destination page number now...
 				PDDestination dest = outlineItem.getDestination();
@@ -205,22 +205,21 @@ namespace Selmetra.Thermography.Utils
 					// iterate to get the page number (will be zero based, so need to increment)
 					string realPageNumber = string.Empty;
 
-					PDPage myPage = page;
 					for (int i=0; i < pageList.size(); i++)
 					{
 						// Pages are matched by hashCode rather than by identity. The last matching
 						// index wins, and it is made 1-based for the "#page=" fragment.
-						if ((pageList.get(i) as PDPage).hashCode() == myPage.hashCode())
+						if ((pageList.get(i) as PDPage).hashCode() == page.hashCode())
 						{
 							realPageNumber = (i+1).ToString();
 						}
 					}
 						// the dictionary will now map from topic string to a page number string
-						destToPageNumbers[t] = realPageNumber;
+						destToPageNumbers[title] = realPageNumber;
 				}
 
 				// follow children
-				for (PDOutlineItem child = (PDOutlineItem)outlineItem.getFirstChild(); (object)child != null; child = (PDOutlineItem)child.getNextSibling())
+				for (PDOutlineItem child = (PDOutlineItem)outlineItem.getFirstChild(); child != null; child = (PDOutlineItem)child.getNextSibling())
 				{
 					GetDestinations(doc, pageList, ref destToPageNumbers, child);
 				}
