@@ -138,10 +138,10 @@ namespace Selmetra.Thermography.AudioLib
                 else if (typeof(short[]).IsAssignableFrom(hardwareCompatibleAudioData.GetType()))
                 {
                     // Get raw array
-                    short[] audioBytes = hardwareCompatibleAudioData as short[];
+                    short[] audioSamples = hardwareCompatibleAudioData as short[];
 
                     // Get length of PCM sound buffer in bytes
-                    pcmBufferLength = audioBytes.Length << 1;
+                    pcmBufferLength = audioSamples.Length << 1;
 
                     // Allocate buffer of bytes and read it from incoming array
                     pcmAudioBufferBytes = new byte[pcmBufferLength];
@@ -154,15 +154,15 @@ namespace Selmetra.Thermography.AudioLib
                     {
                         // Each short is one sample, offset by the amplitude in the same way as the
                         // byte path. The output buffer has exactly two bytes per input element.
-                        for (int si = 0; si < audioBytes.Length; si++)
+                        for (int si = 0; si < audioSamples.Length; si++)
                         {
                             // Get PCM sample
 
                             // Debug!
-                            System.Diagnostics.Debug.Assert((audioBytes[si] >= 0) && (audioBytes[si] < (maxAudioSampleAmplitude << 1)));
+                            System.Diagnostics.Debug.Assert((audioSamples[si] >= 0) && (audioSamples[si] < (maxAudioSampleAmplitude << 1)));
 
                             // Convert
-                            short pcmSample = (short)(audioBytes[si] - maxAudioSampleAmplitude);
+                            short pcmSample = (short)(audioSamples[si] - maxAudioSampleAmplitude);
 
                             // Put back to buffer
                             pcmAudioBufferBytes[pcmAudioBufferIndex] = (byte)(pcmSample & 0xFF);
@@ -179,10 +179,10 @@ namespace Selmetra.Thermography.AudioLib
                     {
                         // With zero amplitude the shorts are taken as signed PCM and only split
                         // into little-endian byte pairs.
-                        for (int si = 0; si < audioBytes.Length; si++)
+                        for (int si = 0; si < audioSamples.Length; si++)
                         {
                             // Get PCM sample
-                            short pcmSample = (short)(audioBytes[si]);
+                            short pcmSample = audioSamples[si];
 
                             // Put to buffer
                             pcmAudioBufferBytes[pcmAudioBufferIndex] = (byte)(pcmSample & 0xFF);
@@ -814,7 +814,7 @@ namespace Selmetra.Thermography.AudioLib
             long last_pos = waveFile.Position;
 
             // Only one of the two result arrays is allocated, depending on sampleType.
-            byte[] retARGB = null;
+            byte[] retBytes = null;
             // The array for short results stays null when bytes are requested.
             short[] retAmpli = null;
             // The read buffer is sized from the Gladiator format, ten seconds of 16-bit audio
@@ -833,7 +833,7 @@ namespace Selmetra.Thermography.AudioLib
                 int pcmAudioFormatSize = (int)waveFile.Length / pcmAudioFormatBlockAlign;
 
                 // This holds one byte per byte of whole blocks.
-                retARGB = new byte[AudioDataFormat.BlockAlignment * pcmAudioFormatSize];
+                retBytes = new byte[AudioDataFormat.BlockAlignment * pcmAudioFormatSize];
 
             } // sampleType is byte
             else
@@ -891,13 +891,13 @@ namespace Selmetra.Thermography.AudioLib
                         if (sampleType == typeof(byte))
                         {
                             // Debug!
-                            System.Diagnostics.Debug.Assert(retARGB != null);
+                            System.Diagnostics.Debug.Assert(retBytes != null);
 
                             // Copies indices 0 to read_size - 1, one byte per element.
                             for (int si = 0; si < read_size; si++)
                             {
                                 // Each element gets one raw byte.
-                                retARGB[pcm_sample_pos] = (byte)tempBuffer[si];
+                                retBytes[pcm_sample_pos] = tempBuffer[si];
                                 // Advances by one per byte copied.
                                 pcm_sample_pos += 1;
 
@@ -914,7 +914,7 @@ namespace Selmetra.Thermography.AudioLib
                             for (int si = 0; si < read_size - 1; si++)
                             {
                                 // Get PCM sample
-                                short pcmSample = (short)(tempBuffer[si]);
+                                short pcmSample = tempBuffer[si];
 
                                 // Put to buffer
                                 retAmpli[pcm_sample_pos++] = pcmSample;
@@ -941,7 +941,7 @@ namespace Selmetra.Thermography.AudioLib
 
             // Returns whichever array was allocated for the requested type.
             if (sampleType == typeof(byte))
-                return retARGB;
+                return retBytes;
             else
                 return retAmpli;
         }
@@ -987,7 +987,7 @@ namespace Selmetra.Thermography.AudioLib
             // The peak absolute sample value seen. It starts at 0, so silence leaves it at 0.
             int max_amplitude = 0;
             // The byte result: two bytes per sample.
-            byte[] retARGB = null;
+            byte[] retBytes = null;
             // The short result: one element per sample.
             short[] retAmpli = null;
             // 160000 bytes per read, from the Gladiator format.
@@ -1003,7 +1003,7 @@ namespace Selmetra.Thermography.AudioLib
                 int pcmAudioFormatSize = (int)waveFile.Length / pcmAudioFormatBlockAlign;
 
                 // The size in bytes of the whole blocks.
-                retARGB = new byte[AudioDataFormat.BlockAlignment * pcmAudioFormatSize];
+                retBytes = new byte[AudioDataFormat.BlockAlignment * pcmAudioFormatSize];
 
             } // sampleType is byte
             else
@@ -1061,7 +1061,7 @@ namespace Selmetra.Thermography.AudioLib
                         if (sampleType == typeof(byte))
                         {
                             // Debug!
-                            System.Diagnostics.Debug.Assert(retARGB != null);
+                            System.Diagnostics.Debug.Assert(retBytes != null);
 
                             // Decodes one sample per two bytes.
                             for (int si = 0; si < read_size - 1; si += 2)
@@ -1070,9 +1070,9 @@ namespace Selmetra.Thermography.AudioLib
                                 short pcmSample = (short)(tempBuffer[si + 1] * 256 + tempBuffer[si] + _maxAmplitude);
 
                                 // Put to buffer
-                                retARGB[pcm_sample_pos] = (byte)(pcmSample & 0xFF);
+                                retBytes[pcm_sample_pos] = (byte)(pcmSample & 0xFF);
                                 // The sample is stored again as a little-endian pair.
-                                retARGB[pcm_sample_pos + 1] = (byte)(pcmSample >> 8);
+                                retBytes[pcm_sample_pos + 1] = (byte)(pcmSample >> 8);
 
                                 // Two output bytes per sample.
                                 pcm_sample_pos += 2;
@@ -1153,7 +1153,7 @@ namespace Selmetra.Thermography.AudioLib
                         else
                         {
                             // Debug!
-                            System.Diagnostics.Debug.Assert(retARGB != null);
+                            System.Diagnostics.Debug.Assert(retBytes != null);
 
                             // The bytes are copied unchanged here; scaling or shifting happens
                             // after the loop, once the peak is known.
@@ -1166,9 +1166,9 @@ namespace Selmetra.Thermography.AudioLib
                                 max_amplitude = Math.Max(max_amplitude, Math.Abs((int)pcmSample));
 
                                 // Put to buffer as is
-                                retARGB[pcm_sample_pos] = tempBuffer[si];
+                                retBytes[pcm_sample_pos] = tempBuffer[si];
                                 // The high byte is copied as is.
-                                retARGB[pcm_sample_pos + 1] = tempBuffer[si + 1];
+                                retBytes[pcm_sample_pos + 1] = tempBuffer[si + 1];
 
                                 // Two bytes per sample.
                                 pcm_sample_pos += 2;
@@ -1194,18 +1194,18 @@ namespace Selmetra.Thermography.AudioLib
                         if (sampleType == typeof(byte))
                         {
                             // Normalize
-                            for (int si = 0; si < retARGB.Length - 1; si += 2)
+                            for (int si = 0; si < retBytes.Length - 1; si += 2)
                             {
                                 // Get PCM sample
-                                short pcmSample = (short)(retARGB[si + 1] * 256 + retARGB[si]);
+                                short pcmSample = (short)(retBytes[si + 1] * 256 + retBytes[si]);
 
                                 // Convert it
                                 pcmSample = (short)(pcmSample / sample_divisor * maxAudioSampleAmplitude + maxAudioSampleAmplitude);
 
                                 // Put to buffer
-                                retARGB[si] = (byte)(pcmSample & 0xFF);
+                                retBytes[si] = (byte)(pcmSample & 0xFF);
                                 // The high byte of the rescaled sample is written back.
-                                retARGB[si + 1] = (byte)(pcmSample >> 8);
+                                retBytes[si + 1] = (byte)(pcmSample >> 8);
 
                             } // For all PCM samples read
 
@@ -1245,15 +1245,15 @@ namespace Selmetra.Thermography.AudioLib
                         else
                         {
                             // Just call swap algorithm
-                            for (int si = 0; si < retARGB.Length - 1; si += 2)
+                            for (int si = 0; si < retBytes.Length - 1; si += 2)
                             {
                                 // For bytes, decoding and re-encoding the same sample writes back
                                 // the same two bytes.
-                                short pcmSample = (short)(retARGB[si + 1] * 256 + retARGB[si]);
+                                short pcmSample = (short)(retBytes[si + 1] * 256 + retBytes[si]);
                                 // The low byte of the same value.
-                                retARGB[si] = (byte)(pcmSample & 0xFF);
+                                retBytes[si] = (byte)(pcmSample & 0xFF);
                                 // The high byte of the same value.
-                                retARGB[si + 1] = (byte)(pcmSample >> 8);
+                                retBytes[si + 1] = (byte)(pcmSample >> 8);
 
                             } // For all PCM samples read
 
@@ -1277,7 +1277,7 @@ namespace Selmetra.Thermography.AudioLib
 
             // Exactly one of the two arrays is non-null for an accepted type.
             if (sampleType == typeof(byte))
-                return retARGB;
+                return retBytes;
             else
                 return retAmpli;
         } // Method
