@@ -35,7 +35,7 @@ namespace Selmetra.Thermography.AudioLib
         /// </summary>
         public override int AvgBytesPerSec
         {
-            get { return (int)NumSamplesPerSec * (int)BlockAlignment; }
+            get { return NumSamplesPerSec * BlockAlignment; }
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace Selmetra.Thermography.AudioLib
         /// </summary>
         public override short BlockAlignment
         {
-            get { return (short)((int)_bitsPerSample / 8 * (int)_numChannels); }
+            get { return (short)(_bitsPerSample / 8 * _numChannels); }
         }
 
         public override short BitsPerSample
@@ -279,7 +279,7 @@ namespace Selmetra.Thermography.AudioLib
 
             // A zero nBlockAlign or nAvgBytesPerSec skips the matching consistency check, so
             // partly filled headers still parse.
-            if ((nBlockAlign != 0) && (((int)wBitsPerSample / BITS_IN_BYTES) * nChannels != nBlockAlign))
+            if ((nBlockAlign != 0) && ((wBitsPerSample / BITS_IN_BYTES) * nChannels != nBlockAlign))
             {
                 return null;
             }
