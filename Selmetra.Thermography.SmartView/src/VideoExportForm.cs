@@ -1004,11 +1004,11 @@ namespace Selmetra.Thermography.SmartView
         }
       }
       // ok to remove files
-      foreach (string str in okToRemove)
+      foreach (string fileName in okToRemove)
       {
         try
         {
-          File.Delete(str);
+          File.Delete(fileName);
         }
         catch
         {
@@ -1075,11 +1075,11 @@ namespace Selmetra.Thermography.SmartView
         }
 
         // ok to remove files
-        foreach (string str in okToRemove)
+        foreach (string fileName in okToRemove)
         {
           try
           {
-            File.Delete(str);
+            File.Delete(fileName);
           }
           catch
           {
@@ -1189,9 +1189,9 @@ namespace Selmetra.Thermography.SmartView
       }
       else
       {
-        foreach (int num in this._vidHelper.IndividualFrameNumbers)
+        foreach (int frameNumber in this._vidHelper.IndividualFrameNumbers)
         {
-          if (num == this._startFrameTrackBar.Value + 1)
+          if (frameNumber == this._startFrameTrackBar.Value + 1)
           {
             return;
           }
@@ -1209,12 +1209,12 @@ namespace Selmetra.Thermography.SmartView
       // The display text is rebuilt from the remaining numbers.
       this._vidHelper.IndividualFrameNumbers.RemoveAt(this._vidHelper.IndividualFrameNumbers.Count - 1);
       this._addedFramesTextBox.Text = string.Empty;
-      foreach (int num in this._vidHelper.IndividualFrameNumbers)
+      foreach (int frameNumber in this._vidHelper.IndividualFrameNumbers)
       {
         if (this._addedFramesTextBox.Text == string.Empty)
-          this._addedFramesTextBox.Text = num.ToString();
+          this._addedFramesTextBox.Text = frameNumber.ToString();
         else
-          this._addedFramesTextBox.Text = this._addedFramesTextBox.Text + "," + num.ToString();
+          this._addedFramesTextBox.Text = this._addedFramesTextBox.Text + "," + frameNumber.ToString();
       }
       if (this._addedFramesTextBox.Text == string.Empty)
       {
@@ -1610,7 +1610,7 @@ namespace Selmetra.Thermography.SmartView
       }
 
       //get reference to the overlay bitmap
-      Bitmap overlay = overlays[0].OverlayImage as Bitmap;
+      Bitmap overlay = overlays[(int)ExportFrameIndex.Image].OverlayImage as Bitmap;
       if (overlay == null)
       {
         return;
@@ -1619,9 +1619,9 @@ namespace Selmetra.Thermography.SmartView
       displayImageLabel.Size = new Size(this._vidHelper.ScaledWidth, this._vidHelper.ScaledHeight);
       displayImageLabel.Image = new Bitmap(overlay, displayImageLabel.Size);
 
-      if (overlays[1] != null)
+      if (overlays[(int)ExportFrameIndex.Marker] != null)
       {
-        Bitmap markerOverlayBitmap = overlays[1].OverlayImage as Bitmap;
+        Bitmap markerOverlayBitmap = overlays[(int)ExportFrameIndex.Marker].OverlayImage as Bitmap;
         if (markerOverlayBitmap != null)
         {
           // Markers are left off the preview when the current video or image export excludes them.

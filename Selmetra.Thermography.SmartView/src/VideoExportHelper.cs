@@ -446,16 +446,16 @@ public class VideoExportHelper:IDisposable{
 
         // The size of the first overlay image, when there is one, replaces the control's rectangle
         // as the export size. _imgVl is then created at that size.
-        Image img = (GetOverlays(0))?[0].OverlayImage as Image;
+        Image img = (GetOverlays(0))?[(int)ExportFrameIndex.Image].OverlayImage as Image;
         if(img!=null){
             _displayRect = new Rectangle( 0, 0, img.Width, img.Height );
             _width=img.Width;_height=img.Height;
         }    
 
         if(((IRImageRenderingInfo)MovieObject).PIPMode){
-            Size s = ((IRImageRenderingInfo)MovieObject).GetPIPAreaSize();
-            _pipHeight = s.Height;
-            _pipWidth = s.Width;
+            Size pipSize = ((IRImageRenderingInfo)MovieObject).GetPIPAreaSize();
+            _pipHeight = pipSize.Height;
+            _pipWidth = pipSize.Width;
         }
         //Create a temp directory
         var fileTemp = Path.GetTempFileName();
@@ -515,9 +515,9 @@ public class VideoExportHelper:IDisposable{
     }
 
     private void SetRowCol(){
-        Size sz = ((IRImageRenderingInfo)MovieObject).ImageInfo.ModelIRSensorSize;
-        _maxCol = sz.Width;
-        _maxRow = sz.Height;
+        Size sensorSize = ((IRImageRenderingInfo)MovieObject).ImageInfo.ModelIRSensorSize;
+        _maxCol = sensorSize.Width;
+        _maxRow = sensorSize.Height;
     }
 
     private void SetTempUnit(){
@@ -564,7 +564,7 @@ public class VideoExportHelper:IDisposable{
             _scaledHeight = 220;
             return;
         }
-        Bitmap overlay = overlays[0].OverlayImage as Bitmap;
+        Bitmap overlay = overlays[(int)ExportFrameIndex.Image].OverlayImage as Bitmap;
         
         // No overlay image
         if(overlay==null){
@@ -837,11 +837,11 @@ public class VideoExportHelper:IDisposable{
     /// Any lookup failure, such as a frame outside the map, returns 0 ms and throws no error.
     /// </summary>
     public int GetMS(int frame){
-        int val = 0;
+        int milliseconds = 0;
         try{
-            val = _frameMap[frame].GetMSReading();
+            milliseconds = _frameMap[frame].GetMSReading();
         }catch{}
-        return val;
+        return milliseconds;
     }
 
     public IImageFrame[] GetOverlays(int frame){
