@@ -668,8 +668,8 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                     {
                         // Only this one HRESULT value shows a message. Any other WebException is
                         // swallowed after the finally block runs.
-                        int i = Marshal.GetHRForException(ex);
-                        if (i == -2146233079)
+                        int hresult = Marshal.GetHRForException(ex);
+                        if (hresult == -2146233079)
                         {
                             MessageBox.Show(LanguageLookup.GetString("CAMERA_CONNECTION_TYPE_CHANGED"));
                         }
@@ -687,10 +687,10 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
         // Mono host: the WPF analysis window (020), in a method of its own, so that the connection runs where WPF is absent.
         private void ShowAnalysisWindow(Control windowToActivate)
         {
-            IrAnalysisWindow ia = null;
+            IrAnalysisWindow analysisWindow = null;
             try
             {
-                ia = new IrAnalysisWindow(global::Selmetra.Thermography.SmartView.Properties.Settings.Default, StreamingCameraEngine.Instance.Engine)
+                analysisWindow = new IrAnalysisWindow(global::Selmetra.Thermography.SmartView.Properties.Settings.Default, StreamingCameraEngine.Instance.Engine)
                 {
                     WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen
                 };
@@ -698,18 +698,18 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                 {
                     // Gives the WPF window the hosting WinForms form as owner so
                     // it can centre on it.
-                    WindowInteropHelper helper = new WindowInteropHelper(ia);
+                    WindowInteropHelper helper = new WindowInteropHelper(analysisWindow);
                     helper.Owner = windowToActivate.Handle;
-                    ia.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
+                    analysisWindow.WindowStartupLocation = System.Windows.WindowStartupLocation.CenterOwner;
                 }
                 // Modal; execution stays here until the analysis window closes.
-                ia.ShowDialog();
+                analysisWindow.ShowDialog();
             }
             finally
             {
-                if (ia != null)
+                if (analysisWindow != null)
                 {
-                    ia.FreeResources();
+                    analysisWindow.FreeResources();
                 }
             }
         }
@@ -736,8 +736,8 @@ namespace Selmetra.Thermography.SmartView.StreamingPlugIn
                     }
                     catch (WebException ex)
                     {
-                        int i = Marshal.GetHRForException(ex);
-                        if (i == -2146233079)
+                        int hresult = Marshal.GetHRForException(ex);
+                        if (hresult == -2146233079)
                         {
                             MessageBox.Show(LanguageLookup.GetString("CAMERA_CONNECTION_TYPE_CHANGED"));
                         }
