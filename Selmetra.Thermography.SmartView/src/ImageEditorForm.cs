@@ -668,7 +668,7 @@ namespace Selmetra.Thermography.SmartView
 							break;
 					}
 
-					if (((IRImageCommonAttributes)(movieControl1.Movie as IRImageCommonAttributes)).Palette.Settings.IsUltraContrastModeRequired)
+					if ((movieControl1.Movie as IRImageCommonAttributes).Palette.Settings.IsUltraContrastModeRequired)
 					{
 						unit = TemperatureUnit.UltraContrast;
 					}

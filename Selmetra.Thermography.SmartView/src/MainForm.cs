@@ -1508,11 +1508,11 @@ namespace Selmetra.Thermography.SmartView
                             child.Location = location;
                         }
 
-                        IRadiometricPalette has = image as IRadiometricPalette;
-                        if (has != null)
+                        IRadiometricPalette radiometricPalette = image as IRadiometricPalette;
+                        if (radiometricPalette != null)
                         {
                             // New images follow the current Fixed Image preference.
-                            has.IsFixedImage = Settings.Default.FixedImage;
+                            radiometricPalette.IsFixedImage = Settings.Default.FixedImage;
                         }
 
                         SetTemperatureUnitsForImage(image, Settings.Default.TemperatureUnit);

@@ -213,7 +213,7 @@ namespace Selmetra.Thermography.SmartView
             //
             this.windowSortByComboBox.Items.Clear();
                 
-            IRAccess.Language.LanguageLookup foo = new IRAccess.Language.LanguageLookup();
+            IRAccess.Language.LanguageLookup lookup = new IRAccess.Language.LanguageLookup();
             // The order in which these items are added must match the ImageSortMode values. The
             // selected index is cast straight to and from the enum, so index 0 is image time and
             // index 1 is file name.

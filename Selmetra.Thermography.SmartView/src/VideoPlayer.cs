@@ -85,10 +85,10 @@ namespace Selmetra.Thermography.SmartView
             // paths, before its components and the base form.
             if( video != null )
             {
-                IDisposable d = (IDisposable)video;
-                if (d !=null)
+                IDisposable disposable = (IDisposable)video;
+                if (disposable !=null)
                 {
-                    d.Dispose();
+                    disposable.Dispose();
                 }
             }
             if( disposing )
@@ -136,16 +136,16 @@ namespace Selmetra.Thermography.SmartView
         ///	</summary>				
         private void SetTitle()
         {
-            string t = DetermineTitle();
+            string title = DetermineTitle();
 
             if (this.File != null && this.File.Dirty)
             {
                 // A file with unsaved changes shows as, for example, "scan01*".
-                t += dirtyIndicator;
+                title += dirtyIndicator;
             }
 
 
-            this.Text = t;
+            this.Text = title;
         }
 
 

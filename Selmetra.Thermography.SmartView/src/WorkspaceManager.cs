@@ -272,12 +272,12 @@ namespace Selmetra.Thermography.SmartView
 
 		private void ShowSaveError(string description, string exceptionMessage)
 		{
-			string s = description;
+			string message = description;
 			if (!string.IsNullOrEmpty(exceptionMessage))
 			{
-				s += Environment.NewLine + Environment.NewLine + exceptionMessage;
+				message += Environment.NewLine + Environment.NewLine + exceptionMessage;
 			}
-			MessageBox.Show(s, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+			MessageBox.Show(message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 		}
 
 		public void SaveAs()

@@ -296,10 +296,10 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
             }
             catch (ArgumentException)
             {
-                string sx = LanguageLookup.GetString("PLEASE_SELECT_A_VALID_REPORT_TEMPLATE_DIRECTORY");
+                string description = LanguageLookup.GetString("PLEASE_SELECT_A_VALID_REPORT_TEMPLATE_DIRECTORY");
                 FolderBrowserDialog fbd = new FolderBrowserDialog()
                 {
-                    Description = sx
+                    Description = description
                 };
                 // A folder chosen here is stored in settings but not saved, so it persists only if
                 // the settings are saved elsewhere. Cancelling returns an empty array rather than

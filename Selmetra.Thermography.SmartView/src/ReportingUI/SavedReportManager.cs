@@ -7,8 +7,7 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
 	{
 		public string Save(string fileName)
 		{
-			string ret = "";
-			return ret;
+			return "";
 		}
 	}
 
