@@ -199,8 +199,8 @@ namespace Selmetra.Thermography.SmartView
                 // The prefix is removed for the header so the column shows only the device user
                 // string, e.g. "__meter_Clamp1" becomes "Clamp1". The row lookups still use the
                 // full prefixed key.
-                string[] temp = item.Split(new string[] { "__meter_" }, StringSplitOptions.RemoveEmptyEntries);
-                sb.Append((temp.Length >= 1 ? temp[0] : "") + _delimiter);
+                string[] nameParts = item.Split(new string[] { "__meter_" }, StringSplitOptions.RemoveEmptyEntries);
+                sb.Append((nameParts.Length >= 1 ? nameParts[0] : "") + _delimiter);
             }
             foreach (string item in userDefinedKeys)
             {
@@ -228,12 +228,12 @@ namespace Selmetra.Thermography.SmartView
                 // Preset headers
                 foreach (string key in presetKeys)
                 {
-                    // TryGetValue sets temp to null when the key is absent, and null concatenates
+                    // TryGetValue sets value to null when the key is absent, and null concatenates
                     // as an empty string, so a missing preset marker becomes an empty cell rather
                     // than shifting the columns.
-                    string temp = String.Empty;
-                    currentRow.TryGetValue(key, out temp);
-                    sb.Append(temp + _delimiter);
+                    string value = String.Empty;
+                    currentRow.TryGetValue(key, out value);
+                    sb.Append(value + _delimiter);
                 }
 
                 // Optional headers
@@ -242,8 +242,8 @@ namespace Selmetra.Thermography.SmartView
                 {
                     if (key.StartsWith("__meter_"))
                     {
-                        string[] temp = key.Split(new string[] { "__meter_" }, StringSplitOptions.RemoveEmptyEntries);
-                        string meterType = temp.Length >= 1 ? temp[0] : "";
+                        string[] nameParts = key.Split(new string[] { "__meter_" }, StringSplitOptions.RemoveEmptyEntries);
+                        string meterType = nameParts.Length >= 1 ? nameParts[0] : "";
                         string tempValue = String.Empty;
                         if (currentRow.TryGetValue(key, out tempValue))
                             meterValues[key] = tempValue;

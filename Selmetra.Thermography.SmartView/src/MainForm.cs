@@ -2415,8 +2415,8 @@ namespace Selmetra.Thermography.SmartView
                             // A read handle is held on each remaining report file while its save
                             // dialog is open. Each handle is closed right after that file's
                             // dialog, and finally closes any that are left.
-                            FileStream temp = File.OpenRead(fileName);
-                            openFilestreams.Add(fileName, temp);
+                            FileStream stream = File.OpenRead(fileName);
+                            openFilestreams.Add(fileName, stream);
                         }
                         catch
                         {

@@ -939,17 +939,17 @@ namespace Selmetra.Thermography.SmartView
 
     private void OkButton_Click(object sender, EventArgs e)
     {
-      string efn = this.ExportFileName;
-      if (efn == null)
+      string exportFileName = this.ExportFileName;
+      if (exportFileName == null)
       {
         return;
       }
       // A file name or folder holding invalid characters makes OK do nothing. The dialog stays
       // open with no message.
-      int fnic = efn.IndexOfAny(System.IO.Path.GetInvalidFileNameChars());
-      int pnic = this._vidHelper.ExportFolder.IndexOfAny(System.IO.Path.GetInvalidPathChars());
+      int invalidFileNameCharIndex = exportFileName.IndexOfAny(System.IO.Path.GetInvalidFileNameChars());
+      int invalidPathCharIndex = this._vidHelper.ExportFolder.IndexOfAny(System.IO.Path.GetInvalidPathChars());
 
-      if (fnic >= 0 || pnic >= 0)
+      if (invalidFileNameCharIndex >= 0 || invalidPathCharIndex >= 0)
       {
         return;
       }
@@ -1422,13 +1422,13 @@ namespace Selmetra.Thermography.SmartView
     // individual - no video, with frame number appending
     private void FrameSelectRadioButton_CheckedChanged(object sender, EventArgs e)
     {
-      RadioButton r = sender as RadioButton;
-      if (r == null)
+      RadioButton radioButton = sender as RadioButton;
+      if (radioButton == null)
         return;
 
-      if (r.Checked)
+      if (radioButton.Checked)
       {
-        if (r == this._individualFrameRadioButton)
+        if (radioButton == this._individualFrameRadioButton)
         {
           this._endFrameTextBox.Visible = false;
           this._endFrameTrackBar.Visible = false;
@@ -1459,7 +1459,7 @@ namespace Selmetra.Thermography.SmartView
           this._selectedFramesLabel.Visible = true;
           this._vidHelper.IsRangeOfFramesOption = false;
         }
-        else if (r == this._rangeFrameRadioButton)
+        else if (radioButton == this._rangeFrameRadioButton)
         {
           this.SetTimeLabel(this._endFrameTrackBar.Value, this._lastFrameTime);
           this._endFrameTextBox.Visible = true;
@@ -1485,14 +1485,14 @@ namespace Selmetra.Thermography.SmartView
 
     private void OutputSelectRadioButton_CheckedChanged(object sender, EventArgs e)
     {
-      RadioButton r = sender as RadioButton;
-      if (r == null)
+      RadioButton radioButton = sender as RadioButton;
+      if (radioButton == null)
         return;
 
       // update export type based on the radioButton selected
-      if (r.Checked)
+      if (radioButton.Checked)
       {
-        if (r == this._videoRadioButton)
+        if (radioButton == this._videoRadioButton)
         {
           this._vidHelper.ExportFormat = VideoExportHelper.VidExFormat.Video;
           this._vidHelper.Extension = ".avi";
@@ -1511,7 +1511,7 @@ namespace Selmetra.Thermography.SmartView
           this._videoTimeStampCheckBox.Enabled = true;
           this._videoPaletteCheckBox.Enabled = true;
         }
-        if (r == this._imageRadioButton)
+        if (radioButton == this._imageRadioButton)
         {
           this._vidHelper.ExportFormat = VideoExportHelper.VidExFormat.Image;
           VideoExportHelper.ImageFormatRecord ifr = this._imageFormatComboBox.SelectedItem as VideoExportHelper.ImageFormatRecord;
@@ -1531,7 +1531,7 @@ namespace Selmetra.Thermography.SmartView
           this._videoTimeStampCheckBox.Enabled = false;
           this._videoPaletteCheckBox.Enabled = false;
         }
-        if (r == this._dataRadioButton)
+        if (radioButton == this._dataRadioButton)
         {
           this._vidHelper.ExportFormat = VideoExportHelper.VidExFormat.Data;
           VideoExportHelper.DataFormatRecord dfr = this._dataFormatComboBox.SelectedItem as VideoExportHelper.DataFormatRecord;
@@ -1554,7 +1554,7 @@ namespace Selmetra.Thermography.SmartView
           this._videoTimeStampCheckBox.Enabled = false;
           this._videoPaletteCheckBox.Enabled = false;
         }
-        if (r == this._is2RadioButton)
+        if (radioButton == this._is2RadioButton)
         {
           this._vidHelper.ExportFormat = VideoExportHelper.VidExFormat.Is2;
           this._vidHelper.Extension = ".is2";
@@ -1583,13 +1583,13 @@ namespace Selmetra.Thermography.SmartView
       // whole days are not shown.
       if (frame > 0 && frame <= this._vidHelper.LastFrame)
       {
-        TimeSpan t = TimeSpan.FromMilliseconds(this._vidHelper.GetMS(frame - 1));
+        TimeSpan frameTime = TimeSpan.FromMilliseconds(this._vidHelper.GetMS(frame - 1));
 
         string estimatedFrameTimeTxt = string.Format("{0:D2}:{1:D2}:{2:D2}.{3:d3}",
-                                                        t.Hours,
-                                                        t.Minutes,
-                                                        t.Seconds,
-                                                        t.Milliseconds);
+                                                        frameTime.Hours,
+                                                        frameTime.Minutes,
+                                                        frameTime.Seconds,
+                                                        frameTime.Milliseconds);
         timeLabel.Text = estimatedFrameTimeTxt;
       }
       else if (frame == 0)

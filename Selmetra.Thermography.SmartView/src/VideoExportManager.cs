@@ -659,15 +659,15 @@ namespace Selmetra.Thermography.SmartView
                 List<IRMarker> marksList = new List<IRMarker>(); 
 
                 // Standard Markers
-                IRMarker m0 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
-                IRMarker m1 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
-                IRMarker m2 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
-                IRMarker m3 = marksC.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
+                IRMarker centerPoint = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_POINT);
+                IRMarker centerBox = marksC.GetStdMarker(IR_MARKER_TYPE.STD_CENTER_BOX);
+                IRMarker coldestPoint = marksC.GetStdMarker(IR_MARKER_TYPE.STD_COLDEST_POINT);
+                IRMarker hottestPoint = marksC.GetStdMarker(IR_MARKER_TYPE.STD_HOTTEST_POINT);
                 // Only add them to the list if any are visible
-                if (m0.Visible) marksList.Add(m0);
-                if (m1.Visible) marksList.Add(m1);
-                if (m2.Visible) marksList.Add(m2);
-                if (m3.Visible) marksList.Add(m3);
+                if (centerPoint.Visible) marksList.Add(centerPoint);
+                if (centerBox.Visible) marksList.Add(centerBox);
+                if (coldestPoint.Visible) marksList.Add(coldestPoint);
+                if (hottestPoint.Visible) marksList.Add(hottestPoint);
 
                 // User defined markers
                 int cnt = marksC.GetUserDefinedMarkerCount();
@@ -678,18 +678,18 @@ namespace Selmetra.Thermography.SmartView
                     if(marksC.GetUserDefinedMarkerByIndex(i).Visible)
                         marksList.Add(marksC.GetUserDefinedMarkerByIndex(i));
                 }
-                string ut;
+                string unitLabel;
                 switch (Settings.Default.TemperatureUnit)
                 {
                     case TemperatureUnit.Celsius:
-                        ut = " (°" + "C)";
+                        unitLabel = " (°" + "C)";
                         break;
                     case TemperatureUnit.Fahrenheit:
-                        ut = " (°" + "F)";
+                        unitLabel = " (°" + "F)";
                         break;
                     // Any unit other than Celsius or Fahrenheit is labelled as K.
                     default:
-                        ut = " (°" + "K)";
+                        unitLabel = " (°" + "K)";
                         break;
                 }
 
@@ -697,7 +697,7 @@ namespace Selmetra.Thermography.SmartView
                 foreach (IRMarker rm in marksList)
                 {
                     // The header line is repeated before every marker, not just written once.
-                    stream.WriteLine(LanguageLookup.GetString("LABEL") + sep + LanguageLookup.GetString("EMISSIVITY") + sep + LanguageLookup.GetString("BACKGROUND") + ut + sep + LanguageLookup.GetString("AVERAGE") + ut + sep + LanguageLookup.GetString("MINIMUM") + ut + sep + LanguageLookup.GetString("MAXIMUM") + ut + sep + LanguageLookup.GetString("POINTS") + ut);
+                    stream.WriteLine(LanguageLookup.GetString("LABEL") + sep + LanguageLookup.GetString("EMISSIVITY") + sep + LanguageLookup.GetString("BACKGROUND") + unitLabel + sep + LanguageLookup.GetString("AVERAGE") + unitLabel + sep + LanguageLookup.GetString("MINIMUM") + unitLabel + sep + LanguageLookup.GetString("MAXIMUM") + unitLabel + sep + LanguageLookup.GetString("POINTS") + unitLabel);
                     stream.Write(rm.Name + sep + Math.Round(rm.GetEmissivity(), 2) + sep + Math.Round(rm.GetBackgroundTemp(_vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetAvgTemp(index, _vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetMinTemp(index, _vidHelper.TempUnit), 2) + sep + Math.Round(rm.GetMaxTemp(index, _vidHelper.TempUnit), 2) + sep);
 
                     // Area and spot markers put their average in the points column.

@@ -232,10 +232,10 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
 
         private void DisposeMember(Object member)
         {
-            IDisposable temp = member as IDisposable;
-            if (temp != null)
+            IDisposable disposable = member as IDisposable;
+            if (disposable != null)
             {
-                temp.Dispose();
+                disposable.Dispose();
             }
         }
         #endregion
