@@ -647,8 +647,8 @@ namespace Selmetra.Thermography.SmartView
 				{
 					Bitmap thumbnail = null;
 
-					System.Windows.Rect _rect = movieControl1.MovieRootRectangle;
-					Rectangle boundingRect = new Rectangle((int)_rect.X, (int)_rect.Y, (int)_rect.Width, (int)_rect.Height);
+					System.Windows.Rect movieRect = movieControl1.MovieRootRectangle;
+					Rectangle boundingRect = new Rectangle((int)movieRect.X, (int)movieRect.Y, (int)movieRect.Width, (int)movieRect.Height);
 
 					// Any stored unit other than Celsius, Kelvin or Fahrenheit falls back to
 					// Fahrenheit for the overlays. Ultra contrast in the movie's palette overrides
@@ -785,14 +785,14 @@ namespace Selmetra.Thermography.SmartView
 		/// </summary>
 		private void setImageCtrlSizeAndLocation()
 		{
-			System.Windows.Rect _rect = movieControl1.BorderRootRectangle;
-			System.Windows.Rect _rect2 = movieControl1.MovieRootRectangle;
+			System.Windows.Rect borderRect = movieControl1.BorderRootRectangle;
+			System.Windows.Rect movieRect = movieControl1.MovieRootRectangle;
 
-			int imageCtrlLocationX = (int)Math.Round(_rect2.X / _rect.Width * elementHost.Width) + elementHost.Location.X;
-			int imageCtrlLocationY = (int)Math.Round(_rect2.Y / _rect.Height * elementHost.Height) + elementHost.Location.Y;
+			int imageCtrlLocationX = (int)Math.Round(movieRect.X / borderRect.Width * elementHost.Width) + elementHost.Location.X;
+			int imageCtrlLocationY = (int)Math.Round(movieRect.Y / borderRect.Height * elementHost.Height) + elementHost.Location.Y;
 
-			int imageCtrlSizeX = (int)Math.Round(_rect2.Width / _rect.Width * elementHost.Width); 
-			int imageCtrlSizeY = (int)Math.Round(_rect2.Height / _rect.Height * elementHost.Height); 
+			int imageCtrlSizeX = (int)Math.Round(movieRect.Width / borderRect.Width * elementHost.Width); 
+			int imageCtrlSizeY = (int)Math.Round(movieRect.Height / borderRect.Height * elementHost.Height); 
 
 			imageCtrl.Size = new Size(imageCtrlSizeX, imageCtrlSizeY);
 			imageCtrl.Location = new Point(imageCtrlLocationX, imageCtrlLocationY);

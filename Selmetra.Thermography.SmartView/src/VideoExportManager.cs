@@ -324,8 +324,8 @@ namespace Selmetra.Thermography.SmartView
             var expFile = _vidHelper.ExportFolder + "\\" + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
             // These reference values are passed by ref and carry over from one frame to the next.
             // They are never reset inside the loop.
-            double refValue1 = 0, refValue2 = 0;
-            int refValue3 = 0, refValue4 = 0;
+            double average = 0, stdDev = 0;
+            int minTempArrayIndex = 0, maxTempArrayIndex = 0;
             for (int frame = _vidHelper.StartFrame; frame <= _vidHelper.EndFrame; frame++)
             {
                 if (frame % 5 == 0)
@@ -359,10 +359,10 @@ namespace Selmetra.Thermography.SmartView
                     actEBG.GetEmissivity(),
                     actEBG.GetBackgroundTemp(TemperatureUnit.Celsius),
                     _vidHelper.TempUnit,
-                    out refValue1,
-                    out refValue2,
-                    out refValue3,
-                    out refValue4
+                    out average,
+                    out stdDev,
+                    out minTempArrayIndex,
+                    out maxTempArrayIndex
                 );
 
                 // The array is indexed [col, row]. GetLength(0) gives the columns and GetLength(1)
@@ -539,8 +539,8 @@ namespace Selmetra.Thermography.SmartView
 
             // Can only be used if Temperature measurement available
             var expFile = _vidHelper.ExportFolder + "\\" + Path.GetFileNameWithoutExtension(_vidHelper.ExportFileName);
-            double refValue1 = 0, refValue2 = 0;
-            int refValue3 = 0, refValue4 = 0;
+            double average = 0, stdDev = 0;
+            int minTempArrayIndex = 0, maxTempArrayIndex = 0;
             foreach (var frame in _vidHelper.IndividualFrameNumbers)
             {
                 counter++;
@@ -570,10 +570,10 @@ namespace Selmetra.Thermography.SmartView
                     actEBG.GetEmissivity(),
                     actEBG.GetBackgroundTemp(TemperatureUnit.Celsius),
                     _vidHelper.TempUnit,
-                    out refValue1,
-                    out refValue2,
-                    out refValue3,
-                    out refValue4
+                    out average,
+                    out stdDev,
+                    out minTempArrayIndex,
+                    out maxTempArrayIndex
                 );
 
                 double[,] result2D = MatrixUtilities.ConvertTo2DArray_double(tempData);

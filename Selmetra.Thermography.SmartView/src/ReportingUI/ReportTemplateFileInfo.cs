@@ -33,8 +33,8 @@ namespace Selmetra.Thermography.SmartView.ReportingUI
             displayName = string.Empty;
             description = string.Empty;
 
-            DocxTagTranslator _tagTranslator = new DocxTagTranslator();
-            Dictionary<DocxTagTranslator.DocxProperties, string> dict = _tagTranslator.GetDocumentProperties(filename);
+            DocxTagTranslator tagTranslator = new DocxTagTranslator();
+            Dictionary<DocxTagTranslator.DocxProperties, string> dict = tagTranslator.GetDocumentProperties(filename);
             // An empty TemplateName falls back to the file name lower-cased with ".docx" removed,
             // so "Site.DOCX" becomes "site".
             displayName = dict[DocxTagTranslator.DocxProperties.TemplateName];
