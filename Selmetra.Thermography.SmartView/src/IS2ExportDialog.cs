@@ -521,10 +521,10 @@ namespace Selmetra.Thermography.SmartView
                 }
 
                 // Generate CSV
-                string tmpStr = FlattenData(sourceStatistics);
+                string csvText = FlattenData(sourceStatistics);
 
                 // Write CSV
-                File.WriteAllText(destinationFilename, tmpStr);
+                File.WriteAllText(destinationFilename, csvText);
 
                 DialogResult = DialogResult.OK;
                 worker.ReportProgress(100, "");

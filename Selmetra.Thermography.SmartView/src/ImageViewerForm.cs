@@ -1551,8 +1551,8 @@ namespace Selmetra.Thermography.SmartView
 
 		private void PlaceAnnotationData(bool replaceAnnotations, AnnotationCategory catPaste, AnnotationItem annPaste, int nodeDropTarget)
 		{
-            IAnnotationsContainer tci = this.imageCtrl.IsiImage as IAnnotationsContainer;
-            if (tci == null)
+            IAnnotationsContainer annotationsContainer = this.imageCtrl.IsiImage as IAnnotationsContainer;
+            if (annotationsContainer == null)
             {
                 return;
             }
@@ -1564,7 +1564,7 @@ namespace Selmetra.Thermography.SmartView
 					// -1 means no category of that name exists yet, so a copy is appended.
 					if (nodeDropTarget == -1)
 					{
-						tci.Annotations.Categories.Add(catPaste.Clone);
+						annotationsContainer.Annotations.Categories.Add(catPaste.Clone);
                     }
                     else if (catPaste != null)
                     {
@@ -1574,20 +1574,20 @@ namespace Selmetra.Thermography.SmartView
                         {
 							foreach (AnnotationItem ann in catPaste.AnnotationItems)
 							{
-                                tci.Annotations[catPaste.Name].AnnotationItems.Add(ann.Clone);
+                                annotationsContainer.Annotations[catPaste.Name].AnnotationItems.Add(ann.Clone);
 							}
-                            tci.Annotations[catPaste.Name].CategoryType = "many";
+                            annotationsContainer.Annotations[catPaste.Name].CategoryType = "many";
 						}
 						else
 						{
 							int copyIndex = 0;
 							copyIndex = nodeDropTarget;
 
-                            tci.Annotations.Categories.RemoveAt(copyIndex);
+                            annotationsContainer.Annotations.Categories.RemoveAt(copyIndex);
 
 							if (copyIndex >= 0)
 							{
-                                tci.Annotations.Categories.Insert(copyIndex, catPaste.Clone);
+                                annotationsContainer.Annotations.Categories.Insert(copyIndex, catPaste.Clone);
 							}
 						}
 					}
@@ -1608,15 +1608,15 @@ namespace Selmetra.Thermography.SmartView
 					{
                         // A shallow copy creates an empty category first, so that the cloned item
                         // can then be added by name.
-                        tci.Annotations.Categories.Add(catPaste.CloneShallow);
-                        tci.Annotations[catPaste.Name].AnnotationItems.Add(annPaste.Clone);
+                        annotationsContainer.Annotations.Categories.Add(catPaste.CloneShallow);
+                        annotationsContainer.Annotations[catPaste.Name].AnnotationItems.Add(annPaste.Clone);
 					}
 
 					// Annotation change: 2008-09-01
 					// Add large-sized annotation to small-sized annotation
 					if (nodeDropTarget != -1)
 					{
-                        tci.Annotations[catPaste.Name].AnnotationItems.Add(annPaste.Clone);
+                        annotationsContainer.Annotations[catPaste.Name].AnnotationItems.Add(annPaste.Clone);
 					}
 				}
 			}
@@ -1625,16 +1625,16 @@ namespace Selmetra.Thermography.SmartView
 
 		private int FindCategory(AnnotationCategory catDragged)
 		{
-            IAnnotationsContainer tci = this.imageCtrl.IsiImage as IAnnotationsContainer;
-            if (tci == null)
+            IAnnotationsContainer annotationsContainer = this.imageCtrl.IsiImage as IAnnotationsContainer;
+            if (annotationsContainer == null)
             {
                 return -1;
             }
 
             // Categories are matched by name only, and the first match wins.
-            for (int i=0; i<tci.Annotations.Categories.Count; i++)
+            for (int i=0; i<annotationsContainer.Annotations.Categories.Count; i++)
             {
-                if (tci.Annotations.Categories.Item(i).Name == catDragged.Name)
+                if (annotationsContainer.Annotations.Categories.Item(i).Name == catDragged.Name)
                 {
                     return i;
                 }
