@@ -24,7 +24,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 return null;
             }
             Selmetra.Thermography.IRAccess.ReferenceImages references = null;
-            int num = 0;
+            int referenceImageCount = 0;
             System.Drawing.Image bitmap = null;
             // Alarm and isotherm settings are copied from the palette once. The flag is set only
             // when Attributes exists.
@@ -37,11 +37,11 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 } else {
                     references = Attributes.ReferenceImagesList;
                     if (references != null) {
-                        num = references.GetReferenceImageCount(0);
+                        referenceImageCount = references.GetReferenceImageCount(0);
                     }
                     // A reference image is fetched only when the first list holds more than one
-                    // image. If references is null, num stays 0 and this is skipped.
-                    if (num > 1) {
+                    // image. If references is null, referenceImageCount stays 0 and this is skipped.
+                    if (referenceImageCount > 1) {
                         bitmap = references.GetReferenceImageByIndex(0, index).GetImage();
                     }
                 }
@@ -97,9 +97,9 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     } else {
                         references = Attributes.ReferenceImagesList;
                         if (references != null) {
-                            num = references.GetReferenceImageCount(0);
+                            referenceImageCount = references.GetReferenceImageCount(0);
                         }
-                        if (num > 1) {
+                        if (referenceImageCount > 1) {
                             bitmap = references.GetReferenceImageByIndex(0, index).GetImage();
                         }
                     }
