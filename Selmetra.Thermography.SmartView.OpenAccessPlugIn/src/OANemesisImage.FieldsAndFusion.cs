@@ -128,10 +128,10 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         #region --      Markers             --
 
 
-        private const short centerPointIndex = (short)2;
-        private const short centerBoxIndex = (short)3;
-        private const short hotPointIndex = (short)4;
-        private const short coldPointIndex = (short)5;
+        private const short centerPointIndex = 2;
+        private const short centerBoxIndex = 3;
+        private const short hotPointIndex = 4;
+        private const short coldPointIndex = 5;
         private const string displayNameOnLabelMarkerConfigKey = "DisplayNameOnLabel";
         private const string displayTempOnLabelMarkerConfigKey = "DisplayTempOnLabel";
         private const string displayMinOnLabelMarkerConfigKey = "DisplayMinOnLabel";

@@ -28,7 +28,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         {
             // Uses the smaller of the two rectangles a point marker can report; only its top-left
             // corner is used below.
-            Rectangle r = srcMarker.GetPointRectEllipseCoordinates((int)0, true);
+            Rectangle r = srcMarker.GetPointRectEllipseCoordinates(0, true);
             PointF p = new PointF(r.Left, r.Top);
             // Position as a fraction of the IR frame. For a 320x240 frame and a corner at (161,
             // 121) this gives (0.503, 0.504).
@@ -170,7 +170,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 case IR_MARKER_TYPE.STD_CENTER_POINT:
                     // Only the corners are used, so for point, hot, cold and centre-point markers the
                     // area is the small point rectangle.
-                    Rectangle r = srcMarker.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
+                    Rectangle r = srcMarker.GetPointRectEllipseCoordinates(0, true);   // will return smaller of the two possible point marker rectangles
                     x1 = r.Left;
                     y1 = r.Top;
                     x2 = r.Right;
@@ -219,7 +219,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         protected PointF GetAnnotationLocation(bool absolute, IRMarker2 srcMarker)
         {
             // Only the top-left corner of the point rectangle is returned; its size is ignored.
-            Rectangle r = srcMarker.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
+            Rectangle r = srcMarker.GetPointRectEllipseCoordinates(0, true);   // will return smaller of the two possible point marker rectangles
 
             PointF p;
             if (absolute)
@@ -292,7 +292,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 // comes from the image maximum or minimum, not from a stored coordinate.
                 if (marker is MarkerPoint && !(marker is MarkerHot) && !(marker is MarkerCold) && null != m && IR_MARKER_TYPE.POINT == m.Type)
                 {
-                    Rectangle r = m.GetPointRectEllipseCoordinates((int)0, true);   // will return smaller of the two possible point marker rectangles
+                    Rectangle r = m.GetPointRectEllipseCoordinates(0, true);   // will return smaller of the two possible point marker rectangles
                     int x1 = r.Left;
                     int y1 = r.Top;
                     // A point counts as out of range when it is outside [0, columns) by [0, rows).
@@ -309,7 +309,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                     // sensor coordinate driven and less location driven, so a flag may not be necessary. In fact,
                     // its not entirely clear what should occur in cases where a rectangle overlaps the edge of
                     // the image... Further review is necessary.
-                    Rectangle markerRect = m.GetPointRectEllipseCoordinates((int)0, true);
+                    Rectangle markerRect = m.GetPointRectEllipseCoordinates(0, true);
                     Rectangle imageRect = new Rectangle(0, 0, (int)IRFrameColumns, (int)IRFrameRows);
                     // A rectangle is out of range only when it misses the image entirely. Partial
                     // overlap still reads stats.
@@ -586,7 +586,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 }
                 else if (null != lm)
                 {
-                    fileMarker = Attributes.Markers.CreateLineMarker(q, new Point(q.X + (int)4, q.Y + (int)4), marker.Name, marker.Visible, false) as IRMarker2;
+                    fileMarker = Attributes.Markers.CreateLineMarker(q, new Point(q.X + 4, q.Y + 4), marker.Name, marker.Visible, false) as IRMarker2;
                     UpdateAnnotationLine(fileMarker, lm);
                 }
                 else if (null != bm)
