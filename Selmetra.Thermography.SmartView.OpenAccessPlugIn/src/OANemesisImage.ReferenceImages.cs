@@ -58,20 +58,18 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 			{
 				return GetAllSensorTemperaturesSingletons(frameIndex);
 			}
-			System.Drawing.Size s2_1 = new System.Drawing.Size(0, 0);
-			System.Drawing.Size s2_2 = new System.Drawing.Size(0, 0);
+			System.Drawing.Size temperatureSize = new System.Drawing.Size(0, 0);
+			System.Drawing.Size colorSize = new System.Drawing.Size(0, 0);
 			// The temperature call's size is the one reported and the one the loop walks; the
 			// colour array is indexed with the same index.
-			double[] pts = sensorBulkData.GetExpandedSensorPixelTemperatures(frameIndex, ref s2_1);
-			sensorSize = s2_1;
-			uint[] colors = sensorBulkData.GetExpandedSensorPixelColors(frameIndex, ref s2_2);
-			bool bEquals = s2_1.Equals(s2_2);
-			int width = s2_1.Width;
-			int height = s2_1.Height;
+			double[] pts = sensorBulkData.GetExpandedSensorPixelTemperatures(frameIndex, ref temperatureSize);
+			sensorSize = temperatureSize;
+			uint[] colors = sensorBulkData.GetExpandedSensorPixelColors(frameIndex, ref colorSize);
+			int width = temperatureSize.Width;
+			int height = temperatureSize.Height;
 			// The capacity comes from the temperature size. When either array is null the list
 			// stays empty, but sensorSize still carries the size that was returned.
 			List<SensorTemperaturePoint> list = new List<SensorTemperaturePoint>(width * height);
-			IEnumerable<SensorTemperaturePoint> res = list;
 			if ((pts != null) && (colors != null))
 			{
 				int index = 0;
@@ -89,7 +87,7 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 					}
 				}
 			}
-			return res;
+			return list;
 		}
 
 		/// <summary>
@@ -813,13 +811,13 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 					TemperatureUnit.Celsius, out envBackgroundTemp, out reflectObjectTemp, out w, out h)
 					)
 				{
-					double[,] dd = MatrixUtilities.ConvertTo2DArray_double(data);
+					double[,] temperatureMatrix = MatrixUtilities.ConvertTo2DArray_double(data);
 					// The data is rotated by the image angle, so the width and height below come
 					// from the rotated array. Dimension 0 is reported as the width.
-					dd = MatrixUtilities.Rotate(dd, (int)this.Angle);
+					temperatureMatrix = MatrixUtilities.Rotate(temperatureMatrix, (int)this.Angle);
 
-					double[] result = MatrixUtilities.ConvertToLinearArray(dd);
-					sensorAreaSize = new System.Drawing.Size(dd.GetUpperBound(0) + 1, dd.GetUpperBound(1) + 1);
+					double[] result = MatrixUtilities.ConvertToLinearArray(temperatureMatrix);
+					sensorAreaSize = new System.Drawing.Size(temperatureMatrix.GetUpperBound(0) + 1, temperatureMatrix.GetUpperBound(1) + 1);
 
 					return result;
 				}
@@ -949,12 +947,12 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
 			using (IDisposableDataBlock data = l_SensorTempAccess.GetColorMapOfIRSensor3Ex(frameIndex, getPIPScaledData, rect,
 				this.Attributes.EBT.GetEmissivity(), this.Attributes.EBT.GetBackgroundTemp(TemperatureUnit.Celsius)))
 			{
-				uint[,] uint2 = MatrixUtilities.ConvertTo2DArray_uint32(data);
-				uint2 = MatrixUtilities.Rotate(uint2, (int)this.Angle);
-				uint[] ii = MatrixUtilities.ConvertToLinearArray(uint2);
-				sensorAreaSize = new System.Drawing.Size(uint2.GetUpperBound(0) + 1, uint2.GetUpperBound(1) + 1);
+				uint[,] colorMatrix = MatrixUtilities.ConvertTo2DArray_uint32(data);
+				colorMatrix = MatrixUtilities.Rotate(colorMatrix, (int)this.Angle);
+				uint[] colorValues = MatrixUtilities.ConvertToLinearArray(colorMatrix);
+				sensorAreaSize = new System.Drawing.Size(colorMatrix.GetUpperBound(0) + 1, colorMatrix.GetUpperBound(1) + 1);
 
-				return ii;
+				return colorValues;
 			}
 
 
