@@ -352,9 +352,9 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                      if (!String.IsNullOrEmpty(AnnotationSeg)) {
                         try {
                             // unconvertable is as good as it gets.
-                            string x = AnnotationUtils.ConvertOldAnnotationSyntaxToNew(AnnotationSeg);
+                            string convertedXml = AnnotationUtils.ConvertOldAnnotationSyntaxToNew(AnnotationSeg);
                             annotations.IsOldSyntaxXml = true;
-                            annotations.Xml = x;
+                            annotations.Xml = convertedXml;
                         }
                         catch {
                         }

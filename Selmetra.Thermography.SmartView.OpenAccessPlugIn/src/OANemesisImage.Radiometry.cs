@@ -669,15 +669,15 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
         {
             if (DisplayMode == FusionDisplayMode.Visual)
             {
-                Size r = MainImage.Size;
+                Size mainImageSize = MainImage.Size;
                 
-                Size p = Attributes.GetPIPAreaSize();
-                int w = p.Width;
-                int h = p.Height;
+                Size pipAreaSize = Attributes.GetPIPAreaSize();
+                int w = pipAreaSize.Width;
+                int h = pipAreaSize.Height;
 
                 // In Visual mode the picture-in-picture area is centred on the main image. For
                 // example, a 640×480 image with a 320×240 area starts at (160, 120).
-                radiometricArea = new Rectangle(new Point(r.Width / 2 - w / 2, r.Height / 2 - h / 2), new Size(w, h));
+                radiometricArea = new Rectangle(new Point(mainImageSize.Width / 2 - w / 2, mainImageSize.Height / 2 - h / 2), new Size(w, h));
             }
             else
             {
