@@ -707,10 +707,10 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 try {
                     // The whole file is read into memory in one pass. Convert.ToInt32 throws for
                     // files of 2 GB or more.
-                    byte[] b = new byte[fInput.Length];
-                    fInput.Read(b, 0, System.Convert.ToInt32(fInput.Length));
+                    byte[] audioBytes = new byte[fInput.Length];
+                    fInput.Read(audioBytes, 0, System.Convert.ToInt32(fInput.Length));
                     fInput.Close();
-                    (Attributes as IRImage_Implementation).setAudioAnnotation(b);
+                    (Attributes as IRImage_Implementation).setAudioAnnotation(audioBytes);
                 }
                 finally {
                     fInput.Close();
