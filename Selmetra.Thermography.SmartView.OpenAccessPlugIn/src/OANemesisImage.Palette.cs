@@ -968,12 +968,12 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
                 {
                     // watch the casting:
 
-                    this.paletteMin_EnergyValue = this.IrImage.EBT.ConvertTempC2SensorValue(MovieFrameIndex, (float) (double) this.Palette.Range.Min.Celsius,
-                            (float) (double) this.Emissivity.Value, (float) (double) this.BackgroundTemp.Celsius, (float) (double) this.Transmission.Value);
+                    this.paletteMin_EnergyValue = this.IrImage.EBT.ConvertTempC2SensorValue(MovieFrameIndex, (float) this.Palette.Range.Min.Celsius,
+                            (float) (double) this.Emissivity.Value, (float) this.BackgroundTemp.Celsius, (float) (double) this.Transmission.Value);
                     // Uses the same emissivity, background temperature and transmission as the
                     // minimum, so both limits are on the same scale for the current movie frame.
-                    this.paletteMax_EnergyValue = this.IrImage.EBT.ConvertTempC2SensorValue(MovieFrameIndex, (float) (double) this.Palette.Range.Max.Celsius,
-                            (float) (double) this.Emissivity.Value, (float) (double) this.BackgroundTemp.Celsius, (float) (double) this.Transmission.Value);
+                    this.paletteMax_EnergyValue = this.IrImage.EBT.ConvertTempC2SensorValue(MovieFrameIndex, (float) this.Palette.Range.Max.Celsius,
+                            (float) (double) this.Emissivity.Value, (float) this.BackgroundTemp.Celsius, (float) (double) this.Transmission.Value);
                 }
             }
             catch { }
