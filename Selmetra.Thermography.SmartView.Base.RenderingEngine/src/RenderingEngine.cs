@@ -1495,13 +1495,13 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                 IAnnotationsContainer toolInterface = args[RenderingEngine.REQUEST_IS2] as IAnnotationsContainer;
                 if (null != toolInterface)
                 {
-                    RenderingEngineDataSet.ResultTableDataTable resultTable1 = new RenderingEngineDataSet.ResultTableDataTable();
+                    RenderingEngineDataSet.ResultTableDataTable resultTable = new RenderingEngineDataSet.ResultTableDataTable();
 
                     string annotationXML = toolInterface.Annotations.Xml;
                     for (int i = 0; i < toolInterface.Annotations.Categories.Count; i++)
                     {
-                        string inString1 = toolInterface.Annotations.Categories[i].Name;
-                        string inString2 = string.Empty;
+                        string rowName = toolInterface.Annotations.Categories[i].Name;
+                        string rowValue = string.Empty;
                         for (int j = 0; j < toolInterface.Annotations.Categories[i].AnnotationItems.Count; j++)
                         {
                             bool itemCheckedForReport = false;
@@ -1538,24 +1538,24 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                                 // the second is checked, the text starts with a newline.
                                 if (j > 0)
                                 {
-                                    inString2 += "\n";
+                                    rowValue += "\n";
                                 }
 
-                                inString2 += toolInterface.Annotations.Categories[i].AnnotationItems[j].Text;
+                                rowValue += toolInterface.Annotations.Categories[i].AnnotationItems[j].Text;
                             }
                         }
 
                         // Categories with no reported text get no row, so a category with every
                         // item unchecked vanishes from the table.
-                        if (false == string.IsNullOrEmpty(inString2))
+                        if (false == string.IsNullOrEmpty(rowValue))
                         {
-                            resultTable1.AddResultTableRow(inString1, inString2);
+                            resultTable.AddResultTableRow(rowName, rowValue);
                         }
                     }
 
                     // The table is added even when it has no rows, as long as the image supports
                     // annotations.
-                    tables.Add(resultTable1);
+                    tables.Add(resultTable);
                 }
             }
 
@@ -1574,7 +1574,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
         {
             Result result = new Result();
 
-            RenderingEngineDataSet.ResultTableDataTable resultTable1 = new RenderingEngineDataSet.ResultTableDataTable();
+            RenderingEngineDataSet.ResultTableDataTable resultTable = new RenderingEngineDataSet.ResultTableDataTable();
 
             // Get the current Language
             string language = "en";
@@ -1583,7 +1583,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                 language = args[REQUEST_LANGUAGE].ToString();
             }
 
-            string inString1 = string.Empty;
+            string rowName = string.Empty;
             // Computed once and used to suppress temperature-derived rows, since gas-find images
             // carry no meaningful temperatures.
             bool gasfindImage = IMAGE_GASFIND_MODE(args);
@@ -1592,29 +1592,29 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
             // table. It is never an empty list.
             if (ValidateRequestValue(args, REQUEST_SETTINGS) && (args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfo"))
             {
-                inString1 = languageLookup.GetTranslation("FILE_NAME", language);
+                rowName = languageLookup.GetTranslation("FILE_NAME", language);
                 // The flag is compared as text, so the value must print exactly as lowercase
                 // "true". A boxed bool true prints as "True" and does not match.
                 if (ValidateRequestValue(args, Add_Image_Name) && args[Add_Image_Name].ToString() == "true")
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_NAME(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_NAME(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("BACKGROUND_TEMPERATURE", language);
+                rowName = languageLookup.GetTranslation("BACKGROUND_TEMPERATURE", language);
                 // Each row has its own settings flag, and the row order below is the order rows
                 // appear in the report.
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoBackgroundTemp") && gasfindImage == false)
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_BACKGROUND_TEMPERATURE(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_BACKGROUND_TEMPERATURE(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("EMISSIVITY", language);
+                rowName = languageLookup.GetTranslation("EMISSIVITY", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoEmissivity") && false == gasfindImage)
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_EMISSIVITY(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_EMISSIVITY(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("TRANSMISSION", language);
+                rowName = languageLookup.GetTranslation("TRANSMISSION", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoTransmission"))
                 {
                     // Transmission and the values below are fetched first and then checked for
@@ -1623,151 +1623,151 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                     var fieldValue = TRANSMISSION(args).Contents as string;
                     if (false == string.IsNullOrEmpty(fieldValue) && false == gasfindImage)
                     {
-                        resultTable1.AddResultTableRow(inString1, fieldValue);
+                        resultTable.AddResultTableRow(rowName, fieldValue);
                     }
                 }
 
-                inString1 = languageLookup.GetTranslation("AVERAGE_TEMPERATURE", language);
+                rowName = languageLookup.GetTranslation("AVERAGE_TEMPERATURE", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoAverageTemp"))
                 {
                     var fieldValue = IMAGE_AVERAGE_TEMPERATURE(args).Contents as string;
                     if (false == string.IsNullOrEmpty(fieldValue) && false == gasfindImage)
                     {
-                        resultTable1.AddResultTableRow(inString1, fieldValue);
+                        resultTable.AddResultTableRow(rowName, fieldValue);
                     }
                 }
 
-                inString1 = languageLookup.GetTranslation("IMAGE_RANGE", language);
+                rowName = languageLookup.GetTranslation("IMAGE_RANGE", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoImageRange"))
                 {
                     var fieldValue = IMAGE_RANGE(args).Contents as string;
                     if (false == string.IsNullOrEmpty(fieldValue) && false == gasfindImage)
                     {
-                        resultTable1.AddResultTableRow(inString1, fieldValue);
+                        resultTable.AddResultTableRow(rowName, fieldValue);
                     }
                 }
 
-                inString1 = languageLookup.GetTranslation("CAMERA_MODEL_CAP", language);
+                rowName = languageLookup.GetTranslation("CAMERA_MODEL_CAP", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoCameraModel"))
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_MODEL(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, CAMERA_MODEL(args).Contents as string);
                 }
 
                 // No settings flag gates this row: it appears whenever the sensor size text is
                 // non-empty, which only fusion images produce.
-                inString1 = languageLookup.GetTranslation("IR_SENSOR_SIZE", language);
+                rowName = languageLookup.GetTranslation("IR_SENSOR_SIZE", language);
                 {
                     var fieldValue = IR_SENSOR_SIZE(args).Contents as string;
                     if (false == string.IsNullOrEmpty(fieldValue))
                     {
-                        resultTable1.AddResultTableRow(inString1, fieldValue);
+                        resultTable.AddResultTableRow(rowName, fieldValue);
                     }
                 }
 
-                inString1 = languageLookup.GetTranslation("CAMERA_SERIAL_NUMBER", language);
+                rowName = languageLookup.GetTranslation("CAMERA_SERIAL_NUMBER", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoCameraSerialNumber"))
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_SERIAL_NUMBER(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, CAMERA_SERIAL_NUMBER(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("DSP_VERSION", language);
+                rowName = languageLookup.GetTranslation("DSP_VERSION", language);
                 // CAMERA_DSP_VERSION runs twice, once to test for null and once to read the value.
                 // Contents may be a non-string, so ToString is used here instead of "as string".
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoDSPVersion") && CAMERA_DSP_VERSION(args).Contents != null)
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_DSP_VERSION(args).Contents.ToString());
+                    resultTable.AddResultTableRow(rowName, CAMERA_DSP_VERSION(args).Contents.ToString());
                 }
 
-                inString1 = languageLookup.GetTranslation("OCA_VERSION", language);
+                rowName = languageLookup.GetTranslation("OCA_VERSION", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoOCAVersion") && CAMERA_OCA_VERSION(args).Contents != null)
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_OCA_VERSION(args).Contents.ToString());
+                    resultTable.AddResultTableRow(rowName, CAMERA_OCA_VERSION(args).Contents.ToString());
                 }
 
-                inString1 = languageLookup.GetTranslation("CAMERA_MANUFACTURER", language);
+                rowName = languageLookup.GetTranslation("CAMERA_MANUFACTURER", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoManufacturer"))
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_MANUFACTURER(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, CAMERA_MANUFACTURER(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("LENS_DESCRIPTION", language);
+                rowName = languageLookup.GetTranslation("LENS_DESCRIPTION", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoLensDescription"))
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_LENS_DESCRIPTION(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, CAMERA_LENS_DESCRIPTION(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("LENS_SERIAL_NUMBER", language);
+                rowName = languageLookup.GetTranslation("LENS_SERIAL_NUMBER", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoLensSerialNum"))
                 {
-                    resultTable1.AddResultTableRow(inString1, CAMERA_LENS_SERIAL_NUMBER(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, CAMERA_LENS_SERIAL_NUMBER(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("IMAGE_TIME", language);
+                rowName = languageLookup.GetTranslation("IMAGE_TIME", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoTime"))
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_TIME_TAG(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_TIME_TAG(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("FILE_LOCATION", language);
+                rowName = languageLookup.GetTranslation("FILE_LOCATION", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoFileLocation"))
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_FILE_LOCATION(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_FILE_LOCATION(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("CALIBRATION_RANGE", language);
+                rowName = languageLookup.GetTranslation("CALIBRATION_RANGE", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoCalibrationRange") && false == gasfindImage)
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_CALIBRATION_RANGE(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_CALIBRATION_RANGE(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("COMPASS", language);
+                rowName = languageLookup.GetTranslation("COMPASS", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoCompass"))
                 {
-                    resultTable1.AddResultTableRow(inString1, COMPASS(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, COMPASS(args).Contents as string);
                 }
 
                 // No settings flag gates the distance row; it is always added, possibly with a
                 // null value. Calling DISTANCE_TO_TARGET also adds CUSTOM to args, so that key
                 // must not already be present when this table is built.
-                inString1 = languageLookup.GetTranslation("DISTANCE_TO_TARGET", language);
+                rowName = languageLookup.GetTranslation("DISTANCE_TO_TARGET", language);
                 {
-                    resultTable1.AddResultTableRow(inString1, DISTANCE_TO_TARGET(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, DISTANCE_TO_TARGET(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("GPS", language);
+                rowName = languageLookup.GetTranslation("GPS", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoGPS"))
                 {
-                    resultTable1.AddResultTableRow(inString1, GPS(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, GPS(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("AIR_TEMP_ADJUSTMENT", language);
+                rowName = languageLookup.GetTranslation("AIR_TEMP_ADJUSTMENT", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoAirTemperatureAdjustment") && false == gasfindImage)
                 {
-                    resultTable1.AddResultTableRow(inString1, AIR_TEMPERATURE_ADJUSTMENT(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, AIR_TEMPERATURE_ADJUSTMENT(args).Contents as string);
                 }
 
-                inString1 = languageLookup.GetTranslation("HUMIDITY_ADJUSTMENT", language);
+                rowName = languageLookup.GetTranslation("HUMIDITY_ADJUSTMENT", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoHumidityAdjustment") && false == gasfindImage)
                 {
-                    resultTable1.AddResultTableRow(inString1, HUMIDITY_ADJUSTMENT(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, HUMIDITY_ADJUSTMENT(args).Contents as string);
                 }
 
                 // Device readings are appended as their own rows, each labelled with the device's
                 // name, between the humidity and severity rows.
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoSelmetraWirelessDeviceMeasurements"))
                 {
-                    GetSelmetraWirelessDeviceMeasurements(args, resultTable1);
+                    GetSelmetraWirelessDeviceMeasurements(args, resultTable);
                 }
 
-                inString1 = languageLookup.GetTranslation("SEVERITY", language);
+                rowName = languageLookup.GetTranslation("SEVERITY", language);
                 if ((args[RenderingEngine.REQUEST_SETTINGS] as IXMLReportSettings).GetBool("IncImageInfoSeverity"))
                 {
-                    resultTable1.AddResultTableRow(inString1, IMAGE_SEVERITY(args).Contents as string);
+                    resultTable.AddResultTableRow(rowName, IMAGE_SEVERITY(args).Contents as string);
                 }
             }
 
             List<DataTable> tables = new List<DataTable>();
-            tables.Add(resultTable1);
+            tables.Add(resultTable);
 
             result.Contents = tables;
 
@@ -1778,9 +1778,9 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
         /// Get data from Selmetra Wireless Device.
         /// </summary>
         /// <param name="args">parameters from the request call - IS2 is required</param>
-        /// <param name="resultTable1">the table the device readings are added to</param>
+        /// <param name="resultTable">the table the device readings are added to</param>
         [ValidIS2Required(true)]
-        private void GetSelmetraWirelessDeviceMeasurements(Dictionary<string, object> args, RenderingEngineDataSet.ResultTableDataTable resultTable1)
+        private void GetSelmetraWirelessDeviceMeasurements(Dictionary<string, object> args, RenderingEngineDataSet.ResultTableDataTable resultTable)
         {
             if (args[RenderingEngine.REQUEST_IS2] is IImageInfo)
             {
@@ -1816,7 +1816,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                                                 pms = pms.Trim();
                                                 // Both the label and the value are trimmed; neither
                                                 // may be null.
-                                                resultTable1.AddResultTableRow(deviceInfo[i].DeviceUserString.Trim(), pms);
+                                                resultTable.AddResultTableRow(deviceInfo[i].DeviceUserString.Trim(), pms);
                                             }
                                         }
                                     }
@@ -1857,14 +1857,14 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
         private Result CNX_READING_TABLE(Dictionary<string, object> args)
         {
             Result result = new Result();
-            RenderingEngineDataSet.ResultTableDataTable resultTable1 = new RenderingEngineDataSet.ResultTableDataTable();
+            RenderingEngineDataSet.ResultTableDataTable resultTable = new RenderingEngineDataSet.ResultTableDataTable();
 
             // Unlike IMAGE_INFO_TABLE, this ignores the report settings: device rows are added
             // whenever the image carries meter data.
-            GetSelmetraWirelessDeviceMeasurements(args, resultTable1);
+            GetSelmetraWirelessDeviceMeasurements(args, resultTable);
 
             List<DataTable> tables = new List<DataTable>();
-            tables.Add(resultTable1);
+            tables.Add(resultTable);
             result.Contents = tables;
 
             return result;
@@ -1934,18 +1934,18 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
 
                 // The column order set below is the order the report shows. The index columns sit
                 // next to the data they number.
-                DataTable resultTable1 = new DataTable(languageLookup.GetTranslation("SHAPE_MARKER_TABLE", language));
-                resultTable1.Columns.Add(nameColumn);
-                resultTable1.Columns.Add(indexColumn);
-                resultTable1.Columns.Add(averageColumn);
-                resultTable1.Columns.Add(minColumn);
-                resultTable1.Columns.Add(maxColumn);
-                resultTable1.Columns.Add(emissivityColumn);
-                resultTable1.Columns.Add(backgroundColumn);
-                resultTable1.Columns.Add(stdDeviationColumn);
-                resultTable1.Columns.Add(catIndexColumn);
-                resultTable1.Columns.Add(catColumn);
-                resultTable1.Columns.Add(annotationColumn);
+                DataTable resultTable = new DataTable(languageLookup.GetTranslation("SHAPE_MARKER_TABLE", language));
+                resultTable.Columns.Add(nameColumn);
+                resultTable.Columns.Add(indexColumn);
+                resultTable.Columns.Add(averageColumn);
+                resultTable.Columns.Add(minColumn);
+                resultTable.Columns.Add(maxColumn);
+                resultTable.Columns.Add(emissivityColumn);
+                resultTable.Columns.Add(backgroundColumn);
+                resultTable.Columns.Add(stdDeviationColumn);
+                resultTable.Columns.Add(catIndexColumn);
+                resultTable.Columns.Add(catColumn);
+                resultTable.Columns.Add(annotationColumn);
 
                 if (null != toolInterface && toolInterface.ShapeMarkersForReport.Count > 0)
                 {
@@ -1958,7 +1958,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                         bool annotationChecked = false;
 
                         //Set outer cell info
-                        newrow = resultTable1.NewRow();
+                        newrow = resultTable.NewRow();
                         newrow[indexColumn] = markerIndex;
                         newrow[nameColumn] = shapeMarker.Name;
 
@@ -2049,11 +2049,11 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                                     // A DataRow can be added to a table only once, so after each
                                     // add a fresh row is built from the added one and used for the
                                     // next item.
-                                    resultTable1.Rows.Add(newrow);
+                                    resultTable.Rows.Add(newrow);
                                     annotationChecked = true;
 
                                     // Set new empty row to copy data from
-                                    DataRow templateRow = resultTable1.NewRow();
+                                    DataRow templateRow = resultTable.NewRow();
                                     // Only non-null cells are copied, so blank columns stay blank
                                     // on the repeated rows. Temperature-derived cells are also
                                     // never copied for gas-find images.
@@ -2080,12 +2080,12 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                         // There are no annotations for this shape marker so just add the row and keep going
                         if (false == annotationChecked)
                         {
-                            resultTable1.Rows.Add(newrow);
+                            resultTable.Rows.Add(newrow);
                         }
                     }
                     // The table is added only when at least one marker exists. An image without
                     // markers gives an empty list, not an empty table.
-                    tables.Add(resultTable1);
+                    tables.Add(resultTable);
                 }
             }
 
@@ -2144,15 +2144,15 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                 DataColumn catColumn = new DataColumn("DESCRIPTION");
                 catColumn.Caption = languageLookup.GetTranslation("DESCRIPTION", language);
 
-                DataTable resultTable1 = new DataTable(languageLookup.GetTranslation("POINT_MARKER_TABLE", language));
-                resultTable1.Columns.Add(nameColumn);
-                resultTable1.Columns.Add(indexColumn);
-                resultTable1.Columns.Add(tempColumn);
-                resultTable1.Columns.Add(emissivityColumn);
-                resultTable1.Columns.Add(backgroundColumn);
-                resultTable1.Columns.Add(catIndexColumn);
-                resultTable1.Columns.Add(catColumn);
-                resultTable1.Columns.Add(annotationColumn);
+                DataTable resultTable = new DataTable(languageLookup.GetTranslation("POINT_MARKER_TABLE", language));
+                resultTable.Columns.Add(nameColumn);
+                resultTable.Columns.Add(indexColumn);
+                resultTable.Columns.Add(tempColumn);
+                resultTable.Columns.Add(emissivityColumn);
+                resultTable.Columns.Add(backgroundColumn);
+                resultTable.Columns.Add(catIndexColumn);
+                resultTable.Columns.Add(catColumn);
+                resultTable.Columns.Add(annotationColumn);
 
                 if (null != toolInterface && toolInterface.PointMarkersForReport.Count > 0)
                 {
@@ -2165,7 +2165,7 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                         bool annotationChecked = false;
 
                         //Set outer cell info
-                        newrow = resultTable1.NewRow();
+                        newrow = resultTable.NewRow();
                         newrow[indexColumn] = markerIndex;
                         newrow[nameColumn] = pointMarker.Name;
                         // Unlike the other temperature cells, this one is filled even for gas-find
@@ -2212,11 +2212,11 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                                 for (int j = 0; j < annotations.Categories[i].AnnotationItems.Count; j++)
                                 {
                                     newrow[annotationColumn] = annotations.Categories[i].AnnotationItems[j].Text;
-                                    resultTable1.Rows.Add(newrow);
+                                    resultTable.Rows.Add(newrow);
                                     annotationChecked = true;
 
                                     // Set new empty row to copy data from
-                                    DataRow templateRow = resultTable1.NewRow();
+                                    DataRow templateRow = resultTable.NewRow();
                                     if (false == newrow.IsNull(annotationColumn)) templateRow[annotationColumn] = newrow[annotationColumn];
                                     if (false == gasfindImage && false == newrow.IsNull(backgroundColumn)) templateRow[backgroundColumn] = newrow[backgroundColumn];
                                     if (false == newrow.IsNull(catColumn)) templateRow[catColumn] = newrow[catColumn];
@@ -2236,10 +2236,10 @@ namespace Selmetra.Thermography.SmartView.Base.RenderingEngine
                         // There are no annotations for this point marker so just add the row and keep going
                         if (false == annotationChecked)
                         {
-                            resultTable1.Rows.Add(newrow);
+                            resultTable.Rows.Add(newrow);
                         }
                     }
-                    tables.Add(resultTable1);
+                    tables.Add(resultTable);
                 }
             }
 
