@@ -32,16 +32,16 @@ namespace Selmetra.Thermography.SmartView.OpenAccessPlugIn
             PointF p = new PointF(r.Left, r.Top);
             // Position as a fraction of the IR frame. For a 320x240 frame and a corner at (161,
             // 121) this gives (0.503, 0.504).
-            PointF r1 = new PointF((float)r.Left / (float)IRFrameColumns, (float)r.Top / (float)IRFrameRows);
+            PointF relativeLocation = new PointF((float)r.Left / (float)IRFrameColumns, (float)r.Top / (float)IRFrameRows);
 
             // workaround for issue 10919 --start
-            if ((Math.Abs(0.5 - r1.X) > 0.02) || (Math.Abs(0.5 - r1.Y) > 0.02))
+            if ((Math.Abs(0.5 - relativeLocation.X) > 0.02) || (Math.Abs(0.5 - relativeLocation.Y) > 0.02))
             {
-                r1 = new PointF(0.5f, 0.5f);
+                relativeLocation = new PointF(0.5f, 0.5f);
             }
             // workaround for issue 10919 --end
 
-            MarkerCenterPoint a = new MarkerCenterPoint(calibrationRange, displayRange, calibrationTableRange, displayUnits, p, r1);
+            MarkerCenterPoint a = new MarkerCenterPoint(calibrationRange, displayRange, calibrationTableRange, displayUnits, p, relativeLocation);
             
             // If the configuration data is null then let the markers assume the default
             IConfigDataContainer markerConfigDataContainer = srcMarker.ConfigData;
