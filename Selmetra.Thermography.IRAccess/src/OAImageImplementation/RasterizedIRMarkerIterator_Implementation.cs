@@ -33,14 +33,14 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			int height = bmp.Height;
 			// Bounds start past the image so the first match replaces them; with no match the box
 			// ends up with negative width and height.
-			int num = width + 1;
-			int num2 = -1;
-			int num3 = height + 1;
-			int num4 = -1;
+			int minX = width + 1;
+			int maxX = -1;
+			int minY = height + 1;
+			int maxY = -1;
 			Dictionary<int, int[]> dictionary = new Dictionary<int, int[]>();
-			// Scratch row reused for every scan line; only the first num5 entries are valid for
+			// Scratch row reused for every scan line; only the first columnCount entries are valid for
 			// the current row.
-			int[] array = new int[width];
+			int[] scratchRow = new int[width];
 			// Each pixel is read as one 32-bit int, so the loop assumes four bytes per pixel and a
 			// stride equal to width times four.
 			BitmapData bitmapData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, bmp.PixelFormat);
@@ -49,33 +49,33 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				int* ptr = (int*)(void*)bitmapData.Scan0;
 				for (int i = 0; i < height; i++)
 				{
-					int num5 = 0;
+					int columnCount = 0;
 					for (int j = 0; j < width; j++)
 					{
 						if (*ptr++ == includedPixelColor)
 						{
-							array[num5++] = j;
-							num = Math.Min(num, j);
-							num2 = Math.Max(num2, j);
-							num3 = Math.Min(num3, i);
-							num4 = Math.Max(num4, i);
+							scratchRow[columnCount++] = j;
+							minX = Math.Min(minX, j);
+							maxX = Math.Max(maxX, j);
+							minY = Math.Min(minY, i);
+							maxY = Math.Max(maxY, i);
 						}
 					}
-					if (num5 > 0)
+					if (columnCount > 0)
 					{
-						int[] array2 = new int[num5];
-						for (int k = 0; k < num5; k++)
+						int[] rowColumns = new int[columnCount];
+						for (int k = 0; k < columnCount; k++)
 						{
-							array2[k] = array[k];
+							rowColumns[k] = scratchRow[k];
 						}
-						dictionary.Add(i, array2);
+						dictionary.Add(i, rowColumns);
 					}
 				}
 			}
 			bmp.UnlockBits(bitmapData);
 			_rasterU = dictionary;
 			_rasterKeysU = _rasterU.Keys.ToArray();
-			_boundingBoxU = new Rectangle(num, num3, num2 - num + 1, num4 - num3 + 1);
+			_boundingBoxU = new Rectangle(minX, minY, maxX - minX + 1, maxY - minY + 1);
 			return true;
 		}
 		public bool Init(Rectangle area)
@@ -85,25 +85,25 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			Dictionary<int, int[]> dictionary = new Dictionary<int, int[]>();
 			if (1 == width && 1 == height)
 			{
-				int[] array = new int[width];
-				array[0] = area.Left;
-				dictionary.Add(area.Top, array);
+				int[] singleColumn = new int[width];
+				singleColumn[0] = area.Left;
+				dictionary.Add(area.Top, singleColumn);
 			}
 			else if (width >= 0 && height >= 0)
 			{
 				// Columns run from Left to Left + Width inclusive, so a 3-wide rectangle yields
 				// four columns; rows likewise span Height + 1.
-				int[] array2 = new int[width + 1];
-				int num = 0;
+				int[] columns = new int[width + 1];
+				int columnIndex = 0;
 				for (int i = 0; i <= width; i++)
 				{
-					array2[num++] = area.Left + i;
+					columns[columnIndex++] = area.Left + i;
 				}
 				for (int j = 0; j <= height; j++)
 				{
 					// Each row gets its own copy, so a caller changing one row's array cannot
 					// change another row.
-					dictionary.Add(j + area.Top, (int[])array2.Clone());
+					dictionary.Add(j + area.Top, (int[])columns.Clone());
 				}
 			}
 			_rasterU = dictionary;
