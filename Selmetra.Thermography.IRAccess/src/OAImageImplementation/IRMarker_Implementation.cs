@@ -43,7 +43,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       ImageTemperatureSource temperatureSource,
       string optionalID = null)
     {
-      IRMarker_Implementation markerImplementation = (IRMarker_Implementation) null;
+      IRMarker_Implementation markerImplementation = null;
       if (srcData != null)
       {
         markerImplementation = new IRMarker_Implementation();
@@ -64,13 +64,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       ImageTemperatureSource temperatureSource,
       string optionalID)
     {
-      bool flag1 = false;
+      bool recognized = false;
       if (isStandardType)
       {
         this._bufferData = new USER_DEFINED_MARKER_WRAPPER();
         // Standard markers accept only rectangle-backed types (centerBox, imageArea) and
         // point-backed types (centerPoint, hotSpot, coldSpot). Any other standardMarkerType leaves
-        // flag1 false.
+        // recognized false.
         switch (standardMarkerType)
         {
           case IR_MARKER_TYPE.STD_CENTER_BOX:
@@ -78,7 +78,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             this._markerType = standardMarkerType;
             this._bufferData.markerRectangle = marker as USER_DEFINED_MARKER_RECTANGLE;
             this._commonCharacteristics = this._bufferData.markerRectangle.characteristics;
-            flag1 = true;
+            recognized = true;
             break;
           case IR_MARKER_TYPE.STD_CENTER_POINT:
           case IR_MARKER_TYPE.STD_HOTTEST_POINT:
@@ -86,7 +86,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             this._markerType = standardMarkerType;
             this._bufferData.markerPoint = marker as USER_DEFINED_MARKER_POINT;
             this._commonCharacteristics = this._bufferData.markerPoint.characteristics;
-            flag1 = true;
+            recognized = true;
             break;
         }
       }
@@ -137,9 +137,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           this._commonCharacteristics = this._bufferData.markerPolygon.characteristics;
         }
         // Unknown here means the wrapper held no shape at all.
-        flag1 = this._markerType != IR_MARKER_TYPE.INVALID;
+        recognized = this._markerType != IR_MARKER_TYPE.INVALID;
       }
-      if (flag1)
+      if (recognized)
       {
         this._parent = parent;
         this._temperatureSource = temperatureSource;
@@ -153,7 +153,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           this._commonCharacteristics.useImageEBT = true;
         }
       }
-      return flag1;
+      return recognized;
     }
 
     /// <summary>
@@ -176,23 +176,23 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     {
       get
       {
-        object obj;
+        object state;
         switch (this._markerType)
         {
           case IR_MARKER_TYPE.STD_CENTER_BOX:
           case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
-            obj = (object) this._bufferData.markerRectangle;
+            state = this._bufferData.markerRectangle;
             break;
           case IR_MARKER_TYPE.STD_CENTER_POINT:
           case IR_MARKER_TYPE.STD_HOTTEST_POINT:
           case IR_MARKER_TYPE.STD_COLDEST_POINT:
-            obj = (object) this._bufferData.markerPoint;
+            state = this._bufferData.markerPoint;
             break;
           default:
-            obj = (object) this._bufferData;
+            state = this._bufferData;
             break;
         }
-        return obj;
+        return state;
       }
     }
 
@@ -220,22 +220,22 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     {
       // Zero emissivity counts as "not set" and defers to the parent image, the same rule
       // GetBackgroundTemp uses.
-      if (this._commonCharacteristics.useImageEBT || 0.0 == (double) this._commonCharacteristics.markerEmissivity)
+      if (this._commonCharacteristics.useImageEBT || 0.0 == this._commonCharacteristics.markerEmissivity)
         return ((EmissivityBGTempTransmission) this._parent).GetEmissivity();
       // Values outside 0..1 are read as percentages and written back in normalised form. For
       // example, 95 becomes 0.95, 250 becomes 2.5 and is clamped to 1, and -5 becomes -0.05 and is
       // raised to 0.01.
-      if ((double) this._commonCharacteristics.markerEmissivity < 0.0 || (double) this._commonCharacteristics.markerEmissivity > 1.0)
+      if (this._commonCharacteristics.markerEmissivity < 0.0 || this._commonCharacteristics.markerEmissivity > 1.0)
       {
         float markerEmissivity = this._commonCharacteristics.markerEmissivity / 100f;
-        if ((double) markerEmissivity > 0.01 && (double) markerEmissivity <= 1.0)
+        if (markerEmissivity > 0.01 && markerEmissivity <= 1.0)
           this._commonCharacteristics.markerEmissivity = markerEmissivity;
-        else if ((double) markerEmissivity > 1.0)
+        else if (markerEmissivity > 1.0)
           this._commonCharacteristics.markerEmissivity = 1f;
         else
           this._commonCharacteristics.markerEmissivity = 0.01f;
       }
-      return (double) this._commonCharacteristics.markerEmissivity;
+      return this._commonCharacteristics.markerEmissivity;
     }
 
     /// <summary>
@@ -250,7 +250,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         this._commonCharacteristics.markerEmissivity = (float) newEmissivity;
         this._markerStats.ClearCachedStats(-1);
       }
-      return (double) this._commonCharacteristics.markerEmissivity;
+      return this._commonCharacteristics.markerEmissivity;
     }
 
     /// <summary>
@@ -258,7 +258,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     /// </summary>
     public double GetBackgroundTemp([In] TemperatureUnit desiredTempUnits)
     {
-      return this._commonCharacteristics.useImageEBT || 0.0 == (double) this._commonCharacteristics.markerEmissivity ? ((EmissivityBGTempTransmission) this._parent).GetBackgroundTemp(desiredTempUnits) : TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, desiredTempUnits);
+      return this._commonCharacteristics.useImageEBT || 0.0 == this._commonCharacteristics.markerEmissivity ? ((EmissivityBGTempTransmission) this._parent).GetBackgroundTemp(desiredTempUnits) : TemperatureMath.ConvertTemperatureUnits(this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, desiredTempUnits);
     }
 
     /// <summary>
@@ -268,13 +268,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public double SetBackgroundTemp([In] double newBgTemp, [In] TemperatureUnit newBgTempUnits)
     {
       this._commonCharacteristics.useImageEBT = false;
-      float temperatureUnits = (float) TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.Celsius);
-      if ((double) this._commonCharacteristics.markerBackgroundTempC != (double) temperatureUnits)
+      float newBgTempC = (float) TemperatureMath.ConvertTemperatureUnits(newBgTemp, newBgTempUnits, TemperatureUnit.Celsius);
+      if (this._commonCharacteristics.markerBackgroundTempC != newBgTempC)
       {
-        this._commonCharacteristics.markerBackgroundTempC = temperatureUnits;
+        this._commonCharacteristics.markerBackgroundTempC = newBgTempC;
         this._markerStats.ClearCachedStats(-1);
       }
-      return TemperatureMath.ConvertTemperatureUnits((double) this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, newBgTempUnits);
+      return TemperatureMath.ConvertTemperatureUnits(this._commonCharacteristics.markerBackgroundTempC, TemperatureUnit.Celsius, newBgTempUnits);
     }
 
     public int GetHumidityPercent() => 0;
@@ -349,7 +349,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public bool IsAnnotated => false;
 
     [DispId(18)]
-    public IRAnnotationsBlock Annotations => (IRAnnotationsBlock) null;
+    public IRAnnotationsBlock Annotations => null;
 
     [DispId(19)]
     public IConfigDataContainer ConfigData
@@ -410,7 +410,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     /// </summary>
     public Rectangle GetPointRectEllipseCoordinates(int frameIndex, bool irSensorCoordinates)
     {
-      Rectangle[] rectangleArray = (Rectangle[]) null;
+      Rectangle[] rectangleArray = null;
       if (this._bufferData.markerPoint != null)
       {
         PointStructure markerPixelIndex = this._bufferData.markerPoint.markerPixelIndex;
@@ -456,12 +456,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       out Point endPoint)
     {
       PointStructure markerPixelIndexStart = this._bufferData.markerLine.markerPixelIndexStart;
-      PointStructure pointStructure = this._bufferData.markerLine.markerPixelIndexFinish;
+      PointStructure markerPixelIndexFinish = this._bufferData.markerLine.markerPixelIndexFinish;
       // The line is carried as a rectangle only so the same rect-mapping routine can convert both
       // ends. Right and Bottom then give back the finish point.
       Rectangle[] rects = new Rectangle[1]
       {
-        new Rectangle(markerPixelIndexStart.X, markerPixelIndexStart.Y, pointStructure.X - markerPixelIndexStart.X, pointStructure.Y - markerPixelIndexStart.Y)
+        new Rectangle(markerPixelIndexStart.X, markerPixelIndexStart.Y, markerPixelIndexFinish.X - markerPixelIndexStart.X, markerPixelIndexFinish.Y - markerPixelIndexStart.Y)
       };
       if (!irSensorCoordinates)
         this._parent.MapIRSensorRects2IRBitmapRects(ref rects, this._parent.FractionalZoom, ((IRImageRenderingInfo) this._parent).PIPMode);
@@ -470,7 +470,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     }
 
     /// <summary>
-    /// Always rasterises frame 0. Each raster line yields its X values at row num.
+    /// Always rasterises frame 0. Each raster line yields its X values at row sensorRow.
     /// </summary>
     public virtual IEnumerable<Point> GetAllSensorPoints()
     {
@@ -478,21 +478,21 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       IRasterizedIRMarkerIterator markerRaster = this.GetMarkerRaster(0);
       if (markerRaster != null)
       {
-        bool flag = false;
-        int num;
-        int[] firstRasterLine = markerRaster.GetFirstRasterLine(out num);
+        bool reachedEnd = false;
+        int sensorRow;
+        int[] firstRasterLine = markerRaster.GetFirstRasterLine(out sensorRow);
         do
         {
           for (int index = 0; index < firstRasterLine.Length; ++index)
-            allSensorPoints.Add(new Point(firstRasterLine[index], num));
-          flag = !markerRaster.MoveNext();
-          firstRasterLine = markerRaster.GetNextRasterLine(out num);
+            allSensorPoints.Add(new Point(firstRasterLine[index], sensorRow));
+          reachedEnd = !markerRaster.MoveNext();
+          firstRasterLine = markerRaster.GetNextRasterLine(out sensorRow);
           if (firstRasterLine == null)
-            flag = true;
+            reachedEnd = true;
         }
-        while (!flag);
+        while (!reachedEnd);
       }
-      return (IEnumerable<Point>) allSensorPoints;
+      return allSensorPoints;
     }
 
     public bool SetPolygonCoordinates(bool irSensorCoordinates, Point[] polygonPoints)
@@ -579,7 +579,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     public IRasterizedIRMarkerIterator GetMarkerRaster(int frameIndex, out Size sensorSize)
     {
       sensorSize = new Size(-1, -1);
-      RasterizedIRMarkerIterator_Implementation markerCoordinates = (RasterizedIRMarkerIterator_Implementation) null;
+      RasterizedIRMarkerIterator_Implementation markerCoordinates = null;
       switch (this._markerType)
       {
         case IR_MARKER_TYPE.POLYGON:
@@ -595,7 +595,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           markerCoordinates = this.GetRasterizedPointOrRectMarkerCoordinates(frameIndex, out sensorSize);
           break;
       }
-      return markerCoordinates != null ? (IRasterizedIRMarkerIterator) markerCoordinates : (IRasterizedIRMarkerIterator) null;
+      return markerCoordinates != null ? (IRasterizedIRMarkerIterator) markerCoordinates : null;
     }
 
     private bool GetSensorSize(int frameIndex, out Size sensorSize)
@@ -628,7 +628,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       // Line, ellipse and polygon shapes are rasterised by drawing white on a black sensor-sized
       // bitmap. The iterator then collects the pixels whose colour equals white.
       Bitmap image = new Bitmap(sensorSize.Width, sensorSize.Height, PixelFormat.Format32bppArgb);
-      using (Graphics graphics = Graphics.FromImage((Image) image))
+      using (Graphics graphics = Graphics.FromImage(image))
       {
         graphics.FillRectangle(Brushes.Black, new Rectangle(new Point(0, 0), sensorSize));
         graphics.DrawLine(Pens.White, startPoint, endPoint);
@@ -646,7 +646,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
       path.AddEllipse(coordinates);
       Bitmap image = new Bitmap(sensorSize.Width, sensorSize.Height, PixelFormat.Format32bppArgb);
-      using (Graphics graphics = Graphics.FromImage((Image) image))
+      using (Graphics graphics = Graphics.FromImage(image))
       {
         graphics.FillRectangle(Brushes.Black, new Rectangle(new Point(0, 0), sensorSize));
         // The outline is drawn as well as filled so the border pixels count as inside the marker.
@@ -666,7 +666,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       System.Drawing.Drawing2D.GraphicsPath path = new System.Drawing.Drawing2D.GraphicsPath();
       path.AddPolygon(polygonCoordinates);
       Bitmap image = new Bitmap(sensorSize.Width, sensorSize.Height, PixelFormat.Format32bppArgb);
-      using (Graphics graphics = Graphics.FromImage((Image) image))
+      using (Graphics graphics = Graphics.FromImage(image))
       {
         graphics.FillRectangle(Brushes.Black, new Rectangle(new Point(0, 0), sensorSize));
         graphics.DrawPath(Pens.White, path);
@@ -826,7 +826,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         for (int x = 0; x < rectangle.Width; ++x)
         {
           // The array is indexed [x, y], with dimension 0 as the width.
-          double temperatureC = (double) temperatureValuesCelsius[x, y];
+          double temperatureC = temperatureValuesCelsius[x, y];
           if (temperatureC < minTempC)
           {
             minTempC = temperatureC;
@@ -902,7 +902,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       {
         Rectangle irSensorAreaOverlap = rasterizedIRMarkerIterator.IRSensorAreaOverlap;
         if (!boundingBox.Contains(irSensorAreaOverlap))
-          rasterizedIRMarkerIterator = (IRasterizedIRMarkerIterator) null;
+          rasterizedIRMarkerIterator = null;
       }
       if (rasterizedIRMarkerIterator == null)
         rasterizedIRMarkerIterator = this.GetMarkerRaster(frameIndex, out sensorSize);
@@ -923,30 +923,30 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         float[,] temperatureValuesCelsius = this._temperatureSource.GetTemperatureValuesCelsius(frameIndex, boundingBox, tempTransmission);
         int rasterLine;
         int[] firstRasterLine = rasterizedIRMarkerIterator.GetFirstRasterLine(out rasterLine);
-        bool flag = firstRasterLine == null;
-        while (!flag && temperatureValuesCelsius != null)
+        bool reachedEnd = firstRasterLine == null;
+        while (!reachedEnd && temperatureValuesCelsius != null)
         {
-          foreach (int num in firstRasterLine)
+          foreach (int sensorColumn in firstRasterLine)
           {
             try
             {
               // Raster pixels outside the box are skipped. Any indexing failure drops only that
               // pixel.
-              if (boundingBox.Contains(num, rasterLine))
+              if (boundingBox.Contains(sensorColumn, rasterLine))
               {
-                int x = num - pointIsWithinRect.X;
+                int x = sensorColumn - pointIsWithinRect.X;
                 int y = rasterLine - pointIsWithinRect.Y;
-                double temperatureC = (double) temperatureValuesCelsius[x, y];
+                double temperatureC = temperatureValuesCelsius[x, y];
                 if (temperatureC < minTempC)
                 {
                   minTempC = temperatureC;
-                  minTempLocation.X = num;
+                  minTempLocation.X = sensorColumn;
                   minTempLocation.Y = rasterLine;
                 }
                 if (temperatureC > maxTempC)
                 {
                   maxTempC = temperatureC;
-                  maxTempLocation.X = num;
+                  maxTempLocation.X = sensorColumn;
                   maxTempLocation.Y = rasterLine;
                 }
                 statisticsAccumulator.AppendValue(temperatureC);
@@ -956,7 +956,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
             }
           }
-          flag = !rasterizedIRMarkerIterator.MoveNext();
+          reachedEnd = !rasterizedIRMarkerIterator.MoveNext();
           firstRasterLine = rasterizedIRMarkerIterator.GetNextRasterLine(out rasterLine);
         }
         pixelCount = statisticsAccumulator.SampleCount;
@@ -975,7 +975,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     /// </summary>
     protected bool RecomputeStatistics(int frameIndex)
     {
-      bool flag = false;
+      bool cached = false;
       double avgTempC = -274.15;
       double minTempC = -274.15;
       double maxTempC = -274.15;
@@ -983,15 +983,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       int pixelCount = -1;
       Point maxTempLocation = new Point(-1, -1);
       Point minTempLocation = new Point(-1, -1);
-      IRasterizedIRMarkerIterator rasterizedIterator = (IRasterizedIRMarkerIterator) null;
+      IRasterizedIRMarkerIterator rasterizedIterator = null;
       IR_CAMERA_FAMILY irCameraFamily = ((IRImageInfo) this._parent).IRCameraFamily;
       // These camera families take one sensor reading at the marker's top-left. That reading is
       // used as the min, max and average over one pixel, and the locations stay (-1,-1).
       if (irCameraFamily == IR_CAMERA_FAMILY.STX || irCameraFamily == IR_CAMERA_FAMILY.DPA)
       {
         Rectangle coordinates = this.GetPointRectEllipseCoordinates(0, true);
-        double sensorTemp = (double) this._parent.GetIRSensorTemp(frameIndex, coordinates.X, coordinates.Y, TemperatureUnit.Celsius);
-        flag = this._markerStats.CacheStatistics(frameIndex, sensorTemp, sensorTemp, sensorTemp, 0.0, 1, minTempLocation, maxTempLocation, rasterizedIterator);
+        double sensorTemp = this._parent.GetIRSensorTemp(frameIndex, coordinates.X, coordinates.Y, TemperatureUnit.Celsius);
+        cached = this._markerStats.CacheStatistics(frameIndex, sensorTemp, sensorTemp, sensorTemp, 0.0, 1, minTempLocation, maxTempLocation, rasterizedIterator);
       }
       else
       {
@@ -1012,10 +1012,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
               this._markerStats.RasterizedIterator = rasterizedIterator;
               break;
           }
-          flag = this._markerStats.CacheStatistics(frameIndex, avgTempC, minTempC, maxTempC, stdDeviationK, pixelCount, minTempLocation, maxTempLocation, rasterizedIterator);
+          cached = this._markerStats.CacheStatistics(frameIndex, avgTempC, minTempC, maxTempC, stdDeviationK, pixelCount, minTempLocation, maxTempLocation, rasterizedIterator);
         }
       }
-      return flag;
+      return cached;
     }
 
     [DispId(20)]
@@ -1157,7 +1157,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       /// </summary>
       public bool ClearCachedStats(int frameIndex)
       {
-        this._rasterizedIterator = (IRasterizedIRMarkerIterator) null;
+        this._rasterizedIterator = null;
         if (-1 == frameIndex)
         {
           this.cache = new Dictionary<int, IRMarker_Implementation.MarkerStatsCacheEntry>();
