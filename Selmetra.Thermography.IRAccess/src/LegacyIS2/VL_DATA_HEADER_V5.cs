@@ -65,10 +65,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         vlImageMetadataVgpb.fsModeFOVWindowY = (int) this.vlDataHeight - vlImageMetadataVgpb.fsModeFOVWindowHeight - this.yParallaxOffset;
         // The PIP window is centred on the full-screen window by moving it left by half the extra
         // width. For example, fs width 200 and pip width 300 give a ratio of 1.5, so X = fsX - 50.
-        double num1 = (double) this.pipModeFOVWindowWidth / (double) this.fsModeFOVWindowWidth;
-        vlImageMetadataVgpb.pipModeFOVWindowX = vlImageMetadataVgpb.fsModeFOVWindowX - (int) Math.Round((double) this.fsModeFOVWindowWidth * (num1 - 1.0) / 2.0);
-        double num2 = (double) this.pipModeFOVWindowHeight / (double) this.fsModeFOVWindowHeight;
-        vlImageMetadataVgpb.pipModeFOVWindowY = vlImageMetadataVgpb.fsModeFOVWindowY - (int) Math.Round((double) this.fsModeFOVWindowHeight * (num2 - 1.0) / 2.0);
+        double pipToFsWidthRatio = (double) this.pipModeFOVWindowWidth / (double) this.fsModeFOVWindowWidth;
+        vlImageMetadataVgpb.pipModeFOVWindowX = vlImageMetadataVgpb.fsModeFOVWindowX - (int) Math.Round((double) this.fsModeFOVWindowWidth * (pipToFsWidthRatio - 1.0) / 2.0);
+        double pipToFsHeightRatio = (double) this.pipModeFOVWindowHeight / (double) this.fsModeFOVWindowHeight;
+        vlImageMetadataVgpb.pipModeFOVWindowY = vlImageMetadataVgpb.fsModeFOVWindowY - (int) Math.Round((double) this.fsModeFOVWindowHeight * (pipToFsHeightRatio - 1.0) / 2.0);
       }
       else if (80 == sensorWidth && this.fovImageHeight == this.fovImageWidth)
       {
@@ -78,10 +78,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         vlImageMetadataVgpb.pipModeFOVWindowHeight = this.pipModeFOVWindowHeight * 240 / 320;
         vlImageMetadataVgpb.fsModeFOVWindowX = this.xParallaxOffset;
         vlImageMetadataVgpb.fsModeFOVWindowY = (int) this.vlDataHeight - vlImageMetadataVgpb.fsModeFOVWindowHeight - this.yParallaxOffset / 2;
-        double num = (double) this.pipModeFOVWindowWidth / (double) this.fsModeFOVWindowWidth;
-        vlImageMetadataVgpb.pipModeFOVWindowX = vlImageMetadataVgpb.fsModeFOVWindowX - (int) Math.Round((double) this.fsModeFOVWindowWidth * (num - 1.0) / 2.0);
-        double num3 = (double) this.pipModeFOVWindowHeight / (double) this.fsModeFOVWindowHeight;
-        vlImageMetadataVgpb.pipModeFOVWindowY = vlImageMetadataVgpb.fsModeFOVWindowY - (int) Math.Round((double) vlImageMetadataVgpb.fsModeFOVWindowHeight * (num3 - 1.0) / 2.0);
+        double pipToFsWidthRatio = (double) this.pipModeFOVWindowWidth / (double) this.fsModeFOVWindowWidth;
+        vlImageMetadataVgpb.pipModeFOVWindowX = vlImageMetadataVgpb.fsModeFOVWindowX - (int) Math.Round((double) this.fsModeFOVWindowWidth * (pipToFsWidthRatio - 1.0) / 2.0);
+        double pipToFsHeightRatio = (double) this.pipModeFOVWindowHeight / (double) this.fsModeFOVWindowHeight;
+        vlImageMetadataVgpb.pipModeFOVWindowY = vlImageMetadataVgpb.fsModeFOVWindowY - (int) Math.Round((double) vlImageMetadataVgpb.fsModeFOVWindowHeight * (pipToFsHeightRatio - 1.0) / 2.0);
       }
       else if (60 == sensorWidth)
       {
@@ -145,8 +145,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
       else
       {
         this.xParallaxOffset = value.fsModeFOVWindowX;
-        int num = (int) this.vlDataHeight - value.fsModeFOVWindowHeight - value.fsModeFOVWindowY;
-        this.yParallaxOffset = num;
+        this.yParallaxOffset = (int) this.vlDataHeight - value.fsModeFOVWindowHeight - value.fsModeFOVWindowY;
       }
       return true;
     }
