@@ -247,7 +247,7 @@ namespace Selmetra.Thermography.IRAccess
                             MemoryStream ms = new System.IO.MemoryStream(data);
                             var image = System.Drawing.Image.FromStream(ms);
                             if (image != null)
-                                result = (object)image;
+                                result = image;
                             else
                                 result = data;
 

@@ -80,7 +80,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             {
             }
 
-            _record = (object)consensusCheck;
+            _record = consensusCheck;
             // The input array is kept as given, not copied, and Initialized reports only whether
             // this is set.
             _cachedData = (byte[])segmentData;
@@ -289,7 +289,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             // structSize counts the header and the payload together, for example 9600 plus the
             // size of the header.
             backwardsCompatible.structSize += (UInt32)_imagePayload.Length;
-            this._record = (object)backwardsCompatible;
+            this._record = backwardsCompatible;
             return _record != null;
         }
     }

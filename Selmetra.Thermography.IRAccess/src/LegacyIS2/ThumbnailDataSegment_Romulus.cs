@@ -90,7 +90,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             {
             }
 
-            _record = (object)consensusCheck;
+            _record = consensusCheck;
             // The caller's array is kept without a copy, so changes made to it later also show up
             // here.
             _cachedData = segmentData;
@@ -301,7 +301,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 this._imagePayload = new byte[latestVersion.thumbnailWidth * latestVersion.thumbnailHeight * 2];
                 // structSize counts both the header and the payload.
                 latestVersion.structSize = (UInt32)(System.Runtime.InteropServices.Marshal.SizeOf<THUMBNAIL_DATA_HEADER_V3>(latestVersion) + _imagePayload.Length);
-                this._record = (object)latestVersion;
+                this._record = latestVersion;
             }
             else
             {
@@ -321,7 +321,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 backwardsCompatible.vlDataHeight = 1600;
                 this._imagePayload = new byte[backwardsCompatible.thumbnailWidth * backwardsCompatible.thumbnailHeight * 2];
                 backwardsCompatible.structSize = (UInt32)(System.Runtime.InteropServices.Marshal.SizeOf<THUMBNAIL_DATA_HEADER_V2>(backwardsCompatible) + _imagePayload.Length);
-                this._record = (object)backwardsCompatible;
+                this._record = backwardsCompatible;
             }
             return _record != null;
         }
