@@ -40,7 +40,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                 fixed (byte* data = _inData) {
                     var outLen = (data[3] << 24) + (data[2] << 16) + (data[1] << 8) + data[0];
                     _outData = new short[outLen / 2];
-                    var num = 4;
+                    var inByteIndex = 4;
                     var numBits = 0;
                     int numCount = 0;
                     short rad = 0;
@@ -57,15 +57,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                             rad = (byte)(rad << 1);
 
                             if (numBits >= 8) {
-                                num++;
+                                inByteIndex++;
                                 numBits = 0;
                             }
 
-                            if (num >= _inData.Length) {
+                            if (inByteIndex >= _inData.Length) {
                                 throw new IndexOutOfRangeException();
                             }
 
-                            if ((data[num] & mask[numBits]) > 0) {
+                            if ((data[inByteIndex] & mask[numBits]) > 0) {
                                 rad++;
                             }
 
@@ -83,15 +83,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                                 rad <<= 1;
 
                                 if (numBits >= 8) {
-                                    num++;
+                                    inByteIndex++;
                                     numBits = 0;
                                 }
 
-                                if (num >= _inData.Length) {
+                                if (inByteIndex >= _inData.Length) {
                                     throw new IndexOutOfRangeException();
                                 }
 
-                                if ((data[num] & mask[numBits]) > 0) {
+                                if ((data[inByteIndex] & mask[numBits]) > 0) {
                                     rad++;
                                 }
 
@@ -111,15 +111,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                                 var negative = false;
 
                                 if (numBits >= 8) {
-                                    num++;
+                                    inByteIndex++;
                                     numBits = 0;
                                 }
 
-                                if (num >= _inData.Length) {
+                                if (inByteIndex >= _inData.Length) {
                                     throw new IndexOutOfRangeException();
                                 }
 
-                                if ((data[num] & mask[numBits]) > 0) {
+                                if ((data[inByteIndex] & mask[numBits]) > 0) {
                                     negative = true;
                                 }
 
@@ -131,15 +131,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                                     rad <<= 1;
 
                                     if (numBits >= 8) {
-                                        num++;
+                                        inByteIndex++;
                                         numBits = 0;
                                     }
 
-                                    if (num >= _inData.Length) {
+                                    if (inByteIndex >= _inData.Length) {
                                         throw new IndexOutOfRangeException();
                                     }
 
-                                    if ((data[num] & mask[numBits]) > 0) {
+                                    if ((data[inByteIndex] & mask[numBits]) > 0) {
                                         rad++;
                                     }
 
@@ -186,26 +186,26 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                     inZ = headerLength / 2;
 
                     while (inZ < inputData.Length) {
-                        var val = (ushort)shortData[inZ];
+                        var previousPixel = (ushort)shortData[inZ];
                         inZ++;
-                        data[outZ] = (byte)val;
+                        data[outZ] = (byte)previousPixel;
                         outZ++;
 
-                        data[outZ] = (byte)(val >> 8);
+                        data[outZ] = (byte)(previousPixel >> 8);
                         outZ++;
 
                         for (var j = 1; j < width && inZ < inputData.Length; j++) {
-                            var val2 = shortData[inZ];
+                            var delta = shortData[inZ];
                             inZ++;
 
-                            var decodedPixel = (ushort)(val + val2);
+                            var decodedPixel = (ushort)(previousPixel + delta);
                             data[outZ] = (byte)decodedPixel;
                             outZ++;
 
                             data[outZ] = (byte)(decodedPixel >> 8);
                             outZ++;
 
-                            val = decodedPixel;
+                            previousPixel = decodedPixel;
                         }
                     }
 

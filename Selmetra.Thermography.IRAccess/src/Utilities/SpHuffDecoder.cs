@@ -30,7 +30,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
             private void Decode() {
                 var outLen = BitConverter.ToInt32(_inData, 0);
                 var outData = new byte[outLen];
-                var num = 4;
+                var inByteIndex = 4;
                 var numBits = 0;
                 var numCount = 0;
                 var rad = 0;
@@ -41,11 +41,11 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                     rad <<= 1;
 
                     if (numBits >= 8) {
-                        num++;
+                        inByteIndex++;
                         numBits = 0;
                     }
 
-                    if ((_inData[num] & mask[numBits]) > 0) {
+                    if ((_inData[inByteIndex] & mask[numBits]) > 0) {
                         rad++;
                     }
 
@@ -65,11 +65,11 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
                                     value = (byte)(value << 1);
 
                                     if (numBits >= 8) {
-                                        num++;
+                                        inByteIndex++;
                                         numBits = 0;
                                     }
 
-                                    if ((_inData[num] & mask[numBits]) > 0) {
+                                    if ((_inData[inByteIndex] & mask[numBits]) > 0) {
                                         value++;
                                     }
 
