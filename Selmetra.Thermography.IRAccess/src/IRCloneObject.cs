@@ -32,17 +32,17 @@ namespace Selmetra.Thermography.IRAccess
       IRLoadable clone = null;
       if (null != src)
       {
-        IRFileExObject_internal o = src.File as IRFileExObject_internal;
-        if (null != o)
+        IRFileExObject_internal internalFile = src.File as IRFileExObject_internal;
+        if (null != internalFile)
         {
-          clone = o.SaveAsRAMFile(log, showProgressBar);
+          clone = internalFile.SaveAsRAMFile(log, showProgressBar);
         }
         else
         {
-          IRFileExObject o1 = src.File as IRFileExObject;
-          if (null != o1)
+          IRFileExObject fileEx = src.File as IRFileExObject;
+          if (null != fileEx)
           {
-            clone = o1.SaveAsRAMFile(log, showProgressBar);
+            clone = fileEx.SaveAsRAMFile(log, showProgressBar);
           }
         }
       }
@@ -57,17 +57,17 @@ namespace Selmetra.Thermography.IRAccess
       IRLoadable clone = null;
       if (null != src)
       {
-        IRFileExObject_internal o = src.File as IRFileExObject_internal;
-        if (null != o)
+        IRFileExObject_internal internalFile = src.File as IRFileExObject_internal;
+        if (null != internalFile)
         {
-          clone = o.SaveAsRAMFile(log, showProgressBar);
+          clone = internalFile.SaveAsRAMFile(log, showProgressBar);
         }
         else
         {
-          IRFileExObject o1 = src.File as IRFileExObject;
-          if (null != o1)
+          IRFileExObject fileEx = src.File as IRFileExObject;
+          if (null != fileEx)
           {
-            clone = o1.SaveAsRAMFile(log, showProgressBar);
+            clone = fileEx.SaveAsRAMFile(log, showProgressBar);
           }
         }
       }

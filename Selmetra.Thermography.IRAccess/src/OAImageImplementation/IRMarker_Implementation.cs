@@ -850,8 +850,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       switch (this._markerType)
       {
         case IR_MARKER_TYPE.STD_COLDEST_POINT:
-          Rectangle boundary1 = new Rectangle(minTempLocation, new Size(1, 1));
-          this.SetPointRectEllipseCoordinates(true, boundary1);
+          Rectangle coldestPixelBox = new Rectangle(minTempLocation, new Size(1, 1));
+          this.SetPointRectEllipseCoordinates(true, coldestPixelBox);
           avgTempC = maxTempC = minTempC;
           pixelCount = 1;
           stdDeviationK = 0.0;
@@ -860,8 +860,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           this.SetPointRectEllipseCoordinates(true, rectangle);
           break;
         case IR_MARKER_TYPE.STD_HOTTEST_POINT:
-          Rectangle boundary2 = new Rectangle(maxTempLocation, new Size(1, 1));
-          this.SetPointRectEllipseCoordinates(true, boundary2);
+          Rectangle hottestPixelBox = new Rectangle(maxTempLocation, new Size(1, 1));
+          this.SetPointRectEllipseCoordinates(true, hottestPixelBox);
           avgTempC = minTempC = maxTempC;
           pixelCount = 1;
           stdDeviationK = 0.0;

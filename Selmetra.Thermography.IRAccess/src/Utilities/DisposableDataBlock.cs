@@ -19,26 +19,26 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
         public static DisposableDataBlock New(bool convertTempsToDoubles, float[,] data)
         {
-            DisposableDataBlock obj = new DisposableDataBlock();
+            DisposableDataBlock dataBlock = new DisposableDataBlock();
 
-            obj._columns = data.GetLength(0);
-            obj._rows = data.GetLength(1);
+            dataBlock._columns = data.GetLength(0);
+            dataBlock._rows = data.GetLength(1);
             // The byte count columns * rows * elementSize is computed as an int and can overflow
             // for very large arrays.
-            int numElements = obj._columns * obj._rows;
+            int numElements = dataBlock._columns * dataBlock._rows;
 
             if (convertTempsToDoubles)
             {
                 // Each float is widened to an 8-byte double.
-                obj._elementSize = 8;
-                numElements *= obj._elementSize;
-                obj._block = GetMemoryBlock(numElements);
+                dataBlock._elementSize = 8;
+                numElements *= dataBlock._elementSize;
+                dataBlock._block = GetMemoryBlock(numElements);
                 unsafe
                 {
-                    double* p = (double*)obj._block;
-                    for (int row = 0; row < obj._rows; row++)
+                    double* p = (double*)dataBlock._block;
+                    for (int row = 0; row < dataBlock._rows; row++)
                     {
-                        for (int column = 0; column < obj._columns; column++)
+                        for (int column = 0; column < dataBlock._columns; column++)
                         {
                             *p = data[column, row];
                             p++;
@@ -48,15 +48,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             }
             else
             {
-                obj._elementSize = 4;
-                numElements *= obj._elementSize;
-                obj._block = GetMemoryBlock(numElements);
+                dataBlock._elementSize = 4;
+                numElements *= dataBlock._elementSize;
+                dataBlock._block = GetMemoryBlock(numElements);
                 unsafe
                 {
-                    float* p = (float*)obj._block;
-                    for (int row = 0; row < obj._rows; row++)
+                    float* p = (float*)dataBlock._block;
+                    for (int row = 0; row < dataBlock._rows; row++)
                     {
-                        for (int column = 0; column < obj._columns; column++)
+                        for (int column = 0; column < dataBlock._columns; column++)
                         {
                             *p = data[column, row];
                             p++;
@@ -64,26 +64,26 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     }
                 }
             }
-            return obj;
+            return dataBlock;
         }
 
         public static DisposableDataBlock New(int[,] data)
         {
-            DisposableDataBlock obj = new DisposableDataBlock();
+            DisposableDataBlock dataBlock = new DisposableDataBlock();
 
-            obj._columns = data.GetLength(0);
-            obj._rows = data.GetLength(1);
-            int numElements = obj._columns * obj._rows;
+            dataBlock._columns = data.GetLength(0);
+            dataBlock._rows = data.GetLength(1);
+            int numElements = dataBlock._columns * dataBlock._rows;
 
-            obj._elementSize = 4;
-            numElements *= obj._elementSize;
-            obj._block = GetMemoryBlock(numElements);
+            dataBlock._elementSize = 4;
+            numElements *= dataBlock._elementSize;
+            dataBlock._block = GetMemoryBlock(numElements);
             unsafe
             {
-                int* p = (int*)obj._block;
-                for (int row = 0; row < obj._rows; row++)
+                int* p = (int*)dataBlock._block;
+                for (int row = 0; row < dataBlock._rows; row++)
                 {
-                    for (int column = 0; column < obj._columns; column++)
+                    for (int column = 0; column < dataBlock._columns; column++)
                     {
                         *p = data[column, row];
                         p++;
@@ -91,7 +91,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 }
             }
 
-            return obj;
+            return dataBlock;
         }
 
         #region IDisposableDataBlock Members
