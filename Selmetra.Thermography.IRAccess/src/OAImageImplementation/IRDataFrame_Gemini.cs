@@ -62,8 +62,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         {
             get
             {
-                IR_DATA_FORMAT fmt = IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_PDATA_U16;
-                return fmt;
+                return IR_DATA_FORMAT.IR_DATA_FORMAT_TOP_DOWN_PDATA_U16;
             }
         }
 

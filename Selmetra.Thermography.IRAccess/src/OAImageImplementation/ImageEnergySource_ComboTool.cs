@@ -173,8 +173,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
     }
     private bool PrepareVLImage()
     {
-      bool retVal = false;
-      return retVal;
+      return false;
     }
   }
 }

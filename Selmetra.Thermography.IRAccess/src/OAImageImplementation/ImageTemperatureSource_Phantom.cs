@@ -242,8 +242,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             int minEnergy, int maxEnergy,
             CALIBRATION_RANGE_INFO_VGPB firstCalRange)
         {
-            Boolean retVal = true;
-            return retVal;
+            return true;
         }
 
         /// <summary>

@@ -2045,8 +2045,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
         }
         private uint ConvertFloatParameterToHex(float f)
         {
-            uint retVal = BitConverter.ToUInt32(BitConverter.GetBytes(f), 0);
-            return retVal;
+            return BitConverter.ToUInt32(BitConverter.GetBytes(f), 0);
         }
 
         public bool SetRawMode(bool value)
