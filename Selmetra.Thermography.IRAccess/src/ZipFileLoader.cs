@@ -2905,8 +2905,8 @@ namespace Selmetra.Thermography.IRAccess
                 }
                 else if (item is byte[])
                 {
-                    byte[] array = item as byte[];
-                    contentSize += array.Length;
+                    byte[] bytes = item as byte[];
+                    contentSize += bytes.Length;
                 }
                 else if (item is string && File.Exists((string)item))
                 {

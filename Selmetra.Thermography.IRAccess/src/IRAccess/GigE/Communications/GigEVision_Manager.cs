@@ -590,13 +590,13 @@ namespace Selmetra.Thermography.Utils {
         public float GetLocalMedian(int x, int y, int distance) {
             // The square window holds (2d+1)^2 samples. For example, distance 1 gives 9 samples,
             // and idx/2 = 4 picks the middle one after sorting.
-            var array = new float[(distance * 2 + 1) * (distance * 2 + 1)];
+            var samples = new float[(distance * 2 + 1) * (distance * 2 + 1)];
             int idx = 0;
             for(int i = -distance; i <= distance; i++)
                 for(int j = -distance; j <= distance; j++)
-                    array[idx++] = GetDataClip(x + j, y + i);
-            System.Array.Sort(array);
-            return array[idx / 2];
+                    samples[idx++] = GetDataClip(x + j, y + i);
+            System.Array.Sort(samples);
+            return samples[idx / 2];
         }
 
         /// <summary>
