@@ -289,8 +289,8 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
             foreach (var item in srcFolder.EnumerateDirectories())
             {
-                var list2 = FindAllFiles(item, fileNameRegExp);
-                files.AddRange(list2);
+                var subfolderFiles = FindAllFiles(item, fileNameRegExp);
+                files.AddRange(subfolderFiles);
             }
 
             return files;

@@ -294,8 +294,8 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
             foreach (var item in innerfolders)
             {
-                var list2 = FindAllFiles(item, fileNameRegExp);
-                files.AddRange(list2);
+                var subfolderFiles = FindAllFiles(item, fileNameRegExp);
+                files.AddRange(subfolderFiles);
             }
 
             return files;
