@@ -862,18 +862,18 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                         var dirPath = Path.GetDirectoryName(dirName);
                         var dirEntriesForFiles = Manager.Engine.SDcardGetDirEntries(dirPath);
 
-                        var flag = true;
+                        var deletedFromCamera = true;
 
                         foreach (var dirEntry in dirEntriesForFiles)
                         {
                             if (dirEntry.FileName == fileName)
                             {
-                                flag = false;
+                                deletedFromCamera = false;
                                 break;
                             }
                         }
 
-                        if (!flag)
+                        if (!deletedFromCamera)
                         {
                             try
                             {
