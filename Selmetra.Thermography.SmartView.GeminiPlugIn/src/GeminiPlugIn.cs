@@ -2788,7 +2788,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
         /// The value true asks for remote mode and false for local mode. The result is true only
         /// when the camera reads back the requested mode. Any exception gives false.
         /// </summary>
-        private static bool LockSDCard(bool flag)
+        private static bool LockSDCard(bool remoteMode)
         {
             bool result = false;
 
@@ -2798,7 +2798,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                      (Manager.Engine != null))
                 {
                     GeminiCamera.CameraCommunicationMode cameraMode;
-                    if (flag)
+                    if (remoteMode)
                     {
                         cameraMode = GeminiCamera.CameraCommunicationMode.remote;
                     }

@@ -429,13 +429,13 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 							try
 							{
 								DateTime dts = DateTime.Now;
-								Bitmap array = (Bitmap)System.Drawing.Image.FromStream(new MemoryStream(imgBytes));
+								Bitmap image = (Bitmap)System.Drawing.Image.FromStream(new MemoryStream(imgBytes));
 								TimeSpan tsdiff = DateTime.Now - dts;
 
                                 if (ImageReceived != null)
 								{
                                     // notify any subscribers of a new image - 2022-05-08
-									ImageReceived(this, frameToRebuild.FrameNumber, frameToRebuild.FrameType, array);
+									ImageReceived(this, frameToRebuild.FrameNumber, frameToRebuild.FrameType, image);
 									GotRGBFrame = true;
 								}
 							}
@@ -608,7 +608,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 {
                     reader.ReadUInt32();
                     uint bok = reader.ReadUInt32();
-                    byte num = reader.ReadByte();
+                    byte runLength = reader.ReadByte();
 
                     int red, blue, green;
                     red = (int)(bok >> 24) & 0xFF;
@@ -618,14 +618,14 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                     Color col = Color.FromArgb(((int)bok & 0xFF), green, blue, red);
                     var argb = col.ToArgb();
 
-                    while ((num > 0) && (CountTo < height))
+                    while ((runLength > 0) && (CountTo < height))
                     {
-                        while ((num > 0) && (currX < width))
+                        while ((runLength > 0) && (currX < width))
                         {
                             *ptrImageArray = argb;
 
                             ++ptrImageArray;
-                            --num;
+                            --runLength;
 
                             if (++currX >= width)
                             {
