@@ -98,8 +98,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
         public string GetDeviceInfo(bool verbose)
         {
-            string s = "";
-            return s;
+            return "";
         }
 
         public EngineManager()
@@ -373,8 +372,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
         public string Hello()
         {
-            string s = "Hello from Muse ";
-            return s;
+            return "Hello from Muse ";
         }
 
         public bool CameraScanningActive

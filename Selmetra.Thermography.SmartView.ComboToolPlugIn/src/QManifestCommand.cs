@@ -16,8 +16,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                worker.Append(ch);
             }
 
-            var stream = COMMAND_NAME + " " + "'" + worker.ToString() +"'"  + "," + ((int)partitionMode).ToString() + "\r";
-            return stream;
+            return COMMAND_NAME + " " + "'" + worker.ToString() +"'"  + "," + ((int)partitionMode).ToString() + "\r";
         }
     }
 }
