@@ -683,8 +683,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             req.ContentLength = buffer.Length;
             var requestStream = req.GetRequestStream();
             requestStream.Write(buffer.ToArray(), 0, (int)buffer.Length);
-            var ret = SendHttpRequestAndReceiveJsonResponse(req);
-            return ret;
+            return SendHttpRequestAndReceiveJsonResponse(req);
         }
 
         private JsonResponse SendHttpRequestAndReceiveJsonResponse(HttpWebRequest req)
@@ -726,8 +725,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             req.ContentLength = buffer.Length;
             var requestStream = req.GetRequestStream();
             requestStream.Write(buffer.ToArray(), 0, (int)buffer.Length);
-            var ret = SendHttpRequestAndReceiveTextResponse(req);
-            return ret;
+            return SendHttpRequestAndReceiveTextResponse(req);
         }
 
         private string SendHttpRequestAndReceiveTextResponse(HttpWebRequest req)
