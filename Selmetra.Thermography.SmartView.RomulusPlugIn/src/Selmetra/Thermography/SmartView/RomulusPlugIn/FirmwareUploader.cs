@@ -317,7 +317,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
             {
                 engine.WriteFirmwareToBuffer(binData, binData.Length);
 
-                dataLengthStartingPoint = dataLengthStartingPoint + (int)(binData.Length / 2);
+                dataLengthStartingPoint = dataLengthStartingPoint + binData.Length / 2;
                 DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", dataLengthStartingPoint, dataLengthTotal));
 
                 if (!engine.FirmwareToFlash(true, firmwareFileType))
@@ -325,7 +325,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                     throw new Exception("Failed to upload Application to Flash Memory");
                 }
 
-                dataLengthStartingPoint = dataLengthStartingPoint + (int)(binData.Length / 2);
+                dataLengthStartingPoint = dataLengthStartingPoint + binData.Length / 2;
                 DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", dataLengthStartingPoint, dataLengthTotal));
 
                 result = true;
@@ -407,7 +407,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                     throw new Exception("Failed to erase radio firmware Flash Memory");
                 }
 
-                dataLengthStartingPoint = dataLengthStartingPoint + (int)(binData.Length / 2);
+                dataLengthStartingPoint = dataLengthStartingPoint + binData.Length / 2;
                 DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", dataLengthStartingPoint, dataLengthTotal));
                 DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", dataLengthStartingPoint, dataLengthTotal));
 
@@ -415,7 +415,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                 {
                     throw new Exception("Failed to write radio firmware Flash Memory");
                 }
-                dataLengthStartingPoint = dataLengthStartingPoint + (int)(binData.Length / 2);
+                dataLengthStartingPoint = dataLengthStartingPoint + binData.Length / 2;
                 DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Firmware code", dataLengthStartingPoint, dataLengthTotal));
 
                 result = true;
@@ -468,7 +468,7 @@ namespace Selmetra.Thermography.SmartView.RomulusPlugIn
                         if (binData[i] != null)
                         {
                             rext.WriteLanguage(binData[i]);
-                            dataLengthStartingPoint = dataLengthStartingPoint + (int)(binData[i].Length);
+                            dataLengthStartingPoint = dataLengthStartingPoint + binData[i].Length;
                             DownloadProgress(null, new ProgressEventArgs(ProgressState.Delete, "Language Files", dataLengthStartingPoint, dataLengthTotal));
                         }
                     }
