@@ -415,8 +415,8 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 				BinaryWriter bw = new BinaryWriter(s);
                 try
                 {
-                    bw.Write((UInt32)fileHeader.entryPoint);
-                    bw.Write((UInt32)fileHeader.numberOfSections);
+                    bw.Write(fileHeader.entryPoint);
+                    bw.Write(fileHeader.numberOfSections);
                     for (int i = 0; i < fileHeader.numberOfSections; i++)
                         {
                         bw.Write(fileSection[i].loadAddress);
