@@ -14,7 +14,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		/// </summary>
 		public static int SetInt32(int value, int bit, bool state)
 		{
-			int bitflag = 1 << ((int)bit);
+			int bitflag = 1 << bit;
 			int mask = ~bitflag;
 
 			value &= mask;
@@ -103,7 +103,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 				value = value >> 1;
 			}
 
-			value = (uint)(value & mask);
+			value = value & mask;
 			return value;
 		}
 	}

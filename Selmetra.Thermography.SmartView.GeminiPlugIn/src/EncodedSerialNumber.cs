@@ -67,7 +67,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			get { return (int)(Value & 0x7FFF); }
 			set
 			{
-				if (value < 0 || value > (int)0x7FFF) { throw new System.ArgumentOutOfRangeException("number cannot be outside of 0 through 32767"); }
+				if (value < 0 || value > 0x7FFF) { throw new System.ArgumentOutOfRangeException("number cannot be outside of 0 through 32767"); }
 				Value = (Value & 0xFFFF8000) | (uint)value;
 			}
 		}

@@ -58,7 +58,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			get { return (int)Bit.Get(Value, 0, 16); }
 			set
 			{
-				if (value < 0 || value > (int)65535) { throw new System.ArgumentOutOfRangeException("number cannot be outside of 0 through 65535"); }
+				if (value < 0 || value > 65535) { throw new System.ArgumentOutOfRangeException("number cannot be outside of 0 through 65535"); }
 				uint tempValue = Value;
 				Value = Bit.SetInt32(tempValue, 0, 16, (uint)value);
 			}
@@ -112,9 +112,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			// Starts from zero so every field is rewritten. Example: (2014, 3, 42) places 2014 at
 			// bit 20, 3 at bit 16 and 42 in the low 16 bits.
 			uint tempValue = 0;
-			tempValue = Bit.SetInt32((uint)tempValue, 20, 12, (uint)year);
-			tempValue = Bit.SetInt32((uint)tempValue, 16, 4,  (uint)month);
-			tempValue = Bit.SetInt32((uint)tempValue, 0,  16, (uint)number);
+			tempValue = Bit.SetInt32(tempValue, 20, 12, (uint)year);
+			tempValue = Bit.SetInt32(tempValue, 16, 4,  (uint)month);
+			tempValue = Bit.SetInt32(tempValue, 0,  16, (uint)number);
 
 			Value = tempValue;
 		}

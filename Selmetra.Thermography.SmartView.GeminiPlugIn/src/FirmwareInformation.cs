@@ -323,9 +323,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			XMLreader.MoveToContent();
 			XMLreader.ReadStartElement("Product");
 			XMLreader.ReadStartElement("Version");
-			short major = (short)Int16.Parse(XMLreader.ReadElementString("major"));
-			short middle = (short)Int16.Parse(XMLreader.ReadElementString("middle"));
-			short minor = (short)Int16.Parse(XMLreader.ReadElementString("minor"));
+			short major = Int16.Parse(XMLreader.ReadElementString("major"));
+			short middle = Int16.Parse(XMLreader.ReadElementString("middle"));
+			short minor = Int16.Parse(XMLreader.ReadElementString("minor"));
 			try
 			{
 				serverReleaseNotes = XMLreader.ReadElementString("ReleaseNotes");
@@ -703,7 +703,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 		{
 			int hashLen = 20;
 			System.IO.BinaryReader readOriginalData = new System.IO.BinaryReader(new MemoryStream(originalData));
-			byte[] raw = ReadFile((int)originalData.Length, readOriginalData, true, true, true);
+			byte[] raw = ReadFile(originalData.Length, readOriginalData, true, true, true);
 			readOriginalData.Close();
 
 			byte[] calcHash = ComputeCheckSum_SHA1(raw);

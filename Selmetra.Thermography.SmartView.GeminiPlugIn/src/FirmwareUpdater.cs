@@ -207,7 +207,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                         break;
 
                 }
-                dataLengthStartingPoint += (int)binData.Length;
+                dataLengthStartingPoint += binData.Length;
                 fComplete = true;
             }
             catch (Exception firmwareUploadException)

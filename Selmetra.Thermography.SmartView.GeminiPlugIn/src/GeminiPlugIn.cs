@@ -2107,7 +2107,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                             if (bOK)
                             {
                                 FileInfo fi = new FileInfo(tempFilePath);
-                                if (fi.Length == (long)dirEntry.Size)
+                                if (fi.Length == dirEntry.Size)
                                 {
                                     break;
                                 }
@@ -2163,7 +2163,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             // reported. A target that was never created makes Length throw, which the caller
             // treats as a failure.
             FileInfo fileInfo = new FileInfo(Path.Combine(hostFolder, uniqueFileName));
-            if ((fileInfo != null) && (fileInfo.Length == (long)dirEntry.Size))
+            if ((fileInfo != null) && (fileInfo.Length == dirEntry.Size))
             {
                 result = true;
             }

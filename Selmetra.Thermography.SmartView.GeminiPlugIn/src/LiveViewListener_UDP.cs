@@ -732,7 +732,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
         {
             req.Accept = "application/json";
 
-            WebResponse response = (WebResponse)req.GetResponse();
+            WebResponse response = req.GetResponse();
 
             if (response == null)
             {
