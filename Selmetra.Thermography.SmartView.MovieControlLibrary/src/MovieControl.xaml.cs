@@ -392,7 +392,7 @@ namespace Selmetra.Thermography.SmartView.MovieControlLibrary
                 if (movie != null)
                 {
                     move = (verticalMovement)getVerticalMovement(value);
-                    orthogonallyRotateAVI((int)value, move);
+                    orthogonallyRotateAVI(value, move);
                 }
             }
         }
