@@ -239,8 +239,8 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     else if (m is Markers.LineMarker)
                     {
                         var mk = m as Markers.LineMarker;
-                        var start = new System.Drawing.Point((int)((Markers.LineMarker)(mk)).UpperLeftPixel.X, (int)mk.UpperLeftPixel.Y);
-                        var finish = new System.Drawing.Point((int)((Markers.LineMarker)(mk)).LowerRightPixel.X, (int)mk.LowerRightPixel.Y);
+                        var start = new System.Drawing.Point((int)mk.UpperLeftPixel.X, (int)mk.UpperLeftPixel.Y);
+                        var finish = new System.Drawing.Point((int)mk.LowerRightPixel.X, (int)mk.LowerRightPixel.Y);
                         markersCollection.CreateLineMarker(start, finish, m.Name, true, false);
                     }
                     else if (m is Markers.RectangleMarker)
@@ -250,10 +250,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                         // upper-left one. For example, corners at (10,20) and (30,50) give a 20×30
                         // rectangle.
                         var rec = new System.Drawing.Rectangle(
-                            (int)((Markers.RectangleMarker)mk).UpperLeftPixel.X,
-                            (int)((Markers.RectangleMarker)mk).UpperLeftPixel.Y,
-                            (int)((Markers.RectangleMarker)mk).LowerRightPixel.X - (int)((Markers.RectangleMarker)mk).UpperLeftPixel.X,
-                            (int)((Markers.RectangleMarker)mk).LowerRightPixel.Y - (int)((Markers.RectangleMarker)mk).UpperLeftPixel.Y);
+                            (int)mk.UpperLeftPixel.X,
+                            (int)mk.UpperLeftPixel.Y,
+                            (int)mk.LowerRightPixel.X - (int)mk.UpperLeftPixel.X,
+                            (int)mk.LowerRightPixel.Y - (int)mk.UpperLeftPixel.Y);
                         markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, rec, m.Name, true, false);
 
                     }
@@ -261,10 +261,10 @@ namespace Selmetra.Controls.IrAnalysis.Models
                     {
                         var mk = m as Markers.EllipseMarker;
                         var rec = new System.Drawing.Rectangle(
-                            (int)((Markers.EllipseMarker)mk).UpperLeftPixel.X,
-                            (int)((Markers.EllipseMarker)mk).UpperLeftPixel.Y,
-                            (int)((Markers.EllipseMarker)mk).LowerRightPixel.X - (int)((Markers.EllipseMarker)mk).UpperLeftPixel.X,
-                            (int)((Markers.EllipseMarker)mk).LowerRightPixel.Y - (int)((Markers.EllipseMarker)mk).UpperLeftPixel.Y);
+                            (int)mk.UpperLeftPixel.X,
+                            (int)mk.UpperLeftPixel.Y,
+                            (int)mk.LowerRightPixel.X - (int)mk.UpperLeftPixel.X,
+                            (int)mk.LowerRightPixel.Y - (int)mk.UpperLeftPixel.Y);
                         markersCollection.CreatePointRectEllipseMarker(IR_MARKER_TYPE.ELLIPSE, rec, m.Name, true, false);
 
                     }
