@@ -344,7 +344,7 @@ namespace Selmetra.Controls.IrAnalysis.Controls
             top = Math.Min(top, MarkerCanvas.ActualHeight);
 
             var name = thumb.Name;
-            double temp1, temp2, height, width;
+            double topRightTop, bottomLeftLeft, height, width;
             switch (name)
             {
                 case "PART_ThumbTopLeft":
@@ -390,13 +390,13 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     }
                     break;
                 case "PART_ThumbBottomRight":
-                    temp1 = Canvas.GetTop(_partThumbTopRight);
-                    temp2 = Canvas.GetLeft(_partThumbBottomLeft);
+                    topRightTop = Canvas.GetTop(_partThumbTopRight);
+                    bottomLeftLeft = Canvas.GetLeft(_partThumbBottomLeft);
 
                     // For the bottom-right thumb the top and left edges are fixed. Only the height
                     // and width change here, not the rectangle's Canvas position.
-                    height = top - temp1;
-                    width = left - temp2;
+                    height = top - topRightTop;
+                    width = left - bottomLeftLeft;
 
                     if (height >= minBounds)
                     {
@@ -407,8 +407,8 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Height = minBounds;
-                        Canvas.SetTop(thumb, temp1 + minBounds);
-                        Canvas.SetTop(_partThumbBottomLeft, temp1 + minBounds);
+                        Canvas.SetTop(thumb, topRightTop + minBounds);
+                        Canvas.SetTop(_partThumbBottomLeft, topRightTop + minBounds);
                     }
 
                     if (width >= minBounds)
@@ -420,18 +420,18 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Width = minBounds;
-                        Canvas.SetLeft(thumb, temp2 + minBounds);
-                        Canvas.SetLeft(_partThumbTopRight, temp2 + minBounds);
+                        Canvas.SetLeft(thumb, bottomLeftLeft + minBounds);
+                        Canvas.SetLeft(_partThumbTopRight, bottomLeftLeft + minBounds);
                     }
                     break;
                 case "PART_ThumbTopRight":
-                    var temp3 = Canvas.GetTop(_partThumbBottomRight);
-                    var temp4 = Canvas.GetLeft(_partThumbTopLeft);
+                    var bottomRightTop = Canvas.GetTop(_partThumbBottomRight);
+                    var topLeftLeft = Canvas.GetLeft(_partThumbTopLeft);
 
                     // For the top-right thumb the bottom and left edges are fixed. The top moves
                     // with the rectangle's Canvas.Top; the left stays where it is.
-                    height = temp3 - top;
-                    width = left - temp4;
+                    height = bottomRightTop - top;
+                    width = left - topLeftLeft;
 
                     if (height >= minBounds)
                     {
@@ -443,9 +443,9 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Height = minBounds;
-                        Canvas.SetTop(thumb, temp3 - minBounds);
-                        Canvas.SetTop(_partThumbTopLeft, temp3 - minBounds);
-                        Canvas.SetTop(_partRectangle, temp3 - minBounds);
+                        Canvas.SetTop(thumb, bottomRightTop - minBounds);
+                        Canvas.SetTop(_partThumbTopLeft, bottomRightTop - minBounds);
+                        Canvas.SetTop(_partRectangle, bottomRightTop - minBounds);
                     }
 
                     if (width >= minBounds)
@@ -457,18 +457,18 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Width = minBounds;
-                        Canvas.SetLeft(thumb, temp4 + minBounds);
-                        Canvas.SetLeft(_partThumbBottomRight, temp4 + minBounds);
+                        Canvas.SetLeft(thumb, topLeftLeft + minBounds);
+                        Canvas.SetLeft(_partThumbBottomRight, topLeftLeft + minBounds);
                     }
                     break;
                 case "PART_ThumbBottomLeft":
-                    var temp5 = Canvas.GetTop(_partThumbTopLeft);
-                    var temp6 = Canvas.GetLeft(_partThumbBottomRight);
+                    var topLeftTop = Canvas.GetTop(_partThumbTopLeft);
+                    var bottomRightLeft = Canvas.GetLeft(_partThumbBottomRight);
 
                     // For the bottom-left thumb the top and right edges are fixed. The left moves
                     // with the rectangle's Canvas.Left.
-                    height = top - temp5;
-                    width = temp6 - left;
+                    height = top - topLeftTop;
+                    width = bottomRightLeft - left;
 
                     if (height >= minBounds)
                     {
@@ -479,8 +479,8 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Height = minBounds;
-                        Canvas.SetTop(thumb, temp5 + minBounds);
-                        Canvas.SetTop(_partThumbBottomRight, temp5 + minBounds);
+                        Canvas.SetTop(thumb, topLeftTop + minBounds);
+                        Canvas.SetTop(_partThumbBottomRight, topLeftTop + minBounds);
                     }
 
                     if (width >= minBounds)
@@ -493,9 +493,9 @@ namespace Selmetra.Controls.IrAnalysis.Controls
                     else
                     {
                         _partRectangle.Width = minBounds;
-                        Canvas.SetLeft(thumb, temp6 - minBounds);
-                        Canvas.SetLeft(_partThumbTopLeft, temp6 - minBounds);
-                        Canvas.SetLeft(_partRectangle, temp6 - minBounds);
+                        Canvas.SetLeft(thumb, bottomRightLeft - minBounds);
+                        Canvas.SetLeft(_partThumbTopLeft, bottomRightLeft - minBounds);
+                        Canvas.SetLeft(_partRectangle, bottomRightLeft - minBounds);
                     }
                     break;
                 default:
