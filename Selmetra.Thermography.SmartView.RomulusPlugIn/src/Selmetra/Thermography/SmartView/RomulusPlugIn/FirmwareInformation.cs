@@ -22,7 +22,7 @@ public class FirmwareInformation {
 
     #region Static fields
 
-	private FileSection[] fileSection = new FileSection [25];
+	private FileSection[] fileSection = new FileSection [MAX_SECTIONS];
 
     #endregion
 
