@@ -450,7 +450,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                 {
                     long fileLength = fs.Length;
                     long stampLength = System.Runtime.InteropServices.Marshal.SizeOf(fileStamp);
-                    fileLength -= (stampLength + 20 + 255);
+                    fileLength -= (stampLength + 20 + NotesSizeinBytes);
                     fs.SetLength(fileLength);
                     retVal = true;
                 }
