@@ -459,11 +459,11 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
             {
                 foreach (ZipEntry entry in package.Entries)
                 {
-                    string s3;
+                    string addressUpper;
 
-                    String u1 = entry.FileName.ToUpper();
-                    s3 = absoluteAddressWithinZip.ToUpper();
-                    Int32 comp = u1.CompareTo(s3);
+                    String entryNameUpper = entry.FileName.ToUpper();
+                    addressUpper = absoluteAddressWithinZip.ToUpper();
+                    Int32 comp = entryNameUpper.CompareTo(addressUpper);
                     if ((null != entry) && (comp == 0))
                     {
                         using (MemoryStream memStream = new MemoryStream())
