@@ -113,22 +113,22 @@ namespace Selmetra.Controls.IrAnalysis.Controls
 
         private static void OnImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var obj = d as IrMovieControl;
-            if (obj == null)
+            var control = d as IrMovieControl;
+            if (control == null)
                 return;
 
             var oldSource = e.OldValue as IsiImageSource;
             if (oldSource != null)
             {
-                oldSource.PropertyChanged -= obj.OnImageSourcePropertyChanged;
+                oldSource.PropertyChanged -= control.OnImageSourcePropertyChanged;
             }
 
             // Always reset the IRMovieImage when the image source has changed.
-            obj.Reset();
+            control.Reset();
 
             if (e.NewValue is IsiImageSource)
             {
-                obj.Initialize();
+                control.Initialize();
             }
         }
 
