@@ -29,9 +29,9 @@ namespace ClrMarshal
 		private bool valid() { return m_handle != null; }
 
 		///BEGIN: CLR Disposable pattern
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}
@@ -68,9 +68,9 @@ namespace ClrMarshal
 		private bool valid() { return m_handle != null; }
 
 		///BEGIN: CLR Disposable pattern
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}
@@ -96,9 +96,9 @@ namespace ClrMarshal
 		private bool valid() { return m_handle != null; }
 
 		///BEGIN: CLR Disposable pattern
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}
@@ -122,9 +122,9 @@ namespace ClrMarshal
 		private bool valid() { return m_handle != null; }
 
 		///BEGIN: CLR Disposable pattern
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}
@@ -145,9 +145,9 @@ namespace ClrMarshal
 		private bool valid() { return m_handle != null; }
 
 		///BEGIN: CLR Disposable pattern
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}
@@ -172,9 +172,9 @@ namespace ClrMarshal
 
 		///BEGIN: CLR Disposable pattern
 		public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				ReleaseHandle();
 			}

@@ -66,9 +66,9 @@ namespace ClrMarshal
             return m_handle != null;
         }
 
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }
@@ -156,9 +156,9 @@ namespace ClrMarshal
             return m_handle != null;
         }
 
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }
@@ -242,9 +242,9 @@ namespace ClrMarshal
             return m_handle != null;
         }
 
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }

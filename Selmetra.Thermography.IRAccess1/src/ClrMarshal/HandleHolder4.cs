@@ -25,9 +25,9 @@ namespace ClrMarshal
 		/// Only the explicit dispose path releases the proxy; a finalizer call touches nothing
 		/// managed.
 		/// </summary>
-		protected virtual void Dispose(bool A_0)
+		protected virtual void Dispose(bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.DisposeHandle();
 			}

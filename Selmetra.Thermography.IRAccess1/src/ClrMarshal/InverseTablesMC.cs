@@ -76,9 +76,9 @@ namespace ClrMarshal
         /// Only the explicit Dispose path releases the table. No finalizer is declared, so a handle
         /// that is never disposed leaves its table to the garbage collector.
         /// </summary>
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }
@@ -154,9 +154,9 @@ namespace ClrMarshal
             return m_handle != null;
         }
 
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }

@@ -67,9 +67,9 @@ namespace ClrMarshal
             return m_handle != null;
         }
 
-        protected virtual void Dispose(System.Boolean A_0)
+        protected virtual void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 privateFinalize();
             }

@@ -44,9 +44,9 @@ namespace ClrMarshal
         /// The array is dropped only when disposing explicitly. A finalizer call (false) leaves it
         /// untouched.
         /// </summary>
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]Boolean A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)]Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 DestroyHandle();
             }

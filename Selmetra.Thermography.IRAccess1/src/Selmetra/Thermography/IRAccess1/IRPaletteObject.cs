@@ -1000,11 +1000,11 @@ namespace Selmetra.Thermography.IRAccess1
         /// state, so the mapper handle is still released.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
             // Only the managed mapper wrapper is released. Without a finalizer, this runs only
             // when Dispose is called explicitly.
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

@@ -525,9 +525,9 @@ namespace Selmetra.Thermography.IRImage
 		/// throws.
 		/// </summary>
 		[HandleProcessCorruptedStateExceptions]
-		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				try
 				{
@@ -680,9 +680,9 @@ namespace Selmetra.Thermography.IRImage
 			}
 
 			[HandleProcessCorruptedStateExceptions]
-			protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+			protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 			{
-				if (A_0)
+				if (disposing)
 				{
 					base.Dispose(true);
 				}

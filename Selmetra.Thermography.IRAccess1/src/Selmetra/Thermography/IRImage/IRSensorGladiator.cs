@@ -555,9 +555,9 @@ namespace Selmetra.Thermography.IRImage
         /// Same disposal order as FlexCam. The table is released even when base.Dispose throws.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

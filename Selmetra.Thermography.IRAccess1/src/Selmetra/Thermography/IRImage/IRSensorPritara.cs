@@ -616,9 +616,9 @@ namespace Selmetra.Thermography.IRImage
         /// disposes even if that step throws.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)]  bool A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)]  bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

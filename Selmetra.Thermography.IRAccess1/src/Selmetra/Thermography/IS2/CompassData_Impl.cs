@@ -50,7 +50,7 @@ namespace Selmetra.Thermography.IS2
             return _compassPitch;
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
         {
         }
 

@@ -54,9 +54,9 @@ namespace Selmetra.Thermography.IS2
         /// The base is disposed first. The segment array is still released if the base throws, but
         /// only on an explicit Dispose.
         /// </summary>
-        protected override void Dispose(Boolean A_0)
+        protected override void Dispose(Boolean disposing)
         {
-            if (A_0 == false)
+            if (disposing == false)
             {
                 base.Dispose(false);
                 return;

@@ -1373,9 +1373,9 @@ namespace Selmetra.Thermography.IS2
 			/// stop the rest. Disposal runs in reverse order of declaration.
 			/// </summary>
 			[HandleProcessCorruptedStateExceptions]
-			protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+			protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 			{
-				if (A_0)
+				if (disposing)
 				{
 					try
 					{

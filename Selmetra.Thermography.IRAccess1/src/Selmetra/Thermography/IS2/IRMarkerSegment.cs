@@ -203,9 +203,9 @@ namespace Selmetra.Thermography.IS2
         /// The label handle is released even if base disposal throws, but only on an explicit
         /// Dispose.
         /// </summary>
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)]Boolean A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)]Boolean disposing)
         {
-            if (A_0 == false)
+            if (disposing == false)
             {
                 base.Dispose(false);
                 return;

@@ -245,9 +245,9 @@ namespace Selmetra.Thermography.IS2
             return GetMinSegmentSize() + GetSizeBytesRequiredForLabel();
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)]Boolean A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)]Boolean disposing)
         {
-            if (A_0 == false)
+            if (disposing == false)
             {
                 base.Dispose(false);
                 return;

@@ -136,11 +136,11 @@ namespace Selmetra.Thermography.IS2
         }
 
         [global::System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+        protected override void Dispose([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
         {
             // The holder is disposed inside a finally so that it is released even when
             // base.Dispose throws.
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

@@ -112,9 +112,9 @@ namespace Selmetra.Thermography.IS2
             return true;
         }
 
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] Boolean A_0)
+        protected override void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
@@ -125,7 +125,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         // The inner finally disposes the camera info even when the base disposal
                         // throws.
-                        base.Dispose(A_0);
+                        base.Dispose(disposing);
                     }
                     finally
                     {
@@ -135,7 +135,7 @@ namespace Selmetra.Thermography.IS2
             }
             else
             {
-                base.Dispose(A_0);
+                base.Dispose(disposing);
             }
         }
     }

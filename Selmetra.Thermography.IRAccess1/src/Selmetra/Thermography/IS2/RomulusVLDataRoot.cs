@@ -772,11 +772,11 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
     }
 
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
-    protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool A_0)
+    protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
     {
         // The header is released first, then the base class is disposed, and the handle is
         // disposed last. Each step runs inside finally, so a throw cannot skip the later steps.
-        if (A_0)
+        if (disposing)
         {
             try
             {

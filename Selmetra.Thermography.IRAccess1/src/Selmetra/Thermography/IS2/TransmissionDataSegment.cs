@@ -121,9 +121,9 @@ namespace Selmetra.Thermography.IS2
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(System.Boolean A_0)
+        protected override void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

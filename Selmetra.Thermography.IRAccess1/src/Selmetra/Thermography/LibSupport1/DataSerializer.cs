@@ -158,9 +158,9 @@ namespace Selmetra.Thermography.LibSupport1
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(System.Boolean A_0)
+        protected override void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {
@@ -289,9 +289,9 @@ namespace Selmetra.Thermography.LibSupport1
         }
 
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose(System.Boolean A_0)
+        protected override void Dispose(System.Boolean disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 try
                 {

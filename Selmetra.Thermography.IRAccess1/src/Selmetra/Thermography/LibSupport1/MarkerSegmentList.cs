@@ -76,9 +76,9 @@ namespace Selmetra.Thermography.LibSupport1
 			}
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 				ChangeStorage(null, 0);
 		}
 

@@ -90,9 +90,9 @@ namespace Selmetra.Thermography.LibSupport1
 			this.m_size = 0;
 		}
 
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool A_0)
+		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
 		{
-			if (A_0)
+			if (disposing)
 			{
 				this.ChangeStorage(null, 0);
 			}
