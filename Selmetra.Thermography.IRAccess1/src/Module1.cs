@@ -634,8 +634,7 @@ internal partial class Module1
 				}
 				else
 				{
-					bool flag2 = !Module1.lu(pathHandle.@get(), ref driveType, ref err);
-					if (flag2)
+					if (!Module1.lu(pathHandle.@get(), ref driveType, ref err))
 					{
 						driveType = 0;
 						result = null;
@@ -688,8 +687,7 @@ internal partial class Module1
 				// value: (2*root + bit) * bit equals (root + bit)^2 - root^2, expressed as a shift
 				// by the bit position.
 				ulong num6 = (ulong)(num3 * 2U + num2) << (int)num;
-				bool flag = num4 >= num6;
-				if (flag)
+				if (num4 >= num6)
 				{
 					num3 = num2 + num3;
 					num4 -= num6;
@@ -811,8 +809,7 @@ internal partial class Module1
 		for (int i = 0; i < length; i++)
 		{
 			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
-			bool flag = (object)descriptor.GetSegmentObj() == (object)segment;
-			if (flag)
+			if ((object)descriptor.GetSegmentObj() == (object)segment)
 			{
 				result = i;
 				break;
@@ -834,18 +831,15 @@ internal partial class Module1
 		for (i = 0; i < length; i++)
 		{
 			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
-			bool flag = err != 0;
-			if (flag)
+			if (err != 0)
 			{
 				break;
 			}
-			bool flag2 = descriptor.HasFileInfo() && !descriptor.IsUnrecognized();
-			if (flag2)
+			if (descriptor.HasFileInfo() && !descriptor.IsUnrecognized())
 			{
 				obj = descriptor.GetSegmentObj();
 				int identityPriority = obj.GetIdentityPriority();
-				bool flag3 = identityPriority >= 0 && identityPriority == priority;
-				if (flag3)
+				if (identityPriority >= 0 && identityPriority == priority)
 				{
 					break;
 				}
@@ -916,8 +910,7 @@ internal partial class Module1
 		for (int i = 0; i < length; i++)
 		{
 			IS2SegmentDescriptor descriptor = descriptors.GetAt(i, ref err);
-			bool flag = err != 0;
-			if (flag)
+			if (err != 0)
 			{
 				break;
 			}
@@ -944,19 +937,16 @@ internal partial class Module1
 			char* ptr = (char*)buffer;
 			while (i < num)
 			{
-				bool flag2 = ptr[i] == '\0';
-				if (flag2)
+				if (ptr[i] == '\0')
 				{
 					break;
 				}
 				i++;
 			}
-			bool flag3 = i < num;
-			if (flag3)
+			if (i < num)
 			{
 				string text = null;
-				bool flag4 = i == 0;
-				if (flag4)
+				if (i == 0)
 				{
 					strLength = 0;
 					errorCode = 0;
@@ -1023,19 +1013,16 @@ internal partial class Module1
 			byte* bytes = (byte*)buffer;
 			while (i < num)
 			{
-				bool flag2 = bytes[i] == 0;
-				if (flag2)
+				if (bytes[i] == 0)
 				{
 					break;
 				}
 				i++;
 			}
-			bool flag3 = i < num;
-			if (flag3)
+			if (i < num)
 			{
 				string text = null;
-				bool flag4 = i == 0;
-				if (flag4)
+				if (i == 0)
 				{
 					strLength = 0;
 					errorCode = 0;
@@ -1094,8 +1081,7 @@ internal partial class Module1
 			errorCode = 87;
 			return null;
 		}
-		bool flag = bufferLengthBytes <= 0 || bufferLengthBytes < (int)strLengthBytes;
-		if (flag)
+		if (bufferLengthBytes <= 0 || bufferLengthBytes < (int)strLengthBytes)
 		{
 			errorCode = 87;
 			return null;
@@ -1129,14 +1115,12 @@ internal partial class Module1
 			num = 4;
 			break;
 		}
-		bool flag2 = (i & -1073741824) != 0 || i > bufferLengthBytes - (int)strLengthBytes >> 1;
-		if (flag2)
+		if ((i & -1073741824) != 0 || i > bufferLengthBytes - (int)strLengthBytes >> 1)
 		{
 			errorCode = 13;
 			return null;
 		}
-		bool flag3 = i * 2 + (int)strLengthBytes > bufferLengthBytes;
-		if (flag3)
+		if (i * 2 + (int)strLengthBytes > bufferLengthBytes)
 		{
 			errorCode = 13;
 			return null;
@@ -1329,16 +1313,14 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static void IntegrateRowDeltas(uint width, uint height, ushort* inputBuffer, ushort* frameBuffer)
 	{
-		bool flag = height != 0U;
-		if (flag)
+		if (height != 0U)
 		{
 			do
 			{
 				height -= 1U;
 				ushort num = 0;
 				uint remaining = width;
-				bool flag2 = width != 0U;
-				if (flag2)
+				if (width != 0U)
 				{
 					do
 					{
@@ -1396,8 +1378,7 @@ internal partial class Module1
 		// The product is unsigned 32-bit, so a width * height beyond uint range wraps before the
 		// loop starts.
 		uint num = width * height;
-		bool flag = num != 0U;
-		if (flag)
+		if (num != 0U)
 		{
 			do
 			{
@@ -1458,8 +1439,7 @@ internal partial class Module1
 		{
 			int num = str.Length;
 			strLen = num;
-			bool flag2 = (num & -1073741824) != 0;
-			if (flag2)
+			if ((num & -1073741824) != 0)
 			{
 				err = 13;
 				result = null;
@@ -1486,8 +1466,7 @@ internal partial class Module1
 		{
 			// Only positive lengths with a top bit set are rejected; a negative length means the
 			// string is read up to a NUL.
-			bool flag2 = strLen > 0 && (strLen & -1073741824) != 0;
-			if (flag2)
+			if (strLen > 0 && (strLen & -1073741824) != 0)
 			{
 				err = 87;
 				result = null;
@@ -1498,15 +1477,13 @@ internal partial class Module1
 				string text = null;
 				try
 				{
-					bool flag3 = strLen < 0;
-					if (flag3)
+					if (strLen < 0)
 					{
 						text = new string(chars);
 					}
 					else
 					{
-						bool flag4 = strLen == 0;
-						if (flag4)
+						if (strLen == 0)
 						{
 							text = string.Empty;
 						}
@@ -1519,8 +1496,7 @@ internal partial class Module1
 				catch (OutOfMemoryException)
 				{
 				}
-				bool flag5 = text == null;
-				if (flag5)
+				if (text == null)
 				{
 					err = 8;
 				}
@@ -1540,8 +1516,7 @@ internal partial class Module1
 			string text = null;
 			int length = str1.Length;
 			// The combined length is checked against the same 2^30 limit before the concatenation.
-			bool flag2 = (str2.Length + length & -1073741824) != 0;
-			if (flag2)
+			if ((str2.Length + length & -1073741824) != 0)
 			{
 				err = 87;
 				result = null;
@@ -1585,8 +1560,7 @@ internal partial class Module1
 		int result;
 		if (fromTempUnits == toTempUnits)
 		{
-			bool flag = temps != null && numTemps > 0;
-			if (flag)
+			if (temps != null && numTemps > 0)
 			{
 				result = 0;
 			}
@@ -1604,13 +1578,11 @@ internal partial class Module1
 				{
 				case TemperatureUnit.Kelvin:
 				{
-					bool flag3 = temps != null && numTemps > 0;
-					if (flag3)
+					if (temps != null && numTemps > 0)
 					{
 						int num = 0;
 						SIMDHelpers.PackedFloats_SubtractValue(temps, numTemps, -273.15f);
-						bool flag4 = normalize;
-						if (flag4)
+						if (normalize)
 						{
 							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
@@ -1639,13 +1611,11 @@ internal partial class Module1
 					{
 					case TemperatureUnit.Celsius:
 					{
-						bool flag5 = temps != null && numTemps > 0;
-						if (flag5)
+						if (temps != null && numTemps > 0)
 						{
 							int num2 = 0;
 							SIMDHelpers.PackedFloats_IncrementByValue(temps, numTemps, -273.15f);
-							bool flag6 = normalize;
-							if (flag6)
+							if (normalize)
 							{
 								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}
@@ -1690,8 +1660,7 @@ internal partial class Module1
 		int result;
 		if (fromTempUnits == toTempUnits)
 		{
-			bool flag = temps != null && numTemps > 0;
-			if (flag)
+			if (temps != null && numTemps > 0)
 			{
 				result = 0;
 			}
@@ -1709,13 +1678,11 @@ internal partial class Module1
 				{
 				case TemperatureUnit.Kelvin:
 				{
-					bool flag3 = temps != null && numTemps > 0;
-					if (flag3)
+					if (temps != null && numTemps > 0)
 					{
 						int num = 0;
 						SIMDHelpers.PackedDoubles_SubtractValue(temps, numTemps, -273.15);
-						bool flag4 = normalize;
-						if (flag4)
+						if (normalize)
 						{
 							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
@@ -1744,13 +1711,11 @@ internal partial class Module1
 					{
 					case TemperatureUnit.Celsius:
 					{
-						bool flag5 = temps != null && numTemps > 0;
-						if (flag5)
+						if (temps != null && numTemps > 0)
 						{
 							int num2 = 0;
 							SIMDHelpers.PackedDoubles_IncrementByValue(temps, numTemps, -273.15);
-							bool flag6 = normalize;
-							if (flag6)
+							if (normalize)
 							{
 								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}

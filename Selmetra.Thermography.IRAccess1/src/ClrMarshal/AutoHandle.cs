@@ -26,14 +26,12 @@ namespace ClrMarshal
 		private void Release()
 		{
 			IDisposableDataBlock handle = m_handle;
-			bool flag = handle != null;
-			if (flag)
+			if (handle != null)
 			{
 				// The block is disposed only if it also implements IDisposable; otherwise release
 				// does nothing.
 				IDisposable disposable = handle as IDisposable;
-				bool flag2 = disposable != null;
-				if (flag2)
+				if (disposable != null)
 				{
 					disposable.Dispose();
 				}
@@ -76,15 +74,12 @@ namespace ClrMarshal
 			IDisposableDataBlock handle = m_handle;
 			// Resetting to the block already held is a no-op, so the current block is not disposed
 			// while still owned.
-			bool flag = handle != _new_ptr;
-			if (flag)
+			if (handle != _new_ptr)
 			{
-				bool flag2 = handle != null;
-				if (flag2)
+				if (handle != null)
 				{
 					IDisposable disposable = handle as IDisposable;
-					bool flag3 = disposable != null;
-					if (flag3)
+					if (disposable != null)
 					{
 						disposable.Dispose();
 					}

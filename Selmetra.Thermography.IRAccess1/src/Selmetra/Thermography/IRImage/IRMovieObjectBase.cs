@@ -163,8 +163,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override void SetShowRadiometricAnnotations([MarshalAs(UnmanagedType.U1)] bool showFlag)
 		{
-			bool flag = this._iiFlexCam.GetHandle() != null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() != null)
 			{
 				this._iiFlexCam.op_MemberSelection().SetShowRadiometricAnnotations(showFlag);
 			}
@@ -197,8 +196,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup GetPointMarker(int markerIdx, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				// Every marker accessor reports ErrorNoImageInfo, or returns null or 0, when no
 				// image-info block is loaded. It never throws.
@@ -210,8 +208,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup CreatePointMarker(string markerName, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -231,8 +228,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup GetRectMarker(int markerIdx, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -242,8 +238,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup CreateRectMarker(string markerName, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -263,8 +258,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup GetLineMarker(int markerIdx, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -274,8 +268,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup CreateLineMarker(string markerName, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -295,8 +288,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup GetEllipseMarker(int markerIdx, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -306,8 +298,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup CreateEllipseMarker(string markerName, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -327,8 +318,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup GetPolygonMarker(int markerIdx, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -338,8 +328,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override IIRMarkerSetup CreatePolygonMarker(string markerName, ref int err)
 		{
-			bool flag = this._iiFlexCam.GetHandle() == null;
-			if (flag)
+			if (this._iiFlexCam.GetHandle() == null)
 			{
 				err = ErrorNoImageInfo;
 				return null;
@@ -402,8 +391,7 @@ namespace Selmetra.Thermography.IRImage
 				int imageTypeCompatibleBlendingLevelValueForFullIR = this.GetImageTypeCompatibleBlendingLevelValueForFullIR();
 				// When adjustment is not supported, the stored level is forced back to the full-IR
 				// value on read. A plain getter can therefore write to the file.
-				bool flag2 = this.GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific() != imageTypeCompatibleBlendingLevelValueForFullIR;
-				if (flag2)
+				if (this.GetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific() != imageTypeCompatibleBlendingLevelValueForFullIR)
 				{
 					this.SetImageTypeCompatibleBlendingLevelValue_ImageTypeSpecific((byte)imageTypeCompatibleBlendingLevelValueForFullIR);
 				}
@@ -418,8 +406,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public override void SetImageTypeCompatibleBlendingLevelValue(int blendingLevel)
 		{
-			bool flag = this.IsBlendingLevelAdjustmentSupported();
-			if (flag)
+			if (this.IsBlendingLevelAdjustmentSupported())
 			{
 				// Ignored when adjustment is not supported. The value is truncated to a byte
 				// without any range check here.
@@ -475,16 +462,14 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				bool flag2 = this._cameraInfo.GetHandle() == null;
-				if (flag2)
+				if (this._cameraInfo.GetHandle() == null)
 				{
 					result = string.Empty;
 				}
 				else
 				{
 					string irLensDescription = this._cameraInfo.op_MemberSelection().GetIRLensDescription();
-					bool flag3 = string.IsNullOrEmpty(irLensDescription);
-					if (flag3)
+					if (string.IsNullOrEmpty(irLensDescription))
 					{
 						result = string.Empty;
 					}
@@ -515,16 +500,14 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				bool flag2 = this._cameraInfo.GetHandle() == null;
-				if (flag2)
+				if (this._cameraInfo.GetHandle() == null)
 				{
 					result = string.Empty;
 				}
 				else
 				{
 					string irLensModelSerialNumber = this._cameraInfo.op_MemberSelection().GetIRLensModelSerialNumber();
-					bool flag3 = string.IsNullOrEmpty(irLensModelSerialNumber);
-					if (flag3)
+					if (string.IsNullOrEmpty(irLensModelSerialNumber))
 					{
 						result = string.Empty;
 					}
@@ -585,8 +568,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				return true;
 			}
-			bool flag = throwIfInvalid;
-			if (flag)
+			if (throwIfInvalid)
 			{
 				throw new ArgumentException("tu");
 			}
@@ -729,16 +711,14 @@ namespace Selmetra.Thermography.IRImage
 			// Reuses an existing VL thumbnail if one exists. Otherwise it asks the loader to
 			// create one and writes only if that succeeds.
 			IThumbnailImageData tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
-			bool flag = null != tideviceSideThumbnailDataSourceControlImage;
-			if (flag)
+			if (null != tideviceSideThumbnailDataSourceControlImage)
 			{
 				tideviceSideThumbnailDataSourceControlImage.SetThumbnailImage(value);
 			}
 			else
 			{
 				tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), true);
-				bool flag2 = null != tideviceSideThumbnailDataSourceControlImage;
-				if (flag2)
+				if (null != tideviceSideThumbnailDataSourceControlImage)
 				{
 					tideviceSideThumbnailDataSourceControlImage.SetThumbnailImage(value);
 				}
@@ -817,16 +797,13 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// PIP can be turned on only when allowed, and turned off only when PIP is not
 				// required.
-				bool flag2 = !this.IsPIPModeRequired() || pipModeOn;
-				if (flag2)
+				if (!this.IsPIPModeRequired() || pipModeOn)
 				{
 					// The mapper is switched only when PIP is being turned off, or when
 					// full-screen mode is required.
-					bool flag3 = this.IsFSModeRequired() || !pipModeOn;
-					if (flag3)
+					if (this.IsFSModeRequired() || !pipModeOn)
 					{
-						bool flag4 = adjustPIPModeOnFile;
-						if (flag4)
+						if (adjustPIPModeOnFile)
 						{
 							// The file's stored PIP flag is written only when the caller asks.
 							// Otherwise only the in-memory mapper changes.
@@ -852,8 +829,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual void SetBlendingLevel(int blendingLevel)
 		{
-			bool flag = this.IsBlendingLevelAdjustmentSupported();
-			if (flag)
+			if (this.IsBlendingLevelAdjustmentSupported())
 			{
 				this.GetBlendingLevelControl().SetBlendingLevel(blendingLevel);
 			}
@@ -904,8 +880,7 @@ namespace Selmetra.Thermography.IRImage
 			// The value is normalised before comparing, so values that normalise to the current
 			// emissivity cause no write. The returned value is whatever the image type actually
 			// stored.
-			bool flag = this.GetEmissivity() != normalizedEmissivityValue;
-			if (flag)
+			if (this.GetEmissivity() != normalizedEmissivityValue)
 			{
 				normalizedEmissivityValue = this.SetEmissivity_ImageTypeSpecific(normalizedEmissivityValue);
 			}
@@ -948,13 +923,11 @@ namespace Selmetra.Thermography.IRImage
 				float num2 = this.GetBackgroundTempC();
 				// A value outside the sensor's display range is silently ignored. The current
 				// background temperature is then returned in the caller's units.
-				bool flag2 = this.IsValidBgTempC(false, num) && num2 != num;
-				if (flag2)
+				if (this.IsValidBgTempC(false, num) && num2 != num)
 				{
 					num2 = this.SetBackgroundTempC_ImageTypeSpecific(num);
 				}
-				bool flag3 = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
-				if (flag3)
+				if (temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 				{
 					float num3 = num2;
 					TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
@@ -975,8 +948,7 @@ namespace Selmetra.Thermography.IRImage
 			long captureDateTimeInWindowsFormat_ImageTypeSpecific = this.GetCaptureDateTimeInWindowsFormat_ImageTypeSpecific();
 			// A zero or negative capture time is treated as corrupt and throws instead of being
 			// returned.
-			bool flag = captureDateTimeInWindowsFormat_ImageTypeSpecific <= 0L;
-			if (flag)
+			if (captureDateTimeInWindowsFormat_ImageTypeSpecific <= 0L)
 			{
 				throw new ApplicationException("captureDateTime");
 			}
@@ -987,8 +959,7 @@ namespace Selmetra.Thermography.IRImage
 		{
 			int movieTimeOffsetInMilliseconds = this._irSensor.GetHandle().GetMovieTimeOffsetInMilliseconds(frameIndex);
 			// A negative frame offset is treated as corrupt and throws.
-			bool flag = movieTimeOffsetInMilliseconds < 0;
-			if (flag)
+			if (movieTimeOffsetInMilliseconds < 0)
 			{
 				throw new ApplicationException("captureOffset");
 			}
@@ -1036,8 +1007,7 @@ namespace Selmetra.Thermography.IRImage
 				byte b = 0;
 				byte b2 = 0;
 				uint num3 = 0U;
-				bool flag2 = !Module1.DecodeTimeStamp(num, ref num2, ref b, ref b2, ref num3);
-				if (flag2)
+				if (!Module1.DecodeTimeStamp(num, ref num2, ref b, ref b2, ref num3))
 				{
 					// Keeps this object alive until the native camera-info call has finished.
 					GC.KeepAlive(this);
@@ -1131,8 +1101,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// A nonzero status yields 0 °C rather than an exception, so callers cannot tell a
 				// failure from a true 0.
-				bool flag = num2 != 0;
-				if (flag)
+				if (num2 != 0)
 				{
 					return 0f;
 				}
@@ -1150,8 +1119,7 @@ namespace Selmetra.Thermography.IRImage
 			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref num2, ref num, ref num5, ref num4, ref num3)))
 			{
 				// The same rule applies here over the whole frame: failure gives 0 °C.
-				bool flag = num2 != 0;
-				if (flag)
+				if (num2 != 0)
 				{
 					return 0f;
 				}
@@ -1185,8 +1153,7 @@ namespace Selmetra.Thermography.IRImage
 			rangeMax = hotPointTempC;
 			// Minimum spans below 0.1 °C are refused outright rather than clamped, because a
 			// near-zero span would map the palette onto a degenerate range.
-			bool flag = (double)num3 < 0.1;
-			if (flag)
+			if ((double)num3 < 0.1)
 			{
 				throw new ApplicationException("");
 			}
@@ -1196,8 +1163,7 @@ namespace Selmetra.Thermography.IRImage
 			// A span narrower than the minimum is grown symmetrically about its midpoint. Example:
 			// cold 20.0, hot 20.4, minimum span 2.0 gives a midpoint of 20.2 and a range of
 			// 19.2..21.2.
-			bool flag2 = num4 < (double)num3;
-			if (flag2)
+			if (num4 < (double)num3)
 			{
 				float num5 = num3 * 0.5f;
 				float num6 = (float)((double)rangeMin + num4 * 0.5);
@@ -1207,27 +1173,23 @@ namespace Selmetra.Thermography.IRImage
 			// Widens and clamps [rangeMin, rangeMax] in place. It uses the span and the
 			// display/calibration limits found above. A nonzero return means the pair could not be
 			// made to fit, and that is treated as a hard failure.
-			bool flag3 = Module1.FitRangeWithin(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0;
-			if (flag3)
+			if (Module1.FitRangeWithin(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0)
 			{
 				throw new ApplicationException("");
 			}
-			bool flag4 = setMinAndMax;
-			if (flag4)
+			if (setMinAndMax)
 			{
 				// Both scale ends are written in Celsius before any unit conversion. SetScaleMax
 				// is skipped if SetScaleMin already failed, so a failure can leave only the
 				// minimum updated.
-				bool flag5 = this._paletteSettings.op_MemberSelection().SetScaleMin(rangeMin) != 0 || this._paletteSettings.op_MemberSelection().SetScaleMax(rangeMax) != 0;
-				if (flag5)
+				if (this._paletteSettings.op_MemberSelection().SetScaleMin(rangeMin) != 0 || this._paletteSettings.op_MemberSelection().SetScaleMax(rangeMax) != 0)
 				{
 					throw new ApplicationException("");
 				}
 			}
 			// Unit conversion happens last, so the palette always stores Celsius while the caller
 			// receives the requested units.
-			bool flag6 = desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
-			if (flag6)
+			if (desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
 				float num7 = rangeMin;
 				TempHelpers.ConvertTemp(ref num7, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
@@ -1312,33 +1274,27 @@ namespace Selmetra.Thermography.IRImage
 			int num3 = requiredHeight;
 			// A width or height of zero or less means "use the current zoom-adjusted bitmap size"
 			// for that dimension alone.
-			bool flag3 = requiredWidth <= 0;
-			if (flag3)
+			if (requiredWidth <= 0)
 			{
 				num2 = irbitmapSize.Width;
 			}
-			bool flag4 = requiredHeight <= 0;
-			if (flag4)
+			if (requiredHeight <= 0)
 			{
 				num3 = irbitmapSize.Height;
 			}
-			bool flag5 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num2, num3);
-			if (flag5)
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num2, num3))
 			{
 				throw new ArgumentException("requiredWidth/requiredHeight");
 			}
-			bool flag6 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixFormat);
-			if (flag6)
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixFormat))
 			{
 				throw new ArgumentException("requiredPixFormat");
 			}
-			bool flag7 = !IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredIRInterpolation);
-			if (flag7)
+			if (!IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredIRInterpolation))
 			{
 				throw new ArgumentException("requiredIRInterpolation");
 			}
-			bool flag8 = !IRMovieObjectBase.IsSupportedVLInterpolationMode(requiredVLInterpolation);
-			if (flag8)
+			if (!IRMovieObjectBase.IsSupportedVLInterpolationMode(requiredVLInterpolation))
 			{
 				throw new ArgumentException("requiredVLInterpolation");
 			}
@@ -1356,8 +1312,7 @@ namespace Selmetra.Thermography.IRImage
 				IRSensor irsensor = this._irSensor.GetHandle();
 				IRBitmapGenerator irbitmapGenerator = IRBitmapGenerator.Init(this._tcMapper.GetHandle(), irsensor);
 				IThumbnailImageData thumbnailImageData = null;
-				bool flag10 = includeVLImage;
-				if (flag10)
+				if (includeVLImage)
 				{
 					thumbnailImageData = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
 				}
@@ -1368,8 +1323,7 @@ namespace Selmetra.Thermography.IRImage
 			}
 			// A NaN angle compares unequal to 0, so it still goes through RotateImageDirect. That is the
 			// path the overload without an angle takes.
-			bool flag11 = 0.0 != (double)rotationAngle;
-			if (flag11)
+			if (0.0 != (double)rotationAngle)
 			{
 				result = IRMovieObjectBase.RotateImageDirect(result, rotationAngle);
 			}
@@ -1382,18 +1336,15 @@ namespace Selmetra.Thermography.IRImage
 			bool result = false;
 			// Blending is considered only when levels are adjustable or PIP is on. Within that,
 			// PIP alone, any positive level, or enabled colour alarms each force the fused path.
-			bool flag = this.IsBlendingLevelAdjustmentSupported() || pipMode;
-			if (flag)
+			if (this.IsBlendingLevelAdjustmentSupported() || pipMode)
 			{
-				bool flag2 = blendingLevel > 0 || pipMode;
-				if (flag2)
+				if (blendingLevel > 0 || pipMode)
 				{
 					result = true;
 				}
 				else
 				{
-					bool flag3 = this._colorAlarmSettings.GetHandle() != null && this._colorAlarmSettings.op_MemberSelection().IsEnabled();
-					if (flag3)
+					if (this._colorAlarmSettings.GetHandle() != null && this._colorAlarmSettings.op_MemberSelection().IsEnabled())
 					{
 						result = true;
 					}
@@ -1418,8 +1369,7 @@ namespace Selmetra.Thermography.IRImage
 			using (BitmapHandle bitmapHandle = new BitmapHandle())
 			{
 				IThumbnailImageData tideviceSideThumbnailData = IIRDataServices.GetTIDeviceSideThumbnailData(this._loader.GetLoader(), false);
-				bool flag = null != tideviceSideThumbnailData;
-				if (flag)
+				if (null != tideviceSideThumbnailData)
 				{
 					// An absent thumbnail leaves the handle empty, so null is passed to
 					// RotateImageDirect.
@@ -1452,8 +1402,7 @@ namespace Selmetra.Thermography.IRImage
 				// gets its own copied handle.
 				using (LoaderHandle loaderHandle = new LoaderHandle(IS2Loader.LoadIS2(fileName, openFlags, ref err)))
 				{
-					bool flag2 = loaderHandle.GetLoader() == null;
-					if (flag2)
+					if (loaderHandle.GetLoader() == null)
 					{
 						result = null;
 					}
@@ -1479,8 +1428,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// This method always disposes the caller's loader handle, even on failure. Callers
 				// must not use it afterwards.
-				bool flag = loader != null;
-				if (flag)
+				if (loader != null)
 				{
 					loader.Dispose();
 				}
@@ -1547,8 +1495,7 @@ namespace Selmetra.Thermography.IRImage
 			Rectangle rectangle = default(Rectangle);
 			// With expanded data and video present, the rectangle covers the PIP area size
 			// computed from the sensor size, starting at the origin.
-			bool flag = expandedData && null != this._videoSegment.GetHandle();
-			if (flag)
+			if (expandedData && null != this._videoSegment.GetHandle())
 			{
 				Size size = irsensor.GetSize();
 				Size size2 = this._videoSegment.op_MemberSelection().GetPIPAreaSize(size);
@@ -1565,28 +1512,23 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Positive sizes are clamped to 16..3200 wide and 12..2400 high. A dimension of zero
 			// or less makes both -1, meaning "use default".
-			bool flag = width > 0 && width < 16;
-			if (flag)
+			if (width > 0 && width < 16)
 			{
 				width = 16;
 			}
-			bool flag2 = height > 0 && height < 12;
-			if (flag2)
+			if (height > 0 && height < 12)
 			{
 				height = 12;
 			}
-			bool flag3 = width > 3200;
-			if (flag3)
+			if (width > 3200)
 			{
 				width = 3200;
 			}
-			bool flag4 = height > 2400;
-			if (flag4)
+			if (height > 2400)
 			{
 				height = 2400;
 			}
-			bool flag5 = width <= 0 || height <= 0;
-			if (flag5)
+			if (width <= 0 || height <= 0)
 			{
 				width = (height = -1);
 			}
@@ -1595,14 +1537,12 @@ namespace Selmetra.Thermography.IRImage
 		public static string GetSettingsValue(string settingsString, string keyName)
 		{
 			string result = string.Empty;
-			bool flag = !string.IsNullOrEmpty(settingsString);
-			if (flag)
+			if (!string.IsNullOrEmpty(settingsString))
 			{
 				// The first and last characters are dropped as enclosing braces. A one-character
 				// string becomes empty and returns no match.
 				string text = settingsString.Substring(1, settingsString.Length - 2);
-				bool flag2 = text.Length > 0;
-				if (flag2)
+				if (text.Length > 0)
 				{
 					string[] array = text.Split(new char[]
 					{
@@ -1616,8 +1556,7 @@ namespace Selmetra.Thermography.IRImage
 						{
 							':'
 						});
-						bool flag3 = array2 != null && array2.Length >= 2;
-						if (flag3)
+						if (array2 != null && array2.Length >= 2)
 						{
 							// Quotes are trimmed from both ends only. Spaces around keys are kept,
 							// so " key" does not match "key".
@@ -1631,8 +1570,7 @@ namespace Selmetra.Thermography.IRImage
 							});
 							// Ordinal-style exact comparison. The first match wins, and a missing
 							// key returns an empty string.
-							bool flag4 = 0 == keyName.CompareTo(key);
-							if (flag4)
+							if (0 == keyName.CompareTo(key))
 							{
 								result = text2;
 								break;
@@ -1655,12 +1593,10 @@ namespace Selmetra.Thermography.IRImage
 			// Returns null when there is no PresentationSettings segment, but an empty string when
 			// the segment exists without the key.
 			int num = loader.FindNamedTextSegment("PresentationSettings");
-			bool flag = num >= 0;
-			if (flag)
+			if (num >= 0)
 			{
 				TextDataSegment textDataSegment = loader.GetTextDataSegmentAt(num);
-				bool flag2 = null != textDataSegment;
-				if (flag2)
+				if (null != textDataSegment)
 				{
 					text = IRMovieObjectBase.GetSettingsValue(textDataSegment.GetPropertyValue(), keyName);
 				}
@@ -1696,8 +1632,7 @@ namespace Selmetra.Thermography.IRImage
 				Size standardTargetImageSize = this.GetStandardTargetImageSize();
 				Size standardPIPImageSize = this.GetStandardPIPImageSize();
 				float num;
-				bool flag2 = !this.ContainsEmbeddedControlMovie();
-				if (flag2)
+				if (!this.ContainsEmbeddedControlMovie())
 				{
 					// With no embedded video the VL/IR ratio is 1, so PIP geometry degenerates to
 					// the IR area alone.
@@ -1736,8 +1671,7 @@ namespace Selmetra.Thermography.IRImage
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
 			bool flag = zoomFactor >= coordinatesMapper.GetMinPossibleIntegralZoomFactor() && zoomFactor <= coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
 			bool result = (byte)(flag ? 1 : 0) != 0;
-			bool flag2 = !result && throwOnError;
-			if (flag2)
+			if (!result && throwOnError)
 			{
 				throw new ArgumentException("zoomFactor");
 			}
@@ -1783,8 +1717,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				bool flag3 = coordinatesMapper.GetIntegralZoom(ref num);
-				bool flag4 = (!flag && flag3) || (flag && flag3 && num != num2);
-				if (flag4)
+				if ((!flag && flag3) || (flag && flag3 && num != num2))
 				{
 					integralZoomChanged = true;
 				}
@@ -1809,8 +1742,7 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// A bitwise float comparison. Any change in the stored fractional zoom, however
 				// small, is reported.
-				bool flag2 = coordinatesMapper.GetFractionalZoom() != fractionalZoom;
-				if (flag2)
+				if (coordinatesMapper.GetFractionalZoom() != fractionalZoom)
 				{
 					fractionalZoomChanged = true;
 				}
@@ -1830,8 +1762,7 @@ namespace Selmetra.Thermography.IRImage
 			bool flag = null != presentationSettingsValue;
 			if (flag)
 			{
-				bool flag2 = !string.IsNullOrEmpty(presentationSettingsValue);
-				if (flag2)
+				if (!string.IsNullOrEmpty(presentationSettingsValue))
 				{
 					// Parsed with the current culture, and a malformed value throws
 					// FormatException.
@@ -1884,8 +1815,7 @@ namespace Selmetra.Thermography.IRImage
 				fractionalZoomChanged = (double)fractionalZoom != (double)coordinatesMapper.GetFractionalZoom();
 				minIntegralZoomChanged = minPossibleIntegralZoomFactor != coordinatesMapper.GetMinPossibleIntegralZoomFactor();
 				maxIntegralZoomChanged = maxPossibleIntegralZoomFactor != coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
-				bool flag9 = (!flag3 && flag4) || (flag3 && flag4 && num4 != num5);
-				if (flag9)
+				if ((!flag3 && flag4) || (flag3 && flag4 && num4 != num5))
 				{
 					integralZoomChanged = true;
 				}
@@ -1906,20 +1836,17 @@ namespace Selmetra.Thermography.IRImage
 		public ulong MapIRImageBitmapPointsIntoIRSensorPoints(Point[] pointsOnIRBitmap, int numPoints, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 		{
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			bool flag = pointsOnIRBitmap == null;
-			if (flag)
+			if (pointsOnIRBitmap == null)
 			{
 				throw new ArgumentNullException("pointsOnIRBitmap");
 			}
-			bool flag2 = numPoints <= 0;
-			if (flag2)
+			if (numPoints <= 0)
 			{
 				throw new ArgumentException("numPoints");
 			}
 			// numPoints must equal the array length exactly. Passing a count smaller than the
 			// array is rejected, not treated as a prefix.
-			bool flag3 = numPoints != pointsOnIRBitmap.Length;
-			if (flag3)
+			if (numPoints != pointsOnIRBitmap.Length)
 			{
 				throw new ArgumentException("numPoints");
 			}
@@ -1946,8 +1873,7 @@ namespace Selmetra.Thermography.IRImage
 				// The mapper is shared. When the requested PIP/zoom differs from its current
 				// state, it is switched for this call and restored afterwards, so callers see no
 				// lasting change.
-				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
-				if (flag8)
+				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
 					coordinatesMapper.ChangeMode(flag6, floatZoom);
 					flag7 = true;
@@ -1955,8 +1881,7 @@ namespace Selmetra.Thermography.IRImage
 				// The result is a bit mask. MapIRImageBitmapPointIntoIRSensorPoint reads bit 0 as
 				// "point 0 was mapped".
 				ulong result2 = coordinatesMapper.MapIRImageBitmapPointsIntoIRSensorPoints(pointsOnIRBitmap, numPoints);
-				bool flag9 = flag7;
-				if (flag9)
+				if (flag7)
 				{
 					// Restores the mode saved above. An exception from the mapping call would skip
 					// this step and leave the mapper in the temporary mode.
@@ -1970,18 +1895,15 @@ namespace Selmetra.Thermography.IRImage
 		public ulong MapIRSensorPointsIntoIRImageBitmapPoints(Point[] pointsOnIRSensor, int numPoints, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 		{
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			bool flag = pointsOnIRSensor == null;
-			if (flag)
+			if (pointsOnIRSensor == null)
 			{
 				throw new ArgumentNullException("pointsOnIRSensor");
 			}
-			bool flag2 = numPoints <= 0;
-			if (flag2)
+			if (numPoints <= 0)
 			{
 				throw new ArgumentException("numPoints");
 			}
-			bool flag3 = numPoints != pointsOnIRSensor.Length;
-			if (flag3)
+			if (numPoints != pointsOnIRSensor.Length)
 			{
 				throw new ArgumentException("numPoints");
 			}
@@ -2003,15 +1925,13 @@ namespace Selmetra.Thermography.IRImage
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
 				bool flag7 = false;
-				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
-				if (flag8)
+				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
 					coordinatesMapper.ChangeMode(flag6, floatZoom);
 					flag7 = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRSensorPointsIntoIRImageBitmapPoints(pointsOnIRSensor, numPoints);
-				bool flag9 = flag7;
-				if (flag9)
+				if (flag7)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -2023,18 +1943,15 @@ namespace Selmetra.Thermography.IRImage
 		public ulong MapIRImageBitmapRectsIntoIRSensorRects(Rectangle[] rectsOnBitmap, int numRects, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 		{
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			bool flag = rectsOnBitmap == null;
-			if (flag)
+			if (rectsOnBitmap == null)
 			{
 				throw new ArgumentNullException("rectsOnBitmap");
 			}
-			bool flag2 = numRects <= 0;
-			if (flag2)
+			if (numRects <= 0)
 			{
 				throw new ArgumentException("numRects");
 			}
-			bool flag3 = numRects != rectsOnBitmap.Length;
-			if (flag3)
+			if (numRects != rectsOnBitmap.Length)
 			{
 				throw new ArgumentException("numRects");
 			}
@@ -2056,15 +1973,13 @@ namespace Selmetra.Thermography.IRImage
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
 				bool flag7 = false;
-				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
-				if (flag8)
+				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
 					coordinatesMapper.ChangeMode(flag6, floatZoom);
 					flag7 = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRImageBitmapRectsIntoIRSensorRects(rectsOnBitmap, numRects);
-				bool flag9 = flag7;
-				if (flag9)
+				if (flag7)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -2076,18 +1991,15 @@ namespace Selmetra.Thermography.IRImage
 		public ulong MapIRSensorRectsIntoIRImageBitmapRects(Rectangle[] rectsOnIRSensor, int numRects, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 		{
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			bool flag = rectsOnIRSensor == null;
-			if (flag)
+			if (rectsOnIRSensor == null)
 			{
 				throw new ArgumentNullException("rectsOnIRSensor");
 			}
-			bool flag2 = numRects <= 0;
-			if (flag2)
+			if (numRects <= 0)
 			{
 				throw new ArgumentException("numRects");
 			}
-			bool flag3 = numRects != rectsOnIRSensor.Length;
-			if (flag3)
+			if (numRects != rectsOnIRSensor.Length)
 			{
 				throw new ArgumentException("numRects");
 			}
@@ -2109,15 +2021,13 @@ namespace Selmetra.Thermography.IRImage
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
 				bool flag7 = false;
-				bool flag8 = flag6 != pipmode || (double)floatZoom != (double)fractionalZoom;
-				if (flag8)
+				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
 					coordinatesMapper.ChangeMode(flag6, floatZoom);
 					flag7 = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRSensorRectsIntoIRImageBitmapRects(rectsOnIRSensor, numRects);
-				bool flag9 = flag7;
-				if (flag9)
+				if (flag7)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -2170,8 +2080,7 @@ namespace Selmetra.Thermography.IRImage
 				ptr = ptOnIRSensor;
 				// On failure the output is set to UNMAPPED_POINT after the using block. It never
 				// holds a partly mapped value.
-				bool flag = (this.MapIRSensorPointsIntoIRImageBitmapPoints(points, 1, coordinatesMapper.GetFractionalZoom(), this.GetPIPMode()) & 1UL) != 0UL;
-				if (flag)
+				if ((this.MapIRSensorPointsIntoIRImageBitmapPoints(points, 1, coordinatesMapper.GetFractionalZoom(), this.GetPIPMode()) & 1UL) != 0UL)
 				{
 					ptOnBitmap = points[0];
 					return true;
@@ -2193,15 +2102,13 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				bool flag2 = !this.IsValidBgTempC(true, bgTempC);
-				if (flag2)
+				if (!this.IsValidBgTempC(true, bgTempC))
 				{
 					result = 0f;
 				}
 				else
 				{
-					bool flag3 = !this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff);
-					if (flag3)
+					if (!this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff))
 					{
 						result = 0f;
 					}
@@ -2214,8 +2121,7 @@ namespace Selmetra.Thermography.IRImage
 						// The native call takes transmission before background, which is the
 						// reverse of this method's parameter order.
 						int tempC = irsensor.GetTempC(frameIndex, point, emissivity, transmissionCorrectionCoeff, bgTempC, ref num);
-						bool flag4 = tempC != 0;
-						if (flag4)
+						if (tempC != 0)
 						{
 							throw new ArgumentException();
 						}
@@ -2238,15 +2144,13 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				bool flag2 = !this.IsValidBgTempC(true, bgTempC);
-				if (flag2)
+				if (!this.IsValidBgTempC(true, bgTempC))
 				{
 					result = 0f;
 				}
 				else
 				{
-					bool flag3 = !this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff);
-					if (flag3)
+					if (!this.IsValidTransmissionCorrectionCoeff(true, transmissionCorrectionCoeff))
 					{
 						result = 0f;
 					}
@@ -2256,8 +2160,7 @@ namespace Selmetra.Thermography.IRImage
 						Point pointOnIRSensor = new Point(0, 0);
 						// Bitmap points are mapped to sensor coordinates first. A point outside
 						// the bitmap throws instead of returning a temperature.
-						bool flag4 = !this.MapIRImageBitmapPointIntoIRSensorPoint(ref pointOnBitmap, ref pointOnIRSensor);
-						if (flag4)
+						if (!this.MapIRImageBitmapPointIntoIRSensorPoint(ref pointOnBitmap, ref pointOnIRSensor))
 						{
 							throw new ArgumentException("bitmapCol/bitmapRow");
 						}
@@ -2268,8 +2171,7 @@ namespace Selmetra.Thermography.IRImage
 						Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
 						float num2 = 0f;
 						int tempC = irsensor.GetTempC(frameIndex, pointOnIRSensor, num, transmissionCorrectionCoeff, bgTempC, ref num2);
-						bool flag5 = tempC != 0;
-						if (flag5)
+						if (tempC != 0)
 						{
 							throw new ArgumentException();
 						}
@@ -2312,8 +2214,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				SensorFOV sensorFOV = this._vlFOVControl.GetHandle();
-				bool flag2 = sensorFOV != null;
-				if (flag2)
+				if (sensorFOV != null)
 				{
 					result = sensorFOV;
 				}
@@ -2373,8 +2274,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected static Bitmap RotateImageDirect(Bitmap bmp, float rotationAngle)
 		{
-			bool flag = null == bmp;
-			if (flag)
+			if (null == bmp)
 			{
 				return bmp;
 			}
@@ -2383,13 +2283,11 @@ namespace Selmetra.Thermography.IRImage
 			{
 				bitmapHandle.reset(bmp);
 				// A NaN angle is treated as no rotation.
-				bool flag2 = null != bitmapHandle.PeekBitmap() && float.IsNaN(rotationAngle);
-				if (flag2)
+				if (null != bitmapHandle.PeekBitmap() && float.IsNaN(rotationAngle))
 				{
 					rotationAngle = 0f;
 				}
-				bool flag3 = null != bitmapHandle.PeekBitmap() && 0.0 != (double)rotationAngle;
-				if (flag3)
+				if (null != bitmapHandle.PeekBitmap() && 0.0 != (double)rotationAngle)
 				{
 					RotateFlipType rotateFlipType = RotateFlipType.RotateNoneFlipNone;
 					// Folds the angle into 0..360. Only exact 90, 180 and 270 pick a real
@@ -2446,8 +2344,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected void CreatePaletteSettings()
 		{
-			bool flag = this._paletteSettings.GetHandle() == null;
-			if (flag)
+			if (this._paletteSettings.GetHandle() == null)
 			{
 				this._paletteSettings.reset(new IRPaletteScaleProxy(this.GetPaletteData_ImageTypeSpecific()));
 			}
@@ -2455,8 +2352,7 @@ namespace Selmetra.Thermography.IRImage
 
 		protected void CreateIsothermSettings()
 		{
-			bool flag = this._isothermSettings.GetHandle() == null;
-			if (flag)
+			if (this._isothermSettings.GetHandle() == null)
 			{
 				this._isothermSettings.reset(new TempIsothermScaleProxy(this.GetIsothermData_ImageTypeSpecific()));
 			}
@@ -2467,13 +2363,11 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Alarm settings exist only for files with embedded video. Otherwise false is returned
 			// and nothing is created.
-			bool flag = !this.IsTemperatureAlarmsSupported();
-			if (flag)
+			if (!this.IsTemperatureAlarmsSupported())
 			{
 				return false;
 			}
-			bool flag2 = this._colorAlarmSettings.GetHandle() == null;
-			if (flag2)
+			if (this._colorAlarmSettings.GetHandle() == null)
 			{
 				this._colorAlarmSettings.reset(new TempAlarmScaleProxy(this.GetTempAlarmData_ImageTypeSpecific()));
 			}
@@ -2494,13 +2388,11 @@ namespace Selmetra.Thermography.IRImage
 				// and its error code is returned on failure.
 				int index = this._loader.GetLoader().FindFirstSegmentOfType(SegmentType.ST_IMAGE_COLOR_ALARM);
 				ImageColorAlarm imageColorAlarm;
-				bool flag2 = index < 0;
-				if (flag2)
+				if (index < 0)
 				{
 					int result2 = 0;
 					imageColorAlarm = this._loader.GetLoader().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref result2);
-					bool flag3 = imageColorAlarm == null;
-					if (flag3)
+					if (imageColorAlarm == null)
 					{
 						return result2;
 					}
@@ -2519,8 +2411,7 @@ namespace Selmetra.Thermography.IRImage
 				{
 					this._colorAlarmSettings.reset(null);
 				}
-				bool flag4 = this._colorAlarmSettings.GetHandle() != null;
-				if (flag4)
+				if (this._colorAlarmSettings.GetHandle() != null)
 				{
 					result = 0;
 				}
@@ -2542,12 +2433,10 @@ namespace Selmetra.Thermography.IRImage
 			string result;
 			if (flag)
 			{
-				bool flag2 = namedProperty != null;
-				if (flag2)
+				if (namedProperty != null)
 				{
 					int num = namedProperty.SetPropertyValue(string.Empty);
-					bool flag3 = num != 0;
-					if (flag3)
+					if (num != 0)
 					{
 						throw new ApplicationException("");
 					}
@@ -2557,8 +2446,7 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				int num2 = namedProperty.SetPropertyValue(propValue);
-				bool flag4 = num2 != 0;
-				if (flag4)
+				if (num2 != 0)
 				{
 					throw new ApplicationException("");
 				}
@@ -2573,28 +2461,23 @@ namespace Selmetra.Thermography.IRImage
 			int num = requiredWidth;
 			int num2 = requiredHeight;
 			Size irbitmapSize = this.GetIRBitmapSize();
-			bool flag = requiredWidth <= 0;
-			if (flag)
+			if (requiredWidth <= 0)
 			{
 				num = irbitmapSize.Width;
 			}
-			bool flag2 = requiredHeight <= 0;
-			if (flag2)
+			if (requiredHeight <= 0)
 			{
 				num2 = irbitmapSize.Height;
 			}
-			bool flag3 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num, num2);
-			if (flag3)
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num, num2))
 			{
 				throw new ArgumentException("requiredWidth/requiredHeight");
 			}
-			bool flag4 = !Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixelFormat);
-			if (flag4)
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsSupportedPixelFormat(requiredPixelFormat))
 			{
 				throw new ArgumentException("requiredPixelFormat");
 			}
-			bool flag5 = !IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredInterpolation);
-			if (flag5)
+			if (!IRMovieObjectBase.IsSupportedIRInterpolationMode(requiredInterpolation))
 			{
 				throw new ArgumentException("requiredInterpolation");
 			}
@@ -2604,8 +2487,7 @@ namespace Selmetra.Thermography.IRImage
 			// The current emissivity, background and transmission are applied. Width and height
 			// must already pass IsValidBitmapSize, since no clamping is done here.
 			Bitmap result = irbitmapGenerator.GenerateIRBitmap(frameIndex, getPIPScaledData, sensorRect, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, 0, alphaValue, num, num2, requiredPixelFormat, requiredInterpolation, ref num3);
-			bool flag6 = result == null;
-			if (flag6)
+			if (result == null)
 			{
 				throw new ApplicationException("");
 			}
