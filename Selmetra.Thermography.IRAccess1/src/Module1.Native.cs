@@ -8,7 +8,7 @@ using System.Text;
 internal partial class Module1
 {
 	// malloc / free of the native code; the memory comes zeroed.
-	internal unsafe static void* pe(uint size)
+	internal unsafe static void* AllocZeroedMemory(uint size)
 	{
 		IntPtr p = Marshal.AllocHGlobal((IntPtr)(long)size);
 		byte* b = (byte*)p.ToPointer();
@@ -17,14 +17,14 @@ internal partial class Module1
 		return b;
 	}
 
-	internal unsafe static void pf(void* p)
+	internal unsafe static void FreeMemory(void* p)
 	{
 		if (p != null)
 			Marshal.FreeHGlobal((IntPtr)p);
 	}
 
 	// The canonical full path of fileName; 123 (invalid name) when it has none.
-	internal static string lt(string fileName, ref int err)
+	internal static string GetCanonicalFullPath(string fileName, ref int err)
 	{
 		try
 		{
@@ -40,7 +40,7 @@ internal partial class Module1
 
 	// The type of the drive that holds path, in GetDriveType's codes (0 unknown, 1 no root, 2
 	// removable, 3 fixed, 4 remote, 5 CD-ROM, 6 RAM disk).
-	internal static bool lu(string path, ref int driveType, ref int err)
+	internal static bool GetPathDriveType(string path, ref int driveType, ref int err)
 	{
 		try
 		{
@@ -59,7 +59,7 @@ internal partial class Module1
 	// Writes str as a character count of strLengthBytes (1, 2 or 4) bytes followed by its UTF-16
 	// units, as ReadLengthPrefixedString reads it; returns the bytes written, or -1 with err set.
 	// With truncate a string longer than the buffer holds is cut to fit.
-	internal unsafe static int ml(void* buffer, int bufferLengthBytes, string str, byte strLengthBytes, [MarshalAs(UnmanagedType.U1)] bool lsbFirst, [MarshalAs(UnmanagedType.U1)] bool truncate, ref int err)
+	internal unsafe static int WriteLengthPrefixedString(void* buffer, int bufferLengthBytes, string str, byte strLengthBytes, [MarshalAs(UnmanagedType.U1)] bool lsbFirst, [MarshalAs(UnmanagedType.U1)] bool truncate, ref int err)
 	{
 		if (buffer == null || (strLengthBytes != 1 && strLengthBytes != 2 && strLengthBytes != 4) || bufferLengthBytes < strLengthBytes)
 		{

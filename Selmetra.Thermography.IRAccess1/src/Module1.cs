@@ -58,11 +58,11 @@ internal partial class Module1
 		// is no larger than the box yields Rectangle.Empty.
 		if (size.Width > 0 && irSensorHeight > 0 && size.Width < irSensorHeight)
 		{
-			int num = (irSensorWidth - size.Width >> 1) - 1;
-			int num2 = (irSensorHeight - size.Height >> 1) - 1;
-			int num3 = num + size.Width - 1;
-			int num4 = num2 + size.Height - 1;
-			result = new Rectangle(num, num2, num3 - num, num4 - num2);
+			int boxLeft = (irSensorWidth - size.Width >> 1) - 1;
+			int boxTop = (irSensorHeight - size.Height >> 1) - 1;
+			int boxRight = boxLeft + size.Width - 1;
+			int boxBottom = boxTop + size.Height - 1;
+			result = new Rectangle(boxLeft, boxTop, boxRight - boxLeft, boxBottom - boxTop);
 		}
 		else
 		{
@@ -104,61 +104,61 @@ internal partial class Module1
 			{
 				// The defaults are the rectangle origin, so if every value equals the first one,
 				// both outputs report that cell.
-				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
-				int num2 = num;
-				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
-				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int minIdx = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int maxIdx = minIdx;
+				int rowsLeft = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				int num5 = left + top * dataWidth;
-				short num6 = data[num5];
-				short num7 = num6;
-				short num8 = num6;
-				bool flag = 0 < num3;
+				int rowStartIdx = left + top * dataWidth;
+				short firstValue = data[rowStartIdx];
+				short minValue = firstValue;
+				short maxValue = firstValue;
+				bool flag = 0 < rowsLeft;
 				if (flag)
 				{
 					while (true)
 					{
-						int num9 = num5;
-						int num10;
-						flag = (0 < num4);
+						int idx = rowStartIdx;
+						int remaining;
+						flag = (0 < columnCount);
 						if (flag)
 						{
-							int num11 = num4;
+							int columnsLeft = columnCount;
 							do
 							{
-								short num12 = data[num9];
-								flag = (num12 < num7);
+								short value = data[idx];
+								flag = (value < minValue);
 								if (flag)
 								{
-									num7 = num12;
-									num = num9;
+									minValue = value;
+									minIdx = idx;
 								}
-								flag = (num12 > num8);
+								flag = (value > maxValue);
 								if (flag)
 								{
-									num8 = num12;
-									num2 = num9;
+									maxValue = value;
+									maxIdx = idx;
 								}
-								num9++;
-								num11--;
-								num10 = num11;
-								flag = (0 < num10);
+								idx++;
+								columnsLeft--;
+								remaining = columnsLeft;
+								flag = (0 < remaining);
 							}
 							while (flag);
 						}
-						num5 += dataWidth;
-						num3--;
-						num10 = num3;
-						flag = (0 < num10);
+						rowStartIdx += dataWidth;
+						rowsLeft--;
+						remaining = rowsLeft;
+						flag = (0 < remaining);
 						if (!(flag))
 						{
 							break;
 						}
 					}
 				}
-				minValueIdx = num;
-				maxValueIdx = num2;
+				minValueIdx = minIdx;
+				maxValueIdx = maxIdx;
 				result = 0;
 			}
 			else
@@ -180,61 +180,61 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
-				int num2 = num;
-				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
-				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int minIdx = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int maxIdx = minIdx;
+				int rowsLeft = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				int num5 = left + top * dataWidth;
-				ushort num6 = data[num5];
-				ushort num7 = num6;
-				ushort num8 = num6;
-				bool flag = 0 < num3;
+				int rowStartIdx = left + top * dataWidth;
+				ushort firstValue = data[rowStartIdx];
+				ushort minValue = firstValue;
+				ushort maxValue = firstValue;
+				bool flag = 0 < rowsLeft;
 				if (flag)
 				{
 					while (true)
 					{
-						int num9 = num5;
-						int num10;
-						flag = (0 < num4);
+						int idx = rowStartIdx;
+						int remaining;
+						flag = (0 < columnCount);
 						if (flag)
 						{
-							int num11 = num4;
+							int columnsLeft = columnCount;
 							do
 							{
-								ushort num12 = data[num9];
-								flag = (num12 < num7);
+								ushort value = data[idx];
+								flag = (value < minValue);
 								if (flag)
 								{
-									num7 = num12;
-									num = num9;
+									minValue = value;
+									minIdx = idx;
 								}
-								flag = (num12 > num8);
+								flag = (value > maxValue);
 								if (flag)
 								{
-									num8 = num12;
-									num2 = num9;
+									maxValue = value;
+									maxIdx = idx;
 								}
-								num9++;
-								num11--;
-								num10 = num11;
-								flag = (0 < num10);
+								idx++;
+								columnsLeft--;
+								remaining = columnsLeft;
+								flag = (0 < remaining);
 							}
 							while (flag);
 						}
-						num5 += dataWidth;
-						num3--;
-						num10 = num3;
-						flag = (0 < num10);
+						rowStartIdx += dataWidth;
+						rowsLeft--;
+						remaining = rowsLeft;
+						flag = (0 < remaining);
 						if (!(flag))
 						{
 							break;
 						}
 					}
 				}
-				minValueIdx = num;
-				maxValueIdx = num2;
+				minValueIdx = minIdx;
+				maxValueIdx = maxIdx;
 				result = 0;
 			}
 			else
@@ -276,39 +276,39 @@ internal partial class Module1
 			}
 			else
 			{
-				float num = Math.Min(containedMin, containedMax);
-				float num2 = Math.Max(containedMin, containedMax);
+				float newMin = Math.Min(containedMin, containedMax);
+				float newMax = Math.Max(containedMin, containedMax);
 				// Widens upward first, then shifts the range down into the container, so a range
 				// pushed past the top keeps its width by moving its lower bound.
-				flag = ((double)num2 - (double)num < (double)minRangeInterval);
+				flag = ((double)newMax - (double)newMin < (double)minRangeInterval);
 				if (flag)
 				{
-					num2 = (float)((double)num + (double)minRangeInterval);
+					newMax = (float)((double)newMin + (double)minRangeInterval);
 				}
-				flag = (num < containingMin);
+				flag = (newMin < containingMin);
 				if (flag)
 				{
-					num = containingMin;
+					newMin = containingMin;
 				}
-				double num3 = (double)containingMax - (double)minRangeInterval;
-				flag = (num > num3);
+				double highestMin = (double)containingMax - (double)minRangeInterval;
+				flag = (newMin > highestMin);
 				if (flag)
 				{
-					num = Math.Max(containingMin, (float)num3);
+					newMin = Math.Max(containingMin, (float)highestMin);
 				}
-				double num4 = (double)minRangeInterval + (double)containingMin;
-				flag = (num2 < num4);
+				double lowestMax = (double)minRangeInterval + (double)containingMin;
+				flag = (newMax < lowestMax);
 				if (flag)
 				{
-					num2 = Math.Min(containingMax, (float)num4);
+					newMax = Math.Min(containingMax, (float)lowestMax);
 				}
-				flag = (num2 > containingMax);
+				flag = (newMax > containingMax);
 				if (flag)
 				{
-					num2 = containingMax;
+					newMax = containingMax;
 				}
-				containedMin = num;
-				containedMax = num2;
+				containedMin = newMin;
+				containedMax = newMax;
 				result = 0;
 			}
 		}
@@ -329,33 +329,33 @@ internal partial class Module1
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
 				StdDev stdDev = StdDev.GetEmpty();
-				int num = Math.Min(dataHeight, areaOfInterest.Height);
-				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int rowCount = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				bool flag = 0 < num;
+				bool flag = 0 < rowCount;
 				if (flag)
 				{
 					float* ptr = data + (top * dataWidth + left);
-					int num4 = num;
+					int rowsLeft = rowCount;
 					do
 					{
-						flag = (0 < num2);
+						flag = (0 < columnCount);
 						if (flag)
 						{
 							float* ptr2 = ptr;
-							int num5 = num2;
+							int columnsLeft = columnCount;
 							do
 							{
 								stdDev.AppendValue(*ptr2);
 								ptr2++;
-								num5--;
+								columnsLeft--;
 							}
-							while (0 < num5);
+							while (0 < columnsLeft);
 						}
 						ptr += dataWidth;
-						num4--;
-						flag = (0 < num4);
+						rowsLeft--;
+						flag = (0 < rowsLeft);
 					}
 					while (flag);
 				}
@@ -385,33 +385,33 @@ internal partial class Module1
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
 				StdDev stdDev = StdDev.GetEmpty();
-				int num = Math.Min(dataHeight, areaOfInterest.Height);
-				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int rowCount = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				bool flag = 0 < num;
+				bool flag = 0 < rowCount;
 				if (flag)
 				{
 					double* ptr = data + (top * dataWidth + left);
-					int num4 = num;
+					int rowsLeft = rowCount;
 					do
 					{
-						flag = (0 < num2);
+						flag = (0 < columnCount);
 						if (flag)
 						{
 							double* ptr2 = ptr;
-							int num5 = num2;
+							int columnsLeft = columnCount;
 							do
 							{
 								stdDev.AppendValue(*ptr2);
 								ptr2++;
-								num5--;
+								columnsLeft--;
 							}
-							while (0 < num5);
+							while (0 < columnsLeft);
 						}
 						ptr += dataWidth;
-						num4--;
-						flag = (0 < num4);
+						rowsLeft--;
+						flag = (0 < rowsLeft);
 					}
 					while (flag);
 				}
@@ -438,61 +438,61 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				int num = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
-				int num2 = num;
-				int num3 = Math.Min(dataHeight, areaOfInterest.Height);
-				int num4 = Math.Min(dataWidth, areaOfInterest.Width);
+				int minIdx = areaOfInterest.Left + areaOfInterest.Top * dataWidth;
+				int maxIdx = minIdx;
+				int rowsLeft = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				int num5 = left + top * dataWidth;
-				int num6 = data[num5];
-				int num7 = num6;
-				int num8 = num6;
-				bool flag = 0 < num3;
+				int rowStartIdx = left + top * dataWidth;
+				int firstValue = data[rowStartIdx];
+				int minValue = firstValue;
+				int maxValue = firstValue;
+				bool flag = 0 < rowsLeft;
 				if (flag)
 				{
 					while (true)
 					{
-						int num9 = num5;
-						int num10;
-						flag = (0 < num4);
+						int idx = rowStartIdx;
+						int remaining;
+						flag = (0 < columnCount);
 						if (flag)
 						{
-							int num11 = num4;
+							int columnsLeft = columnCount;
 							do
 							{
-								int num12 = data[num9];
-								flag = (num12 < num7);
+								int value = data[idx];
+								flag = (value < minValue);
 								if (flag)
 								{
-									num7 = num12;
-									num = num9;
+									minValue = value;
+									minIdx = idx;
 								}
-								flag = (num12 > num8);
+								flag = (value > maxValue);
 								if (flag)
 								{
-									num8 = num12;
-									num2 = num9;
+									maxValue = value;
+									maxIdx = idx;
 								}
-								num9++;
-								num11--;
-								num10 = num11;
-								flag = (0 < num10);
+								idx++;
+								columnsLeft--;
+								remaining = columnsLeft;
+								flag = (0 < remaining);
 							}
 							while (flag);
 						}
-						num5 += dataWidth;
-						num3--;
-						num10 = num3;
-						flag = (0 < num10);
+						rowStartIdx += dataWidth;
+						rowsLeft--;
+						remaining = rowsLeft;
+						flag = (0 < remaining);
 						if (!(flag))
 						{
 							break;
 						}
 					}
 				}
-				minValueIdx = num;
-				maxValueIdx = num2;
+				minValueIdx = minIdx;
+				maxValueIdx = maxIdx;
 				result = 0;
 			}
 			else
@@ -520,48 +520,48 @@ internal partial class Module1
 		{
 			if (areaOfInterest.Width > 0 && areaOfInterest.Height > 0 && areaOfInterest.Width <= dataWidth && areaOfInterest.Height <= dataHeight && areaOfInterest.Top >= 0 && areaOfInterest.Left >= 0)
 			{
-				int num = Math.Min(dataHeight, areaOfInterest.Height);
-				int num2 = Math.Min(dataWidth, areaOfInterest.Width);
+				int rowCount = Math.Min(dataHeight, areaOfInterest.Height);
+				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				int num3 = (areaOfInterest.Bottom - 1) * dataWidth + left;
-				int num4 = num3;
-				float num5 = data[num3];
-				float num6 = num5;
-				float num7 = num5;
-				for (int i = 0; i < num2; i++)
+				int minIdx = (areaOfInterest.Bottom - 1) * dataWidth + left;
+				int maxIdx = minIdx;
+				float firstValue = data[minIdx];
+				float minValue = firstValue;
+				float maxValue = firstValue;
+				for (int i = 0; i < columnCount; i++)
 				{
-					int num8 = num - 1;
-					if (num8 >= 0)
+					int row = rowCount - 1;
+					if (row >= 0)
 					{
-						int num9 = -dataWidth;
-						int num10 = left + ((num8 + top) * dataWidth + i);
-						int num11 = num10;
-						float* ptr = data + num10;
+						int rowStep = -dataWidth;
+						int startIdx = left + ((row + top) * dataWidth + i);
+						int idx = startIdx;
+						float* ptr = data + startIdx;
 						do
 						{
-							float num13 = *ptr;
-							bool flag = num13 <= num6;
+							float value = *ptr;
+							bool flag = value <= minValue;
 							if (flag)
 							{
-								num6 = num13;
-								num3 = num11;
+								minValue = value;
+								minIdx = idx;
 							}
-							flag = (num13 >= num7);
+							flag = (value >= maxValue);
 							if (flag)
 							{
-								num7 = num13;
-								num4 = num11;
+								maxValue = value;
+								maxIdx = idx;
 							}
-							num8--;
-							num11 = num9 + num11;
+							row--;
+							idx = rowStep + idx;
 							ptr -= dataWidth;
 						}
-						while (num8 >= 0);
+						while (row >= 0);
 					}
 				}
-				minValueIdx = num3;
-				maxValueIdx = num4;
+				minValueIdx = minIdx;
+				maxValueIdx = maxIdx;
 				result = 0;
 			}
 			else
@@ -624,7 +624,7 @@ internal partial class Module1
 		}
 		else
 		{
-			StringHandle pathHandle = new StringHandle(Module1.lt(fileName, ref err));
+			StringHandle pathHandle = new StringHandle(Module1.GetCanonicalFullPath(fileName, ref err));
 			try
 			{
 				flag = pathHandle.@get() == null;
@@ -634,7 +634,7 @@ internal partial class Module1
 				}
 				else
 				{
-					if (!Module1.lu(pathHandle.@get(), ref driveType, ref err))
+					if (!Module1.GetPathDriveType(pathHandle.@get(), ref driveType, ref err))
 					{
 						driveType = 0;
 						result = null;
@@ -669,9 +669,9 @@ internal partial class Module1
 	/// </summary>
 	internal static long IntegerSquareRoot(long value)
 	{
-		uint num = 31U;
-		uint num2 = 2147483648U;
-		uint num3 = 0U;
+		uint bitPosition = 31U;
+		uint bitValue = 2147483648U;
+		uint rootSoFar = 0U;
 		long result;
 		if (value < 1L)
 		{
@@ -679,25 +679,25 @@ internal partial class Module1
 		}
 		else
 		{
-			ulong num4 = (ulong)value;
-			uint num5;
+			ulong remainder = (ulong)value;
+			uint previousBitPosition;
 			do
 			{
 				// Tests whether setting the current bit keeps the square within the remaining
 				// value: (2*root + bit) * bit equals (root + bit)^2 - root^2, expressed as a shift
 				// by the bit position.
-				ulong num6 = (ulong)(num3 * 2U + num2) << (int)num;
-				if (num4 >= num6)
+				ulong trialDelta = (ulong)(rootSoFar * 2U + bitValue) << (int)bitPosition;
+				if (remainder >= trialDelta)
 				{
-					num3 = num2 + num3;
-					num4 -= num6;
+					rootSoFar = bitValue + rootSoFar;
+					remainder -= trialDelta;
 				}
-				num2 >>= 1;
-				num5 = num;
-				num -= 1U;
+				bitValue >>= 1;
+				previousBitPosition = bitPosition;
+				bitPosition -= 1U;
 			}
-			while (num5 != 0U);
-			result = (long)((ulong)num3);
+			while (previousBitPosition != 0U);
+			result = (long)((ulong)rootSoFar);
 		}
 		return result;
 	}
@@ -709,16 +709,16 @@ internal partial class Module1
 	/// </summary>
 	internal static long TemperatureToRadiance(long T)
 	{
-		long num = T - 279706L;
+		long offsetT = T - 279706L;
 		bool flag = T > 566426L;
 		long result;
 		if (flag)
 		{
-			result = num * num / 385573L + (num * 11973L >> 11) - 656379L;
+			result = offsetT * offsetT / 385573L + (offsetT * 11973L >> 11) - 656379L;
 		}
 		else
 		{
-			result = num * num / 106363L + (num * 1538L >> 10) + 76005L;
+			result = offsetT * offsetT / 106363L + (offsetT * 1538L >> 10) + 76005L;
 		}
 		return result;
 	}
@@ -731,18 +731,18 @@ internal partial class Module1
 	internal static long RadianceToTemperature(long H)
 	{
 		bool flag = H > 1233052L;
-		long num;
+		long offsetT;
 		if (flag)
 		{
 			// The value is scaled by 1024 before the root so the root keeps 5 extra fractional
 			// bits, which the later shifts remove.
-			num = ((Module1.IntegerSquareRoot((H + 3950909L) * 1024L) * 211L >> 11) - 5986L) * 192786L >> 10;
+			offsetT = ((Module1.IntegerSquareRoot((H + 3950909L) * 1024L) * 211L >> 11) - 5986L) * 192786L >> 10;
 		}
 		else
 		{
-			num = ((Module1.IntegerSquareRoot((H - 16031L) * 1024L) * 201L >> 10) - 1538L) * 53182L >> 10;
+			offsetT = ((Module1.IntegerSquareRoot((H - 16031L) * 1024L) * 201L >> 10) - 1538L) * 53182L >> 10;
 		}
-		return num + 279706L;
+		return offsetT + 279706L;
 	}
 
 	/// <summary>
@@ -755,9 +755,9 @@ internal partial class Module1
 	{
 		// The shift happens in 32-bit int before the widening to long, so t above about 2^21
 		// overflows. The 127400 guard below runs only after this line.
-		long num = (long)(t << 10) / 100L;
-		long num2 = (long)(emissivity << 10) / 100L;
-		long num3 = (long)(bg_temp << 10) / 1000L;
+		long tFixed = (long)(t << 10) / 100L;
+		long emissivityFixed = (long)(emissivity << 10) / 100L;
+		long bgTempFixed = (long)(bg_temp << 10) / 1000L;
 		// Inputs above 127400 skip the conversion and return the fixed value 227500.
 		bool flag = t > 127400;
 		int result;
@@ -769,12 +769,12 @@ internal partial class Module1
 		{
 			// Emissivity is clamped to at least 1/1024 so the divisions below never divide by
 			// zero.
-			flag = (num2 < 1L);
+			flag = (emissivityFixed < 1L);
 			if (flag)
 			{
-				num2 = 1L;
+				emissivityFixed = 1L;
 			}
-			result = (int)(Module1.RadianceToTemperature((Module1.TemperatureToRadiance(num) << 10) / num2 - Module1.TemperatureToRadiance(num3) * (1024L - num2) / num2) * 100L >> 10);
+			result = (int)(Module1.RadianceToTemperature((Module1.TemperatureToRadiance(tFixed) << 10) / emissivityFixed - Module1.TemperatureToRadiance(bgTempFixed) * (1024L - emissivityFixed) / emissivityFixed) * 100L >> 10);
 		}
 		return result;
 	}
@@ -786,7 +786,7 @@ internal partial class Module1
 	/// </summary>
 	internal static int ApplyEmissivity(int t, int emissivity, int bg_temp)
 	{
-		long num = (long)(emissivity << 10) / 100L;
+		long emissivityFixed = (long)(emissivity << 10) / 100L;
 		bool flag = t > 127400;
 		int result;
 		if (flag)
@@ -795,8 +795,8 @@ internal partial class Module1
 		}
 		else
 		{
-			long num2 = Module1.TemperatureToRadiance((long)(t << 10) / 100L);
-			result = (int)(Module1.RadianceToTemperature(Module1.TemperatureToRadiance((long)(bg_temp << 10) / 1000L) * (1024L - num) + num2 * num >> 10) * 100L >> 10);
+			long objectRadiance = Module1.TemperatureToRadiance((long)(t << 10) / 100L);
+			result = (int)(Module1.RadianceToTemperature(Module1.TemperatureToRadiance((long)(bg_temp << 10) / 1000L) * (1024L - emissivityFixed) + objectRadiance * emissivityFixed >> 10) * 100L >> 10);
 		}
 		return result;
 	}
@@ -932,10 +932,10 @@ internal partial class Module1
 		string result;
 		if (flag)
 		{
-			int num = bufferLengthBytes >> 1;
+			int maxChars = bufferLengthBytes >> 1;
 			int i = 0;
 			char* ptr = (char*)buffer;
-			while (i < num)
+			while (i < maxChars)
 			{
 				if (ptr[i] == '\0')
 				{
@@ -943,7 +943,7 @@ internal partial class Module1
 				}
 				i++;
 			}
-			if (i < num)
+			if (i < maxChars)
 			{
 				string text = null;
 				if (i == 0)
@@ -1008,10 +1008,10 @@ internal partial class Module1
 		string result;
 		if (flag)
 		{
-			int num = bufferLengthBytes;
+			int maxBytes = bufferLengthBytes;
 			int i = 0;
 			byte* bytes = (byte*)buffer;
-			while (i < num)
+			while (i < maxBytes)
 			{
 				if (bytes[i] == 0)
 				{
@@ -1019,7 +1019,7 @@ internal partial class Module1
 				}
 				i++;
 			}
-			if (i < num)
+			if (i < maxBytes)
 			{
 				string text = null;
 				if (i == 0)
@@ -1067,8 +1067,8 @@ internal partial class Module1
 	/// </summary>
 	internal unsafe static string ReadLengthPrefixedString(void* buffer, int bufferLengthBytes, byte strLengthBytes, [MarshalAs(UnmanagedType.U1)] bool lsbFirst, ref int errorCode, ref int strLength)
 	{
-		int num = 0;
-		int i = 0;
+		int prefixBytes = 0;
+		int charCount = 0;
 		strLength = -1;
 		string result = null;
 		if (buffer == null)
@@ -1089,44 +1089,44 @@ internal partial class Module1
 		switch (strLengthBytes)
 		{
 		case 1:
-			i = *(byte*)buffer;
-			num = 1;
+			charCount = *(byte*)buffer;
+			prefixBytes = 1;
 			break;
 		case 2:
 			if (lsbFirst)
 			{
-				i = DataSerializer.littleEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
+				charCount = DataSerializer.littleEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
 			}
 			else
 			{
-				i = DataSerializer.bigEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
+				charCount = DataSerializer.bigEndianDataSerializer.U16FromBuffer((byte*)buffer, 0);
 			}
-			num = 2;
+			prefixBytes = 2;
 			break;
 		case 4:
 			if (lsbFirst)
 			{
-				i = DataSerializer.littleEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
+				charCount = DataSerializer.littleEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
 			}
 			else
 			{
-				i = DataSerializer.bigEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
+				charCount = DataSerializer.bigEndianDataSerializer.S32FromBuffer((byte*)buffer, 0);
 			}
-			num = 4;
+			prefixBytes = 4;
 			break;
 		}
-		if ((i & -1073741824) != 0 || i > bufferLengthBytes - (int)strLengthBytes >> 1)
+		if ((charCount & -1073741824) != 0 || charCount > bufferLengthBytes - (int)strLengthBytes >> 1)
 		{
 			errorCode = 13;
 			return null;
 		}
-		if (i * 2 + (int)strLengthBytes > bufferLengthBytes)
+		if (charCount * 2 + (int)strLengthBytes > bufferLengthBytes)
 		{
 			errorCode = 13;
 			return null;
 		}
-		byte* ptr = (byte*)buffer + num;
-		if (i == 0)
+		byte* ptr = (byte*)buffer + prefixBytes;
+		if (charCount == 0)
 		{
 			strLength = 0;
 			errorCode = 0;
@@ -1136,13 +1136,13 @@ internal partial class Module1
 		{
 			if (lsbFirst)
 			{
-				result = new string((char*)ptr, 0, i);
+				result = new string((char*)ptr, 0, charCount);
 			}
 			else
 			{
-				StringBuilder stringBuilder = new StringBuilder(i);
+				StringBuilder stringBuilder = new StringBuilder(charCount);
 				char* ptr2 = (char*)ptr;
-				for (int j = 0; j < i; j++)
+				for (int j = 0; j < charCount; j++)
 				{
 					char c = ptr2[j];
 					stringBuilder.Append((char)(((int)c & 255) << 8 | (int)(c >> 8)));
@@ -1155,7 +1155,7 @@ internal partial class Module1
 			errorCode = 8;
 			return null;
 		}
-		strLength = i;
+		strLength = charCount;
 		errorCode = 0;
 		return result;
 	}
@@ -1175,46 +1175,46 @@ internal partial class Module1
 		}
 		else
 		{
-			ushort num = (ushort)(timeStamp >> 48);
-			uint num2 = (uint)timeStamp;
-			byte b = (byte)(timeStamp >> 32);
-			byte b2 = (byte)(timeStamp >> 40);
-			bool flag = num < 100;
+			ushort yearValue = (ushort)(timeStamp >> 48);
+			uint msOfDay = (uint)timeStamp;
+			byte dayValue = (byte)(timeStamp >> 32);
+			byte monthValue = (byte)(timeStamp >> 40);
+			bool flag = yearValue < 100;
 			if (flag)
 			{
-				num += 2000;
+				yearValue += 2000;
 			}
-			flag = (num < 1990);
+			flag = (yearValue < 1990);
 			if (flag)
 			{
 				result = false;
 			}
 			else
 			{
-				flag = (b < 1 || b > 31);
+				flag = (dayValue < 1 || dayValue > 31);
 				if (flag)
 				{
-					b = 1;
+					dayValue = 1;
 				}
-				flag = (b2 < 1 || b2 > 12);
+				flag = (monthValue < 1 || monthValue > 12);
 				if (flag)
 				{
-					b2 = 1;
+					monthValue = 1;
 				}
-				uint num3;
-				if (num2 < 86400000U)
+				uint validMs;
+				if (msOfDay < 86400000U)
 				{
-					num3 = num2;
+					validMs = msOfDay;
 				}
 				else
 				{
-					num3 = 0U;
+					validMs = 0U;
 				}
-				num2 = num3;
-				year = num;
-				mon = b2;
-				day = b;
-				ms = num2;
+				msOfDay = validMs;
+				year = yearValue;
+				mon = monthValue;
+				day = dayValue;
+				ms = msOfDay;
 				result = true;
 			}
 		}
@@ -1223,11 +1223,11 @@ internal partial class Module1
 
 	internal static long TimeStampToTicks(long timeStamp)
 	{
-		ushort num = 0;
-		byte b = 0;
-		byte b2 = 0;
-		uint num2 = 0U;
-		bool flag = !Module1.DecodeTimeStamp(timeStamp, ref num, ref b2, ref b, ref num2);
+		ushort year = 0;
+		byte day = 0;
+		byte mon = 0;
+		uint ms = 0U;
+		bool flag = !Module1.DecodeTimeStamp(timeStamp, ref year, ref mon, ref day, ref ms);
 		long result;
 		if (flag)
 		{
@@ -1235,7 +1235,7 @@ internal partial class Module1
 		}
 		else
 		{
-			result = Module1.DateToTicks(num, b2, b, num2);
+			result = Module1.DateToTicks(year, mon, day, ms);
 		}
 		return result;
 	}
@@ -1280,17 +1280,17 @@ internal partial class Module1
 				}
 				else
 				{
-					int num = (int)(ms / 3600000U);
-					uint num2 = (uint)(num * 3600000);
-					int num3 = (int)((ms - num2) / 60000U);
-					int num4 = (int)((uint)((int)ms - num3 * 60000 - (int)num2) / 1000U);
-					int num5 = (int)ms - ((num * 60 + num3) * 60 + num4) * 1000;
+					int hours = (int)(ms / 3600000U);
+					uint hourMs = (uint)(hours * 3600000);
+					int minutes = (int)((ms - hourMs) / 60000U);
+					int seconds = (int)((uint)((int)ms - minutes * 60000 - (int)hourMs) / 1000U);
+					int milliseconds = (int)ms - ((hours * 60 + minutes) * 60 + seconds) * 1000;
 					long ticks = -1L;
 					try
 					{
 						// Days that do not exist in the month, such as 31 April, make the
 						// constructor throw; that is reported as -1.
-						DateTime dateTime = new DateTime((int)year, (int)mon, (int)day, num, num3, num4, num5);
+						DateTime dateTime = new DateTime((int)year, (int)mon, (int)day, hours, minutes, seconds, milliseconds);
 						ticks = dateTime.Ticks;
 					}
 					catch (Exception)
@@ -1318,13 +1318,13 @@ internal partial class Module1
 			do
 			{
 				height -= 1U;
-				ushort num = 0;
+				ushort runningValue = 0;
 				uint remaining = width;
 				if (width != 0U)
 				{
 					do
 					{
-						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)num);
+						*frameBuffer = (ushort)((int)(*inputBuffer) + (int)runningValue);
 						inputBuffer++;
 						ushort num2 = *frameBuffer;
 						frameBuffer++;
@@ -1356,7 +1356,7 @@ internal partial class Module1
 						inputBuffer++;
 						// Carries the last value of this group of 8 into the next group so the row
 						// keeps accumulating across groups.
-						num = *frameBuffer;
+						runningValue = *frameBuffer;
 						frameBuffer++;
 						remaining -= 8U;
 					}
@@ -1377,8 +1377,8 @@ internal partial class Module1
 	{
 		// The product is unsigned 32-bit, so a width * height beyond uint range wraps before the
 		// loop starts.
-		uint num = width * height;
-		if (num != 0U)
+		uint pixelsLeft = width * height;
+		if (pixelsLeft != 0U)
 		{
 			do
 			{
@@ -1414,9 +1414,9 @@ internal partial class Module1
 				frameBuffer++;
 				priorFrameBuffer++;
 				inputBuffer++;
-				num -= 8U;
+				pixelsLeft -= 8U;
 			}
-			while (num != 0U);
+			while (pixelsLeft != 0U);
 		}
 	}
 
@@ -1437,9 +1437,9 @@ internal partial class Module1
 		}
 		else
 		{
-			int num = str.Length;
-			strLen = num;
-			if ((num & -1073741824) != 0)
+			int length = str.Length;
+			strLen = length;
+			if ((length & -1073741824) != 0)
 			{
 				err = 13;
 				result = null;
@@ -1530,16 +1530,16 @@ internal partial class Module1
 				catch (OutOfMemoryException)
 				{
 				}
-				int num;
+				int concatErr;
 				if (text != null)
 				{
-					num = 0;
+					concatErr = 0;
 				}
 				else
 				{
-					num = 8;
+					concatErr = 8;
 				}
-				err = num;
+				err = concatErr;
 				result = text;
 			}
 		}

@@ -69,7 +69,7 @@ namespace Selmetra.Thermography.IRImage
         uint num = paletteEntriesTotalCount > 1073741823U ? uint.MaxValue : paletteEntriesTotalCount << 2;
         // The table is only needed when ARGB colors are requested; otherwise it stays null and
         // PreparePaletteColors gets no table.
-        numPtr1 = (uint*) Module1.pe(num);
+        numPtr1 = (uint*) Module1.AllocZeroedMemory(num);
       }
       this.PreparePaletteColors(frameIndex, numPtr1, this._numPaletteEntries, tempUnits);
       uint numPaletteEntries = this._numPaletteEntries;
@@ -78,7 +78,7 @@ namespace Selmetra.Thermography.IRImage
       int num1 = this.InplaceConvertTempsIntoARGBColorsOrIntoColorIndexesInternal(frameIndex, getPIPScaledData, numPtr1, numPaletteEntries, convertIntoColorIndexes, true, inputTempsRepresentIRSensorTemperatureMap, trustGivenTemperatures, (void*) temps, numTemps, tempUnits, em, bgTempC, transmissionCorrectionCoeff, useUltraContrastMode, useIsotherms, useTemperatureAlarms, irAlphaValue);
       // The table is freed here only when it was allocated above, so the caller never owns it.
       if ((IntPtr) 0 != (IntPtr) numPtr1)
-        Module1.pf((void*) numPtr1);
+        Module1.FreeMemory((void*) numPtr1);
       GC.KeepAlive((object) this);
       return num1;
     }

@@ -74,7 +74,7 @@ namespace Selmetra.Thermography.IS2
                 int pos = 9; 
                 // The label gets the space after the 9-byte header. A negative return means
                 // failure, with err set.
-                Int32 numBytesWrittenToStream = Module1.ml((void*)((sbyte*)ptrToData + 9), numBytesToCopy - 9,
+                Int32 numBytesWrittenToStream = Module1.WriteLengthPrefixedString((void*)((sbyte*)ptrToData + 9), numBytesToCopy - 9,
                                       m_MarkerLabel.get(), 2, GetImageTypeSpecificSerializer().IsLittleEndianSerializer(), true, ref err);
                 if (numBytesWrittenToStream < 0)
                 {

@@ -77,7 +77,7 @@ namespace Selmetra.Thermography.IS2
                 int pos = 9;
                 // The label writer gets only the space left after the 9-byte header. It returns
                 // the bytes it used, or a negative value on failure with err set.
-                Int32 numBytesWrittenToStream = Module1.ml((void*)((sbyte*)ptrToData + 9), numBytesToCopy - 9,
+                Int32 numBytesWrittenToStream = Module1.WriteLengthPrefixedString((void*)((sbyte*)ptrToData + 9), numBytesToCopy - 9,
                                       m_MarkerLabel.get(), 2, GetImageTypeSpecificSerializer().IsLittleEndianSerializer(), true,
                                       ref err);
                 

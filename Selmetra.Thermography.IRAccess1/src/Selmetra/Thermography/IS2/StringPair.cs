@@ -115,12 +115,12 @@ namespace Selmetra.Thermography.IS2
 				byte bKeyByteLen = (byte)lengthFieldSize;
 				// The key is written first and the data right after it. A negative result from
 				// either write aborts with -1, with err set by the callee.
-				keyBytes = Module1.ml(dataBuffer, bufferSizeBytes, m_strKey, bKeyByteLen, dataSerializer.IsLittleEndianSerializer(), false, ref err);
+				keyBytes = Module1.WriteLengthPrefixedString(dataBuffer, bufferSizeBytes, m_strKey, bKeyByteLen, dataSerializer.IsLittleEndianSerializer(), false, ref err);
 				if (keyBytes < 0)
 				{
 					return -1;
 				}
-				dataBytes = Module1.ml((byte*)dataBuffer + keyBytes, bufferSizeBytes - keyBytes, m_strData, bKeyByteLen, dataSerializer.IsLittleEndianSerializer(), false, ref err);
+				dataBytes = Module1.WriteLengthPrefixedString((byte*)dataBuffer + keyBytes, bufferSizeBytes - keyBytes, m_strData, bKeyByteLen, dataSerializer.IsLittleEndianSerializer(), false, ref err);
 				if (dataBytes < 0)
 				{
 					return -1;

@@ -36,10 +36,10 @@ namespace Selmetra.Thermography.LibSupport1
 			InputBuffer = null;
 			// Table sizes in bytes: histogram 131072 (65536 ushorts), code table 12288 (2048
 			// entries of 6 bytes), tree 65536, sort 8192.
-			Histogram = (ushort*)Module1.pe(131072u);
-			CodeTable = (codeTableEntry_t*)Module1.pe(12288u);
-			HuffTree = (huffNode_t*)Module1.pe(65536u);
-			HuffSort = (ushort*)Module1.pe(8192u);
+			Histogram = (ushort*)Module1.AllocZeroedMemory(131072u);
+			CodeTable = (codeTableEntry_t*)Module1.AllocZeroedMemory(12288u);
+			HuffTree = (huffNode_t*)Module1.AllocZeroedMemory(65536u);
+			HuffSort = (ushort*)Module1.AllocZeroedMemory(8192u);
 			GC.KeepAlive(this);
 		}
 
@@ -53,25 +53,25 @@ namespace Selmetra.Thermography.LibSupport1
 			ushort* histogram = Histogram;
 			if (histogram != null)
 			{
-				Module1.pf(histogram);
+				Module1.FreeMemory(histogram);
 				Histogram = null;
 			}
 			codeTable = CodeTable;
 			if (codeTable != null)
 			{
-				Module1.pf(codeTable);
+				Module1.FreeMemory(codeTable);
 				CodeTable = null;
 			}
 			tree = HuffTree;
 			if (tree != null)
 			{
-				Module1.pf(tree);
+				Module1.FreeMemory(tree);
 				HuffTree = null;
 			}
 			sort = HuffSort;
 			if (sort != null)
 			{
-				Module1.pf(sort);
+				Module1.FreeMemory(sort);
 				HuffSort = null;
 			}
 			GC.KeepAlive(this);
