@@ -114,28 +114,24 @@ internal partial class Module1
 				short firstValue = data[rowStartIdx];
 				short minValue = firstValue;
 				short maxValue = firstValue;
-				bool flag = 0 < rowsLeft;
-				if (flag)
+				if (0 < rowsLeft)
 				{
 					while (true)
 					{
 						int idx = rowStartIdx;
 						int remaining;
-						flag = (0 < columnCount);
-						if (flag)
+						if (0 < columnCount)
 						{
 							int columnsLeft = columnCount;
 							do
 							{
 								short value = data[idx];
-								flag = (value < minValue);
-								if (flag)
+								if (value < minValue)
 								{
 									minValue = value;
 									minIdx = idx;
 								}
-								flag = (value > maxValue);
-								if (flag)
+								if (value > maxValue)
 								{
 									maxValue = value;
 									maxIdx = idx;
@@ -143,15 +139,13 @@ internal partial class Module1
 								idx++;
 								columnsLeft--;
 								remaining = columnsLeft;
-								flag = (0 < remaining);
 							}
-							while (flag);
+							while (0 < remaining);
 						}
 						rowStartIdx += dataWidth;
 						rowsLeft--;
 						remaining = rowsLeft;
-						flag = (0 < remaining);
-						if (!(flag))
+						if (!(0 < remaining))
 						{
 							break;
 						}
@@ -190,28 +184,24 @@ internal partial class Module1
 				ushort firstValue = data[rowStartIdx];
 				ushort minValue = firstValue;
 				ushort maxValue = firstValue;
-				bool flag = 0 < rowsLeft;
-				if (flag)
+				if (0 < rowsLeft)
 				{
 					while (true)
 					{
 						int idx = rowStartIdx;
 						int remaining;
-						flag = (0 < columnCount);
-						if (flag)
+						if (0 < columnCount)
 						{
 							int columnsLeft = columnCount;
 							do
 							{
 								ushort value = data[idx];
-								flag = (value < minValue);
-								if (flag)
+								if (value < minValue)
 								{
 									minValue = value;
 									minIdx = idx;
 								}
-								flag = (value > maxValue);
-								if (flag)
+								if (value > maxValue)
 								{
 									maxValue = value;
 									maxIdx = idx;
@@ -219,15 +209,13 @@ internal partial class Module1
 								idx++;
 								columnsLeft--;
 								remaining = columnsLeft;
-								flag = (0 < remaining);
 							}
-							while (flag);
+							while (0 < remaining);
 						}
 						rowStartIdx += dataWidth;
 						rowsLeft--;
 						remaining = rowsLeft;
-						flag = (0 < remaining);
-						if (!(flag))
+						if (!(0 < remaining))
 						{
 							break;
 						}
@@ -265,8 +253,7 @@ internal partial class Module1
 		}
 		else
 		{
-			bool flag = containingMin >= containingMax;
-			if (flag)
+			if (containingMin >= containingMax)
 			{
 				result = 87;
 			}
@@ -280,30 +267,25 @@ internal partial class Module1
 				float newMax = Math.Max(containedMin, containedMax);
 				// Widens upward first, then shifts the range down into the container, so a range
 				// pushed past the top keeps its width by moving its lower bound.
-				flag = ((double)newMax - (double)newMin < (double)minRangeInterval);
-				if (flag)
+				if ((double)newMax - (double)newMin < (double)minRangeInterval)
 				{
 					newMax = (float)((double)newMin + (double)minRangeInterval);
 				}
-				flag = (newMin < containingMin);
-				if (flag)
+				if (newMin < containingMin)
 				{
 					newMin = containingMin;
 				}
 				double highestMin = (double)containingMax - (double)minRangeInterval;
-				flag = (newMin > highestMin);
-				if (flag)
+				if (newMin > highestMin)
 				{
 					newMin = Math.Max(containingMin, (float)highestMin);
 				}
 				double lowestMax = (double)minRangeInterval + (double)containingMin;
-				flag = (newMax < lowestMax);
-				if (flag)
+				if (newMax < lowestMax)
 				{
 					newMax = Math.Min(containingMax, (float)lowestMax);
 				}
-				flag = (newMax > containingMax);
-				if (flag)
+				if (newMax > containingMax)
 				{
 					newMax = containingMax;
 				}
@@ -333,15 +315,13 @@ internal partial class Module1
 				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				bool flag = 0 < rowCount;
-				if (flag)
+				if (0 < rowCount)
 				{
 					float* ptr = data + (top * dataWidth + left);
 					int rowsLeft = rowCount;
 					do
 					{
-						flag = (0 < columnCount);
-						if (flag)
+						if (0 < columnCount)
 						{
 							float* ptr2 = ptr;
 							int columnsLeft = columnCount;
@@ -355,9 +335,8 @@ internal partial class Module1
 						}
 						ptr += dataWidth;
 						rowsLeft--;
-						flag = (0 < rowsLeft);
 					}
-					while (flag);
+					while (0 < rowsLeft);
 				}
 				areaAvg = stdDev.GetAvg();
 				areaStdDev = stdDev.GetStdDeviation();
@@ -389,15 +368,13 @@ internal partial class Module1
 				int columnCount = Math.Min(dataWidth, areaOfInterest.Width);
 				int left = areaOfInterest.Left;
 				int top = areaOfInterest.Top;
-				bool flag = 0 < rowCount;
-				if (flag)
+				if (0 < rowCount)
 				{
 					double* ptr = data + (top * dataWidth + left);
 					int rowsLeft = rowCount;
 					do
 					{
-						flag = (0 < columnCount);
-						if (flag)
+						if (0 < columnCount)
 						{
 							double* ptr2 = ptr;
 							int columnsLeft = columnCount;
@@ -411,9 +388,8 @@ internal partial class Module1
 						}
 						ptr += dataWidth;
 						rowsLeft--;
-						flag = (0 < rowsLeft);
 					}
-					while (flag);
+					while (0 < rowsLeft);
 				}
 				areaAvg = stdDev.GetAvg();
 				areaStdDev = stdDev.GetStdDeviation();
@@ -448,28 +424,24 @@ internal partial class Module1
 				int firstValue = data[rowStartIdx];
 				int minValue = firstValue;
 				int maxValue = firstValue;
-				bool flag = 0 < rowsLeft;
-				if (flag)
+				if (0 < rowsLeft)
 				{
 					while (true)
 					{
 						int idx = rowStartIdx;
 						int remaining;
-						flag = (0 < columnCount);
-						if (flag)
+						if (0 < columnCount)
 						{
 							int columnsLeft = columnCount;
 							do
 							{
 								int value = data[idx];
-								flag = (value < minValue);
-								if (flag)
+								if (value < minValue)
 								{
 									minValue = value;
 									minIdx = idx;
 								}
-								flag = (value > maxValue);
-								if (flag)
+								if (value > maxValue)
 								{
 									maxValue = value;
 									maxIdx = idx;
@@ -477,15 +449,13 @@ internal partial class Module1
 								idx++;
 								columnsLeft--;
 								remaining = columnsLeft;
-								flag = (0 < remaining);
 							}
-							while (flag);
+							while (0 < remaining);
 						}
 						rowStartIdx += dataWidth;
 						rowsLeft--;
 						remaining = rowsLeft;
-						flag = (0 < remaining);
-						if (!(flag))
+						if (!(0 < remaining))
 						{
 							break;
 						}
@@ -541,14 +511,12 @@ internal partial class Module1
 						do
 						{
 							float value = *ptr;
-							bool flag = value <= minValue;
-							if (flag)
+							if (value <= minValue)
 							{
 								minValue = value;
 								minIdx = idx;
 							}
-							flag = (value >= maxValue);
-							if (flag)
+							if (value >= maxValue)
 							{
 								maxValue = value;
 								maxIdx = idx;
@@ -615,9 +583,8 @@ internal partial class Module1
 	{
 		err = 0;
 		driveType = 0;
-		bool flag = string.IsNullOrEmpty(fileName);
 		string result;
-		if (flag)
+		if (string.IsNullOrEmpty(fileName))
 		{
 			err = 87;
 			result = null;
@@ -627,8 +594,7 @@ internal partial class Module1
 			StringHandle pathHandle = new StringHandle(Module1.GetCanonicalFullPath(fileName, ref err));
 			try
 			{
-				flag = pathHandle.@get() == null;
-				if (flag)
+				if (pathHandle.@get() == null)
 				{
 					result = null;
 				}
@@ -710,9 +676,8 @@ internal partial class Module1
 	internal static long TemperatureToRadiance(long T)
 	{
 		long offsetT = T - 279706L;
-		bool flag = T > 566426L;
 		long result;
-		if (flag)
+		if (T > 566426L)
 		{
 			result = offsetT * offsetT / 385573L + (offsetT * 11973L >> 11) - 656379L;
 		}
@@ -730,9 +695,8 @@ internal partial class Module1
 	/// </summary>
 	internal static long RadianceToTemperature(long H)
 	{
-		bool flag = H > 1233052L;
 		long offsetT;
-		if (flag)
+		if (H > 1233052L)
 		{
 			// The value is scaled by 1024 before the root so the root keeps 5 extra fractional
 			// bits, which the later shifts remove.
@@ -759,9 +723,8 @@ internal partial class Module1
 		long emissivityFixed = (long)(emissivity << 10) / 100L;
 		long bgTempFixed = (long)(bg_temp << 10) / 1000L;
 		// Inputs above 127400 skip the conversion and return the fixed value 227500.
-		bool flag = t > 127400;
 		int result;
-		if (flag)
+		if (t > 127400)
 		{
 			result = 227500;
 		}
@@ -769,8 +732,7 @@ internal partial class Module1
 		{
 			// Emissivity is clamped to at least 1/1024 so the divisions below never divide by
 			// zero.
-			flag = (emissivityFixed < 1L);
-			if (flag)
+			if (emissivityFixed < 1L)
 			{
 				emissivityFixed = 1L;
 			}
@@ -787,9 +749,8 @@ internal partial class Module1
 	internal static int ApplyEmissivity(int t, int emissivity, int bg_temp)
 	{
 		long emissivityFixed = (long)(emissivity << 10) / 100L;
-		bool flag = t > 127400;
 		int result;
-		if (flag)
+		if (t > 127400)
 		{
 			result = 227500;
 		}
@@ -928,9 +889,8 @@ internal partial class Module1
 	{
 		StringBuilder stringBuilder = null;
 		strLength = -1;
-		bool flag = buffer != null && bufferLengthBytes >= 2;
 		string result;
-		if (flag)
+		if (buffer != null && bufferLengthBytes >= 2)
 		{
 			int maxChars = bufferLengthBytes >> 1;
 			int i = 0;
@@ -1004,9 +964,8 @@ internal partial class Module1
 	internal unsafe static string ReadAnsiString(void* buffer, int bufferLengthBytes, ref int errorCode, ref int strLength)
 	{
 		strLength = -1;
-		bool flag = buffer != null && bufferLengthBytes >= 2;
 		string result;
-		if (flag)
+		if (buffer != null && bufferLengthBytes >= 2)
 		{
 			int maxBytes = bufferLengthBytes;
 			int i = 0;
@@ -1179,25 +1138,21 @@ internal partial class Module1
 			uint msOfDay = (uint)timeStamp;
 			byte dayValue = (byte)(timeStamp >> 32);
 			byte monthValue = (byte)(timeStamp >> 40);
-			bool flag = yearValue < 100;
-			if (flag)
+			if (yearValue < 100)
 			{
 				yearValue += 2000;
 			}
-			flag = (yearValue < 1990);
-			if (flag)
+			if (yearValue < 1990)
 			{
 				result = false;
 			}
 			else
 			{
-				flag = (dayValue < 1 || dayValue > 31);
-				if (flag)
+				if (dayValue < 1 || dayValue > 31)
 				{
 					dayValue = 1;
 				}
-				flag = (monthValue < 1 || monthValue > 12);
-				if (flag)
+				if (monthValue < 1 || monthValue > 12)
 				{
 					monthValue = 1;
 				}
@@ -1227,9 +1182,8 @@ internal partial class Module1
 		byte day = 0;
 		byte mon = 0;
 		uint ms = 0U;
-		bool flag = !Module1.DecodeTimeStamp(timeStamp, ref year, ref mon, ref day, ref ms);
 		long result;
-		if (flag)
+		if (!Module1.DecodeTimeStamp(timeStamp, ref year, ref mon, ref day, ref ms))
 		{
 			result = -1L;
 		}
@@ -1258,23 +1212,20 @@ internal partial class Module1
 	{
 		// Byte wraparound range check: mon - 1 exceeds 11 when mon is 0 or above 12. The same
 		// trick is applied to the day below.
-		bool flag = (byte)(mon + byte.MaxValue) > 11;
 		long result;
-		if (flag)
+		if ((byte)(mon + byte.MaxValue) > 11)
 		{
 			result = -1L;
 		}
 		else
 		{
-			flag = ((byte)(day + byte.MaxValue) > 30);
-			if (flag)
+			if ((byte)(day + byte.MaxValue) > 30)
 			{
 				result = -1L;
 			}
 			else
 			{
-				flag = (ms >= 86400000U);
-				if (flag)
+				if (ms >= 86400000U)
 				{
 					result = -1L;
 				}
@@ -1428,9 +1379,8 @@ internal partial class Module1
 	internal static string CheckStringLength(string str, ref int strLen, ref int err)
 	{
 		strLen = -1;
-		bool flag = str == null;
 		string result;
-		if (flag)
+		if (str == null)
 		{
 			err = 87;
 			result = null;
@@ -1455,9 +1405,8 @@ internal partial class Module1
 
 	internal unsafe static string StringFromChars(char* chars, int strLen, ref int err)
 	{
-		bool flag = chars == null;
 		string result;
-		if (flag)
+		if (chars == null)
 		{
 			err = 87;
 			result = null;
@@ -1509,9 +1458,8 @@ internal partial class Module1
 	internal static string ConcatStrings(string str1, string str2, ref int err)
 	{
 		err = 87;
-		bool flag = str1 != null && str2 != null;
 		string result;
-		if (flag)
+		if (str1 != null && str2 != null)
 		{
 			string text = null;
 			int length = str1.Length;
@@ -1571,8 +1519,7 @@ internal partial class Module1
 		}
 		else
 		{
-			bool flag2 = fromTempUnits == TemperatureUnit.Celsius;
-			if (flag2)
+			if (fromTempUnits == TemperatureUnit.Celsius)
 			{
 				switch (toTempUnits)
 				{
@@ -1604,8 +1551,7 @@ internal partial class Module1
 			}
 			else
 			{
-				flag2 = (fromTempUnits == TemperatureUnit.Kelvin);
-				if (flag2)
+				if (fromTempUnits == TemperatureUnit.Kelvin)
 				{
 					switch (toTempUnits)
 					{
@@ -1671,8 +1617,7 @@ internal partial class Module1
 		}
 		else
 		{
-			bool flag2 = fromTempUnits == TemperatureUnit.Celsius;
-			if (flag2)
+			if (fromTempUnits == TemperatureUnit.Celsius)
 			{
 				switch (toTempUnits)
 				{
@@ -1704,8 +1649,7 @@ internal partial class Module1
 			}
 			else
 			{
-				flag2 = (fromTempUnits == TemperatureUnit.Kelvin);
-				if (flag2)
+				if (fromTempUnits == TemperatureUnit.Kelvin)
 				{
 					switch (toTempUnits)
 					{

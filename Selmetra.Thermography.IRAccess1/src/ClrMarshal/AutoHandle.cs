@@ -45,9 +45,8 @@ namespace ClrMarshal
 
 		protected virtual void Dispose(bool disposing)
 		{
-			bool flag = disposing;
 			// Release runs only on an explicit Dispose, since no finalizer calls this with false.
-			if (flag)
+			if (disposing)
 			{
 				Release();
 			}

@@ -384,9 +384,8 @@ namespace Selmetra.Thermography.IRImage
 
 		public override int GetImageTypeCompatibleBlendingLevelValue()
 		{
-			bool flag = !this.IsBlendingLevelAdjustmentSupported();
 			int result;
-			if (flag)
+			if (!this.IsBlendingLevelAdjustmentSupported())
 			{
 				int imageTypeCompatibleBlendingLevelValueForFullIR = this.GetImageTypeCompatibleBlendingLevelValueForFullIR();
 				// When adjustment is not supported, the stored level is forced back to the full-IR
@@ -454,9 +453,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// The trimmed description is cached after the first non-empty read. Empty results are
 			// not cached and are read again next time.
-			bool flag = this._irLensDescription.get() != null;
 			string result;
-			if (flag)
+			if (this._irLensDescription.get() != null)
 			{
 				result = this._irLensDescription.get();
 			}
@@ -492,9 +490,8 @@ namespace Selmetra.Thermography.IRImage
 
 		protected virtual string GetIRLensSerialNumber_ImageTypeSpecific()
 		{
-			bool flag = this._irLensSerialNumber.get() != null;
 			string result;
-			if (flag)
+			if (this._irLensSerialNumber.get() != null)
 			{
 				result = this._irLensSerialNumber.get();
 			}
@@ -598,9 +595,8 @@ namespace Selmetra.Thermography.IRImage
 			float num = irsensor.GetMinCalibratedTempC(selectedRange);
 			// The sensor stores Celsius, so conversion is skipped when the resolved data units are
 			// Celsius.
-			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
-			if (flag)
+			if (temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
 				result = num;
 			}
@@ -618,9 +614,8 @@ namespace Selmetra.Thermography.IRImage
 			IRSensor irsensor = this._irSensor.GetHandle();
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
 			float num = irsensor.GetMaxCalibratedTempC(selectedRange);
-			bool flag = temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
-			if (flag)
+			if (temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
 				result = num;
 			}
@@ -693,9 +688,8 @@ namespace Selmetra.Thermography.IRImage
 		public virtual Bitmap GetThumbnailSourceControlImage()
 		{
 			IThumbnailImageData tideviceSideThumbnailDataSourceControlImage = IIRDataServices.GetTIDeviceSideThumbnailDataSourceControlImage(this._loader.GetLoader(), false);
-			bool flag = null != tideviceSideThumbnailDataSourceControlImage;
 			Bitmap result;
-			if (flag)
+			if (null != tideviceSideThumbnailDataSourceControlImage)
 			{
 				result = tideviceSideThumbnailDataSourceControlImage.GetThumbnailImage();
 			}
@@ -890,9 +884,8 @@ namespace Selmetra.Thermography.IRImage
 		public override float GetBackgroundTemp(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
 		{
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
-			bool flag = temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius;
 			float result;
-			if (flag)
+			if (temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
 				float backgroundTempC_ImageTypeSpecific = this.GetBackgroundTempC_ImageTypeSpecific();
 				TempHelpers.ConvertTemp(ref backgroundTempC_ImageTypeSpecific, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
@@ -910,9 +903,8 @@ namespace Selmetra.Thermography.IRImage
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(newBgTempUnits);
 			// An invalid temperature for the unit returns 0 (or throws, if IsValidTemp throws)
 			// without changing anything.
-			bool flag = !TempHelpers.IsValidTemp(true, newBgTemp, temperatureDataUnits);
 			float result;
-			if (flag)
+			if (!TempHelpers.IsValidTemp(true, newBgTemp, temperatureDataUnits))
 			{
 				result = 0f;
 			}
@@ -995,9 +987,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			long num = (long)this._cameraInfo.op_MemberSelection().GetEncodedCalibrationDate64();
 			// A negative encoded date means there is no calibration date, so -1 is returned.
-			bool flag = num < 0L;
 			long result;
-			if (flag)
+			if (num < 0L)
 			{
 				result = -1L;
 			}
@@ -1232,9 +1223,8 @@ namespace Selmetra.Thermography.IRImage
 
 		public Size GetTIDeviceVLSensorSize()
 		{
-			bool flag = !this.ContainsEmbeddedControlMovie();
 			Size result;
-			if (flag)
+			if (!this.ContainsEmbeddedControlMovie())
 			{
 				result = new Size(0, 0);
 			}
@@ -1300,9 +1290,8 @@ namespace Selmetra.Thermography.IRImage
 			}
 			// When no blending is needed, the plain IR path is taken and the VL image and
 			// interpolation setting are not used, although they have still been validated.
-			bool flag9 = !this.IsBlendingRequired(num, flag2);
 			Bitmap result;
-			if (flag9)
+			if (!this.IsBlendingRequired(num, flag2))
 			{
 				result = this.BuildIRBitmapInternal(frameIndex, false, num2, num3, false, -1, requiredPixFormat, requiredIRInterpolation);
 			}
@@ -1389,9 +1378,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			fileType = ImageTypes.InvalidImage;
 			// A null or empty file name fails early with error 87, and no loader is created.
-			bool flag = fileName == null || fileName.Length == 0;
 			IRMovieObjectBase result;
-			if (flag)
+			if (fileName == null || fileName.Length == 0)
 			{
 				err = 87;
 				result = null;
@@ -1474,9 +1462,8 @@ namespace Selmetra.Thermography.IRImage
 
 		public override Size GetControlImageSize()
 		{
-			bool flag = !this.ContainsEmbeddedControlMovie();
 			Size result;
-			if (flag)
+			if (!this.ContainsEmbeddedControlMovie())
 			{
 				result = new Size(0, 0);
 			}
@@ -1618,9 +1605,8 @@ namespace Selmetra.Thermography.IRImage
 		public IRSensor2IRBitmapCoordinatesMapper GetCoordinatesMapper()
 		{
 			IRSensor2IRBitmapCoordinatesMapper irsensor2IRBitmapCoordinatesMapper = this._mapper.GetHandle();
-			bool flag = irsensor2IRBitmapCoordinatesMapper != null;
 			IRSensor2IRBitmapCoordinatesMapper result;
-			if (flag)
+			if (irsensor2IRBitmapCoordinatesMapper != null)
 			{
 				// The mapper is built lazily and cached. Its PIP mode and VL/IR ratio are fixed
 				// from the state at first use, and later changes go through ChangeMode or
@@ -1732,9 +1718,8 @@ namespace Selmetra.Thermography.IRImage
 			fractionalZoomChanged = false;
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
 			float fractionalZoom = coordinatesMapper.GetFractionalZoom();
-			bool flag = !coordinatesMapper.SetIntegralZoom(throwOnError, integralZoom);
 			bool result;
-			if (flag)
+			if (!coordinatesMapper.SetIntegralZoom(throwOnError, integralZoom))
 			{
 				result = false;
 			}
@@ -1852,9 +1837,8 @@ namespace Selmetra.Thermography.IRImage
 			}
 			// An invalid size/zoom pair returns 0, meaning no point was mapped, without touching
 			// the array.
-			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
 			ulong result;
-			if (flag4)
+			if (!IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true))
 			{
 				result = 0UL;
 			}
@@ -1907,9 +1891,8 @@ namespace Selmetra.Thermography.IRImage
 			{
 				throw new ArgumentException("numPoints");
 			}
-			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
 			ulong result;
-			if (flag4)
+			if (!IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true))
 			{
 				result = 0UL;
 			}
@@ -1955,9 +1938,8 @@ namespace Selmetra.Thermography.IRImage
 			{
 				throw new ArgumentException("numRects");
 			}
-			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
 			ulong result;
-			if (flag4)
+			if (!IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true))
 			{
 				result = 0UL;
 			}
@@ -2003,9 +1985,8 @@ namespace Selmetra.Thermography.IRImage
 			{
 				throw new ArgumentException("numRects");
 			}
-			bool flag4 = !IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true);
 			ulong result;
-			if (flag4)
+			if (!IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(coordinatesMapper.GetBaseBitmapSize(), floatZoom, true))
 			{
 				result = 0UL;
 			}
@@ -2043,9 +2024,8 @@ namespace Selmetra.Thermography.IRImage
 			Rectangle rectangle = new Rectangle(0, 0, zoomAdjustedBitmapSize.Width, zoomAdjustedBitmapSize.Height);
 			// Points outside the zoom-adjusted bitmap return UNMAPPED_POINT without consulting the
 			// mapper.
-			bool flag = !rectangle.Contains(ptOnBitmap);
 			bool result;
-			if (flag)
+			if (!rectangle.Contains(ptOnBitmap))
 			{
 				ptOnIRSensor = IRSensor2IRBitmapCoordinatesMapper.UNMAPPED_POINT;
 				result = false;
@@ -2094,9 +2074,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Each invalid argument returns 0 or throws, depending on the throwing validators. A
 			// nonzero status from the sensor always throws.
-			bool flag = !this.IsValidEmissivity(true, emissivity);
 			float result;
-			if (flag)
+			if (!this.IsValidEmissivity(true, emissivity))
 			{
 				result = 0f;
 			}
@@ -2136,9 +2115,8 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual float GetIRImageBitmapTemp(int frameIndex, int bitmapCol, int bitmapRow, float emissivity, float bgTempC, float transmissionCorrectionCoeff, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
 		{
-			bool flag = !this.IsValidEmissivity(true, emissivity);
 			float result;
-			if (flag)
+			if (!this.IsValidEmissivity(true, emissivity))
 			{
 				result = 0f;
 			}
@@ -2187,9 +2165,8 @@ namespace Selmetra.Thermography.IRImage
 		public SensorFOV GetIRSensorFOVControl()
 		{
 			SensorFOV sensorFOV = this._irFOVControl.GetHandle();
-			bool flag = sensorFOV != null;
 			SensorFOV result;
-			if (flag)
+			if (sensorFOV != null)
 			{
 				result = sensorFOV;
 			}
@@ -2205,9 +2182,8 @@ namespace Selmetra.Thermography.IRImage
 
 		public SensorFOV GetVLSensorFOVControl()
 		{
-			bool flag = !this.ContainsEmbeddedControlMovie();
 			SensorFOV result;
-			if (flag)
+			if (!this.ContainsEmbeddedControlMovie())
 			{
 				result = null;
 			}
@@ -2257,9 +2233,8 @@ namespace Selmetra.Thermography.IRImage
 			BlendingLevel blendingLevel = this._blendingLevel.GetHandle();
 			// The control is created only when adjustment is supported. Otherwise null is
 			// returned, and callers above check support first.
-			bool flag = blendingLevel == null && this.IsBlendingLevelAdjustmentSupported();
 			BlendingLevel result;
-			if (flag)
+			if (blendingLevel == null && this.IsBlendingLevelAdjustmentSupported())
 			{
 				blendingLevel = new BlendingLevel(this, false);
 				this._blendingLevel.reset(blendingLevel);
@@ -2376,9 +2351,8 @@ namespace Selmetra.Thermography.IRImage
 
 		protected virtual int EnsureColorAlarmsSegmentPresence()
 		{
-			bool flag = this._colorAlarmSettings.GetHandle() != null;
 			int result;
-			if (flag)
+			if (this._colorAlarmSettings.GetHandle() != null)
 			{
 				result = 0;
 			}
