@@ -25,16 +25,16 @@ namespace ClrMarshal
         private void DisposeHandle()
         {
             NemesisImageInfoRoot NemesisImageInfoRoot = m_handle;
-            int num;
+            int hasHandle;
             if (NemesisImageInfoRoot == null)
             {
-                num = 0;
+                hasHandle = 0;
             }
             else
             {
-                num = 1;
+                hasHandle = 1;
             }
-            if ((byte)num != 0)
+            if ((byte)hasHandle != 0)
             {
                 NemesisImageInfoRoot NemesisImageInfoRoot2 = NemesisImageInfoRoot;
                 if (NemesisImageInfoRoot2 != null)
@@ -47,16 +47,16 @@ namespace ClrMarshal
         [return: MarshalAs(UnmanagedType.U1)]
         private bool valid()
         {
-            int num;
+            int hasHandle;
             if (m_handle == null)
             {
-                num = 0;
+                hasHandle = 0;
             }
             else
             {
-                num = 1;
+                hasHandle = 1;
             }
-            return (byte)num != 0;
+            return (byte)hasHandle != 0;
         }
 
         protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
@@ -85,16 +85,16 @@ namespace ClrMarshal
             NemesisImageInfoRoot handle = m_handle;
             if (handle != _new_ptr)
             {
-                int num;
+                int hasHandle;
                 if (handle == null)
                 {
-                    num = 0;
+                    hasHandle = 0;
                 }
                 else
                 {
-                    num = 1;
+                    hasHandle = 1;
                 }
-                if ((byte)num != 0)
+                if ((byte)hasHandle != 0)
                 {
                     NemesisImageInfoRoot NemesisImageInfoRoot = handle;
                     if (NemesisImageInfoRoot != null)

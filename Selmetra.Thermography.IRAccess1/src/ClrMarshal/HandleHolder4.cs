@@ -58,16 +58,16 @@ namespace ClrMarshal
 			Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal handle = this.m_handle;
 			if (handle != _new_ptr)
 			{
-				int num;
+				int hasHandle;
 				if (handle != null)
 				{
-					num = 1;
+					hasHandle = 1;
 				}
 				else
 				{
-					num = 0;
+					hasHandle = 0;
 				}
-				if ((byte)num != 0)
+				if ((byte)hasHandle != 0)
 				{
 					Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal irpaletteScaleProxyRomulusInternal = handle;
 					if (irpaletteScaleProxyRomulusInternal != null)

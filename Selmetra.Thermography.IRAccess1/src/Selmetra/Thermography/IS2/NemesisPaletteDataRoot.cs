@@ -43,9 +43,9 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual uint ReadPaletteSizeField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             int num2;
-            if (num == null)
+            if (paletteData == null)
             {
                 num2 = 0;
             }
@@ -55,7 +55,7 @@ namespace Selmetra.Thermography.IS2
                 // and 16, scheme at 20, scale mode at 24, saturation choice at 28, range at 32 and
                 // 36, custom colours at 40 and 44, contrast at 48, flags at 56, and alarm
                 // temperatures at 60 and 64.
-                num2 = *(int*)((byte*)num + 8);
+                num2 = *(int*)((byte*)paletteData + 8);
             }
             return (uint)num2;
         }
@@ -63,14 +63,14 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual float ReadMinPaletteSpanCForManualScaleMode()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 12);
+                result = *(float*)((byte*)paletteData + 12);
             }
             return result;
         }
@@ -78,14 +78,14 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual float ReadMinPaletteSpanCForAutoScaleMode()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 16);
+                result = *(float*)((byte*)paletteData + 16);
             }
             return result;
         }
@@ -94,8 +94,8 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual bool ReadAutoScaleModeField()
         {
             bool result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = false;
             }
@@ -103,7 +103,7 @@ namespace Selmetra.Thermography.IS2
             {
                 // Auto scale is true only when the stored mode is 0; every other mode reads back
                 // as manual.
-                bool flag = *(int*)((byte*)num + 24) == 0;
+                bool flag = *(int*)((byte*)paletteData + 24) == 0;
                 result = flag;
             }
             return result;
@@ -115,8 +115,8 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe virtual void WriteAutoScaleModeField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool autoScaleMode)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 int num2;
                 if (!autoScaleMode)
@@ -128,87 +128,87 @@ namespace Selmetra.Thermography.IS2
                     num2 = 0;
                 }
                 PaletteScaleMode paletteScaleMode = (PaletteScaleMode)num2;
-                *(int*)((byte*)num + 24) = (int)paletteScaleMode;
+                *(int*)((byte*)paletteData + 24) = (int)paletteScaleMode;
             }
         }
 
         public unsafe virtual int ReadPaletteSchemeField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             int result;
-            if (num == null)
+            if (paletteData == null)
             {
                 result = 0;
             }
             else
             {
-                result = *(int*)((byte*)num + 20);
+                result = *(int*)((byte*)paletteData + 20);
             }
             return result;
         }
 
         public unsafe virtual void WritePaletteSchemeField(int palScheme)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(int*)((byte*)num + 20) = palScheme;
+                *(int*)((byte*)paletteData + 20) = palScheme;
             }
         }
 
         public unsafe virtual float ReadPaletteRangeMinTempCField()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 32);
+                result = *(float*)((byte*)paletteData + 32);
             }
             return result;
         }
 
         public unsafe virtual void WritePaletteRangeMinTempCField(float rangeMinTempC)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(float*)((byte*)num + 32) = rangeMinTempC;
+                *(float*)((byte*)paletteData + 32) = rangeMinTempC;
             }
         }
 
         public unsafe virtual float ReadPaletteRangeMaxTempCField()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 36);
+                result = *(float*)((byte*)paletteData + 36);
             }
             return result;
         }
 
         public unsafe virtual void WritePaletteRangeMaxTempCField(float rangeMaxTempC)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(float*)((byte*)num + 36) = rangeMaxTempC;
+                *(float*)((byte*)paletteData + 36) = rangeMaxTempC;
             }
         }
 
         public unsafe virtual int ReadSaturationColorChoiceField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             int result;
-            if (num == null)
+            if (paletteData == null)
             {
                 // A missing block reads as saturation choice 1, unlike every other field, which
                 // defaults to 0 or false.
@@ -216,65 +216,65 @@ namespace Selmetra.Thermography.IS2
             }
             else
             {
-                result = *(int*)((byte*)num + 28);
+                result = *(int*)((byte*)paletteData + 28);
             }
             return result;
         }
 
         public unsafe virtual void WriteSaturationColorChoiceField(int saturationColorChoice)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(int*)((byte*)num + 28) = saturationColorChoice;
+                *(int*)((byte*)paletteData + 28) = saturationColorChoice;
             }
         }
 
         public unsafe virtual uint ReadCustomMinSaturationColorRGB32Field()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             int num2;
-            if (num == null)
+            if (paletteData == null)
             {
                 num2 = 0;
             }
             else
             {
-                num2 = *(int*)((byte*)num + 40);
+                num2 = *(int*)((byte*)paletteData + 40);
             }
             return (uint)num2;
         }
 
         public unsafe virtual void WriteCustomMinSaturationColorRGB32Field(uint rgbColorValue)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(int*)((byte*)num + 40) = unchecked((int)rgbColorValue);
+                *(int*)((byte*)paletteData + 40) = unchecked((int)rgbColorValue);
             }
         }
 
         public unsafe virtual uint ReadCustomMaxSaturationColorRGB32Field()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             int num2;
-            if (num == null)
+            if (paletteData == null)
             {
                 num2 = 0;
             }
             else
             {
-                num2 = *(int*)((byte*)num + 44);
+                num2 = *(int*)((byte*)paletteData + 44);
             }
             return (uint)num2;
         }
 
         public unsafe virtual void WriteCustomMaxSaturationColorRGB32Field(uint rgbColorValue)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                *(int*)((byte*)num + 44) = unchecked((int)rgbColorValue);
+                *(int*)((byte*)paletteData + 44) = unchecked((int)rgbColorValue);
             }
         }
 
@@ -282,8 +282,8 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual bool ReadUltraContrastModeField()
         {
             bool result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = false;
             }
@@ -291,7 +291,7 @@ namespace Selmetra.Thermography.IS2
             {
                 int num2;
                 // Any nonzero value counts as enabled; writes always store exactly 0 or 1.
-                if (*(int*)((byte*)num + 48) == 0)
+                if (*(int*)((byte*)paletteData + 48) == 0)
                 {
                     num2 = 0;
                 }
@@ -307,8 +307,8 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteUltraContrastModeField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool ultraContrastMode)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 int num2;
                 if (!ultraContrastMode)
@@ -320,7 +320,7 @@ namespace Selmetra.Thermography.IS2
                     num2 = 1;
                 }
                 int num3 = num2;
-                *(int*)((byte*)num + 48) = num3;
+                *(int*)((byte*)paletteData + 48) = num3;
             }
         }
 
@@ -342,10 +342,10 @@ namespace Selmetra.Thermography.IS2
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe virtual bool ReadTempAlarmEnabledField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                bool result = ((byte)(*(int*)((byte*)num + 56))
+                bool result = ((byte)(*(int*)((byte*)paletteData + 56))
                     & 1U) != 0U;
                 return result;
             }
@@ -354,13 +354,13 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteTempAlarmEnabledField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool enabled)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 // Each flag setter updates one bit with (old ^ new) & mask ^ old, leaving the
                 // other bits untouched. For example, with old 0b1010 and the enabled flag set, the
                 // result is 0b1011.
-                uint num2 = unchecked((uint)(*(int*)((byte*)num + 56)));
+                uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
                 int num3;
                 if (!enabled)
                 {
@@ -371,17 +371,17 @@ namespace Selmetra.Thermography.IS2
                     num3 = 1;
                 }
                 int num4 = num3;
-                *(int*)((byte*)num + 56) = (((int)num2 ^ num4) & 1 ^ (int)num2);
+                *(int*)((byte*)paletteData + 56) = (((int)flagWord ^ num4) & 1 ^ (int)flagWord);
             }
         }
 
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe virtual bool ReadTempAlarmRangeInvertedField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                bool result = ((unchecked((uint)(*(int*)((byte*)num + 56)))
+                bool result = ((unchecked((uint)(*(int*)((byte*)paletteData + 56)))
                     >> 1 & 1U) != 0U);
                 return result;
             }
@@ -390,10 +390,10 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteTempAlarmRangeInvertedField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool invertedFlag)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                uint num2 = unchecked((uint)(*(int*)((byte*)num + 56)));
+                uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
                 int num3;
                 if (!invertedFlag)
                 {
@@ -404,17 +404,17 @@ namespace Selmetra.Thermography.IS2
                     num3 = 1;
                 }
                 int num4 = num3;
-                *(int*)((byte*)num + 56) = ((num4 << 1 ^ (int)num2) & 2 ^ (int)num2);
+                *(int*)((byte*)paletteData + 56) = ((num4 << 1 ^ (int)flagWord) & 2 ^ (int)flagWord);
             }
         }
 
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe virtual bool ReadTempAlarmRangeMinEnabledField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                bool result = ((unchecked((uint)(*(int*)((byte*)num + 56))) >> 2 & 1U) != 0U);
+                bool result = ((unchecked((uint)(*(int*)((byte*)paletteData + 56))) >> 2 & 1U) != 0U);
                 return result;
             }
             return false;
@@ -422,10 +422,10 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteTempAlarmRangeMinEnabledField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool minRangeEnabled)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                uint num2 = unchecked((uint)(*(int*)((byte*)num + 56)));
+                uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
                 int num3;
                 if (!minRangeEnabled)
                 {
@@ -436,44 +436,44 @@ namespace Selmetra.Thermography.IS2
                     num3 = 1;
                 }
                 int num4 = num3;
-                *(int*)((byte*)num + 56) = ((num4 << 2 ^ (int)num2) & 4 ^ (int)num2);
+                *(int*)((byte*)paletteData + 56) = ((num4 << 2 ^ (int)flagWord) & 4 ^ (int)flagWord);
             }
         }
 
         public unsafe virtual float ReadTempAlarmRangeMinTempCField()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 60);
+                result = *(float*)((byte*)paletteData + 60);
             }
             return result;
         }
 
         public unsafe virtual void WriteTempAlarmRangeMinTempCField(float rangeMinTempC)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             // NaN and infinite thresholds are dropped without an error, so the previous stored
             // value stays in place.
-            if (num != null && !float.IsNaN(rangeMinTempC)
+            if (paletteData != null && !float.IsNaN(rangeMinTempC)
                 && !float.IsInfinity(rangeMinTempC))
             {
-                *(float*)((byte*)num + 60) = rangeMinTempC;
+                *(float*)((byte*)paletteData + 60) = rangeMinTempC;
             }
         }
 
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe virtual bool ReadTempAlarmRangeMaxEnabledField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                bool result = ((unchecked((uint)(*(int*)((byte*)num + 56))) >> 3 & 1U) != 0U);
+                bool result = ((unchecked((uint)(*(int*)((byte*)paletteData + 56))) >> 3 & 1U) != 0U);
                 return result;
             }
             return false;
@@ -481,10 +481,10 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteTempAlarmRangeMaxEnabledField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool maxRangeEnabled)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                uint num2 = unchecked((uint)(*(int*)((byte*)num + 56)));
+                uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
                 int num3;
                 if (!maxRangeEnabled)
                 {
@@ -495,44 +495,44 @@ namespace Selmetra.Thermography.IS2
                     num3 = 1;
                 }
                 int num4 = num3;
-                *(int*)((byte*)num + 56) = ((num4 << 3 ^ (int)num2) & 8 ^ (int)num2);
+                *(int*)((byte*)paletteData + 56) = ((num4 << 3 ^ (int)flagWord) & 8 ^ (int)flagWord);
             }
         }
 
         public unsafe virtual float ReadTempAlarmRangeMaxTempCField()
         {
             float result;
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num == null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData == null)
             {
                 result = 0f;
             }
             else
             {
-                result = *(float*)((byte*)num + 64);
+                result = *(float*)((byte*)paletteData + 64);
             }
             return result;
         }
 
         public unsafe virtual void WriteTempAlarmRangeMaxTempCField(float rangeMaxTempC)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null && !float.IsNaN(rangeMaxTempC)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null && !float.IsNaN(rangeMaxTempC)
                 && !float.IsInfinity(rangeMaxTempC))
             {
-                *(float*)((byte*)num + 64) = rangeMaxTempC;
+                *(float*)((byte*)paletteData + 64) = rangeMaxTempC;
             }
         }
 
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public unsafe virtual bool ReadIsothermModeField()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 int num2;
                 // Isotherm mode reads as on when either bit 4 or bit 5 is set.
-                if ((*(int*)((byte*)num + 56) & 48) != 0)
+                if ((*(int*)((byte*)paletteData + 56) & 48) != 0)
                 {
                     num2 = 1;
                 }
@@ -547,10 +547,10 @@ namespace Selmetra.Thermography.IS2
 
         public unsafe virtual void WriteIsothermModeField([global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool isothermModeFlag)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
-                uint num2 = unchecked((uint)(*(int*)((byte*)num + 56)));
+                uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
                 int num3;
                 if (!isothermModeFlag)
                 {
@@ -563,33 +563,33 @@ namespace Selmetra.Thermography.IS2
                 int num4 = num3;
                 // Bit 4 is set from the flag, and then bit 5 is made a copy of bit 4 by the
                 // shift-by-one merge, so both bits always end up equal after a write.
-                num2 ^= ((uint)(num4 << 4
-                    ) ^ num2) & 16U;
-                *(int*)((byte*)num + 56) = (((int)num2 << 1 ^ (int)num2) & 32 ^ (int)num2);
+                flagWord ^= ((uint)(num4 << 4
+                    ) ^ flagWord) & 16U;
+                *(int*)((byte*)paletteData + 56) = (((int)flagWord << 1 ^ (int)flagWord) & 32 ^ (int)flagWord);
             }
         }
 
         public unsafe virtual uint ReadIsothermModeColorRGB32()
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 // Only the low 24 RGB bits are returned; the top byte at 68 is masked away.
-                return unchecked((uint)(*(int*)((byte*)num + 68) & 16777215));
+                return unchecked((uint)(*(int*)((byte*)paletteData + 68) & 16777215));
             }
             return 0U;
         }
 
         public unsafe virtual void WriteIsothermModeColorRGB32(uint isothermModeColorRGB32)
         {
-            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* num = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            if (num != null)
+            global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
+            if (paletteData != null)
             {
                 // The colour is clipped to 24 bits, for example 0xFF123456 becomes 0x123456, and
                 // the same value is written to both 72 and 68.
                 uint num2 = isothermModeColorRGB32 & 16777215U;
-                *(int*)((byte*)num + 72) = (int)num2;
-                *(int*)((byte*)num + 68) = (int)num2;
+                *(int*)((byte*)paletteData + 72) = (int)num2;
+                *(int*)((byte*)paletteData + 68) = (int)num2;
             }
         }
 

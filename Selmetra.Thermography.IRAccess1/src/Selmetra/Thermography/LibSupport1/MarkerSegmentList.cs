@@ -195,14 +195,14 @@ namespace Selmetra.Thermography.LibSupport1
 			p = elements[idx];
 			if (idx < (m_size - 1))
 			{
-				var flag = idx;
+				var i = idx;
 				do
 				{
-					var num = flag + 1;
-					elements[flag] = elements[num];
-					flag = num;
+					var next = i + 1;
+					elements[i] = elements[next];
+					i = next;
 				}
-				while (flag < (m_size - 1));
+				while (i < (m_size - 1));
 
 				elements[m_size - 1] = null;
 			}

@@ -153,24 +153,24 @@ namespace Selmetra.Thermography.LibSupport1
 				}
 				else
 				{
-					int num = this.m_grow;
-					int num2;
-					if (num > 0)
+					int configuredGrow = this.m_grow;
+					int growOrDefault;
+					if (configuredGrow > 0)
 					{
-						num2 = num;
+						growOrDefault = configuredGrow;
 					}
 					else
 					{
-						num2 = 10;
+						growOrDefault = 10;
 					}
-					int growConstant = num2;
+					int growConstant = growOrDefault;
 					int newCapacity = size + growConstant;
 					if (maxCapacity > 0 && newCapacity > maxCapacity)
 					{
 						newCapacity = maxCapacity;
 					}
-					int num3 = err = this.SetCapacity(newCapacity);
-					if (num3 != 0)
+					int setCapacityErr = err = this.SetCapacity(newCapacity);
+					if (setCapacityErr != 0)
 					{
 						result = -1;
 					}
@@ -226,17 +226,17 @@ namespace Selmetra.Thermography.LibSupport1
 		public IS2SegmentDescriptor RemoveAt(int idx, ref int err)
 		{
 			IS2SegmentDescriptor result = null;
-			int num;
-			int num2;
+			int nextIdx;
+			int isValidIdx;
 			if (idx >= 0 && idx < this.m_size)
 			{
-				num2 = 1;
+				isValidIdx = 1;
 			}
 			else
 			{
-				num2 = 0;
+				isValidIdx = 0;
 			}
-			if ((byte)num2 == 0)
+			if ((byte)isValidIdx == 0)
 			{
 				err = 87;
 			}
@@ -249,8 +249,8 @@ namespace Selmetra.Thermography.LibSupport1
 				{
 					for (int i = idx; i < this.m_size - 1; i++)
 					{
-						num = i + 1;
-						array[i] = array[num];
+						nextIdx = i + 1;
+						array[i] = array[nextIdx];
 					}
 					array[this.m_size - 1] = null;
 				}
@@ -266,11 +266,11 @@ namespace Selmetra.Thermography.LibSupport1
 		/// </summary>
 		public int DeleteAt(int idx)
 		{
-			int num = default(int);
-			IS2SegmentDescriptor value = this.RemoveAt(idx, ref num);
-			if (num != 0)
+			int err = default(int);
+			IS2SegmentDescriptor value = this.RemoveAt(idx, ref err);
+			if (err != 0)
 			{
-				return num;
+				return err;
 			}
 			if (value != null)
 			{
