@@ -1462,24 +1462,24 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>The count of markers with the specified type.</returns>
 	public virtual int GetMarkerCount(IR_MARKER_TYPE userDefinedMarkerType)
 	{
-		int num;
-		int num2;
-		num2 = 0;
-		num = 0;
+		int idx;
+		int count;
+		count = 0;
+		idx = 0;
 		// The do/while is guarded by the count check, so an empty list returns 0 without indexing.
 		if (0 < _userDefinedMarkers.Count)
 		{
 			do
 			{
-				if (((IRMarker)_userDefinedMarkers[num]).Type == userDefinedMarkerType)
+				if (((IRMarker)_userDefinedMarkers[idx]).Type == userDefinedMarkerType)
 				{
-					num2++;
+					count++;
 				}
-				num++;
+				idx++;
 			}
-			while (num < _userDefinedMarkers.Count);
+			while (idx < _userDefinedMarkers.Count);
 		}
-		return num2;
+		return count;
 	}
 
 	/// <summary>
@@ -1670,8 +1670,8 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <exception cref="System.ArgumentException"> typeOfMarkersToDelete</exception>
 	public virtual int DeleteSpecifiedMarkers(IR_MARKER_TYPE typeOfMarkersToDelete)
 	{
-		int num;
-		int num2;
+		int slotIdx;
+		int markerIdx;
 		SegmentType segmentType;
 		switch (typeOfMarkersToDelete)
 		{
@@ -1695,45 +1695,45 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		// First pass: orphan each matching marker and null its slot instead of removing it.
 		// Removing here would shift later entries down under the forward index and skip one.
-		num2 = 0;
+		markerIdx = 0;
 		if (0 < _userDefinedMarkers.Count)
 		{
 			do
 			{
-				IRMarker iRMarker = (IRMarker)_userDefinedMarkers[num2];
+				IRMarker iRMarker = (IRMarker)_userDefinedMarkers[markerIdx];
 				if (iRMarker.Type == typeOfMarkersToDelete)
 				{
 					((IRMarkerImpl)iRMarker).MakeOrphan();
-					_userDefinedMarkers[num2] = null;
+					_userDefinedMarkers[markerIdx] = null;
 				}
-				num2++;
+				markerIdx++;
 			}
-			while (num2 < _userDefinedMarkers.Count);
+			while (markerIdx < _userDefinedMarkers.Count);
 		}
 		// Second pass runs backwards, so RemoveAt never moves an entry that is still to be
-		// visited. num3 counts the removed null slots, and that count is returned as the number of
+		// visited. removedCount counts the removed null slots, and that count is returned as the number of
 		// deleted markers.
-		int num3 = 0;
-		num = _userDefinedMarkers.Count - 1;
-		if (num >= 0)
+		int removedCount = 0;
+		slotIdx = _userDefinedMarkers.Count - 1;
+		if (slotIdx >= 0)
 		{
 			object obj;
 			do
 			{
-				obj = _userDefinedMarkers[num];
+				obj = _userDefinedMarkers[slotIdx];
 				if (null == obj)
 				{
-					_userDefinedMarkers.RemoveAt(num);
-					num3++;
+					_userDefinedMarkers.RemoveAt(slotIdx);
+					removedCount++;
 				}
-				num--;
+				slotIdx--;
 			}
-			while (num >= 0);
+			while (slotIdx >= 0);
 		}
 		// The image object is cleared for the whole segment type only after the managed list is
 		// purged. The call is made even when no managed marker of the type was found.
 		_imageObj.DeleteAllMarkers((int)segmentType);
-		return num3;
+		return removedCount;
 	}
 
 	/// <summary>
@@ -1782,16 +1782,16 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 			// The image counts as annotated only if some annotation is selected.
 			object firstSelectedAnnotation = Annotations.GetFirstSelectedAnnotation();
-			int num;
+			int hasSelection;
 			if (firstSelectedAnnotation == null)
 			{
-				num = 0;
+				hasSelection = 0;
 			}
 			else
 			{
-				num = 1;
+				hasSelection = 1;
 			}
-			return num != 0;
+			return hasSelection != 0;
 		}
 	}
 
@@ -2052,7 +2052,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>The property value.</returns>
 	public virtual string GetPrivatePropertyValue(Guid propertySetGuid, string keyName)
 	{
-		string text = string.Empty;
+		string value = string.Empty;
 		string privatePropertyInternal = GetPrivatePropertyInternal(propertySetGuid, true);
 		if (null != privatePropertyInternal)
 		{
@@ -2060,20 +2060,20 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			// comma-separated "key:value" pairs. For example, "#a:1,b:2" with key "b" gives "2". A
 			// missing key, or a null value, gives an empty string.
 			string str = privatePropertyInternal.Substring(1, privatePropertyInternal.Length - 1);
-			string[] array2 = str.Split(',');
-			for (int num = 0; num < array2.Length; num++)
+			string[] pairs = str.Split(',');
+			for (int i = 0; i < pairs.Length; i++)
 			{
-				string[] array3 = array2[num].Split(':');
+				string[] keyValue = pairs[i].Split(':');
 				// The first matching key wins. A pair without ':' has no element 1, so reading
-				// array3[1] for a matching key with no value throws IndexOutOfRangeException.
-				if (null != array3 && array3.Length > 0 && 0 == keyName.CompareTo(array3[0]))
+				// keyValue[1] for a matching key with no value throws IndexOutOfRangeException.
+				if (null != keyValue && keyValue.Length > 0 && 0 == keyName.CompareTo(keyValue[0]))
 				{
-					text = array3[1];
+					value = keyValue[1];
 					break;
 				}
 			}
 		}
-		return text;
+		return value;
 	}
 
 	/// <summary>
@@ -2337,7 +2337,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			// same object does nothing and fires no events.
 			if (!object.ReferenceEquals(value, _bmpGenerationSettings))
 			{
-				IRBitmapGenerationSettings bmpGenerationSettings2 = bmpGenerationSettings;
+				IRBitmapGenerationSettings oldSettings = bmpGenerationSettings;
 				// The watcher is detached from the old settings before attaching to the new ones.
 				// Otherwise this image would keep reacting to changes on an object it no longer
 				// uses.
@@ -2345,24 +2345,24 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				_bmpGenerationSettings = (IRBitmapGenerationSettings)value;
 				((PropertyChangeInitiator)value).AttachPropertyChangeWatcher(this);
 				StartAccumulatingChanges();
-				IRBitmapGenerationSettings bmpGenerationSettings3 = _bmpGenerationSettings;
+				IRBitmapGenerationSettings newSettings = _bmpGenerationSettings;
 				NotifyBitmapGenerationSettingsChange();
 				// Each stored setting of the new object is re-applied without throwing, so an
 				// invalid value in it is ignored rather than aborting the assignment halfway.
-				bool flag = ChangeFractionalZoom(thowOnInvalidZoom: false, bmpGenerationSettings3.FractionalZoom);
-				Size iRBitmapSize = bmpGenerationSettings3.IRBitmapSize;
-				bool flag2 = ChangeIRBitmapSize(iRBitmapSize);
-				bool? nullable3 = bmpGenerationSettings3.PIPModeOverride;
-				bool flag3 = ChangePIPMode(throwOnInvalidPIP: false, nullable3, clientCall: false);
-				int? nullable5 = bmpGenerationSettings3.BlendingLevelOverride;
-				bool flag4 = ChangeBlendingLevel(throwOnInvalidLevel: false, nullable5, clientCall: false);
+				bool zoomChanged = ChangeFractionalZoom(thowOnInvalidZoom: false, newSettings.FractionalZoom);
+				Size iRBitmapSize = newSettings.IRBitmapSize;
+				bool sizeChanged = ChangeIRBitmapSize(iRBitmapSize);
+				bool? nullable3 = newSettings.PIPModeOverride;
+				bool pipChanged = ChangePIPMode(throwOnInvalidPIP: false, nullable3, clientCall: false);
+				int? nullable5 = newSettings.BlendingLevelOverride;
+				bool blendingChanged = ChangeBlendingLevel(throwOnInvalidLevel: false, nullable5, clientCall: false);
 				// When none of zoom, size, PIP or blending changed, an IRBitmap change is still
 				// raised if the bitmap object type, pixel format or either interpolation mode
 				// differ between the old and new settings. Any of the four changes above has
 				// already queued IRBitmap itself.
-				if (!flag && !flag2 && !flag3 && !flag4)
+				if (!zoomChanged && !sizeChanged && !pipChanged && !blendingChanged)
 				{
-					if (bmpGenerationSettings2.BitmapObjectType != bmpGenerationSettings3.BitmapObjectType || bmpGenerationSettings2.BitmapFormat != bmpGenerationSettings3.BitmapFormat || bmpGenerationSettings2.IRPortionInterpolationMode != bmpGenerationSettings3.IRPortionInterpolationMode || bmpGenerationSettings2.VLPortionInterpolationMode != bmpGenerationSettings3.VLPortionInterpolationMode)
+					if (oldSettings.BitmapObjectType != newSettings.BitmapObjectType || oldSettings.BitmapFormat != newSettings.BitmapFormat || oldSettings.IRPortionInterpolationMode != newSettings.IRPortionInterpolationMode || oldSettings.VLPortionInterpolationMode != newSettings.VLPortionInterpolationMode)
 					{
 						NotifyIRBitmapChange();
 					}
@@ -2494,19 +2494,19 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		case IR_MARKER_TYPE.STD_FULL_IR_SENSOR:
 			return _fullIRSensorBox;
 		}
-		int num2 = 0;
+		int typeIdx = 0;
 		// User-defined markers are numbered per type in list order. For example, with the list
 		// [Point, Rect, Point], POINT index 1 is the third entry. A miss returns null.
-		for (int num = 0; num < _userDefinedMarkers.Count; num++)
+		for (int i = 0; i < _userDefinedMarkers.Count; i++)
 		{
-			IRMarker iRMarker = (IRMarker)_userDefinedMarkers[num];
+			IRMarker iRMarker = (IRMarker)_userDefinedMarkers[i];
 			if (iRMarker.Type == markerType)
 			{
-				if (num2 == markerIndex)
+				if (typeIdx == markerIndex)
 				{
 					return (IRMarker2)iRMarker;
 				}
-				num2++;
+				typeIdx++;
 			}
 		}
 		return null;
@@ -2553,8 +2553,8 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 				_imageObj.GetCoordinatesMapper().MapIRImageBitmapRectsIntoIRSensorRects(array, array.Length);
 			}
-			string text = IRMarkerImpl.NormalizeMarkerName(markerName);
-			if (string.IsNullOrEmpty(text))
+			string name = IRMarkerImpl.NormalizeMarkerName(markerName);
+			if (string.IsNullOrEmpty(name))
 			{
 				switch (markerType)
 				{
@@ -2562,13 +2562,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 					// Default names carry the count of existing markers of that type. With two
 					// point markers present, the new one is named "P2". Rectangle and polygon
 					// markers share the "A" prefix.
-					text = "P" + GetMarkerCount(IR_MARKER_TYPE.POINT);
+					name = "P" + GetMarkerCount(IR_MARKER_TYPE.POINT);
 					break;
 				case IR_MARKER_TYPE.RECTANGLE:
-					text = "A" + GetMarkerCount(IR_MARKER_TYPE.RECTANGLE);
+					name = "A" + GetMarkerCount(IR_MARKER_TYPE.RECTANGLE);
 					break;
 				case IR_MARKER_TYPE.ELLIPSE:
-					text = "E" + GetMarkerCount(IR_MARKER_TYPE.ELLIPSE);
+					name = "E" + GetMarkerCount(IR_MARKER_TYPE.ELLIPSE);
 					break;
 				}
 			}
@@ -2579,7 +2579,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 			case IR_MARKER_TYPE.POINT:
 			{
-				IIRPointMarkerSetup iIRPointMarkerSetup = (IIRPointMarkerSetup)_imageObj.CreatePointMarker(text, ref result);
+				IIRPointMarkerSetup iIRPointMarkerSetup = (IIRPointMarkerSetup)_imageObj.CreatePointMarker(name, ref result);
 				iIRMarkerSetup = iIRPointMarkerSetup;
 				if (iIRPointMarkerSetup != null)
 				{
@@ -2591,7 +2591,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			}
 			case IR_MARKER_TYPE.RECTANGLE:
 			{
-				IIRRectMarkerSetup iIRRectMarkerSetup = (IIRRectMarkerSetup)_imageObj.CreateRectMarker(text, ref result);
+				IIRRectMarkerSetup iIRRectMarkerSetup = (IIRRectMarkerSetup)_imageObj.CreateRectMarker(name, ref result);
 				iIRMarkerSetup = iIRRectMarkerSetup;
 				if (iIRRectMarkerSetup != null)
 				{
@@ -2601,7 +2601,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			}
 			case IR_MARKER_TYPE.ELLIPSE:
 			{
-				IIREllipseMarkerSetup iIREllipseMarkerSetup = (IIREllipseMarkerSetup)_imageObj.CreateEllipseMarker(text, ref result);
+				IIREllipseMarkerSetup iIREllipseMarkerSetup = (IIREllipseMarkerSetup)_imageObj.CreateEllipseMarker(name, ref result);
 				iIRMarkerSetup = iIREllipseMarkerSetup;
 				if (iIREllipseMarkerSetup != null)
 				{
@@ -2670,13 +2670,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(array, array.Length);
 		}
-		string text = IRMarkerImpl.NormalizeMarkerName(markerName);
-		if (string.IsNullOrEmpty(text))
+		string name = IRMarkerImpl.NormalizeMarkerName(markerName);
+		if (string.IsNullOrEmpty(name))
 		{
-			text = "L" + GetMarkerCount(IR_MARKER_TYPE.LINE);
+			name = "L" + GetMarkerCount(IR_MARKER_TYPE.LINE);
 		}
 		int result = 0;
-		IIRLineMarkerSetup iIRLineMarkerSetup = (IIRLineMarkerSetup)_imageObj.CreateLineMarker(text, ref result);
+		IIRLineMarkerSetup iIRLineMarkerSetup = (IIRLineMarkerSetup)_imageObj.CreateLineMarker(name, ref result);
 		if (iIRLineMarkerSetup == null)
 		{
 			throw new IRAccessLibException();
@@ -2744,13 +2744,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(array, array.Length);
 		}
-		string text = IRMarkerImpl.NormalizeMarkerName(markerName);
-		if (string.IsNullOrEmpty(text))
+		string name = IRMarkerImpl.NormalizeMarkerName(markerName);
+		if (string.IsNullOrEmpty(name))
 		{
-			text = "A" + GetMarkerCount(IR_MARKER_TYPE.POLYGON);
+			name = "A" + GetMarkerCount(IR_MARKER_TYPE.POLYGON);
 		}
 		int result = 0;
-		IIRPolygonMarkerSetup iIRPolygonMarkerSetup = (IIRPolygonMarkerSetup)_imageObj.CreatePolygonMarker(text, ref result);
+		IIRPolygonMarkerSetup iIRPolygonMarkerSetup = (IIRPolygonMarkerSetup)_imageObj.CreatePolygonMarker(name, ref result);
 		if (iIRPolygonMarkerSetup == null)
 		{
 			throw new IRAccessLibException();
@@ -2797,15 +2797,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>Old transmission correction coefficient value.</returns>
 	public virtual float SetTransmissionCorrectionCoefficient(float transmissionCorrectionCoeff)
 	{
-		double transmissionCorrectionCoeff2 = _imageObj.GetIRSensor().GetTransmissionCorrectionCoeff();
-		double num = _imageObj.SetTransmissionCorrectionCoefficient(transmissionCorrectionCoeff);
+		double previousCoeff = _imageObj.GetIRSensor().GetTransmissionCorrectionCoeff();
+		double newCoeff = _imageObj.SetTransmissionCorrectionCoefficient(transmissionCorrectionCoeff);
 		// Same rule as for emissivity: cached marker statistics are dropped only on an actual
 		// change. The value returned is the coefficient now stored, not the previous one.
-		if (num != transmissionCorrectionCoeff2)
+		if (newCoeff != previousCoeff)
 		{
 			InvalidateTempMarkersStatistics();
 		}
-		return (float)num;
+		return (float)newCoeff;
 	}
 
 	/// <summary>

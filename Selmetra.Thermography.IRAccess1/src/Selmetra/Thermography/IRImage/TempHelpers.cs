@@ -307,17 +307,17 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool IsValidTemp([MarshalAs(UnmanagedType.U1)] bool throwIfInvalid, float temp, TemperatureUnit tempUnits)
 		{
-			bool flag = false;
+			bool isValid = false;
 			switch (tempUnits)
 			{
 			case TemperatureUnit.Kelvin:
-				flag = IsValidTempK(temp);
+				isValid = IsValidTempK(temp);
 				break;
 			case TemperatureUnit.Celsius:
-				flag = IsValidTempC(temp);
+				isValid = IsValidTempC(temp);
 				break;
 			case TemperatureUnit.Fahrenheit:
-				flag = IsValidTempF(temp);
+				isValid = IsValidTempF(temp);
 				break;
 			// An unknown unit is reported separately from an out-of-range temperature when
 			// throwing.
@@ -328,44 +328,44 @@ namespace Selmetra.Thermography.IRImage
 				}
 				return false;
 			}
-			if (!flag)
+			if (!isValid)
 			{
 				if (throwIfInvalid)
 				{
 					throw new ArgumentException("temp");
 				}
-				return flag;
+				return isValid;
 			}
-			return flag;
+			return isValid;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
 		public static bool IsValidTemp([MarshalAs(UnmanagedType.U1)] bool throwIfInvalid, double temp, TemperatureUnit tempUnits)
 		{
-			bool flag = false;
-			// This overload has no default branch. An unknown unit leaves flag false, so it is
+			bool isValid = false;
+			// This overload has no default branch. An unknown unit leaves isValid false, so it is
 			// reported, or thrown, as an invalid temp rather than as an invalid tempUnits.
 			switch (tempUnits)
 			{
 			case TemperatureUnit.Celsius:
-				flag = IsValidTempC(temp);
+				isValid = IsValidTempC(temp);
 				break;
 			case TemperatureUnit.Fahrenheit:
-				flag = IsValidTempF(temp);
+				isValid = IsValidTempF(temp);
 				break;
 			case TemperatureUnit.Kelvin:
-				flag = IsValidTempK(temp);
+				isValid = IsValidTempK(temp);
 				break;
 			}
-			if (!flag)
+			if (!isValid)
 			{
 				if (throwIfInvalid)
 				{
 					throw new ArgumentException("temp");
 				}
-				return flag;
+				return isValid;
 			}
-			return flag;
+			return isValid;
 		}
 
 		[return: MarshalAs(UnmanagedType.U1)]
@@ -759,7 +759,7 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsC != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					// Multiply before the increment. For example, 100 C becomes 180 and then 212
 					// F.
 					SIMDHelpers.PackedDoubles_MultiplyByValue(tempsC, numTemps, 1.8);
@@ -768,9 +768,9 @@ namespace Selmetra.Thermography.IRImage
 					// Without it, values can land slightly below -459.67 through rounding.
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
+						normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -787,14 +787,14 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsC != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_MultiplyByValue(tempsC, numTemps, 1.8f);
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsC, numTemps, 32f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
+						normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Fahrenheit);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -811,16 +811,16 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsF != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					// The offset must be removed before scaling. For example, 212 F becomes 180
 					// and then 100 C. Scaling first would need an offset of 32 * 5/9 instead.
 					SIMDHelpers.PackedDoubles_IncrementByValue(tempsF, numTemps, -32.0);
 					SIMDHelpers.PackedDoubles_MultiplyByValue(tempsF, numTemps, 0.5555555555555555);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
+						normalizeErr = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -837,14 +837,14 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsF != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsF, numTemps, -32f);
 					SIMDHelpers.PackedFloats_MultiplyByValue(tempsF, numTemps, 0.5555556f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
+						normalizeErr = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Celsius);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -861,14 +861,14 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsC != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					// Subtracting -273.15 adds 273.15. For example, 0 C becomes 273.15 K.
 					SIMDHelpers.PackedDoubles_SubtractValue(tempsC, numTemps, -273.15);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
+						normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -885,13 +885,13 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsC != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_SubtractValue(tempsC, numTemps, -273.15f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
+						normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -908,13 +908,13 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsK != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedDoubles_IncrementByValue(tempsK, numTemps, -273.15);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
+						normalizeErr = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -931,13 +931,13 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsK != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsK, numTemps, -273.15f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
+						normalizeErr = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Celsius);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -954,7 +954,7 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsF != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedDoubles_MultiplyByValue(tempsF, numTemps, 0.5555555555555555);
 					// The Fahrenheit to Kelvin conversion is done in place as a multiply then an
 					// add. 255.3722... is 459.67 * 5/9, so K = F * 5/9 + 459.67 * 5/9. For
@@ -963,9 +963,9 @@ namespace Selmetra.Thermography.IRImage
 					SIMDHelpers.PackedDoubles_IncrementByValue(tempsF, numTemps, 255.37222222222223);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
+						normalizeErr = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -982,16 +982,16 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsF != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_MultiplyByValue(tempsF, numTemps, 0.5555556f);
 					// Single-precision version of the same folded offset. Results can differ from
 					// the double path in the last digits.
 					SIMDHelpers.PackedFloats_IncrementByValue(tempsF, numTemps, 255.37222f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
+						normalizeErr = NormalizeTemperatures(tempsF, numTemps, TemperatureUnit.Kelvin);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -1008,15 +1008,15 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsK != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedDoubles_MultiplyByValue(tempsK, numTemps, 1.8);
 					// K * 1.8 - 459.67. For example, 300 K becomes 540 and then 80.33 F.
 					SIMDHelpers.PackedDoubles_SubtractValue(tempsK, numTemps, 459.67);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
+						normalizeErr = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -1033,14 +1033,14 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (tempsK != null && numTemps > 0)
 				{
-					int num = 0;
+					int normalizeErr = 0;
 					SIMDHelpers.PackedFloats_MultiplyByValue(tempsK, numTemps, 1.8f);
 					SIMDHelpers.PackedFloats_SubtractValue(tempsK, numTemps, 459.67f);
 					if (normalize)
 					{
-						num = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
+						normalizeErr = NormalizeTemperatures(tempsK, numTemps, TemperatureUnit.Fahrenheit);
 					}
-					result = num;
+					result = normalizeErr;
 				}
 				else
 				{
@@ -1063,13 +1063,13 @@ namespace Selmetra.Thermography.IRImage
 				{
 					if (tempsC != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedDoubles_SubtractValue(tempsC, numTemps, -273.15);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
+							normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
@@ -1110,13 +1110,13 @@ namespace Selmetra.Thermography.IRImage
 				{
 					if (tempsC != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedFloats_SubtractValue(tempsC, numTemps, -273.15f);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
+							normalizeErr = NormalizeTemperatures(tempsC, numTemps, TemperatureUnit.Kelvin);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
@@ -1155,13 +1155,13 @@ namespace Selmetra.Thermography.IRImage
 				{
 					if (temps != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedDoubles_IncrementByValue(temps, numTemps, -273.15);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
+							normalizeErr = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
@@ -1201,13 +1201,13 @@ namespace Selmetra.Thermography.IRImage
 				{
 					if (temps != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedFloats_IncrementByValue(temps, numTemps, -273.15f);
 						if (normalize)
 						{
-							num = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
+							normalizeErr = NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
