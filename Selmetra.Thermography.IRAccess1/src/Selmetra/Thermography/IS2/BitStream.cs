@@ -30,10 +30,10 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe BitStream(Selmetra.Thermography.LibSupport1.MemoryBlock storage, System.Boolean zeroStorage)
         {
-            uint num = storage.GetNumAllocatedBytes();
-            this.m_dwStreamSize = num;
+            uint allocatedBytes = storage.GetNumAllocatedBytes();
+            this.m_dwStreamSize = allocatedBytes;
             this.m_dwNextBitPos = 0u;
-            this.m_dwMaxBitPos = num << 3;
+            this.m_dwMaxBitPos = allocatedBytes << 3;
             this.m_pStreamData = (byte*)storage.GetMemoryPtrDirect();
             if (zeroStorage)
             {
@@ -52,9 +52,9 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public uint GetLengthBytes()
         {
-            uint num = this.m_dwNextBitPos;
+            uint bitPos = this.m_dwNextBitPos;
             int num2;
-            if ((num & 7u) != 0u)
+            if ((bitPos & 7u) != 0u)
             {
                 num2 = 1;
             }
@@ -63,7 +63,7 @@ namespace Selmetra.Thermography.IS2
                 num2 = 0;
             }
             int num3 = num2;
-            return (num >> 3) + (uint)num3;
+            return (bitPos >> 3) + (uint)num3;
         }
         
         public unsafe byte* GetStreamDataPtr()
@@ -76,13 +76,13 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe int PushOneBit()
         {
-            uint num = this.m_dwNextBitPos;
-            if (num >= this.m_dwMaxBitPos)
+            uint bitPos = this.m_dwNextBitPos;
+            if (bitPos >= this.m_dwMaxBitPos)
             {
                 return -1;
             }
-            byte* ptr = this.m_pStreamData + (num >> 3);
-            *ptr = (byte)((128 >> (int)(num & 7)) | *ptr);
+            byte* ptr = this.m_pStreamData + (bitPos >> 3);
+            *ptr = (byte)((128 >> (int)(bitPos & 7)) | *ptr);
             this.m_dwNextBitPos = this.m_dwNextBitPos + 1u;
             return 0;
         }
@@ -92,12 +92,12 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public int PushZeroBit()
         {
-            uint num = this.m_dwNextBitPos;
-            if (num >= this.m_dwMaxBitPos)
+            uint bitPos = this.m_dwNextBitPos;
+            if (bitPos >= this.m_dwMaxBitPos)
             {
                 return -1;
             }
-            this.m_dwNextBitPos = num + 1u;
+            this.m_dwNextBitPos = bitPos + 1u;
             return 0;
         }
         
@@ -108,12 +108,12 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe int PushByte(byte value)
         {
-            uint num = this.m_dwNextBitPos;
-            if (num + 8u > this.m_dwMaxBitPos)
+            uint bitPos = this.m_dwNextBitPos;
+            if (bitPos + 8u > this.m_dwMaxBitPos)
             {
                 return -1;
             }
-            byte b = (byte)((byte)num & 7u);
+            byte b = (byte)((byte)bitPos & 7u);
             byte b2 = (byte)(255u << (int)b);
             byte* ptr = (byte*)(this.m_pStreamData + (int)(this.m_dwNextBitPos >> 3));
             *ptr = (byte)((int)(*ptr) | ((int)(b2 & value) >> (int)b));
@@ -137,13 +137,13 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe int PopBit()
         {
-            uint num = this.m_dwNextBitPos;
-            if (num >= this.m_dwMaxBitPos)
+            uint bitPos = this.m_dwNextBitPos;
+            if (bitPos >= this.m_dwMaxBitPos)
             {
                 return -1;
             }
             int result;
-            if ((*(this.m_pStreamData + (num >> 3)) & (128 >> (int)(num & 7))) != 0)
+            if ((*(this.m_pStreamData + (bitPos >> 3)) & (128 >> (int)(bitPos & 7))) != 0)
             {
                 result = 1;
             }
@@ -151,7 +151,7 @@ namespace Selmetra.Thermography.IS2
             {
                 result = 0;
             }
-            this.m_dwNextBitPos = num + 1u;
+            this.m_dwNextBitPos = bitPos + 1u;
             return result;
         }
         
@@ -162,8 +162,8 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe int PopByte(byte* pbValue)
         {
-            uint num = this.m_dwNextBitPos;
-            uint num2 = num + 8u;
+            uint bitPos = this.m_dwNextBitPos;
+            uint num2 = bitPos + 8u;
             int result;
             if (num2 > this.m_dwMaxBitPos)
             {
@@ -171,7 +171,7 @@ namespace Selmetra.Thermography.IS2
             }
             else
             {
-                uint num3 = num;
+                uint num3 = bitPos;
                 byte b = (byte)((byte)num3 & 7u);
                 byte b2 = (byte)(255 >> (int)b);
                 this.m_dwNextBitPos = num2;

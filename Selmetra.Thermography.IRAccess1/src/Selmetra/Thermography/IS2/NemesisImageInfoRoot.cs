@@ -101,9 +101,9 @@ namespace Selmetra.Thermography.IS2
                 return 5023;
             // The value is normalized before it is stored, and a nonzero result is passed back
             // unchanged without writing anything.
-            int num = TempHelpers.NormalizeEmissivity(ref em1);
-            if (num != 0)
-                return num;
+            int err = TempHelpers.NormalizeEmissivity(ref em1);
+            if (err != 0)
+                return err;
             dataPtrV10->emissivity = em1;
             return 0;
         }
@@ -172,9 +172,9 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = showRA == flag ? 1 : 0;
+            int bitValue = showRA == flag ? 1 : 0;
             // Same masked-merge pattern for bit 19 (mask 524288); only that one bit changes.
-            dataPtrV10->flags00 = (num << 19 ^ (int)flags00) & 524288 ^ (int)flags00;
+            dataPtrV10->flags00 = (bitValue << 19 ^ (int)flags00) & 524288 ^ (int)flags00;
         }
 
         public virtual unsafe byte GetZoomFactor()
@@ -218,8 +218,8 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = showCP == flag ? 1 : 0;
-            dataPtrV10->flags00 = (num << 17 ^ (int)flags00) & 131072 ^ (int)flags00;
+            int bitValue = showCP == flag ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 17 ^ (int)flags00) & 131072 ^ (int)flags00;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -254,8 +254,8 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = showCB == flag ? 1 : 0;
-            dataPtrV10->flags00 = (num << 18 ^ (int)flags00) & 262144 ^ (int)flags00;
+            int bitValue = showCB == flag ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 18 ^ (int)flags00) & 262144 ^ (int)flags00;
         }
 
         public virtual unsafe int GetHotpointPixelIndex()
@@ -278,8 +278,8 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = showHot == flag ? 1 : 0;
-            dataPtrV10->flags00 = (num << 16 ^ (int)flags00) & 65536 ^ (int)flags00;
+            int bitValue = showHot == flag ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 16 ^ (int)flags00) & 65536 ^ (int)flags00;
         }
 
         public virtual unsafe int GetColdpointPixelIndex()
@@ -302,8 +302,8 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = showCold == flag ? 1 : 0;
-            dataPtrV10->flags00 = (num << 15 ^ (int)flags00) & 32768 ^ (int)flags00;
+            int bitValue = showCold == flag ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 15 ^ (int)flags00) & 32768 ^ (int)flags00;
         }
 
         [return: MarshalAs(UnmanagedType.U1)]
@@ -444,8 +444,8 @@ namespace Selmetra.Thermography.IS2
             if (x)
                 return 50;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = pipMode == flag ? 1 : 0;
-            dataPtrV10->flags00 = (num << 14 ^ (int)flags00) & 16384 ^ (int)flags00;
+            int bitValue = pipMode == flag ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 14 ^ (int)flags00) & 16384 ^ (int)flags00;
             return 0;
         }
 
@@ -590,8 +590,8 @@ namespace Selmetra.Thermography.IS2
             if (dataPtrV10 == null)
                 return;
             uint flags00 = (uint)dataPtrV10->flags00;
-            int num = flag == flag1 ? 1 : 0;
-            dataPtrV10->flags00 = (num << 23 ^ (int)flags00) & 8388608 ^ (int)flags00;
+            int bitValue = flag == flag1 ? 1 : 0;
+            dataPtrV10->flags00 = (bitValue << 23 ^ (int)flags00) & 8388608 ^ (int)flags00;
         }
 
         public virtual unsafe float GetCenterBoxAverageTemperature()

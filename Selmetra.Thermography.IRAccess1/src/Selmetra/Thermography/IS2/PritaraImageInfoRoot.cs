@@ -240,9 +240,9 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				int num = 0;
-				num = *(int*)((byte*)dataPtr_Common + 24) >> 19 & 1;
-				result = num != 0;
+				int bitValue = 0;
+				bitValue = *(int*)((byte*)dataPtr_Common + 24) >> 19 & 1;
+				result = bitValue != 0;
 			}
 			return result;
 		}
@@ -255,9 +255,9 @@ namespace Selmetra.Thermography.IS2
 				THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 				if (dataPtr_Common != null)
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					int num2 = ((showRA == flag) ? 1 : 0);
-					*(int*)((byte*)dataPtr_Common + 24) = (((num2 << 19) ^ num) & 0x80000) ^ num;
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					int bitValue = ((showRA == flag) ? 1 : 0);
+					*(int*)((byte*)dataPtr_Common + 24) = (((bitValue << 19) ^ flagWord) & 0x80000) ^ flagWord;
 				}
 			}
 		}
@@ -293,9 +293,9 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				int num = 0;
-				num = *(int*)((byte*)dataPtr_Common + 24) >> 17 & 1;
-				result = num != 0;
+				int bitValue = 0;
+				bitValue = *(int*)((byte*)dataPtr_Common + 24) >> 17 & 1;
+				result = bitValue != 0;
 			}
 			return result;
 		}
@@ -308,9 +308,9 @@ namespace Selmetra.Thermography.IS2
 				THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 				if (dataPtr_Common != null)
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					int num2 = ((showCP == flag) ? 1 : 0);
-					*(int*)((byte*)dataPtr_Common + 24) = (((num2 << 17) ^ num) & 0x20000) ^ num;
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					int bitValue = ((showCP == flag) ? 1 : 0);
+					*(int*)((byte*)dataPtr_Common + 24) = (((bitValue << 17) ^ flagWord) & 0x20000) ^ flagWord;
 				}
 			}
 		}
@@ -355,9 +355,9 @@ namespace Selmetra.Thermography.IS2
 				THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 				if (dataPtr_Common != null)
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					int num2 = ((showCB == flag) ? 1 : 0);
-					*(int*)((byte*)dataPtr_Common + 24) = (((num2 << 18) ^ num) & 0x40000) ^ num;
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					int bitValue = ((showCB == flag) ? 1 : 0);
+					*(int*)((byte*)dataPtr_Common + 24) = (((bitValue << 18) ^ flagWord) & 0x40000) ^ flagWord;
 				}
 			}
 		}
@@ -394,9 +394,9 @@ namespace Selmetra.Thermography.IS2
 				THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 				if (dataPtr_Common != null)
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					int num2 = ((showHot == flag) ? 1 : 0);
-					*(int*)((byte*)dataPtr_Common + 24) = (((num2 << 16) ^ num) & 0x10000) ^ num;
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					int bitValue = ((showHot == flag) ? 1 : 0);
+					*(int*)((byte*)dataPtr_Common + 24) = (((bitValue << 16) ^ flagWord) & 0x10000) ^ flagWord;
 				}
 			}
 		}
@@ -417,9 +417,9 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				int num = 0;
-				num = *(int*)((byte*)dataPtr_Common + 24) >> 15 & 1;
-				result = num != 0;
+				int bitValue = 0;
+				bitValue = *(int*)((byte*)dataPtr_Common + 24) >> 15 & 1;
+				result = bitValue != 0;
 			}
 			return result;
 		}
@@ -432,9 +432,9 @@ namespace Selmetra.Thermography.IS2
 				THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 				if (dataPtr_Common != null)
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					int num2 = ((showCold == flag) ? 1 : 0);
-					*(int*)((byte*)dataPtr_Common + 24) = (((num2 << 15) ^ num) & 0x8000) ^ num;
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					int bitValue = ((showCold == flag) ? 1 : 0);
+					*(int*)((byte*)dataPtr_Common + 24) = (((bitValue << 15) ^ flagWord) & 0x8000) ^ flagWord;
 				}
 			}
 		}
@@ -710,8 +710,8 @@ namespace Selmetra.Thermography.IS2
 				byte result;
 				if (dataPtr_Common != null && IsBlendingLevelAdjustmentSupported())
 				{
-					int num = *(int*)((byte*)dataPtr_Common + 24);
-					*(int*)((byte*)dataPtr_Common + 24) = (Math.Abs((int)alphaLevel) & 0xFF) | (num & -256);
+					int flagWord = *(int*)((byte*)dataPtr_Common + 24);
+					*(int*)((byte*)dataPtr_Common + 24) = (Math.Abs((int)alphaLevel) & 0xFF) | (flagWord & -256);
 					result = alphaLevel;
 				}
 				else
