@@ -42,16 +42,16 @@ namespace Selmetra.Thermography.IS2
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         public override unsafe bool IsInitialized()
         {
-            int num;
+            int initialized;
             if (m_imageInfo.GetHandle() == null)
             {
-                num = 0;
+                initialized = 0;
             }
             else
             {
-                num = 1;
+                initialized = 1;
             }
-            return num != 0;
+            return initialized != 0;
         }
 
         /// <summary>
@@ -61,13 +61,13 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         public unsafe override int LoadFromTopLevelData(global::ClrMarshal.MemoryBlockHandle data, [global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool reload, ref int err)
         {
-            uint num2;
+            uint embeddedSize;
             Selmetra.Thermography.LibSupport1.DataSerializer dataSerializer;
-            int num3;
-            void* ptr;
+            int dataSize;
+            void* dataPtr;
             int rv = -1;
-            ptr = data.op_MemberSelection().GetMemoryPtrDirect();
-            num3 = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+            dataPtr = data.op_MemberSelection().GetMemoryPtrDirect();
+            dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
             // The device family comes from the loader, so this segment depends on the loader
             // having already detected the device.
             TI_FAMILY detectedTiDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
@@ -82,13 +82,13 @@ namespace Selmetra.Thermography.IS2
                 // More than 8 bytes are needed because the header is two 32-bit words, version at
                 // offset 0 and size at offset 4. For example, a buffer of exactly 8 bytes is
                 // rejected.
-                if (detectedTiDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && (byte)((num3 > 0) ? 1 : 0) != 0 && num3 > 8)
+                if (detectedTiDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY && (byte)((dataSize > 0) ? 1 : 0) != 0 && dataSize > 8)
                 {
                     // The header words are read through the loader's serializer, so they follow
                     // the file's byte order and not the platform's.
-                    uint num = dataSerializer.U32FromBuffer((byte*)ptr, 0);
-                    num2 = dataSerializer.U32FromBuffer((byte*)ptr, 4);
-                    if (num == 1U && (num2 == 356U || num2 == 376U))
+                    uint embeddedVersion = dataSerializer.U32FromBuffer((byte*)dataPtr, 0);
+                    embeddedSize = dataSerializer.U32FromBuffer((byte*)dataPtr, 4);
+                    if (embeddedVersion == 1U && (embeddedSize == 356U || embeddedSize == 376U))
                     {
                         try
                         {

@@ -52,10 +52,10 @@ namespace Selmetra.Thermography.IS2
                         str = string.Empty;
                     return str;
                 }
-                string str1 = IS2DataProxy.ExtractFixedLengthUnicodeString(this.GetIS2DataPtr(), addOnIRLensStringOffset, 32);
-                if (str1 == null)
-                    str1 = string.Empty;
-                return str1;
+                string lensName = IS2DataProxy.ExtractFixedLengthUnicodeString(this.GetIS2DataPtr(), addOnIRLensStringOffset, 32);
+                if (lensName == null)
+                    lensName = string.Empty;
+                return lensName;
             }
             return string.Empty;
         }
@@ -94,17 +94,17 @@ namespace Selmetra.Thermography.IS2
 
         public virtual unsafe int SetEmissivity(float em)
         {
-            float em1 = em;
+            float normalizedEm = em;
             THERMAL_IMAGE_INFO_DATA_V1_0* dataPtrV10 = this.GetDataPtr_V1_0();
             // 5023 is returned by every setter here when the data block is missing.
             if (dataPtrV10 == null)
                 return 5023;
             // The value is normalized before it is stored, and a nonzero result is passed back
             // unchanged without writing anything.
-            int err = TempHelpers.NormalizeEmissivity(ref em1);
+            int err = TempHelpers.NormalizeEmissivity(ref normalizedEm);
             if (err != 0)
                 return err;
-            dataPtrV10->emissivity = em1;
+            dataPtrV10->emissivity = normalizedEm;
             return 0;
         }
 
@@ -372,11 +372,11 @@ namespace Selmetra.Thermography.IS2
             THERMAL_IMAGE_INFO_DATA_V1_0* dataPtrV10 = this.GetDataPtr_V1_0();
             if (dataPtrV10 != null)
             {
-                long num;
+                long storedTimestamp;
                 // A negative stored timestamp, or a missing data block, is reported as -1.
-                if ((num = dataPtrV10->timestamp00) >= 0L)
+                if ((storedTimestamp = dataPtrV10->timestamp00) >= 0L)
                 {
-                    var result = Timestamp.GregorianContSince1601JanuaryToWindows_t(num);
+                    var result = Timestamp.GregorianContSince1601JanuaryToWindows_t(storedTimestamp);
                     GC.KeepAlive(this);
                     return result;
                 }
@@ -399,9 +399,9 @@ namespace Selmetra.Thermography.IS2
         public virtual unsafe int GetLanguageCode()
         {
             THERMAL_IMAGE_INFO_DATA_V1_0* dataPtrV10 = this.GetDataPtr_V1_0();
-            int num = dataPtrV10 != null ? dataPtrV10->flags00 : 0;
+            int flagWord = dataPtrV10 != null ? dataPtrV10->flags00 : 0;
             // The language code is the 6 bits 8-13 of flags00, so its range is 0-63.
-            return num >> 8 & 63;
+            return flagWord >> 8 & 63;
         }
 
         public virtual unsafe float GetTransmissionCorrectionCoefficient()
@@ -555,8 +555,8 @@ namespace Selmetra.Thermography.IS2
         {
             THERMAL_IMAGE_INFO_DATA_V1_1* v11 = this.GetIS2DataEmbeddedSize() != 376U ? (THERMAL_IMAGE_INFO_DATA_V1_1*)null : (THERMAL_IMAGE_INFO_DATA_V1_1*)this.GetIS2DataPtr();
             System.Drawing.Rectangle rectangle = new System.Drawing.Rectangle();
-            int num1;
-            int num2;
+            int topLeft;
+            int bottomRight;
             if (v11 == null)
             {
                 // Without V1_1 data the box is the middle half of the IR frame: with 320x240 that
@@ -565,13 +565,13 @@ namespace Selmetra.Thermography.IS2
             }
             else
             {
-                num2 = v11->centerboxBottomRight;
-                num1 = v11->centerboxTopLeft;
+                bottomRight = v11->centerboxBottomRight;
+                topLeft = v11->centerboxTopLeft;
                 // Each packed field holds x in the high 16 bits and y in the low 16 bits. The
                 // bottom-right corner is inclusive, so 1 is added to make it an exclusive right
                 // and bottom. Example: top-left (10,20) and bottom-right (49,59) give a 40x40
                 // rectangle.
-                rectangle = System.Drawing.Rectangle.FromLTRB((int)((uint)num1 >> 16), num1 & (int)ushort.MaxValue, (int)((uint)num2 >> 16) + 1, (num2 & (int)ushort.MaxValue) + 1);
+                rectangle = System.Drawing.Rectangle.FromLTRB((int)((uint)topLeft >> 16), topLeft & (int)ushort.MaxValue, (int)((uint)bottomRight >> 16) + 1, (bottomRight & (int)ushort.MaxValue) + 1);
             }
             return rectangle;
         }

@@ -15,29 +15,29 @@ namespace Selmetra.Thermography.IS2
         [return: global::System.Runtime.InteropServices.MarshalAs(global::System.Runtime.InteropServices.UnmanagedType.U1)]
         protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
         {
-            byte* ptr;
-            int num;
+            byte* dataPtr;
+            int dataSize;
             Selmetra.Thermography.LibSupport1.DataSerializer dataSerializer = ((Selmetra.Thermography.IS2.DataSegment)m_dataHost).GetLoader().GetDataSerializer();
             if (!dataSerializer.IsLittleEndianSerializer())
             {
                 return false;
             }
-            num = (int)GetIS2DataSizeBytes();
-            switch (num)
+            dataSize = (int)GetIS2DataSizeBytes();
+            switch (dataSize)
             {
                 case 356:
                 case 376:
                     if (dataSerializer.IsLittleEndianSerializer() != global::Selmetra.Thermography.LibSupport1.DataSerializer.IsLittleEndianPlatform())
                     {
-                        ptr = GetIS2DataPtr();
+                        dataPtr = GetIS2DataPtr();
                         // Layout being swapped: four 32-bit words at 0, one 64-bit value at 16,
                         // nineteen 32-bit words from 24 to 100, and 128 16-bit values from 100.
                         // The last group covers 256 bytes and ends at 356, so the extra 20 bytes
                         // of the 376-byte form are never swapped.
-                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)ptr, 4U, 4U);
-                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(ptr + 16), 1U, 8U);
-                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(ptr + 24), 19U, 4U);
-                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(ptr + 100), 128U, 2U);
+                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)dataPtr, 4U, 4U);
+                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(dataPtr + 16), 1U, 8U);
+                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(dataPtr + 24), 19U, 4U);
+                        global::Selmetra.Thermography.LibSupport1.DataSerializer.ChangeEndianess((void*)(dataPtr + 100), 128U, 2U);
                     }
                     return true;
                 default:
@@ -50,15 +50,15 @@ namespace Selmetra.Thermography.IS2
         {
             Selmetra.Thermography.IRAccess.TemperatureUnit displayTemperatureUnits;
             Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE addOnIRLensType;
-            uint num;
+            uint firstCenterPixelIndex;
             float emissivity;
             float transmissionCorrectionCoefficient;
             ushort irdataWidth;
             ushort irdataHeight;
-            float num2;
+            float bgTempC;
             THERMAL_IMAGE_INFO_DATA_V1_0* dataPtr_V;
             THERMAL_IMAGE_INFO_DATA_V1_0* dataPtr_V2;
-            int num3;
+            int centerPixelIndex;
             bool result = false;
             if (GetIS2DataSizeBytes() != 356U && GetIS2DataSizeBytes() != 376U)
             {
@@ -66,19 +66,19 @@ namespace Selmetra.Thermography.IS2
             }
             irdataWidth = GetIRDataWidth();
             irdataHeight = GetIRDataHeight();
-            num2 = GetBgTempC();
+            bgTempC = GetBgTempC();
             emissivity = GetEmissivity();
             transmissionCorrectionCoefficient = GetTransmissionCorrectionCoefficient();
             dataPtr_V2 = GetDataPtr_V1_0();
             if (dataPtr_V2 == null)
             {
-                num3 = 0;
+                centerPixelIndex = 0;
             }
             else
             {
                 // The stored centre-point pixel index is captured before any repair, and 0 is used
                 // when the V1.0 view is missing.
-                num3 = *(int*)((byte*)dataPtr_V2 + 64);
+                centerPixelIndex = *(int*)((byte*)dataPtr_V2 + 64);
             }
             if (GetIS2DataEmbeddedVersion() == 1U)
             {
@@ -93,23 +93,23 @@ namespace Selmetra.Thermography.IS2
                             // The normalize calls return 0 on success and may adjust the values,
                             // which are then written back with SetEmissivity and
                             // SetTransmissionCorrectionCoefficient below.
-                            if (Selmetra.Thermography.IRImage.TempHelpers.NormalizeEmissivity(ref emissivity) == 0 && Selmetra.Thermography.IRImage.TempHelpers.NormalizeTransmissionCorrectionCoefficient(ref transmissionCorrectionCoefficient) == 0 && Selmetra.Thermography.IRImage.TempHelpers.IsValidTempC(num2))
+                            if (Selmetra.Thermography.IRImage.TempHelpers.NormalizeEmissivity(ref emissivity) == 0 && Selmetra.Thermography.IRImage.TempHelpers.NormalizeTransmissionCorrectionCoefficient(ref transmissionCorrectionCoefficient) == 0 && Selmetra.Thermography.IRImage.TempHelpers.IsValidTempC(bgTempC))
                             {
                                 addOnIRLensType = GetAddOnIRLensType();
                                 if (addOnIRLensType == Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE || addOnIRLensType == Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_SOFD_1_7 || addOnIRLensType == Selmetra.Thermography.IRData.ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_SOFD_4_4)
                                 {
-                                    long menu_id;
+                                    long timeStamp;
                                     // The 64-bit value at 16 is read only when bytes 16 to 23 are
                                     // in range; otherwise -1 is passed to the check.
                                     if (!IsValidIS2DataOffset(24))
                                     {
-                                        menu_id = -1L;
+                                        timeStamp = -1L;
                                     }
                                     else
                                     {
-                                        menu_id = *(long*)(GetIS2DataPtr() + 16);
+                                        timeStamp = *(long*)(GetIS2DataPtr() + 16);
                                     }
-                                    if (Module1.IsValidTimeStamp(menu_id))
+                                    if (Module1.IsValidTimeStamp(timeStamp))
                                     {
                                         displayTemperatureUnits = GetDisplayTemperatureUnits();
                                         // Any display unit other than C, F or K is replaced with
@@ -133,12 +133,12 @@ namespace Selmetra.Thermography.IS2
                                         // When the index is invalid for the IR size with a margin
                                         // of 4, it is replaced by the first valid index, and the
                                         // write happens only if bytes 64 to 67 exist.
-                                        if (Selmetra.Thermography.IRData.ImageInfoBaseHelpers.IsValidCenterPointPixelIndex((uint)num3, irdataWidth, irdataHeight, 4) == 0)
+                                        if (Selmetra.Thermography.IRData.ImageInfoBaseHelpers.IsValidCenterPointPixelIndex((uint)centerPixelIndex, irdataWidth, irdataHeight, 4) == 0)
                                         {
-                                            num = (uint)Selmetra.Thermography.IRData.ImageInfoBaseHelpers.GetFirstPossibleCenterPointPixelIndex(irdataWidth, irdataHeight, 4);
+                                            firstCenterPixelIndex = (uint)Selmetra.Thermography.IRData.ImageInfoBaseHelpers.GetFirstPossibleCenterPointPixelIndex(irdataWidth, irdataHeight, 4);
                                             if (IsValidIS2DataOffset(68))
                                             {
-                                                *(int*)(GetIS2DataPtr() + 64) = (int)num;
+                                                *(int*)(GetIS2DataPtr() + 64) = (int)firstCenterPixelIndex;
                                             }
                                         }
                                         result = true;

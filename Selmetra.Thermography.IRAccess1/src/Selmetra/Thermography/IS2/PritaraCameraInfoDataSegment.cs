@@ -69,11 +69,11 @@ internal class PritaraCameraInfoDataSegment : DataSegment
 			// read.
 			if (tIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && numAllocatedBytes > 0 && numAllocatedBytes > 8)
 			{
-				uint num = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
-				uint numAllocatedBytes2 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
+				uint embeddedVersion = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
+				uint embeddedSize = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
 				// Only version 3 with a 328-byte size is supported; any other value leaves err at
 				// 13.
-				if (num == 3 && numAllocatedBytes2 == 328)
+				if (embeddedVersion == 3 && embeddedSize == 328)
 				{
 					try
 					{

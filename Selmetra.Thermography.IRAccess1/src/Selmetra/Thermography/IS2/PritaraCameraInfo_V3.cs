@@ -39,9 +39,9 @@ internal class PritaraCameraInfo_V3 : PritaraCameraInfoRoot
 			DataSerializer.ChangeEndianess(is2DataPtr, 11u, 4u);
 			DataSerializer.ChangeEndianess(is2DataPtr + 44, 3u, 8u);
 			DataSerializer.ChangeEndianess(is2DataPtr + 68, 8u, 4u);
-			byte* ptr = is2DataPtr + 100;
-			DataSerializer.ChangeEndianess(ptr, 4u, 4u);
-			DataSerializer.ChangeEndianess(ptr + 16, 128u, 2u);
+			byte* lensBlock = is2DataPtr + 100;
+			DataSerializer.ChangeEndianess(lensBlock, 4u, 4u);
+			DataSerializer.ChangeEndianess(lensBlock + 16, 128u, 2u);
 		}
 		return true;
 	}
@@ -61,27 +61,27 @@ internal class PritaraCameraInfo_V3 : PritaraCameraInfoRoot
 		ushort iRSensorHeight = GetIRSensorHeight();
 		ushort vLSensorWidth = GetVLSensorWidth();
 		ushort vLSensorHeight = GetVLSensorHeight();
-		bool flag = false;
+		bool vlSizeKnown = false;
 		if ((vLSensorWidth == 105 && vLSensorHeight == 105) || (vLSensorWidth == 120 && vLSensorHeight == 120) || (vLSensorWidth == 240 && vLSensorHeight == 240))
 		{
-			flag = true;
+			vlSizeKnown = true;
 		}
-		bool flag2 = false;
+		bool irSizeKnown = false;
 		if ((iRSensorWidth == 15 && iRSensorHeight == 15) || (iRSensorWidth == 16 && iRSensorHeight == 16) || (iRSensorWidth == 30 && iRSensorHeight == 30) || (iRSensorWidth == 60 && iRSensorHeight == 60))
 		{
-			flag2 = true;
+			irSizeKnown = true;
 		}
-		bool flag3 = false;
+		bool versionKnown = false;
 		if (3 == GetIS2DataEmbeddedVersion())
 		{
-			flag3 = true;
+			versionKnown = true;
 		}
-		bool flag4 = false;
+		bool sizeKnown = false;
 		if (GetIS2DataEmbeddedSize() == 328)
 		{
-			flag4 = true;
+			sizeKnown = true;
 		}
-		if (flag3 && flag4 && GetTIDeviceFamily() == TI_FAMILY.PRITARA_TI_FAMILY && flag2 && flag)
+		if (versionKnown && sizeKnown && GetTIDeviceFamily() == TI_FAMILY.PRITARA_TI_FAMILY && irSizeKnown && vlSizeKnown)
 		{
 			return true;
 		}

@@ -84,12 +84,12 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				string text = IS2DataProxy.ExtractFixedLengthUnicodeString(((IS2DataProxy)this).GetIS2DataPtr(), primaryIRLensStringOffset, 32);
-				if (text == null)
+				string lensName = IS2DataProxy.ExtractFixedLengthUnicodeString(((IS2DataProxy)this).GetIS2DataPtr(), primaryIRLensStringOffset, 32);
+				if (lensName == null)
 				{
-					text = string.Empty;
+					lensName = string.Empty;
 				}
-				result = text;
+				result = lensName;
 			}
 			return result;
 		}
@@ -119,8 +119,8 @@ namespace Selmetra.Thermography.IS2
 			{
 				// The center pixel index is a 32-bit field at offset 28, read only from the
 				// 48-byte V3 layout. Any other layout gives index 0.
-				int num = *(int*)((byte*)dataPtr_V + 28);
-				result = num;
+				int centerPixelIndex = *(int*)((byte*)dataPtr_V + 28);
+				result = centerPixelIndex;
 			}
 			return (uint)result;
 		}
@@ -128,11 +128,11 @@ namespace Selmetra.Thermography.IS2
 		protected Point GetPointCoordinates(uint pixelIndex)
 		{
 			Point result = default(Point);
-			uint num = GetIRDataWidth();
+			uint irWidth = GetIRDataWidth();
 			// This turns a row-major pixel index into X/Y using the IR width. With width 15, index
 			// 37 gives Y = 2 and X = 7. A width of zero would divide by zero.
-			result.Y = (int)(pixelIndex / num);
-			result.X = (int)pixelIndex - result.Y * (int)num;
+			result.Y = (int)(pixelIndex / irWidth);
+			result.X = (int)pixelIndex - result.Y * (int)irWidth;
 			return result;
 		}
 
@@ -145,8 +145,8 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				THERMAL_IMAGE_INFO_DATA_V4* ptr = (THERMAL_IMAGE_INFO_DATA_V4*)((IS2DataProxy)this).GetIS2DataPtr();
-				if (ptr == null)
+				THERMAL_IMAGE_INFO_DATA_V4* dataPtr_V4 = (THERMAL_IMAGE_INFO_DATA_V4*)((IS2DataProxy)this).GetIS2DataPtr();
+				if (dataPtr_V4 == null)
 				{
 					result = InterpolationScheme.INTERP_LINEAR;
 				}
@@ -154,7 +154,7 @@ namespace Selmetra.Thermography.IS2
 				{
 					// The interpolation scheme is stored at offset 48, which exists only in the
 					// 52-byte V4 layout. The 48-byte layout always reports linear.
-					result = (InterpolationScheme)(*(ushort*)((byte*)ptr + 48));
+					result = (InterpolationScheme)(*(ushort*)((byte*)dataPtr_V4 + 48));
 				}
 			}
 			return result;
@@ -190,15 +190,15 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual unsafe TemperatureUnit GetDisplayTemperatureUnits()
 		{
-			int num = 0;
+			int flagWord = 0;
 			THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 			if (dataPtr_Common != null)
 			{
-				num = *(int*)((byte*)dataPtr_Common + 24);
+				flagWord = *(int*)((byte*)dataPtr_Common + 24);
 			}
 			// The unit is bits 20-22 of the flags word, giving 0-7. With no data block the word is
 			// 0, which maps to unit 0.
-			return checked((TemperatureUnit)(num >> 20 & 7));
+			return checked((TemperatureUnit)(flagWord >> 20 & 7));
 		}
 
 		public virtual unsafe int SetDisplayTemperatureUnits(TemperatureUnit dispTU)
@@ -326,21 +326,21 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				uint num = (uint)(*(int*)((byte*)dataPtr_Common + 24));
+				uint flagWord = (uint)(*(int*)((byte*)dataPtr_Common + 24));
 				// If the box bit (0x40000) is clear but bit 0 of the center-box flags is set, the
 				// flag is moved into the bit and cleared from the flags, so the getter can write
 				// to the block.
-				if (0 == (num & 0x40000))
+				if (0 == (flagWord & 0x40000))
 				{
 					uint centerBoxFlags = GetCenterBoxFlags();
 					if (0 != (centerBoxFlags & 1))
 					{
 						SetShowCenterbox(true);
 						SetCenterBoxFlags(centerBoxFlags & 0xFFFFFFFEu);
-						num |= 0x40000;
+						flagWord |= 0x40000;
 					}
 				}
-				result = ((num >> 18) & 1) != 0;
+				result = ((flagWord >> 18) & 1) != 0;
 			}
 			// This returns the box bit as read, or with 0x40000 forced on when it was moved from
 			// the flags above.
@@ -552,18 +552,18 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				long num = *(long*)((byte*)dataPtr_Common + 16);
+				long storedTime = *(long*)((byte*)dataPtr_Common + 16);
 				// A negative stored time counts as no timestamp and gives -1, the same result as a
 				// missing data block.
-				if (num < 0)
+				if (storedTime < 0)
 				{
 					result = -1L;
 				}
 				else
 				{
-					long num2 = global::Module1.TimeStampToTicks(num);
+					long ticks = global::Module1.TimeStampToTicks(storedTime);
 					GC.KeepAlive(this);
-					result = num2;
+					result = ticks;
 				}
 			}
 			GC.KeepAlive(this);
@@ -582,16 +582,16 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual unsafe int GetLanguageCode()
 		{
-			uint num = default(uint);
-			num &= 4294951167u;
+			uint flagWord = default(uint);
+			flagWord &= 4294951167u;
 			THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 			if (dataPtr_Common != null)
 			{
-				num = (uint)(*(int*)((byte*)dataPtr_Common + 24));
+				flagWord = (uint)(*(int*)((byte*)dataPtr_Common + 24));
 			}
 			// The language code is six bits, 8-13, of the flags word. With no data block the word
 			// stays 0, so the code is 0.
-			return (int)(num >> 8) & 0x3F;
+			return (int)(flagWord >> 8) & 0x3F;
 		}
 
 		public virtual float GetTransmissionCorrectionCoefficient()
@@ -608,8 +608,8 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual unsafe bool GetPIPMode()
 		{
-			uint num = default(uint);
-			num &= 4294950911u;
+			uint flagWord = default(uint);
+			flagWord &= 4294950911u;
 			bool result;
 			THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 			if (!IsPIPModeSupported() || dataPtr_Common == null)
@@ -618,8 +618,8 @@ namespace Selmetra.Thermography.IS2
 			}
 			else
 			{
-				num = (uint)(*(int*)((byte*)dataPtr_Common + 24));
-				result = (num >> 14 & 1) != 0;
+				flagWord = (uint)(*(int*)((byte*)dataPtr_Common + 24));
+				result = (flagWord >> 14 & 1) != 0;
 			}
 			return result;
 		}
@@ -634,28 +634,28 @@ namespace Selmetra.Thermography.IS2
 			{
 				return 0;
 			}
-			bool flag = IsPIPModeSupported();
+			bool pipSupported = IsPIPModeSupported();
 			// Turning picture-in-picture off where it is unsupported counts as success. Turning it
 			// on where full-screen is required returns 50.
-			if (!flag && !pipMode)
+			if (!pipSupported && !pipMode)
 			{
 				return 0;
 			}
-			bool flag2 = IsPIPModeRequired();
-			bool flag3 = IsFSModeRequired();
-			bool flag4 = false;
-			if (flag2)
+			bool pipRequired = IsPIPModeRequired();
+			bool fsRequired = IsFSModeRequired();
+			bool pipRequiredButOff = false;
+			if (pipRequired)
 			{
-				flag4 = !pipMode;
+				pipRequiredButOff = !pipMode;
 			}
-			if ((flag3 && pipMode) || flag4)
+			if ((fsRequired && pipMode) || pipRequiredButOff)
 			{
 				return 50;
 			}
 			checked
 			{
 				int result;
-				if (flag)
+				if (pipSupported)
 				{
 					result = 0;
 				}
@@ -670,17 +670,17 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		public virtual unsafe bool GetPIPModeFlag()
 		{
-			uint num = default(uint);
-			num &= 4294950911u;
+			uint flagWord = default(uint);
+			flagWord &= 4294950911u;
 			THERMAL_IMAGE_INFO_DATA_V3* dataPtr_Common = GetDataPtr_Common();
 			checked
 			{
 				if (dataPtr_Common != null)
 				{
-					num = (uint)(*(int*)((byte*)dataPtr_Common + 24));
+					flagWord = (uint)(*(int*)((byte*)dataPtr_Common + 24));
 				}
 				// PiP is bit 14 of the flags word, and it reads false when there is no data block.
-				bool result = (num >> 14 & 1) != 0;
+				bool result = (flagWord >> 14 & 1) != 0;
 				return result;
 			}
 		}
@@ -905,30 +905,30 @@ namespace Selmetra.Thermography.IS2
 		{
 			bool result = false;
 			TemperatureUnit displayTemperatureUnits;
-			bool flag = false;
+			bool versionKnown = false;
 			uint iS2DataEmbeddedVersion = ((IS2DataProxy)this).GetIS2DataEmbeddedVersion();
 			if (3u == iS2DataEmbeddedVersion || 4u == iS2DataEmbeddedVersion)
 			{
-				flag = true;
+				versionKnown = true;
 			}
-			bool flag3 = false;
-			int num = (int)((IS2DataProxy)this).GetIS2DataSizeBytes();
-			if (num == 48 || num == 52)
+			bool sizeKnown = false;
+			int dataSize = (int)((IS2DataProxy)this).GetIS2DataSizeBytes();
+			if (dataSize == 48 || dataSize == 52)
 			{
-				flag3 = true;
+				sizeKnown = true;
 			}
 			ushort vLDataWidth = GetVLDataWidth();
 			ushort vLDataHeight = GetVLDataHeight();
-			bool flag2 = (vLDataWidth == 105 && vLDataHeight == 105)
+			bool vlSizeKnown = (vLDataWidth == 105 && vLDataHeight == 105)
 				|| (vLDataWidth == 120 && vLDataHeight == 120)
 				|| (vLDataWidth == 240 && vLDataHeight == 240);
-			if (flag && flag3 && flag2 && GetIRLensType() == IRLENS_TYPE.IRLENS_TYPE_UNDEFINED && GetAddOnIRLensType() == ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE)
+			if (versionKnown && sizeKnown && vlSizeKnown && GetIRLensType() == IRLENS_TYPE.IRLENS_TYPE_UNDEFINED && GetAddOnIRLensType() == ADDON_IRLENS_TYPE.ADDON_IRLENS_TYPE_NONE)
 			{
 				// The timestamp is read only when the block reaches byte 24, since the 8-byte
 				// value sits at offset 16. Otherwise -1 is passed on, the same value the timestamp
 				// getter returns when it has no value.
-				long num2 = IsValidIS2DataOffset(24) ? *(long*)((byte*)((IS2DataProxy)this).GetIS2DataPtr() + 16) : (-1);
-				if (global::Module1.IsValidTimeStamp(num2))
+				long timeStamp = IsValidIS2DataOffset(24) ? *(long*)((byte*)((IS2DataProxy)this).GetIS2DataPtr() + 16) : (-1);
+				if (global::Module1.IsValidTimeStamp(timeStamp))
 				{
 					displayTemperatureUnits = GetDisplayTemperatureUnits();
 					switch (displayTemperatureUnits)
@@ -1007,7 +1007,7 @@ namespace Selmetra.Thermography.IS2
 
 		public override unsafe int LoadFromTopLevelData(MemoryBlockHandle data, [MarshalAs(UnmanagedType.U1)] bool reload, ref int err)
 		{
-			int num = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+			int dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
 			void* memoryPtrDirect = data.op_MemberSelection().GetMemoryPtrDirect();
 			TI_FAMILY systemTIDeviceFamily = m_loader.GetDetectedTIDeviceFamily();
 			DataSerializer dataSerializer = m_loader.GetDataSerializer();
@@ -1019,14 +1019,14 @@ namespace Selmetra.Thermography.IS2
 			{
 				// The header is two 32-bit values, so more than 8 bytes must be present before
 				// U32FromBuffer reads offsets 0 and 4. Only the TIF_DM64X family is parsed here.
-				if (systemTIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && num > 0 && num > 8)
+				if (systemTIDeviceFamily == TI_FAMILY.PRITARA_TI_FAMILY && dataSize > 0 && dataSize > 8)
 				{
-					uint num2 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
-					uint num3 = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
+					uint embeddedVersion = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 0);
+					uint embeddedSize = dataSerializer.U32FromBuffer((byte*)memoryPtrDirect, 4);
 					// Only the version/size pairs 3/48 and 4/52 are accepted. These match the
 					// embedded sizes that GetDataPtr_V3 and GetDataPtr_V4 test for, so any other
 					// header makes no proxy and leaves err at 13.
-					if ((num2 == 3 && num3 == 48) || (num2 == 4 && num3 == 52))
+					if ((embeddedVersion == 3 && embeddedSize == 48) || (embeddedVersion == 4 && embeddedSize == 52))
 					{
 						try
 						{
