@@ -88,27 +88,27 @@ namespace Selmetra.Thermography.IS2
 		public virtual int ReadVLDataWidthField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->payloadWidth;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->payloadWidth;
 			return result;
 		}
 
 		public virtual int ReadVLDataHeightField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr;
-			ptr = (VL_DATA_HEADER_V4*)this.GetVLDataHeaderPtr_V4();
-			if(ptr != null)
+			VL_DATA_HEADER_V4 *header;
+			header = (VL_DATA_HEADER_V4*)this.GetVLDataHeaderPtr_V4();
+			if(header != null)
 			{
-				result = ptr->payloadHeight;
+				result = header->payloadHeight;
 			}
 			else
 			{
-				ptr = (VL_DATA_HEADER_V4*)this.GetVLDataHeaderPtr_V4();
-				if(ptr != null)
+				header = (VL_DATA_HEADER_V4*)this.GetVLDataHeaderPtr_V4();
+				if(header != null)
 				{
-					result = ptr->payloadHeight;
+					result = header->payloadHeight;
 				}
 			}
 			return result;
@@ -117,27 +117,27 @@ namespace Selmetra.Thermography.IS2
 		public virtual int ReadVLDataFormatField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->payloadFormat;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->payloadFormat;
 			return result;
 		}
 
 		public virtual int ReadPIPModeAreaWidthField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->pipImageWidth;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->pipImageWidth;
 			return result;
 		}
 
 		public virtual int ReadPIPModeAreaHeightField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->pipImageHeight;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->pipImageHeight;
 			return result;
 		}
 
@@ -170,50 +170,50 @@ namespace Selmetra.Thermography.IS2
 		public virtual int ReadPIPModeFOVWidthField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr  = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->pipFOVWidth;
+			VL_DATA_HEADER_V4 *header  = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->pipFOVWidth;
 			return result;
 		}
 
 		public virtual int ReadPIPModeFOVHeightField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = this.GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->pipFOVHeight;
+			VL_DATA_HEADER_V4 *header = this.GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->pipFOVHeight;
 			return result;
 		}
 
 		public virtual int ReadFSModeFOVWidthField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->fsFOVWidth;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->fsFOVWidth;
 			return result;
 		}
 
 		public virtual int ReadFSModeFOVHeightField()
 		{
 			int result = 0;
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = ptr->fsFOVHeight;
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = header->fsFOVHeight;
 			return result;
 		}
 
 		public virtual int ReadXParallaxOffsetField( [MarshalAs(UnmanagedType.U1)] bool pipMode )
 		{
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
 			int result = 0;
-			if(ptr != null)
+			if(header != null)
 			{
-				result = ptr->xParallaxOffset;
-				if(pipMode == true && ptr->payloadWidth == 1200)
+				result = header->xParallaxOffset;
+				if(pipMode == true && header->payloadWidth == 1200)
 				{
-					double fsFovW = ptr->fsFOVWidth;
-					result = result - (int)( ((ptr->pipFOVWidth/fsFovW) - 1.0) * fsFovW * 0.5);
+					double fsFovW = header->fsFOVWidth;
+					result = result - (int)( ((header->pipFOVWidth/fsFovW) - 1.0) * fsFovW * 0.5);
 				}
 			}
 			return result;
@@ -221,16 +221,16 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual void WriteXParallaxOffsetField( [MarshalAs(UnmanagedType.U1)] bool pipMode, int xParallaxOffset )
 		{
-			VL_DATA_HEADER_V4 *ptr = GetVLDataHeaderPtr_V4();
+			VL_DATA_HEADER_V4 *header = GetVLDataHeaderPtr_V4();
 			int payloadW = 0;
 			int fovW = 0;
 			double fsFovW = 0;
 
-			if(ptr != null)
+			if(header != null)
 			{
-				fovW = ptr->pipFOVWidth;
-				fsFovW = ptr->fsFOVWidth;
-				payloadW = ptr->payloadWidth;
+				fovW = header->pipFOVWidth;
+				fsFovW = header->fsFOVWidth;
+				payloadW = header->payloadWidth;
 			}
 
 			int pipXParallaxOffset = xParallaxOffset;
@@ -244,26 +244,26 @@ namespace Selmetra.Thermography.IS2
 				pipXParallaxOffset = xParallaxOffset - (int)( ((fovW/fsFovW) - 1.0 ) * fsFovW * -0.5);
 			}
 
-			if(ptr != null)
-				ptr->xParallaxOffset  = pipXParallaxOffset ;
+			if(header != null)
+				header->xParallaxOffset  = pipXParallaxOffset ;
 		}
 
 		public virtual int ReadYParallaxOffsetField( [MarshalAs(UnmanagedType.U1)] bool pipMode )
 		{
-			VL_DATA_HEADER_V4 *ptr;
+			VL_DATA_HEADER_V4 *header;
 			int result;
 			double pipFovH = 0.0, fsFovH = 0.0;
 			int yOffset = 0;
 			int payloadH = 0;
 
-			ptr = GetVLDataHeaderPtr_V4();
+			header = GetVLDataHeaderPtr_V4();
 
-			if(ptr != null)
+			if(header != null)
 			{
-				yOffset = ptr->yParallaxOffset;
-				pipFovH = ptr->pipFOVHeight;
-				fsFovH = ptr->fsFOVHeight;
-				payloadH = ptr->payloadHeight;
+				yOffset = header->yParallaxOffset;
+				pipFovH = header->pipFOVHeight;
+				fsFovH = header->fsFOVHeight;
+				payloadH = header->payloadHeight;
 			}
 
 			result = yOffset;
@@ -279,24 +279,24 @@ namespace Selmetra.Thermography.IS2
 
 		public virtual void WriteYParallaxOffsetField( [MarshalAs(UnmanagedType.U1)] bool pipMode, int yParallaxOffset )
 		{
-			VL_DATA_HEADER_V4 *ptr;
+			VL_DATA_HEADER_V4 *header;
 			int payloadH = 0;
 			double pipFovH = 0.0, fsFovH = 0.0;
 			int pipYParallaxOffset = yParallaxOffset;
 
-			ptr = GetVLDataHeaderPtr_V4();
-			if(ptr != null)
+			header = GetVLDataHeaderPtr_V4();
+			if(header != null)
 			{
-				pipFovH = ptr->pipFOVHeight;
-				fsFovH = ptr->fsFOVHeight;
-				payloadH = ptr->payloadHeight;
+				pipFovH = header->pipFOVHeight;
+				fsFovH = header->fsFOVHeight;
+				payloadH = header->payloadHeight;
 			}
 
 			if(pipMode == true && 1600 == payloadH)
 				pipYParallaxOffset = yParallaxOffset - (int)( ((pipFovH/fsFovH) - 1.0) * fsFovH * -0.5);
 
-			if(ptr != null)
-				ptr->yParallaxOffset = (pipYParallaxOffset);
+			if(header != null)
+				header->yParallaxOffset = (pipYParallaxOffset);
 		}
 
 		public virtual Bitmap GetVLDataBitmap( int requiredWidth, int requiredHeight, ref int err )
@@ -370,9 +370,9 @@ namespace Selmetra.Thermography.IS2
 		protected virtual byte *GetVLDataPayloadPtr()
 		{
 			byte *result = null;
-			VL_DATA_HEADER_V4 *ptr = this.GetVLDataHeaderPtr_V4();
-			if(ptr != null)
-				result = (byte *)ptr + 60;
+			VL_DATA_HEADER_V4 *header = this.GetVLDataHeaderPtr_V4();
+			if(header != null)
+				result = (byte *)header + 60;
 			return result;
 		}
 	}
@@ -487,11 +487,11 @@ namespace Selmetra.Thermography.IS2
 		protected override bool IsLoadedDataValid()
 		{
 			bool result = false;
-			VL_DATA_HEADER_V4 *ptr = this.GetVLDataHeaderPtr_V4();
-			if(ptr != null && this.GetIS2DataEmbeddedVersion() == 4)
+			VL_DATA_HEADER_V4 *header = this.GetVLDataHeaderPtr_V4();
+			if(header != null && this.GetIS2DataEmbeddedVersion() == 4)
 			{
 				// Valid only for embedded version 4 with a nonzero payload format.
-				result = (ptr->payloadFormat != 0);
+				result = (header->payloadFormat != 0);
 			}
 			return result;
 		}

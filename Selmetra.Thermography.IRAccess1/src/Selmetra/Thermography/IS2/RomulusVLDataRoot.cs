@@ -695,30 +695,30 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
     public virtual VL_DATA_HEADER_V3* CreateVLDataHeaderPtr_V3(uint bytesInVLFrame)
     {
         ClrMarshal.MemoryBlockHandle vlDataPayloadBlock = null;
-        uint num = bytesInVLFrame + 60;
-        m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
+        uint blockSize = bytesInVLFrame + 60;
+        m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(blockSize));
         // If allocation fails, null is returned before the data host's cache is touched.
         if (m_vlDataHeader.GetBlock() == null)
         {
             return null;
         }
-        DataSegment obj = (DataSegment)m_dataHost;
+        DataSegment hostSegment = (DataSegment)m_dataHost;
         ClrMarshal.MemoryBlockHandle r = new ClrMarshal.MemoryBlockHandle();
-        bool flag = false;
+        bool completed = false;
         try
         {
             vlDataPayloadBlock = r;
-            vlDataPayloadBlock.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
+            vlDataPayloadBlock.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(blockSize));
             // The host cache takes ownership of a second block of the same size. Its offset and
             // cookie are reset so that no stale cached position survives.
-            obj.m_cachedData.reset(vlDataPayloadBlock.release());
-            obj.m_cachedDataOffset = 0;
-            obj.m_cachedDataCookie = 0L;
-            flag = true;
+            hostSegment.m_cachedData.reset(vlDataPayloadBlock.release());
+            hostSegment.m_cachedDataOffset = 0;
+            hostSegment.m_cachedDataCookie = 0L;
+            completed = true;
         }
         finally
         {
-            if (!flag)
+            if (!completed)
             {
                 vlDataPayloadBlock.Dispose();
             }
@@ -726,10 +726,10 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
         // The handle is already empty after release(), so this Dispose frees nothing that the host
         // now owns.
         vlDataPayloadBlock.Dispose();
-        VL_DATA_HEADER_V3* obj2 = (VL_DATA_HEADER_V3*)(void*)m_vlDataHeader.op_MemberSelection().GetMemoryPtrDirect();
-        *(int*)obj2 = 3;
-        *(int*)((nint)obj2 + 4) = (int)num;
-        return obj2;
+        VL_DATA_HEADER_V3* header = (VL_DATA_HEADER_V3*)(void*)m_vlDataHeader.op_MemberSelection().GetMemoryPtrDirect();
+        *(int*)header = 3;
+        *(int*)((nint)header + 4) = (int)blockSize;
+        return header;
     }
 
     /// <summary>
@@ -739,36 +739,36 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
     public virtual VL_DATA_HEADER_V5* CreateVLDataHeaderPtr_V5(uint bytesInVLFrame)
     {
         ClrMarshal.MemoryBlockHandle vlDataPayloadBlock = null;
-        uint num = bytesInVLFrame + 60;
-        m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
+        uint blockSize = bytesInVLFrame + 60;
+        m_vlDataHeader.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(blockSize));
         if (m_vlDataHeader.GetBlock() == null)
         {
             return null;
         }
-        DataSegment obj = (DataSegment)m_dataHost;
+        DataSegment hostSegment = (DataSegment)m_dataHost;
         ClrMarshal.MemoryBlockHandle r = new ClrMarshal.MemoryBlockHandle();
-        bool flag = false;
+        bool completed = false;
         try
         {
             vlDataPayloadBlock = r;
-            vlDataPayloadBlock.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(num));
-            obj.m_cachedData.reset(vlDataPayloadBlock.release());
-            obj.m_cachedDataOffset = 0;
-            obj.m_cachedDataCookie = 0L;
-            flag = true;
+            vlDataPayloadBlock.reset(Selmetra.Thermography.LibSupport1.MemoryBlock.New(blockSize));
+            hostSegment.m_cachedData.reset(vlDataPayloadBlock.release());
+            hostSegment.m_cachedDataOffset = 0;
+            hostSegment.m_cachedDataCookie = 0L;
+            completed = true;
         }
         finally
         {
-            if (!flag)
+            if (!completed)
             {
                 vlDataPayloadBlock.Dispose();
             }
         }
         vlDataPayloadBlock.Dispose();
-        VL_DATA_HEADER_V5* obj2 = (VL_DATA_HEADER_V5*)(void*)m_vlDataHeader.op_MemberSelection().GetMemoryPtrDirect();
-        *(int*)obj2 = 5;
-        *(int*)((nint)obj2 + 4) = (int)num;
-        return obj2;
+        VL_DATA_HEADER_V5* header = (VL_DATA_HEADER_V5*)(void*)m_vlDataHeader.op_MemberSelection().GetMemoryPtrDirect();
+        *(int*)header = 5;
+        *(int*)((nint)header + 4) = (int)blockSize;
+        return header;
     }
 
     [System.Runtime.ExceptionServices.HandleProcessCorruptedStateExceptions]
