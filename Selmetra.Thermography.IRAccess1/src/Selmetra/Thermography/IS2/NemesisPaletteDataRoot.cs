@@ -44,10 +44,10 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual uint ReadPaletteSizeField()
         {
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            int num2;
+            int paletteSize;
             if (paletteData == null)
             {
-                num2 = 0;
+                paletteSize = 0;
             }
             else
             {
@@ -55,9 +55,9 @@ namespace Selmetra.Thermography.IS2
                 // and 16, scheme at 20, scale mode at 24, saturation choice at 28, range at 32 and
                 // 36, custom colours at 40 and 44, contrast at 48, flags at 56, and alarm
                 // temperatures at 60 and 64.
-                num2 = *(int*)((byte*)paletteData + 8);
+                paletteSize = *(int*)((byte*)paletteData + 8);
             }
-            return (uint)num2;
+            return (uint)paletteSize;
         }
 
         public unsafe virtual float ReadMinPaletteSpanCForManualScaleMode()
@@ -103,8 +103,7 @@ namespace Selmetra.Thermography.IS2
             {
                 // Auto scale is true only when the stored mode is 0; every other mode reads back
                 // as manual.
-                bool flag = *(int*)((byte*)paletteData + 24) == 0;
-                result = flag;
+                result = *(int*)((byte*)paletteData + 24) == 0;
             }
             return result;
         }
@@ -118,16 +117,16 @@ namespace Selmetra.Thermography.IS2
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             if (paletteData != null)
             {
-                int num2;
+                int scaleModeValue;
                 if (!autoScaleMode)
                 {
-                    num2 = 3;
+                    scaleModeValue = 3;
                 }
                 else
                 {
-                    num2 = 0;
+                    scaleModeValue = 0;
                 }
-                PaletteScaleMode paletteScaleMode = (PaletteScaleMode)num2;
+                PaletteScaleMode paletteScaleMode = (PaletteScaleMode)scaleModeValue;
                 *(int*)((byte*)paletteData + 24) = (int)paletteScaleMode;
             }
         }
@@ -233,16 +232,16 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual uint ReadCustomMinSaturationColorRGB32Field()
         {
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            int num2;
+            int rgbColor;
             if (paletteData == null)
             {
-                num2 = 0;
+                rgbColor = 0;
             }
             else
             {
-                num2 = *(int*)((byte*)paletteData + 40);
+                rgbColor = *(int*)((byte*)paletteData + 40);
             }
-            return (uint)num2;
+            return (uint)rgbColor;
         }
 
         public unsafe virtual void WriteCustomMinSaturationColorRGB32Field(uint rgbColorValue)
@@ -257,16 +256,16 @@ namespace Selmetra.Thermography.IS2
         public unsafe virtual uint ReadCustomMaxSaturationColorRGB32Field()
         {
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
-            int num2;
+            int rgbColor;
             if (paletteData == null)
             {
-                num2 = 0;
+                rgbColor = 0;
             }
             else
             {
-                num2 = *(int*)((byte*)paletteData + 44);
+                rgbColor = *(int*)((byte*)paletteData + 44);
             }
-            return (uint)num2;
+            return (uint)rgbColor;
         }
 
         public unsafe virtual void WriteCustomMaxSaturationColorRGB32Field(uint rgbColorValue)
@@ -289,18 +288,17 @@ namespace Selmetra.Thermography.IS2
             }
             else
             {
-                int num2;
+                int bitValue;
                 // Any nonzero value counts as enabled; writes always store exactly 0 or 1.
                 if (*(int*)((byte*)paletteData + 48) == 0)
                 {
-                    num2 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num2 = 1;
+                    bitValue = 1;
                 }
-                bool flag = num2 != 0;
-                result = flag;
+                result = bitValue != 0;
             }
             return result;
         }
@@ -310,17 +308,16 @@ namespace Selmetra.Thermography.IS2
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             if (paletteData != null)
             {
-                int num2;
+                int bitValue;
                 if (!ultraContrastMode)
                 {
-                    num2 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num2 = 1;
+                    bitValue = 1;
                 }
-                int num3 = num2;
-                *(int*)((byte*)paletteData + 48) = num3;
+                *(int*)((byte*)paletteData + 48) = bitValue;
             }
         }
 
@@ -361,17 +358,16 @@ namespace Selmetra.Thermography.IS2
                 // other bits untouched. For example, with old 0b1010 and the enabled flag set, the
                 // result is 0b1011.
                 uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
-                int num3;
+                int bitValue;
                 if (!enabled)
                 {
-                    num3 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num3 = 1;
+                    bitValue = 1;
                 }
-                int num4 = num3;
-                *(int*)((byte*)paletteData + 56) = (((int)flagWord ^ num4) & 1 ^ (int)flagWord);
+                *(int*)((byte*)paletteData + 56) = (((int)flagWord ^ bitValue) & 1 ^ (int)flagWord);
             }
         }
 
@@ -394,17 +390,16 @@ namespace Selmetra.Thermography.IS2
             if (paletteData != null)
             {
                 uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
-                int num3;
+                int bitValue;
                 if (!invertedFlag)
                 {
-                    num3 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num3 = 1;
+                    bitValue = 1;
                 }
-                int num4 = num3;
-                *(int*)((byte*)paletteData + 56) = ((num4 << 1 ^ (int)flagWord) & 2 ^ (int)flagWord);
+                *(int*)((byte*)paletteData + 56) = ((bitValue << 1 ^ (int)flagWord) & 2 ^ (int)flagWord);
             }
         }
 
@@ -426,17 +421,16 @@ namespace Selmetra.Thermography.IS2
             if (paletteData != null)
             {
                 uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
-                int num3;
+                int bitValue;
                 if (!minRangeEnabled)
                 {
-                    num3 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num3 = 1;
+                    bitValue = 1;
                 }
-                int num4 = num3;
-                *(int*)((byte*)paletteData + 56) = ((num4 << 2 ^ (int)flagWord) & 4 ^ (int)flagWord);
+                *(int*)((byte*)paletteData + 56) = ((bitValue << 2 ^ (int)flagWord) & 4 ^ (int)flagWord);
             }
         }
 
@@ -485,17 +479,16 @@ namespace Selmetra.Thermography.IS2
             if (paletteData != null)
             {
                 uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
-                int num3;
+                int bitValue;
                 if (!maxRangeEnabled)
                 {
-                    num3 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num3 = 1;
+                    bitValue = 1;
                 }
-                int num4 = num3;
-                *(int*)((byte*)paletteData + 56) = ((num4 << 3 ^ (int)flagWord) & 8 ^ (int)flagWord);
+                *(int*)((byte*)paletteData + 56) = ((bitValue << 3 ^ (int)flagWord) & 8 ^ (int)flagWord);
             }
         }
 
@@ -530,17 +523,17 @@ namespace Selmetra.Thermography.IS2
             global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1* paletteData = (global::Selmetra.Thermography.IS2.IR_PALETTE_DATA_V1*)GetIS2DataPtr();
             if (paletteData != null)
             {
-                int num2;
+                int bitValue;
                 // Isotherm mode reads as on when either bit 4 or bit 5 is set.
                 if ((*(int*)((byte*)paletteData + 56) & 48) != 0)
                 {
-                    num2 = 1;
+                    bitValue = 1;
                 }
                 else
                 {
-                    num2 = 0;
+                    bitValue = 0;
                 }
-                return (byte)num2 != 0;
+                return (byte)bitValue != 0;
             }
             return false;
         }
@@ -551,19 +544,18 @@ namespace Selmetra.Thermography.IS2
             if (paletteData != null)
             {
                 uint flagWord = unchecked((uint)(*(int*)((byte*)paletteData + 56)));
-                int num3;
+                int bitValue;
                 if (!isothermModeFlag)
                 {
-                    num3 = 0;
+                    bitValue = 0;
                 }
                 else
                 {
-                    num3 = 1;
+                    bitValue = 1;
                 }
-                int num4 = num3;
                 // Bit 4 is set from the flag, and then bit 5 is made a copy of bit 4 by the
                 // shift-by-one merge, so both bits always end up equal after a write.
-                flagWord ^= ((uint)(num4 << 4
+                flagWord ^= ((uint)(bitValue << 4
                     ) ^ flagWord) & 16U;
                 *(int*)((byte*)paletteData + 56) = (((int)flagWord << 1 ^ (int)flagWord) & 32 ^ (int)flagWord);
             }
@@ -587,9 +579,9 @@ namespace Selmetra.Thermography.IS2
             {
                 // The colour is clipped to 24 bits, for example 0xFF123456 becomes 0x123456, and
                 // the same value is written to both 72 and 68.
-                uint num2 = isothermModeColorRGB32 & 16777215U;
-                *(int*)((byte*)paletteData + 72) = (int)num2;
-                *(int*)((byte*)paletteData + 68) = (int)num2;
+                uint rgbColor = isothermModeColorRGB32 & 16777215U;
+                *(int*)((byte*)paletteData + 72) = (int)rgbColor;
+                *(int*)((byte*)paletteData + 68) = (int)rgbColor;
             }
         }
 
