@@ -53,17 +53,16 @@ namespace Selmetra.Thermography.IS2
         public uint GetLengthBytes()
         {
             uint bitPos = this.m_dwNextBitPos;
-            int num2;
+            int partialByte;
             if ((bitPos & 7u) != 0u)
             {
-                num2 = 1;
+                partialByte = 1;
             }
             else
             {
-                num2 = 0;
+                partialByte = 0;
             }
-            int num3 = num2;
-            return (bitPos >> 3) + (uint)num3;
+            return (bitPos >> 3) + (uint)partialByte;
         }
         
         public unsafe byte* GetStreamDataPtr()
@@ -81,8 +80,8 @@ namespace Selmetra.Thermography.IS2
             {
                 return -1;
             }
-            byte* ptr = this.m_pStreamData + (bitPos >> 3);
-            *ptr = (byte)((128 >> (int)(bitPos & 7)) | *ptr);
+            byte* streamByte = this.m_pStreamData + (bitPos >> 3);
+            *streamByte = (byte)((128 >> (int)(bitPos & 7)) | *streamByte);
             this.m_dwNextBitPos = this.m_dwNextBitPos + 1u;
             return 0;
         }
@@ -102,7 +101,7 @@ namespace Selmetra.Thermography.IS2
         }
         
         /// <summary>
-        /// Writes value across two bytes when the cursor is not byte-aligned. With b = 3, the top 5
+        /// Writes value across two bytes when the cursor is not byte-aligned. With bitOffset = 3, the top 5
         /// bits of value go into the low 5 bits of the current byte and the low 3 bits go into the
         /// top of the next byte. The cursor ends up 8 bits further on.
         /// </summary>
@@ -113,21 +112,21 @@ namespace Selmetra.Thermography.IS2
             {
                 return -1;
             }
-            byte b = (byte)((byte)bitPos & 7u);
-            byte b2 = (byte)(255u << (int)b);
-            byte* ptr = (byte*)(this.m_pStreamData + (int)(this.m_dwNextBitPos >> 3));
-            *ptr = (byte)((int)(*ptr) | ((int)(b2 & value) >> (int)b));
-            // The cursor first moves only to the next byte boundary, so num2 >> 3 addresses the
-            // second byte, and the remaining b bits are added afterwards.
-            uint num2 = 8u - b + this.m_dwNextBitPos;
-            this.m_dwNextBitPos = num2;
-            if (b == 0)
+            byte bitOffset = (byte)((byte)bitPos & 7u);
+            byte highMask = (byte)(255u << (int)bitOffset);
+            byte* firstByte = (byte*)(this.m_pStreamData + (int)(this.m_dwNextBitPos >> 3));
+            *firstByte = (byte)((int)(*firstByte) | ((int)(highMask & value) >> (int)bitOffset));
+            // The cursor first moves only to the next byte boundary, so nextBytePos >> 3 addresses the
+            // second byte, and the remaining bitOffset bits are added afterwards.
+            uint nextBytePos = 8u - bitOffset + this.m_dwNextBitPos;
+            this.m_dwNextBitPos = nextBytePos;
+            if (bitOffset == 0)
             {
                 return 0;
             }
-            byte* ptr2 = this.m_pStreamData + (num2 >> 3);
-            *ptr2 = (byte)(((int)(~(int)b2 & value) << (int)(8 - b)) | (int)(*ptr2));
-            this.m_dwNextBitPos = b + this.m_dwNextBitPos;
+            byte* secondByte = this.m_pStreamData + (nextBytePos >> 3);
+            *secondByte = (byte)(((int)(~(int)highMask & value) << (int)(8 - bitOffset)) | (int)(*secondByte));
+            this.m_dwNextBitPos = bitOffset + this.m_dwNextBitPos;
             return 0;
         }
         
@@ -156,31 +155,30 @@ namespace Selmetra.Thermography.IS2
         }
         
         /// <summary>
-        /// Mirror of PushByte. With b = 3, the low 5 bits of the current byte become the high bits
+        /// Mirror of PushByte. With bitOffset = 3, the low 5 bits of the current byte become the high bits
         /// of the result and the top 3 bits of the next byte fill the low bits. Returns -1 and
         /// leaves *pbValue untouched when out of range.
         /// </summary>
         public unsafe int PopByte(byte* pbValue)
         {
             uint bitPos = this.m_dwNextBitPos;
-            uint num2 = bitPos + 8u;
+            uint endBitPos = bitPos + 8u;
             int result;
-            if (num2 > this.m_dwMaxBitPos)
+            if (endBitPos > this.m_dwMaxBitPos)
             {
                 result = -1;
             }
             else
             {
-                uint num3 = bitPos;
-                byte b = (byte)((byte)num3 & 7u);
-                byte b2 = (byte)(255 >> (int)b);
-                this.m_dwNextBitPos = num2;
-                uint num4 = num3 >> 3;
-                byte b3 = (byte)((*(this.m_pStreamData + num4) & b2) << (int)b);
-                *pbValue = b3;
-                if (b != 0)
+                byte bitOffset = (byte)((byte)bitPos & 7u);
+                byte lowMask = (byte)(255 >> (int)bitOffset);
+                this.m_dwNextBitPos = endBitPos;
+                uint byteIndex = bitPos >> 3;
+                byte highPart = (byte)((*(this.m_pStreamData + byteIndex) & lowMask) << (int)bitOffset);
+                *pbValue = highPart;
+                if (bitOffset != 0)
                 {
-                    *pbValue = (byte)(((*(this.m_pStreamData + num4 + 1) & ~(int)b2) >> (8 - b)) | b3);
+                    *pbValue = (byte)(((*(this.m_pStreamData + byteIndex + 1) & ~(int)lowMask) >> (8 - bitOffset)) | highPart);
                 }
                 result = 0;
             }
