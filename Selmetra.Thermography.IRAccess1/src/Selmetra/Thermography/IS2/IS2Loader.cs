@@ -245,11 +245,11 @@ namespace Selmetra.Thermography.IS2
             bool unused3 = false;
             bool unused2 = false;
             bool unused1 = false;
-            int err2 = 0;
+            int openErr = 0;
             
-            // The error from opening ioObject is kept in err2. ReSave_Internal returns 0 without
+            // The error from opening ioObject is kept in openErr. ReSave_Internal returns 0 without
             // saving when the descriptor is null.
-            IS2DescriptorHolder outIS2Descriptor = new IS2DescriptorHolder(IS2FileDescriptor.OpenExistingIS2File(ioObject, ref err2));
+            IS2DescriptorHolder outIS2Descriptor = new IS2DescriptorHolder(IS2FileDescriptor.OpenExistingIS2File(ioObject, ref openErr));
             try {
                 return this.ReSave_Internal(outIS2Descriptor.release(), ref unused1, ref unused2, ref unused3);
             }
@@ -457,11 +457,11 @@ namespace Selmetra.Thermography.IS2
             if (0 == string.Compare(segmentName, "UserAnnotations_Converted", StringComparison.OrdinalIgnoreCase))
             {
                 int docAnnotationIdx = 0;
-                int num3 = this.LookupDataSegmentByType(SegmentType.ST_DOCUMENT_ANNOTATION_TEXT, ref docAnnotationIdx) == null ? -1 : docAnnotationIdx;
-                segmentIdx = num3;
-                if (num3 >= 0)
+                int annotationIdx = this.LookupDataSegmentByType(SegmentType.ST_DOCUMENT_ANNOTATION_TEXT, ref docAnnotationIdx) == null ? -1 : docAnnotationIdx;
+                segmentIdx = annotationIdx;
+                if (annotationIdx >= 0)
                 {
-                    return num3;
+                    return annotationIdx;
                 }
             }
 

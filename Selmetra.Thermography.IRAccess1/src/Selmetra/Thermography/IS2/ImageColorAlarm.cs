@@ -71,10 +71,10 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 	public unsafe override int LoadFromTopLevelData(MemoryBlockHandle data, [MarshalAs(UnmanagedType.U1)] bool reload, ref int err)
 	{
 		void* pointer = data.op_MemberSelection().GetMemoryPtrDirect();
-		int num = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+		int dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
 		// Anything shorter than 25 bytes is rejected with error 13, and an empty block is rejected
 		// too.
-		if ((byte)(num > 0 ? 1 : 0) != 0 && num >= 25)
+		if ((byte)(dataSize > 0 ? 1 : 0) != 0 && dataSize >= 25)
 		{
 			if (*(byte*)pointer != 1)
 			{
@@ -82,27 +82,27 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 				GC.KeepAlive(this);
 				return -1;
 			}
-			byte b2 = *((byte*)pointer + 1);
-			bool enabled = b2 == 1;
-			byte b5 = *((byte*)pointer + 2);
-			bool insideRange = b5 == 1;
-			byte b9 = *((byte*)pointer + 3);
+			byte enabledByte = *((byte*)pointer + 1);
+			bool enabled = enabledByte == 1;
+			byte insideRangeByte = *((byte*)pointer + 2);
+			bool insideRange = insideRangeByte == 1;
+			byte absoluteLimitByte = *((byte*)pointer + 3);
 			// Only an absolute-limit flag of 1 is accepted. The loader therefore always sets
 			// m_absoluteLimit to true and never reads byte 3 into it.
-			if (b9 != 1)
+			if (absoluteLimitByte != 1)
 			{
 				err = 13;
 				GC.KeepAlive(this);
 				return -1;
 			}
-			byte b10 = *((byte*)pointer + 4);
-			bool flashAlarm = b10 == 1;
-			byte b11 = *((byte*)pointer + 5);
-			bool enableColdLimitAbsolute = b11 == 1;
+			byte flashAlarmByte = *((byte*)pointer + 4);
+			bool flashAlarm = flashAlarmByte == 1;
+			byte coldLimitAbsoluteByte = *((byte*)pointer + 5);
+			bool enableColdLimitAbsolute = coldLimitAbsoluteByte == 1;
 			// Byte 6 (cold relative) and byte 8 (hot relative) are not read. The relative enables
 			// are forced to true below.
-			byte b12 = *((byte*)pointer + 7);
-			bool enableHotLimitAbsolute = b12 == 1;
+			byte hotLimitAbsoluteByte = *((byte*)pointer + 7);
+			bool enableHotLimitAbsolute = hotLimitAbsoluteByte == 1;
 			// Offsets 9 and 17 are written as the min and max of the absolute limits, so a load
 			// gives cold less than or equal to hot even if they were swapped before saving.
 			float coldLimitAbsolute = m_loader.GetDataSerializer().FloatFromBuffer((byte*)pointer, 9);
@@ -140,38 +140,38 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 			{
 				// The stored enable flag is set only when at least one absolute limit is enabled.
 				// An enabled alarm with neither limit is saved as disabled.
-				bool num2 = m_enabled && (m_enableColdLimitAbsolute || m_enableHotLimitAbsolute);
-				byte* ptr = (byte*)f.op_MemberSelection().GetMemoryPtrDirect();
-				*ptr = 1;
-				ptr[1] = (byte)(num2 ? 1 : 0);
-				ptr[2] = (byte)(m_insideRange ? 1 : 0);
-				ptr[3] = (byte)(m_absoluteLimit ? 1 : 0);
-				ptr[4] = (byte)(m_flashAlarm ? 1 : 0);
+				bool storedEnabled = m_enabled && (m_enableColdLimitAbsolute || m_enableHotLimitAbsolute);
+				byte* segmentData = (byte*)f.op_MemberSelection().GetMemoryPtrDirect();
+				*segmentData = 1;
+				segmentData[1] = (byte)(storedEnabled ? 1 : 0);
+				segmentData[2] = (byte)(m_insideRange ? 1 : 0);
+				segmentData[3] = (byte)(m_absoluteLimit ? 1 : 0);
+				segmentData[4] = (byte)(m_flashAlarm ? 1 : 0);
 				// When the alarm is enabled but has no absolute limit, both limit flags are
 				// written as 1. This keeps the limits in the file for the next load.
-				if (!(m_enabled && !num2))
+				if (!(m_enabled && !storedEnabled))
 				{
-					ptr[5] = (byte)(m_enableColdLimitAbsolute ? 1 : 0);
+					segmentData[5] = (byte)(m_enableColdLimitAbsolute ? 1 : 0);
 				}
 				else
 				{
-					ptr[5] = 1;
+					segmentData[5] = 1;
 				}
-				ptr[6] = (byte)(m_enableColdLimitRelative ? 1 : 0);
-				if (!(m_enabled && !num2))
+				segmentData[6] = (byte)(m_enableColdLimitRelative ? 1 : 0);
+				if (!(m_enabled && !storedEnabled))
 				{
-					ptr[7] = (byte)(m_enableHotLimitAbsolute ? 1 : 0);
+					segmentData[7] = (byte)(m_enableHotLimitAbsolute ? 1 : 0);
 				}
 				else
 				{
-					ptr[7] = 1;
+					segmentData[7] = 1;
 				}
-				ptr[8] = (byte)(m_enableHotLimitRelative ? 1 : 0);
+				segmentData[8] = (byte)(m_enableHotLimitRelative ? 1 : 0);
 				// Example: cold 40 and hot 30 are stored as 30 at offset 9 and 40 at offset 17.
-				m_loader.GetDataSerializer().FloatToBuffer(ptr, 9, Math.Min(m_coldLimitAbsolute, m_hotLimitAbsolute));
-				m_loader.GetDataSerializer().FloatToBuffer(ptr, 13, m_coldLimitRelative);
-				m_loader.GetDataSerializer().FloatToBuffer(ptr, 17, Math.Max(m_coldLimitAbsolute, m_hotLimitAbsolute));
-				m_loader.GetDataSerializer().FloatToBuffer(ptr, 21, m_hotLimitRelative);
+				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 9, Math.Min(m_coldLimitAbsolute, m_hotLimitAbsolute));
+				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 13, m_coldLimitRelative);
+				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 17, Math.Max(m_coldLimitAbsolute, m_hotLimitAbsolute));
+				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 21, m_hotLimitRelative);
 				MemoryBlock result = f.release();
 				return result;
 			}
@@ -207,8 +207,8 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 
 	public virtual void WriteTempAlarmRangeInvertedField([MarshalAs(UnmanagedType.U1)] bool invertedRange)
 	{
-		int num = ((!invertedRange) ? 1 : 0);
-		m_insideRange = num != 0;
+		int insideRange = ((!invertedRange) ? 1 : 0);
+		m_insideRange = insideRange != 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]

@@ -124,9 +124,9 @@ namespace Selmetra.Thermography.IS2
 			{
 				return 5023;
 			}
-			byte* ptr = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect() + m_cachedDataOffset;
+			byte* segmentData = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect() + m_cachedDataOffset;
 			uint numAllocatedBytes = m_cachedData.op_MemberSelection().GetNumAllocatedBytes() - (uint)m_cachedDataOffset;
-			return uuidGenerator.StartContinueGeneration(ptr, numAllocatedBytes);
+			return uuidGenerator.StartContinueGeneration(segmentData, numAllocatedBytes);
 		}
 
 		[HandleProcessCorruptedStateExceptions]

@@ -109,7 +109,7 @@ namespace Selmetra.Thermography.IS2
             {
                 byte* pixelData = (byte*)GetStoredPixelDataPtr_V3();
                 uint done;
-                int value1;
+                int generationResult;
                 TI_FAMILY detectedFamily = m_loader.GetDetectedTIDeviceFamily();
 
                 height = GetIRDataHeight();
@@ -162,9 +162,9 @@ namespace Selmetra.Thermography.IS2
                 else
                 {
                     done = (uint)pixelBytes;
-                    value1 = uuidGenerator.StartContinueGeneration(pixelData, done);
+                    generationResult = uuidGenerator.StartContinueGeneration(pixelData, done);
 
-                    errorCode = value1;
+                    errorCode = generationResult;
                 }
             }
 

@@ -45,21 +45,21 @@ internal class TextDataSegment : DataSegment, IStringProperty
 	public unsafe override int LoadFromTopLevelData(MemoryBlockHandle data, [MarshalAs(UnmanagedType.U1)] bool reload, ref int err)
 	{
 		void* pointer = data.op_MemberSelection().GetMemoryPtrDirect();
-		int num = (int)data.op_MemberSelection().GetNumAllocatedBytes();
-		if ((byte)(num > 0 ? 1 : 0) != 0 && num >= m_keyAndData.GetMinStorageSize())
+		int dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+		if ((byte)(dataSize > 0 ? 1 : 0) != 0 && dataSize >= m_keyAndData.GetMinStorageSize())
 		{
 			// The text is parsed into a local and assigned only on success. A failed load leaves
 			// the previous key and value in place.
 			StringPair keyAndData = m_keyAndData;
-			int num2 = keyAndData.InitFromSerializedData(GetImageTypeSpecificSerializer(), pointer, num, ref err);
-			if (num2 < 0)
+			int bytesRead = keyAndData.InitFromSerializedData(GetImageTypeSpecificSerializer(), pointer, dataSize, ref err);
+			if (bytesRead < 0)
 			{
 				GC.KeepAlive(this);
 				return -1;
 			}
 			m_keyAndData = keyAndData;
 			GC.KeepAlive(this);
-			return num2;
+			return bytesRead;
 		}
 		err = 13;
 		GC.KeepAlive(this);

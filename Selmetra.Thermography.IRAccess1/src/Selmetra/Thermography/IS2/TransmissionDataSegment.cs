@@ -41,14 +41,14 @@ namespace Selmetra.Thermography.IS2
         {
             void* tempData = data.op_MemberSelection().GetMemoryPtrDirect();
             int numAllocatedBytes = (int)data.op_MemberSelection().GetNumAllocatedBytes();
-            ushort num;
+            ushort segmentVersion;
             if (numAllocatedBytes > 0 && numAllocatedBytes >= 6)
             {
-                num = this.m_loader.GetDataSerializer().U16FromBuffer((byte*)tempData, 0);
+                segmentVersion = this.m_loader.GetDataSerializer().U16FromBuffer((byte*)tempData, 0);
                 // The version is stored before it is checked, so a rejected segment still holds
                 // the version that was read.
-                this.m_segmentVersion = num;
-                if (num != 1)
+                this.m_segmentVersion = segmentVersion;
+                if (segmentVersion != 1)
                 {
                     err = 13;
                     // Keeps this object reachable until the unsafe reads through m_loader are

@@ -33,13 +33,13 @@ namespace Selmetra.Thermography.IS2
         public unsafe override int LoadFromTopLevelData(MemoryBlockHandle data, System.Boolean reload, ref System.Int32 err)
         {
             data.op_MemberSelection().GetMemoryPtrDirect();
-            int num = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+            int dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
             // Copies the data rather than keeping the caller's block, so the caller may free its
             // own block afterwards. Any previous copy is disposed by reset.
-            this.m_dataBuffer.reset(MemoryBlock.NewCopyOfMemory(data.op_MemberSelection().GetMemoryPtrDirect(), (uint)num));
+            this.m_dataBuffer.reset(MemoryBlock.NewCopyOfMemory(data.op_MemberSelection().GetMemoryPtrDirect(), (uint)dataSize));
             err = 0;
             // Consumes the whole buffer, so its byte count is returned as the segment length.
-            return num;
+            return dataSize;
         }
 
         public override SegmentType GetSegmentType()
@@ -54,12 +54,12 @@ namespace Selmetra.Thermography.IS2
         /// </summary>
         protected internal override System.Int32 GetSegmentSize(System.Int32 fileOffset)
         {
-            uint num = 0u;
+            uint segmentSize = 0u;
             if (this.m_dataBuffer.GetBlock() != null)
             {
-                num = this.m_dataBuffer.op_MemberSelection().GetNumAllocatedBytes();
+                segmentSize = this.m_dataBuffer.op_MemberSelection().GetNumAllocatedBytes();
             }
-            return (int)num;
+            return (int)segmentSize;
         }
 
         [HandleProcessCorruptedStateExceptions]

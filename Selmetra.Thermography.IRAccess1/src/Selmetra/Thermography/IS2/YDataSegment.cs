@@ -51,12 +51,12 @@ internal class YDataSegment : DataSegment, IIRSensorData
 		bool result = false;
 		if (GetSegmentVer() == 1 || GetSegmentVer() == 2)
 		{
-			bool num2 = m_irSensorHeight == 120 && m_irSensorWidth == 160;
-			if (!num2)
+			bool supportedSize = m_irSensorHeight == 120 && m_irSensorWidth == 160;
+			if (!supportedSize)
 			{
-				num2 = m_irSensorHeight == 240 && m_irSensorWidth == 320;
+				supportedSize = m_irSensorHeight == 240 && m_irSensorWidth == 320;
 			}
-			result = num2;
+			result = supportedSize;
 		}
 		GC.KeepAlive(this);
 		return result;
@@ -94,14 +94,14 @@ internal class YDataSegment : DataSegment, IIRSensorData
 		// out of storage format so the hash covers the decompressed pixel values.
 		if (IsInitialized() && m_dataIsInStorageFormat)
 		{
-			int num = ChangeYDataFormat(false);
-			if (num != 0)
+			int errorCode = ChangeYDataFormat(false);
+			if (errorCode != 0)
 			{
-				return num;
+				return errorCode;
 			}
-			byte* ptr = (byte*)m_decompressedPixelData.op_MemberSelection().GetMemoryPtrDirect();
+			byte* pixelData = (byte*)m_decompressedPixelData.op_MemberSelection().GetMemoryPtrDirect();
 			uint numAllocatedBytes = m_decompressedPixelData.op_MemberSelection().GetNumAllocatedBytes();
-			return uuidGenerator.StartContinueGeneration(ptr, numAllocatedBytes);
+			return uuidGenerator.StartContinueGeneration(pixelData, numAllocatedBytes);
 		}
 		// 5023 means not initialized or not loaded from storage. The same code is used by
 		// SerializeToFile and GetIRSensorDataPtrDirect.
@@ -111,8 +111,8 @@ internal class YDataSegment : DataSegment, IIRSensorData
 	public unsafe override int LoadFromTopLevelData(MemoryBlockHandle data, [MarshalAs(UnmanagedType.U1)] bool reload, ref int err)
 	{
 		void* pointer = data.op_MemberSelection().GetMemoryPtrDirect();
-		int num = (int)data.op_MemberSelection().GetNumAllocatedBytes();
-		if ((byte)(num > 0 ? 1 : 0) != 0 && num >= 12)
+		int dataSize = (int)data.op_MemberSelection().GetNumAllocatedBytes();
+		if ((byte)(dataSize > 0 ? 1 : 0) != 0 && dataSize >= 12)
 		{
 			bool compressionAllowed = false;
 			int highDataSize = -1;
@@ -123,8 +123,8 @@ internal class YDataSegment : DataSegment, IIRSensorData
 			ushort height = m_loader.GetDataSerializer().U16FromBuffer((byte*)pointer, 2);
 			ushort width = m_loader.GetDataSerializer().U16FromBuffer((byte*)pointer, 4);
 			ushort irSensorFormat = m_loader.GetDataSerializer().U16FromBuffer((byte*)pointer, 6);
-			float num13 = m_loader.GetDataSerializer().FloatFromBuffer((byte*)pointer, 8);
-			int num14 = 12;
+			float scale = m_loader.GetDataSerializer().FloatFromBuffer((byte*)pointer, 8);
+			int trailerOffset = 12;
 			switch ((int)segmentVer)
 			{
 			case 1:
@@ -142,12 +142,12 @@ internal class YDataSegment : DataSegment, IIRSensorData
 					GC.KeepAlive(this);
 					return -1;
 				}
-				int num5 = width * height;
+				int pixelCount = width * height;
 				// Version 1 stores 2 bytes per pixel right after the header. For 160x120 the
 				// segment needs 38412 bytes.
 				if (segmentVer == 1)
 				{
-					if (num5 * 2 + 12 > num)
+					if (pixelCount * 2 + 12 > dataSize)
 					{
 						err = 13;
 						GC.KeepAlive(this);
@@ -159,59 +159,59 @@ internal class YDataSegment : DataSegment, IIRSensorData
 					// Version 2 adds two 32-bit sizes for the high and low parts at offsets 12 and
 					// 16. Each must be smaller than the pixel count, and 0 means the full pixel
 					// count.
-					if (20 > num)
+					if (20 > dataSize)
 					{
 						err = 13;
 						GC.KeepAlive(this);
 						return -1;
 					}
-					int num3 = (int)m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, 12);
-					int num4 = (int)m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, 16);
-					if (num3 >= num5 || num4 >= num5)
+					int storedHighSize = (int)m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, 12);
+					int storedLowSize = (int)m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, 16);
+					if (storedHighSize >= pixelCount || storedLowSize >= pixelCount)
 					{
 						err = 13;
 						GC.KeepAlive(this);
 						return -1;
 					}
-					int num6 = ((num3 != 0) ? num3 : num5);
+					int highSize = ((storedHighSize != 0) ? storedHighSize : pixelCount);
 					// The second test catches int overflow or a zero size. It keeps the parts
 					// inside the buffer and strictly growing.
-					if (num6 + 20 > num || num6 + 20 <= 20)
+					if (highSize + 20 > dataSize || highSize + 20 <= 20)
 					{
 						err = 13;
 						GC.KeepAlive(this);
 						return -1;
 					}
-					highDataSize = num6;
-					int num9 = num6 + 20;
-					int num10 = num9 + ((num4 != 0) ? num4 : num5);
-					if (num10 > num || num10 <= num9)
+					highDataSize = highSize;
+					int lowOffset = highSize + 20;
+					int lowEnd = lowOffset + ((storedLowSize != 0) ? storedLowSize : pixelCount);
+					if (lowEnd > dataSize || lowEnd <= lowOffset)
 					{
 						err = 13;
 						GC.KeepAlive(this);
 						return -1;
 					}
-					lowDataSize = num4;
-					num14 = num10;
+					lowDataSize = storedLowSize;
+					trailerOffset = lowEnd;
 					compressionAllowed = true;
 				}
 				// Each version must be followed by 4 more bytes. Their value is read and
 				// discarded.
-				if (num14 + 4 <= num && num14 + 4 > num14)
+				if (trailerOffset + 4 <= dataSize && trailerOffset + 4 > trailerOffset)
 				{
-					m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, num14);
+					m_loader.GetDataSerializer().U32FromBuffer((byte*)pointer, trailerOffset);
 					m_segmentVersion = segmentVer;
 					m_dataIsInStorageFormat = true;
 					m_compressionAllowed = compressionAllowed;
 					m_irSensorWidth = width;
 					m_irSensorHeight = height;
-					m_scale = num13;
+					m_scale = scale;
 					if (GetSegmentVer() == 2)
 					{
 						m_highDataSize = highDataSize;
 						if (0 == lowDataSize)
 						{
-							m_lowDataSize = num5;
+							m_lowDataSize = pixelCount;
 						}
 						else
 						{
@@ -221,19 +221,19 @@ internal class YDataSegment : DataSegment, IIRSensorData
 					// A buffer longer than the parsed content plus the 4-byte trailer is copied
 					// down to that exact size. The cached block, and so the bytes written by
 					// SerializeToFile, holds only the segment.
-					if ((uint)(m_irSensorHeight * m_irSensorWidth * 2 + 16) < (uint)num)
+					if ((uint)(m_irSensorHeight * m_irSensorWidth * 2 + 16) < (uint)dataSize)
 					{
-						uint num11 = 12u;
+						uint keptSize = 12u;
 						if (GetSegmentVer() == 1)
 						{
-							num11 = (uint)m_irSensorHeight * (uint)m_irSensorWidth * 2u + 12u;
+							keptSize = (uint)m_irSensorHeight * (uint)m_irSensorWidth * 2u + 12u;
 						}
 						else if (GetSegmentVer() == 2)
 						{
-							num11 = (uint)(m_highDataSize + m_lowDataSize + 20);
+							keptSize = (uint)(m_highDataSize + m_lowDataSize + 20);
 						}
-						num11 += 4u;
-						MemoryBlockHandle f2 = new MemoryBlockHandle(MemoryBlock.NewCopyOfMemory(data.op_MemberSelection().GetMemoryPtrDirect(), num11));
+						keptSize += 4u;
+						MemoryBlockHandle f2 = new MemoryBlockHandle(MemoryBlock.NewCopyOfMemory(data.op_MemberSelection().GetMemoryPtrDirect(), keptSize));
 						try
 						{
 							data.reset(f2.release());
@@ -250,7 +250,7 @@ internal class YDataSegment : DataSegment, IIRSensorData
 					m_cachedDataCookie = 0L;
 					err = 0;
 					GC.KeepAlive(this);
-					return num;
+					return dataSize;
 				}
 				err = 13;
 				GC.KeepAlive(this);
@@ -284,9 +284,9 @@ internal class YDataSegment : DataSegment, IIRSensorData
 			byte* buffer = (byte*)m_cachedData.op_MemberSelection().GetMemoryPtrDirect();
 			// The cached bytes are written back unchanged. The write result goes into err, and any
 			// nonzero value returns -1.
-			int num2 = (err = outStream.Write(buffer, numBytes, outStreamOffset, true));
+			int writeErr = (err = outStream.Write(buffer, numBytes, outStreamOffset, true));
 			int result;
-			if (num2 == 0)
+			if (writeErr == 0)
 			{
 				result = numBytes;
 			}
@@ -359,9 +359,9 @@ internal class YDataSegment : DataSegment, IIRSensorData
 			err = 5023;
 			return null;
 		}
-		int num = ChangeYDataFormat(false);
-		err = num;
-		if (num != 0)
+		int errorCode = ChangeYDataFormat(false);
+		err = errorCode;
+		if (errorCode != 0)
 		{
 			return null;
 		}
