@@ -148,18 +148,18 @@ namespace Selmetra.Thermography.IS2
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected override unsafe bool ChangeEndianess(IO_STAGE ioStage)
 		{
-			byte* ptr;
-			byte* ptr2;
+			byte* afterHeader;
+			byte* dataPtr;
 			DataSerializer dataSerializer = ((DataSegment)m_dataHost).GetLoader().GetDataSerializer();
 			if (dataSerializer.IsLittleEndianSerializer() && GetIS2DataSizeBytes() == (5364u))
 			{
 				if (dataSerializer.IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform())
 				{
-					ptr2 = GetIS2DataPtr();
-					DataSerializer.ChangeEndianess(ptr2, 4u, 4u);
-					ptr = ptr2 + 4 * 4;
-					DataSerializer.ChangeEndianess(ptr, 1u, 2u * 4u);
-					DataSerializer.ChangeEndianess(ptr + 8, 1335u, 4u);
+					dataPtr = GetIS2DataPtr();
+					DataSerializer.ChangeEndianess(dataPtr, 4u, 4u);
+					afterHeader = dataPtr + 4 * 4;
+					DataSerializer.ChangeEndianess(afterHeader, 1u, 2u * 4u);
+					DataSerializer.ChangeEndianess(afterHeader + 8, 1335u, 4u);
 				}
 				return true;
 			}

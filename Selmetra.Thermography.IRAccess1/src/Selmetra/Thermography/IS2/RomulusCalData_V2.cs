@@ -186,13 +186,13 @@ namespace Selmetra.Thermography.IS2
 				if (dataSerializer.IsLittleEndianSerializer() != DataSerializer.IsLittleEndianPlatform())
 				{
 					byte* is2DataPtr = this.GetIS2DataPtr();
-					byte* ptr = is2DataPtr;
-					uint headerWords = (uint)((((byte*)this.GetCalDataPtr_V2() + 16) - ptr) >> 2);
-					DataSerializer.ChangeEndianess((void*)ptr, headerWords, 4U);
+					byte* cursor = is2DataPtr;
+					uint headerWords = (uint)((((byte*)this.GetCalDataPtr_V2() + 16) - cursor) >> 2);
+					DataSerializer.ChangeEndianess((void*)cursor, headerWords, 4U);
 					uint headerBytes = headerWords << 2;
-					ptr += headerBytes;
-					DataSerializer.ChangeEndianess((void*)ptr, 1U, 8U);
-					DataSerializer.ChangeEndianess((void*)(ptr + 8), 536U - (headerWords << 2) >> 2, 4U);
+					cursor += headerBytes;
+					DataSerializer.ChangeEndianess((void*)cursor, 1U, 8U);
+					DataSerializer.ChangeEndianess((void*)(cursor + 8), 536U - (headerWords << 2) >> 2, 4U);
 				}
 				return true;
 			}

@@ -164,10 +164,10 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
-			WIRELESS_FWCS_DEVICE_INFO* ptr = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + deviceID * 192 + 36);
-			if (0 != (nint)ptr)
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfo = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + deviceID * 192 + 36);
+			if (0 != (nint)deviceInfo)
 			{
-				return ptr->deviceNumber;
+				return deviceInfo->deviceNumber;
 			}
 		}
 		return 0;
@@ -183,13 +183,13 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
-			WIRELESS_FWCS_DEVICE_INFO* ptr = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + 36);
-			WIRELESS_FWCS_DEVICE_INFO* ptr2 = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)ptr + deviceID * 192);
-			if (0 != (nint)ptr2)
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfos = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + 36);
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfo = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)deviceInfos + deviceID * 192);
+			if (0 != (nint)deviceInfo)
 			{
-				int num = default(int);
-				int num2 = default(int);
-				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)ptr2 + 4), 92, ref num, ref num2));
+				int errorCode = default(int);
+				int strLength = default(int);
+				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 4), 92, ref errorCode, ref strLength));
 				string result;
 				try
 				{
@@ -219,13 +219,13 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
-			WIRELESS_FWCS_DEVICE_INFO* ptr = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + 36);
-			WIRELESS_FWCS_DEVICE_INFO* ptr2 = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)ptr + deviceID * 192);
-			if (0 != (nint)ptr2)
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfos = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + 36);
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfo = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)deviceInfos + deviceID * 192);
+			if (0 != (nint)deviceInfo)
 			{
-				int num = default(int);
-				int num2 = default(int);
-				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)ptr2 + 96), 92, ref num, ref num2));
+				int errorCode = default(int);
+				int strLength = default(int);
+				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 96), 92, ref errorCode, ref strLength));
 				string result;
 				try
 				{
@@ -251,10 +251,10 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
-			WIRELESS_FWCS_DEVICE_INFO* ptr = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + deviceID * 192 + 36);
-			if (0 != (nint)ptr)
+			WIRELESS_FWCS_DEVICE_INFO* deviceInfo = (WIRELESS_FWCS_DEVICE_INFO*)((byte*)headerPtr_V + deviceID * 192 + 36);
+			if (0 != (nint)deviceInfo)
 			{
-				return ptr->requestedDisplaySaveModeAtStartup;
+				return deviceInfo->requestedDisplaySaveModeAtStartup;
 			}
 		}
 		return 0;
@@ -303,9 +303,9 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_DEVICE_DATA_RECORD* dataRecord = GetDataRecord((uint)recordID);
 		if (0 != (nint)dataRecord)
 		{
-			int num = default(int);
-			int num2 = default(int);
-			gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref num2, ref num));
+			int strLength = default(int);
+			int errorCode = default(int);
+			gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref errorCode, ref strLength));
 			string result;
 			try
 			{
@@ -379,10 +379,10 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && i < headerPtr_V->dataRecordCount)
 		{
-			WIRELESS_FWCS_DEVICE_DATA_RECORD* ptr = (WIRELESS_FWCS_DEVICE_DATA_RECORD*)((byte*)headerPtr_V + headerPtr_V->deviceCount * 192 + 36);
-			if (0 != (nint)ptr)
+			WIRELESS_FWCS_DEVICE_DATA_RECORD* dataRecords = (WIRELESS_FWCS_DEVICE_DATA_RECORD*)((byte*)headerPtr_V + headerPtr_V->deviceCount * 192 + 36);
+			if (0 != (nint)dataRecords)
 			{
-				return (WIRELESS_FWCS_DEVICE_DATA_RECORD*)((int)(i * 32u) + (nint)ptr);
+				return (WIRELESS_FWCS_DEVICE_DATA_RECORD*)((int)(i * 32u) + (nint)dataRecords);
 			}
 		}
 		return null;
