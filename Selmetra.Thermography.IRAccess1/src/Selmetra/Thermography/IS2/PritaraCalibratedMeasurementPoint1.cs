@@ -265,16 +265,16 @@ namespace Selmetra.Thermography.IS2
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool IsLoadedDataValid()
         {
-            bool flag = false;
+            bool isValid = false;
             if (base.GetIS2DataSizeBytes() != 0x1c)
             {
                 return false;
             }
             if ((base.GetIS2DataEmbeddedVersion() == 1) && (base.GetIS2DataEmbeddedSize() == 0x1c))
             {
-                flag = true;
+                isValid = true;
             }
-            return flag;
+            return isValid;
         }
 
         [HandleProcessCorruptedStateExceptions]

@@ -161,8 +161,8 @@ namespace Selmetra.Thermography.IS2
         public virtual unsafe bool InitializeNew(IS2Loader loader, float captureEmissivity, float captureBackgroundTempC)
         {
             CALIBRATED_ELEMENT_INFO_V2* devDepInfo_V;
-            CALIBRATED_ELEMENT_INFO_V1* pointer2;
-            bool flag = false;
+            CALIBRATED_ELEMENT_INFO_V1* sourceInfo;
+            bool hasData = false;
             // The second argument is false; the marker found here is the source the copy is taken
             // from.
             IIRMarkerSetup timarkersetup = IIRDataServices.GetTIDeviceSideCalibratedMarkerData(loader, false);
@@ -171,29 +171,29 @@ namespace Selmetra.Thermography.IS2
                 PritaraCalibratedMeasurementPoint point = timarkersetup as PritaraCalibratedMeasurementPoint;
                 if (null != point)
                 {
-                    pointer2 = point.GetDataPtr_V1();
-                    if (null != pointer2)
+                    sourceInfo = point.GetDataPtr_V1();
+                    if (null != sourceInfo)
                     {
                         devDepInfo_V = (CALIBRATED_ELEMENT_INFO_V2*) base.AllocateIS2DataBlock(0x24);
                         if (null != devDepInfo_V)
                         {
                             *((int*) devDepInfo_V) = 2;
                             *((int*) ((byte*) devDepInfo_V + 4)) = 0x24;
-                            *((int*) ((byte*) devDepInfo_V + 8)) = *((int*) ((byte*) pointer2 + 8));
-                            *((int*) ((byte*) devDepInfo_V + 12)) = *((int*) ((byte*) pointer2 + 12));
-                            *((int*) ((byte*) devDepInfo_V + 0x10)) = *((int*) ((byte*) pointer2 + 0x10));
-                            *((int*) ((byte*) devDepInfo_V + 20)) = *((int*) ((byte*) pointer2 + 20));
-                            *((int*) ((byte*) devDepInfo_V + 0x18)) = *((int*) ((byte*) pointer2 + 0x18));
+                            *((int*) ((byte*) devDepInfo_V + 8)) = *((int*) ((byte*) sourceInfo + 8));
+                            *((int*) ((byte*) devDepInfo_V + 12)) = *((int*) ((byte*) sourceInfo + 12));
+                            *((int*) ((byte*) devDepInfo_V + 0x10)) = *((int*) ((byte*) sourceInfo + 0x10));
+                            *((int*) ((byte*) devDepInfo_V + 20)) = *((int*) ((byte*) sourceInfo + 20));
+                            *((int*) ((byte*) devDepInfo_V + 0x18)) = *((int*) ((byte*) sourceInfo + 0x18));
                             *((float*) ((byte*) devDepInfo_V + 0x1c)) = captureEmissivity;
                             *((float*) ((byte*) devDepInfo_V + 0x20)) = captureBackgroundTempC;
                         }
                         // The result reflects whether any data block now exists, even if the block
                         // just allocated was null.
-                        flag = null != base.GetIS2DataPtr();
+                        hasData = null != base.GetIS2DataPtr();
                     }
                 }
             }
-            return flag;
+            return hasData;
         }
 
         [HandleProcessCorruptedStateExceptions]

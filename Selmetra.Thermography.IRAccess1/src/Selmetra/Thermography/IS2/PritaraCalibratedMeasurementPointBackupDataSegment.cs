@@ -88,63 +88,63 @@ namespace Selmetra.Thermography.IS2
         [return: MarshalAs(UnmanagedType.U1)]
         public virtual unsafe bool InitializeNew(IS2Loader loader, float captureEmissivity, float captureBackgroundTempC)
         {
-            CALIBRATED_ELEMENT_INFO_V2* pointer2;
-            CALIBRATED_ELEMENT_INFO_V1* pointer3;
-            MemoryBlockHandle _ptr = null;
-            bool flag = false;
+            CALIBRATED_ELEMENT_INFO_V2* newInfo;
+            CALIBRATED_ELEMENT_INFO_V1* sourceInfo;
+            MemoryBlockHandle dataBlock = null;
+            bool hasPoint = false;
             IIRMarkerSetup timarkersetup = IIRDataServices.GetTIDeviceSideCalibratedMarkerData(loader, false);
             if (null != timarkersetup)
             {
                 PritaraCalibratedMeasurementPoint point = timarkersetup as PritaraCalibratedMeasurementPoint;
                 if (null != point)
                 {
-                    pointer3 = point.GetDataPtr_V1();
-                    if (null != pointer3)
+                    sourceInfo = point.GetDataPtr_V1();
+                    if (null != sourceInfo)
                     {
                         MemoryBlockHandle newBlock = new MemoryBlockHandle(MemoryBlock.New(0x24));
                         bool completed = false;
                         try
                         {
-                            _ptr = newBlock;
-                            pointer2 = (CALIBRATED_ELEMENT_INFO_V2*) _ptr.op_MemberSelection().GetMemoryPtrDirect();
-                            if (null != pointer2)
+                            dataBlock = newBlock;
+                            newInfo = (CALIBRATED_ELEMENT_INFO_V2*) dataBlock.op_MemberSelection().GetMemoryPtrDirect();
+                            if (null != newInfo)
                             {
-                                *((int*) pointer2) = 2;
-                                *((int*) ((byte*) pointer2 + 4)) = *((int*) ((byte*) pointer3 + 4));
-                                *((int*) ((byte*) pointer2 + 8)) = *((int*) ((byte*) pointer3 + 8));
-                                *((int*) ((byte*) pointer2 + 12)) = *((int*) ((byte*) pointer3 + 12));
-                                *((int*) ((byte*) pointer2 + 0x10)) = *((int*) ((byte*) pointer3 + 0x10));
-                                *((int*) ((byte*) pointer2 + 20)) = *((int*) ((byte*) pointer3 + 20));
-                                *((int*) ((byte*) pointer2 + 0x18)) = *((int*) ((byte*) pointer3 + 0x18));
-                                *((float*) ((byte*) pointer2 + 0x1c)) = captureEmissivity;
-                                *((float*) ((byte*) pointer2 + 0x20)) = captureBackgroundTempC;
+                                *((int*) newInfo) = 2;
+                                *((int*) ((byte*) newInfo + 4)) = *((int*) ((byte*) sourceInfo + 4));
+                                *((int*) ((byte*) newInfo + 8)) = *((int*) ((byte*) sourceInfo + 8));
+                                *((int*) ((byte*) newInfo + 12)) = *((int*) ((byte*) sourceInfo + 12));
+                                *((int*) ((byte*) newInfo + 0x10)) = *((int*) ((byte*) sourceInfo + 0x10));
+                                *((int*) ((byte*) newInfo + 20)) = *((int*) ((byte*) sourceInfo + 20));
+                                *((int*) ((byte*) newInfo + 0x18)) = *((int*) ((byte*) sourceInfo + 0x18));
+                                *((float*) ((byte*) newInfo + 0x1c)) = captureEmissivity;
+                                *((float*) ((byte*) newInfo + 0x20)) = captureBackgroundTempC;
                             }
                             try
                             {
-                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.PRITARA_TI_FAMILY, _ptr));
+                                this.m_pointInfo.reset(new PritaraCalibratedMeasurementPoint_V2(this, TI_FAMILY.PRITARA_TI_FAMILY, dataBlock));
                             }
                             catch (OutOfMemoryException)
                             {
                                 this.m_pointInfo.reset(null);
                             }
                             // A failed construction leaves no point, so the method returns false.
-                            flag = (this.m_pointInfo.GetPoint() != null) || flag;
+                            hasPoint = (this.m_pointInfo.GetPoint() != null) || hasPoint;
                             completed = true;
                         }
                         finally
                         {
-                            if (!completed && (_ptr != null))
+                            if (!completed && (dataBlock != null))
                             {
-                                _ptr.Dispose();
+                                dataBlock.Dispose();
                             }
                         }
                         // The local handle is disposed once the point has been built from it, so
                         // the point must not depend on this handle staying open.
-                        _ptr.Dispose();
+                        dataBlock.Dispose();
                     }
                 }
             }
-            return flag;
+            return hasPoint;
         }
 
         [HandleProcessCorruptedStateExceptions]

@@ -30,16 +30,16 @@ namespace Selmetra.Thermography.IS2
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool IsLoadedDataValid()
         {
-            bool flag = false;
+            bool isValid = false;
             if (base.GetIS2DataSizeBytes() != 0x24)
             {
                 return false;
             }
             if ((base.GetIS2DataEmbeddedVersion() == 2) && (base.GetIS2DataEmbeddedSize() == 0x24))
             {
-                flag = true;
+                isValid = true;
             }
-            return flag;
+            return isValid;
         }
 
         [HandleProcessCorruptedStateExceptions]
