@@ -133,7 +133,7 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 
 	public unsafe override MemoryBlock? GetSerializedSegmentData(int fileOffset, ref int err)
 	{
-		MemoryBlockHandle f = new MemoryBlockHandle(AllocateMemForSerialization(fileOffset, ref err));
+		MemoryBlockHandle allocatedMemory = new MemoryBlockHandle(AllocateMemForSerialization(fileOffset, ref err));
 		try
 		{
 			if (err == 0)
@@ -141,7 +141,7 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 				// The stored enable flag is set only when at least one absolute limit is enabled.
 				// An enabled alarm with neither limit is saved as disabled.
 				bool storedEnabled = m_enabled && (m_enableColdLimitAbsolute || m_enableHotLimitAbsolute);
-				byte* segmentData = (byte*)f.op_MemberSelection().GetMemoryPtrDirect();
+				byte* segmentData = (byte*)allocatedMemory.op_MemberSelection().GetMemoryPtrDirect();
 				*segmentData = 1;
 				segmentData[1] = (byte)(storedEnabled ? 1 : 0);
 				segmentData[2] = (byte)(m_insideRange ? 1 : 0);
@@ -172,14 +172,14 @@ internal class ImageColorAlarm : DataSegment, ITempAlarmData
 				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 13, m_coldLimitRelative);
 				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 17, Math.Max(m_coldLimitAbsolute, m_hotLimitAbsolute));
 				m_loader.GetDataSerializer().FloatToBuffer(segmentData, 21, m_hotLimitRelative);
-				MemoryBlock result = f.release();
+				MemoryBlock result = allocatedMemory.release();
 				return result;
 			}
 			return null;
 		}
 		finally
 		{
-			((IDisposable)f).Dispose();
+			((IDisposable)allocatedMemory).Dispose();
 		}
 	}
 

@@ -107,10 +107,10 @@ namespace Selmetra.Thermography.IS2
                     // rounding drift builds up.
                     if (((originalEmissivity == newEmissivity) && (originalBgTemp == newBGTempC)) && (null != (backup as PritaraCalibratedMeasurementPointBackup)))
                     {
-                        CALIBRATED_ELEMENT_INFO_V2* pointer2 = ((PritaraCalibratedMeasurementPointBackup) backup).GetDataPtr_V2();
-                        *((int*) ((byte*) pointer + 12)) = *(((int*) pointer2) + 3);
-                        *((int*) ((byte*) pointer + 0x18)) = *(((int*) pointer2) + 6);
-                        *((int*) ((byte*) pointer + 8)) = *(((int*) pointer2) + 2);
+                        CALIBRATED_ELEMENT_INFO_V2* backupInfo = ((PritaraCalibratedMeasurementPointBackup) backup).GetDataPtr_V2();
+                        *((int*) ((byte*) pointer + 12)) = *(((int*) backupInfo) + 3);
+                        *((int*) ((byte*) pointer + 0x18)) = *(((int*) backupInfo) + 6);
+                        *((int*) ((byte*) pointer + 8)) = *(((int*) backupInfo) + 2);
                     }
                     else
                     {

@@ -78,19 +78,19 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 
 	public override unsafe MemoryBlock GetSerializedSegmentData(int fileOffset, ref int err)
 	{
-		MemoryBlockHandle gc = null;
+		MemoryBlockHandle copyHandle = null;
 		MemoryBlock result;
 		try
 		{
-			gc = new MemoryBlockHandle(MemoryBlock.NewCopyOfMemory(m_dataBlock.op_MemberSelection().GetMemoryPtrDirect(), m_dataBlock.op_MemberSelection().GetNumAllocatedBytes()));
+			copyHandle = new MemoryBlockHandle(MemoryBlock.NewCopyOfMemory(m_dataBlock.op_MemberSelection().GetMemoryPtrDirect(), m_dataBlock.op_MemberSelection().GetNumAllocatedBytes()));
 			err = 0;
-			result = gc.release();
+			result = copyHandle.release();
 		}
 		finally
 		{
-			if (gc != null)
+			if (copyHandle != null)
 			{
-				((IDisposable)gc).Dispose();
+				((IDisposable)copyHandle).Dispose();
 			}
 		}
 		return result;
@@ -179,7 +179,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 	/// </summary>
 	public virtual unsafe string GetDeviceInfo(int deviceID)
 	{
-		StringHandle gc = null;
+		StringHandle textHandle = null;
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
@@ -189,18 +189,18 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 			{
 				int errorCode = default(int);
 				int strLength = default(int);
-				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 4), 92, ref errorCode, ref strLength));
+				textHandle = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 4), 92, ref errorCode, ref strLength));
 				string result;
 				try
 				{
 					GC.KeepAlive(this);
-					result = gc.release();
+					result = textHandle.release();
 				}
 				finally
 				{
-					if (gc != null)
+					if (textHandle != null)
 					{
-						((IDisposable)gc).Dispose();
+						((IDisposable)textHandle).Dispose();
 					}
 				}
 				return result;
@@ -215,7 +215,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 	/// </summary>
 	public virtual unsafe string GetDeviceUserString(int deviceID)
 	{
-		StringHandle gc = null;
+		StringHandle textHandle = null;
 		WIRELESS_FWCS_HEADER_V1* headerPtr_V = GetHeaderPtr_V1();
 		if (0 != (nint)headerPtr_V && deviceID >= 0 && deviceID < headerPtr_V->deviceCount)
 		{
@@ -225,18 +225,18 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 			{
 				int errorCode = default(int);
 				int strLength = default(int);
-				gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 96), 92, ref errorCode, ref strLength));
+				textHandle = new StringHandle(Module1.ReadAnsiString((void*)((byte*)deviceInfo + 96), 92, ref errorCode, ref strLength));
 				string result;
 				try
 				{
 					GC.KeepAlive(this);
-					result = gc.release();
+					result = textHandle.release();
 				}
 				finally
 				{
-					if (gc != null)
+					if (textHandle != null)
 					{
-						((IDisposable)gc).Dispose();
+						((IDisposable)textHandle).Dispose();
 					}
 				}
 				return result;
@@ -299,24 +299,24 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 	/// </summary>
 	public virtual unsafe string GetRecordMeasurement(int recordID)
 	{
-		StringHandle gc = null;
+		StringHandle textHandle = null;
 		WIRELESS_FWCS_DEVICE_DATA_RECORD* dataRecord = GetDataRecord((uint)recordID);
 		if (0 != (nint)dataRecord)
 		{
 			int strLength = default(int);
 			int errorCode = default(int);
-			gc = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref errorCode, ref strLength));
+			textHandle = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref errorCode, ref strLength));
 			string result;
 			try
 			{
 				GC.KeepAlive(this);
-				result = gc.release();
+				result = textHandle.release();
 			}
 			finally
 			{
-				if (gc != null)
+				if (textHandle != null)
 				{
-					((IDisposable)gc).Dispose();
+					((IDisposable)textHandle).Dispose();
 				}
 			}
 			return result;

@@ -68,18 +68,18 @@ internal class TextDataSegment : DataSegment, IStringProperty
 
 	public unsafe override MemoryBlock? GetSerializedSegmentData(int fileOffset, ref int err)
 	{
-		MemoryBlockHandle f = new MemoryBlockHandle(AllocateMemForSerialization(fileOffset, ref err));
+		MemoryBlockHandle allocatedMemory = new MemoryBlockHandle(AllocateMemForSerialization(fileOffset, ref err));
 		try
 		{
 			if (err == 0)
 			{
-				int numAllocatedBytes = (int)f.op_MemberSelection().GetNumAllocatedBytes();
-				void* pointer = f.op_MemberSelection().GetMemoryPtrDirect();
+				int numAllocatedBytes = (int)allocatedMemory.op_MemberSelection().GetNumAllocatedBytes();
+				void* pointer = allocatedMemory.op_MemberSelection().GetMemoryPtrDirect();
 				// The buffer size comes from GetSegmentSize, which is the pair's required storage
 				// size. If serialization fails the handle frees the block and null is returned.
 				if (m_keyAndData.SerializeIntoBuffer(GetImageTypeSpecificSerializer(), pointer, numAllocatedBytes, ref err) >= 0)
 				{
-					MemoryBlock result = f.release();
+					MemoryBlock result = allocatedMemory.release();
 					return result;
 				}
 				return null;
@@ -88,7 +88,7 @@ internal class TextDataSegment : DataSegment, IStringProperty
 		}
 		finally
 		{
-			((IDisposable)f).Dispose();
+			((IDisposable)allocatedMemory).Dispose();
 		}
 	}
 
