@@ -177,9 +177,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetEmissivity()
     {
-      float tmp = this.m_Emissivity;
-
-      return tmp;
+      return this.m_Emissivity;
     }
 
     /// <summary>
@@ -193,8 +191,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetBgTempC()
     {
-      float tmp = this.m_BgTempC;
-      return tmp;
+      return this.m_BgTempC;
     }
 
     /// <summary>
@@ -447,8 +444,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetEmissivity()
     {
-      float tmp = this.m_Emissivity;
-      return tmp;
+      return this.m_Emissivity;
     }
 
     public override int SetEmissivity(float em)
@@ -459,8 +455,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetBgTempC()
     {
-      float tmp = this.m_BgTempC;
-      return tmp;
+      return this.m_BgTempC;
     }
 
     /// <summary>

@@ -179,8 +179,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetEmissivity()
     {
-      float tmp = this.m_Emissivity;
-      return tmp;
+      return this.m_Emissivity;
     }
 
     public override int SetEmissivity(float em)
@@ -191,8 +190,7 @@ namespace Selmetra.Thermography.IS2
 
     public override float GetBgTempC()
     {
-      float tmp = this.m_BgTempC;
-      return tmp;
+      return this.m_BgTempC;
     }
 
     /// <summary>
