@@ -1717,11 +1717,11 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		slotIdx = _userDefinedMarkers.Count - 1;
 		if (slotIdx >= 0)
 		{
-			object obj;
+			object marker;
 			do
 			{
-				obj = _userDefinedMarkers[slotIdx];
-				if (null == obj)
+				marker = _userDefinedMarkers[slotIdx];
+				if (null == marker)
 				{
 					_userDefinedMarkers.RemoveAt(slotIdx);
 					removedCount++;
@@ -1951,15 +1951,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>Count of actually converted points.</returns>
 	public virtual ulong MapIRBitmapPoints2IRSensorPoints(ref Point[] pointsOnIRBitmap, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 	{
-		Point[] array = pointsOnIRBitmap;
-		if (array == null)
+		Point[] points = pointsOnIRBitmap;
+		if (points == null)
 		{
 			throw new ArgumentNullException("pointsOnIRBitmap");
 		}
 		// The array is mapped in place, and the returned count may be lower than the array length.
 		// Re-assigning the ref parameter keeps the caller's reference to the same array.
-		ulong result = _imageObj.MapIRImageBitmapPointsIntoIRSensorPoints(array, array.Length, floatZoom, pipMode);
-		pointsOnIRBitmap = array;
+		ulong result = _imageObj.MapIRImageBitmapPointsIntoIRSensorPoints(points, points.Length, floatZoom, pipMode);
+		pointsOnIRBitmap = points;
 		return result;
 	}
 
@@ -1972,13 +1972,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>Count of actually converted points.</returns>
 	public virtual ulong MapIRSensorPoints2IRBitmapPoints(ref Point[] pointsOnIRSensor, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 	{
-		Point[] array = pointsOnIRSensor;
-		if (array == null)
+		Point[] points = pointsOnIRSensor;
+		if (points == null)
 		{
 			throw new ArgumentNullException("pointsOnIRSensor");
 		}
-		ulong result = _imageObj.MapIRSensorPointsIntoIRImageBitmapPoints(array, array.Length, floatZoom, pipMode);
-		pointsOnIRSensor = array;
+		ulong result = _imageObj.MapIRSensorPointsIntoIRImageBitmapPoints(points, points.Length, floatZoom, pipMode);
+		pointsOnIRSensor = points;
 		return result;
 	}
 
@@ -1991,13 +1991,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>Count of actually converted rectangles.</returns>
 	public virtual ulong MapIRBitmapRects2IRSensorRects(ref Rectangle[] rectsOnIRBitmap, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 	{
-		Rectangle[] array = rectsOnIRBitmap;
-		if (array == null)
+		Rectangle[] rects = rectsOnIRBitmap;
+		if (rects == null)
 		{
 			throw new ArgumentNullException("rectsOnIRBitmap");
 		}
-		ulong result = _imageObj.MapIRImageBitmapRectsIntoIRSensorRects(array, array.Length, floatZoom, pipMode);
-		rectsOnIRBitmap = array;
+		ulong result = _imageObj.MapIRImageBitmapRectsIntoIRSensorRects(rects, rects.Length, floatZoom, pipMode);
+		rectsOnIRBitmap = rects;
 		return result;
 	}
 
@@ -2010,13 +2010,13 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	/// <returns>Count of actually converted rectangles.</returns>
 	public virtual ulong MapIRSensorRects2IRBitmapRects(ref Rectangle[] rectsOnIRSensor, float floatZoom, [MarshalAs(UnmanagedType.U1)] bool pipMode)
 	{
-		Rectangle[] array = rectsOnIRSensor;
-		if (array == null)
+		Rectangle[] rects = rectsOnIRSensor;
+		if (rects == null)
 		{
 			throw new ArgumentNullException("rectsOnIRSensor");
 		}
-		ulong result = _imageObj.MapIRSensorRectsIntoIRImageBitmapRects(array, array.Length, floatZoom, pipMode);
-		rectsOnIRSensor = array;
+		ulong result = _imageObj.MapIRSensorRectsIntoIRImageBitmapRects(rects, rects.Length, floatZoom, pipMode);
+		rectsOnIRSensor = rects;
 		return result;
 	}
 
@@ -2546,12 +2546,12 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 				throw new ArgumentException("markerLocation");
 			}
-			Rectangle[] array = new Rectangle[1] { targetRect };
+			Rectangle[] markerRects = new Rectangle[1] { targetRect };
 			// Markers are always stored in sensor coordinates, so bitmap input is converted in
 			// place in the local array first.
 			if (!sensorLocation)
 			{
-				_imageObj.GetCoordinatesMapper().MapIRImageBitmapRectsIntoIRSensorRects(array, array.Length);
+				_imageObj.GetCoordinatesMapper().MapIRImageBitmapRectsIntoIRSensorRects(markerRects, markerRects.Length);
 			}
 			string name = IRMarkerImpl.NormalizeMarkerName(markerName);
 			if (string.IsNullOrEmpty(name))
@@ -2584,7 +2584,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				if (iIRPointMarkerSetup != null)
 				{
 					// A point marker takes only the top-left corner of the mapped rectangle.
-					Point ptLocation = new Point(array[0].Left, array[0].Top);
+					Point ptLocation = new Point(markerRects[0].Left, markerRects[0].Top);
 					iIRPointMarkerSetup.SetPointLocation(ptLocation);
 				}
 				break;
@@ -2595,7 +2595,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				iIRMarkerSetup = iIRRectMarkerSetup;
 				if (iIRRectMarkerSetup != null)
 				{
-					iIRRectMarkerSetup.SetRectLocation(array[0]);
+					iIRRectMarkerSetup.SetRectLocation(markerRects[0]);
 				}
 				break;
 			}
@@ -2605,7 +2605,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				iIRMarkerSetup = iIREllipseMarkerSetup;
 				if (iIREllipseMarkerSetup != null)
 				{
-					iIREllipseMarkerSetup.SetEllipseLocation(array[0]);
+					iIREllipseMarkerSetup.SetEllipseLocation(markerRects[0]);
 				}
 				break;
 			}
@@ -2665,10 +2665,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				throw new ArgumentException("lineEnd");
 			}
 		}
-		Point[] array = new Point[2] { lineStart, lineEnd };
+		Point[] linePoints = new Point[2] { lineStart, lineEnd };
 		if (!sensorLocation)
 		{
-			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(array, array.Length);
+			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(linePoints, linePoints.Length);
 		}
 		string name = IRMarkerImpl.NormalizeMarkerName(markerName);
 		if (string.IsNullOrEmpty(name))
@@ -2681,8 +2681,8 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		{
 			throw new IRAccessLibException();
 		}
-		iIRLineMarkerSetup.SetStartLocation(array[0]);
-		iIRLineMarkerSetup.SetEndLocation(array[1]);
+		iIRLineMarkerSetup.SetStartLocation(linePoints[0]);
+		iIRLineMarkerSetup.SetEndLocation(linePoints[1]);
 		iIRLineMarkerSetup.SetVisible(visible);
 		IRMarkerImpl iRMarkerImpl = null;
 		try
@@ -2739,10 +2739,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		// Bitmap input is cloned before in-place mapping so that the caller's array is not
 		// rewritten. Sensor input is passed through uncloned.
-		Point[] array = ((!sensorLocation) ? ((Point[])polygonPoints.Clone()) : polygonPoints);
+		Point[] sensorPoints = ((!sensorLocation) ? ((Point[])polygonPoints.Clone()) : polygonPoints);
 		if (!sensorLocation)
 		{
-			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(array, array.Length);
+			_imageObj.GetCoordinatesMapper().MapIRImageBitmapPointsIntoIRSensorPoints(sensorPoints, sensorPoints.Length);
 		}
 		string name = IRMarkerImpl.NormalizeMarkerName(markerName);
 		if (string.IsNullOrEmpty(name))
@@ -2757,7 +2757,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		// A non-zero result means the point list was refused. The half-created marker is removed
 		// from the image before throwing.
-		result = iIRPolygonMarkerSetup.SetPointList(array, (ushort)array.Length, sensorLocation);
+		result = iIRPolygonMarkerSetup.SetPointList(sensorPoints, (ushort)sensorPoints.Length, sensorLocation);
 		if (result != 0)
 		{
 			GetImageObj().DeleteMarker(iIRPolygonMarkerSetup);
@@ -3182,18 +3182,18 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal bool IsFusionLevelConstrained()
 	{
-		IRFileObject obj = _irFile as IRFileObject;
-		if (null != obj)
+		IRFileObject fileObject = _irFile as IRFileObject;
+		if (null != fileObject)
 		{
 			// Bit 0 of the open flags is tested inverted. The fusion level counts as constrained
 			// when bit 0 is clear: flags 0b0000 give true, flags 0b0001 give false. A file of
 			// neither known type is treated as unconstrained.
-			return (~obj.GetOpenFlagsInternal() & 1u) != 0;
+			return (~fileObject.GetOpenFlagsInternal() & 1u) != 0;
 		}
-		IRFileExObject_internal obj2 = _irFile as IRFileExObject_internal;
-		if (null != obj2)
+		IRFileExObject_internal fileExObject = _irFile as IRFileExObject_internal;
+		if (null != fileExObject)
 		{
-			return (~obj2.GetOpenFlagsInternal() & 1u) != 0;
+			return (~fileExObject.GetOpenFlagsInternal() & 1u) != 0;
 		}
 		return false;
 	}
@@ -3207,17 +3207,17 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	internal bool IsMarkerCoordinatesConstrainedByIRAreaOnly()
 	{
 		IRFile_Base iRFile = _irFile;
-		IRFileObject obj = iRFile as IRFileObject;
-		if (null != obj)
+		IRFileObject fileObject = iRFile as IRFileObject;
+		if (null != fileObject)
 		{
 			// Bit 1 of the open flags. When it is clear, marker coordinates given on the bitmap
 			// must lie inside the IR area; when it is set, the whole bitmap rectangle is allowed.
 			// For example, flags 0b0010 give false and flags 0b0000 give true.
-			return ((obj.GetOpenFlagsInternal() >> 1) & 1u) == 0;
+			return ((fileObject.GetOpenFlagsInternal() >> 1) & 1u) == 0;
 		}
-		if (iRFile is IRFileExObject obj2)
+		if (iRFile is IRFileExObject fileExObject)
 		{
-			return ((obj2.GetOpenFlagsInternal() >> 1) & 1u) == 0;
+			return ((fileExObject.GetOpenFlagsInternal() >> 1) & 1u) == 0;
 		}
 		return false;
 	}
@@ -3226,15 +3226,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	internal bool IsIsothermsAllowedWithColorAlarms()
 	{
 		IRFile_Base iRFile = _irFile;
-		IRFileObject obj = iRFile as IRFileObject;
-		if (null != obj)
+		IRFileObject fileObject = iRFile as IRFileObject;
+		if (null != fileObject)
 		{
 			// Bit 2 of the open flags: when set, isotherms may be combined with color alarms.
-			return ((obj.GetOpenFlagsInternal() >> 2) & 1u) != 0;
+			return ((fileObject.GetOpenFlagsInternal() >> 2) & 1u) != 0;
 		}
-		if (iRFile is IRFileExObject obj2)
+		if (iRFile is IRFileExObject fileExObject)
 		{
-			return ((obj2.GetOpenFlagsInternal() >> 2) & 1u) != 0;
+			return ((fileExObject.GetOpenFlagsInternal() >> 2) & 1u) != 0;
 		}
 		return false;
 	}
@@ -3243,17 +3243,17 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	internal bool IsOpenedInInteractiveMode()
 	{
 		IRFile_Base iRFile = _irFile;
-		IRFileObject obj = iRFile as IRFileObject;
-		if (null != obj)
+		IRFileObject fileObject = iRFile as IRFileObject;
+		if (null != fileObject)
 		{
 			// Bit 3 of the open flags marks interactive mode. PropertyChanged subscription and
 			// change accumulation both depend on it, so with the bit clear no change events are
 			// ever raised.
-			return ((obj.GetOpenFlagsInternal() >> 3) & 1u) != 0;
+			return ((fileObject.GetOpenFlagsInternal() >> 3) & 1u) != 0;
 		}
-		if (iRFile is IRFileExObject obj2)
+		if (iRFile is IRFileExObject fileExObject)
 		{
-			return ((obj2.GetOpenFlagsInternal() >> 3) & 1u) != 0;
+			return ((fileExObject.GetOpenFlagsInternal() >> 3) & 1u) != 0;
 		}
 		return false;
 	}
@@ -3439,12 +3439,12 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	{
 		// The message names the obsolete method and release. A replacement is mentioned only when
 		// its name is non-empty, and the exception is always thrown.
-		string text = $"Method '{methodName}' has been obsoleted starting from the IRAccess Library release version {libVersion}.";
+		string message = $"Method '{methodName}' has been obsoleted starting from the IRAccess Library release version {libVersion}.";
 		if (replacementMethodName != null && replacementMethodName.Length > 0)
 		{
-			text += $"{Environment.NewLine}Please switch your code on using replacement method '{replacementMethodName}'.";
+			message += $"{Environment.NewLine}Please switch your code on using replacement method '{replacementMethodName}'.";
 		}
-		throw new NotSupportedException(text);
+		throw new NotSupportedException(message);
 	}
 
 	protected void StartAccumulatingChanges()
@@ -3500,21 +3500,21 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 	[return: MarshalAs(UnmanagedType.U1)]
 	protected bool ChangePIPMode([MarshalAs(UnmanagedType.U1)] bool throwOnInvalidPIP, bool? newPIPMode, [MarshalAs(UnmanagedType.U1)] bool clientCall)
 	{
-		bool flag;
+		bool targetPIPMode;
 		IRImageBase imageObj = _imageObj;
-		bool pIPMode = imageObj.GetPIPMode();
+		bool imagePIPMode = imageObj.GetPIPMode();
 		// The current effective mode is read before _pipModeSetting is touched, so the comparison
 		// below detects a real change in what callers see.
-		bool pIPMode2 = PIPMode;
+		bool effectivePIPMode = PIPMode;
 		if (newPIPMode.HasValue)
 		{
-			flag = newPIPMode.Value;
+			targetPIPMode = newPIPMode.Value;
 			// A requested PIP or FS mode is recorded only when the image does not require the
-			// opposite mode. Otherwise the old setting stays, and flag may differ from what
+			// opposite mode. Otherwise the old setting stays, and targetPIPMode may differ from what
 			// PIPMode will report afterwards.
 			if (imageObj.IsPIPModeSupported())
 			{
-				if (flag)
+				if (targetPIPMode)
 				{
 					if (!imageObj.IsFSModeRequired())
 					{
@@ -3530,27 +3530,27 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 				// On images without PIP support, an unsupported true request throws only when
 				// asked to. Otherwise the request is forced to FS and the override is cleared.
-				if (flag && throwOnInvalidPIP)
+				if (targetPIPMode && throwOnInvalidPIP)
 				{
 					throw new NotSupportedException("PIP mode adjustment");
 				}
-				flag = false;
+				targetPIPMode = false;
 				_pipModeSetting = null;
 			}
 		}
 		else
 		{
-			flag = pIPMode;
+			targetPIPMode = imagePIPMode;
 			_pipModeSetting = null;
 		}
-		if (pIPMode2 == flag)
+		if (effectivePIPMode == targetPIPMode)
 		{
 			return false;
 		}
 		// The mode is persisted to the image only for client calls, or when no override is held.
 		// An override that comes from the bitmap generation settings changes only the session
 		// view.
-		SetPIPMode_ImageTypeSpecific(flag, clientCall || !_pipModeSetting.HasValue);
+		SetPIPMode_ImageTypeSpecific(targetPIPMode, clientCall || !_pipModeSetting.HasValue);
 		PropertyChangesCollector accumulatedChanges = _accumulatedChanges;
 		if (accumulatedChanges == null)
 		{
@@ -3582,21 +3582,21 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		IRImageBase imageObj = _imageObj;
 		if (imageObj.IsBlendingLevelAdjustmentSupported())
 		{
-			int value = imageObj.GetBlendingLevel();
+			int storedLevel = imageObj.GetBlendingLevel();
 			// This is the effective level before the change: the local override when one exists,
 			// otherwise the level stored in the image. The early return below compares against
 			// this value, so re-applying the same effective level raises no change.
-			int arg = (_blendingLevelSetting.HasValue ? _blendingLevelSetting.Value : value);
-			int num;
+			int previousLevel = (_blendingLevelSetting.HasValue ? _blendingLevelSetting.Value : storedLevel);
+			int newLevel;
 			if (newBlendingLevel.HasValue)
 			{
-				int value2 = newBlendingLevel.Value;
+				int requestedLevel = newBlendingLevel.Value;
 				// Out-of-range levels are clamped rather than rejected: 300 becomes 255 and -5
 				// becomes 0.
-				num = ((value2 < 0) ? 0 : ((value2 > 255) ? 255 : value2));
+				newLevel = ((requestedLevel < 0) ? 0 : ((requestedLevel > 255) ? 255 : requestedLevel));
 				if (imageObj.IsBlendingLevelAdjustmentSupported())
 				{
-					_blendingLevelSetting = num;
+					_blendingLevelSetting = newLevel;
 				}
 				else
 				{
@@ -3612,10 +3612,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			{
 				// A null override clears the local setting and falls back to the image's stored
 				// level.
-				num = value;
+				newLevel = storedLevel;
 				_blendingLevelSetting = null;
 			}
-			if (arg == num)
+			if (previousLevel == newLevel)
 			{
 				return false;
 			}
@@ -3624,7 +3624,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 			// image's stored level untouched.
 			if (clientCall || !_blendingLevelSetting.HasValue)
 			{
-				imageObj.SetBlendingLevel(num);
+				imageObj.SetBlendingLevel(newLevel);
 			}
 			PropertyChangesCollector accumulatedChanges = _accumulatedChanges;
 			if (accumulatedChanges == null)
@@ -3647,8 +3647,8 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		bool maxZoomChanged = false;
 		// Each flag set by the image object maps to exactly one notification, and notifications
 		// fire only when the call succeeds.
-		bool flag = _imageObj.ChangeBaseIRImageBitmapSize(newSize, ref bitmapSizeChanged, ref fractionalZoomChanged, ref zoomFactorChanged, ref minZoomChanged, ref maxZoomChanged);
-		if (flag)
+		bool succeeded = _imageObj.ChangeBaseIRImageBitmapSize(newSize, ref bitmapSizeChanged, ref fractionalZoomChanged, ref zoomFactorChanged, ref minZoomChanged, ref maxZoomChanged);
+		if (succeeded)
 		{
 			if (bitmapSizeChanged)
 			{
@@ -3671,7 +3671,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				NotifyMaxSupportedZoomFactorChange();
 			}
 		}
-		return flag;
+		return succeeded;
 	}
 
 	protected void NotifyIRBitmapSizeChange()
@@ -3832,26 +3832,26 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		// The lists are visited through an array, here holding only the user-defined list. Every
 		// entry must be an IRMarkerImpl, or the cast throws.
-		ArrayList[] array = new ArrayList[1] { _userDefinedMarkers };
-		int num = 0;
-		if (0 < array.Length)
+		ArrayList[] markerLists = new ArrayList[1] { _userDefinedMarkers };
+		int listIdx = 0;
+		if (0 < markerLists.Length)
 		{
 			do
 			{
-				ArrayList arrayList = array[num];
-				int num2 = 0;
-				if (0 < arrayList.Count)
+				ArrayList markerList = markerLists[listIdx];
+				int markerIdx = 0;
+				if (0 < markerList.Count)
 				{
 					do
 					{
-						((IRMarkerImpl)arrayList[num2]).InvalidateTempStatistics();
-						num2++;
+						((IRMarkerImpl)markerList[markerIdx]).InvalidateTempStatistics();
+						markerIdx++;
 					}
-					while (num2 < arrayList.Count);
+					while (markerIdx < markerList.Count);
 				}
-				num++;
+				listIdx++;
 			}
-			while (num < array.Length);
+			while (listIdx < markerLists.Length);
 		}
 	}
 
@@ -3964,10 +3964,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		IS2Loader loader = _imageObj.GetLoader();
 		// Any existing audio segment is deleted before the null check, so passing null removes the
 		// stored audio and then throws.
-		int num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
-		if (num >= 0)
+		int audioSegmentIdx = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
+		if (audioSegmentIdx >= 0)
 		{
-			loader.DeleteSegment(_loader.GetAudioSegmentAt(num));
+			loader.DeleteSegment(_loader.GetAudioSegmentAt(audioSegmentIdx));
 		}
 		if (strm == null)
 		{
@@ -3976,10 +3976,10 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		AudioDataSegment audioDataSegment = loader.CreateAudioSegment(SegmentType.ST_AUDIO_DATA, ref currentElementCount);
 		// The segment is looked up again after creation and the loader's stored instance is used,
 		// if one is found.
-		num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
-		if (num >= 0)
+		audioSegmentIdx = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
+		if (audioSegmentIdx >= 0)
 		{
-			audioDataSegment = loader.GetAudioSegmentAt(num);
+			audioDataSegment = loader.GetAudioSegmentAt(audioSegmentIdx);
 		}
 		// This cast throws InvalidCastException for any stream type other than
 		// GladiatorAudioStream.
@@ -3994,14 +3994,14 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				case 8:
 				{
 					byte[] hardwareCompatibleAudioData = (byte[])audioDataStream.GetHardwareCompatibleAudioData(0, typeof(byte));
-					int num2 = hardwareCompatibleAudioData.Length;
-					memoryBlock.reset(MemoryBlock.New((uint)num2));
-					if (num2 > 0)
+					int sampleCount = hardwareCompatibleAudioData.Length;
+					memoryBlock.reset(MemoryBlock.New((uint)sampleCount));
+					if (sampleCount > 0)
 					{
-						byte* ptr = (byte*)memoryBlock.op_MemberSelection().GetMemoryPtrDirect();
-						for (int i = 0; i < num2; i++)
+						byte* blockData = (byte*)memoryBlock.op_MemberSelection().GetMemoryPtrDirect();
+						for (int i = 0; i < sampleCount; i++)
 						{
-							ptr[i] = hardwareCompatibleAudioData[i];
+							blockData[i] = hardwareCompatibleAudioData[i];
 						}
 					}
 					break;
@@ -4009,15 +4009,15 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 				case 16:
 				{
 					short[] hardwareCompatibleAudioData = (short[])audioDataStream.GetHardwareCompatibleAudioData(0, typeof(short));
-					int num3 = hardwareCompatibleAudioData.Length;
+					int sampleCount = hardwareCompatibleAudioData.Length;
 					// 16-bit samples take two bytes each, so 1000 samples need a 2000-byte block.
-					memoryBlock.reset(MemoryBlock.New((uint)(num3 << 1)));
-					if (num3 > 0)
+					memoryBlock.reset(MemoryBlock.New((uint)(sampleCount << 1)));
+					if (sampleCount > 0)
 					{
-						short* ptr = (short*)memoryBlock.op_MemberSelection().GetMemoryPtrDirect();
-						for (int i = 0; i < num3; i++)
+						short* blockData = (short*)memoryBlock.op_MemberSelection().GetMemoryPtrDirect();
+						for (int i = 0; i < sampleCount; i++)
 						{
-							ptr[i] = hardwareCompatibleAudioData[i];
+							blockData[i] = hardwareCompatibleAudioData[i];
 						}
 					}
 					break;
@@ -4043,8 +4043,8 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		AudioDataSegment audioDataSegment;
 		int currentElementCount = 0;
 		IS2Loader loader = _imageObj.GetLoader();
-		int num = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
-		if (num < 0)
+		int audioSegmentIdx = loader.FindFirstSegmentOfType(SegmentType.ST_AUDIO_DATA);
+		if (audioSegmentIdx < 0)
 		{
 			// Reading audio from an image without any creates an empty audio segment as a side
 			// effect.
@@ -4056,7 +4056,7 @@ internal abstract partial class IRImgISI : PrivatePropertiesContainer, IRImg5, S
 		}
 		else
 		{
-			audioDataSegment = loader.GetAudioSegmentAt(num);
+			audioDataSegment = loader.GetAudioSegmentAt(audioSegmentIdx);
 		}
 		audioDataSegment.GetAudioFile(ref audioFile, ref currentElementCount);
 		AudioDataStream result;
