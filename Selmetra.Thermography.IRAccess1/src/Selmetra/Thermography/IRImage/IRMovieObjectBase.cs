@@ -59,23 +59,20 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// The upgraded-features block is loaded only once. Later calls find the handle set and
 			// leave the header untouched.
-			bool flag = this._upgradedFeatures.GetHandle() == null;
-			if (flag)
+			if (this._upgradedFeatures.GetHandle() == null)
 			{
 				bool flag2 = false;
 				// flag2 comes back true when the block was created rather than read from the file.
 				// A new block gets its defaults written below.
 				this._upgradedFeatures.reset(IIRDataServices.GetUpgradedFeaturesData(this._loader.GetLoader(), true, 1U, ref flag2));
-				bool flag3 = this._upgradedFeatures.GetHandle() != null;
-				if (flag3)
+				if (this._upgradedFeatures.GetHandle() != null)
 				{
 					// The header is addressed by raw byte offsets. The ints at +8, +12 and +16 and
 					// the float at +20 must stay in step with the Get/Set helpers below.
 					byte* ptr = (byte*)this._upgradedFeatures.op_MemberSelection().GetDataHeader();
 					// A newly created block starts with ultra contrast off, isotherm alarm mode
 					// off, colour 0 and a neutral transmission coefficient of 1.
-					bool flag4 = flag2;
-					if (flag4)
+					if (flag2)
 					{
 						*(int*)(ptr + UltraContrastModeOffset) = 0;
 						*(int*)(ptr + IsothermModeOffset) = 0;
@@ -87,8 +84,7 @@ namespace Selmetra.Thermography.IRImage
 						// An existing block keeps its values, except that an invalid transmission
 						// coefficient read from the file is replaced by 1 so later temperature
 						// math never sees it.
-						bool flag5 = !TempHelpers.IsValidTransmissionCorrectionCoefficient(*(float*)(ptr + TransmissionCorrectionOffset));
-						if (flag5)
+						if (!TempHelpers.IsValidTransmissionCorrectionCoefficient(*(float*)(ptr + TransmissionCorrectionOffset)))
 						{
 							*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
 						}
@@ -107,8 +103,7 @@ namespace Selmetra.Thermography.IRImage
 			byte* ptr = (byte*)upgradedFeaturesData.GetDataHeader();
 			// Invalid coefficients are never stored. They are silently replaced by the neutral
 			// value 1 instead of raising an error.
-			bool flag = TempHelpers.IsValidTransmissionCorrectionCoefficient(transmissionCorrectionCoeff);
-			if (flag)
+			if (TempHelpers.IsValidTransmissionCorrectionCoefficient(transmissionCorrectionCoeff))
 			{
 				*(float*)(ptr + TransmissionCorrectionOffset) = transmissionCorrectionCoeff;
 			}
@@ -786,8 +781,7 @@ namespace Selmetra.Thermography.IRImage
 
 		public virtual void SetPIPMode([MarshalAs(UnmanagedType.U1)] bool pipModeOn, [MarshalAs(UnmanagedType.U1)] bool adjustPIPModeOnFile)
 		{
-			bool flag = this.IsPIPModeSupported();
-			if (flag)
+			if (this.IsPIPModeSupported())
 			{
 				// PIP can be turned on only when allowed, and turned off only when PIP is not
 				// required.
@@ -1667,9 +1661,8 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool GetCurrentIntegralZoomFactor([MarshalAs(UnmanagedType.U1)] bool throwOnError, ref int zoomFactor)
 		{
-			bool flag;
 			bool result;
-			if (flag = !this.GetCoordinatesMapper().GetIntegralZoom(ref zoomFactor))
+			if (!this.GetCoordinatesMapper().GetIntegralZoom(ref zoomFactor))
 			{
 				if (throwOnError)
 				{
@@ -1744,8 +1737,7 @@ namespace Selmetra.Thermography.IRImage
 			string presentationSettingsValue = IRMovieObjectBase.GetPresentationSettingsValue(loader, "RotationAngle");
 			// A null value means no settings segment and returns false. An empty value keeps the
 			// angle at 0 and returns true.
-			bool flag = null != presentationSettingsValue;
-			if (flag)
+			if (null != presentationSettingsValue)
 			{
 				if (!string.IsNullOrEmpty(presentationSettingsValue))
 				{
@@ -2304,8 +2296,7 @@ namespace Selmetra.Thermography.IRImage
 		protected virtual ITempAlarmData GetTempAlarmData_ImageTypeSpecific()
 		{
 			ITempAlarmData tempAlarmData = IIRDataServices.GetTempAlarmData(this._loader.GetLoader(), true);
-			bool flag = tempAlarmData != null && this._upgradedFeatures.GetHandle() != null;
-			if (flag)
+			if (tempAlarmData != null && this._upgradedFeatures.GetHandle() != null)
 			{
 				IUpgradedFeaturesData upgradedFeaturesData = this._upgradedFeatures.GetHandle();
 				// The isotherm flag and colour held in the upgraded-features block overwrite the
