@@ -61,32 +61,32 @@ namespace Selmetra.Thermography.IRImage
 			// leave the header untouched.
 			if (this._upgradedFeatures.GetHandle() == null)
 			{
-				bool flag2 = false;
-				// flag2 comes back true when the block was created rather than read from the file.
+				bool blockCreated = false;
+				// blockCreated comes back true when the block was created rather than read from the file.
 				// A new block gets its defaults written below.
-				this._upgradedFeatures.reset(IIRDataServices.GetUpgradedFeaturesData(this._loader.GetLoader(), true, 1U, ref flag2));
+				this._upgradedFeatures.reset(IIRDataServices.GetUpgradedFeaturesData(this._loader.GetLoader(), true, 1U, ref blockCreated));
 				if (this._upgradedFeatures.GetHandle() != null)
 				{
 					// The header is addressed by raw byte offsets. The ints at +8, +12 and +16 and
 					// the float at +20 must stay in step with the Get/Set helpers below.
-					byte* ptr = (byte*)this._upgradedFeatures.op_MemberSelection().GetDataHeader();
+					byte* header = (byte*)this._upgradedFeatures.op_MemberSelection().GetDataHeader();
 					// A newly created block starts with ultra contrast off, isotherm alarm mode
 					// off, colour 0 and a neutral transmission coefficient of 1.
-					if (flag2)
+					if (blockCreated)
 					{
-						*(int*)(ptr + UltraContrastModeOffset) = 0;
-						*(int*)(ptr + IsothermModeOffset) = 0;
-						*(int*)(ptr + IsothermColorOffset) = 0;
-						*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+						*(int*)(header + UltraContrastModeOffset) = 0;
+						*(int*)(header + IsothermModeOffset) = 0;
+						*(int*)(header + IsothermColorOffset) = 0;
+						*(float*)(header + TransmissionCorrectionOffset) = 1f;
 					}
 					else
 					{
 						// An existing block keeps its values, except that an invalid transmission
 						// coefficient read from the file is replaced by 1 so later temperature
 						// math never sees it.
-						if (!TempHelpers.IsValidTransmissionCorrectionCoefficient(*(float*)(ptr + TransmissionCorrectionOffset)))
+						if (!TempHelpers.IsValidTransmissionCorrectionCoefficient(*(float*)(header + TransmissionCorrectionOffset)))
 						{
-							*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+							*(float*)(header + TransmissionCorrectionOffset) = 1f;
 						}
 					}
 				}
@@ -100,16 +100,16 @@ namespace Selmetra.Thermography.IRImage
 
 		protected unsafe static void UpgradedFeatures_SetTransmissionCorrectionCoefficient(IUpgradedFeaturesData upgradedFeaturesData, float transmissionCorrectionCoeff)
 		{
-			byte* ptr = (byte*)upgradedFeaturesData.GetDataHeader();
+			byte* header = (byte*)upgradedFeaturesData.GetDataHeader();
 			// Invalid coefficients are never stored. They are silently replaced by the neutral
 			// value 1 instead of raising an error.
 			if (TempHelpers.IsValidTransmissionCorrectionCoefficient(transmissionCorrectionCoeff))
 			{
-				*(float*)(ptr + TransmissionCorrectionOffset) = transmissionCorrectionCoeff;
+				*(float*)(header + TransmissionCorrectionOffset) = transmissionCorrectionCoeff;
 			}
 			else
 			{
-				*(float*)(ptr + TransmissionCorrectionOffset) = 1f;
+				*(float*)(header + TransmissionCorrectionOffset) = 1f;
 			}
 		}
 
@@ -578,28 +578,28 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Index -1 asks the sensor for the overall display range across all calibration
 			// ranges.
-			float num = this._irSensor.GetHandle().GetMinDisplayTempC(-1);
-			float num2 = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
-			return base.IsValidBgTempC(throwOnError, bgTempC, num, num2);
+			float minDisplayTempC = this._irSensor.GetHandle().GetMinDisplayTempC(-1);
+			float maxDisplayTempC = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
+			return base.IsValidBgTempC(throwOnError, bgTempC, minDisplayTempC, maxDisplayTempC);
 		}
 
 		public float GetMinCalibratedTemp(int selectedRange, Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
 		{
 			IRSensor irsensor = this._irSensor.GetHandle();
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
-			float num = irsensor.GetMinCalibratedTempC(selectedRange);
+			float minCalibratedTempC = irsensor.GetMinCalibratedTempC(selectedRange);
 			// The sensor stores Celsius, so conversion is skipped when the resolved data units are
 			// Celsius.
 			float result;
 			if (temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
-				result = num;
+				result = minCalibratedTempC;
 			}
 			else
 			{
-				float num2 = num;
-				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
-				result = num2;
+				float convertedTemp = minCalibratedTempC;
+				TempHelpers.ConvertTemp(ref convertedTemp, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
+				result = convertedTemp;
 			}
 			return result;
 		}
@@ -608,17 +608,17 @@ namespace Selmetra.Thermography.IRImage
 		{
 			IRSensor irsensor = this._irSensor.GetHandle();
 			Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
-			float num = irsensor.GetMaxCalibratedTempC(selectedRange);
+			float maxCalibratedTempC = irsensor.GetMaxCalibratedTempC(selectedRange);
 			float result;
 			if (temperatureDataUnits == Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
-				result = num;
+				result = maxCalibratedTempC;
 			}
 			else
 			{
-				float num2 = num;
-				TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
-				result = num2;
+				float convertedTemp = maxCalibratedTempC;
+				TempHelpers.ConvertTemp(ref convertedTemp, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
+				result = convertedTemp;
 			}
 			return result;
 		}
@@ -766,8 +766,8 @@ namespace Selmetra.Thermography.IRImage
 		public override void SetDefaultTempUnits(Selmetra.Thermography.IRAccess.TemperatureUnit desiredTempUnits)
 		{
 			// Invalid units throw. Setting the current units is a no-op.
-			bool flag = !IRMovieObjectBase.IsValidTU(true, desiredTempUnits) || desiredTempUnits == this.GetDefaultTempUnits();
-			if (!flag)
+			bool isNoOp = !IRMovieObjectBase.IsValidTU(true, desiredTempUnits) || desiredTempUnits == this.GetDefaultTempUnits();
+			if (!isNoOp)
 			{
 				this.SetDefaultTempUnits_ImageTypeSpecific(desiredTempUnits);
 			}
@@ -844,17 +844,17 @@ namespace Selmetra.Thermography.IRImage
 
 		public double ConvertSensorValue2TempC(int frameIndex, float sensorValue, float em, float bgTempC, float transmissionCoeff)
 		{
-			float num = 0f;
+			float tempC = 0f;
 			// The native conversion is always given frame 0 here.
-			this._irSensor.GetHandle().ConvertSensorValue2TempC(0, sensorValue, em, bgTempC, transmissionCoeff, ref num);
-			return (double)num;
+			this._irSensor.GetHandle().ConvertSensorValue2TempC(0, sensorValue, em, bgTempC, transmissionCoeff, ref tempC);
+			return (double)tempC;
 		}
 
 		public double ConvertTempC2SensorValue(int frameIndex, float tempC, float em, float bgTempC, float transmissionCoeff)
 		{
-			float num = 0f;
-			this._irSensor.GetHandle().ConvertTempC2SensorValue(0, tempC, em, bgTempC, transmissionCoeff, ref num);
-			return (double)num;
+			float sensorValue = 0f;
+			this._irSensor.GetHandle().ConvertTempC2SensorValue(0, tempC, em, bgTempC, transmissionCoeff, ref sensorValue);
+			return (double)sensorValue;
 		}
 
 		public override float GetEmissivity()
@@ -904,22 +904,22 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				float num = newBgTemp;
-				TempHelpers.ConvertTemp(ref num, temperatureDataUnits, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
-				float num2 = this.GetBackgroundTempC();
+				float newBgTempC = newBgTemp;
+				TempHelpers.ConvertTemp(ref newBgTempC, temperatureDataUnits, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
+				float currentBgTempC = this.GetBackgroundTempC();
 				// A value outside the sensor's display range is silently ignored. The current
 				// background temperature is then returned in the caller's units.
-				if (this.IsValidBgTempC(false, num) && num2 != num)
+				if (this.IsValidBgTempC(false, newBgTempC) && currentBgTempC != newBgTempC)
 				{
-					num2 = this.SetBackgroundTempC_ImageTypeSpecific(num);
+					currentBgTempC = this.SetBackgroundTempC_ImageTypeSpecific(newBgTempC);
 				}
 				if (temperatureDataUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 				{
-					float num3 = num2;
-					TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
-					num2 = num3;
+					float convertedTemp = currentBgTempC;
+					TempHelpers.ConvertTemp(ref convertedTemp, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
+					currentBgTempC = convertedTemp;
 				}
-				result = num2;
+				result = currentBgTempC;
 			}
 			return result;
 		}
@@ -979,20 +979,20 @@ namespace Selmetra.Thermography.IRImage
 
 		public override long GetTIDeviceCalibrationDateInWindowsFormat()
 		{
-			long num = (long)this._cameraInfo.op_MemberSelection().GetEncodedCalibrationDate64();
+			long encodedDate = (long)this._cameraInfo.op_MemberSelection().GetEncodedCalibrationDate64();
 			// A negative encoded date means there is no calibration date, so -1 is returned.
 			long result;
-			if (num < 0L)
+			if (encodedDate < 0L)
 			{
 				result = -1L;
 			}
 			else
 			{
-				ushort num2 = 0;
-				byte b = 0;
-				byte b2 = 0;
-				uint num3 = 0U;
-				if (!Module1.DecodeTimeStamp(num, ref num2, ref b, ref b2, ref num3))
+				ushort year = 0;
+				byte mon = 0;
+				byte day = 0;
+				uint ms = 0U;
+				if (!Module1.DecodeTimeStamp(encodedDate, ref year, ref mon, ref day, ref ms))
 				{
 					// Keeps this object alive until the native camera-info call has finished.
 					GC.KeepAlive(this);
@@ -1002,9 +1002,9 @@ namespace Selmetra.Thermography.IRImage
 				{
 					// Only year, month and day are packed. The time-of-day part decoded above is
 					// dropped and 0 is passed instead.
-					long num4 = Module1.DateToTicks(num2, b, b2, 0U);
+					long ticks = Module1.DateToTicks(year, mon, day, 0U);
 					GC.KeepAlive(this);
-					result = num4;
+					result = ticks;
 				}
 			}
 			return result;
@@ -1074,41 +1074,41 @@ namespace Selmetra.Thermography.IRImage
 
 		public override float GetCenterPointTempC(int frameIndex)
 		{
-			double num = 0.0;
-			int num2 = 0;
-			double num5 = 0.0;
-			int num4 = 0;
-			int num3 = 0;
+			double average = 0.0;
+			int err = 0;
+			double stdDev = 0.0;
+			int minTempArrayIndex = 0;
+			int maxTempArrayIndex = 0;
 			Rectangle centerPointIRSensorLocation = this.GetCenterPointIRSensorLocation();
-			// The sensor rectangle is passed by reference, and the native call fills num with the
+			// The sensor rectangle is passed by reference, and the native call fills average with the
 			// mean over it. The memory block is freed by the using whatever the outcome.
-			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref centerPointIRSensorLocation, ref num2, ref num, ref num5, ref num4, ref num3)))
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref centerPointIRSensorLocation, ref err, ref average, ref stdDev, ref minTempArrayIndex, ref maxTempArrayIndex)))
 			{
 				// A nonzero status yields 0 °C rather than an exception, so callers cannot tell a
 				// failure from a true 0.
-				if (num2 != 0)
+				if (err != 0)
 				{
 					return 0f;
 				}
-				return (float)num;
+				return (float)average;
 			}
 		}
 
 		public override float GetAvgTempC(int frameIndex)
 		{
-			double num = 0.0;
-			int num2 = 0;
-			double num5 = 0.0;
-			int num4 = 0;
-			int num3 = 0;
-			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref num2, ref num, ref num5, ref num4, ref num3)))
+			double average = 0.0;
+			int err = 0;
+			double stdDev = 0.0;
+			int minTempArrayIndex = 0;
+			int maxTempArrayIndex = 0;
+			using (MemoryBlockHandle memoryBlockHandle = new MemoryBlockHandle(this._irSensor.GetHandle().GetTempMap(frameIndex, false, false, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, ref err, ref average, ref stdDev, ref minTempArrayIndex, ref maxTempArrayIndex)))
 			{
 				// The same rule applies here over the whole frame: failure gives 0 °C.
-				if (num2 != 0)
+				if (err != 0)
 				{
 					return 0f;
 				}
-				return (float)num;
+				return (float)average;
 			}
 		}
 
@@ -1118,47 +1118,47 @@ namespace Selmetra.Thermography.IRImage
 			float minCalibratedTemp = this.GetMinCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
 			// The outer limits are the wider of the display and calibrated ranges, so a range that
 			// fits either one is not cut back by the other.
-			float num = Math.Min(minCalibratedTemp, minDisplayTempC);
+			float lowerLimitC = Math.Min(minCalibratedTemp, minDisplayTempC);
 			float maxDisplayTempC = this._irSensor.GetHandle().GetMaxDisplayTempC(-1);
 			float maxCalibratedTemp = this.GetMaxCalibratedTemp(-1, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius);
-			float num2 = Math.Max(maxCalibratedTemp, maxDisplayTempC);
-			float num3;
+			float upperLimitC = Math.Max(maxCalibratedTemp, maxDisplayTempC);
+			float minSpan;
 			// A NaN or infinite minSpanC means "use the palette's own auto-scale minimum span".
 			// Any finite value overrides it, including values later refused below 0.1.
 			if (float.IsNaN(minSpanC) || float.IsInfinity(minSpanC))
 			{
-				num3 = this._paletteSettings.op_MemberSelection().GetIRPaletteData().ReadMinPaletteSpanCForAutoScaleMode();
+				minSpan = this._paletteSettings.op_MemberSelection().GetIRPaletteData().ReadMinPaletteSpanCForAutoScaleMode();
 			}
 			else
 			{
-				num3 = minSpanC;
+				minSpan = minSpanC;
 			}
 			rangeMin = this.GetColdPointTempC(frameIndex);
 			float hotPointTempC = this.GetHotPointTempC(frameIndex);
 			rangeMax = hotPointTempC;
 			// Minimum spans below 0.1 °C are refused outright rather than clamped, because a
 			// near-zero span would map the palette onto a degenerate range.
-			if ((double)num3 < 0.1)
+			if ((double)minSpan < 0.1)
 			{
 				throw new ApplicationException("");
 			}
 			// The span is taken in double so that a hot/cold difference near float precision is
 			// not lost before it is compared with the minimum span.
-			double num4 = (double)rangeMax - (double)rangeMin;
+			double span = (double)rangeMax - (double)rangeMin;
 			// A span narrower than the minimum is grown symmetrically about its midpoint. Example:
 			// cold 20.0, hot 20.4, minimum span 2.0 gives a midpoint of 20.2 and a range of
 			// 19.2..21.2.
-			if (num4 < (double)num3)
+			if (span < (double)minSpan)
 			{
-				float num5 = num3 * 0.5f;
-				float num6 = (float)((double)rangeMin + num4 * 0.5);
-				rangeMin = (float)((double)num6 - (double)num5);
-				rangeMax = (float)((double)num6 + (double)num5);
+				float halfMinSpan = minSpan * 0.5f;
+				float midpoint = (float)((double)rangeMin + span * 0.5);
+				rangeMin = (float)((double)midpoint - (double)halfMinSpan);
+				rangeMax = (float)((double)midpoint + (double)halfMinSpan);
 			}
 			// Widens and clamps [rangeMin, rangeMax] in place. It uses the span and the
 			// display/calibration limits found above. A nonzero return means the pair could not be
 			// made to fit, and that is treated as a hard failure.
-			if (Module1.FitRangeWithin(num3, 0.001f, num, num2, ref rangeMin, ref rangeMax) != 0)
+			if (Module1.FitRangeWithin(minSpan, 0.001f, lowerLimitC, upperLimitC, ref rangeMin, ref rangeMax) != 0)
 			{
 				throw new ApplicationException("");
 			}
@@ -1176,12 +1176,12 @@ namespace Selmetra.Thermography.IRImage
 			// receives the requested units.
 			if (desiredTempUnits != Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius)
 			{
-				float num7 = rangeMin;
-				TempHelpers.ConvertTemp(ref num7, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
-				rangeMin = num7;
-				float num8 = rangeMax;
-				TempHelpers.ConvertTemp(ref num8, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
-				rangeMax = num8;
+				float convertedMin = rangeMin;
+				TempHelpers.ConvertTemp(ref convertedMin, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
+				rangeMin = convertedMin;
+				float convertedMax = rangeMax;
+				TempHelpers.ConvertTemp(ref convertedMax, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, desiredTempUnits);
+				rangeMax = convertedMax;
 			}
 			// Keeps this object reachable until the native sensor and palette calls above have
 			// returned.
@@ -1243,30 +1243,30 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// Clamps the blending level into 0..255. For example, -5 becomes 0 and 300 becomes
 			// 255.
-			int num = (requiredBlendingLevel >= 0) ? ((requiredBlendingLevel > (int)byte.MaxValue) ? ((int)byte.MaxValue) : requiredBlendingLevel) : 0;
+			int blendingLevel = (requiredBlendingLevel >= 0) ? ((requiredBlendingLevel > (int)byte.MaxValue) ? ((int)byte.MaxValue) : requiredBlendingLevel) : 0;
 			Size irbitmapSize = this.GetIRBitmapSize();
 			bool pipmodeSupported = this.IsPIPModeSupported();
 			// PIP is used only when the caller asks for it and the file supports it. A request on
 			// an unsupported file quietly falls back to non-PIP.
-			bool flag = pipmodeSupported;
-			if (flag)
+			bool usePIP = pipmodeSupported;
+			if (usePIP)
 			{
-				flag = requiredPIP;
+				usePIP = requiredPIP;
 			}
-			bool flag2 = flag;
-			int num2 = requiredWidth;
-			int num3 = requiredHeight;
+			bool pipMode = usePIP;
+			int bmpWidth = requiredWidth;
+			int bmpHeight = requiredHeight;
 			// A width or height of zero or less means "use the current zoom-adjusted bitmap size"
 			// for that dimension alone.
 			if (requiredWidth <= 0)
 			{
-				num2 = irbitmapSize.Width;
+				bmpWidth = irbitmapSize.Width;
 			}
 			if (requiredHeight <= 0)
 			{
-				num3 = irbitmapSize.Height;
+				bmpHeight = irbitmapSize.Height;
 			}
-			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num2, num3))
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(bmpWidth, bmpHeight))
 			{
 				throw new ArgumentException("requiredWidth/requiredHeight");
 			}
@@ -1285,13 +1285,13 @@ namespace Selmetra.Thermography.IRImage
 			// When no blending is needed, the plain IR path is taken and the VL image and
 			// interpolation setting are not used, although they have still been validated.
 			Bitmap result;
-			if (!this.IsBlendingRequired(num, flag2))
+			if (!this.IsBlendingRequired(blendingLevel, pipMode))
 			{
-				result = this.BuildIRBitmapInternal(frameIndex, false, num2, num3, false, -1, requiredPixFormat, requiredIRInterpolation);
+				result = this.BuildIRBitmapInternal(frameIndex, false, bmpWidth, bmpHeight, false, -1, requiredPixFormat, requiredIRInterpolation);
 			}
 			else
 			{
-				int num4 = 0;
+				int err = 0;
 				IRSensor irsensor = this._irSensor.GetHandle();
 				IRBitmapGenerator irbitmapGenerator = IRBitmapGenerator.Init(this._tcMapper.GetHandle(), irsensor);
 				IThumbnailImageData thumbnailImageData = null;
@@ -1302,7 +1302,7 @@ namespace Selmetra.Thermography.IRImage
 				FusedIRBitmapGenerator fusedIRBitmapGenerator = FusedIRBitmapGenerator.Init(irbitmapGenerator, this._videoSegment.GetHandle(), this._frameMapSegment.GetHandle(), thumbnailImageData);
 				// The current emissivity, background and transmission are read at call time, so
 				// the fused result reflects any settings changed since the file was opened.
-				result = fusedIRBitmapGenerator.GenerateIRBitmapForFusion(frameIndex, flag2, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, -1, num, num2, num3, 0, 0, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, ref num4);
+				result = fusedIRBitmapGenerator.GenerateIRBitmapForFusion(frameIndex, pipMode, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, -1, blendingLevel, bmpWidth, bmpHeight, 0, 0, requiredPixFormat, requiredIRInterpolation, requiredVLInterpolation, ref err);
 			}
 			// A NaN angle compares unequal to 0, so it still goes through RotateImageDirect. That is the
 			// path the overload without an angle takes.
@@ -1522,30 +1522,30 @@ namespace Selmetra.Thermography.IRImage
 			{
 				// The first and last characters are dropped as enclosing braces. A one-character
 				// string becomes empty and returns no match.
-				string text = settingsString.Substring(1, settingsString.Length - 2);
-				if (text.Length > 0)
+				string body = settingsString.Substring(1, settingsString.Length - 2);
+				if (body.Length > 0)
 				{
-					string[] array = text.Split(new char[]
+					string[] entries = body.Split(new char[]
 					{
 						','
 					});
-					for (int i = 0; i < array.Length; i++)
+					for (int i = 0; i < entries.Length; i++)
 					{
 						// Each entry is split on ':'. Only the first two parts are used, so a
 						// value containing ':' is truncated, and entries without ':' are skipped.
-						string[] array2 = array[i].Split(new char[]
+						string[] parts = entries[i].Split(new char[]
 						{
 							':'
 						});
-						if (array2 != null && array2.Length >= 2)
+						if (parts != null && parts.Length >= 2)
 						{
 							// Quotes are trimmed from both ends only. Spaces around keys are kept,
 							// so " key" does not match "key".
-							string key = array2[0].Trim(new char[]
+							string key = parts[0].Trim(new char[]
 							{
 								'"'
 							});
-							string text2 = array2[1].Trim(new char[]
+							string value = parts[1].Trim(new char[]
 							{
 								'"'
 							});
@@ -1553,7 +1553,7 @@ namespace Selmetra.Thermography.IRImage
 							// key returns an empty string.
 							if (0 == keyName.CompareTo(key))
 							{
-								result = text2;
+								result = value;
 								break;
 							}
 						}
@@ -1570,19 +1570,19 @@ namespace Selmetra.Thermography.IRImage
 
 		public static string GetPresentationSettingsValue(IS2Loader loader, string keyName)
 		{
-			string text = null;
+			string settingsValue = null;
 			// Returns null when there is no PresentationSettings segment, but an empty string when
 			// the segment exists without the key.
-			int num = loader.FindNamedTextSegment("PresentationSettings");
-			if (num >= 0)
+			int segmentIdx = loader.FindNamedTextSegment("PresentationSettings");
+			if (segmentIdx >= 0)
 			{
-				TextDataSegment textDataSegment = loader.GetTextDataSegmentAt(num);
+				TextDataSegment textDataSegment = loader.GetTextDataSegmentAt(segmentIdx);
 				if (null != textDataSegment)
 				{
-					text = IRMovieObjectBase.GetSettingsValue(textDataSegment.GetPropertyValue(), keyName);
+					settingsValue = IRMovieObjectBase.GetSettingsValue(textDataSegment.GetPropertyValue(), keyName);
 				}
 			}
-			return text;
+			return settingsValue;
 		}
 
 		public override Size GetTIDeviceModelIRSensorSize()
@@ -1611,19 +1611,19 @@ namespace Selmetra.Thermography.IRImage
 			{
 				Size standardTargetImageSize = this.GetStandardTargetImageSize();
 				Size standardPIPImageSize = this.GetStandardPIPImageSize();
-				float num;
+				float vlToIRAreaRatio;
 				if (!this.ContainsEmbeddedControlMovie())
 				{
 					// With no embedded video the VL/IR ratio is 1, so PIP geometry degenerates to
 					// the IR area alone.
-					num = 1f;
+					vlToIRAreaRatio = 1f;
 				}
 				else
 				{
-					num = this._videoSegment.op_MemberSelection().GetVLAreaSizeToIRAreaSizeRatioInPIPMode();
+					vlToIRAreaRatio = this._videoSegment.op_MemberSelection().GetVLAreaSizeToIRAreaSizeRatioInPIPMode();
 				}
 				Size size = this._irSensor.GetHandle().GetSize();
-				irsensor2IRBitmapCoordinatesMapper = new IRSensor2IRBitmapCoordinatesMapper(size, standardTargetImageSize, this.GetPIPMode(), standardPIPImageSize, num, false);
+				irsensor2IRBitmapCoordinatesMapper = new IRSensor2IRBitmapCoordinatesMapper(size, standardTargetImageSize, this.GetPIPMode(), standardPIPImageSize, vlToIRAreaRatio, false);
 				this._mapper.reset(irsensor2IRBitmapCoordinatesMapper);
 				result = irsensor2IRBitmapCoordinatesMapper;
 			}
@@ -1649,8 +1649,8 @@ namespace Selmetra.Thermography.IRImage
 		public bool IsValidIntegralZoomFactor([MarshalAs(UnmanagedType.U1)] bool throwOnError, int zoomFactor)
 		{
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			bool flag = zoomFactor >= coordinatesMapper.GetMinPossibleIntegralZoomFactor() && zoomFactor <= coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
-			bool result = (byte)(flag ? 1 : 0) != 0;
+			bool inRange = zoomFactor >= coordinatesMapper.GetMinPossibleIntegralZoomFactor() && zoomFactor <= coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
+			bool result = (byte)(inRange ? 1 : 0) != 0;
 			if (!result && throwOnError)
 			{
 				throw new ArgumentException("zoomFactor");
@@ -1682,12 +1682,12 @@ namespace Selmetra.Thermography.IRImage
 		{
 			integralZoomChanged = false;
 			IRSensor2IRBitmapCoordinatesMapper coordinatesMapper = this.GetCoordinatesMapper();
-			int num2;
-			int num = num2 = 0;
+			int previousZoomFactor;
+			int newZoomFactor = previousZoomFactor = 0;
 			// Records whether the zoom was integral before the change. integralZoomChanged is set
 			// when the zoom becomes integral or moves to a different integral factor, but not when
 			// it leaves integral zoom.
-			bool flag = coordinatesMapper.GetIntegralZoom(ref num2);
+			bool wasIntegral = coordinatesMapper.GetIntegralZoom(ref previousZoomFactor);
 			bool result;
 			if (!coordinatesMapper.SetFractionalZoom(throwOnError, zoom))
 			{
@@ -1695,8 +1695,8 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				bool flag3 = coordinatesMapper.GetIntegralZoom(ref num);
-				if ((!flag && flag3) || (flag && flag3 && num != num2))
+				bool isIntegral = coordinatesMapper.GetIntegralZoom(ref newZoomFactor);
+				if ((!wasIntegral && isIntegral) || (wasIntegral && isIntegral && newZoomFactor != previousZoomFactor))
 				{
 					integralZoomChanged = true;
 				}
@@ -1771,28 +1771,28 @@ namespace Selmetra.Thermography.IRImage
 			Size baseBitmapSize = coordinatesMapper.GetBaseBitmapSize();
 			// Nothing changes, and every out flag is false, when the size is the same or is
 			// invalid for the current fractional zoom.
-			bool flag = newBaseSize != baseBitmapSize && IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(newBaseSize, coordinatesMapper.GetFractionalZoom(), false);
+			bool canChange = newBaseSize != baseBitmapSize && IRSensor2IRBitmapCoordinatesMapper.IsValidBitmapSizeAndZoomCombination(newBaseSize, coordinatesMapper.GetFractionalZoom(), false);
 			bool result;
-			if (flag)
+			if (canChange)
 			{
-				int num4 = 0;
-				int num5 = 0;
+				int newZoomFactor = 0;
+				int previousZoomFactor = 0;
 				// Every mapper property is captured before SetBaseBitmapSize so that each out flag
 				// can report its own change afterwards.
-				bool flag3 = coordinatesMapper.GetIntegralZoom(ref num5);
+				bool wasIntegral = coordinatesMapper.GetIntegralZoom(ref previousZoomFactor);
 				Size zoomAdjustedBitmapSize = coordinatesMapper.GetZoomAdjustedBitmapSize();
 				int minPossibleIntegralZoomFactor = coordinatesMapper.GetMinPossibleIntegralZoomFactor();
 				int maxPossibleIntegralZoomFactor = coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				coordinatesMapper.SetBaseBitmapSize(newBaseSize);
-				bool flag4 = coordinatesMapper.GetIntegralZoom(ref num4);
+				bool isIntegral = coordinatesMapper.GetIntegralZoom(ref newZoomFactor);
 				Size size = coordinatesMapper.GetZoomAdjustedBitmapSize();
 				integralZoomChanged = false;
 				sizeChanged = size != zoomAdjustedBitmapSize;
 				fractionalZoomChanged = (double)fractionalZoom != (double)coordinatesMapper.GetFractionalZoom();
 				minIntegralZoomChanged = minPossibleIntegralZoomFactor != coordinatesMapper.GetMinPossibleIntegralZoomFactor();
 				maxIntegralZoomChanged = maxPossibleIntegralZoomFactor != coordinatesMapper.GetMaxPossibleIntegralZoomFactor();
-				if ((!flag3 && flag4) || (flag3 && flag4 && num4 != num5))
+				if ((!wasIntegral && isIntegral) || (wasIntegral && isIntegral && newZoomFactor != previousZoomFactor))
 				{
 					integralZoomChanged = true;
 				}
@@ -1837,27 +1837,27 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				bool pipmodeSupported = this.IsPIPModeSupported();
-				bool flag5 = pipmodeSupported;
-				if (flag5)
+				bool usePIP = pipmodeSupported;
+				if (usePIP)
 				{
-					flag5 = pipMode;
+					usePIP = pipMode;
 				}
-				bool flag6 = flag5;
+				bool effectivePIPMode = usePIP;
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
-				bool flag7 = false;
+				bool modeChanged = false;
 				// The mapper is shared. When the requested PIP/zoom differs from its current
 				// state, it is switched for this call and restored afterwards, so callers see no
 				// lasting change.
-				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
+				if (effectivePIPMode != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
-					coordinatesMapper.ChangeMode(flag6, floatZoom);
-					flag7 = true;
+					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
+					modeChanged = true;
 				}
 				// The result is a bit mask. MapIRImageBitmapPointIntoIRSensorPoint reads bit 0 as
 				// "point 0 was mapped".
 				ulong result2 = coordinatesMapper.MapIRImageBitmapPointsIntoIRSensorPoints(pointsOnIRBitmap, numPoints);
-				if (flag7)
+				if (modeChanged)
 				{
 					// Restores the mode saved above. An exception from the mapping call would skip
 					// this step and leave the mapper in the temporary mode.
@@ -1891,22 +1891,22 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				bool pipmodeSupported = this.IsPIPModeSupported();
-				bool flag5 = pipmodeSupported;
-				if (flag5)
+				bool usePIP = pipmodeSupported;
+				if (usePIP)
 				{
-					flag5 = pipMode;
+					usePIP = pipMode;
 				}
-				bool flag6 = flag5;
+				bool effectivePIPMode = usePIP;
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
-				bool flag7 = false;
-				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
+				bool modeChanged = false;
+				if (effectivePIPMode != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
-					coordinatesMapper.ChangeMode(flag6, floatZoom);
-					flag7 = true;
+					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
+					modeChanged = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRSensorPointsIntoIRImageBitmapPoints(pointsOnIRSensor, numPoints);
-				if (flag7)
+				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -1938,22 +1938,22 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				bool pipmodeSupported = this.IsPIPModeSupported();
-				bool flag5 = pipmodeSupported;
-				if (flag5)
+				bool usePIP = pipmodeSupported;
+				if (usePIP)
 				{
-					flag5 = pipMode;
+					usePIP = pipMode;
 				}
-				bool flag6 = flag5;
+				bool effectivePIPMode = usePIP;
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
-				bool flag7 = false;
-				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
+				bool modeChanged = false;
+				if (effectivePIPMode != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
-					coordinatesMapper.ChangeMode(flag6, floatZoom);
-					flag7 = true;
+					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
+					modeChanged = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRImageBitmapRectsIntoIRSensorRects(rectsOnBitmap, numRects);
-				if (flag7)
+				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -1985,22 +1985,22 @@ namespace Selmetra.Thermography.IRImage
 			else
 			{
 				bool pipmodeSupported = this.IsPIPModeSupported();
-				bool flag5 = pipmodeSupported;
-				if (flag5)
+				bool usePIP = pipmodeSupported;
+				if (usePIP)
 				{
-					flag5 = pipMode;
+					usePIP = pipMode;
 				}
-				bool flag6 = flag5;
+				bool effectivePIPMode = usePIP;
 				float fractionalZoom = coordinatesMapper.GetFractionalZoom();
 				bool pipmode = coordinatesMapper.GetPIPMode();
-				bool flag7 = false;
-				if (flag6 != pipmode || (double)floatZoom != (double)fractionalZoom)
+				bool modeChanged = false;
+				if (effectivePIPMode != pipmode || (double)floatZoom != (double)fractionalZoom)
 				{
-					coordinatesMapper.ChangeMode(flag6, floatZoom);
-					flag7 = true;
+					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
+					modeChanged = true;
 				}
 				ulong result2 = coordinatesMapper.MapIRSensorRectsIntoIRImageBitmapRects(rectsOnIRSensor, numRects);
-				if (flag7)
+				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
@@ -2028,8 +2028,8 @@ namespace Selmetra.Thermography.IRImage
 				{
 					pointArrayHandle.reset(new Point[1]);
 					Point[] points = pointArrayHandle.GetPoints();
-					ref Point ptr = ref points[0];
-					ptr = ptOnBitmap;
+					ref Point firstPoint = ref points[0];
+					firstPoint = ptOnBitmap;
 					// The current zoom and PIP mode are passed, so the shared mapper is not
 					// switched for this single-point call.
 					ulong mappedFlags = this.MapIRImageBitmapPointsIntoIRSensorPoints(points, 1, this.GetCurrentFractionalZoom(), this.GetPIPMode());
@@ -2048,8 +2048,8 @@ namespace Selmetra.Thermography.IRImage
 			{
 				pointArrayHandle.reset(new Point[1]);
 				Point[] points = pointArrayHandle.GetPoints();
-				ref Point ptr = ref points[0];
-				ptr = ptOnIRSensor;
+				ref Point firstPoint = ref points[0];
+				firstPoint = ptOnIRSensor;
 				// On failure the output is set to UNMAPPED_POINT after the using block. It never
 				// holds a partly mapped value.
 				if ((this.MapIRSensorPointsIntoIRImageBitmapPoints(points, 1, coordinatesMapper.GetFractionalZoom(), this.GetPIPMode()) & 1UL) != 0UL)
@@ -2088,17 +2088,17 @@ namespace Selmetra.Thermography.IRImage
 						IRSensor irsensor = this._irSensor.GetHandle();
 						Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
 						Point point = new Point(sensorCol, sensorRow);
-						float num = 0f;
+						float sensorTempC = 0f;
 						// The native call takes transmission before background, which is the
 						// reverse of this method's parameter order.
-						int tempC = irsensor.GetTempC(frameIndex, point, emissivity, transmissionCorrectionCoeff, bgTempC, ref num);
-						if (tempC != 0)
+						int err = irsensor.GetTempC(frameIndex, point, emissivity, transmissionCorrectionCoeff, bgTempC, ref sensorTempC);
+						if (err != 0)
 						{
 							throw new ArgumentException();
 						}
-						float num2 = num;
-						TempHelpers.ConvertTemp(ref num2, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
-						result = num2;
+						float convertedTemp = sensorTempC;
+						TempHelpers.ConvertTemp(ref convertedTemp, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
+						result = convertedTemp;
 					}
 				}
 			}
@@ -2136,18 +2136,18 @@ namespace Selmetra.Thermography.IRImage
 						}
 						// Emissivity is normalised here but not in GetIRSensorTemp, so the two can
 						// differ for the same input.
-						float num = this.GetNormalizedEmissivityValue(true, emissivity);
+						float normalizedEmissivity = this.GetNormalizedEmissivityValue(true, emissivity);
 						IRSensor irsensor = this._irSensor.GetHandle();
 						Selmetra.Thermography.IRAccess.TemperatureUnit temperatureDataUnits = this.GetTemperatureDataUnits(desiredTempUnits);
-						float num2 = 0f;
-						int tempC = irsensor.GetTempC(frameIndex, pointOnIRSensor, num, transmissionCorrectionCoeff, bgTempC, ref num2);
-						if (tempC != 0)
+						float sensorTempC = 0f;
+						int err = irsensor.GetTempC(frameIndex, pointOnIRSensor, normalizedEmissivity, transmissionCorrectionCoeff, bgTempC, ref sensorTempC);
+						if (err != 0)
 						{
 							throw new ArgumentException();
 						}
-						float num3 = num2;
-						TempHelpers.ConvertTemp(ref num3, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
-						result = num3;
+						float convertedTemp = sensorTempC;
+						TempHelpers.ConvertTemp(ref convertedTemp, Selmetra.Thermography.IRAccess.TemperatureUnit.Celsius, temperatureDataUnits);
+						result = convertedTemp;
 					}
 				}
 			}
@@ -2392,16 +2392,16 @@ namespace Selmetra.Thermography.IRImage
 		{
 			// An empty value clears an existing property but never creates a missing one. A
 			// non-empty value requires the property and returns what was actually stored.
-			bool flag = string.IsNullOrEmpty(propValue);
-			bool isOptional = !flag;
+			bool isEmpty = string.IsNullOrEmpty(propValue);
+			bool isOptional = !isEmpty;
 			IStringProperty namedProperty = base.GetNamedProperty(ref cachedTextPropertyObject, propName, isOptional);
 			string result;
-			if (flag)
+			if (isEmpty)
 			{
 				if (namedProperty != null)
 				{
-					int num = namedProperty.SetPropertyValue(string.Empty);
-					if (num != 0)
+					int err = namedProperty.SetPropertyValue(string.Empty);
+					if (err != 0)
 					{
 						throw new ApplicationException("");
 					}
@@ -2410,8 +2410,8 @@ namespace Selmetra.Thermography.IRImage
 			}
 			else
 			{
-				int num2 = namedProperty.SetPropertyValue(propValue);
-				if (num2 != 0)
+				int err = namedProperty.SetPropertyValue(propValue);
+				if (err != 0)
 				{
 					throw new ApplicationException("");
 				}
@@ -2423,18 +2423,18 @@ namespace Selmetra.Thermography.IRImage
 		protected Bitmap BuildIRBitmapInternal(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, int requiredWidth, int requiredHeight, [MarshalAs(UnmanagedType.U1)] bool pipModeSize, int alphaValue, PixelFormat requiredPixelFormat, InterpolationMode requiredInterpolation)
 		{
 			IRSensor irsensor = this._irSensor.GetHandle();
-			int num = requiredWidth;
-			int num2 = requiredHeight;
+			int bmpWidth = requiredWidth;
+			int bmpHeight = requiredHeight;
 			Size irbitmapSize = this.GetIRBitmapSize();
 			if (requiredWidth <= 0)
 			{
-				num = irbitmapSize.Width;
+				bmpWidth = irbitmapSize.Width;
 			}
 			if (requiredHeight <= 0)
 			{
-				num2 = irbitmapSize.Height;
+				bmpHeight = irbitmapSize.Height;
 			}
-			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(num, num2))
+			if (!Selmetra.Thermography.IRAccess.IR_ACCESS_CONSTANT.IsValidBitmapSize(bmpWidth, bmpHeight))
 			{
 				throw new ArgumentException("requiredWidth/requiredHeight");
 			}
@@ -2446,12 +2446,12 @@ namespace Selmetra.Thermography.IRImage
 			{
 				throw new ArgumentException("requiredInterpolation");
 			}
-			int num3 = 0;
+			int err = 0;
 			Rectangle sensorRect = irsensor.GetSensorRect();
 			IRBitmapGenerator irbitmapGenerator = IRBitmapGenerator.Init(this._tcMapper.GetHandle(), irsensor);
 			// The current emissivity, background and transmission are applied. Width and height
 			// must already pass IsValidBitmapSize, since no clamping is done here.
-			Bitmap result = irbitmapGenerator.GenerateIRBitmap(frameIndex, getPIPScaledData, sensorRect, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, 0, alphaValue, num, num2, requiredPixelFormat, requiredInterpolation, ref num3);
+			Bitmap result = irbitmapGenerator.GenerateIRBitmap(frameIndex, getPIPScaledData, sensorRect, this.GetEmissivity(), this.GetBackgroundTempC(), this.GetTransmissionCorrectionCoefficient(), -1, -1, 0, alphaValue, bmpWidth, bmpHeight, requiredPixelFormat, requiredInterpolation, ref err);
 			if (result == null)
 			{
 				throw new ApplicationException("");
