@@ -60,27 +60,27 @@ namespace Selmetra.Thermography.IRImage
 
     public unsafe int InplaceConvertTempsIntoARGBColorsOrColorIndexes(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool getPIPScaledData, [MarshalAs(UnmanagedType.U1)] bool convertIntoColorIndexes, [MarshalAs(UnmanagedType.U1)] bool inputTempsRepresentIRSensorTemperatureMap, [MarshalAs(UnmanagedType.U1)] bool trustGivenTemperatures, double* temps, int numTemps, TemperatureUnit tempUnits, float em, float bgTempC, float transmissionCorrectionCoeff, int useUltraContrastMode, int useIsotherms, int useTemperatureAlarms, byte irAlphaValue)
     {
-      uint* numPtr1 = (uint*) null;
+      uint* paletteColors = (uint*) null;
       if (!convertIntoColorIndexes)
       {
         uint paletteEntriesTotalCount = this._numPaletteEntries;
         // Each palette entry is a 32-bit ARGB value, so the byte size is entries times 4. Counts
         // above 1073741823 would overflow the shift, so they saturate to uint.MaxValue instead.
-        uint num = paletteEntriesTotalCount > 1073741823U ? uint.MaxValue : paletteEntriesTotalCount << 2;
+        uint tableBytes = paletteEntriesTotalCount > 1073741823U ? uint.MaxValue : paletteEntriesTotalCount << 2;
         // The table is only needed when ARGB colors are requested; otherwise it stays null and
         // PreparePaletteColors gets no table.
-        numPtr1 = (uint*) Module1.AllocZeroedMemory(num);
+        paletteColors = (uint*) Module1.AllocZeroedMemory(tableBytes);
       }
-      this.PreparePaletteColors(frameIndex, numPtr1, this._numPaletteEntries, tempUnits);
+      this.PreparePaletteColors(frameIndex, paletteColors, this._numPaletteEntries, tempUnits);
       uint numPaletteEntries = this._numPaletteEntries;
       // The temperature buffer is converted in place, so its contents after this call are colors
       // or indexes, not temperatures.
-      int num1 = this.InplaceConvertTempsIntoARGBColorsOrIntoColorIndexesInternal(frameIndex, getPIPScaledData, numPtr1, numPaletteEntries, convertIntoColorIndexes, true, inputTempsRepresentIRSensorTemperatureMap, trustGivenTemperatures, (void*) temps, numTemps, tempUnits, em, bgTempC, transmissionCorrectionCoeff, useUltraContrastMode, useIsotherms, useTemperatureAlarms, irAlphaValue);
+      int result = this.InplaceConvertTempsIntoARGBColorsOrIntoColorIndexesInternal(frameIndex, getPIPScaledData, paletteColors, numPaletteEntries, convertIntoColorIndexes, true, inputTempsRepresentIRSensorTemperatureMap, trustGivenTemperatures, (void*) temps, numTemps, tempUnits, em, bgTempC, transmissionCorrectionCoeff, useUltraContrastMode, useIsotherms, useTemperatureAlarms, irAlphaValue);
       // The table is freed here only when it was allocated above, so the caller never owns it.
-      if ((IntPtr) 0 != (IntPtr) numPtr1)
-        Module1.FreeMemory((void*) numPtr1);
+      if ((IntPtr) 0 != (IntPtr) paletteColors)
+        Module1.FreeMemory((void*) paletteColors);
       GC.KeepAlive((object) this);
-      return num1;
+      return result;
     }
 
     public void Invalidate()
@@ -246,20 +246,20 @@ namespace Selmetra.Thermography.IRImage
       // invalid values.
       if (!TempHelpers.IsValidTempC(palMin) || !TempHelpers.IsValidTempC(palMax))
         return 13;
-      int num = ConfigurationDependentParams.AdjustPalMinPalMax(0.1f, 0.001f, this._lowestDisplayTempC, this._highestDisplayTempC, ref palMin, ref palMax);
+      int err = ConfigurationDependentParams.AdjustPalMinPalMax(0.1f, 0.001f, this._lowestDisplayTempC, this._highestDisplayTempC, ref palMin, ref palMax);
       // The adjustment works in Celsius, so conversion happens only afterwards and only when it
       // succeeded.
-      if (0 == num && tempUnits != TemperatureUnit.Celsius)
+      if (0 == err && tempUnits != TemperatureUnit.Celsius)
       {
-        float tempC1 = palMin;
-        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.Celsius, tempUnits);
-        palMin = tempC1;
-        float tempC2 = palMax;
-        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, tempUnits);
-        palMax = tempC2;
+        float convertedMin = palMin;
+        TempHelpers.ConvertTemp(ref convertedMin, TemperatureUnit.Celsius, tempUnits);
+        palMin = convertedMin;
+        float convertedMax = palMax;
+        TempHelpers.ConvertTemp(ref convertedMax, TemperatureUnit.Celsius, tempUnits);
+        palMax = convertedMax;
       }
       GC.KeepAlive((object) this);
-      return num;
+      return err;
     }
 
     protected unsafe void SetIsothermColors(uint* paletteColors, TemperatureUnit tempUnits, uint colorHistogramLength, uint* colorHistogramCounts, uint* colorHistogramOffsets)
@@ -286,17 +286,17 @@ namespace Selmetra.Thermography.IRImage
       }
       else
       {
-        int num1 = this.GetPaletteColorIndexForTheTemp(scaleMin, colorHistogramLength, colorHistogramCounts, colorHistogramOffsets);
-        int num2 = this.GetPaletteColorIndexForTheTemp(scaleMax, colorHistogramLength, colorHistogramCounts, colorHistogramOffsets);
+        int minColorIndex = this.GetPaletteColorIndexForTheTemp(scaleMin, colorHistogramLength, colorHistogramCounts, colorHistogramOffsets);
+        int maxColorIndex = this.GetPaletteColorIndexForTheTemp(scaleMax, colorHistogramLength, colorHistogramCounts, colorHistogramOffsets);
         uint color = this._isoScaleSetup.GetColor(true);
-        int num3 = (int) this._numPaletteEntries - 3;
+        int lastNormalColorIndex = (int) this._numPaletteEntries - 3;
         // The band is painted only when both ends fall on normal colors, never on saturation
         // slots.
-        if (num1 >= 2 && num1 <= num3 && (num2 >= 2 && num2 <= num3) && num1 <= num2)
+        if (minColorIndex >= 2 && minColorIndex <= lastNormalColorIndex && (maxColorIndex >= 2 && maxColorIndex <= lastNormalColorIndex) && minColorIndex <= maxColorIndex)
         {
-          if (paletteColors != null && num1 >= 0 && num2 < (int) this._numPaletteEntries)
+          if (paletteColors != null && minColorIndex >= 0 && maxColorIndex < (int) this._numPaletteEntries)
           {
-            for (int index = num1; index <= num2; ++index)
+            for (int index = minColorIndex; index <= maxColorIndex; ++index)
               paletteColors[index] = color;
           }
           this._palScaleSetup.GetSaturationColorChoice();
@@ -313,14 +313,14 @@ namespace Selmetra.Thermography.IRImage
     {
       // Saturation clamping is skipped on a side only when valid extremes show that no value lies
       // outside the palette on that side.
-      bool flag1 = !float.IsNaN(minTemperature) && !float.IsInfinity(minTemperature) && !float.IsNaN(maxTemperature) && !float.IsInfinity(maxTemperature) && (double) minTemperature <= (double) maxTemperature;
-      bool flag2 = flag1 && (double) minTemperature >= (double) this._paletteMin;
-      bool flag3 = flag1 && (double) maxTemperature <= (double) this._paletteMax;
-      int num1 = lowSaturationColorIndex - 1;
-      int num2 = lowSaturationColorIndex + 1;
-      int num3 = highSaturationColorIndex - 1;
-      int num4 = highSaturationColorIndex + 1;
-      if (!flag2)
+      bool validExtremes = !float.IsNaN(minTemperature) && !float.IsInfinity(minTemperature) && !float.IsNaN(maxTemperature) && !float.IsInfinity(maxTemperature) && (double) minTemperature <= (double) maxTemperature;
+      bool noneBelowPalette = validExtremes && (double) minTemperature >= (double) this._paletteMin;
+      bool noneAbovePalette = validExtremes && (double) maxTemperature <= (double) this._paletteMax;
+      int belowLowSaturationIndex = lowSaturationColorIndex - 1;
+      int firstNormalColorIndex = lowSaturationColorIndex + 1;
+      int lastNormalColorIndex = highSaturationColorIndex - 1;
+      int aboveHighSaturationIndex = highSaturationColorIndex + 1;
+      if (!noneBelowPalette)
       {
         // When the low-band index is at or below the saturation index, values under it go one slot
         // lower. Values just under the first normal index take the saturation color.
@@ -330,8 +330,8 @@ namespace Selmetra.Thermography.IRImage
           {
             int paletteColorsIndex = paletteColorsIndexes[index];
             if (paletteColorsIndex < this._lowTemperaturesPaletteIndex)
-              paletteColorsIndexes[index] = num1;
-            else if (paletteColorsIndex < num2)
+              paletteColorsIndexes[index] = belowLowSaturationIndex;
+            else if (paletteColorsIndex < firstNormalColorIndex)
               paletteColorsIndexes[index] = lowSaturationColorIndex;
           }
         }
@@ -344,7 +344,7 @@ namespace Selmetra.Thermography.IRImage
           }
         }
       }
-      if (flag3)
+      if (noneAbovePalette)
         return;
       // This is symmetric to the low side. Values beyond the high-band index go one slot above
       // saturation, and values near the top clamp to the saturation slot.
@@ -354,8 +354,8 @@ namespace Selmetra.Thermography.IRImage
         {
           int paletteColorsIndex = paletteColorsIndexes[index];
           if (paletteColorsIndex > this._highTemperaturesPaletteIndex)
-            paletteColorsIndexes[index] = num4;
-          else if (paletteColorsIndex > num3)
+            paletteColorsIndexes[index] = aboveHighSaturationIndex;
+          else if (paletteColorsIndex > lastNormalColorIndex)
             paletteColorsIndexes[index] = highSaturationColorIndex;
         }
       }
@@ -380,9 +380,9 @@ namespace Selmetra.Thermography.IRImage
       if (numTemps == 1)
       {
         // For example, with min 20, delta 0.5 and t 21.3, the result is floor(2.6) = 2.
-        float num1 = (((float) (*temps) - this._paletteMin) / this._bucketDelta);
-        *temps = num1;
-        *(int*) temps = (int) Math.Floor(num1);
+        float bucketPosition = (((float) (*temps) - this._paletteMin) / this._bucketDelta);
+        *temps = bucketPosition;
+        *(int*) temps = (int) Math.Floor(bucketPosition);
       }
       else
       {
@@ -437,14 +437,14 @@ namespace Selmetra.Thermography.IRImage
     protected void UpdateSpecialColorRanges(float em, float bgTempC, TemperatureUnit nativeTemperatureUnits)
     {
       this._specialRangeTemperatureCount = 0U;
-      bool flag = false;
+      bool alarmEnabled = false;
       bool insideRange = true;
       float scaleMax = 0.0f;
       float scaleMin = 0.0f;
       float sensorValue = 0.0f;
       if (this._caScaleSetup != null && this._caScaleSetup.IsEnabled())
       {
-        flag = true;
+        alarmEnabled = true;
         insideRange = this._caScaleSetup.GetInsideRange();
         scaleMin = this._caScaleSetup.GetScaleMin();
         scaleMax = this._caScaleSetup.GetScaleMax();
@@ -482,7 +482,7 @@ namespace Selmetra.Thermography.IRImage
           TempHelpers.ConvertTemp(ref valCelsius1, TemperatureUnit.Celsius, nativeTemperatureUnits);
           TempHelpers.ConvertTemp(ref valCelsius2, TemperatureUnit.Celsius, nativeTemperatureUnits);
         }
-        if (flag)
+        if (alarmEnabled)
         {
           switch (insideRange ? 1 : 0)
           {
@@ -540,8 +540,8 @@ namespace Selmetra.Thermography.IRImage
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxPowerValue = 65536U;
               // Max is truncated to two decimals. For example, 35.678 becomes 35.67, so a value
               // equal to max is not left out by rounding.
-              float num1 = (float) (Math.Floor(valCelsius2 * 100.0) / 100.0);
-              this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = num1;
+              float truncatedMax = (float) (Math.Floor(valCelsius2 * 100.0) / 100.0);
+              this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].minTemp = truncatedMax;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].maxTemp = 1E+06f;
               this._specialRangeTemperatures[(int) this._specialRangeTemperatureCount].color = 16777215U;
               ++this._specialRangeTemperatureCount;
@@ -555,21 +555,21 @@ namespace Selmetra.Thermography.IRImage
     {
       // The pointer starts at byte 3 of each entry, which is the alpha byte of a little-endian
       // ARGB value.
-      byte* numPtr = (byte*) paletteColors + 3;
+      byte* alphaPtr = (byte*) paletteColors + 3;
       uint paletteEntriesTotalCount = this._numPaletteEntries;
       if (0U >= paletteEntriesTotalCount)
         return;
-      uint num = paletteEntriesTotalCount;
+      uint remainingEntries = paletteEntriesTotalCount;
       do
       {
         // Fully transparent entries keep alpha 0, so transparency stays intact after scaling the
         // alpha.
-        if (0 != *numPtr)
-          *numPtr = irAlphaValue;
-        numPtr += 4;
-        --num;
+        if (0 != *alphaPtr)
+          *alphaPtr = irAlphaValue;
+        alphaPtr += 4;
+        --remainingEntries;
       }
-      while (num > 0U);
+      while (remainingEntries > 0U);
     }
   }
 }

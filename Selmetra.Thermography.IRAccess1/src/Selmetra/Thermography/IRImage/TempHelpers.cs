@@ -91,18 +91,17 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (!(float.IsNaN(transmissionCoeff) | float.IsInfinity(transmissionCoeff)))
 				{
-					float num = transmissionCoeff;
-					float num2 = num;
-					if ((num2 <= 0.25f) | (num2 > 1f))
+					float coeff = transmissionCoeff;
+					if ((coeff <= 0.25f) | (coeff > 1f))
 					{
 						// Values at or below 0.25 are raised to 0.3, not to the 0.25 bound, so a
 						// clamped coefficient lands strictly inside the compliant range. Values
 						// between 0.25 and 0.3 pass the range test and are left as they are.
-						if (num < 0.3f)
+						if (coeff < 0.3f)
 						{
 							transmissionCoeff = 0.3f;
 						}
-						else if (num > 1f)
+						else if (coeff > 1f)
 						{
 							transmissionCoeff = 1f;
 						}
@@ -124,17 +123,16 @@ namespace Selmetra.Thermography.IRImage
 				int result;
 				if (!(double.IsNaN(transmissionCoeff) | double.IsInfinity(transmissionCoeff)))
 				{
-					double num = transmissionCoeff;
-					double num2 = num;
-					if ((num2 <= 0.25) | (num2 > 1.0))
+					double coeff = transmissionCoeff;
+					if ((coeff <= 0.25) | (coeff > 1.0))
 					{
 						// Same clamping as the float overload: values at or below 0.25 become 0.3,
 						// values above 1 become 1, and finite in-range values are not changed.
-						if (num < 0.3)
+						if (coeff < 0.3)
 						{
 							transmissionCoeff = 0.3;
 						}
-						else if (num > 1.0)
+						else if (coeff > 1.0)
 						{
 							transmissionCoeff = 1.0;
 						}
@@ -224,15 +222,15 @@ namespace Selmetra.Thermography.IRImage
 				int result = 87;
 				if (!(float.IsNaN(em) | float.IsInfinity(em)))
 				{
-					float num = em;
+					float emissivity = em;
 					// Out-of-range emissivity is not clamped: it leaves em untouched and keeps the
 					// preset nonzero result. Only in-range values are adjusted, and then only
 					// upward.
-					if (!((num <= 0.005f) | (num > 1f)))
+					if (!((emissivity <= 0.005f) | (emissivity > 1f)))
 					{
 						// Values in (0.005, 0.01) are raised to 0.01. For example, 0.007 becomes
 						// 0.01, while 0.5 is returned unchanged with result 0.
-						if (num < 0.01f)
+						if (emissivity < 0.01f)
 						{
 							em = 0.01f;
 						}
@@ -250,12 +248,12 @@ namespace Selmetra.Thermography.IRImage
 				int result = 87;
 				if (!(double.IsNaN(em) | double.IsInfinity(em)))
 				{
-					double num = em;
+					double emissivity = em;
 					// Same rule as the float overload: only values in (0.005, 1] succeed, and the
 					// low end is lifted to 0.01.
-					if (!((num <= 0.005) | (num > 1.0)))
+					if (!((emissivity <= 0.005) | (emissivity > 1.0)))
 					{
-						if (num < 0.01)
+						if (emissivity < 0.01)
 						{
 							em = 0.01;
 						}
@@ -270,12 +268,12 @@ namespace Selmetra.Thermography.IRImage
 		{
 			checked
 			{
-				double num = em;
+				double normalizedEm = em;
 				double result;
 				// NormalizeEmissivity works on a local copy, so the caller's em is never modified.
 				// On failure the method either throws or returns 0.0, which callers must not
 				// mistake for a usable emissivity.
-				if (NormalizeEmissivity(ref num) != 0)
+				if (NormalizeEmissivity(ref normalizedEm) != 0)
 				{
 					if (throwOnError)
 					{
@@ -285,7 +283,7 @@ namespace Selmetra.Thermography.IRImage
 				}
 				else
 				{
-					result = num;
+					result = normalizedEm;
 				}
 				return result;
 			}
@@ -465,11 +463,11 @@ namespace Selmetra.Thermography.IRImage
 		{
 			checked
 			{
-				double num = temp;
+				double sourceTemp = temp;
 				int result;
 				// The value is validated in the source unit first. Anything at or below absolute
 				// zero, NaN or infinity returns a nonzero code and leaves temp unchanged.
-				if (IsValidTemp(false, num, srcTU))
+				if (IsValidTemp(false, sourceTemp, srcTU))
 				{
 					if (srcTU == desiredTU)
 					{
@@ -562,8 +560,8 @@ namespace Selmetra.Thermography.IRImage
 					case TemperatureUnit.Celsius:
 					case TemperatureUnit.Fahrenheit:
 					{
-						float num = temp;
-						if (!IsValidTemp(false, num, srcTU))
+						float sourceTemp = temp;
+						if (!IsValidTemp(false, sourceTemp, srcTU))
 						{
 							result = 13;
 							break;
@@ -631,12 +629,12 @@ namespace Selmetra.Thermography.IRImage
 		{
 			checked
 			{
-				double num = temp;
+				double convertedTemp = temp;
 				// The status code is discarded. On invalid input or units the input value is
 				// returned unconverted, so callers must pass values that are already known to be
 				// valid.
-				ConvertTemp(ref num, srcTU, desiredTU);
-				return num;
+				ConvertTemp(ref convertedTemp, srcTU, desiredTU);
+				return convertedTemp;
 			}
 		}
 
@@ -644,10 +642,10 @@ namespace Selmetra.Thermography.IRImage
 		{
 			checked
 			{
-				float num = temp;
+				float convertedTemp = temp;
 				// As with the double overload, a failed conversion returns the input unchanged.
-				ConvertTemp(ref num, srcTU, desiredTU);
-				return num;
+				ConvertTemp(ref convertedTemp, srcTU, desiredTU);
+				return convertedTemp;
 			}
 		}
 
