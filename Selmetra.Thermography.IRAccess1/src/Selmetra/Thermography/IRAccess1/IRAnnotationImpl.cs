@@ -409,12 +409,12 @@ namespace Selmetra.Thermography.IRAccess1
 
 			// The value is always created unselected and selected only after it is in the list, so
 			// Select runs on a registered value.
-			IRAnnotationValueImpl obj = new IRAnnotationValueImpl(valueName, this, false);
+			IRAnnotationValueImpl newValue = new IRAnnotationValueImpl(valueName, this, false);
 			try
 			{
 				// SortedList.Add throws ArgumentException on a duplicate key, which becomes the
 				// duplicate-value message.
-				_values.Add(valueName, obj);
+				_values.Add(valueName, newValue);
 			}
 			catch (ArgumentException)
 			{
@@ -422,9 +422,9 @@ namespace Selmetra.Thermography.IRAccess1
 			}
 			ResetFirstNextIterators();
 
-			if (appendAsSelected == true) obj.Select(true);
+			if (appendAsSelected == true) newValue.Select(true);
 
-			return obj;
+			return newValue;
 		}
 
 		/// <summary>
@@ -467,20 +467,20 @@ namespace Selmetra.Thermography.IRAccess1
 				throw new ArgumentNullException("annotationValue == nullptr");
 			}
 
-			IRAnnotationValue obj = GetAnnotationValueByName(annotationValue);
-			if (obj == null)
+			IRAnnotationValue foundValue = GetAnnotationValueByName(annotationValue);
+			if (foundValue == null)
 			{
 				return false;
 			}
 
 			// Deselect first, while the value is still linked and in the list. Then remove it by
 			// key, then unlink it.
-			obj.Select(false);
+			foundValue.Select(false);
 			// The key is read from the value's own name, which stays in step with the list through
 			// ReportRenamedAnnotationValue.
-			_values.Remove(obj.Value);
+			_values.Remove(foundValue.Value);
 
-			((IRAnnotationValueImpl)obj).UnlinkFromAnnotation();
+			((IRAnnotationValueImpl)foundValue).UnlinkFromAnnotation();
 
 			ResetFirstNextIterators();
 
@@ -501,10 +501,10 @@ namespace Selmetra.Thermography.IRAccess1
 
 			// Every value is deselected and unlinked before the list is cleared; the count is
 			// taken first because Clear empties it.
-			foreach (IRAnnotationValueImpl obj in valuesObjectList)
+			foreach (IRAnnotationValueImpl annotationValue in valuesObjectList)
 			{
-				obj.Select(false);
-				obj.UnlinkFromAnnotation();
+				annotationValue.Select(false);
+				annotationValue.UnlinkFromAnnotation();
 			}
 			_values.Clear();
 			ResetFirstNextIterators();

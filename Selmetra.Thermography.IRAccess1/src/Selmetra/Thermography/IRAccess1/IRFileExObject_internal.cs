@@ -676,7 +676,7 @@ namespace Selmetra.Thermography.IRAccess1
 													[MarshalAs(UnmanagedType.U1)] bool irCameraBehaviorMode, ref IRAccess.ImageTypes fileType, 
 													IRAccess.IDebuggingLogger log, [MarshalAs(UnmanagedType.U1)] bool showProgressBar)
 		{
-			IRMovieObjectISI obj = null;
+			IRMovieObjectISI movieObject = null;
 			// Only Romulus movies are supported; other families, or a non-movie type, leave the
 			// instance unloaded.
 			if (IRAccess.ImageTypes.IRMovie == fileType)
@@ -684,10 +684,10 @@ namespace Selmetra.Thermography.IRAccess1
 				if (imageObj.GetIRCameraFamily() == IRAccess.IR_CAMERA_FAMILY.TI_ROMULUS)
 				{
 					// IR-image video is loaded from IS3 data
-					obj = new IRMovieObjectRomulus(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
+					movieObject = new IRMovieObjectRomulus(this, imageObj, bmpGenerationSettings, irCameraBehaviorMode);
 				}
 
-				if (null == obj)
+				if (null == movieObject)
 				{
 					throw new NotSupportedException("Unsupported IR movie file");
 				}
@@ -700,9 +700,9 @@ namespace Selmetra.Thermography.IRAccess1
 				this._fullPath = fullFilePath;
 				this._fileName = Path.GetFileName(fullFilePath);
 				this._nameWithoutExtension = Path.GetFileNameWithoutExtension(_fullPath);
-				this._irObject = obj;
+				this._irObject = movieObject;
 			}
-			return obj;
+			return movieObject;
 		}
 
 
@@ -717,18 +717,18 @@ namespace Selmetra.Thermography.IRAccess1
 		/// <summary>
 		/// Dispatches to whichever wrapper type was loaded; any other type is silently skipped.
 		/// </summary>
-		private void PrepareForSave([MarshalAs(UnmanagedType.U1)] bool flag)
+		private void PrepareForSave([MarshalAs(UnmanagedType.U1)] bool persistingToDisk)
 		{
 			IRAccess.IRLoadable irObject = _irObject;
 			IRImgISI o1 = irObject as IRImgISI;
 			if (null != o1)
 			{
-				o1.PrepareForSave(flag);
+				o1.PrepareForSave(persistingToDisk);
 			} else {
 				IRMovieObjectISI o2 = irObject as IRMovieObjectISI;
 				if (null != o2)
 				{
-					o2.PrepareForSave(flag);
+					o2.PrepareForSave(persistingToDisk);
 				}
 			}
 		}

@@ -177,10 +177,10 @@ namespace Selmetra.Thermography.IRAccess1
             {
                 throw new System.InvalidOperationException();
             }
-            string text;
+            string propertyValue;
             // Null means not yet loaded; once read, the file segment is not consulted again until
             // the value is deleted.
-            if ((text = this._privateProperties[guidPropertyIndex]._propertyValue) == null)
+            if ((propertyValue = this._privateProperties[guidPropertyIndex]._propertyValue) == null)
             {
                 Selmetra.Thermography.IRData.IStringProperty property = PrivatePropertiesContainer.CreateOrGetPropertySegment(this._loader, this._privateProperties[guidPropertyIndex]._propertyName, false);
                 if (property != null)
@@ -189,12 +189,12 @@ namespace Selmetra.Thermography.IRAccess1
                 }
                 // A missing segment or null segment value is cached as an empty string, so the
                 // next call skips the file lookup.
-                if ((text = this._privateProperties[guidPropertyIndex]._propertyValue) == null)
+                if ((propertyValue = this._privateProperties[guidPropertyIndex]._propertyValue) == null)
                 {
-                    text = (this._privateProperties[guidPropertyIndex]._propertyValue = string.Empty);
+                    propertyValue = (this._privateProperties[guidPropertyIndex]._propertyValue = string.Empty);
                 }
             }
-            return text;
+            return propertyValue;
         }
 
         /// <summary>
