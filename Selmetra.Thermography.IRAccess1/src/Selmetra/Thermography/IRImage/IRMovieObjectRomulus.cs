@@ -31,8 +31,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			get
 			{
-				IS2Loader ptr = _loader.GetLoader();
-				return IIRDataServices.GetIRTSensorData_Movie(false, ptr) as CompassData;
+				IS2Loader loader = _loader.GetLoader();
+				return IIRDataServices.GetIRTSensorData_Movie(false, loader) as CompassData;
 			}
 		}
 
@@ -573,12 +573,12 @@ namespace Selmetra.Thermography.IRImage
 			[return: MarshalAs(UnmanagedType.U1)]
 			public override bool ReadUltraContrastModeField()
 			{
-				bool flag = base.ReadUltraContrastModeField();
-				if (!this._privatePaletteScaleSetupView || !flag)
+				bool ultraContrastMode = base.ReadUltraContrastModeField();
+				if (!this._privatePaletteScaleSetupView || !ultraContrastMode)
 				{
-					return flag;
+					return ultraContrastMode;
 				}
-				return flag;
+				return ultraContrastMode;
 			}
 
 			[return: MarshalAs(UnmanagedType.U1)]

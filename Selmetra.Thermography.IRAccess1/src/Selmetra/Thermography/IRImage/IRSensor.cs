@@ -162,8 +162,8 @@ namespace Selmetra.Thermography.IRImage
 			int sensorWidth = _sensorWidth;
 			// Turns a row-major index into a point. With width 320, index 650 gives y = 2 and x =
 			// 650 - 640 = 10.
-			int num = minTempIndex / sensorWidth;
-			return new Point(minTempIndex - sensorWidth * num, num);
+			int row = minTempIndex / sensorWidth;
+			return new Point(minTempIndex - sensorWidth * row, row);
 		}
 
 		/// <summary>
@@ -195,8 +195,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 		    var maxTempIndex = GetMaxTempIndex(frameIndex);
 			int sensorWidth = _sensorWidth;
-			int num = maxTempIndex / sensorWidth;
-			Point result = new Point(maxTempIndex - sensorWidth * num, num);
+			int row = maxTempIndex / sensorWidth;
+			Point result = new Point(maxTempIndex - sensorWidth * row, row);
 			return result;
 		}
 
@@ -235,12 +235,12 @@ namespace Selmetra.Thermography.IRImage
 		public virtual int GetTempCByXYIndex(int frameIndex, int x, int y, ref float tempC)
 		{
 			// Points outside the sensor return 87 and never reach GetTempCByIndex.
-			int num = TranslateSensorPoint2SensorPixelIndex(x, y);
-			if (num < 0)
+			int pixelIndex = TranslateSensorPoint2SensorPixelIndex(x, y);
+			if (pixelIndex < 0)
 			{
 				return 87;
 			}
-			return GetTempCByIndex(frameIndex, num, ref tempC);
+			return GetTempCByIndex(frameIndex, pixelIndex, ref tempC);
 		}
 
 		/// <summary>
@@ -295,11 +295,11 @@ namespace Selmetra.Thermography.IRImage
 					int sensorHeight = _sensorHeight;
 					if (y < sensorHeight)
 					{
-						int num = sensorWidth * y + x;
+						int pixelIndex = sensorWidth * y + x;
 						int result;
-						if (num >= 0 && num < sensorHeight * sensorWidth)
+						if (pixelIndex >= 0 && pixelIndex < sensorHeight * sensorWidth)
 						{
-							result = num;
+							result = pixelIndex;
 						}
 						else
 						{
@@ -327,8 +327,8 @@ namespace Selmetra.Thermography.IRImage
 		protected unsafe int ReadUnsignedSensorValue(int frameIndex, IIRSensorData sensorData, int pixelIndex)
 		{
 			int dataSize = default(int);
-			ushort* ptr = (ushort*)sensorData.GetIRSensorDataPtrDirect(frameIndex, ref dataSize);
-			return ptr[pixelIndex];
+			ushort* sensorValues = (ushort*)sensorData.GetIRSensorDataPtrDirect(frameIndex, ref dataSize);
+			return sensorValues[pixelIndex];
 		}
 
 		/// <summary>
@@ -337,15 +337,15 @@ namespace Selmetra.Thermography.IRImage
 		/// </summary>
 		protected int MakeS32(uint value, IR_SENSOR_DATA_TYPE dt)
 		{
-			ushort value2 = (ushort)value;
+			ushort low16Bits = (ushort)value;
 			int result;
 			if (dt == IR_SENSOR_DATA_TYPE.IR_SENSOR_DATA_TYPE_S16)
 			{
-				result = (short)value2;
+				result = (short)low16Bits;
 			}
 			else
 			{
-				result = value2;
+				result = low16Bits;
 			}
 			return result;
 		}

@@ -331,7 +331,7 @@ namespace Selmetra.Thermography.IRImage
                     }
                     else if (2 == valueByteAlignment)
                     {
-                        short* ptr = (short*)block.op_MemberSelection().GetMemoryPtrDirect();
+                        short* dstPtr = (short*)block.op_MemberSelection().GetMemoryPtrDirect();
 
                         ushort* srcPtr = (sensorDataType != IR_SENSOR_DATA_TYPE.IR_SENSOR_DATA_TYPE_SERIAL) ? sensorPtrEscorted : (ushort*)sensorPtr;
 
@@ -349,7 +349,7 @@ namespace Selmetra.Thermography.IRImage
                                 do
                                 {
                                     // Values above 32767 become negative in the short output.
-                                    ptr[idxData] = (short)(*sensorValPtr);
+                                    dstPtr[idxData] = (short)(*sensorValPtr);
                                     sensorValPtr++;
                                     ++idxData;
                                     i--;

@@ -23,12 +23,12 @@ namespace Selmetra.Thermography.IRImage
             short* sensorData = default;
             int errRef = default;
             sensorData = this._sensorData.GetIRSensorDataPtrDirect(frameIndex, ref errRef);
-            short* ptr = default;
+            short* pixelPtr = default;
             // Same 2-byte stride as the unsigned variant, but read as short so the value keeps its
             // sign.
-            ptr = (short*)((byte*)sensorData + pixelIndex * 2);
+            pixelPtr = (short*)((byte*)sensorData + pixelIndex * 2);
             short val = default;
-            val = *ptr;
+            val = *pixelPtr;
             return (int)val;
         }
 

@@ -49,11 +49,11 @@ namespace Selmetra.Thermography.IRImage
                 return float.NaN;
             }
 
-            float* ptr = default;
+            float* pixelPtr = default;
             // Pixels are 4-byte floats, so pixel n starts at byte offset n*4.
-            ptr = (float*)((byte*)sensorData + pixelIndex * 4);
+            pixelPtr = (float*)((byte*)sensorData + pixelIndex * 4);
             float val = default;
-            val = *ptr;
+            val = *pixelPtr;
             return val;
         }
 

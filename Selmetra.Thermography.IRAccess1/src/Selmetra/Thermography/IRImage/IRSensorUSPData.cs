@@ -19,12 +19,12 @@ namespace Selmetra.Thermography.IRImage
             short* sensorData = default;
             int errRef = default;
             sensorData = this._sensorData.GetIRSensorDataPtrDirect(frameIndex, ref errRef);
-            ushort* ptr = default;
+            ushort* pixelPtr = default;
             // Pixels are 2 bytes each, so pixel n starts at byte offset n*2; read as ushort so
             // values above 32767 are not sign-extended.
-            ptr = (ushort*)((byte*)sensorData + pixelIndex * 2);
+            pixelPtr = (ushort*)((byte*)sensorData + pixelIndex * 2);
             ushort val = default;
-            val = *ptr;
+            val = *pixelPtr;
             return (int)val;
         }
 

@@ -21,7 +21,7 @@ namespace Selmetra.Thermography.IRImage
         static SampledIRPalettes()
         {
             // Static constructor
-            uint[] array = new uint[]
+            uint[] hotterMetalEntries = new uint[]
             {
                 0U,
                 255U,
@@ -29,8 +29,8 @@ namespace Selmetra.Thermography.IRImage
                 16777215U
             };
             // 4 entries.
-            SampledIRPalettes.HotterMetalVTPaletteEntries = array;
-            uint[] array2 = new uint[]
+            SampledIRPalettes.HotterMetalVTPaletteEntries = hotterMetalEntries;
+            uint[] highContrastEntries = new uint[]
             {
                 0U,
                 16711935U,
@@ -42,12 +42,12 @@ namespace Selmetra.Thermography.IRImage
                 16777215U
             };
             // 8 entries.
-            SampledIRPalettes.HighContrastPaletteEntries = array2;
+            SampledIRPalettes.HighContrastPaletteEntries = highContrastEntries;
             // These three tables are null, so callers must check before indexing them.
             SampledIRPalettes.HighContrastVTPaletteEntries = null;
             SampledIRPalettes.RainbowVTPaletteEntries = null;
             SampledIRPalettes.IronbowVTPaletteEntries = null;
-            uint[] array3 = new uint[]
+            uint[] ironbowEntries = new uint[]
             {
                 0U,
                 5570568U,
@@ -67,7 +67,7 @@ namespace Selmetra.Thermography.IRImage
                 16777215U
             };
             // 16 entries.
-            SampledIRPalettes.IronbowPaletteEntries = array3;
+            SampledIRPalettes.IronbowPaletteEntries = ironbowEntries;
         }
     }
 }

@@ -65,8 +65,7 @@ namespace Selmetra.Thermography.IRImage
         return true;
       if (powerValueBin1 >= minPowerValue && powerValueBin1 <= maxPowerValue)
         return true;
-      uint num2 = powerValueBin2;
-      return num2 >= minPowerValue && num2 <= maxPowerValue;
+      return powerValueBin2 >= minPowerValue && powerValueBin2 <= maxPowerValue;
     }
 
     public uint count;

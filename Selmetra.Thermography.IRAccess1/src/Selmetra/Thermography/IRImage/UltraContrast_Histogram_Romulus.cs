@@ -273,20 +273,20 @@ namespace Selmetra.Thermography.IRImage
         {
             if (null != buckets)
             {
-                uint num1 = 0;
+                uint cumulativeCount = 0;
                 for (var index = 0; index < (int)bucketsLength; ++index)
                 {
                     var buckets1 = buckets;
-                    int index1 = 0;
+                    int logCount = 0;
                     // Counts of 0 and 1 both contribute 0.
                     for (uint count = buckets1[index].count >> 1; (int)count != 0; count >>= 1)
                     {
-                        ++index1;
-                        if (index1 >= 15)
+                        ++logCount;
+                        if (logCount >= 15)
                             break;
                     }
-                    num1 += (uint)index1;
-                    buckets1[index].cumulativeProcessedCount = num1;
+                    cumulativeCount += (uint)logCount;
+                    buckets1[index].cumulativeProcessedCount = cumulativeCount;
                 }
             }
         }
