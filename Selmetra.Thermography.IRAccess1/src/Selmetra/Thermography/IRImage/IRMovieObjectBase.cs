@@ -1856,14 +1856,14 @@ namespace Selmetra.Thermography.IRImage
 				}
 				// The result is a bit mask. MapIRImageBitmapPointIntoIRSensorPoint reads bit 0 as
 				// "point 0 was mapped".
-				ulong result2 = coordinatesMapper.MapIRImageBitmapPointsIntoIRSensorPoints(pointsOnIRBitmap, numPoints);
+				ulong mappedMask = coordinatesMapper.MapIRImageBitmapPointsIntoIRSensorPoints(pointsOnIRBitmap, numPoints);
 				if (modeChanged)
 				{
 					// Restores the mode saved above. An exception from the mapping call would skip
 					// this step and leave the mapper in the temporary mode.
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
-				result = result2;
+				result = mappedMask;
 			}
 			return result;
 		}
@@ -1905,12 +1905,12 @@ namespace Selmetra.Thermography.IRImage
 					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
 					modeChanged = true;
 				}
-				ulong result2 = coordinatesMapper.MapIRSensorPointsIntoIRImageBitmapPoints(pointsOnIRSensor, numPoints);
+				ulong mappedMask = coordinatesMapper.MapIRSensorPointsIntoIRImageBitmapPoints(pointsOnIRSensor, numPoints);
 				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
-				result = result2;
+				result = mappedMask;
 			}
 			return result;
 		}
@@ -1952,12 +1952,12 @@ namespace Selmetra.Thermography.IRImage
 					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
 					modeChanged = true;
 				}
-				ulong result2 = coordinatesMapper.MapIRImageBitmapRectsIntoIRSensorRects(rectsOnBitmap, numRects);
+				ulong mappedMask = coordinatesMapper.MapIRImageBitmapRectsIntoIRSensorRects(rectsOnBitmap, numRects);
 				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
-				result = result2;
+				result = mappedMask;
 			}
 			return result;
 		}
@@ -1999,12 +1999,12 @@ namespace Selmetra.Thermography.IRImage
 					coordinatesMapper.ChangeMode(effectivePIPMode, floatZoom);
 					modeChanged = true;
 				}
-				ulong result2 = coordinatesMapper.MapIRSensorRectsIntoIRImageBitmapRects(rectsOnIRSensor, numRects);
+				ulong mappedMask = coordinatesMapper.MapIRSensorRectsIntoIRImageBitmapRects(rectsOnIRSensor, numRects);
 				if (modeChanged)
 				{
 					coordinatesMapper.ChangeMode(pipmode, fractionalZoom);
 				}
-				result = result2;
+				result = mappedMask;
 			}
 			return result;
 		}
@@ -2355,11 +2355,11 @@ namespace Selmetra.Thermography.IRImage
 				ImageColorAlarm imageColorAlarm;
 				if (index < 0)
 				{
-					int result2 = 0;
-					imageColorAlarm = this._loader.GetLoader().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref result2);
+					int err = 0;
+					imageColorAlarm = this._loader.GetLoader().CreateImageColorAlarm(SegmentType.ST_IMAGE_COLOR_ALARM, ref err);
 					if (imageColorAlarm == null)
 					{
-						return result2;
+						return err;
 					}
 				}
 				else

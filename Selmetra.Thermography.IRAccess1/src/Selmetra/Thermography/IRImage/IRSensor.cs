@@ -269,16 +269,16 @@ namespace Selmetra.Thermography.IRImage
 		[return: MarshalAs(UnmanagedType.U1)]
 		protected bool IsValidPixelIndex(int sensorPixelIndex)
 		{
-			byte b;
+			byte valid;
 			if (sensorPixelIndex >= 0 && sensorPixelIndex < _sensorHeight * _sensorWidth)
 			{
-				b = 1;
+				valid = 1;
 			}
 			else
 			{
-				b = 0;
+				valid = 0;
 			}
-			return (byte)b != 0;
+			return valid != 0;
 		}
 
 		/// <summary>

@@ -198,30 +198,30 @@ namespace Selmetra.Thermography.IRImage
     /// </summary>
     protected float GetCurrentMinOrMaxTempOfTheSensor(int frameIndex, [MarshalAs(UnmanagedType.U1)] bool minRequired, TemperatureUnit desiredTempUnits)
     {
-      float tempC1 = 0.0f;
+      float tempC = 0.0f;
       if (minRequired)
       {
-        if (this._irSensor.GetMinTempC(frameIndex, ref tempC1) == 0)
+        if (this._irSensor.GetMinTempC(frameIndex, ref tempC) == 0)
         {
           if (desiredTempUnits != TemperatureUnit.Celsius)
           {
-            float tempC2 = tempC1;
-            TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, desiredTempUnits);
-            return tempC2;
+            float convertedTemp = tempC;
+            TempHelpers.ConvertTemp(ref convertedTemp, TemperatureUnit.Celsius, desiredTempUnits);
+            return convertedTemp;
           }
-          return tempC1;
+          return tempC;
         }
         return float.NaN;
       }
-      if (this._irSensor.GetMaxTempC(frameIndex, ref tempC1) == 0)
+      if (this._irSensor.GetMaxTempC(frameIndex, ref tempC) == 0)
       {
         if (desiredTempUnits != TemperatureUnit.Celsius)
         {
-          float tempC2 = tempC1;
-          TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, desiredTempUnits);
-          return tempC2;
+          float convertedTemp = tempC;
+          TempHelpers.ConvertTemp(ref convertedTemp, TemperatureUnit.Celsius, desiredTempUnits);
+          return convertedTemp;
         }
-        return tempC1;
+        return tempC;
       }
       return float.NaN;
     }
@@ -270,12 +270,12 @@ namespace Selmetra.Thermography.IRImage
         return;
       if (tempUnits != TemperatureUnit.Celsius)
       {
-        float tempC1 = scaleMin;
-        TempHelpers.ConvertTemp(ref tempC1, TemperatureUnit.Celsius, tempUnits);
-        scaleMin = tempC1;
-        float tempC2 = scaleMax;
-        TempHelpers.ConvertTemp(ref tempC2, TemperatureUnit.Celsius, tempUnits);
-        scaleMax = tempC2;
+        float convertedMin = scaleMin;
+        TempHelpers.ConvertTemp(ref convertedMin, TemperatureUnit.Celsius, tempUnits);
+        scaleMin = convertedMin;
+        float convertedMax = scaleMax;
+        TempHelpers.ConvertTemp(ref convertedMax, TemperatureUnit.Celsius, tempUnits);
+        scaleMax = convertedMax;
       }
       // The isotherm band is clamped into the current palette range and must span at least the
       // minimum span for the unit.

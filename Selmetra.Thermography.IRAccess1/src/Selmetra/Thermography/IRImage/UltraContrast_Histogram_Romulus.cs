@@ -132,71 +132,71 @@ namespace Selmetra.Thermography.IRImage
             buckets[0].highestValue_Bin = binMaxNew - 0.000009999999747378752;
             binMin = binMaxNew;
 
-            for (var index2 = 1; index2 < bucketsLength; ++index2)
+            for (var bucketIdx = 1; bucketIdx < bucketsLength; ++bucketIdx)
             {
-                buckets[index2].Init();
+                buckets[bucketIdx].Init();
                 // Lower edges after the first are truncated to two decimals, so they can drift
                 // slightly from the computed index boundaries.
-                buckets[index2].lowestValue_Bin = (int)(binMin * 100.0) / 100.0;
-                buckets[index2].highestValue_Bin = buckets[index2].lowestValue_Bin + binSpan_adjusted - 0.000009999999747378752;
+                buckets[bucketIdx].lowestValue_Bin = (int)(binMin * 100.0) / 100.0;
+                buckets[bucketIdx].highestValue_Bin = buckets[bucketIdx].lowestValue_Bin + binSpan_adjusted - 0.000009999999747378752;
                 binMin = binSpan_adjusted + binMin;
             }
 
             // The last bin is widened to the range maximum so the top value always fits.
             buckets[(int)bucketsLength - 1].highestValue_Bin = _maxValue;
 
-            for (int index2 = 0; index2 < (int)originalDataLength; ++index2)
+            for (int sampleIdx = 0; sampleIdx < (int)originalDataLength; ++sampleIdx)
             {
-                var _value = (double)originalData[index2];
+                var _value = (double)originalData[sampleIdx];
                 // The first guess comes from arithmetic; the walks below correct it against the
                 // stored, truncated bin edges.
-                var index3 = (int)((_value - minValue) / binSpan_adjusted);
-                if (index3 < 0)
+                var bucketIdx = (int)((_value - minValue) / binSpan_adjusted);
+                if (bucketIdx < 0)
                 {
-                    index3 = 0;
+                    bucketIdx = 0;
                 }
-                else if (index3 >= bucketCount)
+                else if (bucketIdx >= bucketCount)
                 {
-                    index3 = bucketCount - 1;
+                    bucketIdx = bucketCount - 1;
                 }
 
                 var buckets1 = buckets;
 
-                if (buckets1[index3].lowestValue_Bin > _value)
+                if (buckets1[bucketIdx].lowestValue_Bin > _value)
                 {
-                    if (index3 > 0)
+                    if (bucketIdx > 0)
                     {
                         do
                         {
-                            if (buckets1[index3].lowestValue_Bin <= _value)
+                            if (buckets1[bucketIdx].lowestValue_Bin <= _value)
                                 break;
-                            --index3;
-                        } while (index3 > 0);
+                            --bucketIdx;
+                        } while (bucketIdx > 0);
                     }
                 }
-                else if (buckets1[index3].highestValue_Bin < _value)
+                else if (buckets1[bucketIdx].highestValue_Bin < _value)
                 {
-                    if (index3 < bucketCount)
+                    if (bucketIdx < bucketCount)
                     {
-                        while (buckets1[index3].highestValue_Bin < _value)
+                        while (buckets1[bucketIdx].highestValue_Bin < _value)
                         {
-                            ++index3;
-                            if (index3 >= bucketCount)
+                            ++bucketIdx;
+                            if (bucketIdx >= bucketCount)
                                 break;
                         }
                     }
                 }
                 // Values outside the range are clamped into the first or last bucket rather than
                 // dropped.
-                if (index3 < 0)
+                if (bucketIdx < 0)
                 {
-                    index3 = 0;
+                    bucketIdx = 0;
                 }
-                else if (index3 >= bucketCount)
+                else if (bucketIdx >= bucketCount)
                 {
-                    index3 = bucketCount - 1;
+                    bucketIdx = bucketCount - 1;
                 }
-                buckets1[index3].Update(_value);
+                buckets1[bucketIdx].Update(_value);
             }
         }
 
