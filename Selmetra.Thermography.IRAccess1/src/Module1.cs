@@ -317,23 +317,23 @@ internal partial class Module1
 				int top = areaOfInterest.Top;
 				if (0 < rowCount)
 				{
-					float* ptr = data + (top * dataWidth + left);
+					float* rowStart = data + (top * dataWidth + left);
 					int rowsLeft = rowCount;
 					do
 					{
 						if (0 < columnCount)
 						{
-							float* ptr2 = ptr;
+							float* cell = rowStart;
 							int columnsLeft = columnCount;
 							do
 							{
-								stdDev.AppendValue(*ptr2);
-								ptr2++;
+								stdDev.AppendValue(*cell);
+								cell++;
 								columnsLeft--;
 							}
 							while (0 < columnsLeft);
 						}
-						ptr += dataWidth;
+						rowStart += dataWidth;
 						rowsLeft--;
 					}
 					while (0 < rowsLeft);
@@ -370,23 +370,23 @@ internal partial class Module1
 				int top = areaOfInterest.Top;
 				if (0 < rowCount)
 				{
-					double* ptr = data + (top * dataWidth + left);
+					double* rowStart = data + (top * dataWidth + left);
 					int rowsLeft = rowCount;
 					do
 					{
 						if (0 < columnCount)
 						{
-							double* ptr2 = ptr;
+							double* cell = rowStart;
 							int columnsLeft = columnCount;
 							do
 							{
-								stdDev.AppendValue(*ptr2);
-								ptr2++;
+								stdDev.AppendValue(*cell);
+								cell++;
 								columnsLeft--;
 							}
 							while (0 < columnsLeft);
 						}
-						ptr += dataWidth;
+						rowStart += dataWidth;
 						rowsLeft--;
 					}
 					while (0 < rowsLeft);
@@ -507,10 +507,10 @@ internal partial class Module1
 						int rowStep = -dataWidth;
 						int startIdx = left + ((row + top) * dataWidth + i);
 						int idx = startIdx;
-						float* ptr = data + startIdx;
+						float* cell = data + startIdx;
 						do
 						{
-							float value = *ptr;
+							float value = *cell;
 							if (value <= minValue)
 							{
 								minValue = value;
@@ -523,7 +523,7 @@ internal partial class Module1
 							}
 							row--;
 							idx = rowStep + idx;
-							ptr -= dataWidth;
+							cell -= dataWidth;
 						}
 						while (row >= 0);
 					}
@@ -607,8 +607,7 @@ internal partial class Module1
 					}
 					else
 					{
-						int num = driveType;
-						if (num != 1 && num != 0)
+						if (driveType != 1 && driveType != 0)
 						{
 							result = pathHandle.release();
 						}
@@ -787,7 +786,7 @@ internal partial class Module1
 	{
 		int err = 0;
 		int length = descriptors.GetLength();
-		DataSegment obj = null;
+		DataSegment segment = null;
 		int i;
 		for (i = 0; i < length; i++)
 		{
@@ -798,8 +797,8 @@ internal partial class Module1
 			}
 			if (descriptor.HasFileInfo() && !descriptor.IsUnrecognized())
 			{
-				obj = descriptor.GetSegmentObj();
-				int identityPriority = obj.GetIdentityPriority();
+				segment = descriptor.GetSegmentObj();
+				int identityPriority = segment.GetIdentityPriority();
 				if (identityPriority >= 0 && identityPriority == priority)
 				{
 					break;
@@ -809,7 +808,7 @@ internal partial class Module1
 		DataSegment result;
 		if (i < length)
 		{
-			result = obj;
+			result = segment;
 		}
 		else
 		{
@@ -894,10 +893,10 @@ internal partial class Module1
 		{
 			int maxChars = bufferLengthBytes >> 1;
 			int i = 0;
-			char* ptr = (char*)buffer;
+			char* chars = (char*)buffer;
 			while (i < maxChars)
 			{
-				if (ptr[i] == '\0')
+				if (chars[i] == '\0')
 				{
 					break;
 				}
@@ -905,7 +904,7 @@ internal partial class Module1
 			}
 			if (i < maxChars)
 			{
-				string text = null;
+				string str = null;
 				if (i == 0)
 				{
 					strLength = 0;
@@ -919,17 +918,17 @@ internal partial class Module1
 						if (lsbFirst)
 						{
 							IntPtr s = new IntPtr(buffer);
-							text = Marshal.PtrToStringUni(s, i);
+							str = Marshal.PtrToStringUni(s, i);
 						}
 						else
 						{
 							stringBuilder = new StringBuilder(i);
 							for (int j = 0; j < i; j++)
 							{
-								char c = ptr[j];
+								char c = chars[j];
 								stringBuilder.Append((char)(((int)c & 255) << 8 | (int)(c >> 8)));
 							}
-							text = stringBuilder.ToString();
+							str = stringBuilder.ToString();
 						}
 					}
 					catch (OutOfMemoryException)
@@ -938,9 +937,9 @@ internal partial class Module1
 						result = null;
 						return result;
 					}
-					strLength = text.Length;
+					strLength = str.Length;
 					errorCode = 0;
-					result = text;
+					result = str;
 				}
 			}
 			else
@@ -980,7 +979,7 @@ internal partial class Module1
 			}
 			if (i < maxBytes)
 			{
-				string text = null;
+				string str = null;
 				if (i == 0)
 				{
 					strLength = 0;
@@ -992,7 +991,7 @@ internal partial class Module1
 					try
 					{
 						IntPtr s = new IntPtr(buffer);
-						text = Marshal.PtrToStringAnsi(s, i);
+						str = Marshal.PtrToStringAnsi(s, i);
 					}
 					catch (OutOfMemoryException)
 					{
@@ -1000,9 +999,9 @@ internal partial class Module1
 						result = null;
 						return result;
 					}
-					strLength = text.Length;
+					strLength = str.Length;
 					errorCode = 0;
-					result = text;
+					result = str;
 				}
 			}
 			else
@@ -1084,7 +1083,7 @@ internal partial class Module1
 			errorCode = 13;
 			return null;
 		}
-		byte* ptr = (byte*)buffer + prefixBytes;
+		byte* strData = (byte*)buffer + prefixBytes;
 		if (charCount == 0)
 		{
 			strLength = 0;
@@ -1095,15 +1094,15 @@ internal partial class Module1
 		{
 			if (lsbFirst)
 			{
-				result = new string((char*)ptr, 0, charCount);
+				result = new string((char*)strData, 0, charCount);
 			}
 			else
 			{
 				StringBuilder stringBuilder = new StringBuilder(charCount);
-				char* ptr2 = (char*)ptr;
+				char* chars = (char*)strData;
 				for (int j = 0; j < charCount; j++)
 				{
-					char c = ptr2[j];
+					char c = chars[j];
 					stringBuilder.Append((char)(((int)c & 255) << 8 | (int)(c >> 8)));
 				}
 				result = stringBuilder.ToString();
@@ -1423,33 +1422,33 @@ internal partial class Module1
 			else
 			{
 				err = 0;
-				string text = null;
+				string str = null;
 				try
 				{
 					if (strLen < 0)
 					{
-						text = new string(chars);
+						str = new string(chars);
 					}
 					else
 					{
 						if (strLen == 0)
 						{
-							text = string.Empty;
+							str = string.Empty;
 						}
 						else
 						{
-							text = new string(chars, 0, strLen);
+							str = new string(chars, 0, strLen);
 						}
 					}
 				}
 				catch (OutOfMemoryException)
 				{
 				}
-				if (text == null)
+				if (str == null)
 				{
 					err = 8;
 				}
-				result = text;
+				result = str;
 			}
 		}
 		return result;
@@ -1461,7 +1460,7 @@ internal partial class Module1
 		string result;
 		if (str1 != null && str2 != null)
 		{
-			string text = null;
+			string concatenated = null;
 			int length = str1.Length;
 			// The combined length is checked against the same 2^30 limit before the concatenation.
 			if ((str2.Length + length & -1073741824) != 0)
@@ -1473,13 +1472,13 @@ internal partial class Module1
 			{
 				try
 				{
-					text = str1 + str2;
+					concatenated = str1 + str2;
 				}
 				catch (OutOfMemoryException)
 				{
 				}
 				int concatErr;
-				if (text != null)
+				if (concatenated != null)
 				{
 					concatErr = 0;
 				}
@@ -1488,7 +1487,7 @@ internal partial class Module1
 					concatErr = 8;
 				}
 				err = concatErr;
-				result = text;
+				result = concatenated;
 			}
 		}
 		else
@@ -1527,13 +1526,13 @@ internal partial class Module1
 				{
 					if (temps != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedFloats_SubtractValue(temps, numTemps, -273.15f);
 						if (normalize)
 						{
-							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
+							normalizeErr = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
@@ -1559,13 +1558,13 @@ internal partial class Module1
 					{
 						if (temps != null && numTemps > 0)
 						{
-							int num2 = 0;
+							int normalizeErr = 0;
 							SIMDHelpers.PackedFloats_IncrementByValue(temps, numTemps, -273.15f);
 							if (normalize)
 							{
-								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
+								normalizeErr = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}
-							result = num2;
+							result = normalizeErr;
 						}
 						else
 						{
@@ -1625,13 +1624,13 @@ internal partial class Module1
 				{
 					if (temps != null && numTemps > 0)
 					{
-						int num = 0;
+						int normalizeErr = 0;
 						SIMDHelpers.PackedDoubles_SubtractValue(temps, numTemps, -273.15);
 						if (normalize)
 						{
-							num = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
+							normalizeErr = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Kelvin);
 						}
-						result = num;
+						result = normalizeErr;
 					}
 					else
 					{
@@ -1657,13 +1656,13 @@ internal partial class Module1
 					{
 						if (temps != null && numTemps > 0)
 						{
-							int num2 = 0;
+							int normalizeErr = 0;
 							SIMDHelpers.PackedDoubles_IncrementByValue(temps, numTemps, -273.15);
 							if (normalize)
 							{
-								num2 = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
+								normalizeErr = TempHelpers.NormalizeTemperatures(temps, numTemps, TemperatureUnit.Celsius);
 							}
-							result = num2;
+							result = normalizeErr;
 						}
 						else
 						{
