@@ -24,9 +24,9 @@ namespace ClrMarshal
 
         private void DisposeHandle()
         {
-            NemesisImageInfoRoot NemesisImageInfoRoot = m_handle;
+            NemesisImageInfoRoot handle = m_handle;
             int hasHandle;
-            if (NemesisImageInfoRoot == null)
+            if (handle == null)
             {
                 hasHandle = 0;
             }
@@ -36,10 +36,10 @@ namespace ClrMarshal
             }
             if ((byte)hasHandle != 0)
             {
-                NemesisImageInfoRoot NemesisImageInfoRoot2 = NemesisImageInfoRoot;
-                if (NemesisImageInfoRoot2 != null)
+                NemesisImageInfoRoot toDispose = handle;
+                if (toDispose != null)
                 {
-                    ((IDisposable)NemesisImageInfoRoot2).Dispose();
+                    ((IDisposable)toDispose).Dispose();
                 }
             }
         }
@@ -96,10 +96,10 @@ namespace ClrMarshal
                 }
                 if ((byte)hasHandle != 0)
                 {
-                    NemesisImageInfoRoot NemesisImageInfoRoot = handle;
-                    if (NemesisImageInfoRoot != null)
+                    NemesisImageInfoRoot toDispose = handle;
+                    if (toDispose != null)
                     {
-                        ((IDisposable)NemesisImageInfoRoot).Dispose();
+                        ((IDisposable)toDispose).Dispose();
                     }
                 }
                 m_handle = _new_ptr;

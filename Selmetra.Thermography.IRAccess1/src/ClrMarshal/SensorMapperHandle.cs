@@ -16,11 +16,11 @@ namespace ClrMarshal
     /// </summary>
     private void DisposeHandle()
     {
-      Selmetra.Thermography.IRImage.IRSensor2IRBitmapCoordinatesMapper ptr;
+      Selmetra.Thermography.IRImage.IRSensor2IRBitmapCoordinatesMapper handle;
       if (m_handle != null) {
-        ptr = m_handle;
-        if (ptr != null) {
-          ((System.IDisposable) ptr).Dispose();
+        handle = m_handle;
+        if (handle != null) {
+          ((System.IDisposable) handle).Dispose();
         }
       }
     }
@@ -64,15 +64,15 @@ namespace ClrMarshal
     /// </summary>
     public void reset(Selmetra.Thermography.IRImage.IRSensor2IRBitmapCoordinatesMapper _new_ptr)
     {
-      Selmetra.Thermography.IRImage.IRSensor2IRBitmapCoordinatesMapper ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRImage.IRSensor2IRBitmapCoordinatesMapper oldHandle;
+      oldHandle = m_handle;
       // Passing the object already held must do nothing. Without this check it would be disposed
       // and then kept as the live handle.
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          var v1 = ptr;
-          if (v1 != null) {
-            ((System.IDisposable) v1).Dispose();
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          var toDispose = oldHandle;
+          if (toDispose != null) {
+            ((System.IDisposable) toDispose).Dispose();
           }
         }
         // Assigned only after the old object is disposed. If that Dispose throws, the field keeps
@@ -97,13 +97,13 @@ namespace ClrMarshal
     /// </summary>
     public void reset(Selmetra.Thermography.IRImage.BlendingLevel _new_ptr)
     {
-      Selmetra.Thermography.IRImage.BlendingLevel ptr;
-      ptr = m_handle;
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          var v1 = ptr;
-          if (v1 != null) {
-            ((System.IDisposable) v1).Dispose();
+      Selmetra.Thermography.IRImage.BlendingLevel oldHandle;
+      oldHandle = m_handle;
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          var toDispose = oldHandle;
+          if (toDispose != null) {
+            ((System.IDisposable) toDispose).Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -111,11 +111,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      Selmetra.Thermography.IRImage.BlendingLevel ptr;
+      Selmetra.Thermography.IRImage.BlendingLevel handle;
       if (m_handle != null) {
-        ptr = m_handle;
-        if (ptr != null) {
-          ((System.IDisposable) ptr).Dispose();
+        handle = m_handle;
+        if (handle != null) {
+          ((System.IDisposable) handle).Dispose();
         }
       }
     }
@@ -151,11 +151,11 @@ namespace ClrMarshal
     private Selmetra.Thermography.IRData.IUpgradedFeaturesData m_handle;
     private void DisposeHandle()
     {
-      System.IDisposable ptr;
+      System.IDisposable disposable;
       if (m_handle != null) {
-        ptr = m_handle as System.IDisposable;
-        if (ptr != null) {
-          ptr.Dispose();
+        disposable = m_handle as System.IDisposable;
+        if (disposable != null) {
+          disposable.Dispose();
         }
       }
     }
@@ -197,16 +197,16 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.IUpgradedFeaturesData _new_ptr)
     {
-      Selmetra.Thermography.IRData.IUpgradedFeaturesData ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.IUpgradedFeaturesData oldHandle;
+      oldHandle = m_handle;
       // On interface types != compares references, so this matches the ReferenceEquals check in
       // the class-typed wrappers. Passing the same object back does nothing.
-      if (ptr != _new_ptr) {
-        if (ptr != null) {
+      if (oldHandle != _new_ptr) {
+        if (oldHandle != null) {
           // The 'as' test lets reset accept implementations that hold nothing to release.
-          System.IDisposable ptr2 = ptr as System.IDisposable;
-          if (ptr2 != null) {
-            ptr2.Dispose();
+          System.IDisposable disposable = oldHandle as System.IDisposable;
+          if (disposable != null) {
+            disposable.Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -233,11 +233,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      System.IDisposable ptr;
+      System.IDisposable disposable;
       if (m_handle != null) {
-        ptr = m_handle as System.IDisposable;
-        if (ptr != null) {
-          ptr.Dispose();
+        disposable = m_handle as System.IDisposable;
+        if (disposable != null) {
+          disposable.Dispose();
         }
       }
     }
@@ -265,14 +265,14 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.IIRCameraInfo2 _new_ptr)
     {
-      Selmetra.Thermography.IRData.IIRCameraInfo2 ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.IIRCameraInfo2 oldHandle;
+      oldHandle = m_handle;
       // Reference comparison: re-storing the current object must not dispose it.
-      if (ptr != _new_ptr) {
-        if (ptr != null) {
-          System.IDisposable ptr2 = ptr as System.IDisposable;
-          if (ptr2 != null) {
-            ptr2.Dispose();
+      if (oldHandle != _new_ptr) {
+        if (oldHandle != null) {
+          System.IDisposable disposable = oldHandle as System.IDisposable;
+          if (disposable != null) {
+            disposable.Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -295,11 +295,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      System.IDisposable ptr;
+      System.IDisposable disposable;
       if (m_handle != null) {
-        ptr = m_handle as System.IDisposable;
-        if (ptr != null) {
-          ptr.Dispose();
+        disposable = m_handle as System.IDisposable;
+        if (disposable != null) {
+          disposable.Dispose();
         }
       }
     }
@@ -331,14 +331,14 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.IIRImageInfo _new_ptr)
     {
-      Selmetra.Thermography.IRData.IIRImageInfo ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.IIRImageInfo oldHandle;
+      oldHandle = m_handle;
       // Reference comparison. The same object passed again stays alive and held.
-      if (ptr != _new_ptr) {
-        if (ptr != null) {
-          System.IDisposable ptr2 = ptr as System.IDisposable;
-          if (ptr2 != null) {
-            ptr2.Dispose();
+      if (oldHandle != _new_ptr) {
+        if (oldHandle != null) {
+          System.IDisposable disposable = oldHandle as System.IDisposable;
+          if (disposable != null) {
+            disposable.Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -362,14 +362,14 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.IRPaletteScaleProxy _new_ptr)
     {
-      Selmetra.Thermography.IRData.IRPaletteScaleProxy ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.IRPaletteScaleProxy oldHandle;
+      oldHandle = m_handle;
       // Re-storing the held proxy must not dispose it.
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          var v1 = ptr;
-          if (v1 != null) {
-            ((System.IDisposable) v1).Dispose();
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          var toDispose = oldHandle;
+          if (toDispose != null) {
+            ((System.IDisposable) toDispose).Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -377,11 +377,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      Selmetra.Thermography.IRData.IRPaletteScaleProxy ptr;
+      Selmetra.Thermography.IRData.IRPaletteScaleProxy handle;
       if (m_handle != null) {
-        ptr = m_handle;
-        if (ptr != null) {
-          ((System.IDisposable) ptr).Dispose();
+        handle = m_handle;
+        if (handle != null) {
+          ((System.IDisposable) handle).Dispose();
         }
       }
     }
@@ -424,14 +424,14 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.TempIsothermScaleProxy _new_ptr)
     {
-      Selmetra.Thermography.IRData.TempIsothermScaleProxy ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.TempIsothermScaleProxy oldHandle;
+      oldHandle = m_handle;
       // Re-storing the held proxy must not dispose it.
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          var v1 = ptr;
-          if (v1 != null) {
-            ((System.IDisposable) v1).Dispose();
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          var toDispose = oldHandle;
+          if (toDispose != null) {
+            ((System.IDisposable) toDispose).Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -439,11 +439,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      Selmetra.Thermography.IRData.TempIsothermScaleProxy ptr;
+      Selmetra.Thermography.IRData.TempIsothermScaleProxy handle;
       if (m_handle != null) {
-        ptr = m_handle;
-        if (ptr != null) {
-          ((System.IDisposable) ptr).Dispose();
+        handle = m_handle;
+        if (handle != null) {
+          ((System.IDisposable) handle).Dispose();
         }
       }
     }
@@ -486,14 +486,14 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRData.TempAlarmScaleProxy _new_ptr)
     {
-      Selmetra.Thermography.IRData.TempAlarmScaleProxy ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRData.TempAlarmScaleProxy oldHandle;
+      oldHandle = m_handle;
       // Re-storing the held proxy must not dispose it.
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          var v1 = ptr;
-          if (v1 != null) {
-            ((System.IDisposable) v1).Dispose();
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          var toDispose = oldHandle;
+          if (toDispose != null) {
+            ((System.IDisposable) toDispose).Dispose();
           }
         }
         m_handle = _new_ptr;
@@ -501,11 +501,11 @@ namespace ClrMarshal
     }
     private void DisposeHandle()
     {
-      Selmetra.Thermography.IRData.TempAlarmScaleProxy ptr;
+      Selmetra.Thermography.IRData.TempAlarmScaleProxy handle;
       if (m_handle != null) {
-        ptr = m_handle;
-        if (ptr != null) {
-          ((System.IDisposable) ptr).Dispose();
+        handle = m_handle;
+        if (handle != null) {
+          ((System.IDisposable) handle).Dispose();
         }
       }
     }
@@ -545,11 +545,11 @@ namespace ClrMarshal
     private Selmetra.Thermography.IRImage.SensorFOV m_handle;
     private void DisposeHandle()
     {
-      System.IDisposable ptr;
+      System.IDisposable disposable;
       if (m_handle != null) {
-        ptr = m_handle as System.IDisposable;
-        if (ptr != null) {
-          ptr.Dispose();
+        disposable = m_handle as System.IDisposable;
+        if (disposable != null) {
+          disposable.Dispose();
         }
       }
     }
@@ -581,15 +581,15 @@ namespace ClrMarshal
     }
     public void reset(Selmetra.Thermography.IRImage.SensorFOV _new_ptr)
     {
-      Selmetra.Thermography.IRImage.SensorFOV ptr;
-      ptr = m_handle;
+      Selmetra.Thermography.IRImage.SensorFOV oldHandle;
+      oldHandle = m_handle;
       // Re-storing the held object must not dispose it. Null empties the wrapper after disposing
       // the old object.
-      if (!object.ReferenceEquals(ptr, _new_ptr)) {
-        if (ptr != null) {
-          System.IDisposable ptr2 = ptr as System.IDisposable;
-          if (ptr2 != null) {
-            ptr2.Dispose();
+      if (!object.ReferenceEquals(oldHandle, _new_ptr)) {
+        if (oldHandle != null) {
+          System.IDisposable disposable = oldHandle as System.IDisposable;
+          if (disposable != null) {
+            disposable.Dispose();
           }
         }
         m_handle = _new_ptr;
