@@ -124,7 +124,7 @@ namespace Selmetra.Thermography.IS2
             DataSerializer dataSerializer;
             int allocatedBytes;
             void* memoryPtrDirect;
-            int num = -1;
+            int loadResult = -1;
             memoryPtrDirect = (void*) data.op_MemberSelection().GetMemoryPtrDirect();
             allocatedBytes = (int) data.op_MemberSelection().GetNumAllocatedBytes();
             TI_FAMILY detectedTIDeviceFamily = base.m_loader.GetDetectedTIDeviceFamily();
@@ -136,11 +136,11 @@ namespace Selmetra.Thermography.IS2
             // leading 32-bit words can be read.
             if ((detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
             {
-                uint num4 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
-                uint num3 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
+                uint version = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
+                uint size = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
                 // The first word is taken as the version and the second as the size; only version
                 // 1 with size 0x38 builds a V1 extension.
-                if ((num4 == 1) && (num3 == 0x38))
+                if ((version == 1) && (size == 0x38))
                 {
                     try
                     {
@@ -156,7 +156,7 @@ namespace Selmetra.Thermography.IS2
                     }
                     else
                     {
-                        num = this.m_calDataExtension.op_MemberSelection().LoadFromTopLevelData(data, reload, ref err);
+                        loadResult = this.m_calDataExtension.op_MemberSelection().LoadFromTopLevelData(data, reload, ref err);
                     }
                 }
                 // Any nonzero err, whether left over or set by the inner load, drops through to
@@ -164,7 +164,7 @@ namespace Selmetra.Thermography.IS2
                 if (err == 0)
                 {
                     GC.KeepAlive(this);
-                    return num;
+                    return loadResult;
                 }
             }
             this.m_calDataExtension.reset(null);
@@ -338,10 +338,10 @@ namespace Selmetra.Thermography.IS2
             }
             // The image blob follows the 0x34-byte header in the output and runs from the blob
             // offset to the end of the data block.
-            int num = outStream.Write((byte*) (base.GetIS2DataPtr() + ((int) this.m_thumbnailDataBlobOffset)), (int) (base.GetIS2DataSizeBytes() - ((ulong) this.m_thumbnailDataBlobOffset)), outStreamOffset + 0x34, true);
-            if (num != 0)
+            int writeErr = outStream.Write((byte*) (base.GetIS2DataPtr() + ((int) this.m_thumbnailDataBlobOffset)), (int) (base.GetIS2DataSizeBytes() - ((ulong) this.m_thumbnailDataBlobOffset)), outStreamOffset + 0x34, true);
+            if (writeErr != 0)
             {
-                err = num;
+                err = writeErr;
                 return -1;
             }
             // Bytes written are header plus blob, e.g. data size 1000 and blob offset 52 give 1000
@@ -370,27 +370,27 @@ namespace Selmetra.Thermography.IS2
         [return: MarshalAs(UnmanagedType.U1)]
         protected override unsafe bool IsLoadedDataValid()
         {
-            bool flag = false;
+            bool isValid = false;
             THUMBNAIL_DATA_HEADER_V1* memoryPtrDirect = (THUMBNAIL_DATA_HEADER_V1*) this.GetThumbnailDataHeader();
             if (((memoryPtrDirect != null) && (base.GetIS2DataEmbeddedVersion() == 1)) && (base.GetIS2DataEmbeddedSize() == 0x34))
             {
-                uint num = (uint) *((int*) (((byte*) memoryPtrDirect) + 20));
+                uint width = (uint) *((int*) (((byte*) memoryPtrDirect) + 20));
                 // Width must be nonzero, under 0x100 and a multiple of 4; for example 160 passes,
                 // 162 fails on the low bits and 256 fails on the range.
-                if (((num != 0) && (num < 0x100)) && (0 == (num & 3)))
+                if (((width != 0) && (width < 0x100)) && (0 == (width & 3)))
                 {
-                    uint num2 = (uint) *((int*) (((byte*) memoryPtrDirect) + 24));
+                    uint height = (uint) *((int*) (((byte*) memoryPtrDirect) + 24));
                     // Height follows the same rule as width, and the int at offset 28 must equal
                     // 2.
-                    if (((num2 != 0) && (num2 < 0x100)) && ((0 == (num2 & 3)) && (2 == *((int*) (((byte*) memoryPtrDirect) + 28)))))
+                    if (((height != 0) && (height < 0x100)) && ((0 == (height & 3)) && (2 == *((int*) (((byte*) memoryPtrDirect) + 28)))))
                     {
                         // The int at offset 8 must be zero; only then does the header count as
                         // valid.
-                        flag |= 0 == *((int*) (((byte*) memoryPtrDirect) + 8));
+                        isValid |= 0 == *((int*) (((byte*) memoryPtrDirect) + 8));
                     }
                 }
             }
-            return flag;
+            return isValid;
         }
 
         [HandleProcessCorruptedStateExceptions]
@@ -540,7 +540,7 @@ namespace Selmetra.Thermography.IS2
             DataSerializer dataSerializer;
             int allocatedBytes;
             void* memoryPtrDirect;
-            int num = -1;
+            int loadResult = -1;
             memoryPtrDirect = (void*) data.op_MemberSelection().GetMemoryPtrDirect();
             allocatedBytes = (int) data.op_MemberSelection().GetNumAllocatedBytes();
             TI_FAMILY detectedTIDeviceFamily = base.m_loader.GetDetectedTIDeviceFamily();
@@ -554,10 +554,10 @@ namespace Selmetra.Thermography.IS2
             }
             else if ((detectedTIDeviceFamily == TI_FAMILY.NEMESIS_TI_FAMILY) && ((allocatedBytes > 0) && (allocatedBytes > 8)))
             {
-                uint num4 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
-                uint num3 = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
+                uint version = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 0);
+                uint size = dataSerializer.U32FromBuffer((byte*) memoryPtrDirect, 4);
                 // Only version 1 with a 0x34-byte header builds a V1 thumbnail.
-                if ((num4 == 1) && (num3 == 0x34))
+                if ((version == 1) && (size == 0x34))
                 {
                     try
                     {
@@ -573,14 +573,14 @@ namespace Selmetra.Thermography.IS2
                     }
                     else
                     {
-                        num = this.m_thumbnailData.op_MemberSelection().LoadFromTopLevelData(data, reload, ref err);
+                        loadResult = this.m_thumbnailData.op_MemberSelection().LoadFromTopLevelData(data, reload, ref err);
                     }
                 }
             }
             if (err == 0)
             {
                 GC.KeepAlive(this);
-                return num;
+                return loadResult;
             }
             // On any failure the held thumbnail object is disposed, so IsInitialized reports false
             // afterwards.
@@ -699,37 +699,37 @@ namespace Selmetra.Thermography.IS2
 
         public virtual unsafe uint GetDSPVersion()
         {
-            uint num;
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            num = uint.MaxValue;
-            if (ptr != null)
+            uint version;
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            version = uint.MaxValue;
+            if (infoData != null)
             {
-                num = (uint) *((int*) (((byte*) ptr) + 80));
+                version = (uint) *((int*) (((byte*) infoData) + 80));
                 // When the low byte is zero the second byte is moved into it and the upper 16 bits
                 // are kept, e.g. 0x00020300 becomes 0x00020003; a nonzero low byte is returned as
                 // stored. uint.MaxValue means no data.
-                if (0 == (num & 0xff))
+                if (0 == (version & 0xff))
                 {
-                    num = ((num >> 8) & 0xff) | (num & 0xffff0000);
+                    version = ((version >> 8) & 0xff) | (version & 0xffff0000);
                 }
             }
-            return num;
+            return version;
         }
 
         public virtual unsafe uint GetOCAVersion()
         {
-            uint num;
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            num = uint.MaxValue;
-            if (ptr != null)
+            uint version;
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            version = uint.MaxValue;
+            if (infoData != null)
             {
-                num = (uint) *((int*) (((byte*) ptr) + 68));
-                if (0 == (num & 0xff))
+                version = (uint) *((int*) (((byte*) infoData) + 68));
+                if (0 == (version & 0xff))
                 {
-                    num = ((num >> 8) & 0xff) | (num & 0xffff0000);
+                    version = ((version >> 8) & 0xff) | (version & 0xffff0000);
                 }
             }
-            return num;
+            return version;
         }
 
         public virtual long GetImageTimestampInWindowsFormat()
@@ -744,38 +744,38 @@ namespace Selmetra.Thermography.IS2
 
         public virtual unsafe ulong GetEncodedCalibrationDate64()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ulong) ((ptr != null) ? *((long*) (((byte*) ptr) + 0x2c)) : 0L);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ulong) ((infoData != null) ? *((long*) (((byte*) infoData) + 0x2c)) : 0L);
         }
 
         public virtual unsafe ulong GetEncodedSerialNumber64()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ulong) ((ptr != null) ? *((long*) (((byte*) ptr) + 0x34)) : 0L);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ulong) ((infoData != null) ? *((long*) (((byte*) infoData) + 0x34)) : 0L);
         }
 
         public virtual unsafe TI_FAMILY GetTIDeviceFamily()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (TI_FAMILY) ((ptr != null) ? *((int*) (((byte*) ptr) + 8)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (TI_FAMILY) ((infoData != null) ? *((int*) (((byte*) infoData) + 8)) : 0);
         }
 
         public virtual unsafe uint GetTIDeviceModelID()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (uint) ((ptr != null) ? *((int*) (((byte*) ptr) + 12)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (uint) ((infoData != null) ? *((int*) (((byte*) infoData) + 12)) : 0);
         }
 
         public virtual unsafe ushort GetIRSensorWidth()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ushort) ((ptr != null) ? *((int*) (((byte*) ptr) + 20)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ushort) ((infoData != null) ? *((int*) (((byte*) infoData) + 20)) : 0);
         }
 
         public virtual unsafe ushort GetIRSensorHeight()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ushort) ((ptr != null) ? *((int*) (((byte*) ptr) + 24)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ushort) ((infoData != null) ? *((int*) (((byte*) infoData) + 24)) : 0);
         }
 
         public virtual ushort GetModelIRSensorHeight()
@@ -790,32 +790,32 @@ namespace Selmetra.Thermography.IS2
 
         public virtual unsafe ushort GetVLSensorWidth()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ushort) ((ptr != null) ? *((int*) (((byte*) ptr) + 28)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ushort) ((infoData != null) ? *((int*) (((byte*) infoData) + 28)) : 0);
         }
 
         public virtual unsafe ushort GetVLSensorHeight()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (ushort) ((ptr != null) ? *((int*) (((byte*) ptr) + 0x20)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (ushort) ((infoData != null) ? *((int*) (((byte*) infoData) + 0x20)) : 0);
         }
 
         public virtual unsafe int GetFirstCenterPointPixelIndex()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return ((ptr != null) ? *((int*) (((byte*) ptr) + 36)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return ((infoData != null) ? *((int*) (((byte*) infoData) + 36)) : 0);
         }
 
         public virtual unsafe uint GetCenterPointPixelsCount()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (uint) ((ptr != null) ? *((int*) (((byte*) ptr) + 40)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (uint) ((infoData != null) ? *((int*) (((byte*) infoData) + 40)) : 0);
         }
 
         public virtual unsafe uint GetMaxInCameraAudioAnnotationDurationSecs()
         {
-            THERMAL_IMAGER_INFO_DATA_V2* ptr = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
-            return (uint) ((ptr != null) ? *((int*) (((byte*) ptr) + 0x68)) : 0);
+            THERMAL_IMAGER_INFO_DATA_V2* infoData = (THERMAL_IMAGER_INFO_DATA_V2*) ((void*) base.GetIS2DataPtr());
+            return (uint) ((infoData != null) ? *((int*) (((byte*) infoData) + 0x68)) : 0);
         }
 
         public virtual string GetTIDeviceSerialNumberString()
@@ -917,43 +917,43 @@ namespace Selmetra.Thermography.IS2
                 return false;
             }
             ushort vLSensorWidth = this.GetVLSensorWidth();
-            ushort num2 = this.GetVLSensorHeight();
+            ushort vLSensorHeight = this.GetVLSensorHeight();
             ushort iRSensorWidth = this.GetIRSensorWidth();
             ushort iRSensorHeight = this.GetIRSensorHeight();
-            bool flag = false;
+            bool vLSensorSizeOk = false;
             // Accepted visible-light sizes are 0x4b0 by 0x640, 240 by 320, or 0 by 0 for a camera
             // without a visible sensor; any other width fails, even with a matching height.
             if (vLSensorWidth == 0x4b0)
             {
-                flag = (num2 == 0x640);
+                vLSensorSizeOk = (vLSensorHeight == 0x640);
             }
             else if (vLSensorWidth == 240)
             {
-                flag = (num2 == 320);
+                vLSensorSizeOk = (vLSensorHeight == 320);
             }
             else
             {
-                flag = ((vLSensorWidth == 0) && (num2 == 0));
+                vLSensorSizeOk = ((vLSensorWidth == 0) && (vLSensorHeight == 0));
             }
-            bool flag2 = false;
+            bool iRSensorSizeOk = false;
             // Accepted IR sensor sizes are 120 by 160, 80 by 80 and 60 by 80; anything else leaves
-            // flag2 false.
+            // iRSensorSizeOk false.
             if (iRSensorWidth == 120)
             {
-                flag2 = (iRSensorHeight == 160);
+                iRSensorSizeOk = (iRSensorHeight == 160);
             }
             else if (iRSensorWidth == 80)
             {
-                flag2 = (iRSensorHeight == 80);
+                iRSensorSizeOk = (iRSensorHeight == 80);
             }
             else
             {
-                flag2 = ((iRSensorWidth == 60) && (iRSensorHeight == 80));
+                iRSensorSizeOk = ((iRSensorWidth == 60) && (iRSensorHeight == 80));
             }
             // The block passes only if all hold: embedded version 2, embedded size 0x174, device
             // family AM3359, an accepted IR sensor pair, exactly one center-point pixel, the top
             // bit of the OCA version clear and the top bit of the 64-bit calibration date clear.
-            return ((((((base.GetIS2DataEmbeddedVersion() == 2) && (base.GetIS2DataEmbeddedSize() == 0x174)) && ((this.GetTIDeviceFamily() == TI_FAMILY.ROMULUS_TI_FAMILY))) && (flag2 && (this.GetCenterPointPixelsCount() == 1))) && (flag && (0 == (this.GetOCAVersion() & 0x80000000)))) && (0 == (this.GetEncodedCalibrationDate64() & 0x8000000000000000UL)));
+            return ((((((base.GetIS2DataEmbeddedVersion() == 2) && (base.GetIS2DataEmbeddedSize() == 0x174)) && ((this.GetTIDeviceFamily() == TI_FAMILY.ROMULUS_TI_FAMILY))) && (iRSensorSizeOk && (this.GetCenterPointPixelsCount() == 1))) && (vLSensorSizeOk && (0 == (this.GetOCAVersion() & 0x80000000)))) && (0 == (this.GetEncodedCalibrationDate64() & 0x8000000000000000UL)));
         }
 
         [HandleProcessCorruptedStateExceptions]
