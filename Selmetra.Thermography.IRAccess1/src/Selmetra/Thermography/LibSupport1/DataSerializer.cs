@@ -84,9 +84,9 @@ namespace Selmetra.Thermography.LibSupport1
 
         public unsafe override ulong U64FromBuffer(byte* buffer, System.Int32 offs)
         {
-            uint num = this.U32FromBuffer(buffer, offs);
-            uint num2 = this.U32FromBuffer(buffer, offs + 4);
-            ulong result = (ulong)num2 | (ulong)num << 32;
+            uint high = this.U32FromBuffer(buffer, offs);
+            uint low = this.U32FromBuffer(buffer, offs + 4);
+            ulong result = (ulong)low | (ulong)high << 32;
             return result;
         }
 
@@ -98,10 +98,10 @@ namespace Selmetra.Thermography.LibSupport1
 
         public unsafe override Int64 S64FromBuffer(byte* buffer, System.Int32 offs)
         {
-            uint num = this.U32FromBuffer(buffer, offs);
-            uint num2 = this.U32FromBuffer(buffer, offs + 4);
+            uint high = this.U32FromBuffer(buffer, offs);
+            uint low = this.U32FromBuffer(buffer, offs + 4);
             // Reinterprets the unsigned bits, so a value with its top bit set comes back negative.
-            long result = (long)((ulong)num2 | (ulong)num << 32);
+            long result = (long)((ulong)low | (ulong)high << 32);
             return result;
         }
 
@@ -111,17 +111,17 @@ namespace Selmetra.Thermography.LibSupport1
         /// </summary>
         public unsafe override void GuidToBuffer(byte* buffer, System.Int32 offs, System.Guid guid)
         {
-            byte* ptr = buffer + offs;
-            byte[] array = guid.ToByteArray();
-            int num = 0;
-            if (0 < array.Length)
+            byte* dest = buffer + offs;
+            byte[] guidBytes = guid.ToByteArray();
+            int i = 0;
+            if (0 < guidBytes.Length)
             {
                 do
                 {
-                    ptr[num] = array[num];
-                    num++;
+                    dest[i] = guidBytes[i];
+                    i++;
                 }
-                while (num < array.Length);
+                while (i < guidBytes.Length);
             }
         }
 
@@ -140,10 +140,10 @@ namespace Selmetra.Thermography.LibSupport1
         // The 16 bytes GuidToBuffer writes.
         public unsafe override System.Guid GuidFromBuffer(byte* buffer, System.Int32 offs)
         {
-            byte[] array = new byte[16];
+            byte[] guidBytes = new byte[16];
             for (int i = 0; i < 16; i++)
-                array[i] = buffer[offs + i];
-            return new System.Guid(array);
+                guidBytes[i] = buffer[offs + i];
+            return new System.Guid(guidBytes);
         }
 
         // Byte arrays are copied as they are: byte order does not apply to them.
@@ -228,8 +228,7 @@ namespace Selmetra.Thermography.LibSupport1
 
         public unsafe override System.UInt32 U32FromBuffer(byte* buffer, System.Int32 offs)
         {
-            int num = *(int*)(buffer + offs);
-            return (uint)num;
+            return (uint)*(int*)(buffer + offs);
         }
 
         public unsafe override void S64ToBuffer(byte* buffer, System.Int32 offs, Int64 int64_value)
@@ -249,8 +248,7 @@ namespace Selmetra.Thermography.LibSupport1
 
         public unsafe override ulong U64FromBuffer(byte* buffer, System.Int32 offs)
         {
-            long num = *(long*)(buffer + offs);
-            return (ulong)num;
+            return (ulong)*(long*)(buffer + offs);
         }
 
         public unsafe override void FloatToBuffer(byte* buffer, System.Int32 offs, System.Single float_value)

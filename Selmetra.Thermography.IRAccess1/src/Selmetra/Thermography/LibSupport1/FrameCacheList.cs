@@ -228,18 +228,18 @@ namespace Selmetra.Thermography.LibSupport1
 		//
 		protected static Selmetra.Thermography.IS2.FrameCacheEntry[] NewStorage(Int32 numElements)
 		{
-			Selmetra.Thermography.IS2.FrameCacheEntry[] ptr = null;
+			Selmetra.Thermography.IS2.FrameCacheEntry[] storage = null;
 			try
 			{
-				ptr = new Selmetra.Thermography.IS2.FrameCacheEntry[numElements];
+				storage = new Selmetra.Thermography.IS2.FrameCacheEntry[numElements];
 			}
 			catch (System.OutOfMemoryException)
 			{
 				// An allocation failure is reported as a null array rather than an exception, and
 				// SetCapacity turns that null into error 8.
-				ptr = null;
+				storage = null;
 			}
-			return ptr;
+			return storage;
 		} // NewStorage
 	} // FrameCacheList
 } // Selmetra.Thermography.LibSupport1

@@ -73,9 +73,9 @@ namespace Selmetra.Thermography.LibSupport1
         static MD5Generator()
         {
             // MD5 padding block: a single 0x80 byte followed by zeros, 64 bytes in all.
-            byte[] array = new byte[64];
-            array[0] = 128;
-            PADDING = array;
+            byte[] padding = new byte[64];
+            padding[0] = 128;
+            PADDING = padding;
         }
 
         #endregion

@@ -115,10 +115,10 @@ namespace Selmetra.Thermography.LibSupport1
 				int maxCapacity = this.m_maxCapacity;
 				if (maxCapacity <= 0 || newCapacity <= maxCapacity)
 				{
-					IS2SegmentDescriptor[] array = SegmentDescriptorList.NewStorage(newCapacity);
-					if (array != null)
+					IS2SegmentDescriptor[] newArray = SegmentDescriptorList.NewStorage(newCapacity);
+					if (newArray != null)
 					{
-						this.ChangeStorage(array, newCapacity);
+						this.ChangeStorage(newArray, newCapacity);
 						return 0;
 					}
 					return 8;
@@ -243,18 +243,17 @@ namespace Selmetra.Thermography.LibSupport1
 			else
 			{
 				IS2SegmentDescriptor[] elements = this.m_elements;
-				IS2SegmentDescriptor[] array = elements;
 				result = elements[idx];
 				if (idx < this.m_size - 1)
 				{
 					for (int i = idx; i < this.m_size - 1; i++)
 					{
 						nextIdx = i + 1;
-						array[i] = array[nextIdx];
+						elements[i] = elements[nextIdx];
 					}
-					array[this.m_size - 1] = null;
+					elements[this.m_size - 1] = null;
 				}
-				array[this.m_size - 1] = null;
+				elements[this.m_size - 1] = null;
 				this.m_size = this.m_size - 1;
 				err = 0;
 			}

@@ -187,23 +187,23 @@ namespace Selmetra.Thermography.LibSupport1
 
         static UUIDGenerator()
         {
-            byte[] array = new byte[16];
-            array[0] = 107;
-            array[1] = 167;
-            array[2] = 184;
-            array[3] = 18;
-            array[4] = 157;
-            array[5] = 173;
-            array[6] = 17;
-            array[7] = 209;
-            array[8] = 128;
-            array[9] = 180;
-            array[11] = 192;
-            array[12] = 79;
-            array[13] = 212;
-            array[14] = 48;
-            array[15] = 200;
-            OID_NS_GUID = array;
+            byte[] nsGuid = new byte[16];
+            nsGuid[0] = 107;
+            nsGuid[1] = 167;
+            nsGuid[2] = 184;
+            nsGuid[3] = 18;
+            nsGuid[4] = 157;
+            nsGuid[5] = 173;
+            nsGuid[6] = 17;
+            nsGuid[7] = 209;
+            nsGuid[8] = 128;
+            nsGuid[9] = 180;
+            nsGuid[11] = 192;
+            nsGuid[12] = 79;
+            nsGuid[13] = 212;
+            nsGuid[14] = 48;
+            nsGuid[15] = 200;
+            OID_NS_GUID = nsGuid;
         }
 
         #endregion
