@@ -27,9 +27,9 @@ namespace ClrMarshal
             // disposed object.
             if (object.ReferenceEquals(this.m_handle, _new_ptr))
                 return;
-            BufferedIO_RAM val = this.m_handle;
-            if (val != null)
-                val.Dispose();
+            BufferedIO_RAM oldHandle = this.m_handle;
+            if (oldHandle != null)
+                oldHandle.Dispose();
             this.m_handle = _new_ptr;
         }
 
@@ -39,9 +39,9 @@ namespace ClrMarshal
         /// </summary>
         public BufferedIO_RAM release()
         {
-            BufferedIO_RAM val = this.m_handle;
+            BufferedIO_RAM released = this.m_handle;
             this.m_handle = null;
-            return val;
+            return released;
         }
 
         public BufferedRamHandle()

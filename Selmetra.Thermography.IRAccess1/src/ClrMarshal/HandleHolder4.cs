@@ -13,10 +13,10 @@ namespace ClrMarshal
 			Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal handle = m_handle;
 			if ((handle != null ? 1 : 0) != 0)
 			{
-				Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal irpaletteScaleProxyRomulusInternal = handle;
-				if (irpaletteScaleProxyRomulusInternal != null)
+				Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal toDispose = handle;
+				if (toDispose != null)
 				{
-					irpaletteScaleProxyRomulusInternal.Dispose();
+					toDispose.Dispose();
 				}
 			}
 		}
@@ -69,10 +69,10 @@ namespace ClrMarshal
 				}
 				if ((byte)hasHandle != 0)
 				{
-					Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal irpaletteScaleProxyRomulusInternal = handle;
-					if (irpaletteScaleProxyRomulusInternal != null)
+					Selmetra.Thermography.IRImage.IRMovieObjectRomulus.IRPaletteScaleProxyRomulusInternal toDispose = handle;
+					if (toDispose != null)
 					{
-						irpaletteScaleProxyRomulusInternal.Dispose();
+						toDispose.Dispose();
 					}
 				}
 				this.m_handle = _new_ptr;

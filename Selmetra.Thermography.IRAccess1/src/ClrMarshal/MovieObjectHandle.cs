@@ -56,10 +56,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRMovieObjectBase ptr = this.m_handle;
-                if (null != ptr)
+                IRMovieObjectBase handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

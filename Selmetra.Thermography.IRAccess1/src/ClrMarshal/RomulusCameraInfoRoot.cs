@@ -26,10 +26,10 @@ namespace ClrMarshal
         {
             if (this.m_handle != null)
             {
-                NemesisCalDataExtensionRoot m_handle = this.m_handle;
-                if (m_handle != null)
+                NemesisCalDataExtensionRoot handle = this.m_handle;
+                if (handle != null)
                 {
-                    m_handle.Dispose();
+                    handle.Dispose();
                 }
             }
         }
@@ -66,15 +66,15 @@ namespace ClrMarshal
         /// </summary>
         public void reset(NemesisCalDataExtensionRoot _new_ptr)
         {
-            NemesisCalDataExtensionRoot m_handle = this.m_handle;
-            if (!ReferenceEquals(m_handle, _new_ptr))
+            NemesisCalDataExtensionRoot oldHandle = this.m_handle;
+            if (!ReferenceEquals(oldHandle, _new_ptr))
             {
-                if (m_handle != null)
+                if (oldHandle != null)
                 {
-                    NemesisCalDataExtensionRoot disposable1 = m_handle;
-                    if (disposable1 != null)
+                    NemesisCalDataExtensionRoot toDispose = oldHandle;
+                    if (toDispose != null)
                     {
-                        disposable1.Dispose();
+                        toDispose.Dispose();
                     }
                 }
                 this.m_handle = _new_ptr;
@@ -448,10 +448,10 @@ namespace ClrMarshal
         {
             if (this.m_handle != null)
             {
-                NemesisThumbnailDataRoot m_handle = this.m_handle;
-                if (m_handle != null)
+                NemesisThumbnailDataRoot handle = this.m_handle;
+                if (handle != null)
                 {
-                    m_handle.Dispose();
+                    handle.Dispose();
                 }
             }
         }
@@ -482,15 +482,15 @@ namespace ClrMarshal
         /// </summary>
         public void reset(NemesisThumbnailDataRoot _new_ptr)
         {
-            NemesisThumbnailDataRoot m_handle = this.m_handle;
-            if (!ReferenceEquals(m_handle, _new_ptr))
+            NemesisThumbnailDataRoot oldHandle = this.m_handle;
+            if (!ReferenceEquals(oldHandle, _new_ptr))
             {
-                if (m_handle != null)
+                if (oldHandle != null)
                 {
-                    NemesisThumbnailDataRoot disposable1 = m_handle;
-                    if (disposable1 != null)
+                    NemesisThumbnailDataRoot toDispose = oldHandle;
+                    if (toDispose != null)
                     {
-                        disposable1.Dispose();
+                        toDispose.Dispose();
                     }
                 }
                 this.m_handle = _new_ptr;
@@ -1011,10 +1011,10 @@ namespace ClrMarshal
         {
             if (this.m_handle != null)
             {
-                RomulusCameraInfoRoot m_handle = this.m_handle;
-                if (m_handle != null)
+                RomulusCameraInfoRoot handle = this.m_handle;
+                if (handle != null)
                 {
-                    m_handle.Dispose();
+                    handle.Dispose();
                 }
             }
         }
@@ -1045,15 +1045,15 @@ namespace ClrMarshal
         /// </summary>
         public void reset(RomulusCameraInfoRoot _new_ptr)
         {
-            RomulusCameraInfoRoot m_handle = this.m_handle;
-            if (!ReferenceEquals(m_handle, _new_ptr))
+            RomulusCameraInfoRoot oldHandle = this.m_handle;
+            if (!ReferenceEquals(oldHandle, _new_ptr))
             {
-                if (m_handle != null)
+                if (oldHandle != null)
                 {
-                    RomulusCameraInfoRoot disposable1 = m_handle;
-                    if (disposable1 != null)
+                    RomulusCameraInfoRoot toDispose = oldHandle;
+                    if (toDispose != null)
                     {
-                        disposable1.Dispose();
+                        toDispose.Dispose();
                     }
                 }
                 this.m_handle = _new_ptr;

@@ -60,10 +60,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRSensorFlexCam ptr = this.m_handle;
-                if (null != ptr)
+                IRSensorFlexCam handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

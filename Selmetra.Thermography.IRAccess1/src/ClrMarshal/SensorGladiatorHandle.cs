@@ -60,10 +60,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRSensorGladiator ptr = this.m_handle;
-                if (null != ptr)
+                IRSensorGladiator handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

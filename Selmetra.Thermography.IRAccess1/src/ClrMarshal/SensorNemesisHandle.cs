@@ -60,10 +60,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRSensorNemesis ptr = this.m_handle;
-                if (null != ptr)
+                IRSensorNemesis handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

@@ -61,10 +61,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRSensorPritara ptr = this.m_handle;
-                if (null != ptr)
+                IRSensorPritara handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

@@ -60,10 +60,10 @@ namespace ClrMarshal
         {
             if (null != this.m_handle)
             {
-                IRSensorRomulus ptr = this.m_handle;
-                if (null != ptr)
+                IRSensorRomulus handle = this.m_handle;
+                if (null != handle)
                 {
-                    ptr.Dispose();
+                    handle.Dispose();
                 }
             }
         }

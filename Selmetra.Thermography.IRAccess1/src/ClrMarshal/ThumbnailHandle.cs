@@ -44,10 +44,10 @@ namespace ClrMarshal
 
         private void DisposeHandle()
         {
-            RomulusThumbnailDataRoot ptr = m_handle;
-            if(null != ptr)
+            RomulusThumbnailDataRoot handle = m_handle;
+            if(null != handle)
             {
-                ((IDisposable)ptr).Dispose();
+                ((IDisposable)handle).Dispose();
             }
         }
 
