@@ -199,11 +199,11 @@ namespace Selmetra.Thermography.LibSupport1
             {
                 // The spare space is halved with a shift, so an odd remainder leaves the extra
                 // pixel on the right/bottom. Example: width 11 and required 4 give an offset of 3.
-                int l = (areaBoundary.Width - requiredAreaWidth) >> 1;
-                int left = areaBoundary.Left + l;
+                int leftOffset = (areaBoundary.Width - requiredAreaWidth) >> 1;
+                int left = areaBoundary.Left + leftOffset;
 
-                int t = (areaBoundary.Height - requiredAreaHeight) >> 1;
-                int top = areaBoundary.Top + t;
+                int topOffset = (areaBoundary.Height - requiredAreaHeight) >> 1;
+                int top = areaBoundary.Top + topOffset;
 
                 Rectangle area = new Rectangle(left, top, requiredAreaWidth, requiredAreaHeight);
 

@@ -143,11 +143,11 @@ namespace Selmetra.Thermography.LibSupport1
 			int size = m_size;
 			if ((m_capacity - size) > 0)
 			{
-				var rec = size;
-				m_elements[rec] = obj_ptr;
+				var index = size;
+				m_elements[index] = obj_ptr;
 				++m_size;
 				err = 0;
-				return rec;
+				return index;
 			}
 
 			int maxCapacityExceeded = m_maxCapacity;
@@ -170,10 +170,10 @@ namespace Selmetra.Thermography.LibSupport1
 			m_elements[m_size] = obj_ptr;
 			size = m_size;
 			{
-				var rec = size;
+				var index = size;
 				++m_size;
 				err = 0;
-				return rec;
+				return index;
 			}
 		}
 
@@ -219,13 +219,13 @@ namespace Selmetra.Thermography.LibSupport1
 		public int DeleteAt(int idx)
 		{
 			int err = 0;
-			var rec = RemoveAt(idx, ref err);
+			var removed = RemoveAt(idx, ref err);
 
 			if (err != 0)
 				return err;
 
-			if (rec != null)
-				((IDisposable)rec).Dispose();
+			if (removed != null)
+				((IDisposable)removed).Dispose();
 
 			return 0;
 		}
