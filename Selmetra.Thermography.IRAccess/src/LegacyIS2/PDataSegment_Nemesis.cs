@@ -31,10 +31,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2 {
         /// On a parse failure, -1 is returned and the segment stays uninitialized.
         /// </summary>
         protected override int Load(byte[] segmentData, ref ErrorCodes err) {  // if there was an error -1 is returned
-            Object obj = null;
-            obj = RawDeserialize(segmentData, 0, typeof(P_DATA_V2));
-            if (obj != null) {
-                _record = (P_DATA_V2)obj;
+            Object record = null;
+            record = RawDeserialize(segmentData, 0, typeof(P_DATA_V2));
+            if (record != null) {
+                _record = (P_DATA_V2)record;
             } else {
                 return -1;
             }

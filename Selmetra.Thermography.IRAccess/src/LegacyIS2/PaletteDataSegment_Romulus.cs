@@ -33,15 +33,15 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2 {
         /// and the previous record and cache stay as they were.
         /// </summary>
         protected override int Load(byte[] segmentData, ref ErrorCodes err) {
-            Object obj = null;
-            obj = RawDeserialize(segmentData, 0, typeof(IR_PALETTE_DATA_V3));
-            if (obj == null) {
-                obj = RawDeserialize(segmentData, 0, typeof(IR_PALETTE_DATA_V2));
-                if (obj == null) {
+            Object record = null;
+            record = RawDeserialize(segmentData, 0, typeof(IR_PALETTE_DATA_V3));
+            if (record == null) {
+                record = RawDeserialize(segmentData, 0, typeof(IR_PALETTE_DATA_V2));
+                if (record == null) {
                     return -1;
                 }
             }
-            _record = obj;
+            _record = record;
             // The raw bytes are kept so that Initialized turns true. Save still re-encodes from
             // _record.
             _cachedData = segmentData;

@@ -40,23 +40,23 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2 {
         /// Each one is widened to the common header.
         /// </summary>
         protected override int Load(byte[] segmentData, ref ErrorCodes err) {// if there was an error -1 is returned
-            Object obj = null;
-            obj = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120));
-            if (obj != null) {
-                T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120 t = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120)obj;
-                _record = t.Generalize();
+            Object header = null;
+            header = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120));
+            if (header != null) {
+                T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120 fixedHeader = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_160_120)header;
+                _record = fixedHeader.Generalize();
                 _segmentDataGeometry = ROMULUS_IR_ARRAY_GEOMETRY.ROM_GEOM_160_120;
             } else {
-                obj = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80));
-                if (obj != null) {
-                    T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80 t = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80)obj;
-                    _record = t.Generalize();
+                header = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80));
+                if (header != null) {
+                    T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80 fixedHeader = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_80)header;
+                    _record = fixedHeader.Generalize();
                     _segmentDataGeometry = ROMULUS_IR_ARRAY_GEOMETRY.ROM_GEOM_80_80;
                 } else {
-                    obj = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60));
-                    if (obj != null) {
-                        T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60 t = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60)obj;
-                        _record = t.Generalize();
+                    header = RawDeserialize(segmentData, 0, typeof(T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60));
+                    if (header != null) {
+                        T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60 fixedHeader = (T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60)header;
+                        _record = fixedHeader.Generalize();
                         _segmentDataGeometry = ROMULUS_IR_ARRAY_GEOMETRY.ROM_GEOM_80_60;
                     } else {
                         // On failure, the geometry and record keep their previous values.
