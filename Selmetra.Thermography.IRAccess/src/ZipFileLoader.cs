@@ -1278,10 +1278,10 @@ namespace Selmetra.Thermography.IRAccess
                     string markerGroup = GProtoHelpers.GetMarkerGroupName(umw);
                     Dictionary<string, object> marker = null;
 
-                    object obj = null;
-                    bool found = myUserDefinedMarkers.TryGetValue(markerGroup, out obj);
+                    object groupEntry = null;
+                    bool found = myUserDefinedMarkers.TryGetValue(markerGroup, out groupEntry);
 
-                    marker = obj as Dictionary<string, object>;
+                    marker = groupEntry as Dictionary<string, object>;
 
                     // A group name not among the five prepared ones gets its own new folder.
                     if (!found || marker == null)
@@ -1611,15 +1611,15 @@ namespace Selmetra.Thermography.IRAccess
 
                 if(!loaded)
                 {
-                    object obj = LoadElementFromStream(fileEntryName, outStream, log);
-                    if(null != obj)
+                    object element = LoadElementFromStream(fileEntryName, outStream, log);
+                    if(null != element)
                     {
                         try
                         {
                             string keyName = FixupFileName(fileEntryName);
                             // The indexer is used here, not Add, so a later entry with the same
                             // fixed-up name overwrites an earlier one instead of throwing.
-                            dictionary[keyName] = obj;
+                            dictionary[keyName] = element;
                             loaded = true;
                         }
                         catch
@@ -2181,12 +2181,12 @@ namespace Selmetra.Thermography.IRAccess
                         // no, we never export the temp stuff, and clean up immediately 
                         try
                         {
-                            object obj = null;
-                            state.TryGetValue(key, out obj);
-                            string sobj = obj as string;
-                            if (null != sobj && !string.IsNullOrEmpty(sobj) && System.IO.File.Exists(sobj))
+                            object tempValue = null;
+                            state.TryGetValue(key, out tempValue);
+                            string tempPath = tempValue as string;
+                            if (null != tempPath && !string.IsNullOrEmpty(tempPath) && System.IO.File.Exists(tempPath))
                             {
-                                System.IO.File.Delete(sobj);
+                                System.IO.File.Delete(tempPath);
                             }
                         }
                         catch

@@ -36,20 +36,20 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         private Dictionary<string, object> GetPhotoNotes()
         {
             Dictionary<string, object> photoNotes = null;
-            object obj = null;
+            object photoNotesEntry = null;
             string key = ZipFileLoader.GetKeyFor("PhotoNotes");
-            _sourceData.TryGetValue(key, out obj);
-            if (obj != null)
+            _sourceData.TryGetValue(key, out photoNotesEntry);
+            if (photoNotesEntry != null)
             {
-                photoNotes = (obj as Dictionary<string, object>);
+                photoNotes = (photoNotesEntry as Dictionary<string, object>);
             }
             else
             {
                 key = ZipFileLoader.GetKeyFor("IRPhotoNotes");
-                _sourceData.TryGetValue(key, out obj);
-                if (obj != null)
+                _sourceData.TryGetValue(key, out photoNotesEntry);
+                if (photoNotesEntry != null)
                 {
-                    photoNotes = (obj as Dictionary<string, object>);
+                    photoNotes = (photoNotesEntry as Dictionary<string, object>);
                 }
             }
             return photoNotes;
@@ -132,11 +132,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         string originalKey = i.ToString();
                         string newKey = (i - 1).ToString();
-                        object obj = null;
-                        if (refImages.TryGetValue(i.ToString(), out obj))
+                        object refImage = null;
+                        if (refImages.TryGetValue(i.ToString(), out refImage))
                         {
                             refImages.Remove(originalKey);
-                            refImages[newKey] = obj;
+                            refImages[newKey] = refImage;
                         }
                     }
                 }
@@ -183,9 +183,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 string[] orderedKeys = _refImageBitmaps.Keys.OrderBy(s => s).ToArray();
                 int count = orderedKeys.Length;
-                object obj = _refImageBitmaps[orderedKeys[count - 1]];
+                object storedImage = _refImageBitmaps[orderedKeys[count - 1]];
 
-                byte[] buffer = obj as byte[];
+                byte[] buffer = storedImage as byte[];
 
                 if (buffer != null)
                 {
@@ -199,7 +199,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 }
                 else
                 {
-                    image = obj as Bitmap;
+                    image = storedImage as Bitmap;
                     image = image.Clone() as Image;
                 }
             }

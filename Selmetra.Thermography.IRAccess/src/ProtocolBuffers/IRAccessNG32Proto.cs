@@ -15,39 +15,39 @@ namespace Selmetra.Thermography.IRAccess.ProtocolBuffers
         /// </summary>
         public static object UnwrapMarker(USER_DEFINED_MARKER_WRAPPER w)
         {
-            object obj = null;
+            object marker = null;
             if (w.markerPoint != null)
             {
-                obj = w.markerPoint;
+                marker = w.markerPoint;
             } else
             {
                 if (w.markerRectangle != null)
                 {
-                    obj = w.markerRectangle;
+                    marker = w.markerRectangle;
                 } else
                 {
                     if (w.markerEllipse != null)
                     {
-                        obj = w.markerEllipse;
+                        marker = w.markerEllipse;
                     } else
                     {
                         if (w.markerLine != null)
                         {
-                            obj = w.markerLine;
+                            marker = w.markerLine;
                         } else
                         {
-                            // Polygon is the last shape checked, so obj stays null when the
+                            // Polygon is the last shape checked, so marker stays null when the
                             // wrapper carries no shape at all.
                             if (w.markerPolygon != null)
                             {
                                 // This will be null if nothing is set                                                   
-                                obj = w.markerPolygon;
+                                marker = w.markerPolygon;
                             }
                         }
                     }
                 }
             }
-            return obj;
+            return marker;
         }
 
         public static USER_DEFINED_MARKER_WRAPPER WrapMarker(USER_DEFINED_MARKER_POINT m)

@@ -406,14 +406,14 @@ namespace Selmetra.Thermography.GigE
                     {
                         continue;
                     }
-                    Object obj = GigEVision_Utils.STREAMING_PACKET.FromBytes_static(buffer, true);
+                    Object parsedPacket = GigEVision_Utils.STREAMING_PACKET.FromBytes_static(buffer, true);
                     // Bytes that do not parse as a stream packet are ignored.
-                    if (obj == null)
+                    if (parsedPacket == null)
                     {
                         continue;
                     }
 
-                    packet = (GigEVision_Utils.STREAMING_PACKET)obj;
+                    packet = (GigEVision_Utils.STREAMING_PACKET)parsedPacket;
 
                     GigEVision_Utils.STREAMING_PACKET.GEV_STREAM_PACKET_FORMAT type = packet.PacketFormat;
                     ushort blockId = packet.BlockId;

@@ -70,7 +70,7 @@ namespace Selmetra.Thermography.GigE
         /// </summary>
         public static object RawDeserialize(byte[] rawData, int position, Type anyType, bool bigEndian)
         {
-            object obj;
+            object structure;
             int rawSize = Marshal.SizeOf(anyType);
             // The bounds check returns null when the marshalled size of the type does not fit
             // between position and the end of the array, so callers must treat null as a short or
@@ -85,23 +85,23 @@ namespace Selmetra.Thermography.GigE
             Marshal.Copy(rawData, position, buffer, rawSize);
             // PtrToStructure lays the bytes out in host order; for big-endian wire data the
             // multi-byte fields stay byte-swapped unless FromBytes overwrites them.
-            obj = Marshal.PtrToStructure(buffer, anyType);
+            structure = Marshal.PtrToStructure(buffer, anyType);
             // The unmanaged buffer is freed only on this path; an exception from Copy or
             // PtrToStructure skips the free.
             Marshal.FreeHGlobal(buffer);
 
-            IGigEVision_Serializer structureObj = obj as IGigEVision_Serializer;
+            IGigEVision_Serializer structureObj = structure as IGigEVision_Serializer;
             if (structureObj != null)
             {
                 // The value from FromBytes is kept only when it succeeds; on false the marshalled
                 // copy is returned unchanged.
-                if (structureObj.FromBytes(position == 0 ? rawData : rawData.Skip(position).ToArray(), bigEndian))//only cast obj if and only if true, otherwise not
+                if (structureObj.FromBytes(position == 0 ? rawData : rawData.Skip(position).ToArray(), bigEndian))//only cast structure if and only if true, otherwise not
                 {
-                    obj = structureObj;
+                    structure = structureObj;
                 }
             }
 
-            return obj;
+            return structure;
         }
 
         #endregion
@@ -1214,9 +1214,9 @@ namespace Selmetra.Thermography.GigE
                 // Marshal.SizeOf of DISCOVERY_ACK is 0xF8, the same as SizeOfDiscoveryAck, so
                 // shorter datagrams make RawDeserialize return null and the default struct is
                 // returned.
-                object obj = GigEVision_Utils.RawDeserialize(datagram, 0, typeof(GigEVision_Utils.DISCOVERY_ACK), true);
-                if (obj != null)
-                    myAck = (GigEVision_Utils.DISCOVERY_ACK)obj;
+                object ack = GigEVision_Utils.RawDeserialize(datagram, 0, typeof(GigEVision_Utils.DISCOVERY_ACK), true);
+                if (ack != null)
+                    myAck = (GigEVision_Utils.DISCOVERY_ACK)ack;
             }
             catch
             {
