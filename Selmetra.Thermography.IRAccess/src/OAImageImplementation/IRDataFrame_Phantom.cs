@@ -477,10 +477,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             int size = Marshal.SizeOf(_irbIRHeader.InternalStructure.GetType());
             byte[] headerBytes = new byte[size];
-            IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(_irbIRHeader.InternalStructure, ptr, true);
-            Marshal.Copy(ptr, headerBytes, 0, size);
-            Marshal.FreeHGlobal(ptr);
+            IntPtr headerPtr = Marshal.AllocHGlobal(size);
+            Marshal.StructureToPtr(_irbIRHeader.InternalStructure, headerPtr, true);
+            Marshal.Copy(headerPtr, headerBytes, 0, size);
+            Marshal.FreeHGlobal(headerPtr);
 
             if (_pixelDataInBytes != null)
             {

@@ -46,13 +46,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 			BitmapData bitmapData = bmp.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, bmp.PixelFormat);
 			unsafe
 			{
-				int* ptr = (int*)(void*)bitmapData.Scan0;
+				int* pixel = (int*)(void*)bitmapData.Scan0;
 				for (int i = 0; i < height; i++)
 				{
 					int columnCount = 0;
 					for (int j = 0; j < width; j++)
 					{
-						if (*ptr++ == includedPixelColor)
+						if (*pixel++ == includedPixelColor)
 						{
 							scratchRow[columnCount++] = j;
 							minX = Math.Min(minX, j);

@@ -316,10 +316,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // struct.
             int size = Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_IRDATA_HEADER_v2));
             byte[] headerBytes = new byte[size];
-            IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(_visibleHeader, ptr, true);
-            Marshal.Copy(ptr, headerBytes, 0, size);
-            Marshal.FreeHGlobal(ptr);
+            IntPtr headerPtr = Marshal.AllocHGlobal(size);
+            Marshal.StructureToPtr(_visibleHeader, headerPtr, true);
+            Marshal.Copy(headerPtr, headerBytes, 0, size);
+            Marshal.FreeHGlobal(headerPtr);
 
             if (_pixelDataInBytes != null)
             {

@@ -619,12 +619,12 @@ namespace Selmetra.Thermography.IRAccess.Phantom
       // The buffer is pinned so the GC cannot move it while native code writes the answer into it.
       fixed (byte* bufferPtr = &buffer[0])
       {
-        IntPtr ptr = new IntPtr((void*)bufferPtr);
+        IntPtr answerPtr = new IntPtr((void*)bufferPtr);
         
         _cmdControl.WaitOne();
 
         try {
-          res = INTERNAL_vc_irbonline_operate_command(cameraHandle, cmd, ptr, timeOut);
+          res = INTERNAL_vc_irbonline_operate_command(cameraHandle, cmd, answerPtr, timeOut);
         }
         catch (BadImageFormatException) {
 

@@ -165,7 +165,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             double[] res = null;
 
             int size = db.GetBlockSizeBytes();
-            IntPtr ptr = db.GetDataPtrDirectCLI();
+            IntPtr dataPtr = db.GetDataPtrDirectCLI();
             int elemSize = db.GetElementSizeBytes();
             int numElems = db.GetNumElements();
             int y;
@@ -176,7 +176,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
                 unsafe
                 {
-                    double* pval = (double*)ptr.ToPointer();
+                    double* pval = (double*)dataPtr.ToPointer();
 
                     y = 0;
                     for (int i = 0; i < numElems; i++)
@@ -204,7 +204,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             int w = rect.Size.Width;
             int h = rect.Size.Height;
             int x = 0;
-            IntPtr ptr = db.GetDataPtrDirectCLI();
+            IntPtr dataPtr = db.GetDataPtrDirectCLI();
             int elemSize = db.GetElementSizeBytes();
             int numElems = db.GetNumElements();
 
@@ -219,7 +219,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     switch (elemSize)
                     {
                         case 4: // single float
-                            float* pvalf = (float*)ptr;
+                            float* pvalf = (float*)dataPtr;
 
                             for (int j = 0; j < h; j++)
                             {
@@ -231,7 +231,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                             break;
 
                         case 8: // double
-                            double* pvald = (double*)ptr;
+                            double* pvald = (double*)dataPtr;
 
                             for (int j = 0; j < h; j++)
                             {
@@ -266,7 +266,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             int w = rect.Size.Width;
             int h = rect.Size.Height;
             int x = 0;
-            IntPtr ptr = db.GetDataPtrDirectCLI();
+            IntPtr dataPtr = db.GetDataPtrDirectCLI();
             int elemSize = db.GetElementSizeBytes();
             int numElems = db.GetNumElements();
 
@@ -277,7 +277,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 {
                     if (elemSize == 4) // uint32
                     {
-                        uint* pval = (uint*)ptr;
+                        uint* pval = (uint*)dataPtr;
 
                         for (int j = 0; j < h; j++)
                         {
@@ -304,7 +304,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             float[] res = null;
 
             int size = db.GetBlockSizeBytes();
-            IntPtr ptr = db.GetDataPtrDirectCLI();
+            IntPtr dataPtr = db.GetDataPtrDirectCLI();
             int elemSize = db.GetElementSizeBytes();
             int numElems = db.GetNumElements();
 
@@ -314,7 +314,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
                 unsafe
                 {
-                    float* pval = (float*)ptr;
+                    float* pval = (float*)dataPtr;
                     for (int i = 0; i < numElems;i++)
                     {
                         res[i] = pval[0];
@@ -337,7 +337,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             uint[] res = null;
 
             int size = db.GetBlockSizeBytes();
-            IntPtr ptr = db.GetDataPtrDirectCLI();
+            IntPtr dataPtr = db.GetDataPtrDirectCLI();
             int elemSize = db.GetElementSizeBytes();
             int numElems = db.GetNumElements();
 
@@ -347,7 +347,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
                 unsafe
                 {
-                    uint* pval = (uint*)ptr;
+                    uint* pval = (uint*)dataPtr;
                     for (int i = 0; i < numElems; i++)
                     {
                         res[i] = pval[i];

@@ -47,7 +47,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 ImageLockMode.ReadWrite,PixelFormat.Format32bppRgb);
             // Rows are written as one run of width ints with no stride adjustment, relying on a
             // 32bpp row already being 4 * width bytes.
-            int* ptr = (int*)data.Scan0.ToPointer();
+            int* pixel = (int*)data.Scan0.ToPointer();
 
             for (int y = 0; y < height; y++) 
             {
@@ -56,7 +56,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 ColorF c = this.GetColor((double)y / (double)(height - 1));
                 int color = c.To8bitRGB(); 
                 for (int i = 0; i < width; i++) {
-                    *ptr++ = color;
+                    *pixel++ = color;
                 }
             }
             imageData.UnlockBits(data);
