@@ -127,9 +127,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                                 {
                                     for (int xx = 0; xx < numCols; ++xx)
                                     {
-                                        byte value2 = line[xx];
+                                        byte pixelByte = line[xx];
                                         for (int knt = 0; knt < zoom; ++knt)
-                                            *p++ = value2;
+                                            *p++ = pixelByte;
                                     }
                                     // The offset is applied after every output row, including each
                                     // repeated one, because every repeated row carries its own
@@ -218,9 +218,9 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                                 {
                                     for (int xx = 0; xx < numCols; ++xx)
                                     {
-                                        byte value2 = line[xx];
+                                        byte pixelByte = line[xx];
                                         for (int knt = 0; knt < zoom; ++knt)
-                                            *p++ = value2;
+                                            *p++ = pixelByte;
                                     }
                                     p += offset;
                                 }

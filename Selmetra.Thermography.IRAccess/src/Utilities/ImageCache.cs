@@ -37,14 +37,14 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// </summary>
         public void Add(string key, object value)
         {
-            string key2 = key.ToUpperInvariant();
+            string cacheKey = key.ToUpperInvariant();
             if (value != null) // make sure we don't add nulls
             {
-                if (!cache.ContainsKey(key2))
+                if (!cache.ContainsKey(cacheKey))
                 {
-                    cache.Add(key2, new CacheRecord(value));
+                    cache.Add(cacheKey, new CacheRecord(value));
                 }
-                cache[key2].referenceCount++;
+                cache[cacheKey].referenceCount++;
             }
         }
         /// <summary>
@@ -54,16 +54,16 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// </summary>
         public void Update(string key, object value)
         {
-            string key2 = key.ToUpperInvariant();
-            if(!cache.ContainsKey(key2) && value!=null)
+            string cacheKey = key.ToUpperInvariant();
+            if(!cache.ContainsKey(cacheKey) && value!=null)
             {
-                cache.Add(key2, new CacheRecord(value));
-                cache[key2].referenceCount = 1;
+                cache.Add(cacheKey, new CacheRecord(value));
+                cache[cacheKey].referenceCount = 1;
             }
             else
             {
-                (cache[key2].item as IDisposable)?.Dispose();
-                cache[key2].item = value;
+                (cache[cacheKey].item as IDisposable)?.Dispose();
+                cache[cacheKey].item = value;
             }
         }
         /// <summary>
@@ -92,10 +92,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         {
             if (!String.IsNullOrEmpty(key))
             {
-                string key2 = key.ToUpperInvariant();
-                if (cache.ContainsKey(key2))
+                string cacheKey = key.ToUpperInvariant();
+                if (cache.ContainsKey(cacheKey))
                 {
-                    return cache[key2].item;
+                    return cache[cacheKey].item;
                 }
             }
             return null;
@@ -106,10 +106,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// </summary>
         public object GetReferenceTo(string key)
         {
-            string key2 = key.ToUpperInvariant();
-            if (cache.ContainsKey(key2))
+            string cacheKey = key.ToUpperInvariant();
+            if (cache.ContainsKey(cacheKey))
             {
-                CacheRecord record = cache[key2];
+                CacheRecord record = cache[cacheKey];
                 record.referenceCount++;
                 return record.item;
             }
@@ -117,16 +117,16 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         }
         public void Remove(string key)
         {
-            string key2 = key.ToUpperInvariant();
-            if (cache.ContainsKey(key2))
+            string cacheKey = key.ToUpperInvariant();
+            if (cache.ContainsKey(cacheKey))
             {
                 // decrement the reference count
-                cache[key2].referenceCount--;
-                if (cache[key2].referenceCount <= 0)
+                cache[cacheKey].referenceCount--;
+                if (cache[cacheKey].referenceCount <= 0)
                 {
                     // Retrieve a copy of the item. If it was an IDisposable object,
                     //   we want to Dispose of it after removing it from the cache.
-                    IDisposable copyOfItem = cache[key2].item as IDisposable;
+                    IDisposable copyOfItem = cache[cacheKey].item as IDisposable;
 
                     // Remove the item from the cache. This will cause the garbage
                     //   collector to release all our references to the object.
@@ -136,7 +136,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     // If we instead dispose of the item before removing it from the
                     //   cache, we run the risk that other threads accessing a previously
                     //   updated object will get a disposed item.
-                    cache.Remove(key2);
+                    cache.Remove(cacheKey);
 
                     if (copyOfItem != null)
                     {
