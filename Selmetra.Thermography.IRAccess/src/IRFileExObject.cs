@@ -836,7 +836,7 @@ namespace Selmetra.Thermography.IRAccess
                 {
                     int result = 0;
                     PhantomWrapper.VC_IRB_IRDATA_HEADER_v2 IrHeader;
-                    UInt16[] temp = null;
+                    UInt16[] frameSamples = null;
                     Byte[] buffer = null;
                     int sizeOfHeader = Marshal.SizeOf(typeof(PhantomWrapper.VC_IRB_IRDATA_HEADER_v2));
                     Byte[] headerBytes = new byte[sizeOfHeader];
@@ -846,7 +846,7 @@ namespace Selmetra.Thermography.IRAccess
 
                     // The open call already delivers the first frame's header and samples, so the
                     // do-while processes that frame before asking for the next.
-                    System.IntPtr seq = PhantomWrapper.IRBW_vc_irb_sequence_open(irbFilename, out IrHeader, out temp, nIrBytesPerImage, ref fileHandle);
+                    System.IntPtr seq = PhantomWrapper.IRBW_vc_irb_sequence_open(irbFilename, out IrHeader, out frameSamples, nIrBytesPerImage, ref fileHandle);
                     UInt32 missedFrames = 0;
                     // A zero sequence handle means the IRB sequence could not be opened, and no
                     // frames are written.
@@ -901,16 +901,16 @@ namespace Selmetra.Thermography.IRAccess
                             // (tempHc, tempFrame). When the last word is zero, the most recent
                             // nonzero pair is written back. The second-to-last word is patched
                             // only when it is zero too.
-                            if (temp[temp.Length - 1] == 0)
+                            if (frameSamples[frameSamples.Length - 1] == 0)
                             {
-                                temp[temp.Length - 1] = tempHc;
-                                if (temp[temp.Length - 2] == 0)
-                                    temp[temp.Length - 2] = tempFrame;
+                                frameSamples[frameSamples.Length - 1] = tempHc;
+                                if (frameSamples[frameSamples.Length - 2] == 0)
+                                    frameSamples[frameSamples.Length - 2] = tempFrame;
                             }
                             else
                             {
-                                tempHc = temp[temp.Length - 1];
-                                tempFrame = temp[temp.Length - 2];
+                                tempHc = frameSamples[frameSamples.Length - 1];
+                                tempFrame = frameSamples[frameSamples.Length - 2];
                             }
                             // The header struct is marshalled to unmanaged memory and then copied
                             // out, so it can be prefixed to the pixel data as raw bytes.
@@ -922,12 +922,12 @@ namespace Selmetra.Thermography.IRAccess
                             // the same sample count.
                             if (buffer == null)
                             {
-                                buffer = new byte[headerBytes.Length + 2 * temp.Length];
+                                buffer = new byte[headerBytes.Length + 2 * frameSamples.Length];
                             }
                             // Frame layout is the header bytes first, then the samples starting at
                             // offset headerBytes.Length.
                             System.Buffer.BlockCopy(headerBytes, 0, buffer, 0, headerBytes.Length);
-                            System.Buffer.BlockCopy(temp, 0, buffer, headerBytes.Length, 2 * temp.Length);
+                            System.Buffer.BlockCopy(frameSamples, 0, buffer, headerBytes.Length, 2 * frameSamples.Length);
                             // The same visible-light block is written with every IR frame, using
                             // the IR frame's timestamp. It stays null when the data file could not
                             // be read.
@@ -946,12 +946,12 @@ namespace Selmetra.Thermography.IRAccess
 
                             // The previous frame's array is dropped and a collection forced before
                             // the next read, so only one frame's samples are kept alive at a time.
-                            temp = null;
+                            frameSamples = null;
                             GC.Collect(0);
                             GC.GetTotalMemory(true);
                             // The loop ends at the first nonzero result, which marks the end of
                             // the sequence or a read failure.
-                            result = PhantomWrapper.IRBW_vc_irb_sequence_getnext_irdata(seq, out IrHeader, out temp, nIrBytesPerImage, ref fileHandle);
+                            result = PhantomWrapper.IRBW_vc_irb_sequence_getnext_irdata(seq, out IrHeader, out frameSamples, nIrBytesPerImage, ref fileHandle);
                         }
                         while (result == 0);
                         PhantomWrapper.IRBW_vc_irb_sequence_close(seq);

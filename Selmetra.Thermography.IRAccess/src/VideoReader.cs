@@ -351,8 +351,8 @@ namespace Selmetra.Thermography.IRAccess
 
                             if ((decodedIRData != null) && decodedIRData.Length > 0)
                             {
-                                IRDataInstance temp = new IRDataInstance(frameNumber, decodedIRData);
-                                GetDataCacheForTrack(trackIndex).Enqueue_Override(temp);
+                                IRDataInstance irDataInstance = new IRDataInstance(frameNumber, decodedIRData);
+                                GetDataCacheForTrack(trackIndex).Enqueue_Override(irDataInstance);
 
                                 result = DecodeIRFrame(decodedIRData);
                             }

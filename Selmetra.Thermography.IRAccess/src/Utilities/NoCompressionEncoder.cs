@@ -9,10 +9,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// </summary>
         public static byte[] EncodeData(byte[] inputData)
         {
-            var temp = new byte[NoCompressionHeaderSize + inputData.Length];
-            temp[0] = 0x03;
-            System.Buffer.BlockCopy(inputData, 0, temp, NoCompressionHeaderSize, inputData.Length);
-            return temp;
+            var encoded = new byte[NoCompressionHeaderSize + inputData.Length];
+            encoded[0] = 0x03;
+            System.Buffer.BlockCopy(inputData, 0, encoded, NoCompressionHeaderSize, inputData.Length);
+            return encoded;
         }
     }
 }

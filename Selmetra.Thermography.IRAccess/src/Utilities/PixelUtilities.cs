@@ -2909,8 +2909,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         {
             int rows = src.GetLength(1);
             int cols = src.GetLength(0);
-            // The result swaps the two dimensions, so temp[x, y] = src[y, x].
-            Int32[,] temp = new Int32[rows, cols];
+            // The result swaps the two dimensions, so transposed[x, y] = src[y, x].
+            Int32[,] transposed = new Int32[rows, cols];
 
             try
             {
@@ -2918,12 +2918,12 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 {
                     for (int x = 0; x < rows; x++)
                     {
-                        temp[x, y] = src[y, x];
+                        transposed[x, y] = src[y, x];
                     }
                 }
             }
             catch { }
-            return temp;
+            return transposed;
         }
 
         public static UInt16[][,] InitializeArray(int arrayCount, int cols, int rows, UInt16 initialValue = 0)

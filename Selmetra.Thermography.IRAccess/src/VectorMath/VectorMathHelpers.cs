@@ -210,16 +210,16 @@ namespace Selmetra.Thermography.IRAccess.VectorMath
             int rows = input.GetLength(0);
 
             // 2 mins/row
-            int[] temp = new int[2 * rows];
+            int[] rowMinMax = new int[2 * rows];
 
             for ( int i = 0; i < rows; ++i)
             {
                 // load the mins and maxs
-                SIMDMinMax(input[i], out temp[i*2], out temp[i*2 + 1]);
+                SIMDMinMax(input[i], out rowMinMax[i*2], out rowMinMax[i*2 + 1]);
             }
             // This pass uses the int overload, so its 65535/0 starting values also bound the
             // overall result.
-            SIMDMinMax(temp, out min, out max);
+            SIMDMinMax(rowMinMax, out min, out max);
 
             return;
         }

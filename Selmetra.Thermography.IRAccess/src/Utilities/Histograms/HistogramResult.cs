@@ -52,16 +52,16 @@ namespace Selmetra.Thermography.IRAccess.Utilities.Histograms
 		{
 			// Inverse of GetBinCenter, using the same round-half-up mapping, clamped to valid
 			// bins.
-			int tmp = (int)(((v - min) / binWidth) + 0.5);
-			if (tmp < 0)
+			int binIndex = (int)(((v - min) / binWidth) + 0.5);
+			if (binIndex < 0)
 			{
-				tmp = 0;
+				binIndex = 0;
 			}
-			else if (tmp > bin.Length - 1)
+			else if (binIndex > bin.Length - 1)
 			{
-				tmp = bin.Length - 1;
+				binIndex = bin.Length - 1;
 			}
-			return tmp;
+			return binIndex;
 		}
 
 		public int GetBinCount(int index)
