@@ -475,8 +475,8 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 			//
 			// nemesis
 			//
-			object o = RawDeserialize (segmentData, 0, typeof (IR_PALETTE_DATA_V1));
-			_record = o;
+			object record = RawDeserialize (segmentData, 0, typeof (IR_PALETTE_DATA_V1));
+			_record = record;
             // This makes this initialized. 
             _cachedData = segmentData;
             return segmentData.Length;

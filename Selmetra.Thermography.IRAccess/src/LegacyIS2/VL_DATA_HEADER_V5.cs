@@ -87,8 +87,8 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
       {
         // For 60-column sensors only the full-screen origin is derived, and the PIP window origin
         // stays at 0,0.
-        double num1 = 0.0;
-        vlImageMetadataVgpb.fsModeFOVWindowX = this.xParallaxOffset + (int) num1;
+        double xShift = 0.0;
+        vlImageMetadataVgpb.fsModeFOVWindowX = this.xParallaxOffset + (int) xShift;
         vlImageMetadataVgpb.fsModeFOVWindowY = (int) this.vlDataHeight - this.fsModeFOVWindowHeight - this.yParallaxOffset;
         vlImageMetadataVgpb.pipModeFOVWindowX = 0;
         vlImageMetadataVgpb.pipModeFOVWindowY = 0;

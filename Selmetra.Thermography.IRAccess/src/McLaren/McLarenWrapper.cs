@@ -106,10 +106,10 @@ namespace Selmetra.Thermography.IRAccess.McLaren
                 return null;
             string rver0 = Encoding.ASCII.GetString(data);
 
-            byte[] data2 = null;
-            if (!wrapper.ReadMessage("RVER 4", ref data2))
+            byte[] rver4Data = null;
+            if (!wrapper.ReadMessage("RVER 4", ref rver4Data))
                 return null;
-            string rver4 = Encoding.ASCII.GetString(data2);
+            string rver4 = Encoding.ASCII.GetString(rver4Data);
 
             string concat = (rver0.Trim() + ',' + rver4.Trim());
             string[] arr = concat.Split(',');

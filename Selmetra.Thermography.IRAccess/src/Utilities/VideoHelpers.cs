@@ -271,8 +271,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 Int32[] vlTrackNumberP = new Int32[1];
                 Int32[] audioTrackNumberP = new Int32[1];
 
-                object o = sourceData["TrackNumbers"];
-                Dictionary<string, object> trackNumbers = (Dictionary<string, object>)o;
+                Dictionary<string, object> trackNumbers = (Dictionary<string, object>)sourceData["TrackNumbers"];
 
                 if (trackNumbers.ContainsKey("VLTrackNumber"))
                 {

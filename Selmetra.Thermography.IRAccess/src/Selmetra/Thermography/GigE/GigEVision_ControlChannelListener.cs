@@ -303,14 +303,14 @@ namespace Selmetra.Thermography.GigE
         public void udp_AsyncCallback(IAsyncResult ar)
         {
             var state = (GigEVision_ControlChannelListener)ar.AsyncState;
-            var s = state._receivingUdpClient;
+            var udpClient = state._receivingUdpClient;
             IPEndPoint remoteEP = null;
             byte[] receiveBytes = null;
             try
             {
-                if (s != null)
+                if (udpClient != null)
                 {
-                    receiveBytes = s.EndReceive(ar, ref remoteEP);                
+                    receiveBytes = udpClient.EndReceive(ar, ref remoteEP);                
                 }
             }
             catch
@@ -325,7 +325,7 @@ namespace Selmetra.Thermography.GigE
 
             if (!_stopRequested)
             {
-                s.BeginReceive(udp_AsyncCallback, state);
+                udpClient.BeginReceive(udp_AsyncCallback, state);
             }
         }
 
@@ -621,14 +621,14 @@ namespace Selmetra.Thermography.GigE
             var result = string.Empty;
             if (url.ToLower().StartsWith("local:"))
             {
-                var s = url.Split(';');
-                if (3 == s.Length)
+                var urlParts = url.Split(';');
+                if (3 == urlParts.Length)
                 {
                     uint address = 0;
                     int len = 0;
                     try
                     {
-                        address = uint.Parse(s[1], NumberStyles.HexNumber);
+                        address = uint.Parse(urlParts[1], NumberStyles.HexNumber);
                     }
                     catch
                     {
@@ -637,7 +637,7 @@ namespace Selmetra.Thermography.GigE
 
                     try
                     {
-                        len = int.Parse(s[2], NumberStyles.HexNumber);
+                        len = int.Parse(urlParts[2], NumberStyles.HexNumber);
                     }
                     catch
                     {
