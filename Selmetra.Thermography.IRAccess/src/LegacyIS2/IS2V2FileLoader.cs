@@ -1115,7 +1115,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         private bool CopyGPBDataToIS2Segments_Nemesis(Dictionary<string, object> dictionary)
         {
             //Write back GPB content into segments
-            object obj = null;
+            object entry = null;
             SegmentDescriptor imageMarkerInfoSegmentDesp =
                 FindSegment(SegmentTypes.ST_IMAGEMARKERINFO);
 
@@ -1126,18 +1126,18 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 (ImageMarkerSegment_General)imageMarkerInfoSegmentDesp.SegmentObj;
 
             //Update the representations with content from the state
-            dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
-            if (null != obj)
+            dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out entry);
+            if (null != entry)
             {
-                Dictionary<string, object> markerGroups = obj as Dictionary<string, object>;
+                Dictionary<string, object> markerGroups = entry as Dictionary<string, object>;
 
                 if (null != markerGroups)
                 {
-                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out obj);
+                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out entry);
 
-                    if (null != obj)
+                    if (null != entry)
                     {
-                        Dictionary<string, object> standardMarkers = obj as Dictionary<string, object>;
+                        Dictionary<string, object> standardMarkers = entry as Dictionary<string, object>;
 
                         // The indexer throws when any standard marker key is missing. A value of
                         // the wrong type is stored as null through the cast.
@@ -1154,15 +1154,15 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                             standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] as USER_DEFINED_MARKER_POINT;
                     }
 
-                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out obj);
+                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out entry);
 
-                    if (null != obj)
+                    if (null != entry)
                     {
                         List<USER_DEFINED_MARKER_WRAPPER> existingList = imageMarkerInfo.NextGenRepresentation.userDefinedMarkers;
 
                         List<USER_DEFINED_MARKER_WRAPPER> markers = new List<USER_DEFINED_MARKER_WRAPPER>();
 
-                        Dictionary<string, object> markerGroupsArray = obj as Dictionary<string, object>;
+                        Dictionary<string, object> markerGroupsArray = entry as Dictionary<string, object>;
 
                         // User markers are rebuilt from every group and replace the segment's list
                         // as a whole. Group names and ID keys are not stored back.
@@ -1198,35 +1198,35 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             Dictionary<string, object> imageData = null;
             THERMAL_IMAGE_INFO_DATA_VGPB imageInfoMetadata = null;
 
-            dictionary.TryGetValue("Images", out obj);
-            if (null != obj)
+            dictionary.TryGetValue("Images", out entry);
+            if (null != entry)
             {
-                ((Dictionary<string, object>)obj).TryGetValue("Main", out obj);
+                ((Dictionary<string, object>)entry).TryGetValue("Main", out entry);
 
-                if (null != obj)
+                if (null != entry)
                 {
-                    imageData = (Dictionary<string, object>)obj;
+                    imageData = (Dictionary<string, object>)entry;
 
-                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("IRImageInfo"), out obj);
-                    if (null != obj)
+                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("IRImageInfo"), out entry);
+                    if (null != entry)
                     {
-                        imageInfoMetadata = (THERMAL_IMAGE_INFO_DATA_VGPB)obj;
+                        imageInfoMetadata = (THERMAL_IMAGE_INFO_DATA_VGPB)entry;
                     }
 
-                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("VLImageInfo.gpbenc"), out obj);
-                    if (null != obj)
+                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("VLImageInfo.gpbenc"), out entry);
+                    if (null != entry)
                     {
-                        VL_IMAGE_METADATA_VGPB vlImageInfoMetadata = (VL_IMAGE_METADATA_VGPB)obj;
+                        VL_IMAGE_METADATA_VGPB vlImageInfoMetadata = (VL_IMAGE_METADATA_VGPB)entry;
                         VLDataSegment_Nemesis vlDataSegment =
                             (VLDataSegment_Nemesis)(FindSegment(SegmentTypes.ST_VLDATA).SegmentObj);
 
                         vlDataSegment.UpdateNextGenRepresentation(vlImageInfoMetadata);
                     }
 
-                    imageData.TryGetValue("IRData.Nemesis", out obj);
-                    if (null != obj)
+                    imageData.TryGetValue("IRData.Nemesis", out entry);
+                    if (null != entry)
                     {
-                        P_DATA_V2 irDataMetadata = (P_DATA_V2)obj;
+                        P_DATA_V2 irDataMetadata = (P_DATA_V2)entry;
                         // A missing PDATA segment or a type mismatch is ignored, and the IR data
                         // is then not written back.
                         try
@@ -1409,18 +1409,18 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
             #region Annotations
             {
-                obj = null;
+                entry = null;
                 Dictionary<string, object> annotationSubDictionary = null;
                 string annotationsTrunkKey = ZipFileLoader.GetKeyFor("Annotations");
 
                 XmlDocument userAnnotations = null;
-                if (dictionary.TryGetValue(annotationsTrunkKey, out obj))
+                if (dictionary.TryGetValue(annotationsTrunkKey, out entry))
                 {
                     {
-                        annotationSubDictionary = obj as Dictionary<string, object>;
+                        annotationSubDictionary = entry as Dictionary<string, object>;
 
-                        annotationSubDictionary.TryGetValue("ImageAnnotations.xml", out obj);
-                        if (null != obj)
+                        annotationSubDictionary.TryGetValue("ImageAnnotations.xml", out entry);
+                        if (null != entry)
                         {
                             userAnnotations = annotationSubDictionary["ImageAnnotations.xml"] as XmlDocument;
                             if (null != userAnnotations)
@@ -1456,10 +1456,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     }
                 }
 
-                obj = null;
-                if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("PrivateProperties"), out obj))
+                entry = null;
+                if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("PrivateProperties"), out entry))
                 {
-                    XmlDocument propertiesList = (XmlDocument)obj;
+                    XmlDocument propertiesList = (XmlDocument)entry;
                     if (null != propertiesList)
                     {
                         //Save back the property list (if modified), then the individual components
@@ -1546,7 +1546,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
             #region Thumbnails
 
-            if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Thumbnails"), out obj))
+            if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Thumbnails"), out entry))
             {
                 ThumbnailDataSegment_Nemesis thumb = null;
                 SegmentDescriptor segThumb =
@@ -1586,7 +1586,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     // of any other size are not used.
                     string thumbDesc = StringUtilities.EncodingSizeIntoFilename(thumb.Size, ".jpg");
 
-                    Dictionary<string, object> images = (Dictionary<string, object>)obj;
+                    Dictionary<string, object> images = (Dictionary<string, object>)entry;
 
                     foreach (string key in images.Keys)
                     {
@@ -2180,7 +2180,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         private bool CopyGPBDataToIS2Segments_Romulus(Dictionary<string, object> dictionary)
         {
             //Write back GPB content into segments
-            object obj = null;
+            object entry = null;
             SegmentDescriptor imageMarkerInfoSegmentDesp =
                 FindSegment(SegmentTypes.ST_IMAGEMARKERINFO);
 
@@ -2197,18 +2197,18 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 (ImageMarkerSegment_General)imageMarkerInfoSegmentDesp.SegmentObj;
 
             //Update the representations with content from the state
-            dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
-            if (null != obj)
+            dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out entry);
+            if (null != entry)
             {
-                Dictionary<string, object> markerGroups = obj as Dictionary<string, object>;
+                Dictionary<string, object> markerGroups = entry as Dictionary<string, object>;
 
                 if (null != markerGroups)
                 {
-                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out obj);
+                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out entry);
 
-                    if (null != obj)
+                    if (null != entry)
                     {
-                        Dictionary<string, object> standardMarkers = obj as Dictionary<string, object>;
+                        Dictionary<string, object> standardMarkers = entry as Dictionary<string, object>;
 
                         imageMarkerInfo.NextGenRepresentation.centerPoint =
                             standardMarkers[ZipFileLoader.GetKeyFor("Centerpoint")] as USER_DEFINED_MARKER_POINT;
@@ -2223,15 +2223,15 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                             standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] as USER_DEFINED_MARKER_POINT;
                     }
 
-                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out obj);
+                    markerGroups.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out entry);
 
-                    if (null != obj)
+                    if (null != entry)
                     {
                         List<USER_DEFINED_MARKER_WRAPPER> existingList = imageMarkerInfo.NextGenRepresentation.userDefinedMarkers;
 
                         List<USER_DEFINED_MARKER_WRAPPER> markers = new List<USER_DEFINED_MARKER_WRAPPER>();
 
-                        Dictionary<string, object> markerGroupsArray = obj as Dictionary<string, object>;
+                        Dictionary<string, object> markerGroupsArray = entry as Dictionary<string, object>;
 
                         foreach (object groupValue in markerGroupsArray.Values)
                         {
@@ -2262,35 +2262,35 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 }
             }
 
-            dictionary.TryGetValue("Images", out obj);
-            if (null != obj)
+            dictionary.TryGetValue("Images", out entry);
+            if (null != entry)
             {
-                ((Dictionary<string, object>)obj).TryGetValue("Main", out obj);
+                ((Dictionary<string, object>)entry).TryGetValue("Main", out entry);
 
-                if (null != obj)
+                if (null != entry)
                 {
-                    imageData = (Dictionary<string, object>)obj;
+                    imageData = (Dictionary<string, object>)entry;
 
-                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("IRImageInfo"), out obj);
-                    if (null != obj)
+                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("IRImageInfo"), out entry);
+                    if (null != entry)
                     {
-                        imageInfoMetadata = (THERMAL_IMAGE_INFO_DATA_VGPB)obj;
+                        imageInfoMetadata = (THERMAL_IMAGE_INFO_DATA_VGPB)entry;
                     }
 
-                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("VLImageInfo.gpbenc"), out obj);
-                    if (null != obj)
+                    imageData.TryGetValue(ZipFileLoader.GetKeyFor("VLImageInfo.gpbenc"), out entry);
+                    if (null != entry)
                     {
-                        VL_IMAGE_METADATA_VGPB vlImageInfoMetadata = (VL_IMAGE_METADATA_VGPB)obj;
+                        VL_IMAGE_METADATA_VGPB vlImageInfoMetadata = (VL_IMAGE_METADATA_VGPB)entry;
                         VLDataSegment_Romulus vlDataSegment =
                             (VLDataSegment_Romulus)(FindSegment(SegmentTypes.ST_VLDATA).SegmentObj);
 
                         vlDataSegment.UpdateNextGenRepresentation(vlImageInfoMetadata);
                     }
 
-                    imageData.TryGetValue("IRData.Romulus", out obj);
-                    if (null != obj)
+                    imageData.TryGetValue("IRData.Romulus", out entry);
+                    if (null != entry)
                     {
-                        T_DATA_HEADER_V2 irDataMetadata = (T_DATA_HEADER_V2)obj;
+                        T_DATA_HEADER_V2 irDataMetadata = (T_DATA_HEADER_V2)entry;
                         try
                         {
                             ((TDataSegment_Romulus)(FindSegment(SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS).SegmentObj)).NextGenRepresentation = (T_DATA_HEADER_V2)irDataMetadata;
@@ -2301,12 +2301,12 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     // Both temperature headers are written into TDataSegment_Romulus objects. For
                     // the original segment the cast fails and the catch skips it, so the original
                     // header is not replaced.
-                    imageData.TryGetValue("IRData.Romulus.Original", out obj);
-                    if (null != obj)
+                    imageData.TryGetValue("IRData.Romulus.Original", out entry);
+                    if (null != entry)
                     {
                         try
                         {
-                            T_DATA_HEADER_V2 irDataMetadata = (T_DATA_HEADER_V2)obj;
+                            T_DATA_HEADER_V2 irDataMetadata = (T_DATA_HEADER_V2)entry;
                             ((TDataSegment_Romulus)(FindSegment(SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS_ORIGINAL).SegmentObj)).NextGenRepresentation = (T_DATA_HEADER_V2)irDataMetadata;
                         }
                         catch { }
@@ -2374,18 +2374,18 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
             #region Annotations
             {
-                obj = null;
+                entry = null;
                 Dictionary<string, object> annotationSubDictionary = null;
                 string annotationsTrunkKey = ZipFileLoader.GetKeyFor("Annotations");
 
                 XmlDocument userAnnotations = null;
-                if (dictionary.TryGetValue(annotationsTrunkKey, out obj))
+                if (dictionary.TryGetValue(annotationsTrunkKey, out entry))
                 {
                     {
-                        annotationSubDictionary = obj as Dictionary<string, object>;
+                        annotationSubDictionary = entry as Dictionary<string, object>;
 
-                        annotationSubDictionary.TryGetValue("ImageAnnotations.xml", out obj);
-                        if (null != obj)
+                        annotationSubDictionary.TryGetValue("ImageAnnotations.xml", out entry);
+                        if (null != entry)
                         {
                             userAnnotations = annotationSubDictionary["ImageAnnotations.xml"] as XmlDocument;
                             if (null != userAnnotations)
@@ -2419,10 +2419,10 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                     }
                 }
 
-                obj = null;
-                if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("PrivateProperties"), out obj))
+                entry = null;
+                if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("PrivateProperties"), out entry))
                 {
-                    XmlDocument propertiesList = (XmlDocument)obj;
+                    XmlDocument propertiesList = (XmlDocument)entry;
                     if (null != propertiesList)
                     {
                         //Save back the property list (if modified), then the individual components
@@ -2503,7 +2503,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 
             #region Thumbnails
 
-            if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Thumbnails"), out obj))
+            if (dictionary.TryGetValue(ZipFileLoader.GetKeyFor("Thumbnails"), out entry))
             {
                 ThumbnailDataSegment_Romulus thumb = null;
                 SegmentDescriptor segThumb =
@@ -2540,7 +2540,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
                 {
                     string thumbDesc = StringUtilities.EncodingSizeIntoFilename(thumb.Size, ".jpg");
 
-                    Dictionary<string, object> images = (Dictionary<string, object>)obj;
+                    Dictionary<string, object> images = (Dictionary<string, object>)entry;
 
                     foreach (string key in images.Keys)
                     {

@@ -1176,19 +1176,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		protected bool LoadMarkersCollection()
 		{
 			bool returnValue = false;
-			Object obj = null;
+			Object entry = null;
 			Dictionary<String, Object> markerData = null;
 			THERMAL_IMAGER_INFO_DATA_GPB  cameraInfo = DictionaryBufferHelpers.GetCameraInfo(_sourceData);
 
-			_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
-			markerData = obj as Dictionary<String, Object>;
+			_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out entry);
+			markerData = entry as Dictionary<String, Object>;
 			if (markerData != null)
 			{
 				Dictionary<String, Object> standardMarkers = null;
 
 				// fill in the standard markers
-				markerData.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out obj);
-				standardMarkers = obj as Dictionary<String, Object>;
+				markerData.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out entry);
+				standardMarkers = entry as Dictionary<String, Object>;
 				if (standardMarkers != null)
 				{
 					//
@@ -1317,8 +1317,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
 				Dictionary<String, Object> userMarkers = null;
 
-				markerData.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out obj);
-				userMarkers = obj as Dictionary<String, Object>;
+				markerData.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out entry);
+				userMarkers = entry as Dictionary<String, Object>;
 				if (userMarkers != null)
 				{
 					foreach (String key in userMarkers.Keys)
@@ -1352,18 +1352,18 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		protected bool SaveMarkersCollection()
 		{
 			bool returnValue = true;
-			Object obj = null;
+			Object entry = null;
 			Dictionary<String, Object> markerData = null;
 
-			_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
-			markerData = obj as Dictionary<String, Object>;
+			_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out entry);
+			markerData = entry as Dictionary<String, Object>;
 			if (markerData != null)
 			{
 				Dictionary<String, Object> standardMarkers = null;
 
 				// fill in the standard markers
-				markerData.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out obj);
-				standardMarkers = obj as Dictionary<String, Object>;
+				markerData.TryGetValue(ZipFileLoader.GetKeyFor("Standard"), out entry);
+				standardMarkers = entry as Dictionary<String, Object>;
 				if (standardMarkers != null)
 				{
 					// Each marker is prepared before its State is read, so that the stored state
@@ -1712,30 +1712,30 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 		private bool AddUserDefinedMarkerToImageState(String idString, Object marker)
 		{
 			bool retVal = false;
-			Object obj;
+			Object entry;
 
 			
 			// Only protobuf-net message objects are stored. Any other object leaves the image
 			// state unchanged and returns false.
 			if (marker is ProtoBuf.IExtensible)
 			{
-				// When the image has no "Markers" entry, obj is null, nothing is stored and false is returned.
+				// When the image has no "Markers" entry, the lookup leaves entry null, nothing is stored and false is returned.
 				// This matches the TryGetValue calls used elsewhere in this class.
-				_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out obj);
+				_sourceData.TryGetValue(ZipFileLoader.GetKeyFor("Markers"), out entry);
 
-				Dictionary<String, Object> markerData = obj as Dictionary<String, Object>;
+				Dictionary<String, Object> markerData = entry as Dictionary<String, Object>;
 				if (markerData != null)
 				{
 
-					markerData.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out obj);
+					markerData.TryGetValue(ZipFileLoader.GetKeyFor("UserDefined"), out entry);
 					// The user defined layer is created on first use, so the first marker added to
 					// an image that has no user markers still gets stored.
-					if (obj == null)
+					if (entry == null)
 					{
-						obj = new Dictionary<String, Object>();
-						markerData[ZipFileLoader.GetKeyFor("UserDefined")] = obj;
+						entry = new Dictionary<String, Object>();
+						markerData[ZipFileLoader.GetKeyFor("UserDefined")] = entry;
 					}
-					Dictionary<String, Object> userMarkers = obj as Dictionary<String, Object>;
+					Dictionary<String, Object> userMarkers = entry as Dictionary<String, Object>;
 					if (userMarkers != null)
 					{
 						USER_DEFINED_MARKER_WRAPPER wrapper = marker as USER_DEFINED_MARKER_WRAPPER;
