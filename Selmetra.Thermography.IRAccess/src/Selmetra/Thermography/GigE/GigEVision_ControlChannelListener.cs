@@ -342,7 +342,7 @@ namespace Selmetra.Thermography.GigE
             if (unackHeader.HasValue)
             {
                 GigEVision_Utils.CMD_HEADER_GENERIC_ACK_HEADER ackheader = unackHeader.Value;
-                SendQueueRecord r = null;
+                SendQueueRecord queueRecord = null;
                 lock (this)
                 {
                     if (_currentRequest != null && _currentRequest.ReqId != ackheader.ackId)
@@ -356,20 +356,20 @@ namespace Selmetra.Thermography.GigE
                     }
                     if (_currentRequest != null && _currentRequest.ReqId == ackheader.ackId)
                     {
-                        r = _currentRequest;
+                        queueRecord = _currentRequest;
                         _currentRequest = null;
-                        if (r != null)
+                        if (queueRecord != null)
                         {
-                            r.Result = receiveBytes;
+                            queueRecord.Result = receiveBytes;
                         }
                     }
                 }
 
                 // A request sent without waiting for its result has no critical section (as in ConcludeRequest): its
                 // acknowledgement can arrive before ResendRequest lets go of it.
-                if (r != null && r.CritSection != null)
+                if (queueRecord != null && queueRecord.CritSection != null)
                 {
-                    r.CritSection.Release();
+                    queueRecord.CritSection.Release();
                 }
             }
         }
@@ -450,10 +450,10 @@ namespace Selmetra.Thermography.GigE
 
             if (result != null)
             {
-                var r = GigEVision_Utils.CMD_HEADER_READMEM_ACK.FromBytes(result);
-                if (r.HasValue)
+                var ack = GigEVision_Utils.CMD_HEADER_READMEM_ACK.FromBytes(result);
+                if (ack.HasValue)
                 {
-                    response = r.Value;
+                    response = ack.Value;
                 }
             }
             return response;
@@ -492,10 +492,10 @@ namespace Selmetra.Thermography.GigE
 
             if (result != null)
             {
-                var r = GigEVision_Utils.CMD_HEADER_WRITEMEM_ACK.FromBytes(result);
-                if (r.HasValue)
+                var ack = GigEVision_Utils.CMD_HEADER_WRITEMEM_ACK.FromBytes(result);
+                if (ack.HasValue)
                 {
-                    response = r.Value;
+                    response = ack.Value;
                 }
             }
             return response;
@@ -529,10 +529,10 @@ namespace Selmetra.Thermography.GigE
                 var result = sendRecord.Result;
                 if (result != null)
                 {
-                    var r = GigEVision_Utils.CMD_HEADER_READREGISTER_ACK.FromBytes_static(result, true);
-                    if (r.HasValue)
+                    var ack = GigEVision_Utils.CMD_HEADER_READREGISTER_ACK.FromBytes_static(result, true);
+                    if (ack.HasValue)
                     {
-                        response = r.Value;
+                        response = ack.Value;
                     }
                 }
 
@@ -578,10 +578,10 @@ namespace Selmetra.Thermography.GigE
                     var result = sendRecord.Result;
                     if (result != null)
                     {
-                        var r = GigEVision_Utils.CMD_HEADER_WRITEREGISTER_ACK.FromBytes_static(result, true);
-                        if (r.HasValue)
+                        var ack = GigEVision_Utils.CMD_HEADER_WRITEREGISTER_ACK.FromBytes_static(result, true);
+                        if (ack.HasValue)
                         {
-                            response = r.Value;
+                            response = ack.Value;
                         }
                     }
                     ReturnCritSection(sendRecord.CritSection);
@@ -992,8 +992,8 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 var address = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.StreamMode;
-                var r = WriteRegister(address, value, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(address, value, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1010,8 +1010,8 @@ namespace Selmetra.Thermography.GigE
             {
                 var address = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
                 var reduceRDataResolutionBy2Value = (UInt32)ControlCommands.ReduceDataResolutionBy2;
-                var r = WriteRegister(address, reduceRDataResolutionBy2Value, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(address, reduceRDataResolutionBy2Value, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1028,8 +1028,8 @@ namespace Selmetra.Thermography.GigE
             {
                 var address = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
                 var reduceRDataResolutionBy2Value = (UInt32)ControlCommands.RestoreNativeDataResolution;
-                var r = WriteRegister(address, reduceRDataResolutionBy2Value, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(address, reduceRDataResolutionBy2Value, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1071,8 +1071,8 @@ namespace Selmetra.Thermography.GigE
                 // Retry a few times
                 for (var i = 0; i < 4; i++)
                 {
-                    var r = WriteRegister(registerAddress, value, true);
-                    if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                    var ack = WriteRegister(registerAddress, value, true);
+                    if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                     {
                         setCounter++;
                     }
@@ -1107,8 +1107,8 @@ namespace Selmetra.Thermography.GigE
                 // Auto Range
                 var AutoRangeIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
                 var AutoRangeValue = (uint)ControlCommands.AutoCalRange;
-                var r = WriteRegister(AutoRangeIndex, AutoRangeValue, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(AutoRangeIndex, AutoRangeValue, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1127,8 +1127,8 @@ namespace Selmetra.Thermography.GigE
                 // Disable Fine Offset Calibration
                 var DisableAutoOffsetIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
                 var DisableAutoOffsetValue = (uint)ControlCommands.DisableAutoFineOffset;
-                var r = WriteRegister(DisableAutoOffsetIndex, DisableAutoOffsetValue, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(DisableAutoOffsetIndex, DisableAutoOffsetValue, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1147,8 +1147,8 @@ namespace Selmetra.Thermography.GigE
                 // Enable Fine Offset Calibration
                 var EnableAutoOffsetIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.ControlCommand;
                 var EnableAutoOffsetValue = (uint)ControlCommands.EnableAutoFineOffset;
-                var r = WriteRegister(EnableAutoOffsetIndex, EnableAutoOffsetValue, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(EnableAutoOffsetIndex, EnableAutoOffsetValue, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1175,8 +1175,8 @@ namespace Selmetra.Thermography.GigE
                 // Set focus distance
                 var FocusIndex = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.FFocus;
                 var FocusValue = mm;
-                var r = WriteRegister(FocusIndex, FocusValue, true);
-                if (r.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = WriteRegister(FocusIndex, FocusValue, true);
+                if (ack.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return true;
                 }
@@ -1271,12 +1271,12 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 uint        framerate_addr = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.FCurFramerate;
-                var r = ReadRegister(framerate_addr, true);
-                if (r.status != (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = ReadRegister(framerate_addr, true);
+                if (ack.status != (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return false;
                 }
-                fps = r.data[0];
+                fps = ack.data[0];
 
                 return true;
             }
@@ -1294,12 +1294,12 @@ namespace Selmetra.Thermography.GigE
             try
             {
                 uint framerate_addr = (uint)GigEVision_Utils.GigEVisionDeviceRegisters.FCurFramerate;
-                var r = ReadRegister(framerate_addr, true);
-                if (r.status != (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
+                var ack = ReadRegister(framerate_addr, true);
+                if (ack.status != (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     return false;
                 }
-                fps = r.data[0];
+                fps = ack.data[0];
                 return true;
             }
             catch
@@ -1362,21 +1362,21 @@ namespace Selmetra.Thermography.GigE
         #region Queue Management
         private bool ConcludeRequest()
         {
-            SendQueueRecord r = null;
+            SendQueueRecord queueRecord = null;
             lock (this)
             {
-                r = _currentRequest;
+                queueRecord = _currentRequest;
                 if (null != _currentRequest)
                 {
                     _currentRequest = null;
                 }
             }
-            if (null != r)
+            if (null != queueRecord)
             {
-                if(null != r.CritSection)
+                if(null != queueRecord.CritSection)
                 {
-                    ReturnCritSection(r.CritSection);
-                    r.CritSection = null;
+                    ReturnCritSection(queueRecord.CritSection);
+                    queueRecord.CritSection = null;
                 }
             }
             return true;
@@ -1386,12 +1386,12 @@ namespace Selmetra.Thermography.GigE
         {
             if (_currentRequest == null)
             {
-                SendQueueRecord r = null;
-                _outboundRequests.TryDequeue(out r);
+                SendQueueRecord queueRecord = null;
+                _outboundRequests.TryDequeue(out queueRecord);
 
-                if (null != r)
+                if (null != queueRecord)
                 {
-                    _currentRequest = r;
+                    _currentRequest = queueRecord;
                 }
                 return ResendRequest();
             }
@@ -1429,15 +1429,15 @@ namespace Selmetra.Thermography.GigE
 
         private SendQueueRecord AddToSendQueue(ushort requestId, object cmd, bool waitForResult)
         {
-            var r = new SendQueueRecord();
-            r.ReqId = requestId;
-            r.Request = cmd;
+            var queueRecord = new SendQueueRecord();
+            queueRecord.ReqId = requestId;
+            queueRecord.Request = cmd;
             if (waitForResult)
             {
-                r.CritSection = GetCritSection();   
+                queueRecord.CritSection = GetCritSection();   
             }
-            _outboundRequests.Enqueue(r);
-            return r;
+            _outboundRequests.Enqueue(queueRecord);
+            return queueRecord;
         }
 
 
