@@ -358,11 +358,11 @@ namespace Selmetra.Thermography.IRAccess
         /// </summary>
         private static string MakeRangeString(string min, string max)
         {
-            string s = LanguageLookup.GetString("TEMPERATURE_RANGE_FORMAT");
-            if (string.IsNullOrEmpty(s)) {
+            string format = LanguageLookup.GetString("TEMPERATURE_RANGE_FORMAT");
+            if (string.IsNullOrEmpty(format)) {
                 return min + " .. " + max;
             } else {
-                return s.Replace("%1", min).Replace("%2", max);
+                return format.Replace("%1", min).Replace("%2", max);
             }
         }
 

@@ -145,12 +145,12 @@ namespace Selmetra.Thermography.IRAccess
                 var dic = _trackNumbers[_trackNumbers.Keys.Min()] as Dictionary<string, string>;
                 if (dic != null)
                 {
-                    string v = dic["FrameWidth"]; 
-                    string u = dic["FrameHeight"];
+                    string widthText = dic["FrameWidth"]; 
+                    string heightText = dic["FrameHeight"];
                     int width;
-                    int.TryParse(v, out width);
+                    int.TryParse(widthText, out width);
                     int height;
-                    int.TryParse(u, out height);
+                    int.TryParse(heightText, out height);
 
                     _huffDecoder = new HuffmanDecoder(width, height);
                 }
