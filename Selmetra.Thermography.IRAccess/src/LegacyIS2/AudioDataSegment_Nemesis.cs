@@ -207,7 +207,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         {
             // The wave header is rebuilt from the stored format code, not from any header that
             // came in, so only formats 1 to 4 give a playable sample rate.
-            byte[] fileHeaderBytes = RawSerialize((Object)populateWaveFileHeader(audioDataHeader, (uint)audioPayload.Length));
+            byte[] fileHeaderBytes = RawSerialize(populateWaveFileHeader(audioDataHeader, (uint)audioPayload.Length));
             byte[] returnValue = new byte[fileHeaderBytes.Length + audioPayload.Length];
             Buffer.BlockCopy(fileHeaderBytes, 0, returnValue, 0, fileHeaderBytes.Length);
             // The payload follows the 44-byte wave header directly.

@@ -175,7 +175,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
         {
             // The sample rate and bit depth come from the stored format code; codes outside 1 to 4
             // give a zero-rate header.
-            byte[] fileHeaderBytes = RawSerialize((Object)populateWaveFileHeader(audioDataHeader, (uint)audioPayload.Length));
+            byte[] fileHeaderBytes = RawSerialize(populateWaveFileHeader(audioDataHeader, (uint)audioPayload.Length));
             byte[] returnValue = new byte[fileHeaderBytes.Length + audioPayload.Length];
             Buffer.BlockCopy(fileHeaderBytes, 0, returnValue, 0, fileHeaderBytes.Length);
             Buffer.BlockCopy(audioPayload, 0, returnValue, fileHeaderBytes.Length, audioPayload.Length);

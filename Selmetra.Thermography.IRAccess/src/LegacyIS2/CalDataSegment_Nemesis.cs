@@ -102,7 +102,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
             }
             set
             {
-                _record = (Object)value;
+                _record = value;
             }
         }
     }

@@ -49,7 +49,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 			// The layout is picked by exact byte length: 372 bytes for V1 and 380 for V1_1.
 			if (segmentData.Length == 372)
 			{
-				Object record = (Object)RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGER_INFO_DATA_V1));
+				Object record = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGER_INFO_DATA_V1));
 				if(record == null)
 				{
 					// The raw bytes are not cached on failure, so the segment stays uninitialized.
@@ -60,7 +60,7 @@ namespace Selmetra.Thermography.IRAccess.LegacyIS2
 			}
 			else if (segmentData.Length == 380)
 			{
-				Object record = (Object)RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGER_INFO_DATA_V1_1));
+				Object record = RawDeserialize(segmentData, 0, typeof(THERMAL_IMAGER_INFO_DATA_V1_1));
 				if(record == null)
 				{
 					return -1;
