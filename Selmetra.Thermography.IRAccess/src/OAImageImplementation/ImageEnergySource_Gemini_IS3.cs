@@ -370,10 +370,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         /// </summary>
         private void AdjustForEBT(int calRangeIndex, ref int pixelData, EmissivityBGTempTransmission ebtInfo)
         {
-            int[,] temp = new int[1, 1];
-            temp[0, 0] = pixelData;
-            AdjustForEBT(calRangeIndex, ref temp, ebtInfo);
-            pixelData = temp[0, 0];
+            int[,] singlePixel = new int[1, 1];
+            singlePixel[0, 0] = pixelData;
+            AdjustForEBT(calRangeIndex, ref singlePixel, ebtInfo);
+            pixelData = singlePixel[0, 0];
         }
         
         
@@ -475,13 +475,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             if (data != null)
             {
-                int temp = data[p.X, p.Y];
+                int energy = data[p.X, p.Y];
                 if (ebtInfo != null)
                 {
-                    AdjustForEBT(calRangeIndex, ref temp, ebtInfo);
+                    AdjustForEBT(calRangeIndex, ref energy, ebtInfo);
                 }
 
-                result = temp;
+                result = energy;
             }
             return result;
         }

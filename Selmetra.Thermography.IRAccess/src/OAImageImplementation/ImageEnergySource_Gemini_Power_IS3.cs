@@ -345,13 +345,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                     // The nearest cached frame between the index frame and the target lets
                     // decoding resume after it instead of from the index frame.
-                    IRDataInstance temp = _irDataCache.findNearestFrame(movieFrameNumber, irIndexFrameNumber);
-                    if (temp != null) {
-                        pixelData = temp.IRData;
-                        if (temp.FrameNumber == movieFrameNumber) {
+                    IRDataInstance nearestFrame = _irDataCache.findNearestFrame(movieFrameNumber, irIndexFrameNumber);
+                    if (nearestFrame != null) {
+                        pixelData = nearestFrame.IRData;
+                        if (nearestFrame.FrameNumber == movieFrameNumber) {
                             foundIt = true;
                         } else {
-                            startFromIRFrameNumber = temp.FrameNumber + 1;
+                            startFromIRFrameNumber = nearestFrame.FrameNumber + 1;
                         }
                     }
 

@@ -261,10 +261,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         private void AdjustForEBT(int calRangeIndex, ref int pixelData, EmissivityBGTempTransmission ebtInfo)
         {
             // Wraps the value in a 1 by 1 array so the array overload can be reused.
-            int[,] temp = new int[1, 1];
-            temp[0, 0] = pixelData;
-            AdjustForEBT(calRangeIndex, ref temp, ebtInfo);
-            pixelData = temp[0, 0];
+            int[,] singlePixel = new int[1, 1];
+            singlePixel[0, 0] = pixelData;
+            AdjustForEBT(calRangeIndex, ref singlePixel, ebtInfo);
+            pixelData = singlePixel[0, 0];
         }
 
         private void AdjustForEBT(int calRangeIndex, ref int[,] pixelData, EmissivityBGTempTransmission ebtInfo)
@@ -334,9 +334,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             if (data != null)
             {
-                int temp = data[p.X, p.Y];
-                AdjustForEBT(calRangeIndex, ref temp, ebtInfo);
-                result = temp;
+                int energy = data[p.X, p.Y];
+                AdjustForEBT(calRangeIndex, ref energy, ebtInfo);
+                result = energy;
             }
 
             return result;

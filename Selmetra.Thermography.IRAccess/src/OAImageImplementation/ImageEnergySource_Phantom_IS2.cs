@@ -213,10 +213,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         private void AdjustForEBT(ref int pixelData, EmissivityBGTempTransmission ebtInfo)
         {
-            int[,] temp = new int[1, 1];
-            temp[0, 0] = pixelData;
-            AdjustForEBT(ref temp, ebtInfo);
-            pixelData = temp[0, 0];
+            int[,] singlePixel = new int[1, 1];
+            singlePixel[0, 0] = pixelData;
+            AdjustForEBT(ref singlePixel, ebtInfo);
+            pixelData = singlePixel[0, 0];
         }
 
         /// <summary>
@@ -272,9 +272,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
             if (data != null)
             {
-                int temp = data[p.X, p.Y];
-                AdjustForEBT(ref temp, ebtInfo);
-                result = temp;
+                int energy = data[p.X, p.Y];
+                AdjustForEBT(ref energy, ebtInfo);
+                result = energy;
             }
 
             return result;
