@@ -155,13 +155,13 @@ namespace Selmetra.Thermography.IRAccess
             {
                 byte vintMask     = 0x00;
                 long varIntSize   = 0x00L;
-                byte temp         = reader.ReadByte ();
+                byte firstByte    = reader.ReadByte ();
                 // Steps back over the peeked byte because the first byte is both the length marker
                 // and part of the ID value.
                 reader.BaseStream.Seek ( -1, SeekOrigin.Current );
 
                 // Get the size of the variable id field.
-                varIntSize = getVarIntSize ( temp, ref vintMask );
+                varIntSize = getVarIntSize ( firstByte, ref vintMask );
 
                 // Don't read an ID greater than 8 bytes.
                 if (varIntSize > 8)
@@ -202,13 +202,13 @@ namespace Selmetra.Thermography.IRAccess
             {
                 byte vintMask     = 0x00;
                 long varIntSize   = 0x00L;
-                byte temp         = reader.ReadByte ();
+                byte firstByte    = reader.ReadByte ();
                 // Steps back over the peeked byte because the first byte carries both the field
                 // length and the high value bits.
                 reader.BaseStream.Seek ( -1, SeekOrigin.Current );
 
                 // Get the size of the variable size field.
-                varIntSize = getVarIntSize ( temp, ref vintMask );
+                varIntSize = getVarIntSize ( firstByte, ref vintMask );
 
                 // Don't read a size greater than 8 bytes.
                 if (varIntSize > 8)

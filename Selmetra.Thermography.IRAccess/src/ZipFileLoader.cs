@@ -2450,8 +2450,8 @@ namespace Selmetra.Thermography.IRAccess
                         {
                             // The last fallback is a raw byte copy of the object. Only a failure
                             // here marks the whole save as incomplete.
-                            byte[] arr = DataSegment.RawSerialize(item);
-                            AddEntry(zip, exportName, arr);
+                            byte[] rawBytes = DataSegment.RawSerialize(item);
+                            AddEntry(zip, exportName, rawBytes);
                             didsomething = true;
                         }
                         catch

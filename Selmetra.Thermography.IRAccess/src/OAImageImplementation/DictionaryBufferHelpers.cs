@@ -1354,10 +1354,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         if (jpg is byte[])
                         {
-                            byte[] arr = jpg as byte[];
+                            byte[] jpgBytes = jpg as byte[];
                             try
                             {
-                                using (MemoryStream ms = new MemoryStream(arr))
+                                using (MemoryStream ms = new MemoryStream(jpgBytes))
                                 {
                                     using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
                                     {
@@ -1389,10 +1389,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 object rawJpg = dict[key];
                                 if (rawJpg is byte[])
                                 {
-                                    byte[] arr = rawJpg as byte[];
+                                    byte[] jpgBytes = rawJpg as byte[];
                                     try
                                     {
-                                        using (MemoryStream ms = new MemoryStream(arr))
+                                        using (MemoryStream ms = new MemoryStream(jpgBytes))
                                         {
                                             using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
                                             {
@@ -1545,10 +1545,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                                 if (jpg is byte[])
                                 {
-                                    byte[] arr = jpg as byte[];
+                                    byte[] jpgBytes = jpg as byte[];
                                     try
                                     {
-                                        using (MemoryStream ms = new MemoryStream(arr))
+                                        using (MemoryStream ms = new MemoryStream(jpgBytes))
                                         {
                                             using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
                                             {
@@ -1582,10 +1582,10 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                     object rawJpg = dict[key];
                                     if (rawJpg is byte[])
                                     {
-                                        byte[] arr = rawJpg as byte[];
+                                        byte[] jpgBytes = rawJpg as byte[];
                                         try
                                         {
-                                            using (MemoryStream ms = new MemoryStream(arr))
+                                            using (MemoryStream ms = new MemoryStream(jpgBytes))
                                             {
                                                 using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
                                                 {
@@ -1805,12 +1805,12 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 {
                                     if (key.StartsWith(expectedFilename, StringComparison.InvariantCultureIgnoreCase))
                                     {
-                                        byte[] arr = dict[key] as byte[];
-                                        if (arr != null)
+                                        byte[] jpgBytes = dict[key] as byte[];
+                                        if (jpgBytes != null)
                                         {
                                             try
                                             {
-                                                using (MemoryStream ms = new MemoryStream(arr))
+                                                using (MemoryStream ms = new MemoryStream(jpgBytes))
                                                 {
                                                     using (System.Drawing.Bitmap decoded = new System.Drawing.Bitmap(ms))
                                                     {

@@ -231,10 +231,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                     var j = 0;
                     for (var i = 0; i < _current.Length; i += 2)
                     {
-                        var temp = (ushort)((pre[i + 1] << 8) + pre[i]);
+                        var previousPixel = (ushort)((pre[i + 1] << 8) + pre[i]);
                         // The difference is computed as an int, then narrowed to short for the
                         // range check.
-                        var tempResult = (short)(((cur[i + 1] << 8) + cur[i]) - temp);
+                        var tempResult = (short)(((cur[i + 1] << 8) + cur[i]) - previousPixel);
 
                         // Only differences from -127 to 127 fit in one byte. A difference of 128
                         // or more sets Failed and stops the chunk.
@@ -246,7 +246,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
                         // Keeps the low 8 bits of the two's-complement difference. For example,
                         // 1000 - 1003 = -3 is stored as 0xFD.
-                        _outData[j] = (byte)(((int)(ushort)((cur[i + 1] << 8) + cur[i]) - temp) & 0xFF);
+                        _outData[j] = (byte)(((int)(ushort)((cur[i + 1] << 8) + cur[i]) - previousPixel) & 0xFF);
                         j++;
                     }
                 }
