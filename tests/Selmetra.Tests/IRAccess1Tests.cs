@@ -466,6 +466,42 @@ namespace Selmetra.Tests
             }
         }
 
+        // The IS2 file with one more segment at the end of its table and data.
+        private static byte[] WithSegment(byte[] is2, SegmentType type, byte[] data)
+        {
+            int count = BitConverter.ToInt32(is2, 8), tableEnd = 44 + count * 8;
+            var file = new System.IO.MemoryStream();
+            file.Write(is2, 0, 8);
+            file.Write(BitConverter.GetBytes(count + 1), 0, 4);
+            file.Write(is2, 12, tableEnd - 12);
+            file.Write(BitConverter.GetBytes((uint)type), 0, 4);
+            file.Write(BitConverter.GetBytes((uint)data.Length), 0, 4);
+            file.Write(is2, tableEnd, is2.Length - tableEnd);
+            file.Write(data, 0, data.Length);
+            return file.ToArray();
+        }
+
+        [Fact]
+        public void RomulusMovieWithAVisibleLightVideoOpensWithIt()
+        {
+            var header = new VL_VIDEO_V2 { version = 2, headerSize = 76, numFrames = 2, dataWidth = 240, dataHeight = 320 };
+            string path = System.IO.Path.ChangeExtension(WriteTempIS2(WithSegment(RomulusIS2(true), SegmentType.ST_VL_DATA_VIDEO, Bytes(header, 76))), ".is3");
+            System.IO.File.Move(System.IO.Path.ChangeExtension(path, ".is2"), path);
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var movie = (IRMovieObjectISI)file.Load(path, null, false))
+                {
+                    Assert.True(movie.HasEmbeddedControlMovie);
+                    Assert.Equal(RomulusPixelTempC(30, 40), movie.GetIRSensorTemp(0, 30, 40, TemperatureUnit.Celsius), 2);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
         [Fact]
         public void RomulusMarkerCanBeCreatedAfterAllOfItsTypeAreDeleted()
         {

@@ -335,14 +335,14 @@ namespace Selmetra.Thermography.IS2
 
         protected unsafe virtual Selmetra.Thermography.IS2.VL_VIDEO_V1* GetVLVideoHeaderPtr_V1()
         {
-            void* header = m_vlDataHeader.GetBlock().GetMemoryPtrDirect();
+            void* header = (null != m_vlDataHeader.GetBlock()) ? m_vlDataHeader.GetBlock().GetMemoryPtrDirect() : (void*)((IS2DataProxy)this).GetIS2DataPtr();
             if (null == header) return null;
             return (1 == *(uint*)header) ? (Selmetra.Thermography.IS2.VL_VIDEO_V1*)header : null;
         }
 
         protected unsafe virtual Selmetra.Thermography.IS2.VL_VIDEO_V2* GetVLVideoHeaderPtr_V2()
         {
-            void* header = m_vlDataHeader.GetBlock().GetMemoryPtrDirect();
+            void* header = (null != m_vlDataHeader.GetBlock()) ? m_vlDataHeader.GetBlock().GetMemoryPtrDirect() : (void*)((IS2DataProxy)this).GetIS2DataPtr();
             if (null == header) return null;
             uint magicV2 = *(uint*)header;
             if ((2 == magicV2) || (3 == magicV2))
