@@ -110,7 +110,7 @@ namespace Selmetra.Thermography.IS2
                             if (null != newInfo)
                             {
                                 *((int*) newInfo) = 2;
-                                *((int*) ((byte*) newInfo + 4)) = *((int*) ((byte*) sourceInfo + 4));
+                                *((int*) ((byte*) newInfo + 4)) = 0x24;
                                 *((int*) ((byte*) newInfo + 8)) = *((int*) ((byte*) sourceInfo + 8));
                                 *((int*) ((byte*) newInfo + 12)) = *((int*) ((byte*) sourceInfo + 12));
                                 *((int*) ((byte*) newInfo + 0x10)) = *((int*) ((byte*) sourceInfo + 0x10));
