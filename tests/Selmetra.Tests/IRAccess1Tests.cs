@@ -237,6 +237,19 @@ namespace Selmetra.Tests
             Assert.Equal(0, err);
             Assert.Equal("Boiler room", ReadText(reloaded, "Title"));
         }
+
+        [Fact]
+        public unsafe void NewVersion3TemperatureHeaderGivesTheSegmentItsDimensions()
+        {
+            int err = -1;
+            IS2Loader loader = IS2Loader.LoadIS2(InRam(TextOnlyIS2("Title", "Boiler room")), 0, ref err);
+            var segment = new PritaraTempDataSegment(loader);
+            Selmetra.Thermography.IRData.T_DATA_HEADER_V3* header = segment.InitHeaderDataPtr_V3(60 + 4 * 3 * 2);
+            header->irDataFormat = 1;
+            header->irDataWidth = 4;
+            header->irDataHeight = 3;
+            Assert.True(segment.IsInitialized());
+        }
         [Fact]
         public void RomulusStillImageOpensWithItsTemperaturesAndBitmap()
         {

@@ -1238,7 +1238,7 @@ namespace Selmetra.Thermography.IS2
             if ((IntPtr)0 != (IntPtr)tDataPtr)
             {
                 // Initialize some default values.
-                tDataPtr->version = 2;
+                tDataPtr->version = 3;
                 tDataPtr->headerSize = (int)payloadSize;
 
                 // There is no initialization performed at this point, not of the remaining elements, including the pixel data, of the T_DATA.
