@@ -563,6 +563,30 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RomulusTempMapOfAnAreaGivesItsMinAndMaxIndicesInTheArea()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    double average;
+                    int minIdx, maxIdx;
+                    double[] temps = img.GetTempMapOfIRSensor(new Rectangle(10, 20, 30, 40), out average, out minIdx, out maxIdx, TemperatureUnit.Celsius);
+                    Assert.Equal(30 * 40, temps.Length);
+                    Assert.Equal(0, minIdx);
+                    Assert.Equal(30 * 40 - 1, maxIdx);
+                    Assert.Equal(RomulusPixelTempC(39, 59), temps[maxIdx], 2);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void AnnotationsIterateToTheirEndAndDelete()
         {
             var block = new IRAnnotationsBlockObject();

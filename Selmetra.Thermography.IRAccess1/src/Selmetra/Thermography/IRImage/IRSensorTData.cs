@@ -292,9 +292,9 @@ namespace Selmetra.Thermography.IRImage
                         {
                             float* tempC_Ptr = default;
                             tempC_Ptr = this._sensorData.GetIRSensorDataPtrDirect(frameIndex, ref err);
-                            // Min and max are searched over the whole sensor rectangle, not over
-                            // the chosen area.
-                            int idx_NewMinAndMax = this.ConvertMinMaxIndicesToArea(tempC_Ptr, sensorRect, ref minTempArrayIndex_TempC, ref maxTempArrayIndex_TempC);
+                            // Min and max are searched over the chosen area and indexed in its map;
+                            // a PIP-scaled map keeps the whole sensor's indices.
+                            int idx_NewMinAndMax = this.ConvertMinMaxIndicesToArea(tempC_Ptr, getPIPScaledData ? sensorRect : areaOfInterestAsNormalized, ref minTempArrayIndex_TempC, ref maxTempArrayIndex_TempC);
                             err = idx_NewMinAndMax;
                             if (idx_NewMinAndMax == 0)
                             {
