@@ -251,19 +251,18 @@ namespace Selmetra.Thermography.IRAccess1
 						AddOnLensDesc = _IRMovieObject.GetMovieObj().GetAddOnIRLensDescription();
 					}
 
-					// The four built-in lens types use the base lens description; any other type
-					// uses the add-on description. The result is cached after first use.
-					switch (type)
+					// As for the lens serial and type, an add-on wide angle or telephoto lens uses
+					// the add-on description and anything else, no add-on included, the base lens
+					// description. The result is cached after first use.
+					switch (IRLensTypes.ToIRLensType(type))
 					{
-						case IRLENS_TYPE.SIERRA_LENS_WIDE_ANGLE:
-						case IRLENS_TYPE.SIERRA_LENS_STANDARD_TELEPHOTO:
-						case IRLENS_TYPE.SIERRA_LENS_EXTENDED_RANGE_TELEPHOTO:
-						case IRLENS_TYPE.SIERRA_LENS_MICRO:
-							_lensDescription = lensDescr;
+						case IR_LENS_TYPE.WIDE_ANGLE_IR_LENS:
+						case IR_LENS_TYPE.TELEPHOTO_IR_LENS:
+							_lensDescription = AddOnLensDesc;
 							break;
 
 						default:
-							_lensDescription = AddOnLensDesc;
+							_lensDescription = lensDescr;
 							break;
 					}
 					if (_lensDescription == null)
@@ -302,8 +301,7 @@ namespace Selmetra.Thermography.IRAccess1
 					}
 
 					// Here the add-on wide angle and telephoto lens types select the add-on serial
-					// and anything else the base serial, keyed on a different enum than
-					// IRLensDescription.
+					// and anything else the base serial, as in IRLensDescription.
 					switch (type)
 					{
 						case IR_LENS_TYPE.WIDE_ANGLE_IR_LENS:
