@@ -484,6 +484,8 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                             }
                         }
                     }
+
+                    Engine.RemoteCommand_STARTUPDATE();
             }
 
             catch (Exception)
@@ -492,9 +494,6 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                     LanguageLookup.GetString("CAMERA_FIRMWARE"), MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.DefaultDesktopOnly);
                 flashSucceeded = false;
             }
-
-
-            Engine.RemoteCommand_STARTUPDATE();
 
             Thread.Sleep(20000);
 

@@ -287,6 +287,34 @@ namespace Selmetra.Tests
             Assert.True(File.Exists(host + "IR_0001.IS2"));
         }
 
+        // An update started with no tool fails at its first command: it ends reported as failed, not with an exception.
+        [Fact]
+        public void FirmwareUpdateWithoutAToolIsReportedAsFailed()
+        {
+            ConnectedPlugin();
+            string port = Environment.GetEnvironmentVariable("COMBOTOOL_SERIAL_PORT");
+            Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port + "-unplugged");
+            try
+            {
+                for (int i = 0; i < 100 && Manager.Engine != null; i++)
+                    System.Threading.Thread.Sleep(50);
+                bool? succeeded = null;
+                // The failure's message box is closed by a timer of its message loop.
+                System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 500 };
+                closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired && f.Modal).ToArray()) form.Close(); };
+                closer.Start();
+
+                Manager.UpdateFirmware(null, Offered("1.1"), null, (s, e) => succeeded = e.updateSuccessful);
+
+                closer.Stop();
+                Assert.False(succeeded);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port);
+            }
+        }
+
         [Fact]
         public void ToolRemovedAfterAFirmwareUpdateIsNoticed()
         {
