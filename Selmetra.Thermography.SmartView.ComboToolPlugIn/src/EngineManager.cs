@@ -250,11 +250,11 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                     {
                         RefreshAvailableCamerasTimerEventProcessor(null, null);
                     }
-                    Thread.Sleep(2000);
                 }
                 catch (Exception)
                 {
                 }
+                Thread.Sleep(2000);
             }//while not stopRequested
         }
 

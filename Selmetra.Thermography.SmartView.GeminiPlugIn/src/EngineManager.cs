@@ -188,10 +188,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 {
                     if (!_pauseRequested)
                         RefreshAvailableCamerasTimerEventProcessor(null, null);
-                    Thread.Sleep(2000);
                 }
                 catch (Exception)
                 { }
+                Thread.Sleep(2000);
 			}
 		}
 

@@ -138,6 +138,31 @@ namespace Selmetra.Tests
             Assert.True(button.Visible);
         }
 
+        // The camera search runs every 2 s, also when a search fails (here its connection handler throws).
+        [Fact]
+        public void AFailedCameraSearchWaitsBeforeTheNext()
+        {
+            int searches = 0;
+            EventHandler failing = (s, e) => { searches++; throw new InvalidOperationException(); };
+            Manager.CloseCameraConnection();
+            Manager.CameraScanningActive = false;
+            Manager.AvailableCameras = new Collection<SsdpDevice>();
+            Manager.ConnectionChanged += failing;
+            try
+            {
+                Manager.StartRefreshingAvailableCamerasList();
+                System.Threading.Thread.Sleep(3000);
+            }
+            finally
+            {
+                Manager.StopRefreshingAvailableCamerasList();
+                Manager.ConnectionChanged -= failing;
+                Manager.CameraScanningActive = true;
+            }
+
+            Assert.InRange(searches, 1, 2);
+        }
+
         // The camera menu offers the Calibration Certificate while the camera holds it, and no longer once it is removed.
         [Fact]
         public void TheCalibrationCertificateIsOfferedOnlyWhileTheCameraHoldsIt()
