@@ -318,11 +318,11 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 					{
 						RefreshAvailableCamerasTimerEventProcessor(null, null);
 					}
-					//let the thread sleep until time elapses.
-					System.Threading.Thread.Sleep(5000);
 				}catch (Exception)
 				{
 				}
+				//let the thread sleep until time elapses.
+				System.Threading.Thread.Sleep(5000);
 			}
 		}
 		/// <summary>
