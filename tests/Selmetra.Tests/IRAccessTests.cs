@@ -912,6 +912,18 @@ namespace Selmetra.Tests
             }
         }
 
+        // MultiSharp moves each frame by the correlator's best shift before merging; a drift along
+        // one axis alone moves the frame too, its uncovered edge filled from its neighbour.
+        [Fact]
+        public void MultiSharpFrameDriftingAlongOneAxisIsShiftedBack()
+        {
+            object runtime = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(MultipleIRFramesCaptureProcessingRuntime_MultiSharp));
+            System.Reflection.MethodInfo shift = runtime.GetType().GetMethod("ShiftFrame", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+            ushort[,] frame = { { 1, 1 }, { 2, 2 }, { 3, 3 } };
+            ushort[,] shifted = (ushort[,])shift.Invoke(runtime, new object[] { frame, 1, 0, true });
+            Assert.Equal(new ushort[,] { { 2, 2 }, { 3, 3 }, { 3, 3 } }, shifted);
+        }
+
         // A Huffman-coded IR frame as Gemini movies carry it: header (frame type, singleton flag,
         // code table length), code table entries (code, length, symbol; the last one the
         // singleton prefix, followed by a raw 16-bit value), then the codes packed from the low

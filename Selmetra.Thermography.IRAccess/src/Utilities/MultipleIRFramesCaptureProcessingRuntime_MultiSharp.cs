@@ -604,9 +604,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             int ysize = original.GetLength(1);
             UInt16[,] shifted = new UInt16[xsize, ysize];
 
-            // Both shifts must be non-zero for any move. A shift on one axis alone copies the
-            // frame unchanged.
-            if (xshift != 0 && yshift != 0)
+            // A shift on either axis moves the frame; a zero shift copies it unchanged.
+            if (xshift != 0 || yshift != 0)
             {
                 for (int yDest = 0; yDest < ysize; yDest++)
                 {
@@ -1350,10 +1349,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                                 }
                                 if (sumdiff < mincv)
                                 {
-                                    // Unlike the Gemini path, this test needs both shifts
-                                    // non-zero, so a candidate with diffx or diffy equal to zero
-                                    // is never accepted and such a frame keeps the zero shift.
-                                    if (diffx != 0 && diffy != 0 && kernspan > kernspanthresh)
+                                    // Unlike the Gemini path, this test never accepts the zero
+                                    // shift, and accepts no shift unless kernspan exceeds
+                                    // kernspanthresh.
+                                    if ((diffx != 0 || diffy != 0) && kernspan > kernspanthresh)
                                     {
                                         if (Math.Abs(diffx) != shiftsz && Math.Abs(diffy) != shiftsz)
                                         {
