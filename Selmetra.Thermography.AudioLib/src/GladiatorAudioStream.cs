@@ -22,7 +22,7 @@ namespace Selmetra.Thermography.AudioLib
         /// <summary>
         /// Upper bound of the max audio sample amplitude.
         /// </summary>
-        public const int MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE = 0x00;
+        public const int MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE = 0x7F;
 
         #region Fields		
         // The maximum value of byte (actually signed) audio sample amplitude
@@ -87,8 +87,8 @@ namespace Selmetra.Thermography.AudioLib
                 if (hardwareCompatibleAudioData == null)
                     throw new ArgumentNullException("hardwareCompatibleAudioData");
 
-                // Zero is allowed here. With MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE at zero, zero is
-                // also the only value that passes, and anything else throws ArgumentException.
+                // Zero is allowed here. A value below zero or above
+                // MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE throws ArgumentException.
                 CheckMaxAudioSampleAmplitude(maxAudioSampleAmplitude, true);
 
                 // If it is an attempt to initialize array of bytes
@@ -785,7 +785,7 @@ namespace Selmetra.Thermography.AudioLib
             // Disposal is checked before the amplitude or type is validated.
             ThrowIfDisposedOrInvalid();
         
-            // This throws for any amplitude other than zero.
+            // This throws for an amplitude outside 0 to MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE.
             CheckMaxAudioSampleAmplitude(maxAudioSampleAmplitude, true);
 
             // Both accepted types use the same file; the branches only reject other types.
@@ -955,7 +955,7 @@ namespace Selmetra.Thermography.AudioLib
             // Fails on a disposed instance before any argument checks.
             ThrowIfDisposedOrInvalid();
         
-            // Only zero passes this check, as MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE is zero.
+            // Amplitudes from 0 to MAX_HARDWARE_AUDIO_SAMPLE_AMPLITUDE pass this check.
             CheckMaxAudioSampleAmplitude(maxAudioSampleAmplitude, true);
 
             // The type validation matches GetHardwareCompatibleAudioDataFromBytes.
@@ -1332,8 +1332,7 @@ namespace Selmetra.Thermography.AudioLib
 
         /// <summary>
         /// Throws ArgumentException unless minAmpli &lt;= amplitude &lt;= maxAmpli. With the
-        /// constants as given, allowZero true accepts only 0, and allowZero false makes the range
-        /// empty (2 to 0).
+        /// constants as given, allowZero true accepts 0 to 0x7F, and allowZero false 2 to 0x7F.
         /// </summary>
         private static void CheckMaxAudioSampleAmplitude(short amplitude, bool allowZero)
         {

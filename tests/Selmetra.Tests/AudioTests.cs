@@ -103,6 +103,19 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void CameraSamplesAroundAnAmplitudeBecomeSignedPcm()
+        {
+            short[] samples = { 50, 100, 150 };
+            using (GladiatorAudioStream gas = new GladiatorAudioStream(samples, 100))
+            {
+                byte[] pcm = new byte[gas.Length];
+                Assert.Equal(6, gas.Read(pcm, 0, pcm.Length));
+                Assert.Equal(new short[] { -50, 0, 50 }.SelectMany(s => BitConverter.GetBytes(s)).ToArray(), pcm);
+                Assert.Equal(samples, (short[])gas.GetHardwareCompatibleAudioData(100, typeof(short)));
+            }
+        }
+
+        [Fact]
         public void WaveOfOtherFormatIsConvertedToCameraFormat()
         {
             // 4 s of 16 kHz 8-bit stereo (more than one conversion buffer) become 8 kHz 16-bit mono.
