@@ -924,6 +924,13 @@ namespace Selmetra.Tests
             Assert.Equal(new ushort[,] { { 2, 2 }, { 3, 3 }, { 3, 3 } }, shifted);
         }
 
+        [Fact]
+        public void BigEndianPixelBufferIsReadHighByteFirst()
+        {
+            ushort[,] pixels = PixelUtilities.FromBuffer(new byte[] { 0x12, 0x34, 0x56, 0x78 }, 2, 1, false);
+            Assert.Equal(new ushort[,] { { 0x1234 }, { 0x5678 } }, pixels);
+        }
+
         // A Huffman-coded IR frame as Gemini movies carry it: header (frame type, singleton flag,
         // code table length), code table entries (code, length, symbol; the last one the
         // singleton prefix, followed by a raw 16-bit value), then the codes packed from the low

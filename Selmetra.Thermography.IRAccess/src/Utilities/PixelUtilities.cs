@@ -3071,7 +3071,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             else
             {
                 EndianBinaryReader reader = new EndianBinaryReader(data);
-                reader.LittleEndian = true;
+                reader.LittleEndian = false;
                 // The length must be exactly two bytes per pixel, or null is returned.
                 if (width * height * 2 == data.Length) // int16 per pixel
                 {
