@@ -296,6 +296,23 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void DewPointColourAlarmIsDrawnLikeTheBelowAlarm()
+        {
+            string path = WriteGeminiIS2((x, y) => x < 160 ? 20 : 60);
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                img.Palette.ColorAlarmSettings.AlarmRange = ColorAlarmRangeSelection.AlarmDewPoint;
+                img.Palette.ColorAlarmSettings.TempRange.TempUnits = TemperatureUnit.Celsius;
+                img.Palette.ColorAlarmSettings.TempRange.SetHighBoundaryTemp(40);
+                Bitmap ir = img.GetIRBitmap(320, 240, System.Drawing.Imaging.PixelFormat.Format32bppArgb, System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor);
+                // The 20 C half lies below the 40 C threshold and takes the (transparent) alarm colour.
+                Assert.Equal(0, ir.GetPixel(10, 10).ToArgb());
+                Assert.NotEqual(0, ir.GetPixel(300, 10).ToArgb());
+            }
+        }
+
+        [Fact]
         public void MarkerStatisticsPaletteRangeAndAnnotationsSurviveSaveAs()
         {
             string path = WriteGeminiIS2((x, y) => 20 + x / 10.0);

@@ -651,6 +651,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
                         case ColorAlarmRangeSelection.AlarmBelowThreshold:
+                        case ColorAlarmRangeSelection.AlarmDewPoint:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex - 1;
@@ -851,6 +852,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
                         case ColorAlarmRangeSelection.AlarmBelowThreshold:
+                        case ColorAlarmRangeSelection.AlarmDewPoint:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
@@ -1375,6 +1377,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                             recs[0].lastBucketIndex = colorAlarmRange_maxInC_inIndex;
                             break;
                         case ColorAlarmRangeSelection.AlarmBelowThreshold:
+                        case ColorAlarmRangeSelection.AlarmDewPoint:
                             recs = new ColorOverrideRecord[1];
                             recs[0].firstBucketIndex = 0;
                             recs[0].lastBucketIndex = colorAlarmRange_minInC_inIndex;
