@@ -713,6 +713,28 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void AutoscaledIrbImageOpensWithItsLowEndBelowItsHighEnd()
+        {
+            string irb = WriteIrb(64, 48, (x, y) => x < 32 ? 25 : 80);
+            string is2 = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.True(file.ImportIRBFile(irb, ref is2, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is2);
+                img.Palette.Settings.AutoscaleMode = true;
+                file.Save(null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is2);
+                // Opening sets the range from the frame's minimum and maximum, clamped to the display range.
+                img.Palette.Settings.TempRange.TempUnits = TemperatureUnit.Celsius;
+                Assert.True(img.Palette.Settings.TempRange.GetLowBoundaryTemp() < img.Palette.Settings.TempRange.GetHighBoundaryTemp());
+            }
+        }
+
+        [Fact]
         public void ImportedGpsPositionBecomesAnNmeaSentence()
         {
             string nmea = GPSUtilities.GetGPSReadingNMEAString(new Dictionary<string, string> { { "Latitude", "28.5" }, { "Longitude", "-81.25" }, { "Satellites", "7" } });

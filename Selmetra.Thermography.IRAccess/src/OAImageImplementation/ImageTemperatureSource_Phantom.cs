@@ -455,9 +455,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     out calRangeIndex);
 
                 minFrameValue = (float)ComputeTempC(minEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin), ebtInfo.GetTransmissionCorrectionCoefficient());
+                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius), ebtInfo.GetTransmissionCorrectionCoefficient());
                 maxFrameValue = (float)ComputeTempC(maxEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Kelvin), ebtInfo.GetTransmissionCorrectionCoefficient());
+                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius), ebtInfo.GetTransmissionCorrectionCoefficient());
 
                 // convert measured power to temperature value
                 r = hasRange;
@@ -471,16 +471,15 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             }
             if (float.IsNaN(minFrameValue))
             {
-                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.Kelvin);
+                minFrameValue = (float)_cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius);
             }
             if (float.IsNaN(maxFrameValue))
             {
-                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Kelvin);
+                maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
-            // Display limits are requested in Kelvin, while ComputeTempC returns Celsius. Callers
-            // should keep the units in mind when comparing these values.
-            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Kelvin));
-            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Kelvin));
+            // Display limits are requested in Celsius, the unit ComputeTempC returns.
+            minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius));
+            maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius));
 
             return r;
         }
