@@ -372,6 +372,19 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void PrivatePropertyIsReadBackByItsGuid()
+        {
+            string path = WriteGeminiIS2((x, y) => 20);
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IPrivatePropertiesContainer img = (IPrivatePropertiesContainer)Open(file, path);
+                Guid id = new Guid("{6D1E2F3A-1B2C-4D5E-8F90-A1B2C3D4E5F6}");
+                img.SetPrivateProperty(id, "inspection 7");
+                Assert.Equal("inspection 7", img.GetPrivateProperty(id));
+            }
+        }
+
+        [Fact]
         public void LegacyAnnotationLayoutIsLoadedWithPlainValues()
         {
             IRAnnotationsBlock annotations = new Selmetra.Thermography.IRAccess.Utilities.Annotations.AnnotationsBlock_Impl(null, IR_OBJECT_TYPE.IR_IMAGE,

@@ -112,7 +112,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             string propertyValue = string.Empty;
             if (null != _privateProperties)
             {
-                string key = string.Empty;
+                string key = propertyIdentifier;
                 System.Guid guidKnownProp = IRImage_Implementation.PropertyNameStringToGuid(propertyIdentifier);
                 if (guidKnownProp != System.Guid.Empty)
                 {
