@@ -56,12 +56,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation {
             return canHandle;
         }
 
-        /// <summary>
-        /// The declared and built type is ImageEnergySource_Gemini_IS2, not this class, so callers
-        /// of this factory never get a Power_IS2 instance.
-        /// </summary>
-        public static ImageEnergySource_Gemini_IS2 New(ImageTypes imageType, GetControlImageMetaData vlFrameCallback, EmissivityBGTempTransmission ebt, ref Dictionary<string, object> sourceData) {
-            return new ImageEnergySource_Gemini_IS2() {
+        public static ImageEnergySource_Gemini_Power_IS2 New(ImageTypes imageType, GetControlImageMetaData vlFrameCallback, EmissivityBGTempTransmission ebt, ref Dictionary<string, object> sourceData) {
+            return new ImageEnergySource_Gemini_Power_IS2() {
                 EBTInfo = ebt,
                 VLFrameCallback = vlFrameCallback,
                 SourceData = sourceData
