@@ -1586,6 +1586,14 @@ namespace Selmetra.Thermography.IRAccess
                     visualTrackSetting.CodecID, visualTrackSetting.DefaultDuration, visualTrackSetting.PixelWidth, visualTrackSetting.PixelHeight);
             }
 
+            // write out the audio track when it has been set with a sampling frequency; the IRB
+            // import sets 0 Hz and writes no audio, and a 0 Hz track fails the AVI copy
+            if (_audioTrackSettings != null && _audioTrackSettings.SamplingFrequency > 0)
+            {
+                writeTrackEntry(binaryWriter, _audioTrackSettings.TrackNumber, _audioTrackSettings.TrackUID, _audioTrackSettings.TrackType,
+                    _audioTrackSettings.CodecID, 0, 0, 0);
+            }
+
             // write out the IR tracks
             foreach (var irTrackSetting in _irTrackSettings)
             {
@@ -1664,7 +1672,8 @@ namespace Selmetra.Thermography.IRAccess
             byte[] trackDefaultDuration_Element = buildElement(0x23E383, trackDefaultDuration_Value);
             binaryWriter.Write(trackDefaultDuration_Element);
 
-            // Only video tracks get a Video settings element. Audio and other types get none.
+            // Video tracks get a Video settings element and the audio track an Audio settings
+            // element. Other types get none.
             switch (trackType)
             {
                 case TrackTypeEnum.Video:
@@ -1672,6 +1681,9 @@ namespace Selmetra.Thermography.IRAccess
                     break;
 
                 case TrackTypeEnum.Audio:
+                    writeAudioSettings(binaryWriter, _audioTrackSettings);
+                    break;
+
                 default:
                     // nothing for now...
                     break;
@@ -1714,6 +1726,45 @@ namespace Selmetra.Thermography.IRAccess
             // update Video Setting ID Field
             videoSettings_Size = EBMLElement.buildSizeField(binaryWriter.BaseStream.Position - elementInfo.Data_Position, (int)elementInfo.Size_Length);
             updateFile(binaryWriter, elementInfo.Size_Position, videoSettings_Size);
+        }
+
+        /// <summary>
+        /// Method helper for writing track audio settings with respect to audio information.
+        /// </summary>
+        /// <param name="binaryWriter">BinaryWriter object being used to write out the file.</param>
+        private void writeAudioSettings(BinaryWriter binaryWriter, AudioTrackSettings audioTrackSettings)
+        {
+            ElementPositions elementInfo = new ElementPositions();
+
+            byte[] audioSettingsID = getIDAsBytes(0xE1);
+            elementInfo.ID_Position = binaryWriter.BaseStream.Position;
+            elementInfo.ID_Length = audioSettingsID.Length;
+            binaryWriter.Write(audioSettingsID);
+
+            byte[] audioSettings_Size = new byte[8]; // more to be written in soon (well, we can always update...)
+            elementInfo.Size_Position = binaryWriter.BaseStream.Position;
+            elementInfo.Size_Length = 8;
+            binaryWriter.Write(audioSettings_Size);
+
+            elementInfo.Data_Position = binaryWriter.BaseStream.Position;
+
+            // The sampling frequency is a float element, stored as a big-endian double.
+            byte[] samplingFrequency_Value = BitConverter.GetBytes(audioTrackSettings.SamplingFrequency);
+            Array.Reverse(samplingFrequency_Value, 0, samplingFrequency_Value.Length);
+            byte[] samplingFrequency_Element = buildElement(0xB5, samplingFrequency_Value);
+            binaryWriter.Write(samplingFrequency_Element);
+
+            byte[] channels_Value = getIntAsBytes(audioTrackSettings.Channels);
+            byte[] channels_Element = buildElement(0x9F, channels_Value);
+            binaryWriter.Write(channels_Element);
+
+            byte[] bitDepth_Value = getIntAsBytes(audioTrackSettings.BitDepth);
+            byte[] bitDepth_Element = buildElement(0x6264, bitDepth_Value);
+            binaryWriter.Write(bitDepth_Element);
+
+            // update Audio Setting ID Field
+            audioSettings_Size = EBMLElement.buildSizeField(binaryWriter.BaseStream.Position - elementInfo.Data_Position, (int)elementInfo.Size_Length);
+            updateFile(binaryWriter, elementInfo.Size_Position, audioSettings_Size);
         }
 
         /// <summary>

@@ -568,6 +568,27 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RecordedAudioTrackIsDeclared()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            MatroskaWriter writer = new MatroskaWriter();
+            writer.OpenMatroskaFile(path, new MatroskaWriter.VisualLightTrackSettings[0], new MatroskaWriter.IRTrackSettings[0],
+                new MatroskaWriter.AudioTrackSettings(2, 2, MatroskaWriter.TrackTypeEnum.Audio, "A_PCM/INT/LIT", 1, 8000, 16), null, true);
+            writer.StartRecording(start);
+            for (int n = 0; n < 3; n++)
+                writer.WriteFrameOfData(MatroskaWriter.DataType.Audio, 0, start.AddMilliseconds(100 * n), new byte[1600]);
+            writer.CloseMatroskaFile();
+
+            using (VideoReader reader = new VideoReader(path))
+            {
+                Dictionary<int, object> tracks = reader.GetTrackNumbers();
+                Assert.True(tracks.ContainsKey(2), "the audio blocks' track is not declared");
+                Assert.Equal("A_PCM/INT/LIT", ((Dictionary<string, string>)tracks[2])["CodecID"]);
+            }
+        }
+
+        [Fact]
         public void GeminiMovieIsSteppedFrameByFrame()
         {
             string path = TempFile(".is3");
