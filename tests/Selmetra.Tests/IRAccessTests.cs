@@ -568,6 +568,24 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RecordedIRTrackHasTheIRFrameSize()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            VideoRecorder recorder = new VideoRecorder(true, true, false, false, 64, 48, 32, 24, CompressionScheme.None, 1, 8000, 16);
+            recorder.StartRecording(path, start);
+            recorder.WriteIRFrameOfData(0, start, PhantomFrame(32, 24, (x, y) => 1000));
+            recorder.CloseMatroskaFile();
+
+            using (VideoReader reader = new VideoReader(path))
+            {
+                Dictionary<string, string> irTrack = (Dictionary<string, string>)reader.GetTrackNumbers()[3];
+                Assert.Equal("32", irTrack["FrameWidth"]);
+                Assert.Equal("24", irTrack["FrameHeight"]);
+            }
+        }
+
+        [Fact]
         public void RecordedAudioTrackIsDeclared()
         {
             string path = TempFile(".is3");

@@ -57,8 +57,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
         /// <summary>
         /// Builds at most one track of each kind. Track numbers are fixed: 1 visible light, 2
-        /// audio, 3 infrared. The IR track is sized from the visible-light dimensions, not
-        /// irPixelWidth and irPixelHeight.
+        /// audio, 3 infrared.
         /// </summary>
         public VideoRecorder( bool includeVLTrack, bool includeIRTrack, bool includeAudioTrack, bool includeAttachments, 
             int vlPixelWidth, int vlPixelHeight, int irPixelWidth, int irPixelHeight,
@@ -92,7 +91,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             {
                 _irTrackSettings = new MatroskaWriter.IRTrackSettings[1];
                 _irTrackSettings[0] = new MatroskaWriter.IRTrackSettings(3, 3, MatroskaWriter.TrackTypeEnum.Video, "V_SELMETRA_IR0/HUFF", 50,
-                    vlPixelWidth, vlPixelHeight, irDesiredCompression);
+                    irPixelWidth, irPixelHeight, irDesiredCompression);
             }
 
             if (includeAudioTrack)
@@ -138,7 +137,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             {
                 _irTrackSettings = new MatroskaWriter.IRTrackSettings[1];
                 _irTrackSettings[0] = new MatroskaWriter.IRTrackSettings(3, 3, MatroskaWriter.TrackTypeEnum.Video, "V_SELMETRA_IR0/HUFF", 50,
-                    vlPixelWidth, vlPixelHeight, irDesiredCompression);
+                    irPixelWidth, irPixelHeight, irDesiredCompression);
             }
 
             if (includeAudioTrack)
