@@ -568,6 +568,17 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void AviCopyOfAnUnreadableMovieIsReportedAsFailed()
+        {
+            string path = TempFile(".is3");
+            string avi = TempFile(".avi");
+            File.WriteAllBytes(path, new byte[4096]);
+            Dictionary<string, object> sourceData = new Dictionary<string, object>();
+            // The converter finds no duration in it, so the conversion takes its progress path.
+            Assert.False(VideoHelpers.MatroskaToAVIOutOfProc(MatroskaParser.MatroskaFileTypes.Matroska_V1, path, avi, 30000, ref sourceData, false));
+        }
+
+        [Fact]
         public void RecordedIRTrackHasTheIRFrameSize()
         {
             string path = TempFile(".is3");

@@ -102,14 +102,20 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             progressWatcher.WorkerReportsProgress = true;
 
             object[] args = { outputFile, timeout, procStart, totalRunTimeMS };
-            progressWatcher.RunWorkerAsync(args);
 
             if (showProgressBar == true)
             {
+                progressWatcher.RunWorkerAsync(args);
+
                 /* Blocks until complete or timeout */
                 new PopUpFormProgressBar(progressWatcher) { StartPosition = System.Windows.Forms.FormStartPosition.CenterParent }.ShowDialog();
             }
-            return true;
+            else
+            {
+                /* No progress bar: convert here, so the conversion has ended on return */
+                RunFFMPEG(progressWatcher, new DoWorkEventArgs(args));
+            }
+            return File.Exists(outputFile);
         }
 
 
