@@ -791,9 +791,11 @@ namespace Selmetra.Tests
             using (IRFileExObject file = new IRFileExObject())
             {
                 IRImg img = Open(file, is2);
-                // Opening sets the range from the frame's minimum and maximum, clamped to the display range.
+                // Opening sets the range from the frame's minimum and maximum, clamped to the display
+                // range and widened by 1% of the span on each side: 24.45 to 80.55.
                 img.Palette.Settings.TempRange.TempUnits = TemperatureUnit.Celsius;
-                Assert.True(img.Palette.Settings.TempRange.GetLowBoundaryTemp() < img.Palette.Settings.TempRange.GetHighBoundaryTemp());
+                Assert.InRange(img.Palette.Settings.TempRange.GetLowBoundaryTemp(), 24.0, 25.0);
+                Assert.InRange(img.Palette.Settings.TempRange.GetHighBoundaryTemp(), 80.0, 81.0);
             }
         }
 

@@ -431,8 +431,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
-        /// With null ebtInfo this overload throws inside GetMinMax when there is a data source,
-        /// because ebtInfo is dereferenced without a check.
+        /// With null ebtInfo the values come from the header's own emissivity, background and
+        /// transmission (the "defaultKey" table).
         /// </summary>
         public bool GetMinMax(int frameIndex, out float minFrameValue, out float maxFrameValue)
         {
@@ -454,10 +454,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 bool hasRange = _energyDataSource.GetMinMax(frameIndex, out minEnergyValue, out maxEnergyValue,
                     out calRangeIndex);
 
-                minFrameValue = (float)ComputeTempC(minEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius), ebtInfo.GetTransmissionCorrectionCoefficient());
-                maxFrameValue = (float)ComputeTempC(maxEnergyValue, ebtInfo.GetEmissivity(),
-                    ebtInfo.GetBackgroundTemp(TemperatureUnit.Celsius), ebtInfo.GetTransmissionCorrectionCoefficient());
+                minFrameValue = LookupTemperatureValue(minEnergyValue, ebtInfo);
+                maxFrameValue = LookupTemperatureValue(maxEnergyValue, ebtInfo);
 
                 // convert measured power to temperature value
                 r = hasRange;
@@ -477,7 +475,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 maxFrameValue = (float)_cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius);
             }
-            // Display limits are requested in Celsius, the unit ComputeTempC returns.
+            // Display limits are requested in Celsius, the unit of the lookup table.
             minFrameValue = (float)Math.Max(minFrameValue, _cal.GetDisplayRangeMinTemp(TemperatureUnit.Celsius));
             maxFrameValue = (float)Math.Min(maxFrameValue, _cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius));
 
