@@ -776,7 +776,7 @@ namespace Selmetra.Tests
         }
 
         [Fact]
-        public void AutoscaledIrbImageOpensWithItsLowEndBelowItsHighEnd()
+        public void AutoscaledIrbImageOpensWithItsFrameTemperatureRange()
         {
             string irb = WriteIrb(64, 48, (x, y) => x < 32 ? 25 : 80);
             string is2 = TempFile(".is2");
