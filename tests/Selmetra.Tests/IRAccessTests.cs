@@ -1035,6 +1035,15 @@ namespace Selmetra.Tests
             Assert.Equal(new ushort[,] { { 0x1234 }, { 0x5678 } }, pixels);
         }
 
+        [Fact]
+        public void ScalarIsAddedToEveryPixelOfAFrame()
+        {
+            int[][] frame = { Enumerable.Range(0, 16).ToArray(), Enumerable.Range(100, 16).ToArray() };
+            int[][] sum = PixelUtilities.Add(frame, 5);
+            Assert.Equal(Enumerable.Range(5, 16).ToArray(), sum[0]);
+            Assert.Equal(Enumerable.Range(105, 16).ToArray(), sum[1]);
+        }
+
         // A Huffman-coded IR frame as Gemini movies carry it: header (frame type, singleton flag,
         // code table length), code table entries (code, length, symbol; the last one the
         // singleton prefix, followed by a raw 16-bit value), then the codes packed from the low

@@ -192,8 +192,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             for (int r = 0; r < height; r++)
             {
                 dest[r] = new int[width];
-                // No second vector is passed, so only the scalar is added to each element.
-                VectorMath.VectorMathHelpers.Sum2VectorsAndAScalar(left[r], null,scalarValue, ref dest[r]); 
+                // The second vector is a row of zeros, so only the scalar is added to each element.
+                VectorMath.VectorMathHelpers.Sum2VectorsAndAScalar(left[r], new int[width], scalarValue, ref dest[r]); 
             }
             return dest;
         }
