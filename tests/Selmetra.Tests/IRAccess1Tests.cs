@@ -239,6 +239,33 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void FileWithTwentyTextSegmentsIsSavedAndReadBack()
+        {
+            // Twenty segments fill the smallest segment table the writer makes.
+            var segments = new Tuple<SegmentType, byte[]>[20];
+            for (int i = 0; i < segments.Length; i++)
+            {
+                var segment = new System.IO.MemoryStream();
+                foreach (string s in new[] { "Note" + i, "Valve " + i })
+                {
+                    segment.Write(BitConverter.GetBytes((ushort)s.Length), 0, 2);
+                    byte[] chars = Encoding.Unicode.GetBytes(s);
+                    segment.Write(chars, 0, chars.Length);
+                }
+                segments[i] = Tuple.Create(SegmentType.ST_TEXT_BLOB, segment.ToArray());
+            }
+            int err = -1;
+            IS2Loader loader = IS2Loader.LoadIS2(InRam(IS2File((TI_FAMILY)3, segments)), 0, ref err);
+            Assert.Equal(0, err);
+
+            var saved = new BufferedIO_RAM(false);
+            Assert.Equal(0, loader.Save(saved));
+            IS2Loader reloaded = IS2Loader.LoadIS2(saved, 0, ref err);
+            Assert.Equal(0, err);
+            Assert.Equal("Valve 19", ReadText(reloaded, "Note19"));
+        }
+
+        [Fact]
         public unsafe void NewVersion3TemperatureHeaderGivesTheSegmentItsDimensions()
         {
             int err = -1;

@@ -1569,9 +1569,9 @@ namespace Selmetra.Thermography.IS2
                                     fileOffsetCounterStart += segmentFileSize;
                                 }
                                 if (err == 0) {
-                                    // Success needs at least one table slot left unused. When
-                                    // every padded slot was filled, the save fails with 5023.
-                                    if (cnt >= numSegments) {
+                                    // More entries than the padded table holds fail with
+                                    // 5023; a full table is fine.
+                                    if (cnt > numSegments) {
                                         err = 5023;
                                     } else {
                                         // A zero-length write with offset -1 is issued before the
