@@ -543,6 +543,46 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RomulusMeterReadingsReadEachFromItsOwnRecord()
+        {
+            // Wireless meter data: a 36-byte header, one 192-byte device, then 32-byte records
+            // whose last 20 bytes are the measurement text; the first fills all 20.
+            var meter = new System.IO.MemoryStream();
+            meter.Write(BitConverter.GetBytes(1), 0, 4);
+            meter.Write(BitConverter.GetBytes(36), 0, 4);
+            meter.Write(new byte[20], 0, 20);
+            meter.Write(BitConverter.GetBytes(1), 0, 4);
+            meter.Write(BitConverter.GetBytes(2), 0, 4);
+            byte[] device = new byte[192];
+            BitConverter.GetBytes(7).CopyTo(device, 0);
+            meter.Write(device, 0, device.Length);
+            foreach (string text in new[] { "+0231.5 VAC AUTO  HV", "21.5 A" })
+            {
+                byte[] record = new byte[32];
+                BitConverter.GetBytes(7).CopyTo(record, 0);
+                Encoding.ASCII.GetBytes(text).CopyTo(record, 12);
+                meter.Write(record, 0, record.Length);
+            }
+            string path = WriteTempIS2(WithSegment(RomulusIS2(), SegmentType.ST_FWCS, meter.ToArray()));
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImgISI)file.Load(path, null, false))
+                {
+                    SelmetraWirelessMeterMeasurement[] readings = img.MeterData.GetMeasurementList(0);
+                    Assert.Equal(2, readings.Length);
+                    // The full text stops at its record's end, not in the next record's device number.
+                    Assert.True((readings[0].FullMeasurementString ?? "").Length <= 20);
+                    Assert.Equal("21.5 A", readings[1].FullMeasurementString);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void RomulusMarkerCanBeCreatedAfterAllOfItsTypeAreDeleted()
         {
             string path = WriteTempIS2(RomulusIS2());

@@ -295,7 +295,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 	}
 
 	/// <summary>
-	/// Measurement text is read from 92 bytes starting 12 bytes into the 32-byte record.
+	/// Measurement text is read from the 20 bytes starting 12 bytes into the 32-byte record.
 	/// </summary>
 	public virtual unsafe string GetRecordMeasurement(int recordID)
 	{
@@ -305,7 +305,7 @@ internal partial class RomulusFWCS : DataSegment, IFWCSData
 		{
 			int strLength = default(int);
 			int errorCode = default(int);
-			textHandle = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 92, ref errorCode, ref strLength));
+			textHandle = new StringHandle(Module1.ReadAnsiString((void*)((byte*)dataRecord + 12), 20, ref errorCode, ref strLength));
 			string result;
 			try
 			{
