@@ -227,17 +227,16 @@ internal abstract unsafe partial class RomulusVLDataRoot : IS2DataProxy, Selmetr
     }
 
     /// <summary>
-    /// The full-screen upper-left point is also derived from the PIP FOV fields, so it always
-    /// matches the PIP result.
+    /// The full-screen upper-left point is a quarter of the full-screen FOV size, in the same way.
     /// </summary>
     public virtual int ReadFSModeFOVULRowField()
     {
-        return ReadPIPModeFOVHeightField() / 4;
+        return ReadFSModeFOVHeightField() / 4;
     }
 
     public virtual int ReadFSModeFOVULColumnField()
     {
-        return ReadPIPModeFOVWidthField() / 4;
+        return ReadFSModeFOVWidthField() / 4;
     }
 
     /// <summary>
