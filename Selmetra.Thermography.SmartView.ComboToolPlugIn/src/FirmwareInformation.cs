@@ -223,7 +223,14 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             set
             {
                 fileStamp.revision = value;
-                WriteFile();
+                if (headerSectionsRead)
+                {
+                    WriteFile();
+                }
+                else if (Recognized)
+                {
+                    WriteFileNoStampInfo();
+                }
                 AppendStamp(pathToFirmwareFile, fileStamp);
                 AppendNote(pathToFirmwareFile);
                 AppendCheckSum(pathToFirmwareFile);

@@ -287,6 +287,23 @@ namespace Selmetra.Tests
             Assert.True(File.Exists(host + "IR_0001.IS2"));
         }
 
+        // A stamped firmware image given a new version after reading only its stamp keeps its image data.
+        [Fact]
+        public void FirmwareVersionSetWithoutReadingSectionsKeepsTheImage()
+        {
+            string path = Path.Combine(tool.Folder, "restamped.bin");
+            byte[] image = Enumerable.Range(0, 3000).Select(i => (byte)(i * 7)).ToArray();
+            File.WriteAllBytes(path, image);
+            new FirmwareInformation(path, false).VersionOther = new Selmetra.Thermography.Utils.FirmwareRevUInt16(1, 0, 12);
+
+            new FirmwareInformation(path, false).Version = new Selmetra.Thermography.Utils.FirmwareRevUInt16(1, 0, 13);
+
+            FirmwareInformation restamped = new FirmwareInformation(path, false);
+            Assert.True(restamped.CheckSumOk);
+            Assert.Equal(13, restamped.Minor);
+            Assert.Equal(image, File.ReadAllBytes(path).Take(image.Length).ToArray());
+        }
+
         // An update started with no tool fails at its first command: it ends reported as failed, not with an exception.
         [Fact]
         public void FirmwareUpdateWithoutAToolIsReportedAsFailed()
