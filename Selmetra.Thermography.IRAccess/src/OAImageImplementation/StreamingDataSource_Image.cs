@@ -1132,7 +1132,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         #region MarkerCollectionInternalSupport
       /// <summary>
       /// The standard markers are written back under the same keys they were read from. The
-      /// whole-image slot is prepared for serialization but never stored.
+      /// whole-image slot is prepared for serialization but never stored. A slot whose load failed
+      /// is skipped, so its stored entry stays as it was.
       /// </summary>
       protected bool SaveMarkersCollection()
       {
@@ -1153,20 +1154,32 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                */
                foreach (IRMarker_Implementation? sm in _standardMarkers)
                {
-                  sm.PrepareForSerialization();
+                  sm?.PrepareForSerialization();
                }
 
-               esm_[ZipFileLoader.GetKeyFor("Centerpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
+               if(_standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT] != null)
+               {
+                  esm_[ZipFileLoader.GetKeyFor("Centerpoint")] = 
+                     _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
+               }
 
-               esm_[ZipFileLoader.GetKeyFor("Centerbox")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
+               if(_standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX] != null)
+               {
+                  esm_[ZipFileLoader.GetKeyFor("Centerbox")] = 
+                     _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
+               }
 
-               esm_[ZipFileLoader.GetKeyFor("Hotpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
+               if(_standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT] != null)
+               {
+                  esm_[ZipFileLoader.GetKeyFor("Hotpoint")] = 
+                     _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
+               }
 
-               esm_[ZipFileLoader.GetKeyFor("Coldpoint")] = 
-                  _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
+               if(_standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT] != null)
+               {
+                  esm_[ZipFileLoader.GetKeyFor("Coldpoint")] = 
+                     _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
+               }
             }
             /*
                Next, create a new dictionary to house our user markers.
