@@ -343,8 +343,9 @@ namespace Selmetra.Thermography.IRAccess.Streaming
 
                         if (frameEventArgs.IR_Bitmap.WasSet)
                         {
-                            // The bitmaps are copied because frameEventArgs is disposed below. The
-                            // cached frame must own its own images.
+                            // The bitmaps are copied so the cached frame owns its own images.
+                            // frameEventArgs is shared with the application's own callbacks, so
+                            // it is not disposed here.
                             currentFrame.IR_Bitmap = new Bitmap(frameEventArgs.IR_Bitmap.Value);
                         }
 
@@ -356,9 +357,6 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                         // The null-conditional guards against the queue being set to null by a
                         // stop on another thread after the check above.
                         _frameQueue?.Enqueue(currentFrame); //drop off the most recent frame in a queue
-
-                        frameEventArgs.Dispose();
-                        frameEventArgs = null;
                     }
 
                 }
