@@ -425,6 +425,28 @@ namespace Selmetra.Tests
             }
         }
         [Fact]
+        public void RomulusMarkerTakesItsOwnBackgroundTemperatureAndKeepsTheImageEmissivity()
+        {
+            string path = WriteTempIS2(RomulusIS2());
+            try
+            {
+                using (var file = new IRFileExObject_internal())
+                using (var img = (IRImg)file.Load(path, null, false))
+                {
+                    img.SetEmissivity(0.7);
+                    IRMarker2 marker = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(10, 20, 30, 40), "R1", true, true);
+                    Assert.Equal(25.0, marker.SetBackgroundTemp(25, TemperatureUnit.Celsius), 3);
+                    Assert.Equal(25.0, marker.GetBackgroundTemp(TemperatureUnit.Celsius), 3);
+                    Assert.Equal(0.7, marker.GetEmissivity(), 3);
+                    Assert.Equal(20.0, img.GetBackgroundTemp(TemperatureUnit.Celsius), 3);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+        }
+        [Fact]
         public void RomulusImageOpensThroughTheFilePlugIns()
         {
             // The host's Open: ImageLoader asks each plug-in (each loads the file and keeps it open),

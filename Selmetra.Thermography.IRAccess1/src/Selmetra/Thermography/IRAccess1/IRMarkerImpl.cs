@@ -288,19 +288,19 @@ namespace Selmetra.Thermography.IRAccess1
                 bgTempC = rangeMaxC;
             }
 
-            // While the marker inherits the image's parameters, the clamped request is replaced by
-            // the source's own background temperature, and the source's emissivity is copied into
-            // the marker setup.
+            // While the marker inherits the image's parameters, the source's background
+            // temperature and emissivity are first copied into the marker setup, so the marker
+            // switches to its own parameters and then stores the clamped request.
             if (UsesImageIRParameters) {
                 irImg = _irImg;
                 if (null != irImg) {
-                    bgTempC = (float) irImg.GetBackgroundTemp(TemperatureUnit.Celsius);
+                    _markerSetup.SetBgTempC((float) irImg.GetBackgroundTemp(TemperatureUnit.Celsius));
                     _markerSetup.SetEmissivity((float) _irImg.GetEmissivity());
                 }
 
                 irMovieObject = _IRMovieObject;
                 if (null != irMovieObject) {
-                    bgTempC = (float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius);
+                    _markerSetup.SetBgTempC((float) irMovieObject.GetBackgroundTemp(TemperatureUnit.Celsius));
                     _markerSetup.SetEmissivity((float) _IRMovieObject.GetEmissivity());
                 }
             }
