@@ -349,7 +349,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			bool recalcOk = false;
 			// Dereferenced without a null check whenever a backup exists. BackupTDataSegment
-			// creates that backup from the current sensor data.
+			// creates that backup from the current sensor data, and only when this centre point
+			// exists.
 			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 			IRData.ICalibratedMeasurementPointBackup backupTDataCenter =
 				ReadCalibratedPointBackupSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null);
@@ -368,8 +369,8 @@ namespace Selmetra.Thermography.IRImage
 		{
 			IRData.ICalibratedMeasurementPoint tDataCenter = ReadCalibratedPointSegment(SegmentType.ST_THERMA_DATA_2, null);
 
-			// no reference-backup data present yet
-			if (null == ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null))  
+			// no reference-backup data present yet, and a centre point for it to refer to
+			if (null != tDataCenter && null == ReadCalibratedPointSegment(SegmentType.ST_ONLINE_IMAGING_CALIBRATED_MEASUREMENT_POINT, null))  
 			{
 				// Sensor data is read before the new segment is appended. This way the backup
 				// captures the values as they were before the pending change.
