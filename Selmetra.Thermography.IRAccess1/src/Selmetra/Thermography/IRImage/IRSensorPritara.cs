@@ -481,8 +481,7 @@ namespace Selmetra.Thermography.IRImage
 
         /// <summary>
         /// Nearest-neighbour resize to W_out x H_out; -1 picks a default of 172 wide and 228 high.
-        /// Only FLOAT32 data is filled, so for this sensor's UINT16 type the block is returned
-        /// unfilled.
+        /// The 16-bit samples are widened to 4 or 8 bytes, as in the unscaled map.
         /// </summary>
         protected unsafe MemoryBlock GetPixelDataMapScaled(
                                           IIRSensorData2 dataFrame, int frameIndex, int width_out_override,
@@ -501,22 +500,22 @@ namespace Selmetra.Thermography.IRImage
                 pixelDataMapPtr.reset(MemoryBlock.New((uint)(H_out * W_out * valueByteAlignment)));
                 if (pixelDataMapPtr.GetBlock() != null)
                 {
-                    if (sensorDataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_VALUE_FLOAT32)
+                    if (sensorDataType == IR_SENSOR_DATA_TYPE.IR_SENSOR_VALUE_UINT16)
                     {
-                        float* ptrToSensorData2 = (float*)dataFrame.GetIRSensorDataPtrDirect(frameIndex, ref err);
+                        short* ptrToSensorData2 = dataFrame.GetIRSensorDataPtrDirect(frameIndex, ref err);
                         if (!(((8) != 0) ?
                                 ((IntPtr)ptrToSensorData2 == (IntPtr)0) :
                                 false))
                         {
-                            float* destinationFloat32Ptr = (float*)null;
-                            Double* destinationFloat64Ptr = (double*)null;
+                            int* destinationInt32Ptr = (int*)null;
+                            Int64* destinationInt64Ptr = (Int64*)null;
                             if (4 == valueByteAlignment)
                             {
-                                destinationFloat32Ptr = (float*)pixelDataMapPtr.op_MemberSelection().GetMemoryPtrDirect();
+                                destinationInt32Ptr = (int*)pixelDataMapPtr.op_MemberSelection().GetMemoryPtrDirect();
                             }
                             else if (8 == valueByteAlignment)
                             {
-                                destinationFloat64Ptr = (double*)pixelDataMapPtr.op_MemberSelection().GetMemoryPtrDirect();
+                                destinationInt64Ptr = (Int64*)pixelDataMapPtr.op_MemberSelection().GetMemoryPtrDirect();
                             }
                             int destinationIndex = 0;
                             for (int destY = 0; destY < H_out; destY++)
@@ -534,17 +533,17 @@ namespace Selmetra.Thermography.IRImage
                                 for (int destX = W_out; destX > 0; --destX)
                                 {
                                     int intOverlapX = srcX / (W_out * 2);
-                                    float newTemp = *((float*)ptrToSensorData2 + (incrementYUnits + intOverlapX));
+                                    short newTemp = *(ptrToSensorData2 + (incrementYUnits + intOverlapX));
                                     switch (valueByteAlignment)
                                     {
                                         case 4:
                                             {
-                                                *(destinationFloat32Ptr + destinationIndex) = newTemp;
+                                                *(destinationInt32Ptr + destinationIndex) = newTemp;
                                                 break;
                                             }
                                         case 8:
                                             {
-                                                *(destinationFloat64Ptr + destinationIndex) = newTemp;
+                                                *(destinationInt64Ptr + destinationIndex) = newTemp;
                                                 break;
                                             }
                                     }
