@@ -145,7 +145,7 @@ namespace Selmetra.Thermography.IS2
 		{
 			GetVLDataHeaderPtr_V4();
 			// The upper-left row and column are a quarter of the pip FOV size; the full-screen
-			// variants below use the pip fields as well.
+			// variants below use the full-screen fields in the same way.
 			return ReadPIPModeFOVHeightField()/4;
 		}
 
@@ -158,13 +158,13 @@ namespace Selmetra.Thermography.IS2
 		public virtual int ReadFSModeFOVULRowField()
 		{
 			GetVLDataHeaderPtr_V4();
-			return ReadPIPModeFOVHeightField()/4;
+			return ReadFSModeFOVHeightField()/4;
 		}
 
 		public virtual int ReadFSModeFOVULColumnField()
 		{
 			GetVLDataHeaderPtr_V4();
-			return ReadPIPModeFOVWidthField()/4;
+			return ReadFSModeFOVWidthField()/4;
 		}
 
 		public virtual int ReadPIPModeFOVWidthField()
