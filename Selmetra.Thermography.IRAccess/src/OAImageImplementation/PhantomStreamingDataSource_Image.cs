@@ -1368,14 +1368,19 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 				{
 					// Each marker is prepared before its State is read, so that the stored state
 					// reflects any changes made through the marker object.
+					// A slot whose load failed stays null and is skipped, so its stored entry stays as it was.
 					foreach (IRMarker_Implementation marker in _standardMarkers)
 					{
-						marker.PrepareForSerialization();
+						marker?.PrepareForSerialization();
 					}
-					standardMarkers[ZipFileLoader.GetKeyFor("Centerpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Centerbox")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Hotpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
-					standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
+					if (null != _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT])
+						standardMarkers[ZipFileLoader.GetKeyFor("Centerpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_POINT].State;
+					if (null != _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX])
+						standardMarkers[ZipFileLoader.GetKeyFor("Centerbox")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_CENTER_BOX].State;
+					if (null != _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT])
+						standardMarkers[ZipFileLoader.GetKeyFor("Hotpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_HOTTEST_POINT].State;
+					if (null != _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT])
+						standardMarkers[ZipFileLoader.GetKeyFor("Coldpoint")] = _standardMarkers[(int)IR_MARKER_TYPE.STD_COLDEST_POINT].State;
 				}
 
 
