@@ -1899,7 +1899,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                         if ((action == RecursiveAction.Download) || (action == RecursiveAction.DownloadThenDelete))
                         {
                             // Names containing a space are not downloaded. For DownloadThenDelete
-                            // they still reach the delete step below.
+                            // they are then not deleted either.
                             if(!dirEntry.Filename.Contains(" "))
                             {
                                 // A free host name is found before downloading. If the original
@@ -1950,7 +1950,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                         }
 
 
-                        if ((action == RecursiveAction.Delete) || (action == RecursiveAction.DownloadThenDelete))
+                        if ((action == RecursiveAction.Delete) || (action == RecursiveAction.DownloadThenDelete && actionWorked))
                         {
                             GeminiCamera.FilesystemRoot root = GeminiCamera.FilesystemRoot.eMMC;
                             string deleteEntry = String.Empty;

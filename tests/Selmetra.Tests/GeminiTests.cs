@@ -199,6 +199,21 @@ namespace Selmetra.Tests
             Assert.True(File.Exists(Path.Combine(camera.Camera, "SD", "DCIM", "100GEMIN", "IR_0001.IS2")));
         }
 
+        // A name with a space is not downloaded, so download-and-delete keeps it on the camera.
+        [Fact]
+        public void DownloadThenDeleteKeepsAnImageThatWasNotDownloaded()
+        {
+            string spaced = Path.Combine(camera.Camera, "SD", "DCIM", "100GEMIN", "IR 0003.IS2");
+            File.WriteAllBytes(spaced, new byte[] { 5 });
+
+            RunCardJob("DownloadThenDelete", host);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(host, "100GEMIN", "IR_0001.IS2")));
+            Assert.False(File.Exists(Path.Combine(camera.Camera, "SD", "DCIM", "100GEMIN", "IR_0001.IS2")));
+            Assert.False(File.Exists(Path.Combine(host, "100GEMIN", "IR 0003.IS2")));
+            Assert.True(File.Exists(spaced));
+        }
+
         [Fact]
         public void DeleteAllEmptiesEveryRoot()
         {
