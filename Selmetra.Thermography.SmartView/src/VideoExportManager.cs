@@ -100,7 +100,7 @@ namespace Selmetra.Thermography.SmartView
         private void OnComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             if (_pBar != null) _pBar.Close();
-            if (_success)
+            if (_success && e.Error == null)
                 System.Windows.Forms.MessageBox.Show(LanguageLookup.GetString("EXPORT_COMPLETED"));
             else
                 System.Windows.Forms.MessageBox.Show(LanguageLookup.GetString("STR_ERROR"));

@@ -307,6 +307,32 @@ namespace Selmetra.Tests
             finally { ImageLoader.UnloadImage(video); }
         }
 
+        // A movie's data export whose file for a frame cannot be written (a folder holds its name) ends with an error,
+        // not the completed message.
+        [Fact]
+        public void MovieExportThatFailsToWriteAFrameReportsAnError()
+        {
+            MethodInfo writeIrb = typeof(FilePlugInTests).GetMethod("WriteIrb", BindingFlags.NonPublic | BindingFlags.Static);
+            string irb = (string)writeIrb.Invoke(null, new object[] { 80, 80, new Func<int, int, double>[] { (x, y) => 30, (x, y) => 40, (x, y) => 50 } });
+            string movie = Path.Combine(folder, "m.is3");
+            Assert.True(ImageLoader.ImportIRBFile(irb, ref movie, null, false));
+            File.Delete(irb);
+            Directory.CreateDirectory(Path.Combine(folder, "m_2.csv"));
+            IsiImage video = ImageLoader.LoadImage(movie);
+            IRMovieObject frames = (IRMovieObject)video.LoadableObject;
+            try
+            {
+                VideoExportHelper helper = new VideoExportHelper(frames, (IRMovie)frames, new Rectangle(0, 0, 320, 240), TemperatureUnit.Celsius, movie);
+                List<string> messages = Drive<VideoExportForm>(() => new VideoExportManager(helper).PromptAndExport(), form =>
+                {
+                    Field<RadioButton>(form, "_dataRadioButton").Checked = true;
+                    Click(form, "OkButton_Click");
+                });
+                Assert.Equal(new[] { "Error" }, messages);
+            }
+            finally { ImageLoader.UnloadImage(video); }
+        }
+
         // File > Mass Export IS2 File(s) to CSV (MainForm.MassExportIS2Files): the dialog lists the folder's IS2
         // files; its Process writes one row per file, with its standard markers' temperatures, to output.csv.
         [Fact]
