@@ -141,9 +141,9 @@ namespace Selmetra.Thermography.SmartView
 
                 // get overlays of current frame
                 overlays = _vidHelper.GetOverlays(frameIndex);
-                // A null overlay set ends the whole export at once, not just this frame. The
-                // completed message is still shown, with _success left unchanged.
-                if (overlays == null) return;
+                // A null overlay set ends the whole export at once, not just this frame, and is
+                // reported as a failure.
+                if (overlays == null) { _success = false; return; }
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
@@ -223,7 +223,8 @@ namespace Selmetra.Thermography.SmartView
             _vidHelper.DeleteTempFiles();
 
             // Success for the video export is judged only by whether the output file exists. The
-            // image and per-frame exports never change _success.
+            // image exports clear _success only when a frame's overlays cannot be obtained, and the
+            // other exports never change it.
             _success = File.Exists(_vidHelper.ExportFullPath);
             ((BackgroundWorker)sender).ReportProgress(100);
         }
@@ -245,7 +246,7 @@ namespace Selmetra.Thermography.SmartView
 
                 // get overlays of current frame
                 var overlays = _vidHelper.GetOverlays(i);
-                if (overlays == null) return;
+                if (overlays == null) { _success = false; return; }
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
@@ -459,7 +460,7 @@ namespace Selmetra.Thermography.SmartView
 
                 // get overlays of current frame
                 var overlays = _vidHelper.GetOverlays(frameIndex);
-                if (overlays == null) return;
+                if (overlays == null) { _success = false; return; }
 
                 // get final frame by overlaying all overlay frames.
                 Image currentFrame;
