@@ -240,7 +240,10 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
 			set
 			{
 				fileStamp.revision = value;
-				WriteFile();
+				if (headerSectionsRead)
+					WriteFile();
+				else if (Recognized)
+					WriteFileNoStampInfo();
 				AppendStamp(pathToFirmwareFile, fileStamp);
 				AppendNote(pathToFirmwareFile);
 				AppendCheckSum(pathToFirmwareFile);
