@@ -424,12 +424,13 @@ namespace Selmetra.Thermography.IRAccess
                         // Runs only when the first IR frame-map time is later than the last VL
                         // frame-map time. Example:
                         // VL map 0..5000 ms and IR map starting at 5312917 ms shifts every IR
-                        // entry back by the first VL time.
+                        // entry back by 5312917 ms, so the first IR entry falls on the first VL
+                        // entry.
                         if (frameMapArray[0].GetMSReading() > frameMapVL[frameMapVL.Length - 1].GetMSReading())
                         {
                             // adjust all IR frame map timestamps
                             // (since it is highly unlikely there were started before the first VL frame
-                            int timeDelta = frameMapVL[0].GetMSReading();
+                            int timeDelta = frameMapArray[0].GetMSReading() - frameMapVL[0].GetMSReading();
                             // Each entry is adjusted in place, so this changes the arrays returned
                             // by the reader, not copies of them.
                             for (int i = 0; i < frameMapArray.Length; i++)

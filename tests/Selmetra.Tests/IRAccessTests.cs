@@ -567,6 +567,33 @@ namespace Selmetra.Tests
             }
         }
 
+        // A recording whose IR blocks are stamped hours after its visible ones (which start at the
+        // movie's start) has its IR frame map moved back to begin at the first visible frame.
+        [Fact]
+        public void LateIRFrameMapIsAlignedWithTheFirstVisibleFrame()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            VideoRecorder recorder = new VideoRecorder(true, true, false, false, 32, 24, 32, 24, CompressionScheme.None, 1, 8000, 16);
+            recorder.StartRecording(path, start);
+            for (int n = 0; n < 3; n++)
+                recorder.WriteVLFrameOfData(0, start.AddMilliseconds(100 * n), new byte[16]);
+            DateTime late = start.AddHours(1).AddMinutes(28).AddMilliseconds(32917);
+            for (int n = 0; n < 3; n++)
+                recorder.WriteIRFrameOfData(0, late.AddMilliseconds(100 * n), PhantomFrame(32, 24, (x, y) => 1000));
+            // An attachment package without frame map entries, so the map is taken from the track index.
+            MemoryStream attachments = new MemoryStream();
+            ProtoBuf.Serializer.Serialize(attachments, new SELMETRA_ATTACHMENTS_GPB());
+            recorder.WriteAttachmentsData(attachments.ToArray());
+            recorder.CloseMatroskaFile();
+
+            Dictionary<string, object> state = new MatroskaFileLoader(null).Deserialize(path, null, false);
+            FrameMapEntry[] irMap = (FrameMapEntry[])((Dictionary<string, object>)state[MatroskaFileLoader.MovieFrameData])[MatroskaFileLoader.FrameMap];
+            Assert.Equal(3, irMap.Length);
+            Assert.Equal(0, irMap[0].GetMSReading());
+            Assert.Equal(200, irMap[2].GetMSReading());
+        }
+
         [Fact]
         public void AviCopyOfAnUnreadableMovieIsReportedAsFailed()
         {
