@@ -779,7 +779,8 @@ namespace Selmetra.Thermography.IRAccess
 
         /// <summary>
         /// Converts an imported IRB sequence into a Matroska recording at destinationFileName. It
-        /// returns true only when the source file name entry exists.
+        /// returns true only when the source file name entry exists and at least one frame was
+        /// written.
         /// </summary>
         private bool WriteMovieFromIRBFrames(Dictionary<String, Object> irbFileContents, ref String destinationFileName)
         {
@@ -973,7 +974,7 @@ namespace Selmetra.Thermography.IRAccess
                 recorder.CloseMatroskaFile();
                 GC.Collect(0);
                 GC.GetTotalMemory(true);
-                wasMovieWritten = true;
+                wasMovieWritten = foundFirstFrame;
             }
             if (stampsLog != null &&
                 Directory.Exists("C:\\temp"))

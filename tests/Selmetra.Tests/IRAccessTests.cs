@@ -852,6 +852,23 @@ namespace Selmetra.Tests
             }
         }
 
+        // The sequence step of the IRB import: when the IRB library cannot read the sequence's copy,
+        // no movie is written and the step says so.
+        [Fact]
+        public void IrbSequenceThatCannotBeReadIsNotReportedAsWritten()
+        {
+            Dictionary<string, object> main = new Dictionary<string, object> { { "SourceIRBFileName", TemporaryFileProxy.New(TempFile(".irb")) } };
+            Dictionary<string, object> content = new Dictionary<string, object>
+            {
+                { "Images", new Dictionary<string, object> { { "Main", main } } },
+                { "MovieFrameData", null },
+            };
+            object[] args = { content, TempFile(".IS3") };
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.False((bool)typeof(IRFileExObject).GetMethod("WriteMovieFromIRBFrames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(file, args));
+            Assert.False(File.Exists((string)args[1]));
+        }
+
         // A live Phantom camera: the wrapper's simulator serves the sample file beside the program
         // (read through the TiX stand-in) as a camera, and the camera class streams its frames.
         [Fact]
