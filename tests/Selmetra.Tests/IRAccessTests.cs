@@ -919,6 +919,30 @@ namespace Selmetra.Tests
             }
         }
 
+        // A McLaren camera (its driver's stand-in answers commands from a device file): the version
+        // query gives the same version the device description shows.
+        [Fact]
+        public void McLarenVersionQueryGivesTheDeviceVersion()
+        {
+            string device = TempFile(".txt");
+            File.WriteAllLines(device, new[] { "RVER 0=McLaren,H1,SN1234", "RVER 4=D2.01", "RSTS 3=25.5" });
+            Environment.SetEnvironmentVariable("MCLAREN_DEVICE_FILE", device);
+            McLaren.McLarenCLIWrapper wrapper = new McLaren.McLarenCLIWrapper(null);
+            try
+            {
+                Assert.True(wrapper.Open());
+                string version;
+                Assert.True(Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.Helper.GetVersion(wrapper, out version));
+                Assert.Equal("D2.01", version);
+                Assert.Equal(version, ((Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.StreamingCamera_DiscoveredDevice_McLaren)Selmetra.Thermography.IRAccess.McLaren.McLarenWrapper.GetStreamingCameraFromDevice(wrapper)).DeviceVersion);
+            }
+            finally
+            {
+                wrapper.Close();
+                Environment.SetEnvironmentVariable("MCLAREN_DEVICE_FILE", null);
+            }
+        }
+
         [Fact]
         public void NemesisThumbnailSegmentPacksAndWidensRgb565()
         {

@@ -539,8 +539,8 @@ namespace Selmetra.Thermography.IRAccess.McLaren
             {
                 version = null;
                 byte[] data = null;
-                // Sends the same RSTS 3 query as GetLevel.
-                bool success = wrapper.ReadMessage("RSTS 3", ref data);
+                // The RVER 4 reply is the one the device description takes its version from.
+                bool success = wrapper.ReadMessage("RVER 4", ref data);
                 if (success)
                 {
                     version = Encoding.ASCII.GetString(data);
