@@ -222,9 +222,9 @@ namespace Selmetra.Thermography.SmartView
             Thread.Sleep(500);
             _vidHelper.DeleteTempFiles();
 
-            // Success for the video export is judged only by whether the output file exists. The
-            // image exports clear _success only when a frame's overlays cannot be obtained, and the
-            // other exports never change it.
+            // Once every frame is written, success for the video export is judged by whether the
+            // output file exists. A frame whose overlays cannot be obtained fails this and the image
+            // exports earlier; the other exports never change _success.
             _success = File.Exists(_vidHelper.ExportFullPath);
             ((BackgroundWorker)sender).ReportProgress(100);
         }
