@@ -57,6 +57,16 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void HotMetalVTHasTheHotMetalSaturationColours()
+        {
+            int err = -1;
+            Assert.Equal(0xFF000000u, IRPaletteDef.GetStdSaturationColor(IR_PALETTE.HOT_METAL_VT, true, true, ref err));
+            Assert.Equal(0, err);
+            Assert.Equal(0xFFFFFFFFu, IRPaletteDef.GetStdSaturationColor(IR_PALETTE.HOT_METAL_VT, false, true, ref err));
+            Assert.Equal(0, err);
+        }
+
+        [Fact]
         public void PaletteRangeKeepsItsMinimumSpanInsideTheLimits()
         {
             float min = 119.99f, max = 120f;

@@ -650,6 +650,7 @@ namespace Selmetra.Thermography.IRImage
                     break;
 
                 case IR_PALETTE.HOT_METAL:
+                case IR_PALETTE.HOT_METAL_VT:
                 case IR_PALETTE.AMBER_INVERTED:
                     RVal = ((minColor) ? (0x000000u) : (0xFFFFFFu));      // Black (0,0,0)
                     break;
@@ -675,9 +676,7 @@ namespace Selmetra.Thermography.IRImage
                     RVal = ((minColor) ? (0x33405Cu) : (0x767F52u));
                     break;
 
-                // Unreachable for the schemes shown: every scheme admitted by the first switch but
-                // HOT_METAL_VT has a case above, and HOT_METAL_VT lands here with err 5023 even though
-                // IsSupportedPaletteScheme accepts it.
+                // Unreachable: every scheme admitted by the first switch has a case above.
                 default:
                 {
                     err = 5023;     // palette range unavailable
