@@ -288,6 +288,12 @@ namespace Selmetra.Tests
             Assert.True(segment.IsInitialized());
         }
         [Fact]
+        public void FileNameWithoutExtensionIsNotLoaded()
+        {
+            using (var file = new IRFileExObject_internal())
+                Assert.Null(file.Load(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "thermogram"), null, false));
+        }
+        [Fact]
         public void RomulusStillImageOpensWithItsTemperaturesAndBitmap()
         {
             string path = WriteTempIS2(RomulusIS2());

@@ -471,7 +471,9 @@ namespace Selmetra.Thermography.IRAccess1
 			bool is2Ext = (0 == string.Compare(fileExt, _ext_Is2, StringComparison.InvariantCultureIgnoreCase));
 			bool is3Ext = (0 == string.Compare(fileExt, _ext_Is3, StringComparison.InvariantCultureIgnoreCase));
 
-			if (!is2Ext && !is3Ext)
+			// A name without an extension skips these checks, which start at its third character,
+			// and returns null below.
+			if (!is2Ext && !is3Ext && fileExt.Length >= 2)
 			{
 				// Extensions may not be defined in Settings.Movie_File_Extensions or Settings.File_Extensions: this defaults to is2 if the first two are ".is2"
 				is2Ext = (0 == string.Compare(fileExt, 2, _ext_Is2, 2, 2, StringComparison.InvariantCultureIgnoreCase));
