@@ -249,6 +249,17 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void FileEndingInASegmentOfARefusedTypeLoadsAsWhenItStandsFirst()
+        {
+            byte[] text = new byte[] { 5, 0, (byte)'T', 0, (byte)'i', 0, (byte)'t', 0, (byte)'l', 0, (byte)'e', 0, 1, 0, (byte)'A', 0 };
+            int err = -1;
+            IS2Loader loader = IS2Loader.LoadIS2(InRam(IS2File((TI_FAMILY)3, Tuple.Create(SegmentType.ST_TEXT_BLOB, text),
+                Tuple.Create(SegmentType.ST_ENCRYPTED_DATA, new byte[] { 1, 2, 3, 4 }))), 0, ref err);
+            Assert.Equal(0, err);
+            Assert.Equal("A", ReadText(loader, "Title"));
+        }
+
+        [Fact]
         public void FileWithTwentyTextSegmentsIsSavedAndReadBack()
         {
             // Twenty segments fill the smallest segment table the writer makes.

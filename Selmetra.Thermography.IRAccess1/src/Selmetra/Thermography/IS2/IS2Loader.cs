@@ -1436,7 +1436,7 @@ namespace Selmetra.Thermography.IS2
         
         /// <summary>
         /// Builds a segment object for every descriptor, then loads each recognized one from its
-        /// file position. Stops at the first load failure. An empty table gives 87.
+        /// file position. Stops at the first allocation or load failure. An empty table gives 87.
         /// </summary>
         protected static int LoadSegments(IS2Loader loader, SegmentDescriptorList descriptors, BufferedIO reader)
         {
@@ -1453,6 +1453,12 @@ namespace Selmetra.Thermography.IS2
             for (int idxOfDescriptorToLoad = 0; idxOfDescriptorToLoad < sizeOfSegmentsTable; idxOfDescriptorToLoad++) {
                 IS2SegmentDescriptor curDescriptor = descriptors.GetAt(idxOfDescriptorToLoad, ref err);
                 err = IS2Loader.AllocateSegmentForDescriptor(loader, curDescriptor, littleEndianSerialization);
+                // A type refused here (13) is left without an object, as one with no class for the
+                // family is, and copied unread on save; any other allocation error stops the load.
+                if (err == 13)
+                    err = 0;
+                else if (err != 0)
+                    break;
                 // Unrecognized descriptors are not read here.
                 if (!curDescriptor.IsUnrecognized()) {
                     DataSegment tsegmentObject = curDescriptor.GetSegmentObj();
