@@ -1063,6 +1063,39 @@ namespace Selmetra.Tests
             }
         }
 
+        // A stream channel whose socket cannot connect to the camera address gets no port; opening
+        // it through aravis' fake camera's control channel fails instead of registering port 0.
+        [Fact]
+        public void StreamChannelThatCannotConnectIsNotOpened()
+        {
+            string fake = FindOnPath("arv-fake-gv-camera-0.8");
+            Assert.True(fake != null, "arv-fake-gv-camera-0.8 (Debian package aravis-tools) is needed");
+            System.Diagnostics.Process camera = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(fake, "-i 127.0.0.1")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            });
+            var control = new Selmetra.Thermography.GigE.GigEVision_ControlChannelListener("127.0.0.1", "127.0.0.1");
+            try
+            {
+                System.Threading.Thread.Sleep(500);
+                var device = new Selmetra.Thermography.GigE.StreamingCamera_DiscoveredDevice_GigE
+                {
+                    HostAddress = "127.0.0.1",
+                    DiscoveryInfo_private = new Selmetra.Thermography.GigE.GigEVision_Utils.DISCOVERY_ACK { currentIP = new byte[] { 255, 255, 255, 255 } },
+                };
+                Assert.Null(control.OpenStreamChannel(device, 0));
+            }
+            finally
+            {
+                Selmetra.Thermography.GigE.GigEVision_StreamChannelAgent.CloseCameraConnection("127.0.0.1");
+                control.CloseConnection();
+                camera.Kill();
+                camera.WaitForExit();
+            }
+        }
+
         // Visible frames of streaming cameras are converted with OpenCV (its native library beside
         // the program).
         [Fact]

@@ -757,6 +757,13 @@ namespace Selmetra.Thermography.GigE
             // Wait for thread to spin up
             Thread.Sleep(500);
 
+            if (rVal.ClientPort == 0)
+            {
+                // The listener could not bind or connect its socket
+                GigEVision_StreamChannelAgent.CloseCameraConnection(device.HostAddress);
+                return null;
+            }
+
             // Register the port we are listening on
             wr_ack2 = WriteRegister((uint)GigEVision_Utils.GigEVisionDeviceRegisters.SCDA, rVal.ClientIp, true);
 
