@@ -1391,16 +1391,19 @@ namespace Selmetra.Thermography.GigE
 
         private bool SendNextRequest()
         {
-            if (_currentRequest == null)
+            lock (this)
             {
-                SendQueueRecord queueRecord = null;
-                _outboundRequests.TryDequeue(out queueRecord);
-
-                if (null != queueRecord)
+                if (_currentRequest == null)
                 {
-                    _currentRequest = queueRecord;
+                    SendQueueRecord queueRecord = null;
+                    _outboundRequests.TryDequeue(out queueRecord);
+
+                    if (null != queueRecord)
+                    {
+                        _currentRequest = queueRecord;
+                    }
+                    return ResendRequest();
                 }
-                return ResendRequest();
             }
             return false;
         }
