@@ -1096,6 +1096,18 @@ namespace Selmetra.Tests
             }
         }
 
+        // Th32x frames carry a header row before the pixels; a frame shorter than the pixel
+        // buffer (as after the half-resolution subwindow) is refused rather than read past.
+        [Fact]
+        public void StreamedFrameShorterThanThePixelBufferIsRefused()
+        {
+            object impl = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Selmetra.Thermography.IRAccess.Streaming.StreamingCamera_impl));
+            System.Reflection.MethodInfo parse = impl.GetType().GetMethod("GetIRPixelArray", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null, new[] { typeof(byte[]), typeof(ushort[][]).MakeByRefType() }, null);
+            ushort[][] pixels = { new ushort[4], new ushort[4] };
+            Assert.False((bool)parse.Invoke(impl, new object[] { new byte[8 + 8], pixels }));
+            Assert.True((bool)parse.Invoke(impl, new object[] { new byte[8 + 16], pixels }));
+        }
+
         // Visible frames of streaming cameras are converted with OpenCV (its native library beside
         // the program).
         [Fact]

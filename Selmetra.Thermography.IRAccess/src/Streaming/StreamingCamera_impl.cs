@@ -576,6 +576,10 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 // Pixel data starts one row in (row length × 2 bytes), past the embedded header
                 // line. For 320 columns, reading begins at byte 640.
                 int i = height * 2;
+                // Fixed pointers are not bounds-checked, so a frame shorter than the header line
+                // and the buffer is refused like an index error in the other versions.
+                if (frame.Length < i + width * height * 2)
+                    return false;
 
                 fixed (byte* pFrame = frame)
                 {
@@ -586,9 +590,7 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                             for (int x = 0; x < height; x++)
                             {
                                 // Pixels are little-endian 16-bit values: bytes 0x34, 0x12 become
-                                // 0x1234. A frame shorter than the buffer expects makes the
-                                // pointer read past the array, because fixed pointers are not
-                                // bounds-checked.
+                                // 0x1234.
                                 pix[x] = (UInt16)(pFrame[i] + (pFrame[i + 1] << 8));
                                 i += 2; // byte2pix
                             }
