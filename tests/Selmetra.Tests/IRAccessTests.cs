@@ -1157,6 +1157,21 @@ namespace Selmetra.Tests
             Assert.Equal(Enumerable.Range(105, 16).ToArray(), sum[1]);
         }
 
+        // The bitmap made from a colour grid keeps its own pixels: it does not read the grid after
+        // the call, whose memory is no longer pinned.
+        [Fact]
+        public void BitmapFromAColourGridKeepsItsPixels()
+        {
+            int[,] colours = { { unchecked((int)0xFF102030), unchecked((int)0xFF405060) } };
+            using (Bitmap bmp = PixelUtilities.CreateBitmap(colours))
+            {
+                colours[0, 1] = 0;
+                Assert.Equal(2, bmp.Width);
+                Assert.Equal(1, bmp.Height);
+                Assert.Equal(unchecked((int)0xFF405060), bmp.GetPixel(1, 0).ToArgb());
+            }
+        }
+
         // A Huffman-coded IR frame as Gemini movies carry it: header (frame type, singleton flag,
         // code table length), code table entries (code, length, symbol; the last one the
         // singleton prefix, followed by a raw 16-bit value), then the codes packed from the low

@@ -1487,9 +1487,12 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                 int stride = cols * 4;
                 fixed (Int32* lineArray = &frame[0, 0])
                 {
-                    // This Bitmap constructor does not copy the memory at the pointer: the bitmap
-                    // reads and writes the frame array directly.
-                    imageBmp = new Bitmap(cols, rows, stride, PixelFormat.Format32bppRgb, new IntPtr(lineArray));
+                    // This Bitmap constructor does not copy the memory at the pointer, so the
+                    // bitmap over the pinned frame is copied before the pin ends.
+                    using (Bitmap pinnedBmp = new Bitmap(cols, rows, stride, PixelFormat.Format32bppRgb, new IntPtr(lineArray)))
+                    {
+                        imageBmp = new Bitmap(pinnedBmp);
+                    }
                 }
             }
             catch { }
