@@ -218,8 +218,8 @@ namespace Selmetra.Thermography.IRAccess
         }
 
         /// <summary>
-        /// Fills the state dictionary from a recording. Images and Main are added before anything
-        /// can fail, so they are present even when reading fails.
+        /// Fills the state dictionary from a recording. When reading fails, the dictionary is set
+        /// to null, so Deserialize reports the failure as null.
         /// </summary>
         protected void Load(String fileName, ref Dictionary<String, object> dataDictionary)
         {
@@ -271,7 +271,7 @@ namespace Selmetra.Thermography.IRAccess
                 {
                     // Both the current and the old attachment name are matched case-insensitively;
                     // if both are present, the second one found adds the same state keys again and
-                    // Dictionary.Add throws, which the outer catch only logs.
+                    // Dictionary.Add throws, which the outer catch reports as a failed load.
                     if (string.Compare(entry.Key, SelmetraAttachments_gpbenc, true) == 0 || string.Compare(entry.Key, SelmetraAttachments_old_gpbenc, true) == 0)
                     {
                         selmetraAttachmentsMemoryStream = new MemoryStream((byte[])entry.Value);
@@ -463,10 +463,12 @@ namespace Selmetra.Thermography.IRAccess
             catch (SerializationException se)
             {
                 Console.WriteLine("Failed to deserialize. Reason: " + se.Message);
+                dataDictionary = null;
             }
             catch (Exception e)
             {
                 Console.WriteLine("Failed to deserialize. Reason: " + e.Message);
+                dataDictionary = null;
             }
             finally
             {

@@ -595,6 +595,22 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void RecordingWhoseAttachmentsCannotBeReadIsNotLoaded()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            VideoRecorder recorder = new VideoRecorder(true, true, false, false, 32, 24, 32, 24, CompressionScheme.None, 1, 8000, 16);
+            recorder.StartRecording(path, start);
+            recorder.WriteIRFrameOfData(0, start, PhantomFrame(32, 24, (x, y) => 1000));
+            MemoryStream attachments = new MemoryStream();
+            ProtoBuf.Serializer.Serialize(attachments, new SELMETRA_ATTACHMENTS_GPB { annotationsXML = "<Annotations>" });
+            recorder.WriteAttachmentsData(attachments.ToArray());
+            recorder.CloseMatroskaFile();
+
+            Assert.Null(new MatroskaFileLoader(null).Deserialize(path, null, false));
+        }
+
+        [Fact]
         public void AviCopyOfAnUnreadableMovieIsReportedAsFailed()
         {
             string path = TempFile(".is3");
