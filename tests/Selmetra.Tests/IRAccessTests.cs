@@ -640,6 +640,37 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void LosslessIRTracksRecordedTogetherEachDecodeOnTheirOwn()
+        {
+            string path = TempFile(".is3");
+            DateTime start = new DateTime(2024, 5, 6, 7, 8, 9);
+            MatroskaWriter.IRTrackSettings[] irTracks = Enumerable.Range(3, 2).Select(t => new MatroskaWriter.IRTrackSettings(t, t, MatroskaWriter.TrackTypeEnum.Video, "V_SELMETRA_IR0/HUFF", 50, 32, 24, CompressionScheme.Lossless_HighCompression)).ToArray();
+            MatroskaWriter.VisualLightTrackSettings[] vlTracks = { new MatroskaWriter.VisualLightTrackSettings(1, 1, MatroskaWriter.TrackTypeEnum.Video, "V_SELMETRA_VL0/JPEG", 50, 32, 24, 9, 2.0) };
+            VideoRecorder recorder = new VideoRecorder(vlTracks, irTracks, null, null);
+            recorder.StartRecording(path, start);
+            List<byte[]> second = new List<byte[]>();
+            for (int n = 0; n < 3; n++)
+            {
+                recorder.WriteIRFrameOfData(0, start.AddMilliseconds(100 * n), PhantomFrame(32, 24, (x, y) => (ushort)(1000 + x + n)));
+                second.Add(PhantomFrame(32, 24, (x, y) => (ushort)(1050 + y + 2 * n)));
+                recorder.WriteIRFrameOfData(1, start.AddMilliseconds(100 * n), second[n]);
+            }
+            recorder.CloseMatroskaFile();
+
+            using (VideoReader reader = new VideoReader(path))
+            using (DecodeStaticTree decodeTree = new DecodeStaticTree())
+            {
+                reader.GetAllFrameMaps(reader.GetTrackNumbers().Keys.ToList());
+                byte[] previous = null;
+                for (int n = 0; n < 3; n++)
+                {
+                    byte[] block = (byte[])reader.ReadFrameOfData(4, n, false);
+                    Assert.Equal(second[n], LosslessHighCompressionDecoder.Decode(block.Skip(1).ToArray(), ref previous, decodeTree));
+                }
+            }
+        }
+
+        [Fact]
         public void RecordedAudioTrackIsDeclared()
         {
             string path = TempFile(".is3");

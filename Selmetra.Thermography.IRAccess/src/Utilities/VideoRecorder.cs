@@ -1,6 +1,7 @@
 using Selmetra.Thermography.IRAccess.Phantom;
 using Selmetra.Thermography.IRAccess.Utilities.Mathematics;
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -24,7 +25,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         private int _keyFrameInterval = 10;
         private byte _numChunksToProccess = 8;
 
-        private byte[] _previousData;
+        private Dictionary<int, byte[]> _previousData = new Dictionary<int, byte[]>();
         private bool _makeKeyFrame = true;
         private short _framesWithoutKey = 0;
 
@@ -48,9 +49,10 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             set
             {
                 _irCompressionScheme = value;
-                // A new scheme starts a fresh delta chain, so the next lossless frame is requested
-                // as a key frame and does not build on data encoded under the old scheme.
+                // A new scheme starts a fresh delta chain, so the next lossless frame of each track
+                // is a key frame and does not build on data encoded under the old scheme.
                 _makeKeyFrame = true;
+                _previousData.Clear();
             }
         }
         private CompressionScheme[] _irCompressionScheme;
@@ -213,6 +215,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             _matroskaWriter.StartRecording(startTime);
             _movieRecording_TotalBytes_Written = 0;
             _makeKeyFrame = true;
+            _previousData.Clear();
 
             IsRecording = true;
         }
@@ -276,10 +279,13 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                         // it through keyWasMade. The request flag is cleared only when one was
                         // really made.
                         bool keyWasMade = false;
-                        // _previousData is the reference frame for delta encoding and is updated
-                        // by the encoder. It is shared across all IR tracks, as are the key-frame
-                        // counters.
-                        byte[] compressed = LosslessHighCompressionEncoder.EncodeData(data, ref _previousData, _makeKeyFrame, ref keyWasMade, _tree.GetTree(), StaticHuffmanTree.StandardTree, _dataFormatType, _numChunksToProccess);
+                        // _previousData holds each IR track's reference frame for delta encoding,
+                        // updated by the encoder; a track with none yet starts with a key frame.
+                        // The key-frame counters are shared across all IR tracks.
+                        byte[] previousData;
+                        _previousData.TryGetValue(trackIndex, out previousData);
+                        byte[] compressed = LosslessHighCompressionEncoder.EncodeData(data, ref previousData, _makeKeyFrame || previousData == null, ref keyWasMade, _tree.GetTree(), StaticHuffmanTree.StandardTree, _dataFormatType, _numChunksToProccess);
+                        _previousData[trackIndex] = previousData;
 
                         if (keyWasMade)
                         {
