@@ -481,9 +481,11 @@ namespace Selmetra.Thermography.IRAccess
                                 ZipFileLoader.SaveToZip(tmpFileName, content, log, showProgressBar);
                                 try
                                 {
-                                    Load(tmpFileName, log, showProgressBar);
-                                    SaveAs(destinationFileName, log, showProgressBar);
-                                    success = true;
+                                    if (Load(tmpFileName, log, showProgressBar) != null)
+                                    {
+                                        SaveAs(destinationFileName, log, showProgressBar);
+                                        success = true;
+                                    }
                                 }
                                 catch
                                 {
