@@ -493,7 +493,16 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
             {
                 wget.DownloadFile(address, filename);
             }
-            catch { }
+            catch
+            {
+                try
+                {
+                    File.Delete(filename);
+                }
+                catch { }
+
+                filename = string.Empty;
+            }
 
             return filename;
         }

@@ -257,6 +257,32 @@ namespace Selmetra.Tests
             }
         }
 
+        // A newer version whose firmware zip the server has not: no update is offered.
+        [Fact]
+        public void FirmwareCheckOffersNoUpdateWhenTheZipCannotBeFetched()
+        {
+            string firmware = Path.Combine(root, "firmware");
+            Directory.CreateDirectory(firmware);
+            File.WriteAllText(Path.Combine(firmware, "PTi120FW.xml"), "3.10");
+            Process server = StartFirmwareServer(firmware);
+            try
+            {
+                PTIToolPlugin plugin = ConnectedPlugin();
+                bool updateFound = false;
+                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
+
+                plugin.CheckForFirmwareUpdates();
+
+                Assert.False(updateFound);
+                Assert.Equal(string.Empty, typeof(PTIToolPlugin).GetField("_firmwareZipFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin));
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
         // Polling goes on after the update: a camera taken away then is noticed.
         [Fact]
         public void FirmwareInstallPutsTheZipFilesIntoTheUpdateFolderAndPollingGoesOn()
