@@ -639,7 +639,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
             {
                 ClearCameraStatusData();
                 HideIcon();
-                if (updateForm != null)
+                if (IsUpdateFirmwareFormOpen)
                 {
                     updateForm.Close();
                 }

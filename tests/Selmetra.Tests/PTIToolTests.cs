@@ -257,6 +257,25 @@ namespace Selmetra.Tests
             }
         }
 
+        // The camera's going, after its firmware dialog was shown and closed, is still announced.
+        [Fact]
+        public void CameraGoneAfterTheFirmwareDialogClosedIsAnnounced()
+        {
+            PTIToolPlugin plugin = ConnectedPlugin();
+            FieldInfo form = typeof(PTIToolPlugin).GetField("updateForm", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool disconnected = false;
+            plugin.CameraDisconnected += (s, e) => disconnected = true;
+            plugin.ShowFirmwareUpdateDialog();
+            Assert.True(SpinWait.SpinUntil(() => ((Form)form.GetValue(plugin)).IsHandleCreated, 10000));
+            ((FirmwareUpdateForm)form.GetValue(plugin)).Close();
+            Assert.True(((Thread)typeof(PTIToolPlugin).GetField("firmwareUpdateThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin)).Join(10000));
+
+            Directory.Delete(Path.Combine(root, "camera"), true);
+            PluginManager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+
+            Assert.True(disconnected);
+        }
+
         // A newer version whose firmware zip the server has not: no update is offered.
         [Fact]
         public void FirmwareCheckOffersNoUpdateWhenTheZipCannotBeFetched()
