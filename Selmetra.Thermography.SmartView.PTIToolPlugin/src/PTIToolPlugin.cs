@@ -525,6 +525,9 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 
         private void FirmwareUpdateFormClosed(object sender, EventArgs e)
         {
+            // The dialog runs on its own thread: the camera is free and polling resumes once it closes.
+            CameraCommunicationInProgress = false;
+            Manager.StartRefreshingAvailableCamerasList();
             EnableToolMenu();
         }
 
@@ -1852,8 +1855,6 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
                 CameraCommunicationInProgress = true;
                 Manager.StopRefreshingAvailableCamerasList();
                 ShowFirmwareUpdateDialog();
-                CameraCommunicationInProgress = false;
-                Manager.StartRefreshingAvailableCamerasList();
             }
         }
 

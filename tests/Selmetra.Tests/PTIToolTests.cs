@@ -257,6 +257,25 @@ namespace Selmetra.Tests
             }
         }
 
+        // Update Firmware opens its dialog on a thread of its own: the camera stays busy and polling paused until it closes.
+        [Fact]
+        public void UpdateFirmwareKeepsTheCameraBusyUntilTheDialogCloses()
+        {
+            PTIToolPlugin plugin = ConnectedPlugin();
+            FieldInfo form = typeof(PTIToolPlugin).GetField("updateForm", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo paused = typeof(EngineManager).GetField("_pauseRequested", BindingFlags.NonPublic | BindingFlags.Instance);
+
+            typeof(PTIToolPlugin).GetMethod("UpdateFirmwareClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, new object[] { null, EventArgs.Empty });
+
+            Assert.True(SpinWait.SpinUntil(() => ((Form)form.GetValue(plugin)).IsHandleCreated, 10000));
+            Assert.True(plugin.CameraCommunicationInProgress);
+            Assert.True((bool)paused.GetValue(PluginManager));
+            ((FirmwareUpdateForm)form.GetValue(plugin)).Close();
+            Assert.True(((Thread)typeof(PTIToolPlugin).GetField("firmwareUpdateThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin)).Join(10000));
+            Assert.False(plugin.CameraCommunicationInProgress);
+            Assert.False((bool)paused.GetValue(PluginManager));
+        }
+
         // The camera's going, after its firmware dialog was shown and closed, is still announced.
         [Fact]
         public void CameraGoneAfterTheFirmwareDialogClosedIsAnnounced()
