@@ -1626,7 +1626,7 @@ namespace Selmetra.Thermography.SmartView
 		private int FindCategory(AnnotationCategory catDragged)
 		{
             IAnnotationsContainer annotationsContainer = this.imageCtrl.IsiImage as IAnnotationsContainer;
-            if (annotationsContainer == null)
+            if (annotationsContainer == null || catDragged == null)
             {
                 return -1;
             }

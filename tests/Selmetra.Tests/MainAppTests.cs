@@ -236,6 +236,33 @@ namespace Selmetra.Tests
             }
         }
 
+        // An annotation item pasted without its category, onto an image with categories, leaves the image alone.
+        [Fact]
+        public void AnnotationItemPastedWithoutCategoryLeavesTheImageAlone()
+        {
+            string path = WriteIS2();
+            IsiImage image = ImageLoader.LoadImage(path);
+            try
+            {
+                Annotations to = ((IAnnotationsContainer)image).Annotations;
+                to.Categories.Add(new AnnotationCategory("Condition", "one"));
+                using (ImageViewerForm viewer = new ImageViewerForm { IsiImage = image })
+                {
+                    DataObject data = new DataObject();
+                    data.SetData("TreeHandle", true);
+                    data.SetData("AnnotationItem", new AnnotationItem("Poor", true));
+                    Clipboard.SetDataObject(data, false);
+                    Invoke(viewer, "PasteAnnotations_Click");
+                }
+                Assert.Empty(to.Categories.Item(0).AnnotationItems);
+            }
+            finally
+            {
+                ImageLoader.UnloadImage(image);
+                File.Delete(path);
+            }
+        }
+
         // Once an IS2 is opened (MainForm.OpenImages, as from File > Open, the command line or a second launch),
         // File > Export All, Edit > All Images and Report > Quick Report Settings, Quick Report and Wizard open enabled in
         // the menu shown: under Mono a copy merged with the image window's menu, made as the window is shown.
