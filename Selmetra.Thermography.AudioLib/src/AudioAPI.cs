@@ -258,8 +258,8 @@ namespace Selmetra.Thermography.AudioLib
             [In] System.IntPtr deviceHandle, 
             [In] UInt32 msg, 
             [In] System.IntPtr customData,
-            [In] UInt32 param1,                     
-            [In] UInt32 param2);                     
+            [In] System.IntPtr param1,                     
+            [In] System.IntPtr param2);                     
 
         private AudioAPI() { }
 
