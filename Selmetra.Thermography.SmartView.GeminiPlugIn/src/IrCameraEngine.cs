@@ -298,7 +298,9 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
         public bool Ping(int ms) {
             try {
                 SendCommand(":");
-                WaitAckNak(ms);
+                if(!WaitAckNak(ms)) {
+                    return false;
+                }
             } catch {
                 return false;
             };

@@ -268,6 +268,15 @@ namespace Selmetra.Tests
             Assert.True(Selmetra.Thermography.SmartView.GeminiPlugIn.FirmwareRevUInt16.Parse("1.3.0").CompareTo(rev) > 0);
         }
 
+        class SerialEngine : IrEngine { }
+
+        // An engine that gives no ACK to the prompt is not reported present.
+        [Fact]
+        public void AnEngineThatDoesNotAcknowledgeThePromptFailsThePing()
+        {
+            Assert.False(new SerialEngine().Ping(10));
+        }
+
         [Fact]
         public void AnSsdpAnswerNamesTheCameraAndItsLocation()
         {
