@@ -905,6 +905,8 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             }
             catch (System.Exception)
             {
+                File.Delete(tempFile);
+                tempFile = string.Empty;
             }
 
             return tempFile;

@@ -262,6 +262,32 @@ namespace Selmetra.Tests
             }
         }
 
+        // A server that offers new modules but whose firmware archive cannot be downloaded offers no update.
+        [Fact]
+        public void FirmwareCheckOffersNoUpdateWhenTheArchiveDownloadFails()
+        {
+            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
+            string firmware = Path.Combine(tool.Folder, "firmware-no-archive");
+            Directory.CreateDirectory(firmware);
+            File.WriteAllText(Path.Combine(firmware, "swupdate-manifest.json"), Offered("1.1"));
+            Process server = StartFirmwareServer(firmware);
+            try
+            {
+                ComboToolPlugIn plugin = ConnectedPlugin();
+                bool updateFound = false;
+                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
+
+                plugin.CheckForFirmwareUpdates();
+
+                Assert.False(updateFound);
+            }
+            finally
+            {
+                server.Kill();
+                server.WaitForExit();
+            }
+        }
+
         [Fact]
         public void FirmwareInstallPutsEachFileAndStartsTheUpdate()
         {
