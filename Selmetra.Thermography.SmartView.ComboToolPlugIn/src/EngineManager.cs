@@ -598,11 +598,16 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             if (!putOperation.IsCompleted)
             {
                 _cts.Cancel();
-                // the upload stops after the chunk it is sending; the next file waits for that
+                // the upload stops after the chunk it is sending; its result is read once it has
                 while (!putOperation.IsCompleted)
                 {
                     System.Threading.Thread.Sleep(100);
                 }
+            }
+            // a refused, failed or cancelled upload fails the update (a faulted one throws from Result)
+            if (putOperation.Result == -1)
+            {
+                throw new System.IO.IOException("Upload of " + destPath + " failed");
             }
         }
 

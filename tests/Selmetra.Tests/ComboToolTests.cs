@@ -358,6 +358,31 @@ namespace Selmetra.Tests
             }
         }
 
+        // A file the tool refuses to store ends the update reported as failed, and the tool is not told to install.
+        [Fact]
+        public void FirmwareUpdateWithAFileTheToolRefusesIsReportedAsFailed()
+        {
+            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
+            string offered = Offered("1.1").Replace("/opt/app.bin", "/opt/app's.bin");
+            string zipFile = Path.Combine(tool.Folder, "swupdate-refused");
+            using (ZipFile zip = new ZipFile())
+            {
+                zip.AddEntry("app.bin", new byte[] { 1, 2, 3 });
+                zip.Save(zipFile);
+            }
+            ConnectedPlugin();
+            bool? succeeded = null;
+            System.Windows.Forms.Timer closer = new System.Windows.Forms.Timer { Interval = 500 };
+            closer.Tick += (s, e) => { foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired && f.Modal).ToArray()) form.Close(); };
+            closer.Start();
+
+            Manager.UpdateFirmware(zipFile, offered, null, (s, e) => succeeded = e.updateSuccessful);
+
+            closer.Stop();
+            Assert.False(succeeded);
+            Assert.Equal(Installed, File.ReadAllText(Path.Combine(tool.Tool, "manifest.json")));
+        }
+
         [Fact]
         public void ToolRemovedAfterAFirmwareUpdateIsNoticed()
         {
