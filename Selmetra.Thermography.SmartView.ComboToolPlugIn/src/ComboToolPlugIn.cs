@@ -252,11 +252,6 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
             // Launch the firmware update dialog box
             ShowFirmwareUpdateDialog();
-
-            CameraCommunicationInProgress = false;
-
-            // Start the timer.
-            Manager.StartRefreshingAvailableCamerasList();
         }
 
         #endregion
@@ -267,6 +262,9 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 
         private void FirmwareUpdateFormClosed(object sender, EventArgs e)
         {
+            // The dialog runs on its own thread: the tool is free and the timer starts again once it closes.
+            CameraCommunicationInProgress = false;
+            Manager.StartRefreshingAvailableCamerasList();
             EnableToolMenu();
         }
 
@@ -293,7 +291,7 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                     {
                         ClearCameraStatusData();
                         HideIcon();
-                        if (updateForm != null)
+                        if (IsUpdateFirmwareFormOpen)
                         {
                             updateForm.Close();
                         }

@@ -383,6 +383,41 @@ namespace Selmetra.Tests
             Assert.Equal(Installed, File.ReadAllText(Path.Combine(tool.Tool, "manifest.json")));
         }
 
+        // Update Firmware opens its dialog on a thread of its own: the tool stays busy and polling paused until it
+        // closes; the tool's going afterwards is still announced.
+        [Fact]
+        public void UpdateFirmwareKeepsTheToolBusyUntilTheDialogCloses()
+        {
+            ComboToolPlugIn plugin = ConnectedPlugin();
+            FieldInfo form = typeof(ComboToolPlugIn).GetField("updateForm", BindingFlags.NonPublic | BindingFlags.Instance);
+            FieldInfo paused = typeof(EngineManager).GetField("_pauseRequested", BindingFlags.NonPublic | BindingFlags.Instance);
+            bool disconnected = false;
+            plugin.CameraDisconnected += (s, e) => disconnected = true;
+
+            typeof(ComboToolPlugIn).GetMethod("UpdateFirmwareClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(plugin, new object[] { null, EventArgs.Empty });
+
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => form.GetValue(plugin) != null && ((Form)form.GetValue(plugin)).IsHandleCreated, 10000));
+            Assert.True(plugin.CameraCommunicationInProgress);
+            Assert.True((bool)paused.GetValue(Manager));
+            ((Form)form.GetValue(plugin)).Close();
+            Assert.True(((System.Threading.Thread)typeof(ComboToolPlugIn).GetField("firmwareUpdateThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin)).Join(10000));
+            Assert.False(plugin.CameraCommunicationInProgress);
+            Assert.False((bool)paused.GetValue(Manager));
+
+            string port = Environment.GetEnvironmentVariable("COMBOTOOL_SERIAL_PORT");
+            Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port + "-unplugged");
+            try
+            {
+                for (int i = 0; i < 100 && !disconnected; i++)
+                    System.Threading.Thread.Sleep(50);
+                Assert.True(disconnected);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("COMBOTOOL_SERIAL_PORT", port);
+            }
+        }
+
         [Fact]
         public void ToolRemovedAfterAFirmwareUpdateIsNoticed()
         {
