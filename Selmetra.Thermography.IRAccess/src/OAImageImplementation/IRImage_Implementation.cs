@@ -736,11 +736,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         // Dictionary.Add throws if the copied state already holds this key.
                         mainImages.Add(segNameControlImage, visibleFrame);
 
-                        // With neither IR bytes nor a temporary file, a null value is stored under
-                        // the key.
+                        // With neither IR bytes nor a temporary file, the copied state's own IR
+                        // data is kept.
                         if (irData != null)
                             mainImages.Add(keyForIrData, irData);
-                        else
+                        else if (proxyTempIR != null)
 							mainImages.Add(keyForIrData, proxyTempIR);
 
 						if (removeMovieFrameDataNeeded == true)
