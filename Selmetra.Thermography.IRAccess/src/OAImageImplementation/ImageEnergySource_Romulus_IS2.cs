@@ -77,6 +77,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       object dataSrc_Original = null;
       object dataSrc_Current = null;
       Dictionary<string, object> singleFrame = null;
+      bool recalcFailed = false;
       if (_frameRecalcNeeded == true)
       {
         //we need original and current, and then must produce a new current if needed
@@ -90,11 +91,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if (dataSrc_Current != null)
             {
               // Both the original and the current header must be present. If either is missing,
-              // the recalc flag stays set and the next call tries again.
+              // the recalc flag stays set and the next call tries again. A failed recompute also
+              // keeps the flag set and returns no frame, so stale pixels are not served.
               dataSrc_Current = RecalculateFrame(dataSrc_Original, dataSrc_Current);
-              singleFrame[romKey_CurrentFrame] = dataSrc_Current; //rather unhealthy but OK. 
-              _frameRecalcNeeded = false; //need a new provider.
-              _frameDataProvider = null;
+              recalcFailed = (dataSrc_Current == null);
+              if (!recalcFailed)
+              {
+                singleFrame[romKey_CurrentFrame] = dataSrc_Current; //rather unhealthy but OK. 
+                _frameRecalcNeeded = false; //need a new provider.
+                _frameDataProvider = null;
+              }
             }
           }
         }
@@ -131,7 +137,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
           }
         }
       }
-      if (_frameDataProvider != null)
+      if (_frameDataProvider != null && !recalcFailed)
       {
         ret = _frameDataProvider.GetIRDataFrameForSingleFrame(frameIndex);
       }
@@ -281,8 +287,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
       return ret[0, 0];
     }
     /// <summary>
-    /// Casting or recompute failures are swallowed, and the current entry is then returned
-    /// unchanged.
+    /// Casting or recompute failures are swallowed, and null is then returned.
     /// </summary>
     private object RecalculateFrame(object dataSrc_Original, object dataSrc_Current)
     {
@@ -295,7 +300,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         dataSrc_Current = dataCurrent;
       }
       catch
-      { }
+      { dataSrc_Current = null; }
       return dataSrc_Current;
     }
 
