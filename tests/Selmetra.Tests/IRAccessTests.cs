@@ -1356,6 +1356,34 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void LegacyRomulusIS2TallerThanWideOpensWithTemperatures()
+        {
+            var (camera, calibration, palette, _) = LegacyRomulusRecords();
+            camera.irSensorWidth = 60; camera.irSensorHeight = 80;
+            var data = Blank<Legacy.T_DATA_HEADER_V2_ARRAY_SIZE_FIXED_80_60>();
+            data.irDataWidth = 60; data.irDataHeight = 80; data.irScaleFactor = 10;
+            data.capturedEmissivity = 1; data.capturedTransmissionFactor = 1; data.capturedBackgroundTempC = 20;
+            // Row by row, 60 columns: 20 C + 0.5 C per column + 0.1 C per row, in tenths of a degree.
+            for (int y = 0; y < 80; y++)
+                for (int x = 0; x < 60; x++)
+                    data.pixels[y * 60 + x] = (short)(200 + 5 * x + y);
+            string path = TempFile(".IS2");
+            File.WriteAllBytes(path, LegacyIS2(
+                (Legacy.SegmentTypes.ST_CAMERAINFO_GLADIATOR, camera),
+                (Legacy.SegmentTypes.ST_SIMPLEIMAGEINFO, Blank<Legacy.THERMAL_IMAGE_INFO_DATA_V2>()),
+                (Legacy.SegmentTypes.ST_PALETTEDATA, palette),
+                (Legacy.SegmentTypes.ST_CALIBRATION_DATA, calibration),
+                (Legacy.SegmentTypes.ST_TEMPERATURE_DATA_ROMULUS, data)));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                Assert.Equal(51.0, img.GetIRSensorTemp(50, 60, TemperatureUnit.Celsius), 2);
+                Assert.Equal(27.4, img.GetIRSensorTemp(10, 24, TemperatureUnit.Celsius), 2);
+                Assert.Equal(57.4, img.GetIRSensorTemp(59, 79, TemperatureUnit.Celsius), 2);
+            }
+        }
+
+        [Fact]
         public void LegacyRomulusIS2WithCommentAndMarkerOpens()
         {
             var (camera, calibration, palette, data) = LegacyRomulusRecords();

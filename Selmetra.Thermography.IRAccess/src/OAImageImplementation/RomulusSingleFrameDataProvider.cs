@@ -57,11 +57,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 {
                                     for (int y = 0; y < destDataHeight; y++)
                                     {
-                                        int srcIndex = x * imageWidth + y;   //note X and Y are swapped on SvA
+                                        int srcIndex = x * imageHeight + y;   //note X and Y are swapped on SvA
                                         short pix = data[srcIndex];
                                         _dataFrame._pixelData[ix, iy] = pix;
                                         ix++;
-                                        if (ix >= imageWidth)
+                                        if (ix >= imageHeight)
                                         {
                                             ix = 0;
                                             iy++;
@@ -95,11 +95,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                                 {
                                     for (int x = 0; x < destDataWidth; x++)
                                     {
-                                        int srcIndex = x * imageWidth + y;
+                                        int srcIndex = x * imageHeight + y;
                                         short pix = data[srcIndex];
                                         _dataFrame._pixelData[ix, iy] = pix;
                                         ix++;
-                                        if (ix >= imageWidth)
+                                        if (ix >= imageHeight)
                                         {
                                             ix = 0;
                                             iy++;
