@@ -296,6 +296,29 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void MarkerConfigTextAndMarkupSurviveSaveAs()
+        {
+            string path = WriteGeminiIS2((x, y) => 20);
+            string copy = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, path);
+                IRMarker2 box = img.CreatePointRectEllipseMarker(IR_MARKER_TYPE.RECTANGLE, new Rectangle(100, 50, 50, 20), "Box", true, true);
+                int err = 0;
+                box.ConfigData.AddConfigItem("Note", "Pump A & B < 40 C", ref err);
+                box.ConfigData.AddConfigItem("Layout", "<layout x=\"1\">top</layout>", ref err);
+                file.SaveAs(copy, null, false);
+            }
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IConfigDataContainer config = Open(file, copy).GetUserDefinedMarkerByIndex(0).ConfigData;
+                int err = 0;
+                Assert.Equal("Pump A & B < 40 C", config.GetConfigItemData("Note", ref err));
+                Assert.Equal("<layout x=\"1\">top</layout>", config.GetConfigItemData("Layout", ref err));
+            }
+        }
+
+        [Fact]
         public void DewPointColourAlarmIsDrawnLikeTheBelowAlarm()
         {
             string path = WriteGeminiIS2((x, y) => x < 160 ? 20 : 60);

@@ -71,9 +71,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         if (kNode != null)
                         {
                             key = kNode.InnerText;
-                            // The value is kept as inner XML so markup inside it survives a round
-                            // trip; an item with a key but no value element throws here.
-                            value = item.SelectSingleNode(this.configDataItemValueNodeName).InnerXml;
+                            // A value holding elements is kept as inner XML so markup inside it survives
+                            // a round trip; any other value is plain text. An item with a key but no
+                            // value element throws here.
+                            XmlNode vNode = item.SelectSingleNode(this.configDataItemValueNodeName);
+                            value = vNode.SelectSingleNode("*") == null ? vNode.InnerText : vNode.InnerXml;
                             // A repeated key keeps the last value read.
                             _configData[key] = value;
                         }
@@ -112,11 +114,16 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
                     try
                     {
-                        // A value that is not well-formed XML is dropped silently, leaving an
-                        // empty value element.
+                        // Markup holding elements is written as XML; any other value, including
+                        // one that is not well-formed XML, is written as text, as Load reads it back.
                         vNode.InnerXml = _configData[key];
+                        if (vNode.SelectSingleNode("*") == null)
+                            vNode.InnerText = _configData[key];
                     }
-                    catch { }
+                    catch
+                    {
+                        vNode.InnerText = _configData[key];
+                    }
                     itemNode.AppendChild(vNode);
                 }
             }
