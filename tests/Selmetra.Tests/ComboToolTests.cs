@@ -230,20 +230,23 @@ namespace Selmetra.Tests
             return server;
         }
 
+        // An update is offered when the server has newer modules and their firmware archive.
         [Theory]
-        [InlineData("1.1", true)]
-        [InlineData("1.0", false)]
-        public void FirmwareCheckAsksTheToolForNewModules(string serverVersion, bool found)
+        [InlineData("1.1", true, true)]
+        [InlineData("1.0", true, false)]
+        [InlineData("1.1", false, false)]
+        public void FirmwareCheckAsksTheToolForNewModules(string serverVersion, bool archiveOnServer, bool found)
         {
             File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
-            string firmware = Path.Combine(tool.Folder, "firmware-" + serverVersion);
+            string firmware = Path.Combine(tool.Folder, "firmware-" + serverVersion + (archiveOnServer ? "" : "-no-archive"));
             Directory.CreateDirectory(firmware);
             File.WriteAllText(Path.Combine(firmware, "swupdate-manifest.json"), Offered(serverVersion));
-            using (ZipFile zip = new ZipFile())
-            {
-                zip.AddEntry("app.bin", new byte[] { 1, 2, 3 });
-                zip.Save(Path.Combine(firmware, "swupdate-279FC"));
-            }
+            if (archiveOnServer)
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("app.bin", new byte[] { 1, 2, 3 });
+                    zip.Save(Path.Combine(firmware, "swupdate-279FC"));
+                }
             Process server = StartFirmwareServer(firmware);
             try
             {
@@ -254,32 +257,6 @@ namespace Selmetra.Tests
                 plugin.CheckForFirmwareUpdates();
 
                 Assert.Equal(found, updateFound);
-            }
-            finally
-            {
-                server.Kill();
-                server.WaitForExit();
-            }
-        }
-
-        // A server that offers new modules but whose firmware archive cannot be downloaded offers no update.
-        [Fact]
-        public void FirmwareCheckOffersNoUpdateWhenTheArchiveDownloadFails()
-        {
-            File.WriteAllText(Path.Combine(tool.Tool, "manifest.json"), Installed);
-            string firmware = Path.Combine(tool.Folder, "firmware-no-archive");
-            Directory.CreateDirectory(firmware);
-            File.WriteAllText(Path.Combine(firmware, "swupdate-manifest.json"), Offered("1.1"));
-            Process server = StartFirmwareServer(firmware);
-            try
-            {
-                ComboToolPlugIn plugin = ConnectedPlugin();
-                bool updateFound = false;
-                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
-
-                plugin.CheckForFirmwareUpdates();
-
-                Assert.False(updateFound);
             }
             finally
             {

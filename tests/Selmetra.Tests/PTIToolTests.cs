@@ -220,19 +220,22 @@ namespace Selmetra.Tests
             return server;
         }
 
+        // An update is offered for a newer version only, and only when the server has its firmware zip.
         [Theory]
-        [InlineData("3.10", true)]
-        [InlineData("3.2", false)]
-        public void FirmwareCheckFetchesANewerVersion(string serverVersion, bool found)
+        [InlineData("3.10", true, true)]
+        [InlineData("3.2", true, false)]
+        [InlineData("3.10", false, false)]
+        public void FirmwareCheckFetchesANewerVersion(string serverVersion, bool zipOnServer, bool found)
         {
             string firmware = Path.Combine(root, "firmware");
             Directory.CreateDirectory(firmware);
             File.WriteAllText(Path.Combine(firmware, "PTi120FW.xml"), serverVersion);
-            using (ZipFile zip = new ZipFile())
-            {
-                zip.AddEntry("app.bin", new byte[] { 7, 7, 7 });
-                zip.Save(Path.Combine(firmware, "PTi120Firmware.zip"));
-            }
+            if (zipOnServer)
+                using (ZipFile zip = new ZipFile())
+                {
+                    zip.AddEntry("app.bin", new byte[] { 7, 7, 7 });
+                    zip.Save(Path.Combine(firmware, "PTi120Firmware.zip"));
+                }
             Process server = StartFirmwareServer(firmware);
             try
             {
@@ -293,32 +296,6 @@ namespace Selmetra.Tests
             PluginManager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
 
             Assert.True(disconnected);
-        }
-
-        // A newer version whose firmware zip the server has not: no update is offered.
-        [Fact]
-        public void FirmwareCheckOffersNoUpdateWhenTheZipCannotBeFetched()
-        {
-            string firmware = Path.Combine(root, "firmware");
-            Directory.CreateDirectory(firmware);
-            File.WriteAllText(Path.Combine(firmware, "PTi120FW.xml"), "3.10");
-            Process server = StartFirmwareServer(firmware);
-            try
-            {
-                PTIToolPlugin plugin = ConnectedPlugin();
-                bool updateFound = false;
-                plugin.FirmwareUpdateFound += (s, e) => updateFound = true;
-
-                plugin.CheckForFirmwareUpdates();
-
-                Assert.False(updateFound);
-                Assert.Equal(string.Empty, typeof(PTIToolPlugin).GetField("_firmwareZipFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin));
-            }
-            finally
-            {
-                server.Kill();
-                server.WaitForExit();
-            }
         }
 
         // Polling goes on after the update: a camera taken away then is noticed.
