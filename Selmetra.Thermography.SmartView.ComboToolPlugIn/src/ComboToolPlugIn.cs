@@ -903,7 +903,14 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
             }
             catch (System.Exception)
             {
-                File.Delete(tempFile);
+                try
+                {
+                    File.Delete(tempFile);
+                }
+                catch
+                {
+                }
+
                 tempFile = string.Empty;
             }
 
