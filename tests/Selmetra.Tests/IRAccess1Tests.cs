@@ -298,6 +298,23 @@ namespace Selmetra.Tests
             header->irDataHeight = 3;
             Assert.True(segment.IsInitialized());
         }
+
+        [Fact]
+        public void PritaraThumbnailWithItsDataRemovedGivesAPlaceholderImage()
+        {
+            // A version 4 thumbnail, 2x2 pixels, after its 14-word header.
+            var thumb = new System.IO.MemoryStream();
+            foreach (int word in new[] { 4, 56, 0, 2, 1, 2, 2, 0, 4, 16, 0, 0, 0, 0 })
+                thumb.Write(BitConverter.GetBytes(word), 0, 4);
+            thumb.Write(new byte[8], 0, 8);
+            int err = -1;
+            IS2Loader loader = IS2Loader.LoadIS2(InRam(IS2File(TI_FAMILY.PRITARA_TI_FAMILY, Tuple.Create(SegmentType.ST_THUMBNAIL_IMAGE_INDEX_BASED, thumb.ToArray()))), 0, ref err);
+            Assert.Equal(0, err);
+            var thumbnail = Selmetra.Thermography.IRData.IIRDataServices.GetTIDeviceSideThumbnailData(loader, false);
+            Assert.Equal(0, thumbnail.SetThumbnailImage(null));
+            using (Bitmap bmp = thumbnail.GetThumbnailImage())
+                Assert.Equal(Color.ForestGreen.ToArgb(), bmp.GetPixel(0, 0).ToArgb());
+        }
         [Fact]
         public void FileNameWithoutExtensionIsNotLoaded()
         {

@@ -125,7 +125,7 @@ namespace Selmetra.Thermography.IS2
                 DATA_ORIENT tiTnOrient = GetThumbnailOrientation();
 
                 // Width, height and format read as zero when the header is absent or its version
-                // is not 4, so the placeholder path is also taken then.
+                // is not 4, so the placeholder path is also taken then, with a 1x1 placeholder.
                 if (GetThumbnailImageBlobFormat() != TI_IMG_BLOB_FORMAT_16BPP_RGB565)
                 {
                     // Unsupported blob formats yield a solid placeholder image
@@ -133,7 +133,7 @@ namespace Selmetra.Thermography.IS2
                     {
                         try
                         {
-                            outbtmp.reset(new Bitmap(width, height, PixelFormat.Format32bppArgb));
+                            outbtmp.reset(new Bitmap(Math.Max(width, 1), Math.Max(height, 1), PixelFormat.Format32bppArgb));
                         }
                         catch (OutOfMemoryException)
                         {
@@ -144,7 +144,7 @@ namespace Selmetra.Thermography.IS2
                         using (BrushHandle txtblk = new BrushHandle())
                         {
                             txtblk.reset(new SolidBrush(Color.ForestGreen));
-                            gfx.op_MemberSelection().FillRectangle(txtblk.get(), 0, 0, GetThumbnailImageWidth(), GetThumbnailImageHeight());
+                            gfx.op_MemberSelection().FillRectangle(txtblk.get(), 0, 0, outbtmp.PeekBitmap().Width, outbtmp.PeekBitmap().Height);
                             txtblk.reset(null);
                             gfx.reset(null);
                         }
