@@ -129,14 +129,15 @@ namespace Selmetra.Thermography.IS2
                                 Rectangle rc = new Rectangle(0, 0, n_cols, n_rows);
                                 pBmp.op_MemberSelection().LockBits(rc, ImageLockMode.ReadWrite, px_fmt, dat.get());
                                 IntPtr scan0 = dat.op_MemberSelection().Scan0;
-                                ushort* u16dst = (ushort*)scan0.ToPointer();
                                 // The source holds each column as a contiguous run of n_rows
                                 // 16-bit values, so one output row gathers its pixels n_rows*2
                                 // bytes apart. Output rows are taken from the last source index
-                                // down to 0. For width 4 and height 3, output row 0 reads source
-                                // byte offsets 4, 10, 16, 22.
+                                // down to 0, each starting one bitmap stride after the previous.
+                                // For width 4 and height 3, output row 0 reads source byte
+                                // offsets 4, 10, 16, 22.
                                 for(int i = n_rows - 1; i >= 0; i--)
                                 {
+                                    ushort* u16dst = (ushort*)((byte*)scan0.ToPointer() + (n_rows - 1 - i) * dat.op_MemberSelection().Stride);
                                     byte* src = i * 2 + p;
                                     for(int j = 0; j < n_cols; j++)
                                     {
@@ -164,11 +165,11 @@ namespace Selmetra.Thermography.IS2
                             Rectangle rc = new Rectangle(0, 0, n_cols, n_rows);
                             pBmp.op_MemberSelection().LockBits(rc, ImageLockMode.ReadWrite, px_fmt, dat.get());
                             IntPtr scan0 = dat.op_MemberSelection().Scan0;
-                            ushort* dst = (ushort*)scan0.ToPointer();
                             // Straight copy: source rows are packed at n_cols*2 bytes each with no
-                            // padding, while the destination pointer runs on continuously.
+                            // padding, while destination rows start one bitmap stride apart.
                             for(int i = 0; i < n_rows; i++)
                             {
+                                ushort* dst = (ushort*)((byte*)scan0.ToPointer() + i * dat.op_MemberSelection().Stride);
                                 ushort* src = (ushort*)p;
                                 for(int j = 0; j < n_cols; j++)
                                     *dst++ = *src++;
