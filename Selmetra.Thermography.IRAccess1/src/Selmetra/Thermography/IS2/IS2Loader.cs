@@ -247,11 +247,11 @@ namespace Selmetra.Thermography.IS2
             bool unused1 = false;
             int openErr = 0;
             
-            // The error from opening ioObject is kept in openErr. ReSave_Internal returns 0 without
-            // saving when the descriptor is null.
+            // The error from opening ioObject is kept in openErr and returned, since ReSave_Internal
+            // returns 0 without saving when the descriptor is null.
             IS2DescriptorHolder outIS2Descriptor = new IS2DescriptorHolder(IS2FileDescriptor.OpenExistingIS2File(ioObject, ref openErr));
             try {
-                return this.ReSave_Internal(outIS2Descriptor.release(), ref unused1, ref unused2, ref unused3);
+                return 0 != openErr ? openErr : this.ReSave_Internal(outIS2Descriptor.release(), ref unused1, ref unused2, ref unused3);
             }
             finally {
                 ((System.IDisposable) outIS2Descriptor).Dispose();
