@@ -229,9 +229,11 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                     iso3166List[pair[1].Trim()] = pair[0].Trim();
                 }
 
-                // The indexer throws KeyNotFoundException when the region is neither listed nor
-                // folded to EU.
-                string setUpCountry = iso3166List[country];
+                // A region that is not listed, or is folded to EU, keeps its code; of those only
+                // "EU" is a heading in the certification table.
+                string setUpCountry;
+                if (!iso3166List.TryGetValue(country, out setUpCountry))
+                    setUpCountry = country;
 
                 for (int rowCount = 1; rowCount < this.radioCertsRawData.Length; ++rowCount)
                 {

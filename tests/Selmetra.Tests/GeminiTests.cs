@@ -184,6 +184,38 @@ namespace Selmetra.Tests
             Assert.False(offered());
         }
 
+        // The camera menu offers to enable Wi-Fi where the machine's region certifies the camera's model, and quietly
+        // not where the region is missing from the plug-in's list of countries.
+        [Theory]
+        [InlineData("bn-BD", false)]
+        public void WiFiEnablingIsOfferedWhereTheRegionCertifiesTheCamera(string culture, bool offered)
+        {
+            System.Globalization.CultureInfo before = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(culture);
+            System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
+            try
+            {
+                Manager.CameraScanningActive = true;
+                Manager.RefreshAvailableCamerasCollection();
+                System.Windows.Forms.ToolBarButton button = new System.Windows.Forms.ToolBarButton();
+                new System.Windows.Forms.ToolBar().Buttons.Add(button);
+                GeminiPlugIn plugin = new GeminiPlugIn();
+                plugin.SetToolBarButton = button;
+                // The firmware update check records the camera's versions.
+                typeof(GeminiPlugIn).GetField("cameraFirmwareVersion", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(plugin, Manager.Engine.GetCameraVersion());
+
+                typeof(System.Windows.Forms.ContextMenu).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(button.DropDownMenu, new object[] { EventArgs.Empty });
+
+                Assert.Equal(offered, button.DropDownMenu.MenuItems.Cast<System.Windows.Forms.MenuItem>().Single(item => item.Text == "Enable Radio/WiFi").Visible);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = before;
+                System.Globalization.CultureInfo.CurrentCulture.ClearCachedData();
+            }
+        }
+
         [Fact]
         public void DownloadAllCopiesTheImagesOfEveryRootAndLogsThem()
         {
