@@ -207,11 +207,11 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
             string country = System.Globalization.RegionInfo.CurrentRegion.ThreeLetterISORegionName;
             string[] serialNoSplit = productDecode.Split('-');
 
-            // An EU member's region name is folded to "EU", the column heading used in the
-            // certification table. The comparison is against the English names in the list.
+            // An EU member's region is folded to "EU", the column heading used in the
+            // certification table. Its English name is compared with the names in the list.
             foreach (string text in _iso3166List_Europe_raw)
             {
-                if (text.CompareTo(country) == 0)
+                if (text.CompareTo(System.Globalization.RegionInfo.CurrentRegion.EnglishName) == 0)
                 {
                     country = "EU";
                     break;
@@ -592,7 +592,7 @@ namespace Selmetra.Thermography.SmartView.GeminiPlugIn
                 "Ukraine, UKR","United Arab Emirates, ARE","United States, USA","Uruguay,URY","Uzbekistan, UZB","Venezuela,VEN","Vietnam, VNM","Yemen,YEM","Zimbabwe, ZWE"};
 
         /// <summary>
-        /// These names are compared with the region code as is and must equal it exactly.
+        /// These names are compared with the region's English name and must equal it exactly.
         /// </summary>
         private string[] _iso3166List_Europe_raw = new string[]{ "Austria", 
         "Belgium","Bulgaria","Croatia","Cyprus","Czech Republic","Denmark","Estonia",

@@ -184,9 +184,10 @@ namespace Selmetra.Tests
             Assert.False(offered());
         }
 
-        // The camera menu offers to enable Wi-Fi where the machine's region certifies the camera's model, and quietly
-        // not where the region is missing from the plug-in's list of countries.
+        // The camera menu offers to enable Wi-Fi where the machine's region (an EU member here) certifies the camera's model, and
+        // quietly not where the region is missing from the plug-in's list of countries.
         [Theory]
+        [InlineData("de-DE", true)]
         [InlineData("bn-BD", false)]
         public void WiFiEnablingIsOfferedWhereTheRegionCertifiesTheCamera(string culture, bool offered)
         {
