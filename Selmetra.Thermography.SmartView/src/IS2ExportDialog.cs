@@ -436,29 +436,33 @@ namespace Selmetra.Thermography.SmartView
                 _dlgProgress.Canceled += buttonCancel_Click;
                 _dlgProgress.Show();
 
-                _backgroundWorker.RunWorkerAsync();
+                // The folders are read here, on the UI thread, and handed to the worker.
+                _backgroundWorker.RunWorkerAsync(new string[] { txtSourceFolder.Text, txtDestinationFolder.Text });
             }
         }
 
         /// <summary>
-        /// Runs on a worker thread. The text boxes are read here directly, and the validation
-        /// methods show their own message boxes and end the work without writing the file.
+        /// Runs on a worker thread. The folders are read from the text boxes before the worker
+        /// starts, and the validation methods show their own message boxes and end the work
+        /// without writing the file.
         /// </summary>
         private void backgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             // Get BackgroundWorker object from sender.
             BackgroundWorker worker = sender as BackgroundWorker;
+            string sourceFolder = ((string[])e.Argument)[0];
+            string destinationFolder = ((string[])e.Argument)[1];
 
-            if (!this.validateSourceFolder(txtSourceFolder.Text)) return;
-            if (!this.validateDestinationFolder(txtDestinationFolder.Text)) return;
+            if (!this.validateSourceFolder(sourceFolder)) return;
+            if (!this.validateDestinationFolder(destinationFolder)) return;
 
             // Get .is2 Files
-            List<string> sourceFilenameList = getSourceFilenameList(txtSourceFolder.Text);
+            List<string> sourceFilenameList = getSourceFilenameList(sourceFolder);
 
             Dictionary<string, Dictionary<string, string>> sourceStatistics = new Dictionary<string, Dictionary<string, string>>();
             
             // The output name is fixed, so each run replaces output.csv in the destination folder.
-            string destinationFilename = txtDestinationFolder.Text + @"\output.csv";
+            string destinationFilename = destinationFolder + @"\output.csv";
 
             // Track the files that could not be opened
             List<string> destinationDataInUse = new List<string>();
@@ -470,7 +474,7 @@ namespace Selmetra.Thermography.SmartView
                 // Process each filename in the source filename list
                 foreach (string sourceFilename in sourceFilenameList)
                 {
-                    string sourcePath = buildFullSourcePath(txtSourceFolder.Text, sourceFilename);
+                    string sourcePath = buildFullSourcePath(sourceFolder, sourceFilename);
 
                     IRImg img = null;
 
@@ -533,7 +537,7 @@ namespace Selmetra.Thermography.SmartView
             {
                 // Exceptions while building or writing the CSV are swallowed here; the list is
                 // refreshed and the summary below still runs.
-                populateFilenameList(txtSourceFolder.Text);
+                populateFilenameList(sourceFolder);
             }
 
             // Feedback Errors
