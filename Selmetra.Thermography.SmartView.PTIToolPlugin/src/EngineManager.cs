@@ -562,6 +562,7 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 							if (false == _detectedDeviceInfo.Keys.Contains(thisDeviceIdStr))
 							{
 								string versionFileContentsStr = string.Empty;
+								bool versionFileReadFailed = false;
 								numDevices++;
 								try
 								{
@@ -613,13 +614,18 @@ namespace Selmetra.Thermography.SmartView.PTIToolPlugin
 										}
 										catch (Exception)
 										{
+											versionFileReadFailed = true;
 										}
 									}
 								}
 								// A device with no serial is cached with empty contents so it is
 								// not rescanned each poll, and is filtered out of the result
-								// below.
-								_detectedDeviceInfo.Add(thisDeviceIdStr, versionFileContentsStr);
+								// below; one whose version file could not be read is not cached,
+								// so the next poll reads it again.
+								if (!versionFileReadFailed)
+								{
+									_detectedDeviceInfo.Add(thisDeviceIdStr, versionFileContentsStr);
+								}
 								dev.Disconnect();
 							}
 						}

@@ -146,6 +146,20 @@ namespace Selmetra.Tests
             Assert.Equal(EngineState.NOT_CONNECTED, manager.State);
         }
 
+        // A version file that is busy at one poll is read again at the next, without unplugging the camera.
+        [Fact]
+        public void CameraWhoseVersionFileWasBusyIsTakenAtTheNextPoll()
+        {
+            EngineManager manager;
+            using (File.Open(Path.Combine(update, "version.conf"), FileMode.Open, FileAccess.Read, FileShare.None))
+                manager = Connect();
+            Assert.Empty(manager.AvailableSerialDevices);
+
+            manager.RefreshAvailableCamerasTimerEventProcessor(null, EventArgs.Empty);
+
+            Assert.Contains("Camera Serial=PTi120-12345", Assert.Single(manager.AvailableSerialDevices).Value);
+        }
+
         [Fact]
         public void DownloadAllSortsImagesByAssetTagAndWritesTheLog()
         {
