@@ -87,10 +87,16 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
 				{
                     Manager.Engine.RemoteCommand_REBOOT();
                     Thread.Sleep(2000);
-                    // The reboot drops the serial link, so this retries once a second, with no
-                    // limit, until the port reopens.
+                    // The reboot drops the serial link, so this retries once a second until the
+                    // port reopens; after 500 tries (about 8 minutes, as long as a file upload is
+                    // given) the update fails.
+                    int reopenAttempts = 500;
                     while (!Manager.Engine.ComboTool_SerialPort.IsOpen)
                     {
+                        if (reopenAttempts-- == 0)
+                        {
+                            throw new System.IO.IOException("The device did not reopen its serial port after the reboot");
+                        }
                         Thread.Sleep(1000);
                         try
                         {
