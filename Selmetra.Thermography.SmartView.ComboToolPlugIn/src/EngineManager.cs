@@ -435,8 +435,13 @@ namespace Selmetra.Thermography.SmartView.ComboToolPlugIn
                     {
                         Engine.RemoteCommand_REBOOT(); //and because we need the engine to still be connected to post changes of flash
                         Thread.Sleep(10000); //let it go through the reboot cycle
+                        int reopenAttempts = 500;
                         while (!Engine.ComboTool_SerialPort.IsOpen)
-                        {//it might take more, wait for the serial port to become live again
+                        {//it might take more, wait for the serial port to become live again - up to 500 tries a second apart, then the update fails
+                            if (reopenAttempts-- == 0)
+                            {
+                                throw new System.IO.IOException("The tool did not reopen its serial port after the reboot");
+                            }
                             Thread.Sleep(1000);
                             try
                             {
