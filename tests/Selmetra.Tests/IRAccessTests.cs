@@ -904,6 +904,13 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void GpsSentenceFromAReceiverWithoutAFixIsShownAsReceived()
+        {
+            string nmea = "$GPGGA,123519,,,,,0,00,,,M,,M,,*66";
+            Assert.Equal(nmea, GPSUtilities.GetGPSReadingDisplayString(nmea));
+        }
+
+        [Fact]
         public void IrbSequenceIsImportedAsIS3Movie()
         {
             string irb = WriteIrb(64, 48, (x, y) => 30, (x, y) => 40, (x, y) => 50);

@@ -17,8 +17,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
         /// <summary>
         /// Turns a raw NMEA sentence into a deg/min/sec display string. Only $GPGGA (more than 5
         /// fields) and $GPGLL (more than 4 fields) are parsed; any other input, including an empty
-        /// string, is returned unchanged. A malformed number in a matched sentence throws from
-        /// double.Parse rather than falling back.
+        /// string, is returned unchanged. A matched sentence whose coordinate fields are empty or
+        /// not numbers, as from a receiver without a fix, is also returned unchanged.
         /// </summary>
         public static string GetGPSReadingDisplayString(string nmeaReadingString)
         {
@@ -34,8 +34,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities
             System.Globalization.CultureInfo USCulture = new System.Globalization.CultureInfo("en-US");
             bool bParsedGPSReading = false;
 
-            // Stays 0 unless one of the sentence types below matches; the bParsedGPSReading flag,
-            // not this value, decides whether formatting happens.
+            // Filled while the sentence types below are tried; the bParsedGPSReading flag, not
+            // these values, decides whether formatting happens.
             double lattitude = 0;
             double longitude = 0;
 
@@ -44,23 +44,25 @@ namespace Selmetra.Thermography.IRAccess.Utilities
 
             // First check to see if the NMEA is "$GPGGA", which is the one that exposes some critical information we'll need later.
             // For IR files the rare case may be that the GPGGA didn't come through, in which case we'll use $GPLL if acceptable.
-            if ((fields.Length > 5) && (string.Compare(fields[0], "$GPGGA", true) == 0))
+            if ((fields.Length > 5) && (string.Compare(fields[0], "$GPGGA", true) == 0)
+                && double.TryParse(fields[2], NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out lattitude) && double.TryParse(fields[4], NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out longitude))
             {
                 // This is the NMEA info we usually want to look at, so this is where we'll convert
                 // Convert degrees/minutes to decimal.
-                lattitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(double.Parse(fields[2], USCulture));
+                lattitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(lattitude);
                 // GGA carries latitude in field 2 and longitude in field 4; the hemisphere letters
                 // in fields 3 and 5 are not read, so the sign comes only from the number itself.
-                longitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(double.Parse(fields[4], USCulture));
+                longitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(longitude);
 
                 bParsedGPSReading = true;
             }
-            else if ((fields.Length > 4) && (string.Compare(fields[0], "$GPGLL", true) == 0))
+            else if ((fields.Length > 4) && (string.Compare(fields[0], "$GPGLL", true) == 0)
+                && double.TryParse(fields[1], NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out lattitude) && double.TryParse(fields[3], NumberStyles.Float | NumberStyles.AllowThousands, USCulture, out longitude))
             {
                 // Convert degrees/minutes to decimal.
-                lattitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(double.Parse(fields[1], USCulture));
+                lattitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(lattitude);
                 // GLL carries its coordinates one field earlier than GGA, in fields 1 and 3.
-                longitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(double.Parse(fields[3], USCulture));
+                longitude = GPSUtilities.ConvertDegreesAndMinutesToDecimal(longitude);
 
                 // Format the decimal
                 compositeGPSReading = lattitude.ToString() + "," + longitude.ToString();       // Does NOT modify "GPSReading"
