@@ -1226,6 +1226,15 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void UnicodeStringIsWrittenWithItsTerminatorAndReadBack()
+        {
+            MemoryStream ms = new MemoryStream();
+            Assert.Equal(6, new EndianBinaryWriter(ms).WriteNullTerminatedUnicodeString("ab"));
+            ms.Position = 0;
+            Assert.Equal("ab", new EndianBinaryReader(ms).ReadNullTerminatedUnicodeString());
+        }
+
+        [Fact]
         public void ScalarIsAddedToEveryPixelOfAFrame()
         {
             int[][] frame = { Enumerable.Range(0, 16).ToArray(), Enumerable.Range(100, 16).ToArray() };

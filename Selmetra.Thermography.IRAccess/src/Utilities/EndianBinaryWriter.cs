@@ -246,8 +246,8 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
 		}
 
   /// <summary>
-  /// Writes each char as two bytes in the current order, with no terminator unless the string is
-  /// null or empty.
+  /// Writes each char as two bytes in the current order, then a two-byte 0 terminator, and
+  /// returns the number of bytes written.
   /// </summary>
   public int WriteNullTerminatedUnicodeString(string str)
   {
@@ -261,15 +261,15 @@ namespace Selmetra.Thermography.IRAccess.Utilities {
    }
    else
    {
-    // The return value counts characters, not bytes, for a non-empty string, while the empty case
-    // returns 2, a byte count.
-    bytesToBeWritten=0;
+    // Counts the two terminator bytes written after the characters.
+    bytesToBeWritten=2;
 
     foreach(char c in str.ToCharArray())
     {
      this.Write(c);
-     bytesToBeWritten++;
+     bytesToBeWritten+=2;
     }      
+    this.Write((UInt16) 0);
    }
 
    return bytesToBeWritten;
