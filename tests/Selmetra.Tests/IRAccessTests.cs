@@ -1206,6 +1206,16 @@ namespace Selmetra.Tests
             }
         }
 
+        // A visible frame whose byte buffer is shorter than its pixels has no 16-bit pixels to give.
+        [Fact]
+        public void VisibleFrameShorterThanItsPixelsGivesNoPixels()
+        {
+            var header = new Selmetra.Thermography.IRAccess.Streaming.StreamingHeaderHandler.StreamingHeader_NonPhantom_Rev2 { VisWidth = 2, VisHeight = 2 };
+            var frame = Selmetra.Thermography.IRAccess.Streaming.VisibleDataFrame_Streaming.New(0, DateTime.Now, header, new byte[6]);
+            Assert.Null(frame.PixelData16);
+            Assert.Null(frame.PixelData);
+        }
+
         // MultiSharp moves each frame by the correlator's best shift before merging; a drift along
         // one axis alone moves the frame too, its uncovered edge filled from its neighbour.
         [Fact]

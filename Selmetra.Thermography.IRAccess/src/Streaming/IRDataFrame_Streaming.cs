@@ -253,8 +253,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     }
                 }
                 // Builds a new rectangular array from the int buffer on every call, so repeated
-                // reads in a loop cost a full copy each time.
-                return PixelUtilities.ConvertToInt32Array(_pixelData);
+                // reads in a loop cost a full copy each time. Null when the bytes could not be parsed.
+                return _pixelData == null ? null : PixelUtilities.ConvertToInt32Array(_pixelData);
             }
         }
         /// <summary>
@@ -614,7 +614,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
             {
                 UInt16[] result = null;
 
-                // Returns null when the frame holds neither pixels nor bytes.
+                // Returns null when the frame holds neither pixels nor bytes, or its bytes could
+                // not be parsed.
                 if (_pixelData16 != null)
                 {
                     result = PixelUtilities.Flatten(_pixelData16);
@@ -622,7 +623,10 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 else if (_pixelDataInBytes != null)
                 {
                     ParseDataFrame();
-                    result = PixelUtilities.Flatten(_pixelData16);
+                    if (_pixelData16 != null)
+                    {
+                        result = PixelUtilities.Flatten(_pixelData16);
+                    }
                 }
                 return result;
             }

@@ -253,13 +253,16 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                     }
 
                     // Reached only after ParseDataFrame has run or the 16-bit pixels were given
-                    // directly; if parsing failed the 16-bit array is still null and this call
-                    // throws.
-                    AllocatePixelFrame(_pixelData16.GetLength(0), _pixelData16.GetLength(1));
+                    // directly; if parsing failed the 16-bit array is still null and null is
+                    // returned.
+                    if (_pixelData16 != null)
+                    {
+                        AllocatePixelFrame(_pixelData16.GetLength(0), _pixelData16.GetLength(1));
 
-                    // The int array is filled from the 16-bit pixels, so it keeps the same
-                    // dimension order as that array.
-                    PixelUtilities.ConvertToInt32Array(_pixelData16, ref _pixelData);
+                        // The int array is filled from the 16-bit pixels, so it keeps the same
+                        // dimension order as that array.
+                        PixelUtilities.ConvertToInt32Array(_pixelData16, ref _pixelData);
+                    }
                 }
 
                 return (_pixelData);
@@ -278,8 +281,8 @@ namespace Selmetra.Thermography.IRAccess.Streaming
                 }
 
                 // A new flattened array is built on every read, so callers should hold the result
-                // rather than read it in a loop.
-                return (PixelUtilities.Flatten(_pixelData16));
+                // rather than read it in a loop. Null when the bytes could not be parsed.
+                return (_pixelData16 == null ? null : PixelUtilities.Flatten(_pixelData16));
             }
         }
 
