@@ -645,6 +645,18 @@ namespace Selmetra.Tests
         }
 
         [Fact]
+        public void AviCopyThatTheConverterCannotWriteIsReportedAsFailed()
+        {
+            string path = TempFile(".mkv");
+            using (System.Diagnostics.Process ffmpeg = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("ffmpeg", "-loglevel error -f lavfi -i testsrc=duration=1:size=64x48:rate=5 \"" + path + "\"") { UseShellExecute = false }))
+                ffmpeg.WaitForExit();
+            // A short movie takes the path that waits for the converter; its output folder does not exist.
+            string avi = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), "copy.avi");
+            Dictionary<string, object> sourceData = new Dictionary<string, object>();
+            Assert.False(VideoHelpers.MatroskaToAVIOutOfProc(MatroskaParser.MatroskaFileTypes.Matroska_V1, path, avi, 30000, ref sourceData, false));
+        }
+
+        [Fact]
         public void RecordedIRTrackHasTheIRFrameSize()
         {
             string path = TempFile(".is3");

@@ -89,7 +89,7 @@ namespace Selmetra.Thermography.IRAccess.Utilities
                         System.Threading.Thread.Sleep(500);
                     }
 
-                    conversionSuccessful = converterProcess.HasExited;
+                    conversionSuccessful = converterProcess.HasExited && converterProcess.ExitCode == 0;
                     converterProcess.Close();
                 }
                 catch { }
