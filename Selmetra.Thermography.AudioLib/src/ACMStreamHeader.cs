@@ -60,7 +60,7 @@ namespace Selmetra.Thermography.AudioLib
 
             // Reserved driver area allocated to match the struct layout expected by the interop
             // declaration.
-            _hdr.dwReservedDriver = new UInt32[10];
+            _hdr.dwReservedDriver = new UInt32[15];
 
             // Prepare the ACMSTREAMHDR to use in ACM functions
             int retVal = AudioAPI.acmStreamPrepareHeader(_streamHandle, ref _hdr, 0);

@@ -196,10 +196,12 @@ namespace Selmetra.Thermography.AudioLib
             public System.IntPtr dwDstUser;              /* user instance data for dst */
             
             /// <summary>
-            /// The ten reserved words are marshalled inline. The array must hold exactly ten
+            /// The reserved words are marshalled inline. Native headers reserve ten words in a
+            /// 32-bit process and fifteen in a 64-bit one; fifteen fit both, as the ACM takes any
+            /// cbStruct at least as large as its own header. The array must hold exactly fifteen
             /// elements before the struct is passed to a native call.
             /// </summary>
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst=10)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst=15)]
             public UInt32[] dwReservedDriver;            /* driver reserved work space */
         }
 
