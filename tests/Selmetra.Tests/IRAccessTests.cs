@@ -1185,6 +1185,21 @@ namespace Selmetra.Tests
             }
         }
 
+        // A caller waiting for a register reply from a camera that does not answer is let go,
+        // without a result, when the connection is closed.
+        [Fact]
+        public void RegisterReadWaitingForAReplyEndsWhenTheConnectionCloses()
+        {
+            var control = new Selmetra.Thermography.GigE.GigEVision_ControlChannelListener("127.0.0.1", "127.0.0.4");
+            bool read = true;
+            var reader = new System.Threading.Thread(() => { uint fps; read = control.GetFramerate(out fps); }) { IsBackground = true };
+            reader.Start();
+            System.Threading.Thread.Sleep(300);
+            control.CloseConnection();
+            Assert.True(reader.Join(5000), "the register read still waits after the connection closed");
+            Assert.False(read);
+        }
+
         // Th32x frames carry a header row before the pixels; a frame shorter than the pixel
         // buffer (as after the half-resolution subwindow) is refused rather than read past.
         [Fact]

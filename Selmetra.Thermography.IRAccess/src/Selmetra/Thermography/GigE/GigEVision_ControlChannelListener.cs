@@ -128,9 +128,23 @@ namespace Selmetra.Thermography.GigE
             {
                 while (_outboundRequests.Count > 0)
                 {
-                    _outboundRequests.TryDequeue(out var r);
+                    if (_outboundRequests.TryDequeue(out var r) && r.CritSection != null)
+                    {
+                        r.CritSection.Release();
+                    }
                 }
                 _outboundRequests = null;
+            }
+            // Let a caller waiting for the reply to the request on the wire go, without a result
+            SendQueueRecord current;
+            lock (this)
+            {
+                current = _currentRequest;
+                _currentRequest = null;
+            }
+            if (current != null && current.CritSection != null)
+            {
+                current.CritSection.Release();
             }
             if (null != _receivingUdpClient)
             {
