@@ -1200,6 +1200,35 @@ namespace Selmetra.Tests
             Assert.False(read);
         }
 
+        // A memory read that the camera refuses (the GigE camera stand-in answers an address past
+        // its memory with an error) ends the read: the XML description there comes out empty.
+        [Fact]
+        public void XmlDescriptionAtMemoryTheCameraRefusesIsEmpty()
+        {
+            System.Diagnostics.Process camera = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GigECamera.exe"), "RSE320 XD001 127.0.0.3")
+            {
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+            });
+            Assert.Equal("ready", camera.StandardOutput.ReadLine());
+            var control = new Selmetra.Thermography.GigE.GigEVision_ControlChannelListener("127.0.0.1", "127.0.0.3");
+            try
+            {
+                string xml = null;
+                var reader = new System.Threading.Thread(() => { try { xml = control.GetXmlDescription("Local:camera.xml;20000;10"); } catch (Exception) { } }) { IsBackground = true };
+                reader.Start();
+                Assert.True(reader.Join(5000), "the refused memory read is still repeated");
+                Assert.Equal("", xml);
+            }
+            finally
+            {
+                control.CloseConnection();
+                camera.Kill();
+                camera.WaitForExit();
+            }
+        }
+
         // Th32x frames carry a header row before the pixels; a frame shorter than the pixel
         // buffer (as after the half-resolution subwindow) is refused rather than read past.
         [Fact]

@@ -683,18 +683,23 @@ namespace Selmetra.Thermography.GigE
             {
                 byte[] data = null;
                 var er = ReadMem(currAddress, (uint)readSize, true);
-                if (er.ack == (int)GigEVision_Utils.GigEVisionCommands.READMEM_ACK)
+                if (er.ack == (int)GigEVision_Utils.GigEVisionCommands.READMEM_ACK && er.status == (int)GigEVision_Utils.GigEVisionErrorStatus.GEV_STATUS_SUCCESS)
                 {
                     data = er.data;
                 }
 
-                if (data != null)
+                if (data != null && data.Length > 0)
                 {
                     var count = Math.Min(data.Length, remaining);
                     Array.Copy(data, 0, bytes, destIndex, count);
                     currAddress += (uint)count;
                     destIndex += count;
                     remaining -= count;
+                }
+                else
+                {
+                    // The camera refused the read or sent no data: the memory cannot be read
+                    return null;
                 }
                 if (remaining < MaxBytesPerMemread)
                 {
