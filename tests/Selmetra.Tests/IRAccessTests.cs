@@ -1523,6 +1523,19 @@ namespace Selmetra.Tests
             }
         }
 
+        // A Romulus calibration entry holding the bytes of a version 2 record keeps its display
+        // range instead of the stock 0 to 350 C.
+        [Fact]
+        public void RomulusCalibrationBytesOfTheVersion2LayoutKeepTheirDisplayRange()
+        {
+            var calibration = Blank<Legacy.ROMULUS_CALIBRATION_DATA_V2>();
+            calibration.version = 2;
+            calibration.overallCalData.minDisplayableTempC = -20; calibration.overallCalData.maxDisplayableTempC = 150;
+            var state = new Dictionary<string, object> { { "CalibrationData.Romulus", Legacy.DataSegment.RawSerialize(calibration) } };
+            CalibrationInfo cal = Selmetra.Thermography.IRAccess.OAImageImplementation.DictionaryBufferHelpers.GetCalibrationData(state);
+            Assert.Equal(150.0, cal.GetDisplayRangeMaxTemp(TemperatureUnit.Celsius), 1);
+        }
+
         // A Romulus IS2 (little-endian, version 2) holding one segment, read by 018's loader.
         static Selmetra.Thermography.IS2.IS2Loader RomulusSegmentIS2(Selmetra.Thermography.IS2.SegmentType type, byte[] data)
         {

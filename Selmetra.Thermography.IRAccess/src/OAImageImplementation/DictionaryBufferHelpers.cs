@@ -57,21 +57,17 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                         object data = null;
                         try
                         {
-                            // The V3 layout is tried before V2. The decoded struct replaces the
+                            // As for a legacy calibration segment, the V3 layout is tried before
+                            // V2, and V2 data is widened to V3. The decoded struct replaces the
                             // raw bytes in the dictionary, so later calls skip deserialisation.
-                            data = LegacyIS2.DataSegment.RawDeserialize(rawdata as byte[], 0, typeof(ROMULUS_CALIBRATION_DATA_V3));
+                            CalDataSegment_Romulus segment = new CalDataSegment_Romulus();
+                            LegacyIS2.ErrorCodes err = LegacyIS2.ErrorCodes.LIB_NO_ERR;
+                            segment.Load(rawdata as byte[], LegacyIS2.TI_FAMILY.ROMULUS, false, ref err);
+                            data = segment.NextGenRepresentation;
                             sourceData[kCalibrationDataRomulus] = data;
                         }
                         catch
-                        {
-                            try
-                            {
-                                data = LegacyIS2.DataSegment.RawDeserialize(rawdata as byte[], 0, typeof(ROMULUS_CALIBRATION_DATA_V2));
-                                sourceData[kCalibrationDataRomulus] = data;
-                            }
-                            catch
-                            { }
-                        }
+                        { }
                         rawdata = data;
                     }
                     try
