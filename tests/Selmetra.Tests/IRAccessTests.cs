@@ -884,6 +884,27 @@ namespace Selmetra.Tests
             }
         }
 
+        // The table conversion of whole frames, as the live Phantom image source uses it, follows a
+        // change of emissivity: at 0.8, a pixel that reads 80 C at emissivity 1 is about 91 C.
+        [Fact]
+        public void PhantomFrameConversionFollowsAChangedEmissivity()
+        {
+            string irb = WriteIrb(64, 48, (x, y) => 80);
+            string is2 = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.True(file.ImportIRBFile(irb, ref is2, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is2);
+                var source = (Selmetra.Thermography.IRAccess.OAImageImplementation.ImageTemperatureSource_Phantom)typeof(Selmetra.Thermography.IRAccess.OAImageImplementation.IRImage_Implementation)
+                    .GetProperty("ImageTemperatureSource", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(img);
+                int[,] pixels = { { IrbPixel(80) } };
+                Assert.InRange(source.LookupTemperatureValues(pixels, img)[0, 0], 79.5, 80.5);
+                img.SetEmissivity(0.8);
+                Assert.InRange(source.LookupTemperatureValues(pixels, img)[0, 0], 90.5, 91.5);
+            }
+        }
+
         [Fact]
         public void AutoscaledIrbImageOpensWithItsFrameTemperatureRange()
         {

@@ -276,7 +276,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
 
         private float[] singleCachedTable = null;
         /// <summary>
-        /// Only the first table built is kept. Later calls reuse it whatever ebtInfo they pass.
+        /// The table comes from the per-settings cache, so each call converts with the ebtInfo it
+        /// passes.
         /// </summary>
         public float[,] LookupTemperatureValues(int[,] pixelEnergyValues, EmissivityBGTempTransmission ebtInfo)
         {
@@ -285,10 +286,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             // per emissivity, bgt, transmission
             // roll into temperature + hash table...
             // aand we can save a lot of look up!
-            if (singleCachedTable == null)
-            {
-                singleCachedTable = EnergyToTempTable(ebtInfo);
-            }
+            singleCachedTable = EnergyToTempTable(ebtInfo);
             float[] energyToTempTable = singleCachedTable;
 
             int energyToTempTableLength = (energyToTempTable != null) ? energyToTempTable.Length : 0;
