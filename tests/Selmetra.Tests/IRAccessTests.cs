@@ -905,6 +905,25 @@ namespace Selmetra.Tests
             }
         }
 
+        // A spot reading at emissivity 1 is the same before and after a reading at 0.8.
+        [Fact]
+        public void IrbImageSpotTemperatureReturnsAfterEmissivityIsSetBack()
+        {
+            string irb = WriteIrb(64, 48, (x, y) => 80);
+            string is2 = TempFile(".is2");
+            using (IRFileExObject file = new IRFileExObject())
+                Assert.True(file.ImportIRBFile(irb, ref is2, null, false));
+            using (IRFileExObject file = new IRFileExObject())
+            {
+                IRImg img = Open(file, is2);
+                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 79.5, 80.5);
+                img.SetEmissivity(0.8);
+                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 90.5, 91.5);
+                img.SetEmissivity(1);
+                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 79.5, 80.5);
+            }
+        }
+
         [Fact]
         public void AutoscaledIrbImageOpensWithItsFrameTemperatureRange()
         {

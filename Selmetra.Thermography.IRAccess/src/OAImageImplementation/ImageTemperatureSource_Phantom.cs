@@ -70,6 +70,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         private int _maxEnergy = 65535;
 
         private Dictionary<string, float[]> _energyToTempTables = new Dictionary<string, float[]>();
+        private Dictionary<string, int> _minEnergyOfTables = new Dictionary<string, int>();
         private Dictionary<string, float[,]> _cachedFrameTemperatures = new Dictionary<string, float[,]>();
         const int _MAXIMUM_CACHED_TEMPERATURE_FRAMES = 10;
 
@@ -246,9 +247,9 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
-        /// The table starts at _minEnergy, which is overwritten each time a table is built. Values
-        /// below the table give the first entry minus 1 and values above give the last entry plus
-        /// 1, so out-of-range pixels show just outside the table's range.
+        /// The table starts at _minEnergy, which EnergyToTempTable sets to the start of the table
+        /// it returns. Values below the table give the first entry minus 1 and values above give
+        /// the last entry plus 1, so out-of-range pixels show just outside the table's range.
         /// </summary>
         private float LookupTemperatureValue(int pixelEnergyValue, EmissivityBGTempTransmission ebtInfo)
         {
@@ -355,15 +356,20 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             if (!_energyToTempTables.TryGetValue(keyForData, out height))
             {
                 int calRangeIndex = 0;
-                // This overwrites _minEnergy and _maxEnergy even when the table is not cached or
-                // is already used for other settings.
+                // This overwrites _minEnergy and _maxEnergy even when the table is not cached.
                 height = GetEnergyToCelsiusTemperatureTable(calRangeIndex, ebtInfo, out _minEnergy, out _maxEnergy);
 
                 if (height != null && height.Length > 1)
                 {
                     _energyToTempTables[keyForData] = height;
+                    _minEnergyOfTables[keyForData] = _minEnergy;
                 }
                 _energyToTempTables.TryGetValue(keyForData, out height);
+            }
+            else
+            {
+                // A cached table starts at the minimum energy it was built with.
+                _minEnergy = _minEnergyOfTables[keyForData];
             }
             return height;
         }
