@@ -23,6 +23,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         private byte[] _frameHeader;
         private ATTACHMENT_DATA_VGPB _headerAsAttachment;
         private TemporaryFileProxy _rawData;
+        private int _rotateAngleOnLoad;
         private EmissivityBGTempTransmission _ebtInfo;
         /// <summary>
         /// Shared by every instance. It is the monitor object for every call into the vendor
@@ -141,8 +142,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
-        /// Reads nothing here. It keeps the proxy so GetPixelData can open the file later, and
-        /// sizes _pixels to the default frame dimensions.
+        /// Reads nothing here. It keeps the proxy and the angle so GetPixelData can open the file
+        /// and rotate its frame later, and sizes _pixels to the default frame dimensions.
         /// </summary>
         private bool Load(int width, int height, TemporaryFileProxy rawData, int rotateAngleOnLoad)
         {
@@ -152,6 +153,7 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
             {
                 _pixels = new ushort[width, height];
                 _rawData = rawData;
+                _rotateAngleOnLoad = rotateAngleOnLoad;
             }
 
             return retVal;
@@ -435,6 +437,13 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     // Saved under the key of the parameters actually used for conversion.
                     _pixelYToTemperatureLookupCache[cacheKey] = pixelYTemperatureLookup;
 
+
+                    // As for buffer-backed frames, only a turn of 180 degrees is applied (see
+                    // PixelUtilities.RotateImg); for the row-by-row data that is a reversal.
+                    if (_rotateAngleOnLoad == 180)
+                    {
+                        Array.Reverse(temperatureData);
+                    }
 
                     frame.irScaleFactor = 10;
 
