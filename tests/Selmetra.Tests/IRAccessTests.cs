@@ -1302,7 +1302,8 @@ namespace Selmetra.Tests
             }
         }
 
-        // A visible frame whose byte buffer is shorter than its pixels has no 16-bit pixels to give.
+        // A visible frame, streamed or from an IRB source, whose byte buffer is shorter than its pixels has no
+        // 16-bit pixels to give.
         [Fact]
         public void VisibleFrameShorterThanItsPixelsGivesNoPixels()
         {
@@ -1310,6 +1311,9 @@ namespace Selmetra.Tests
             var frame = Selmetra.Thermography.IRAccess.Streaming.VisibleDataFrame_Streaming.New(0, DateTime.Now, header, new byte[6]);
             Assert.Null(frame.PixelData16);
             Assert.Null(frame.PixelData);
+            var phantom = Selmetra.Thermography.IRAccess.OAImageImplementation.VisibleDataFrame_Phantom.New(0, DateTime.Now, new PhantomWrapper.VC_IRB_VIS_HEADER { visWidth = 2, visHeight = 2 }, new byte[6]);
+            Assert.Null(phantom.PixelData16);
+            Assert.Null(phantom.PixelData);
         }
 
         // MultiSharp moves each frame by the correlator's best shift before merging; a drift along

@@ -224,7 +224,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
         }
 
         /// <summary>
-        /// Conversion goes through a 16-bit grid parsed from the byte buffer.
+        /// Conversion goes through a 16-bit grid parsed from the byte buffer. Null when the bytes
+        /// could not be parsed.
         /// </summary>
         public int[,] PixelData
         {
@@ -236,8 +237,11 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                     {
                         ParseDataFrame();
                     }
-                    AllocatePixelFrame(_pixelData16.GetLength(0), _pixelData16.GetLength(1));
-                    PixelUtilities.ConvertToInt32Array(_pixelData16, ref _pixelData);
+                    if (_pixelData16 != null)
+                    {
+                        AllocatePixelFrame(_pixelData16.GetLength(0), _pixelData16.GetLength(1));
+                        PixelUtilities.ConvertToInt32Array(_pixelData16, ref _pixelData);
+                    }
                 }
                 return _pixelData;
             }
@@ -272,7 +276,8 @@ namespace Selmetra.Thermography.IRAccess.OAImageImplementation
                 {
                     ParseDataFrame();
                 }
-                return PixelUtilities.Flatten(_pixelData16);
+                // Null when the bytes could not be parsed.
+                return (_pixelData16 == null ? null : PixelUtilities.Flatten(_pixelData16));
             }
         }
 
