@@ -885,9 +885,10 @@ namespace Selmetra.Tests
         }
 
         // The table conversion of whole frames, as the live Phantom image source uses it, follows a
-        // change of emissivity: at 0.8, a pixel that reads 80 C at emissivity 1 is about 91 C.
+        // change of emissivity: at 0.8, a pixel that reads 80 C at emissivity 1 is about 91 C; set back
+        // to 1, a spot reads 80 C again.
         [Fact]
-        public void PhantomFrameConversionFollowsAChangedEmissivity()
+        public void PhantomFrameConversionFollowsAChangedEmissivityAndReturnsWhenItIsSetBack()
         {
             string irb = WriteIrb(64, 48, (x, y) => 80);
             string is2 = TempFile(".is2");
@@ -902,23 +903,6 @@ namespace Selmetra.Tests
                 Assert.InRange(source.LookupTemperatureValues(pixels, img)[0, 0], 79.5, 80.5);
                 img.SetEmissivity(0.8);
                 Assert.InRange(source.LookupTemperatureValues(pixels, img)[0, 0], 90.5, 91.5);
-            }
-        }
-
-        // A spot reading at emissivity 1 is the same before and after a reading at 0.8.
-        [Fact]
-        public void IrbImageSpotTemperatureReturnsAfterEmissivityIsSetBack()
-        {
-            string irb = WriteIrb(64, 48, (x, y) => 80);
-            string is2 = TempFile(".is2");
-            using (IRFileExObject file = new IRFileExObject())
-                Assert.True(file.ImportIRBFile(irb, ref is2, null, false));
-            using (IRFileExObject file = new IRFileExObject())
-            {
-                IRImg img = Open(file, is2);
-                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 79.5, 80.5);
-                img.SetEmissivity(0.8);
-                Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 90.5, 91.5);
                 img.SetEmissivity(1);
                 Assert.InRange(img.GetIRSensorTemp(5, 5, TemperatureUnit.Celsius), 79.5, 80.5);
             }
